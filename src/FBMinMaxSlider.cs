@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>
+/// Placeholder component; Start and Update are empty and add no behaviour.
+/// </summary>
+public class FBMinMaxSlider : MonoBehaviour {
+	// Use this for initialization
+	void Start () {
+	
+	}
+	
+	// Update is called once per frame
+	void Update () {
+	
+	}
+}

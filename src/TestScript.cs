@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// ExecuteInEditMode makes any Unity callbacks added here also run outside Play mode.
+/// </summary>
+[ExecuteInEditMode]
+public class TestScript : MonoBehaviour { }

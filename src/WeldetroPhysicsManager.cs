@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no behaviour yet; Start is empty.
+/// </summary>
+public class WeldetroPhysicsManager : MonoBehaviour
+{
+	/////////////////////////////////////////////////
+	/////////////////////////////////////////////////
+	// Use this for initialization
+	void Start ()
+	{
+	
+	}
+}

@@ -1,0 +1,34 @@
+using UnityEngine;
+using weldetro;
+using weldetro.json;
+using weldetro.config;
+
+namespace weldetro 
+{
+	/// <summary>
+	///  Top level script for the Component Configuration Dialog
+	/// </summary>
+	public class ComponentConfiguration : UIDialog
+	{
+		public ComponentConfiguration() {}
+
+		/// <summary>
+		/// Initialise
+		/// </summary>
+		public override void Start() {}
+
+		/// <summary>
+		/// Update called every frame
+		/// </summary>
+		public override void Update()
+		{
+			ApplicationManager appMgr = ApplicationManager.instance as ApplicationManager;
+			UIManager uiMgr = UIManager.instance as UIManager;
+
+			// hide if fullscreen dialog displayed
+			if(uiMgr.isFullscreenDialogDisplayed)
+				dialog.Hide();
+            
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace weldetro {
+    /// <summary>
+    /// Marker type; ConeGroup instantiates its prefab through this component.
+    /// </summary>
+    public class Cone : MonoBehaviour
+    {
+    }
+}

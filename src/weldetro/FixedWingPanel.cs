@@ -1,0 +1,26 @@
+using UnityEngine;
+
+using weldetro.annotations;
+using weldetro.json;
+using weldetro.modelConfig;
+
+using uFileBrowser;
+
+namespace weldetro
+{
+    /// <summary>
+    /// Base class for the fixed-wing engine and wing panels.
+    /// </summary>
+    public class FixedWingPanel : MonoBehaviour
+    {
+		// Use this for initialization
+		void Start () {
+		
+	    }
+	
+	    // Update is called once per frame
+	    void Update () {
+		
+	    }
+    }    
+}

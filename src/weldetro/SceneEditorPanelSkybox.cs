@@ -1,0 +1,28 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+using Sirenix;
+using Sirenix.OdinInspector;
+using colorpicker;
+
+namespace weldetro
+{
+    /// <summary>
+    /// Skybox panel with no behaviour of its own; type and name come from the base fields.
+    /// </summary>
+    public class SceneEditorPanelSkybox : SceneEditorPanel
+    {
+        // Use this for initialization
+        void Start()
+        {
+
+        }
+
+        // Update is called once per frame
+        void Update()
+        {
+
+        }
+
+    }
+} // namespace weldetro

@@ -1,0 +1,21 @@
+using UnityEngine;
+using UnityEngine.UI;
+using tsk;
+using tsk.json;
+
+using Rewired.UI.ControlMapper;
+
+namespace weldetro
+{
+    /// <summary>
+    /// Flaps wizard page; enabling it currently does nothing.
+    /// </summary>
+    public class TxFlapsWizardPanel : MonoBehaviour
+    {
+        [SerializeField] private Text m_StartText = null;
+
+        public void OnEnable()
+        {
+        }
+    }
+}
