@@ -1,6 +1,4 @@
 using UnityEngine;
-using Sirenix.OdinInspector;
-using TMPro;
 using UnityEngine.UI;
 
 /// <summary>

@@ -1,11 +1,8 @@
-using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-using XATL2.UGUI;
 
 
 #if UNITY_EDITOR

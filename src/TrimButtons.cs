@@ -1,7 +1,6 @@
 using UnityEngine;
 using Rewired;
 using UnityEngine.UI;
-using MaterialUI;
 
 public class TrimButtons : MonoBehaviour 
 {

@@ -1,10 +1,7 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using System.Collections.Generic;
-using DG.Tweening;
-using UnityEngine.Networking;
 using UnityEngine.UI;
-using Rewired;
 using System.IO;
 using System;
 using weldetro;

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
-using Exploder.Utils;
 
 namespace Exploder {
 	public static class ExploderUtils {

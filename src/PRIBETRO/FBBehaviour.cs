@@ -1,5 +1,4 @@
 using UnityEngine;
-using Sirenix.OdinInspector;
 
 namespace PRIBETRO {
 public class FBBehaviour : MonoBehaviour {

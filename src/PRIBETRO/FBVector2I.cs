@@ -1,3 +1,5 @@
+global using Vector2I = PRIBETRO.FBVector2I;
+
 using System;
 
 namespace PRIBETRO

@@ -2,11 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Events;
-using Rewired;
-using UnityEngine.Assertions;
-using WeldetroTypes;
-using LoadingData = LoadingManager.LoadingData;
-using LoadingDataList = LoadingManager.LoadingDataList;
+using static WeldetroTypes;
 
 namespace weldetro
 {

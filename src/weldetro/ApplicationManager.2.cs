@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Sirenix.OdinInspector;
-using SpicyPixel.Threading;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

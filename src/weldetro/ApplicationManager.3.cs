@@ -5,21 +5,16 @@ using System.Xml.Serialization;
 
 using AmplifyBloom;
 
-using DynamicLoadingKit;
 
-using EasyJSON;
 
 using PRIBETRO;
 
-using Photon;
 
-using rtins.api.v1;
 
-using SpicyPixel.Threading;
 
 using UnityEngine;
 
-using UnityStandardAssets.ImageEffects;
+using CreateDialogData = weldetro.json.dialog_data;
 
 namespace weldetro
 {

@@ -1,7 +1,5 @@
 using PRIBETRO;
-using Photon;
 using Rewired;
-using RobinTheilade.RuntimeTreeCollision;
 using weldetro;
 using weldetro.json;
 using System;
@@ -11,12 +9,12 @@ using System.IO;
 using System.Runtime;
 using System.Runtime.InteropServices;
 using System.Xml;
-using UIPieMenu;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.XR;
+using FSMData = weldetro.json.fsm_data;
 
 
 namespace weldetro {

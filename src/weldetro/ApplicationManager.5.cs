@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using DynamicLoadingKit;
 using Rewired;
 using PRIBETRO;
 

@@ -1,7 +1,4 @@
-using Photon;
-using Rewired;
 using weldetro.json;
-using Sirenix.Serialization;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +7,7 @@ using Random = UnityEngine.Random;
 
 namespace weldetro
 {
-    public class ApplicationManager : PRIBETRO.FBBehaviour
+    public partial class ApplicationManager : PRIBETRO.FBBehaviour
     {
         /// <summary>
         /// Input state is refreshed and model controllers stepped on the physics tick; mouse

@@ -1,6 +1,4 @@
-using DR;
 using PRIBETRO;
-using Ptw32;
 using Rewired;
 using weldetro.json;
 using Sirenix.OdinInspector;
@@ -8,12 +6,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using UniGif;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using UnityEngine.Video;
 
 #nullable disable
 namespace weldetro

@@ -90,15 +90,15 @@ public partial class ApplicationManager : FBBehaviour {
 	/// <summary>
 	/// Render quality preset.
 	/// </summary>
-	public weldetro.WeldetroTypes.ERenderQuality m_RenderQuality = WeldetroTypes.ERenderQuality.E_RENDER_QUALITY_MEDIUM;
+	public WeldetroTypes.ERenderQuality m_RenderQuality = WeldetroTypes.ERenderQuality.E_RENDER_QUALITY_MEDIUM;
 	/// <summary>
 	/// Smoke quality preset.
 	/// </summary>
-	public weldetro.WeldetroTypes.ESmokeQuality m_SmokeQuality = WeldetroTypes.ESmokeQuality.E_SMOKE_QUALITY_HIGH;
+	public WeldetroTypes.ESmokeQuality m_SmokeQuality = WeldetroTypes.ESmokeQuality.E_SMOKE_QUALITY_HIGH;
 	/// <summary>
 	/// Global shadow quality.
 	/// </summary>
-	public weldetro.WeldetroTypes.EShadows m_ShadowQuality;
+	public WeldetroTypes.EShadows m_ShadowQuality;
 	public MultiRotorCtrl.MultiRotorMode m_MultiRotorMode;
 	#endregion
 

@@ -1,4 +1,4 @@
-using WeldetroTypes;
+using static WeldetroTypes;
 using Sirenix.OdinInspector;
 using System;
 using UnityEngine;
@@ -340,11 +340,11 @@ namespace weldetro {
 		{
 			// The child names must exist under this object, or the GetComponent calls below throw
 			// on null.
-			m_LightObject = weldetro.Util.FindChildByName(gameObject,"3PointLight");
+			m_LightObject = Util.FindChildByName(gameObject,"3PointLight");
 
-			var keyLightObject = weldetro.Util.FindChildByName(gameObject, "KeyLight");
-			var fillLightObject = weldetro.Util.FindChildByName(gameObject, "FillLight");
-			var backLightObject = weldetro.Util.FindChildByName(gameObject, "BackLight");
+			var keyLightObject = Util.FindChildByName(gameObject, "KeyLight");
+			var fillLightObject = Util.FindChildByName(gameObject, "FillLight");
+			var backLightObject = Util.FindChildByName(gameObject, "BackLight");
 
 			m_KeyLight = keyLightObject.GetComponent<Light>();
 			m_FillLight = fillLightObject.GetComponent<Light>();

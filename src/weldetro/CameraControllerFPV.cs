@@ -1,4 +1,4 @@
-using WeldetroTypes;
+using static WeldetroTypes;
 using System;
 using UnityEngine;
 using UnityEngine.XR;

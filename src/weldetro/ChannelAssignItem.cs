@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using RTLTMPro;
-using DG.Tweening;
 using Sirenix.OdinInspector;
 using Rewired;
 
@@ -1096,7 +1094,7 @@ namespace weldetro
             try
             {
                 ApplicationManager appMgr = ApplicationManager.instance;
-                weldetro.WeldetroState weldetroState = appMgr.weldetroState;
+                WeldetroState weldetroState = appMgr.weldetroState;
                 WeldetroPlayerInputState playerInputState = weldetroState.playerInputState;
                 UIManager ui = UIManager.instance;
 

@@ -1,8 +1,6 @@
 using System.IO;
 using UnityEngine;
 using System;
-using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 
 #if UNITY_EDITOR
 

@@ -177,7 +177,7 @@ namespace weldetro
 
 					// The queue is never cleared here, so every index ever queued is rewritten on
 					// each later flush.
-					_appMan.SendPluginEvent("applyFlybarless", new weldetro.PluginEvent());
+					_appMan.SendPluginEvent("applyFlybarless", new PluginEvent());
 					isDirty = false;
 				}
 
@@ -772,7 +772,7 @@ namespace weldetro
 					var updateResult = _appMan.ExecuteQuery(qUpdateStr);
 				}
 
-				_appMan.SendPluginEvent("applyFlybarless", new weldetro.PluginEvent());
+				_appMan.SendPluginEvent("applyFlybarless", new PluginEvent());
 			}
 			catch (Exception exc)
 			{
@@ -793,7 +793,7 @@ namespace weldetro
 				
 				ApplicationManager _appMan = ApplicationManager.instance;
 				var helper = GetComponent<FlEqHelperService>();
-				_appMan.SendPluginEvent("applyFlybarless", new weldetro.PluginEvent());
+				_appMan.SendPluginEvent("applyFlybarless", new PluginEvent());
 				UIManager uiMan = UIManager.instance;
 				uiMan.componentConfig.componentConfigButtons.ShowApplyCancelPanel();
 			}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using weldetro;
 using weldetro.json;
-using weldetro.config;
 
 namespace weldetro
 {

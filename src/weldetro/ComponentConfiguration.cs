@@ -1,7 +1,6 @@
 using UnityEngine;
 using weldetro;
 using weldetro.json;
-using weldetro.config;
 
 namespace weldetro 
 {

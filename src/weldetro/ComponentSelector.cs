@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
-using Vectrosity;
 using System.IO;
 using Sirenix.OdinInspector;
 using weldetro.json;

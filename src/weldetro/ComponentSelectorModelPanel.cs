@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using weldetro;
 using weldetro.json;
-using Signalr.Client;
-using Newtonsoft.Json;
 
 namespace weldetro
 {

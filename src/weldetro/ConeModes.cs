@@ -1,11 +1,8 @@
 using System;
-using uPIe;
 using UnityEngine;
 using UnityEngine.UI;
 using weldetro;
 using weldetro.json;
-using Signalr.Client;
-using Newtonsoft.Json;
 
 namespace weldetro
 {

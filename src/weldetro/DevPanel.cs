@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using weldetro;
 using weldetro.json;
-using Newtonsoft.Json;
 
 namespace weldetro
 {

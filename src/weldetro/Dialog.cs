@@ -1,9 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using uPIe;
 using weldetro;
-using Signalr.Client;
-using com.ootii.Messages;
 
 namespace weldetro
 {

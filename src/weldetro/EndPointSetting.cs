@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using weldetro;
 using weldetro.json;
-using Newtonsoft.Json;
 
 namespace weldetro
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Sirenix.OdinInspector;
-using weldetro.math;
 using weldetro.json;
 using weldetro;
 

@@ -1,10 +1,7 @@
 using UnityEngine;
 
-using weldetro.annotations;
 using weldetro.json;
-using weldetro.modelConfig;
 
-using uFileBrowser;
 
 namespace weldetro
 {

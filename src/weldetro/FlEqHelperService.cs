@@ -1,5 +1,4 @@
 using UnityEngine;
-using TG.commandQueue;
 using System;
 using weldetro;
 using System.Collections.Generic;

@@ -3,13 +3,10 @@ using UnityEngine.UI;
 
 using UnityEngine.EventSystems;
 
-using uPIeMenu;
 
 
-using weldetro.model;
 
 using json = weldetro.json;
-using uFileBrowser;
 
 namespace weldetro
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using weldetro;
-using weldetro.math;
 using weldetro.json;
 
 namespace weldetro

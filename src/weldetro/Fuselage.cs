@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using weldetro.math;
 using weldetro.json;
 using weldetro;
 

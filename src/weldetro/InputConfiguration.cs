@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using TMPro;
 using UnityEngine.UI;
-using Sirenix.Serialization;
 using Sirenix.OdinInspector;
 
 namespace weldetro

@@ -1,8 +1,4 @@
 using UnityEngine;
-using Sirenix.Serialization;
-using Rewired;
-using Sirenix.OdinInspector;
-using TMPro;
 
 namespace weldetro
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using WeldetroData;
 using Rewired;
 using System.Runtime.InteropServices;
 using weldetro.json;

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using MaterialUI;
-using WeldetroData;
 using Rewired;
 
 namespace weldetro

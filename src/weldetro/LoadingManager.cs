@@ -1,4 +1,3 @@
-using DynamicLoadingKit;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 
-using WeldetroData;
 
 namespace weldetro {
     /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 
-using WeldetroData;
 
 namespace weldetro {
     /// <summary>

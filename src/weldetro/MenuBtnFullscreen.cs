@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using WeldetroData;
 
 namespace weldetro
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Rewired;
-using Sirenix.OdinInspector;
 using weldetro.json;
 using weldetro;
 

@@ -3,10 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.AI;
 using UnityEngine.Rendering;
-using Core.Threading;
-using Core.Threading.Unity;
 using weldetro.json;
 
 #if UNITY_EDITOR

@@ -2,10 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using SpicyPixel.Threading;
-using UnityStandardAssets.ImageEffects;
 using UnityEngine.Rendering;
-using UnityEngine.Rendering.PostProcessing;
 using System.Linq;
 namespace weldetro
 {

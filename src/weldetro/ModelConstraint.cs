@@ -1,4 +1,3 @@
-using SpicyPixel.ThreadedProtobuf;
 using System;
 using System.Collections.Generic;
 using System.Linq;

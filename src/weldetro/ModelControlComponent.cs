@@ -1,4 +1,3 @@
-using SpicyPixel.ThreadedProtobuf;
 using System;
 using UnityEngine;
 

@@ -16,7 +16,6 @@ using UnityEngine.UI;
 namespace weldetro
 {
 	using weldetro.json;
-	using weldetro.json.model_bundle_data;
 	
 	using fm = System.IO.File;  
 
@@ -79,7 +78,7 @@ namespace weldetro
 		public int m_LodIndex = -1;
 
 		[Header("States")]
-        public weldetro.WeldetroTypes.ApplicationState        m_ApplicationState = WeldetroTypes.ApplicationState.WELDETRO_STATE_NONE;
+        public WeldetroTypes.ApplicationState        m_ApplicationState = WeldetroTypes.ApplicationState.WELDETRO_STATE_NONE;
         [SerializeField] protected WeldetroComponentData     m_RotorComponentData = new WeldetroComponentData();
 
         [Header("Effects")]
@@ -341,7 +340,7 @@ namespace weldetro
 
         public Int32 modelNameHash { set { m_ModelNameHash = value; } get { return m_ModelNameHash; } }
 
-        public weldetro.WeldetroTypes.ApplicationState applicationState
+        public WeldetroTypes.ApplicationState applicationState
         {
             set { m_ApplicationState = value; }
             get { return m_ApplicationState; }

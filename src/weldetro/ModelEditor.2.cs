@@ -1,13 +1,10 @@
 namespace weldetro
 {
 	using UnityEngine;
-	using UnityEditor;
 	using FMODUnity;
-	using FMOD;
 	using System.Collections.Generic;
 	using System.IO;
 	using System.Linq;
-	using FMOD.Studio;
 	using weldetro.json;
 	using UnityEngine.Events;
 	using Debug = UnityEngine.Debug;

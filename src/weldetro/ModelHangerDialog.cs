@@ -1,7 +1,6 @@
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
-using MaterialUI;
 using LapinerTools.Steam.Data;
 
 namespace weldetro

@@ -1,4 +1,3 @@
-using Sirenix.OdinInspector;
 using System.Linq;
 using System;
 using System.Collections.Generic;

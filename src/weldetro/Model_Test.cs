@@ -3,21 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Threading;
-using Rewired;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Events;
 using Sirenix.OdinInspector;
 using weldetro;
-using weldetro.mastercontroller;
-using weldetro.physics;
 using ThreadPriority = System.Threading.ThreadPriority;
-using Util = weldetro.Util;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 using File = System.IO.File;
-using SpicyPixel.Threading;
-using DG.Tweening;
 
 namespace weldetro
 {

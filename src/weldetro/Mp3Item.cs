@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Crosstales.FB;
 namespace weldetro
 {
     /// <summary>

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using FMODUnity;
-using FMOD.Studio;
 using Sirenix.OdinInspector;
 
 namespace weldetro

@@ -1,6 +1,5 @@
 namespace weldetro
 {
-	using Sirenix.OdinInspector;
 	using System;
 	using System.Collections.Generic;
 	using UnityEngine;

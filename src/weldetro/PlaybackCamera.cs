@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using uPIe;
-using DG.Tweening;
 
 namespace weldetro
 {

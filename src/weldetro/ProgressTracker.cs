@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using UnityEngine.SceneManagement;
+using UnityStandardAssets.Utility;
 
 namespace weldetro
 {

@@ -1,6 +1,5 @@
 namespace weldetro
 {
-    using Mono.Data.Sqlite;
     using UnityEngine;
     using UnityEngine.UI;
 

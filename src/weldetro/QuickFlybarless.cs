@@ -4,7 +4,6 @@ namespace weldetro
     using System.Collections.Generic;
     using System;
     using System.Data;
-    using Mono.Data.Sqlite;
     using UnityEngine;
     using UnityEngine.UI;
     using weldetro.json;

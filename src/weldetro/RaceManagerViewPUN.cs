@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Rewired;
 using weldetro;
 using weldetro.json;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-using weldetro.saraw;
 
 namespace weldetro {
 	/// <summary>

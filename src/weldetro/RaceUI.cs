@@ -7,7 +7,7 @@ using System.Collections.Generic;
 namespace weldetro
 {
 	using UnityEngine.SceneManagement;
-	using WeldetroTypes;
+	using static WeldetroTypes;
 
 	/// <summary>
 	/// HUD controller for races. It is polled every frame, and each pass re-derives panel

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using weldetro;
-using weldetro.saraw;
 
 namespace weldetro {
 	/// <summary>

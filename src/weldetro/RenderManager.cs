@@ -1,7 +1,5 @@
 using UnityEngine;
-using uPIe;
 using UnityEngine.SceneManagement;
-using DG.Tweening;
 
 namespace weldetro {
 public class RenderManager : MonoBehaviour {

@@ -1,4 +1,3 @@
-using EnumTypes;
 using UnityEngine;
 
 namespace weldetro {

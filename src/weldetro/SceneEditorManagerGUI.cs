@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 
-using Sirenix;
 using Sirenix.OdinInspector;
 
 namespace weldetro

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Sirenix;
-using Sirenix.OdinInspector;
 using colorpicker;
 
 namespace weldetro

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Sirenix;
 using Sirenix.OdinInspector;
 using colorpicker;
 

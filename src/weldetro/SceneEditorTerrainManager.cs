@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 
 using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 using System.Linq;
 
 namespace weldetro

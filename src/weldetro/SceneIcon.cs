@@ -2,9 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 
-using Sirenix;
-using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 
 namespace weldetro
 { 

@@ -1,6 +1,3 @@
-using Sirenix;
-using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 using UnityEngine;
 using UnityEngine.UI;
 

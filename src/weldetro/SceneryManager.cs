@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Rewired;
 using UnityEngine.Events;
-using DG.Tweening;
 using Sirenix.OdinInspector;
 using weldetro.json;
 using Debug = UnityEngine.Debug;

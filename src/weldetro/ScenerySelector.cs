@@ -1,7 +1,4 @@
-using DatabaseTool;
-using DynamicLoadingKit;
 using weldetro.json;
-using weldetro.queryResult;
 using Sirenix.OdinInspector;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using DynamicLoadingKit;
 using weldetro;
 
 namespace weldetro

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using EasyJSON;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System.Xml;

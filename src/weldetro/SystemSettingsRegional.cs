@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 
-using weldetro.event_data;
 using weldetro.json;
 using weldetro;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using MaterialUI;
 
 namespace weldetro{
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using MaterialUI;
 using Sirenix.OdinInspector;
 
 namespace weldetro{

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 
 #if ODIN_INSPECTOR
-using Sirenix.OdinInspector;
 #endif
 
 namespace weldetro

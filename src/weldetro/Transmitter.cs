@@ -6,10 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Sirenix.OdinInspector;
-using Sirenix.Serialization;
-using DG.Tweening;
 using weldetro.json;
-using UnityEngine.Networking;
 using System.Linq;
 
 namespace weldetro

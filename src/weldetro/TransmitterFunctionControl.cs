@@ -3,8 +3,6 @@ using UnityEngine;
 using System;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using DG.Tweening;
-using Sirenix.OdinInspector;
 #if UNITY_EDITOR
 using UnityEditor;
 #endif

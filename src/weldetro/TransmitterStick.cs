@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using MaterialUI;
 using System;
 using System.Collections.Generic;
 

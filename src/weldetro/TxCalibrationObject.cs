@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using System;
 
-using DG.Tweening;
-using Sirenix.OdinInspector;
 #if UNITY_EDITOR
 using UnityEditor;
 #endif

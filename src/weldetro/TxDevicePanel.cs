@@ -1,4 +1,3 @@
-using easyJSON;
 using System;
 using System.Linq;
 
@@ -7,20 +6,13 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
-using tsk;
-using tsk.json;
 
 using Rewired;
-using Rewired.Data.Mapping;
-using Rewired.UI.ControlMapper;
 
 using Controller = Rewired.Controller;
-using DG.Tweening;
 using System.IO;
-using DynamicLoadingKit;
 using weldetro.json;
 
-using smCustomize = tsk.json.smCustomize;
 
 namespace weldetro
 {
@@ -203,7 +195,7 @@ namespace weldetro
 
                 var inputConfigGO = uiMan.inputConfiguration.gameObject;
 
-                var inputChildren = tsk.Util.GetAllChildren(inputConfigGO);
+                var inputChildren = Util.GetAllChildren(inputConfigGO);
                 foreach (var child in inputChildren)
                 {
                     var inputAssignItem = child.GetComponent<InputAssignItem>();
@@ -285,7 +277,7 @@ namespace weldetro
         {
             var uiMan = UIManager.instance;
             var inputConfigGO = uiMan.inputConfiguration.gameObject;
-            var inputChildren = tsk.Util.GetAllChildren(inputConfigGO);
+            var inputChildren = Util.GetAllChildren(inputConfigGO);
 
             // Pre store all data obj to prevent overriding values when setting it up.
             foreach (var child in inputChildren)

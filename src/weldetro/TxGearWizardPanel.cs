@@ -1,9 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using tsk;
-using tsk.json;
 
-using Rewired.UI.ControlMapper;
 
 namespace weldetro
 {

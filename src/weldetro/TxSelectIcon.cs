@@ -5,8 +5,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
-using tsk;
-using tsk.json;
 
 namespace weldetro
 {

@@ -3,7 +3,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-using WeldetroTypes;
+using static WeldetroTypes;
 using Sirenix.OdinInspector;
 using Jallator.UIWidgets;
 

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 
 namespace weldetro
 {

@@ -6,7 +6,6 @@ using System.Collections;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using Jallator.UIWidgets;
-using Rewired;
 using weldetro;
 using weldetro.json;
 

@@ -2,9 +2,6 @@ using UnityEngine.Serialization;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Rewired;
-using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 
 
 namespace weldetro

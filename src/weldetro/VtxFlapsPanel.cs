@@ -2,7 +2,6 @@ using UnityEngine.Serialization;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using DynamicLoadingKit;
 using weldetro.json;
 
 namespace weldetro

@@ -3,7 +3,6 @@ using UnityEngine.Serialization;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using DynamicLoadingKit;
 using weldetro.json;
 using System;
 using Sirenix.OdinInspector;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using weldetro.json;
-using weldetro.Util;
 using System.Linq;
 
 namespace weldetro
@@ -22,8 +21,8 @@ namespace weldetro
             query q = am.ExecuteQuery(query_str);
             foreach (var r in q.rows)
             {
-                string param = Util.Util.GetFieldValue (r, "param");
-                string value = Util.Util.GetFieldValue (r, "value");
+                string param = Util.GetFieldValue (r, "param");
+                string value = Util.GetFieldValue (r, "value");
 
                 foreach (var x in m_SwitchesList) 
                 {                                                                                                            

@@ -30,8 +30,8 @@ namespace weldetro
             query q = am.ExecuteQuery(query_str);
             foreach (var r in q.rows)
             {
-                string param = Util.Util.GetFieldValue (r, "param");
-                string value = Util.Util.GetFieldValue (r, "value");
+                string param = Util.GetFieldValue (r, "param");
+                string value = Util.GetFieldValue (r, "value");
                 
                 foreach (var x in m_SettingsSwitches)
                 {

@@ -48,8 +48,8 @@ namespace weldetro
             
             foreach (var r in q.rows)
             {
-                string param = Util.Util.GetFieldValue (r, "param");
-                string value = Util.Util.GetFieldValue (r, "value");
+                string param = Util.GetFieldValue (r, "param");
+                string value = Util.GetFieldValue (r, "value");
                 
                 foreach (var x in m_SettingsSliders)
                 {

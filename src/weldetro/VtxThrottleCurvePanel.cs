@@ -73,8 +73,8 @@ namespace weldetro
                 query q = am.ExecuteQuery(query_str);
                 foreach (var r in q.rows)
                 {
-                    string param = Util.Util.GetFieldValue (r, "param");
-                    string value = Util.Util.GetFieldValue (r, "value");
+                    string param = Util.GetFieldValue (r, "param");
+                    string value = Util.GetFieldValue (r, "value");
 
                     if (param == "useThrCurves")
                     {

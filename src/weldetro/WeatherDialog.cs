@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using weldetro.json;
-using static ConfigDialog;
 
 namespace weldetro
 {
@@ -110,7 +109,7 @@ namespace weldetro
                     query q = JsonUtility.FromJson<query>(queryStr);                    
                     foreach(var r in q.rows)
                     {
-                        string value = Util.Util.GetFieldValue (r, "value");
+                        string value = Util.GetFieldValue (r, "value");
                         // Direction is stored and shown in the same units.
                         m_WindDirectionSlider.SetValue(float.Parse(value));
                     }
@@ -120,7 +119,7 @@ namespace weldetro
                     query q = JsonUtility.FromJson<query>(queryStr);                    
                     foreach(var r in q.rows)
                     {
-                        string value = Util.Util.GetFieldValue (r, "value");
+                        string value = Util.GetFieldValue (r, "value");
                         // 0.44704 is metres per second per mile per hour. The value is stored in
                         // m/s and shown in mph, so a stored 4.4704 shows as 10.
                         m_WindStrengthSlider.SetValue(float.Parse(value)/0.44704f);
@@ -131,7 +130,7 @@ namespace weldetro
                     query q = JsonUtility.FromJson<query>(queryStr);                    
                     foreach(var r in q.rows)
                     {
-                        string value = Util.Util.GetFieldValue (r, "value");
+                        string value = Util.GetFieldValue (r, "value");
                         // The slider shows ten times the stored turbulence, so a stored 0.35 shows
                         // as 3.5.
                         m_WindTurbulenceSlider.SetValue(float.Parse(value)*10.0f);
@@ -142,7 +141,7 @@ namespace weldetro
                     query q = JsonUtility.FromJson<query>(queryStr);                    
                     foreach(var r in q.rows)
                     {
-                        string value = Util.Util.GetFieldValue (r, "value");
+                        string value = Util.GetFieldValue (r, "value");
                         m_TemperatureSlider.SetValue(float.Parse(value));
                     }
                 }
@@ -151,7 +150,7 @@ namespace weldetro
                     query q = JsonUtility.FromJson<query>(queryStr);                    
                     foreach(var r in q.rows)
                     {
-                        string value = Util.Util.GetFieldValue (r, "value");
+                        string value = Util.GetFieldValue (r, "value");
                         m_AtmosphericPressureSlider.SetValue(float.Parse(value));
                     }
                 }                

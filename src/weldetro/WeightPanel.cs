@@ -70,7 +70,7 @@ namespace weldetro
                 string query_str = "SELECT (SELECT value FROM attribs WHERE title = 'default' AND applied = 'true' AND configured_model_id = '" + strSelectedComponentRowId + "' AND model_id = (select value from sim_states where param = 'model_id')) as weight";            
                 query q = am.ExecuteQuery (query_str);
                 foreach (var r in q.rows) {
-                    float value = Util.Util.GetFieldValueAsFloat (r, "weight");
+                    float value = Util.GetFieldValueAsFloat (r, "weight");
                     m_WeightSlider.isInitialising = true;
                     m_WeightSlider.SetValue (value);
                     m_WeightSlider.isInitialising = false;

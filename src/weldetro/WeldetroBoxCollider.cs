@@ -41,7 +41,7 @@ namespace weldetro
 					// in the order Util.GetAllChildren returns.
 					if (mf == null)
 					{
-						List<GameObject> allChildren = weldetro.Util.GetAllChildren(templateGameObject);
+						List<GameObject> allChildren = Util.GetAllChildren(templateGameObject);
 						foreach (GameObject go in allChildren)
 						{
 							MeshFilter mfChild = go.GetComponent<MeshFilter>();

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SpicyPixel.Threading;
 
 namespace weldetro
 {

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Diagnostics;
 using Rewired;
-using Sirenix.Serialization;
 using Sirenix.OdinInspector;
 
 namespace weldetro

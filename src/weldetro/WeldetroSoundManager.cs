@@ -1,5 +1,3 @@
-using Rewired;
-using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.XR;

@@ -3,10 +3,7 @@ using UnityEngine;
 using MaterialUI;
 using UnityEngine.UI;
 
-using rt = RobinTheilade.RuntimeTreeCollision;
-using my = RobinTheilade.MyTools;
 
-using WeldetroData;
 
 namespace weldetro
 {

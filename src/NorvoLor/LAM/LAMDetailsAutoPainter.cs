@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using UnityEngine;
+using TrapezoidCurve = weldetro.SceneEditorTerrainTool.TrapezoidCurve;
 
 /*
 alphaIndex - index of alpha layer

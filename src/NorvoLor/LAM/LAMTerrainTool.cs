@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.Serialization;
+using TrapezoidCurve = weldetro.SceneEditorTerrainTool.TrapezoidCurve;
 
 namespace NorvoLor.LAM
 {

@@ -1,0 +1,77 @@
+-- Schema of the user database (the tables and columns that the code's SQL uses), run by the
+-- native core stand-in when it creates a new user database. The reference database is attached
+-- to it as "refdb" (see reference.sql).
+
+CREATE TABLE settings (
+	param TEXT,
+	value TEXT
+);
+
+CREATE TABLE sim_states (
+	param TEXT,
+	value TEXT
+);
+
+-- Same definition as the one Transmitter.SaveTxProfile recreates.
+CREATE TABLE rx_map (
+	id INTEGER PRIMARY KEY NOT NULL,
+	channel INTEGER DEFAULT (null),
+	value TEXT,
+	type TEXT,
+	cmap INTEGER,
+	reverse TEXT,
+	emulation TEXT,
+	offset FLOAT DEFAULT 0.0,
+	multiplier FLOAT DEFAULT 1.0,
+	low_multiplier FLOAT DEFAULT 1,
+	high_multiplier FLOAT DEFAULT 1
+);
+
+CREATE TABLE attribs (
+	id INTEGER PRIMARY KEY,
+	title TEXT,
+	value TEXT,
+	ref_component_id TEXT,
+	model_id INTEGER,
+	configured_model_id INTEGER,
+	applied TEXT
+);
+
+-- A nested set: a model and its parts lie between the model's lft and rght.
+CREATE TABLE configured_models (
+	id INTEGER PRIMARY KEY,
+	parent_id INTEGER,
+	lft INTEGER,
+	rght INTEGER,
+	name TEXT,
+	config_type TEXT,
+	ref_component_id TEXT,
+	ref_model_row_id INTEGER,
+	scenenode TEXT,
+	channel INTEGER,
+	crud INTEGER,
+	model_image TEXT,
+	resource_name TEXT
+);
+
+CREATE TABLE virtual_tx (
+	id INTEGER PRIMARY KEY,
+	model_id INTEGER,
+	param TEXT,
+	value TEXT
+);
+
+CREATE TABLE languages (
+	iso_code TEXT,
+	english_name TEXT,
+	display_name TEXT,
+	enabled INTEGER
+);
+
+-- State rows that the code only ever updates, so a new database must hold them. dblevel 16 is
+-- the level the code assumes for a database without one (DatabaseManager.UpdateDatabaseLevel);
+-- scenery_id 17 is the code's default scenery (DatabaseManager.GetCurrentSceneId).
+INSERT INTO sim_states (param, value) VALUES ('dblevel', '16');
+INSERT INTO sim_states (param, value) VALUES ('model_id', '0');
+INSERT INTO sim_states (param, value) VALUES ('scenery_id', '17');
+INSERT INTO sim_states (param, value) VALUES ('selected_row', '0');

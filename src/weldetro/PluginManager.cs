@@ -1,0 +1,618 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using UnityEngine;
+using NativeCore;
+
+namespace weldetro
+{
+	/// <summary>
+	/// The game's door to the simulator's native core: flight dynamics, collision, input devices,
+	/// HTML dialogs and the SQL databases all live behind it. Every call is handed on to the core
+	/// unchanged; positions and rotations go in Unity's axes and come back in the core's (z mirrored).
+	/// </summary>
+	public class PluginManager : MonoBehaviour
+	{
+		public enum GameState
+		{
+			E_GAME_STATE_NONE,
+			E_GAME_STATE_WAITING_FOR_PLAYERS
+		}
+
+		static PluginManager s_Instance;
+
+		public static PluginManager instance
+		{
+			get
+			{
+				if (s_Instance == null)
+				{
+					s_Instance = FindObjectOfType<PluginManager>();
+				}
+				return s_Instance;
+			}
+		}
+
+		void Awake()
+		{
+			s_Instance = this;
+		}
+
+		#region Lifecycle
+
+		public bool isLoaded
+		{
+			get { return Core.isLoaded; }
+		}
+
+		public void CreateApplicationManager()
+		{
+			Core.CreateApplicationManager();
+		}
+
+		public void DestroyApplicationManager()
+		{
+			Core.DestroyApplicationManager();
+		}
+
+		public void Initialise(IntPtr windowHandle, string systemSettingsJson)
+		{
+			Core.Initialise(systemSettingsJson);
+		}
+
+		public void Load(string systemSettingsJson)
+		{
+			Core.Load(systemSettingsJson);
+		}
+
+		public void Unload()
+		{
+			Core.Unload();
+		}
+
+		/// <summary>
+		/// The core runs in the game's frame (Step); there is no loop of its own to start.
+		/// </summary>
+		public void Run()
+		{
+		}
+
+		public bool Step(bool paused, float deltaTime)
+		{
+			return Core.Step(deltaTime);
+		}
+
+		public void Destroy()
+		{
+			Core.isLoaded = false;
+		}
+
+		public void SetRate(float fps)
+		{
+			CoreWorld.rate = fps;
+		}
+
+		public GameState getGameState()
+		{
+			return CoreWorld.isLoadComplete ? GameState.E_GAME_STATE_WAITING_FOR_PLAYERS : GameState.E_GAME_STATE_NONE;
+		}
+
+		public void SetLoadComplete(bool complete)
+		{
+			CoreWorld.isLoadComplete = complete;
+		}
+
+		public void SetSceneryLoading(bool loading)
+		{
+			CoreWorld.isSceneLoading = loading;
+			if (loading)
+			{
+				CoreWorld.isLoadComplete = false;
+			}
+		}
+
+		public void UnlockGraphics()
+		{
+		}
+
+		/// <summary>
+		/// 0 when the installed content is whole.
+		/// </summary>
+		public int VerifyContent()
+		{
+			return 0;
+		}
+
+		/// <summary>
+		/// SHA-256 of the file as lowercase hex; empty when the file is not there.
+		/// </summary>
+		public static string GetFileHash(string path)
+		{
+			if (!File.Exists(path))
+			{
+				return string.Empty;
+			}
+			using (var stream = File.OpenRead(path))
+			{
+				return Convert.ToHexString(SHA256.HashData(stream)).ToLowerInvariant();
+			}
+		}
+
+		#endregion
+
+		#region Folders and settings
+
+		public void SetUseEditor(bool useEditor)
+		{
+			CoreWorld.useEditor = useEditor;
+		}
+
+		public void SetInstallFolder(string folder)
+		{
+			CoreWorld.folders["install"] = folder;
+		}
+
+		public void SetAppDataFolder(string folder)
+		{
+			CoreWorld.folders["appData"] = folder;
+			CoreDatabase.SetAppDataFolder(folder);
+		}
+
+		public void SetFlightEquationsFolder(string folder)
+		{
+			CoreWorld.folders["flightEquations"] = folder;
+		}
+
+		public void SetTempDataFolder(string folder)
+		{
+			CoreWorld.folders["tempData"] = folder;
+		}
+
+		public void SetUserDataFolder(string folder)
+		{
+			CoreWorld.folders["userData"] = folder;
+			CoreDatabase.SetUserDataFolder(folder);
+		}
+
+		public void SetStreamingFolder(string folder)
+		{
+			CoreWorld.folders["streaming"] = folder;
+		}
+
+		public void SetAvailableResolutionsJSON(string json)
+		{
+			CoreWorld.availableResolutionsJson = json;
+		}
+
+		public void SetSystemSetting(string name, string value)
+		{
+			CoreWorld.systemSettings[name] = value;
+		}
+
+		public void SetModelCollisionMatrixJSON(string json)
+		{
+			CoreWorld.modelCollisionMatrixJson = json;
+		}
+
+		public void SetKeycode(string keyName, int keyCode)
+		{
+			if (keyName != null)
+			{
+				CoreWorld.keycodes[keyName] = keyCode;
+			}
+		}
+
+		#endregion
+
+		#region Events
+
+		public void SetPluginCallback(IntPtr callback)
+		{
+			Core.SetPluginCallback(callback);
+		}
+
+		public void SetPluginCallbackRet(IntPtr callback)
+		{
+			Core.SetPluginCallbackRet(callback);
+		}
+
+		public void PostPluginEvent(string eventName, string eventJson)
+		{
+			Core.PostPluginEvent(eventName, eventJson);
+		}
+
+		public void SetResult(string json)
+		{
+			Core.SetResult(json);
+		}
+
+		#endregion
+
+		#region Database
+
+		/// <summary>
+		/// arg1 is the tag, arg2 the rows as JSON.
+		/// </summary>
+		public PluginEvent ExecuteQuery(string tag, string query)
+		{
+			PluginEvent result = new PluginEvent();
+			result.type = tag;
+			result.arg1 = tag;
+			result.arg2 = CoreDatabase.ToJson(CoreDatabase.Execute(query));
+			return result;
+		}
+
+		public void ExecuteQueryDML(string tag, string query)
+		{
+			CoreDatabase.Execute(query);
+		}
+
+		/// <summary>
+		/// The rows come back through the plugin callback, unless the tag is "NoResult".
+		/// </summary>
+		public void ExecuteQueryAsync(string tag, string query)
+		{
+			Core.SendQueryResult(tag, CoreDatabase.ToJson(CoreDatabase.Execute(query)));
+		}
+
+		public void ExecuteQueryAsyncDML(string tag, string query)
+		{
+			Core.SendQueryResult(tag, CoreDatabase.ToJson(CoreDatabase.Execute(query)));
+		}
+
+		public PluginEvent ExecuteQueryRefDB(string tag, string query)
+		{
+			PluginEvent result = new PluginEvent();
+			result.type = tag;
+			result.arg1 = tag;
+			result.arg2 = CoreDatabase.ToJson(CoreDatabase.ExecuteReference(query));
+			return result;
+		}
+
+		public static json.query ExecuteQueryEditor(string query)
+		{
+			return CoreDatabase.Execute(query);
+		}
+
+		public static json.query ExecuteQueryEditorRefDB(string query)
+		{
+			return CoreDatabase.ExecuteReference(query);
+		}
+
+		#endregion
+
+		#region Model and bodies
+
+		public void GetCurrentState(ref WeldetroState state)
+		{
+			CoreWorld.GetCurrentState(ref state);
+		}
+
+		public WeldetroVec GetModelPosition()
+		{
+			return CoreWorld.model.position;
+		}
+
+		public WeldetroVec GetModelOrientation()
+		{
+			return CoreWorld.model.orientation;
+		}
+
+		public WeldetroModelData GetModelData(int modelIndex)
+		{
+			return CoreWorld.model;
+		}
+
+		/// <summary>
+		/// Without a flight model no part moves, so there are no part transforms to hand back.
+		/// </summary>
+		public int GetNumModelTransforms(int modelId)
+		{
+			return 0;
+		}
+
+		public WeldetroObjectTransform GetModelTransform(int modelId, int index)
+		{
+			return new WeldetroObjectTransform();
+		}
+
+		public WeldetroModelComponentsData GetModelComponentsData()
+		{
+			return CoreWorld.GetModelComponentsData();
+		}
+
+		public bool GetComponentDataById(int hashName, ref WeldetroComponentData data)
+		{
+			WeldetroComponentData found;
+			if (CoreWorld.components.TryGetValue(hashName, out found))
+			{
+				data = found;
+				return true;
+			}
+			return false;
+		}
+
+		public WeldetroActorData GetActorData(int actorId)
+		{
+			return CoreWorld.GetActorData(actorId);
+		}
+
+		public string GetModelComponentByIdJSON(string id)
+		{
+			return string.Empty;
+		}
+
+		public string GetModelComponentByTypeJSON(string type)
+		{
+			return string.Empty;
+		}
+
+		public void ModelComponentReload(int id)
+		{
+		}
+
+		public void ResetModel()
+		{
+			CoreWorld.ResetModel();
+		}
+
+		public void SetModelStartPosition(Vector3 position)
+		{
+			CoreWorld.startPosition = CoreWorld.ToCore(position);
+		}
+
+		public void SetModelStartOrientation(Quaternion orientation)
+		{
+			CoreWorld.startOrientation = CoreWorld.ToCore(orientation);
+		}
+
+		public void SetCameraPosition(WeldetroVec position)
+		{
+			CoreWorld.cameraPosition = position;
+		}
+
+		public void SetFMode(int id, bool active, float channelValue)
+		{
+			if (active)
+			{
+				CoreWorld.flightModes[id] = channelValue;
+			}
+			else
+			{
+				CoreWorld.flightModes.Remove(id);
+			}
+		}
+
+		public WeldetroRigidBodies GetWeldetroRigidBodiesData()
+		{
+			return CoreWorld.GetRigidBodies();
+		}
+
+		public WeldetroRigidBodyData GetWeldetroRigidBodyData(int id)
+		{
+			return CoreWorld.GetRigidBody(id).data;
+		}
+
+		public void SetKinematicTransform(int id, Vector3 position, Quaternion rotation)
+		{
+			CoreWorld.RigidBody body = CoreWorld.GetRigidBody(id);
+			body.data.position = CoreWorld.ToCore(position);
+			body.data.orientation = CoreWorld.ToCore(rotation);
+		}
+
+		public void AddForceAtPosition(int id, Vector3 force, Vector3 position)
+		{
+			CoreWorld.GetRigidBody(id).force += force;
+		}
+
+		/// <summary>
+		/// Bodies are not simulated, so every point is at rest.
+		/// </summary>
+		public Vector3 GetPointVelocity(int id, Vector3 worldPoint)
+		{
+			return Vector3.zero;
+		}
+
+		public void SetCenterOfMass(int id, Vector3 position)
+		{
+			CoreWorld.GetRigidBody(id).centerOfMass = position;
+		}
+
+		public WeldetroDebugData GetDebugData()
+		{
+			return new WeldetroDebugData();
+		}
+
+		public void SetEnableDebugDisplay(bool enable)
+		{
+			CoreWorld.enableDebugDisplay = enable;
+		}
+
+		#endregion
+
+		#region Collision
+
+		public int CreateCollisionMesh(string name)
+		{
+			return CoreWorld.CreateCollisionMesh(name, string.Empty, false);
+		}
+
+		public void AddCollisionMeshVertex(int mesh, WeldetroVec vertex)
+		{
+			CoreWorld.GetCollisionMesh(mesh)?.vertices.Add(vertex);
+		}
+
+		public void AddCollisionMeshIndex(int mesh, int index, int subMesh)
+		{
+			CoreWorld.CollisionMesh collisionMesh = CoreWorld.GetCollisionMesh(mesh);
+			if (collisionMesh == null)
+			{
+				return;
+			}
+			if (!collisionMesh.indices.ContainsKey(subMesh))
+			{
+				collisionMesh.indices[subMesh] = new System.Collections.Generic.List<int>();
+			}
+			collisionMesh.indices[subMesh].Add(index);
+		}
+
+		public void SetCollisionMeshTransform(int mesh, int subMesh, WeldetroVec position, WeldetroVec scale, WeldetroVec rotation)
+		{
+			CoreWorld.CollisionMesh collisionMesh = CoreWorld.GetCollisionMesh(mesh);
+			if (collisionMesh != null)
+			{
+				collisionMesh.subMeshTransforms[subMesh] = new WeldetroVec[] { position, scale, rotation };
+			}
+		}
+
+		public void BuildCollisionMesh(int mesh)
+		{
+			CoreWorld.CollisionMesh collisionMesh = CoreWorld.GetCollisionMesh(mesh);
+			if (collisionMesh != null)
+			{
+				collisionMesh.isBuilt = true;
+			}
+		}
+
+		public int LoadCollisionMeshFromFile(string path)
+		{
+			return CoreWorld.CreateCollisionMesh(string.Empty, path, false);
+		}
+
+		public void SetCollisionTransform(int mesh, WeldetroVec position, WeldetroVec scale, WeldetroVec rotation)
+		{
+			CoreWorld.CollisionMesh collisionMesh = CoreWorld.GetCollisionMesh(mesh);
+			if (collisionMesh != null)
+			{
+				collisionMesh.transform = new WeldetroVec[] { position, scale, rotation };
+			}
+		}
+
+		public int LoadCollisionTerrainFromFile(string path)
+		{
+			return CoreWorld.CreateCollisionMesh(string.Empty, path, true);
+		}
+
+		public void SetCollisionTerrainTransform(int mesh, WeldetroVec position, WeldetroVec scale, WeldetroVec rotation)
+		{
+			SetCollisionTransform(mesh, position, scale, rotation);
+		}
+
+		public void BuildTerrainCollisionMesh(int mesh)
+		{
+			BuildCollisionMesh(mesh);
+		}
+
+		public void RemoveCollisionMesh(int mesh)
+		{
+			CoreWorld.collisionMeshes.Remove(mesh);
+		}
+
+		public void ClearCollisionMeshes()
+		{
+			CoreWorld.collisionMeshes.Clear();
+		}
+
+		public void LoadTerrainData(string path)
+		{
+			CoreWorld.terrainDataFile = path;
+		}
+
+		public void AddWeldetroCollision(WeldetroCollision collision)
+		{
+			CoreWorld.collisions[collision.id] = collision;
+		}
+
+		public void RemoveWeldetroCollision(WeldetroCollision collision)
+		{
+			CoreWorld.collisions.Remove(collision.id);
+		}
+
+		/// <summary>
+		/// Nothing in the game reads the answer's contents.
+		/// </summary>
+		public WeldetroRaycastResult RayCast(Vector3 origin, Vector3 direction)
+		{
+			return new WeldetroRaycastResult();
+		}
+
+		#endregion
+
+		#region Input
+
+		public void SetWeldetroInputState(ref WeldetroInputState inputState)
+		{
+			CoreWorld.SetInputState(ref inputState);
+		}
+
+		public void SetEnableKeyboard(bool enable)
+		{
+			CoreWorld.enableKeyboard = enable;
+		}
+
+		public void SetEnableMouse(bool enable)
+		{
+			CoreWorld.enableMouse = enable;
+		}
+
+		public void KeyPressed(int keyCode, char character, bool shift)
+		{
+			CoreWorld.keysDown.Add(keyCode);
+		}
+
+		public void KeyReleased(int keyCode, char character, bool shift)
+		{
+			CoreWorld.keysDown.Remove(keyCode);
+		}
+
+		public void MousePressed(int x, int y, int button)
+		{
+			CoreWorld.mousePosition = new Vector2(x, y);
+			CoreWorld.mouseButtonsDown.Add(button);
+		}
+
+		public void MouseReleased(int x, int y, int button)
+		{
+			CoreWorld.mousePosition = new Vector2(x, y);
+			CoreWorld.mouseButtonsDown.Remove(button);
+		}
+
+		public void MouseMoved(int x, int y, int dx, int dy, bool left, bool right, bool middle)
+		{
+			CoreWorld.mousePosition = new Vector2(x, y);
+		}
+
+		public void MouseWheel(float dx, float dy)
+		{
+			CoreWorld.mouseWheel += new Vector2(dx, dy);
+		}
+
+		#endregion
+
+		#region Network and dialogs
+
+		public void SetWeldetroNetworkState(WeldetroNetworkState networkState)
+		{
+			CoreWorld.networkState = networkState;
+		}
+
+		/// <summary>
+		/// The texture the core paints a dialog into; a zero texture takes it away.
+		/// </summary>
+		public void SetDialogTextureData(string dialogName, IntPtr texture, int width, int height)
+		{
+			if (texture == IntPtr.Zero)
+			{
+				CoreWorld.dialogs.Remove(dialogName);
+				return;
+			}
+			CoreWorld.Dialog dialog = new CoreWorld.Dialog();
+			dialog.texture = texture;
+			dialog.width = width;
+			dialog.height = height;
+			CoreWorld.dialogs[dialogName] = dialog;
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,277 @@
+// Stand-in for the native core's simulation side (not in this repository): keeps what the game gives it (input, start pose, bodies, collision meshes, component data, dialogs) and answers with it; it computes no flight model.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace NativeCore
+{
+	/// <summary>
+	/// Poses are kept in the core's axes: Unity (x, y, z) is (x, y, -z) here and a Unity rotation
+	/// (x, y, z, w) is (-x, -y, z, w), the conversion the game undoes when it reads them back.
+	/// </summary>
+	internal static class CoreWorld
+	{
+		internal class CollisionMesh
+		{
+			public string name = string.Empty;
+			public string file = string.Empty;
+			public bool isTerrain;
+			public bool isBuilt;
+			public List<WeldetroVec> vertices = new List<WeldetroVec>();
+			public Dictionary<int, List<int>> indices = new Dictionary<int, List<int>>();
+			public Dictionary<int, WeldetroVec[]> subMeshTransforms = new Dictionary<int, WeldetroVec[]>();
+			public WeldetroVec[] transform = new WeldetroVec[3];
+		}
+
+		internal class RigidBody
+		{
+			public WeldetroRigidBodyData data;
+			public Vector3 centerOfMass;
+			public Vector3 force;
+		}
+
+		internal class Dialog
+		{
+			public IntPtr texture;
+			public int width;
+			public int height;
+		}
+
+		internal static WeldetroModelData model;
+		internal static int modelId;
+		internal static string modelSetupJson = string.Empty;
+		internal static bool isModelLoading;
+		internal static bool isSceneLoading;
+		internal static bool isLoadComplete;
+		internal static WeldetroVec startPosition;
+		internal static WeldetroVec startOrientation = new WeldetroVec(0f, 0f, 0f, 1f);
+		internal static WeldetroVec cameraPosition;
+		internal static WeldetroInputState inputState;
+		internal static WeldetroNetworkState networkState;
+		internal static float time;
+		internal static float rate;
+		internal static bool enableKeyboard;
+		internal static bool enableMouse;
+		internal static bool enableDebugDisplay;
+		internal static bool useEditor;
+		internal static string terrainDataFile = string.Empty;
+		internal static string availableResolutionsJson = string.Empty;
+		internal static string modelCollisionMatrixJson = string.Empty;
+		internal static readonly Dictionary<string, string> folders = new Dictionary<string, string>();
+		internal static readonly Dictionary<string, string> systemSettings = new Dictionary<string, string>();
+		internal static readonly Dictionary<string, int> keycodes = new Dictionary<string, int>();
+		internal static readonly HashSet<int> keysDown = new HashSet<int>();
+		internal static readonly HashSet<int> mouseButtonsDown = new HashSet<int>();
+		internal static Vector2 mousePosition;
+		internal static Vector2 mouseWheel;
+		internal static readonly Dictionary<int, float> flightModes = new Dictionary<int, float>();
+		internal static readonly Dictionary<int, CollisionMesh> collisionMeshes = new Dictionary<int, CollisionMesh>();
+		internal static int nextCollisionMeshId = 1;
+		internal static readonly Dictionary<int, WeldetroCollision> collisions = new Dictionary<int, WeldetroCollision>();
+		internal static readonly Dictionary<int, RigidBody> rigidBodies = new Dictionary<int, RigidBody>();
+		internal static readonly Dictionary<int, WeldetroComponentData> components = new Dictionary<int, WeldetroComponentData>();
+		internal static readonly Dictionary<string, Dialog> dialogs = new Dictionary<string, Dialog>();
+
+		internal static WeldetroVec ToCore(Vector3 v)
+		{
+			return new WeldetroVec(v.x, v.y, -v.z);
+		}
+
+		internal static WeldetroVec ToCore(Quaternion q)
+		{
+			return new WeldetroVec(-q.x, -q.y, q.z, q.w);
+		}
+
+		internal static Vector3 ToUnity(WeldetroVec v)
+		{
+			return new Vector3(v.x, v.y, -v.z);
+		}
+
+		internal static void Step(float deltaTime)
+		{
+			time += deltaTime;
+		}
+
+		/// <summary>
+		/// The model stands at its start pose, at rest; its parts are the configured parts of the
+		/// model (the rows of its nested set in the given table, keyed by the hash of their scene
+		/// node).
+		/// </summary>
+		internal static void LoadModel(string table, int id)
+		{
+			modelId = id;
+			components.Clear();
+			var parameters = new Dictionary<string, object>();
+			parameters["$id"] = id;
+			var parts = CoreDatabase.Execute("SELECT scenenode FROM " + table + " WHERE lft BETWEEN (SELECT lft FROM " + table + " WHERE id = $id) AND (SELECT rght FROM " + table + " WHERE id = $id) AND scenenode IS NOT NULL AND scenenode != ''", parameters);
+			foreach (var row in parts.rows)
+			{
+				var data = new WeldetroComponentData();
+				data.hashName = Util.hashInt(Util.GetFieldValue(row, "scenenode"));
+				data.isVisible = 1;
+				components[data.hashName] = data;
+			}
+			ResetModel();
+			model.isReady = 1;
+			model.modelState = Core.ModelStateReady;
+		}
+
+		/// <summary>
+		/// A new application manager starts from nothing.
+		/// </summary>
+		internal static void Reset()
+		{
+			ClearModel();
+			modelSetupJson = string.Empty;
+			isModelLoading = false;
+			isSceneLoading = false;
+			isLoadComplete = false;
+			startPosition = WeldetroVec.zero;
+			startOrientation = new WeldetroVec(0f, 0f, 0f, 1f);
+			cameraPosition = WeldetroVec.zero;
+			inputState = new WeldetroInputState();
+			networkState = null;
+			time = 0f;
+			keysDown.Clear();
+			mouseButtonsDown.Clear();
+			flightModes.Clear();
+			collisionMeshes.Clear();
+			nextCollisionMeshId = 1;
+			collisions.Clear();
+			rigidBodies.Clear();
+			dialogs.Clear();
+		}
+
+		internal static void ClearModel()
+		{
+			model = new WeldetroModelData();
+			modelId = 0;
+			components.Clear();
+		}
+
+		internal static void ResetModel()
+		{
+			model.position = startPosition;
+			model.orientation = startOrientation;
+			model.scale = new WeldetroVec(1f, 1f, 1f);
+			model.linearVelocity = WeldetroVec.zero;
+			model.angularVelocity = WeldetroVec.zero;
+		}
+
+		/// <summary>
+		/// The input is kept as a copy, as the native call would take it.
+		/// </summary>
+		internal static void SetInputState(ref WeldetroInputState state)
+		{
+			WeldetroPlayerInputState kept = inputState.playerInputState;
+			CopyPlayerInput(ref state.playerInputState, ref kept);
+			inputState = state;
+			inputState.playerInputState = kept;
+		}
+
+		/// <summary>
+		/// The state hands back the kept input, copied into the caller's arrays.
+		/// </summary>
+		internal static void GetCurrentState(ref WeldetroState state)
+		{
+			state.isModelLoading = isModelLoading ? 1 : 0;
+			state.isSceneLoading = isSceneLoading ? 1 : 0;
+			state.modelData = model;
+			state.cameraData = inputState.cameraData;
+			CopyPlayerInput(ref inputState.playerInputState, ref state.playerInputState);
+		}
+
+		static void CopyPlayerInput(ref WeldetroPlayerInputState from, ref WeldetroPlayerInputState into)
+		{
+			into.functions = Copy(from.functions, into.functions);
+			into.axes = Copy(from.axes, into.axes);
+			into.rawAxes = Copy(from.rawAxes, into.rawAxes);
+			into.prevRawAxes = Copy(from.prevRawAxes, into.prevRawAxes);
+			into.map = Copy(from.map, into.map);
+			into.channel = Copy(from.channel, into.channel);
+			into.values = Copy(from.values, into.values);
+			into.buttons = Copy(from.buttons, into.buttons);
+			into.reversed = Copy(from.reversed, into.reversed);
+			into.axisCount = from.axisCount;
+			into.numButtons = from.numButtons;
+			into.buttonValues = from.buttonValues;
+			into.prevButtonValues = from.prevButtonValues;
+		}
+
+		static T[] Copy<T>(T[] from, T[] into)
+		{
+			if (from == null)
+				return into;
+			if (into == null || into.Length != from.Length)
+				return (T[])from.Clone();
+			Array.Copy(from, into, from.Length);
+			return into;
+		}
+
+		internal static WeldetroModelComponentsData GetModelComponentsData()
+		{
+			var data = new WeldetroModelComponentsData();
+			data.hashName = Util.hashInt("Model");
+			data.componentData = new WeldetroComponentData[1024];
+			foreach (var component in components.Values)
+			{
+				if (data.numComponents == data.componentData.Length)
+					break;
+				data.componentData[data.numComponents++] = component;
+			}
+			return data;
+		}
+
+		internal static WeldetroActorData GetActorData(int actorId)
+		{
+			var data = new WeldetroActorData();
+			data.hashName = actorId;
+			data.componentData = new WeldetroComponentData[256];
+			return data;
+		}
+
+		internal static int CreateCollisionMesh(string name, string file, bool isTerrain)
+		{
+			var mesh = new CollisionMesh();
+			mesh.name = name ?? string.Empty;
+			mesh.file = file ?? string.Empty;
+			mesh.isTerrain = isTerrain;
+			int id = nextCollisionMeshId++;
+			collisionMeshes[id] = mesh;
+			return id;
+		}
+
+		internal static CollisionMesh GetCollisionMesh(int id)
+		{
+			CollisionMesh mesh;
+			collisionMeshes.TryGetValue(id, out mesh);
+			return mesh;
+		}
+
+		internal static RigidBody GetRigidBody(int id)
+		{
+			RigidBody body;
+			if (!rigidBodies.TryGetValue(id, out body))
+			{
+				body = new RigidBody();
+				body.data.id = id;
+				body.data.orientation = new WeldetroVec(0f, 0f, 0f, 1f);
+				rigidBodies[id] = body;
+			}
+			return body;
+		}
+
+		internal static WeldetroRigidBodies GetRigidBodies()
+		{
+			var bodies = new WeldetroRigidBodies();
+			bodies.bodies = new WeldetroRigidBodyData[1024];
+			foreach (var body in rigidBodies.Values)
+			{
+				if (bodies.numRigidBodies == bodies.bodies.Length)
+					break;
+				bodies.bodies[bodies.numRigidBodies++] = body.data;
+			}
+			return bodies;
+		}
+	}
+}

@@ -1,0 +1,140 @@
+// Stand-in for the PhotonChatUI package's Chat and ChatUI components (chat UI on Photon Chat; package not in this repository).
+using ExitGames.Client.Photon;
+using Photon.Chat;
+using UnityEngine;
+
+namespace PhotonChatUI
+{
+	/// <summary>Holds the chat client, services it every frame and reports its connection to the ChatUI.</summary>
+	public class Chat : MonoBehaviour, IChatClientListener
+	{
+		public static Chat Instance { get; private set; }
+
+		public string ChatAppId = "";
+		public string ChatAppVersion = "1.0";
+		public ChatClient chatClient;
+
+		void Awake()
+		{
+			if (Instance == null)
+				Instance = this;
+		}
+
+		void OnDestroy()
+		{
+			if (Instance == this)
+				Instance = null;
+		}
+
+		void Update()
+		{
+			if (chatClient != null)
+				chatClient.Service();
+		}
+
+		public void Connect(string userName)
+		{
+			if (chatClient == null)
+				chatClient = new ChatClient(this);
+			chatClient.Connect(ChatAppId, ChatAppVersion, new AuthenticationValues(userName));
+		}
+
+		public void Disconnect()
+		{
+			if (chatClient != null)
+				chatClient.Disconnect();
+		}
+
+		public void SetChatConnected(bool connected)
+		{
+			ChatUI ui = GetComponent<ChatUI>();
+			if (!ui)
+				ui = ChatUI.Instance;
+			if (ui)
+				ui.isConnected = connected;
+		}
+
+		/// <summary>Drops the client, so the next Connect starts a new one.</summary>
+		public void Reset()
+		{
+			Disconnect();
+			chatClient = null;
+		}
+
+		public void DebugReturn(DebugLevel level, string message)
+		{
+			Debug.Log(message);
+		}
+
+		public void OnConnected()
+		{
+			SetChatConnected(true);
+		}
+
+		public void OnDisconnected()
+		{
+			SetChatConnected(false);
+		}
+
+		public void OnChatStateChange(ChatState state)
+		{
+		}
+
+		public void OnGetMessages(string channelName, string[] senders, object[] messages)
+		{
+		}
+
+		public void OnPrivateMessage(string sender, object message, string channelName)
+		{
+		}
+
+		public void OnSubscribed(string[] channels, bool[] results)
+		{
+		}
+
+		public void OnUnsubscribed(string[] channels)
+		{
+		}
+
+		public void OnStatusUpdate(string user, int status, bool gotMessage, object message)
+		{
+		}
+
+		public void OnUserSubscribed(string channel, string user)
+		{
+		}
+
+		public void OnUserUnsubscribed(string channel, string user)
+		{
+		}
+	}
+
+	/// <summary>The chat panel: connects the Chat of its GameObject (or the Chat instance) under a user name.</summary>
+	public class ChatUI : MonoBehaviour
+	{
+		public static ChatUI Instance { get; private set; }
+
+		public bool isConnected;
+
+		void Awake()
+		{
+			if (Instance == null)
+				Instance = this;
+		}
+
+		void OnDestroy()
+		{
+			if (Instance == this)
+				Instance = null;
+		}
+
+		public void Connect(string userName)
+		{
+			Chat chat = GetComponent<Chat>();
+			if (!chat)
+				chat = Chat.Instance;
+			if (chat)
+				chat.Connect(userName);
+		}
+	}
+}

@@ -1,0 +1,797 @@
+// Stand-in for Photon PUN's PhotonNetwork and NetworkingPeer (classic PUN; the game server is an in-process stand-in).
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Reflection;
+using ExitGames.Client.Photon;
+using UnityEngine;
+using Debug = UnityEngine.Debug;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// The local client of PUN. The server it talks to lives in this process: it keeps the rooms created
+/// while connected (also when they are empty, so they can be listed and joined again) until Disconnect.
+/// Server answers and events go through one queue that is worked off at once while
+/// isMessageQueueRunning is true, and waits while it is false, as PUN's dispatch does.
+/// </summary>
+public static class PhotonNetwork
+{
+	public delegate void EventCallback(byte eventCode, object content, int senderId);
+
+	public static EventCallback OnEventCall;
+
+	public static readonly NetworkingPeer networkingPeer = new NetworkingPeer();
+
+	public static bool autoJoinLobby = true;
+	public static bool automaticallySyncScene;
+	public static bool autoCleanUpPlayerObjects = true;
+	public static float BackgroundTimeout = 60f;
+
+	/// <summary>Prefabs by name, filled from Resources on first use (and where prefabs can be put in beforehand).</summary>
+	public static bool UsePrefabCache = true;
+	public static Dictionary<string, GameObject> PrefabCache = new Dictionary<string, GameObject>();
+
+	const int MaxViewIds = 1000;
+
+	static readonly Stopwatch s_Clock = Stopwatch.StartNew();
+	static readonly Queue<Action> s_Incoming = new Queue<Action>();
+	static readonly Dictionary<string, Room> s_ServerRooms = new Dictionary<string, Room>();
+	static readonly List<GameObject> s_Instantiated = new List<GameObject>();
+	static readonly Dictionary<string, MethodInfo> s_MethodCache = new Dictionary<string, MethodInfo>();
+	static readonly PhotonPlayer s_Player = new PhotonPlayer(true, -1, "");
+
+	static ConnectionState s_State = ConnectionState.Disconnected;
+	static bool s_OfflineMode;
+	static bool s_InsideLobby;
+	static TypedLobby s_Lobby = TypedLobby.Default;
+	static Room s_Room;
+	static bool s_QueueRunning = true;
+	static bool s_Dispatching;
+	static int s_SendInterval = 50;
+	static int s_SendIntervalOnSerialize = 100;
+	static int s_LastViewNumber;
+
+	// State
+
+	public static bool connected
+	{
+		get { return s_OfflineMode || s_State == ConnectionState.Connected; }
+	}
+
+	public static ConnectionState connectionState
+	{
+		get { return s_OfflineMode ? ConnectionState.Connected : s_State; }
+	}
+
+	public static bool offlineMode
+	{
+		get { return s_OfflineMode; }
+		set
+		{
+			if (value == s_OfflineMode)
+				return;
+			if (value && connected)
+			{
+				Debug.LogError("Can't start OFFLINE mode while connected!");
+				return;
+			}
+			s_OfflineMode = value;
+			s_State = ConnectionState.Disconnected;
+			s_InsideLobby = false;
+			s_Room = null;
+			s_Player.actorID = -1;
+			if (value)
+				Post(delegate { SendMonoMessage("OnConnectedToMaster"); });
+		}
+	}
+
+	public static bool insideLobby
+	{
+		get { return s_InsideLobby; }
+	}
+
+	public static bool inRoom
+	{
+		get { return s_Room != null; }
+	}
+
+	public static Room room
+	{
+		get { return s_Room; }
+	}
+
+	public static PhotonPlayer player
+	{
+		get { return s_Player; }
+	}
+
+	public static string playerName
+	{
+		get { return s_Player.NickName; }
+		set { s_Player.NickName = value; }
+	}
+
+	public static PhotonPlayer[] playerList
+	{
+		get { return s_Room == null ? new PhotonPlayer[0] : s_Room.players.ToArray(); }
+	}
+
+	public static bool isMasterClient
+	{
+		get { return s_OfflineMode || (s_Room != null && s_Room.masterClientId == s_Player.ID); }
+	}
+
+	/// <summary>Players on the server: the local one while connected online.</summary>
+	public static int countOfPlayers
+	{
+		get { return !s_OfflineMode && s_State == ConnectionState.Connected ? 1 : 0; }
+	}
+
+	/// <summary>Server time in seconds (Time.time in offline mode).</summary>
+	public static double time
+	{
+		get
+		{
+			if (s_OfflineMode)
+				return Time.time;
+			return (uint)ServerTimestamp / 1000.0;
+		}
+	}
+
+	public static int ServerTimestamp
+	{
+		get { return (int)s_Clock.ElapsedMilliseconds; }
+	}
+
+	public static int sendRate
+	{
+		get { return 1000 / s_SendInterval; }
+		set
+		{
+			s_SendInterval = 1000 / value;
+			if (value < sendRateOnSerialize)
+				sendRateOnSerialize = value;
+		}
+	}
+
+	public static int sendRateOnSerialize
+	{
+		get { return 1000 / s_SendIntervalOnSerialize; }
+		set
+		{
+			if (value > sendRate)
+			{
+				Debug.LogError("Error: Can not set the OnSerialize rate higher than the overall SendRate.");
+				value = sendRate;
+			}
+			s_SendIntervalOnSerialize = 1000 / value;
+		}
+	}
+
+	public static bool isMessageQueueRunning
+	{
+		get { return s_QueueRunning; }
+		set
+		{
+			s_QueueRunning = value;
+			if (value)
+				Dispatch();
+		}
+	}
+
+	// Connection
+
+	public static bool ConnectUsingSettings(string gameVersion)
+	{
+		if (connectionState != ConnectionState.Disconnected)
+		{
+			Debug.LogWarning("ConnectUsingSettings() failed. Can only connect while in state 'Disconnected'. Current state: " + connectionState);
+			return false;
+		}
+		s_State = ConnectionState.Connecting;
+		Post(delegate
+		{
+			if (s_State != ConnectionState.Connecting)
+				return;
+			s_State = ConnectionState.Connected;
+			SendMonoMessage("OnConnectedToPhoton");
+			ArriveOnMaster();
+		});
+		return true;
+	}
+
+	public static void Disconnect()
+	{
+		if (s_OfflineMode)
+		{
+			s_OfflineMode = false;
+			LeftRoomCleanup();
+			s_Player.actorID = -1;
+			Post(delegate { SendMonoMessage("OnDisconnectedFromPhoton"); });
+			return;
+		}
+		if (s_State == ConnectionState.Disconnected)
+			return;
+		s_State = ConnectionState.Disconnecting;
+		Post(delegate
+		{
+			if (s_Room != null)
+				s_Room.players.Remove(s_Player);
+			LeftRoomCleanup();
+			s_InsideLobby = false;
+			s_ServerRooms.Clear();
+			s_State = ConnectionState.Disconnected;
+			SendMonoMessage("OnDisconnectedFromPhoton");
+		});
+	}
+
+	public static void SendOutgoingCommands()
+	{
+		// Nothing is buffered: the in-process server gets every operation when it is called.
+	}
+
+	public static bool CloseConnection(PhotonPlayer kickPlayer)
+	{
+		if (!connected || s_Room == null)
+			return false;
+		if (!s_Player.IsMasterClient)
+		{
+			Debug.LogError("CloseConnection: Only the masterclient can kick another player.");
+			return false;
+		}
+		if (kickPlayer == null)
+		{
+			Debug.LogError("CloseConnection: No such player connected!");
+			return false;
+		}
+		// The server sends the close request to the kicked player; the only player here is the local one.
+		if (kickPlayer.IsLocal)
+			Post(delegate
+			{
+				if (s_Room != null)
+					LeaveRoom();
+			});
+		return true;
+	}
+
+	// Lobby
+
+	public static bool JoinLobby()
+	{
+		return JoinLobby(s_Lobby);
+	}
+
+	public static bool JoinLobby(TypedLobby typedLobby)
+	{
+		if (s_OfflineMode || s_State != ConnectionState.Connected || s_Room != null)
+			return false;
+		s_Lobby = typedLobby ?? TypedLobby.Default;
+		Post(delegate
+		{
+			if (s_State != ConnectionState.Connected || s_Room != null)
+				return;
+			s_InsideLobby = true;
+			SendMonoMessage("OnJoinedLobby");
+			SendMonoMessage("OnReceivedRoomListUpdate");
+		});
+		return true;
+	}
+
+	/// <summary>The rooms of the joined lobby; empty outside a lobby.</summary>
+	public static RoomInfo[] GetRoomList()
+	{
+		if (s_OfflineMode || !s_InsideLobby)
+			return new RoomInfo[0];
+		List<RoomInfo> list = new List<RoomInfo>();
+		foreach (Room r in s_ServerRooms.Values)
+			if (r.lobbyName == s_Lobby.Name && r.IsVisible)
+				list.Add(r.ToLobbyListing());
+		return list.ToArray();
+	}
+
+	// Rooms
+
+	public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
+	{
+		if (s_OfflineMode)
+			return EnterOfflineRoom(roomName, roomOptions);
+		if (!CanUseMatchmaking("CreateRoom"))
+			return false;
+		if (string.IsNullOrEmpty(roomName))
+			roomName = Guid.NewGuid().ToString();
+		TypedLobby lobby = typedLobby ?? s_Lobby;
+		Post(delegate
+		{
+			if (s_ServerRooms.ContainsKey(roomName))
+			{
+				SendMonoMessage("OnPhotonCreateRoomFailed", (short)32766, "A game with the specified id already exist.");
+				return;
+			}
+			EnterServerRoom(NewServerRoom(roomName, roomOptions, lobby), true);
+		});
+		return true;
+	}
+
+	public static bool JoinRoom(string roomName)
+	{
+		if (s_OfflineMode)
+			return EnterOfflineRoom(roomName, null);
+		if (!CanUseMatchmaking("JoinRoom"))
+			return false;
+		Post(delegate
+		{
+			Room r;
+			if (!s_ServerRooms.TryGetValue(roomName ?? "", out r))
+			{
+				SendMonoMessage("OnPhotonJoinRoomFailed", (short)32758, "Game does not exist");
+				return;
+			}
+			JoinServerRoom(r);
+		});
+		return true;
+	}
+
+	public static bool JoinOrCreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
+	{
+		if (s_OfflineMode)
+			return EnterOfflineRoom(roomName, roomOptions);
+		if (!CanUseMatchmaking("JoinOrCreateRoom"))
+			return false;
+		if (string.IsNullOrEmpty(roomName))
+		{
+			Debug.LogError("JoinOrCreateRoom failed. A roomname is required. If you don't know one, how will you join?");
+			return false;
+		}
+		TypedLobby lobby = typedLobby ?? s_Lobby;
+		Post(delegate
+		{
+			Room r;
+			if (s_ServerRooms.TryGetValue(roomName, out r))
+				JoinServerRoom(r);
+			else
+				EnterServerRoom(NewServerRoom(roomName, roomOptions, lobby), true);
+		});
+		return true;
+	}
+
+	public static bool JoinRandomRoom()
+	{
+		if (s_OfflineMode)
+			return EnterOfflineRoom("offline room", null);
+		if (!CanUseMatchmaking("JoinRandomRoom"))
+			return false;
+		string lobbyName = s_Lobby.Name;
+		Post(delegate
+		{
+			foreach (Room r in s_ServerRooms.Values)
+			{
+				if (r.lobbyName == lobbyName && r.IsOpen && r.IsVisible && (r.MaxPlayers == 0 || r.PlayerCount < r.MaxPlayers))
+				{
+					EnterServerRoom(r, false);
+					return;
+				}
+			}
+			SendMonoMessage("OnPhotonRandomJoinFailed", (short)32760, "No match found");
+		});
+		return true;
+	}
+
+	public static bool LeaveRoom()
+	{
+		return LeaveRoom(true);
+	}
+
+	public static bool LeaveRoom(bool becomeInactive)
+	{
+		if (s_OfflineMode)
+		{
+			if (s_Room == null)
+				return false;
+			LeftRoomCleanup();
+			return true;
+		}
+		if (s_Room == null)
+		{
+			Debug.LogWarning("PhotonNetwork.room is null. You don't have to call LeaveRoom() when you're not in one. State: " + connectionState);
+			return false;
+		}
+		Post(delegate
+		{
+			if (s_Room == null)
+				return;
+			s_Room.players.Remove(s_Player);
+			LeftRoomCleanup();
+			ArriveOnMaster();
+		});
+		return true;
+	}
+
+	// Objects, RPCs and events
+
+	/// <summary>Creates the prefab (from PrefabCache or Resources) here, its PhotonViews owned by the local player.</summary>
+	public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group)
+	{
+		return Instantiate(prefabName, position, rotation, group, null);
+	}
+
+	public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data)
+	{
+		if (!connected || s_Room == null)
+		{
+			Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room. Current connectionState: " + connectionState);
+			return null;
+		}
+		GameObject prefab;
+		if (!UsePrefabCache || !PrefabCache.TryGetValue(prefabName, out prefab) || prefab == null)
+		{
+			prefab = Resources.Load<GameObject>(prefabName);
+			if (UsePrefabCache && prefab != null)
+				PrefabCache[prefabName] = prefab;
+		}
+		if (prefab == null)
+		{
+			Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Verify the Prefab is in a Resources folder (and not in a subfolder)");
+			return null;
+		}
+		PhotonView[] prefabViews = prefab.GetComponentsInChildren<PhotonView>(true);
+		if (prefabViews.Length == 0)
+		{
+			Debug.LogError("PhotonNetwork.Instantiate() can only instantiate objects with a PhotonView component. This prefab does not have one: " + prefabName);
+			return null;
+		}
+		int[] ids = new int[prefabViews.Length];
+		for (int i = 0; i < ids.Length; i++)
+			ids[i] = AllocateViewID(s_Player.ID);
+		// The ids are set on the prefab while it is copied, so the copy's Awake already sees its owner.
+		for (int i = 0; i < prefabViews.Length; i++)
+		{
+			prefabViews[i].viewID = ids[i];
+			prefabViews[i].instantiationData = data;
+		}
+		GameObject go = (GameObject)Object.Instantiate(prefab, position, rotation);
+		for (int i = 0; i < prefabViews.Length; i++)
+		{
+			prefabViews[i].viewID = 0;
+			prefabViews[i].instantiationData = null;
+		}
+		PhotonView[] views = go.GetComponentsInChildren<PhotonView>(true);
+		for (int i = 0; i < views.Length && i < ids.Length; i++)
+		{
+			views[i].viewID = ids[i];
+			views[i].instantiationData = data;
+		}
+		s_Instantiated.Add(go);
+		PhotonMessageInfo info = new PhotonMessageInfo(s_Player, ServerTimestamp, null);
+		foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+			Invoke(mb, "OnPhotonInstantiate", new object[] { info });
+		return go;
+	}
+
+	public static bool RaiseEvent(byte eventCode, object eventContent, bool sendReliable, RaiseEventOptions options)
+	{
+		if (s_Room == null || eventCode >= 200)
+		{
+			Debug.LogWarning("RaiseEvent() failed. Your event is not being sent! Check if your are in a Room and the eventCode must be less than 200 (0..199).");
+			return false;
+		}
+		bool toLocal;
+		if (options != null && options.TargetActors != null)
+			toLocal = Array.IndexOf(options.TargetActors, s_Player.ID) >= 0;
+		else
+		{
+			int receivers = options == null || options.Receivers == null ? 0 : Convert.ToInt32(options.Receivers);
+			toLocal = receivers == 1 || (receivers == 2 && isMasterClient);
+		}
+		if (toLocal)
+		{
+			int sender = s_Player.ID;
+			Post(delegate
+			{
+				if (OnEventCall != null)
+					OnEventCall(eventCode, eventContent, sender);
+			});
+		}
+		return true;
+	}
+
+	internal static void RPC(PhotonView view, string methodName, PhotonTargets target, object[] parameters)
+	{
+		if (s_Room == null)
+		{
+			Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + methodName + "\" gets executed locally only, if at all.");
+			return;
+		}
+		PhotonMessageInfo info = new PhotonMessageInfo(s_Player, ServerTimestamp, view);
+		switch (target)
+		{
+			case PhotonTargets.All:
+			case PhotonTargets.AllBuffered:
+				ExecuteRpc(view, methodName, parameters, info);
+				break;
+			case PhotonTargets.AllViaServer:
+			case PhotonTargets.AllBufferedViaServer:
+				Post(delegate { ExecuteRpc(view, methodName, parameters, info); });
+				break;
+			case PhotonTargets.MasterClient:
+				if (isMasterClient)
+					ExecuteRpc(view, methodName, parameters, info);
+				break;
+			default:
+				// Others: the local player is the only one in the room.
+				break;
+		}
+	}
+
+	/// <summary>Calls the [PunRPC] methods of that name on the view's GameObject whose parameters fit (optionally plus a PhotonMessageInfo).</summary>
+	static void ExecuteRpc(PhotonView view, string methodName, object[] parameters, PhotonMessageInfo info)
+	{
+		if (view == null)
+			return;
+		if (parameters == null)
+			parameters = new object[0];
+		bool found = false;
+		foreach (MonoBehaviour mb in view.gameObject.GetComponents<MonoBehaviour>())
+		{
+			for (Type t = mb.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+			{
+				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (m.Name != methodName || !m.IsDefined(typeof(PunRPC), true))
+						continue;
+					ParameterInfo[] ps = m.GetParameters();
+					object[] args = null;
+					if (ps.Length == parameters.Length && Fits(ps, parameters, ps.Length))
+						args = parameters;
+					else if (ps.Length == parameters.Length + 1 && ps[ps.Length - 1].ParameterType == typeof(PhotonMessageInfo) && Fits(ps, parameters, parameters.Length))
+					{
+						args = new object[ps.Length];
+						Array.Copy(parameters, args, parameters.Length);
+						args[parameters.Length] = info;
+					}
+					if (args == null)
+						continue;
+					found = true;
+					try
+					{
+						object result = m.Invoke(mb, args);
+						if (result is System.Collections.IEnumerator)
+							mb.StartCoroutine((System.Collections.IEnumerator)result);
+					}
+					catch (TargetInvocationException e)
+					{
+						Debug.LogException(e.InnerException);
+					}
+				}
+			}
+		}
+		if (!found)
+			Debug.LogError("PhotonView with ID " + view.viewID + " has no method \"" + methodName + "\" marked with the [PunRPC](C#) or @PunRPC(JS) property! Args: " + parameters.Length);
+	}
+
+	static bool Fits(ParameterInfo[] ps, object[] values, int count)
+	{
+		for (int i = 0; i < count; i++)
+		{
+			Type pt = ps[i].ParameterType;
+			if (values[i] == null ? pt.IsValueType : !pt.IsInstanceOfType(values[i]))
+				return false;
+		}
+		return true;
+	}
+
+	// Server and dispatch
+
+	internal static void Post(Action message)
+	{
+		s_Incoming.Enqueue(message);
+		Dispatch();
+	}
+
+	static void Dispatch()
+	{
+		if (s_Dispatching)
+			return;
+		s_Dispatching = true;
+		try
+		{
+			while (s_QueueRunning && s_Incoming.Count > 0)
+			{
+				try
+				{
+					s_Incoming.Dequeue()();
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
+			}
+		}
+		finally
+		{
+			s_Dispatching = false;
+		}
+	}
+
+	/// <summary>Calls the method of that name on every MonoBehaviour of the live GameObjects, as PUN sends its callbacks.</summary>
+	internal static void SendMonoMessage(string methodName, params object[] parameters)
+	{
+		foreach (MonoBehaviour mb in Object.FindObjectsOfType<MonoBehaviour>())
+			Invoke(mb, methodName, parameters);
+	}
+
+	/// <summary>One argument goes as it is, several as one object[] (as PUN passes them).</summary>
+	static void Invoke(MonoBehaviour mb, string methodName, object[] parameters)
+	{
+		if (!mb)
+			return;
+		MethodInfo m = FindMethod(mb.GetType(), methodName);
+		if (m == null)
+			return;
+		object[] args;
+		int count = m.GetParameters().Length;
+		if (count == 0)
+			args = null;
+		else if (count == 1 && parameters != null && parameters.Length > 0)
+			args = new object[] { parameters.Length == 1 ? parameters[0] : parameters };
+		else
+			return;
+		try
+		{
+			m.Invoke(mb, args);
+		}
+		catch (TargetInvocationException e)
+		{
+			Debug.LogException(e.InnerException);
+		}
+		catch (ArgumentException e)
+		{
+			Debug.LogException(e);
+		}
+	}
+
+	static MethodInfo FindMethod(Type type, string methodName)
+	{
+		string key = type.FullName + "." + methodName;
+		MethodInfo found;
+		if (s_MethodCache.TryGetValue(key, out found))
+			return found;
+		for (Type t = type; t != null && found == null; t = t.BaseType)
+		{
+			foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (m.Name == methodName && m.GetParameters().Length <= 1 && !m.IsGenericMethodDefinition)
+				{
+					found = m;
+					break;
+				}
+			}
+		}
+		s_MethodCache[key] = found;
+		return found;
+	}
+
+	static bool CanUseMatchmaking(string operation)
+	{
+		if (s_State != ConnectionState.Connected || s_Room != null)
+		{
+			Debug.LogError(operation + " failed. Client is not on Master Server or not yet ready to call operations. Wait for callback: OnJoinedLobby or OnConnectedToMaster.");
+			return false;
+		}
+		return true;
+	}
+
+	/// <summary>After connecting or leaving a room: the lobby is joined again when autoJoinLobby is set.</summary>
+	static void ArriveOnMaster()
+	{
+		if (autoJoinLobby)
+		{
+			s_InsideLobby = true;
+			SendMonoMessage("OnJoinedLobby");
+			SendMonoMessage("OnReceivedRoomListUpdate");
+		}
+		else
+			SendMonoMessage("OnConnectedToMaster");
+	}
+
+	static Room NewServerRoom(string roomName, RoomOptions options, TypedLobby lobby)
+	{
+		Room r = new Room(roomName, options);
+		r.lobbyName = lobby == null ? "" : lobby.Name;
+		r.autoCleanUp = autoCleanUpPlayerObjects;
+		s_ServerRooms[roomName] = r;
+		return r;
+	}
+
+	static void JoinServerRoom(Room r)
+	{
+		if (!r.IsOpen || (r.MaxPlayers > 0 && r.PlayerCount >= r.MaxPlayers))
+		{
+			SendMonoMessage("OnPhotonJoinRoomFailed", (short)32765, "Game full");
+			return;
+		}
+		EnterServerRoom(r, false);
+	}
+
+	static void EnterServerRoom(Room r, bool created)
+	{
+		s_InsideLobby = false;
+		s_Player.actorID = r.nextActorNumber++;
+		r.players.Add(s_Player);
+		if (r.players.Count == 1)
+			r.masterClientId = s_Player.ID;
+		s_Room = r;
+		if (created)
+			SendMonoMessage("OnCreatedRoom");
+		SendMonoMessage("OnJoinedRoom");
+	}
+
+	static bool EnterOfflineRoom(string roomName, RoomOptions options)
+	{
+		if (s_Room != null)
+		{
+			Debug.LogError("In offlineMode you can't join another room. Leave the current one first.");
+			return false;
+		}
+		Room r = new Room(roomName, options);
+		r.autoCleanUp = autoCleanUpPlayerObjects;
+		s_Player.actorID = 1;
+		r.players.Add(s_Player);
+		r.masterClientId = 1;
+		s_Room = r;
+		Post(delegate
+		{
+			SendMonoMessage("OnCreatedRoom");
+			SendMonoMessage("OnJoinedRoom");
+		});
+		return true;
+	}
+
+	/// <summary>Leaving a room drops it, removes what PhotonNetwork.Instantiate made (when the room cleans up) and sends OnLeftRoom.</summary>
+	static void LeftRoomCleanup()
+	{
+		Room left = s_Room;
+		s_Room = null;
+		s_Player.actorID = -1;
+		if (left == null)
+			return;
+		if (left.autoCleanUp)
+		{
+			foreach (GameObject go in s_Instantiated)
+				if (go)
+					Object.Destroy(go);
+			s_Instantiated.Clear();
+		}
+		SendMonoMessage("OnLeftRoom");
+	}
+
+	static int AllocateViewID(int ownerId)
+	{
+		s_LastViewNumber = s_LastViewNumber % (MaxViewIds - 1) + 1;
+		return ownerId * MaxViewIds + s_LastViewNumber;
+	}
+}
+
+/// <summary>The client's connection object, as far as the game reaches into it.</summary>
+public class NetworkingPeer
+{
+	public bool loadingLevelAndPausedNetwork;
+
+	/// <summary>Milliseconds to the in-process server and back.</summary>
+	public int RoundTripTime
+	{
+		get { return 0; }
+	}
+
+	/// <summary>The master client records the loaded level in the room ("curScn") when scenes are synced.</summary>
+	public void SetLevelInPropsIfSynced(object levelId, bool initiatingCall, bool asyncLoading)
+	{
+		Room room = PhotonNetwork.room;
+		if (!PhotonNetwork.automaticallySyncScene || !PhotonNetwork.isMasterClient || room == null || levelId == null)
+			return;
+		if (levelId.Equals(room.CustomProperties["curScn"]))
+			return;
+		Hashtable props = new Hashtable();
+		props["curScn"] = levelId;
+		room.SetCustomProperties(props);
+	}
+}

@@ -1,0 +1,95 @@
+// Stand-in for Unity's UnityEngine.Debug (engine not in this repository): messages go to the console (stdout).
+using System;
+
+namespace UnityEngine
+{
+	public enum LogType
+	{
+		Error = 0,
+		Assert = 1,
+		Warning = 2,
+		Log = 3,
+		Exception = 4
+	}
+
+	public static class Debug
+	{
+		static readonly object s_Lock = new object();
+
+		internal static void Write(LogType type, string message, string stackTrace)
+		{
+			lock (s_Lock)
+				Console.Out.WriteLine(message);
+			Application.RaiseLog(message, stackTrace, type);
+		}
+
+		static string Text(object message)
+		{
+			return message == null ? "Null" : message.ToString();
+		}
+
+		public static void Log(object message)
+		{
+			Write(LogType.Log, Text(message), "");
+		}
+
+		public static void LogWarning(object message)
+		{
+			Write(LogType.Warning, Text(message), "");
+		}
+
+		public static void LogWarning(object message, Object context)
+		{
+			Write(LogType.Warning, Text(message), "");
+		}
+
+		public static void LogWarningFormat(string format, params object[] args)
+		{
+			Write(LogType.Warning, string.Format(format, args), "");
+		}
+
+		public static void LogError(object message)
+		{
+			Write(LogType.Error, Text(message), "");
+		}
+
+		public static void LogError(object message, Object context)
+		{
+			Write(LogType.Error, Text(message), "");
+		}
+
+		public static void LogException(Exception exception)
+		{
+			Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "");
+			if (exception.StackTrace != null)
+				lock (s_Lock)
+					Console.Out.WriteLine(exception.StackTrace);
+		}
+
+		public static void LogException(Exception exception, Object context)
+		{
+			LogException(exception);
+		}
+
+		public static void DrawLine(Vector3 start, Vector3 end)
+		{
+		}
+
+		public static void DrawLine(Vector3 start, Vector3 end, Color color)
+		{
+		}
+
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
+		{
+		}
+
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color)
+		{
+		}
+
+		// Pauses the editor; there is no editor.
+		public static void Break()
+		{
+		}
+	}
+}

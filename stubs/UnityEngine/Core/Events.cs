@@ -1,0 +1,65 @@
+// Stand-in for Unity's UnityEngine.Events (engine not in this repository).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+	[Serializable]
+	public abstract class UnityEventBase
+	{
+		[NonSerialized]
+		internal List<Delegate> m_Listeners = new List<Delegate>();
+
+		internal void Add(Delegate d)
+		{
+			m_Listeners.Add(d);
+		}
+
+		internal void Remove(Delegate d)
+		{
+			int i = m_Listeners.LastIndexOf(d);
+			if (i >= 0)
+				m_Listeners.RemoveAt(i);
+		}
+
+		internal Delegate[] Snapshot()
+		{
+			return m_Listeners.ToArray();
+		}
+
+		public void RemoveAllListeners()
+		{
+			m_Listeners.Clear();
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent : UnityEventBase
+	{
+		public void AddListener(UnityAction call) { Add(call); }
+		public void RemoveListener(UnityAction call) { Remove(call); }
+
+		public void Invoke()
+		{
+			foreach (Delegate d in Snapshot())
+				((UnityAction)d)();
+		}
+	}
+
+	[Serializable]
+	public abstract class UnityEvent<T0> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0> call) { Add(call); }
+		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
+
+		public void Invoke(T0 arg0)
+		{
+			foreach (Delegate d in Snapshot())
+				((UnityAction<T0>)d)(arg0);
+		}
+	}
+}

@@ -1,0 +1,110 @@
+// Stand-in for Unity's UnityEngine.Input and Touch (engine not in this repository).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum TouchPhase
+	{
+		Began = 0,
+		Moved = 1,
+		Ended = 3,
+		Canceled = 4
+	}
+
+	public struct Touch
+	{
+		public int fingerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 deltaPosition { get; set; }
+		public TouchPhase phase { get; set; }
+	}
+
+	// Nothing is pressed unless FrameLoop.PressKey held a key for the frame.
+	public static class Input
+	{
+		internal static HashSet<KeyCode> s_Pending = new HashSet<KeyCode>();
+		static HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
+		static HashSet<KeyCode> s_Previous = new HashSet<KeyCode>();
+
+		internal static void BeginFrame()
+		{
+			HashSet<KeyCode> t = s_Previous;
+			s_Previous = s_Held;
+			s_Held = t;
+			s_Held.Clear();
+			s_Held.UnionWith(s_Pending);
+			s_Pending.Clear();
+		}
+
+		internal static KeyCode[] PressedThisFrame()
+		{
+			List<KeyCode> list = new List<KeyCode>();
+			foreach (KeyCode k in s_Held)
+				if (!s_Previous.Contains(k))
+					list.Add(k);
+			return list.ToArray();
+		}
+
+		internal static KeyCode[] ReleasedThisFrame()
+		{
+			List<KeyCode> list = new List<KeyCode>();
+			foreach (KeyCode k in s_Previous)
+				if (!s_Held.Contains(k))
+					list.Add(k);
+			return list.ToArray();
+		}
+
+		internal static void Reset()
+		{
+			s_Pending.Clear();
+			s_Held.Clear();
+			s_Previous.Clear();
+		}
+
+		public static bool GetKey(KeyCode key)
+		{
+			return s_Held.Contains(key);
+		}
+
+		public static bool GetKeyDown(KeyCode key)
+		{
+			return s_Held.Contains(key) && !s_Previous.Contains(key);
+		}
+
+		public static bool GetMouseButton(int button)
+		{
+			return GetKey(KeyCode.Mouse0 + button);
+		}
+
+		public static bool GetMouseButtonDown(int button)
+		{
+			return GetKeyDown(KeyCode.Mouse0 + button);
+		}
+
+		public static bool GetMouseButtonUp(int button)
+		{
+			KeyCode key = KeyCode.Mouse0 + button;
+			return !s_Held.Contains(key) && s_Previous.Contains(key);
+		}
+
+		public static float GetAxis(string axisName)
+		{
+			return 0f;
+		}
+
+		public static Vector3 mousePosition
+		{
+			get { return Vector3.zero; }
+		}
+
+		public static Vector2 mouseScrollDelta
+		{
+			get { return Vector2.zero; }
+		}
+
+		public static Touch[] touches
+		{
+			get { return new Touch[0]; }
+		}
+	}
+}

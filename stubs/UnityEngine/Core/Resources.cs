@@ -1,0 +1,121 @@
+// Stand-in for Unity's UnityEngine.Resources and AssetBundle (engine not in this repository). There are no assets:
+// Resources finds nothing; a bundle file that exists loads as an empty bundle, a missing one gives null, as in Unity.
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+	public static class Resources
+	{
+		public static Object Load(string path)
+		{
+			return null;
+		}
+
+		public static Object Load(string path, System.Type systemTypeInstance)
+		{
+			return null;
+		}
+
+		public static T Load<T>(string path) where T : Object
+		{
+			return null;
+		}
+
+		public static AsyncOperation UnloadUnusedAssets()
+		{
+			AsyncOperation op = new AsyncOperation();
+			op.Queue();
+			return op;
+		}
+	}
+
+	public sealed class AssetBundleRequest : AsyncOperation
+	{
+	}
+
+	public sealed class AssetBundleCreateRequest : AsyncOperation
+	{
+		internal string m_Path;
+		AssetBundle m_Bundle;
+
+		public AssetBundle assetBundle
+		{
+			get { return m_Bundle; }
+		}
+
+		internal override void Tick()
+		{
+			if (!isDone)
+				m_Bundle = AssetBundle.LoadFromFile(m_Path);
+			base.Tick();
+		}
+	}
+
+	public sealed class AssetBundle : Object
+	{
+		static readonly List<AssetBundle> s_Loaded = new List<AssetBundle>();
+		string m_Path;
+
+		AssetBundle()
+		{
+		}
+
+		internal static void Clear()
+		{
+			s_Loaded.Clear();
+		}
+
+		public static AssetBundle LoadFromFile(string path)
+		{
+			if (!File.Exists(path))
+			{
+				Debug.LogError("Unable to open archive file: " + path);
+				return null;
+			}
+			string full = Path.GetFullPath(path);
+			foreach (AssetBundle b in s_Loaded)
+				if (b.m_Path == full)
+				{
+					Debug.LogError("The AssetBundle '" + path + "' can't be loaded because another AssetBundle with the same files is already loaded.");
+					return null;
+				}
+			AssetBundle bundle = new AssetBundle();
+			bundle.m_Path = full;
+			bundle.name = Path.GetFileName(path);
+			s_Loaded.Add(bundle);
+			return bundle;
+		}
+
+		public static AssetBundleCreateRequest LoadFromFileAsync(string path)
+		{
+			AssetBundleCreateRequest r = new AssetBundleCreateRequest();
+			r.m_Path = path;
+			r.Queue();
+			return r;
+		}
+
+		public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles()
+		{
+			return s_Loaded.ToArray();
+		}
+
+		public T LoadAsset<T>(string name) where T : Object
+		{
+			return null;
+		}
+
+		public AssetBundleRequest LoadAssetAsync<T>(string name)
+		{
+			AssetBundleRequest r = new AssetBundleRequest();
+			r.Queue();
+			return r;
+		}
+
+		public void Unload(bool unloadAllLoadedObjects)
+		{
+			s_Loaded.Remove(this);
+			Destroy(this);
+		}
+	}
+}

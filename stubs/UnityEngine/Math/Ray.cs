@@ -1,0 +1,29 @@
+// Stand-in for Unity's UnityEngine.Ray (engine not in this repository).
+using System;
+using Newtonsoft.Json;
+
+namespace UnityEngine
+{
+	// A half-line from origin along direction; the direction is always kept normalized.
+	[Serializable]
+	[JsonObject(MemberSerialization.Fields)]
+	public struct Ray
+	{
+		[SerializeField] Vector3 m_Origin;
+		[SerializeField] Vector3 m_Direction;
+
+		public Ray(Vector3 origin, Vector3 direction)
+		{
+			m_Origin = origin;
+			m_Direction = direction.normalized;
+		}
+
+		public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
+		public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
+
+		public override string ToString()
+		{
+			return "Origin: " + m_Origin.ToString() + ", Dir: " + m_Direction.ToString();
+		}
+	}
+}
