@@ -331,8 +331,8 @@ namespace weldetro {
             set {
                 // fire event out if we are exiting racing mode
 
-                if (m_IsRaceMode && value == false && zh != null) {
-                    zh();
+                if (m_IsRaceMode && value == false && leaveRaceMode != null) {
+                    leaveRaceMode();
                 }
 
                 // The old value is kept so that the enter handler fires only on a false to true
@@ -343,8 +343,8 @@ namespace weldetro {
 
                 // fire event if we just entered into racing mode
                 
-                if (m_IsRaceMode && wasRaceMode != m_IsRaceMode && zg != null) {
-                    zg();
+                if (m_IsRaceMode && wasRaceMode != m_IsRaceMode && enterRaceMode != null) {
+                    enterRaceMode();
                 }
             }
         }
@@ -988,12 +988,12 @@ namespace weldetro {
                     m_IsModelLoading = value;
 
                     if (value) {
-                        if (zo != null) {
-                            zo(0);
+                        if (modelLoading != null) {
+                            modelLoading(0);
                         }
                     } else {
-                        if (zp != null) {
-                            zp(0);
+                        if (modelLoaded != null) {
+                            modelLoaded(0);
                         }
                     }
                 }
@@ -1033,12 +1033,12 @@ namespace weldetro {
 
                     SendPluginEvent("createScene", new PluginEvent());
 
-                    if (zi != null) {
-                        zi();
+                    if (sceneLoadStarted != null) {
+                        sceneLoadStarted();
                     }
                 } else {
-                    if (zj != null) {
-                        zj();
+                    if (sceneLoadEnded != null) {
+                        sceneLoadEnded();
                     }
                 }
             } catch (System.Exception e) {

@@ -335,7 +335,7 @@ namespace weldetro
         {
             try
             {
-                zr?.Invoke(0);
+                modelReady?.Invoke(0);
             }
             catch (Exception e)
             {

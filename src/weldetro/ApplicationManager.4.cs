@@ -41,7 +41,7 @@ public partial class ApplicationManager : FBBehaviour
             // "mph", including "kph" or a typo, selects KPH.
             if (name == "unitsspeed")
             {
-                speedUnits = value == "mph" ? ESpeedUnits.MPH : ESpeedUnits.KPH;
+                speedUnits = value == "mph" ? ESpeedUnits.Mph : ESpeedUnits.Kmh;
             }
             if (name == "rotor_disc_blur")
             {
@@ -84,7 +84,7 @@ public partial class ApplicationManager : FBBehaviour
                     if(fFrameRate > 2000.0f)
                         fFrameRate = 2000.0f;
 
-                    if(renderQuality == WeldetroTypes.ERenderQuality.LOW)
+                    if(renderQuality == WeldetroTypes.ERenderQuality.E_RENDER_QUALITY_LOW)
                         fFrameRate = 30.0f;
                     SetupFPS(fFrameRate);
                 }
@@ -99,7 +99,7 @@ public partial class ApplicationManager : FBBehaviour
                         fFrameRate = 2000.0;
 
                     // LOW quality overrides the clamped rate, so 144 becomes 30.
-                    if(renderQuality == WeldetroTypes.ERenderQuality.LOW)
+                    if(renderQuality == WeldetroTypes.ERenderQuality.E_RENDER_QUALITY_LOW)
                         fFrameRate = 30.0;
                     SetupFPS(fFrameRate);
                 }
@@ -512,7 +512,7 @@ public partial class ApplicationManager : FBBehaviour
                 var cameraMgr = CameraManager.instance;
                 if (cameraMgr)
                 {
-                    cameraMgr.MakeViewDirty();
+                    cameraMgr.MakeViewDirty(0.5f);
                 }
             }
         }
@@ -532,7 +532,7 @@ public partial class ApplicationManager : FBBehaviour
                 var cameraMgr = CameraManager.instance;
                 if (cameraMgr)
                 {
-                    cameraMgr.MakeViewDirty();
+                    cameraMgr.MakeViewDirty(0.5f);
                 }
             }
         }
@@ -1147,6 +1147,61 @@ public partial class ApplicationManager : FBBehaviour
 
             sceneLoaded += SceneWasLoaded;
             sceneUnloaded += SceneWasUnloaded;
+
+            // Plugin events reach their handlers through m_EventMap, keyed by the hash of the
+            // event name the plugin posts (HandleEventCallback). Assigning by key keeps a second
+            // call harmless.
+            m_EventMap[Util.hashInt("applicationFSM")] = handleFSMEvent;
+            m_EventMap[Util.hashInt("modelFSM")] = handleModelFSMEvent;
+            m_EventMap[Util.hashInt("modelWorkbenchFSM")] = handleModelWorkbenchFSMEvent;
+            m_EventMap[Util.hashInt("loadModel")] = HandleLoadModel;
+            m_EventMap[Util.hashInt("loadModelEnd")] = HandleLoadModelEnd;
+            m_EventMap[Util.hashInt("loadSceneryComplete")] = HandleLoadSceneryComplete;
+            m_EventMap[Util.hashInt("modelUpdate")] = HandleModelUpdate;
+            m_EventMap[Util.hashInt("modelData")] = HandleModelData;
+            m_EventMap[Util.hashInt("componentUpdate")] = HandleComponentUpdate;
+            m_EventMap[Util.hashInt("componentSwap")] = HandleComponentSwap;
+            m_EventMap[Util.hashInt("modelWind")] = HandleModelWind;
+            m_EventMap[Util.hashInt("cameraUpdate")] = HandleCameraUpdate;
+            m_EventMap[Util.hashInt("setCurrentCamera")] = HandleSetCurrentCamera;
+            m_EventMap[Util.hashInt("createDialog")] = HandleCreateDialog;
+            m_EventMap[Util.hashInt("showDialog")] = HandleShowDialog;
+            m_EventMap[Util.hashInt("showDialogs")] = HandleShowDialogs;
+            m_EventMap[Util.hashInt("dialogSetVisible")] = HandleDialogSetVisible;
+            m_EventMap[Util.hashInt("overrideShow")] = HandleOverrideShow;
+            m_EventMap[Util.hashInt("overrideHide")] = HandleOverrideHide;
+            m_EventMap[Util.hashInt("paintDialog")] = HandlePaintDialog;
+            m_EventMap[Util.hashInt("resizeDialog")] = HandleResizeDialog;
+            m_EventMap[Util.hashInt("updateDialogPosition")] = HandleUpdateDialogPosition;
+            m_EventMap[Util.hashInt("debugTextManager")] = HandleDebugTextManager;
+            m_EventMap[Util.hashInt("addSelectedObject")] = HandleAddSelectedObject;
+            m_EventMap[Util.hashInt("removeSelectedObject")] = HandleRemoveSelectedObject;
+            m_EventMap[Util.hashInt("clearObjectSelection")] = HandleClearObjectSelection;
+            m_EventMap[Util.hashInt("settingChanged")] = HandleSettingChangedEvent;
+            m_EventMap[Util.hashInt("settingsApplied")] = HandleSettingsAppliedEvent;
+            m_EventMap[Util.hashInt("revertSetting")] = HandleRevertSettingEvent;
+            m_EventMap[Util.hashInt("configRenderSystemDefaults")] = HandleConfigRenderSystemDefaults;
+            m_EventMap[Util.hashInt("configureRenderSystem")] = HandleConfigureRenderSystem;
+            m_EventMap[Util.hashInt("reload")] = HandleReload;
+            m_EventMap[Util.hashInt("quit")] = HandleQuit;
+            m_EventMap[Util.hashInt("connect")] = HandleConnect;
+            m_EventMap[Util.hashInt("disconnect")] = HandleDisconnect;
+            m_EventMap[Util.hashInt("joinSession")] = HandleJoinSession;
+            m_EventMap[Util.hashInt("leaveSession")] = HandleLeaveSession;
+            m_EventMap[Util.hashInt("createSession")] = HandleCreateSession;
+            m_EventMap[Util.hashInt("startSession")] = HandleStartSession;
+            m_EventMap[Util.hashInt("endSession")] = HandleEndSession;
+            m_EventMap[Util.hashInt("refreshSessionList")] = HandleRefreshSessionList;
+            m_EventMap[Util.hashInt("joinChat")] = HandleJoinChat;
+            m_EventMap[Util.hashInt("leaveChat")] = HandleLeaveChat;
+            m_EventMap[Util.hashInt("sendChatMessage")] = HandleSendChatMessage;
+            m_EventMap[Util.hashInt("sendChatData")] = HandleSendChatData;
+            m_EventMap[Util.hashInt("kickPlayer")] = HandleKickPlayer;
+            m_EventMap[Util.hashInt("spectateMode")] = HandleSpectateMode;
+            m_EventMap[Util.hashInt("flyMode")] = HandleFlyMode;
+            m_EventMap[Util.hashInt("startRace")] = HandleStartRace;
+            m_EventMap[Util.hashInt("autoStartRace")] = HandleAutoStartRace;
+            m_EventMap[Util.hashInt("sceneryReset")] = (name, data) => SceneryManager.instance.HandleSceneryReset(name, data);
         } catch (System.Exception e) {
             UnityEngine.Debug.LogException(e);
         }

@@ -1062,7 +1062,7 @@ namespace weldetro
 
         public void SceneWasUnloadedCallback(Scene scene)
         {
-            onSceneUnloaded(scene);
+            sceneUnloaded?.Invoke(scene);
 			currentSceneLoaded = -1;
         }
 
@@ -1079,9 +1079,9 @@ namespace weldetro
             ModelController controller = modelController;
             if (controller)
             {
-                controller.isLoadComplete = true;
+                controller.isLoading = false;
                 yield return null;
-                controller.ActivateAfterLoad();
+                controller.SetVisible(true);
             }
             
             yield return null;
@@ -1091,9 +1091,9 @@ namespace weldetro
         {
             try
             {
-                if (onSceneReady != null)
+                if (sceneReady != null)
                 {
-                    onSceneReady.Invoke(scene, loadSceneMode);
+                    sceneReady.Invoke(scene, loadSceneMode);
                 }
             }
             catch(Exception e)
@@ -1106,9 +1106,9 @@ namespace weldetro
         {
             try
             {
-                if (onUiReady != null)
+                if (uiReady != null)
                 {
-                    onUiReady.Invoke(0);
+                    uiReady.Invoke(0);
                 }
             }
             catch (Exception e)
@@ -1128,7 +1128,7 @@ namespace weldetro
 
             try
             {
-                onSceneReady.Invoke(scene, loadSceneMode);
+                sceneReady?.Invoke(scene, loadSceneMode);
             }
             catch (Exception e)
             {
@@ -1146,7 +1146,7 @@ namespace weldetro
 
                 try
                 {
-                    onSceneLoaded.Invoke(scene, loadSceneMode);
+                    sceneLoaded?.Invoke(scene, loadSceneMode);
                 }
                 catch (Exception e)
                 {

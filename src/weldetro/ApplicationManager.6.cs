@@ -25,7 +25,7 @@ namespace weldetro
             // frame read current input.
             weldetroInputManager.UpdateWeldetroInputState(ref m_InputState);
 
-            ModelController[] modelControllers = ModelController.modelControllers;
+            ModelController[] modelControllers = ModelController.modelControllers.ToArray();
             foreach (ModelController modelController in modelControllers)
             {
                 // The check skips controllers already destroyed by Unity while the static array
@@ -54,7 +54,7 @@ namespace weldetro
 
             UpdateMessageQueue();
 
-            ModelController[] modelControllers = ModelController.modelControllers;
+            ModelController[] modelControllers = ModelController.modelControllers.ToArray();
             foreach (ModelController modelController in modelControllers)
             {
                 if (modelController)
@@ -354,7 +354,7 @@ namespace weldetro
             }
         }
 
-        public void IntervalUpdate()
+        public override void IntervalUpdate(float dt)
         {
             UpdateCameraMask();
 
@@ -664,9 +664,9 @@ namespace weldetro
                             pilotObject.transform.rotation = newModelRotation;
                         }
 
-                        modelController.linearVelocity = new Vector3(model.linearVelocity.x, model.linearVelocity.y,
+                        this.modelController.linearVelocity = new Vector3(model.linearVelocity.x, model.linearVelocity.y,
                             -model.linearVelocity.z);
-                        modelController.angularVelocity = new Vector3(model.angularVelocity.x, model.angularVelocity.y,
+                        this.modelController.angularVelocity = new Vector3(model.angularVelocity.x, model.angularVelocity.y,
                             -model.angularVelocity.z);
                     }
                 }
@@ -1076,11 +1076,11 @@ namespace weldetro
                                 int newMode = (int) executionMode;
 
                                 newMode++;
-                                // The execution mode cycles and wraps back to the internal mode
+                                // The execution mode cycles and wraps back to the first mode (FREE)
                                 // after the last one.
-                                if (newMode >= (int) ExecutionMode.EXEC_NUM_MODES)
+                                if (newMode >= (int) ExecutionMode.EXECUTION_MODE_COUNT)
                                 {
-                                    newMode = (int) ExecutionMode.EXEC_MODE_INTERNAL;
+                                    newMode = (int) ExecutionMode.EXECUTION_MODE_FREE;
                                 }
 
                                 executionMode = (ExecutionMode) newMode;

@@ -67,7 +67,7 @@ namespace weldetro
           instance.OnModelReset(false);
         // Listeners are notified after the camera, whichever physics path ran; a null delegate
         // means no listener is registered.
-        UnityAction<int> modelResetHandler = ApplicationManager.zn;
+        UnityAction<int> modelResetHandler = ApplicationManager.modelReset;
         if (modelResetHandler == null)
           return;
         modelResetHandler(0);
@@ -82,9 +82,9 @@ namespace weldetro
     {
       try
       {
-        // The delay is handled by ResetModelCoroutine; exceptions thrown while starting it are
+        // The delay is handled by RestartProcess; exceptions thrown while starting it are
         // logged, not rethrown.
-        this.StartCoroutine(this.ResetModelCoroutine(delay));
+        this.StartCoroutine(this.RestartProcess(delay));
       }
       catch (System.Exception ex)
       {
@@ -363,7 +363,7 @@ namespace weldetro
       // closed.
       if (UIManager.instance.isStartMenu)
       {
-        this.StartCoroutine(this.GoToWorkbench());
+        this.StartCoroutine(this.ProcessLoadBackToWorkbench());
       }
       else
       {
@@ -393,14 +393,14 @@ namespace weldetro
     {
       TrainingManager.instance.isTrainingMode = false;
       if (UIManager.instance.isStartMenu)
-        this.StartCoroutine(this.ClickStartMenuCurrentSceneCoroutine());
+        this.StartCoroutine(this.ProcessLoadSceneService());
       else
-        this.StartCoroutine(this.ClickStateMenuCurrentSceneGameModeCoroutine());
+        this.StartCoroutine(this.ProcessReLoadSceneService());
     }
 
     public void StartAtScene(int sceneId)
     {
-      this.StartCoroutine(this.StartAtSceneCoroutine(sceneId));
+      this.StartCoroutine(this.ProcessSelectedSceneService(sceneId));
     }
 
     public void ClickStartMenuExit()

@@ -256,7 +256,7 @@ namespace weldetro
             // second from running after the delay.
             try
             {
-                ApplicationManager.zr?.Invoke(0);
+                ApplicationManager.modelReady?.Invoke(0);
             }
             catch (Exception exception)
             {
@@ -267,7 +267,7 @@ namespace weldetro
 
             try
             {
-                ApplicationManager.zs?.Invoke(0);
+                ApplicationManager.uiReady?.Invoke(0);
             }
             catch (Exception exception2)
             {
@@ -289,9 +289,9 @@ namespace weldetro
 
             try
             {
-                if (zl != null)
+                if (sceneReady != null)
                 {
-                    zl(scene, loadSceneMode);
+                    sceneReady(scene, loadSceneMode);
                 }
             }
             catch (Exception exception3)
@@ -331,9 +331,9 @@ namespace weldetro
                 isSceneReady = true;
                 try
                 {
-                    if (zs != null)
+                    if (uiReady != null)
                     {
-                        zs(0);
+                        uiReady(0);
                     }
                 }
                 catch (Exception exception)

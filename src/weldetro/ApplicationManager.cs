@@ -372,6 +372,15 @@ public partial class ApplicationManager : FBBehaviour {
 	public string m_SessionId = string.Empty;
 	[SerializeField]
 	private session m_CurrentSession = new session ();
+	/// <summary>
+	/// Set once the room asked for on level load can be created (the plugin waits for players).
+	/// </summary>
+	public bool createRoomOnLevelLoadComplete;
+	/// <summary>
+	/// Objects of the network session that survive the teardown in DeInitialise.
+	/// </summary>
+	public Component networkCounterpart;
+	public Component networkModelCounterpart;
 
 	[SerializeField]
 	private Dictionary<int,PluginEventDelegate> m_EventMap = new Dictionary<int,PluginEventDelegate>();

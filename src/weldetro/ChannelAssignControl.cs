@@ -795,7 +795,7 @@ namespace weldetro
 
         void UpdateButtonText()
         {
-            int muxChan = owner.GetMuxChan();
+            int muxChan = cmap;
 
             if(!isAssigning)
             {

@@ -655,10 +655,10 @@ namespace weldetro
 
             if (m_ScrollContent)
             {
-                RectTransform scrollContentRT = m_ScrollContent.GetComponent<RectTransform>();
+                scrollContentRT = m_ScrollContent.GetComponent<RectTransform>();
                 if (scrollContentRT)
                 {
-                    Vector2 scrollContentSize = scrollContentRT.sizeDelta;
+                    scrollContentSize = scrollContentRT.sizeDelta;
                     // The final height assumes three items per row at 200 units each, plus one
                     // row. For example, count 7 gives (7/3+1)*200, about 667. Because of the float
                     // division, the height is not rounded to whole rows.

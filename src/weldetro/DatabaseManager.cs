@@ -579,7 +579,7 @@ public class DatabaseManager : MonoBehaviour
                         PluginEvent pluginEvent = new PluginEvent();
                         pluginEvent.arg1 = "3912";
                         pluginEvent.arg2 = "LOGO 700";
-                        app.SendPluginEvent(PluginEvent.S_SET_DEFAULT_MODEL, pluginEvent);
+                        app.SendPluginEvent("setDefaultModel", pluginEvent);
                     }
                     float airPressureMultiplier = 1.0f;
                     app.SetSetting("airPressureMultiplier", airPressureMultiplier.ToString());

@@ -353,7 +353,7 @@ namespace weldetro
 
             if (fb)
             {
-                if (fb.mode == FileBrowserDialog.Mode.Import)
+                if (fb.mode == FileBrowserDialog.Mode.Open)
                 {
                     string json = System.IO.File.ReadAllText(filePath);
                     // An import replaces the whole map, so entries missing from the file are gone

@@ -36,6 +36,7 @@ namespace weldetro
         /// </summary>
         public enum ModelStates
         {
+            MODEL_STATE_UNKNOWN = -1,
             MODEL_STATE_INITIALISE,
             MODEL_STATE_READY,
             MODEL_STATE_IDLE,

@@ -1441,7 +1441,7 @@ namespace weldetro {
                     } else {
                         foreach(var setup in objectsToSetup) {
                             if(componentData.ident.Contains(setup) || componentData.ident.Contains(setup.ToLower())) {
-                                owner.DefaultComponentChange(ref componentData);
+                                owner.DefaultComponentChange(ref componentData, null);
                             }
                         }
                     }
@@ -1449,7 +1449,7 @@ namespace weldetro {
                 else {
                     foreach(var setup in objectsToSetup) {
                         if(componentData.ident.Contains(setup) || componentData.ident.Contains(setup.ToLower())) {
-                            owner.DefaultComponentChange(ref componentData);
+                            owner.DefaultComponentChange(ref componentData, null);
                         }
                     }
                 }
@@ -1491,7 +1491,7 @@ namespace weldetro {
                 if(m_Rotors != null) {
                     foreach(var rotor in m_Rotors) {
                         switch(rotor.rotorType) {
-                            case RotorComponent.EBladeType.E_BLADE_TYPE_MAIN: {
+                            case RotorComponent.ERotorType.EROTOR_TYPE_MAIN: {
                                 m_MainRotor = rotor;
                                 break;
                             }

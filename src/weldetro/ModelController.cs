@@ -18,6 +18,7 @@ namespace weldetro
 	using weldetro.json;
 	
 	using fm = System.IO.File;  
+	using ObjectInterpolation = weldetro.ModelInterpolation;
 
 	public class ModelController : MonoBehaviour 
 	{

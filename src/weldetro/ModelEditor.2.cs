@@ -34,7 +34,7 @@ namespace weldetro
                             // If several rotors are of the main type, the last one in m_Rotors
                             // becomes m_MainRotor. With none, m_MainRotor keeps its previous
                             // value.
-                            if (rot.rotorType == RotorComponent.ERotorType.E_ROTOR_MAIN)
+                            if (rot.rotorType == RotorComponent.ERotorType.EROTOR_TYPE_MAIN)
                             {
                                 m_MainRotor = rot;
                             }

@@ -3,6 +3,7 @@ namespace weldetro
 	using System;
 	using System.Collections.Generic;
 	using UnityEngine;
+	using static UnityEngine.Object;
 	[Serializable]
 	public class MufflerComponent : ModelComponent
 	{

@@ -31,6 +31,11 @@ namespace weldetro
         // Token: 0x04000666 RID: 1638
         public static int region;
 
+        /// <summary>
+        /// Set while a multiplayer session is in use; cleared when the application goes back to the menu.
+        /// </summary>
+        public bool isMultiplayer;
+
         // Token: 0x04000667 RID: 1639
         public static MultiplayerConnector instance;
 

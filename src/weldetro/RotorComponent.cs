@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using static UnityEngine.Object;
 using PRIBETRO;
 
 namespace weldetro
@@ -1708,11 +1709,11 @@ namespace weldetro
                                                 componentBundle.LoadAsset<Material>("FlybarStandard");
                                             if (mat)
                                             {
-                                                Renderer dynamicRenderer =
+                                                Renderer flybarRenderer =
                                                     dynamicObject.GetComponent<Renderer>();
-                                                if (dynamicRenderer)
+                                                if (flybarRenderer)
                                                 {
-                                                    dynamicRenderer.sharedMaterial = mat;
+                                                    flybarRenderer.sharedMaterial = mat;
                                                 }
                                             }
                                         }

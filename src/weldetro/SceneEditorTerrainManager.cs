@@ -143,7 +143,7 @@ namespace weldetro
         [Button]
         public void CreateSplatmap()
         {
-            var go = terrain.gameObject;
+            var go = this.terrain.gameObject;
             SceneEditorTerrainMaterial data = m_TerrainData;
             if (!data)
                 return;

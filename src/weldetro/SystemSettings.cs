@@ -85,7 +85,7 @@ namespace weldetro
                     {
                         if (m_RenderQuality != ApplicationMgr.renderQuality)
                         {
-                            UIMgr.ShowInformation("Reloading render assets.", 15.0f, false);
+                            UIMgr.ShowInformation("Reloading render assets.", 15.0f);
 
                             int ModelId = DBMgr.GetCurrentModelId();
 

@@ -61,11 +61,11 @@ namespace weldetro
 			// Any nonzero result counts as failure.
 			if (PluginMgr.VerifyContent() != 0)
 			{
-				UIMgr.ShowInformation("Verification fail. Please verify your files via the steam client.", 5.0f, false);
+				UIMgr.ShowInformation("Verification fail. Please verify your files via the steam client.", 5.0f);
 			}
 			else
 			{
-				UIMgr.ShowInformation("Files verified. Please also verify your files via the steam client.", 5.0f, false);
+				UIMgr.ShowInformation("Files verified. Please also verify your files via the steam client.", 5.0f);
 			}
 		}
 		

@@ -579,6 +579,13 @@ namespace weldetro
         {
             SaveTxProfiles(transmitterProfiles);
         }
+        /// <summary>
+        /// Called before the transmitter is destroyed. Its database and profile writes are made at
+        /// once, so nothing is waiting to be written.
+        /// </summary>
+        public void FlushQueue()
+        {
+        }
 		public void SaveCurrentProfile()
 		{
             try

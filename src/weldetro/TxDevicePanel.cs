@@ -338,7 +338,7 @@ namespace weldetro
             var fileBrowser = uiMan.fileBrowser;
             if (fileBrowser)
             {
-                if (fileBrowser.mode == FileBrowserDialog.Mode.Load)
+                if (fileBrowser.mode == FileBrowserDialog.Mode.Open)
                 {
                     string jsonStr = File.ReadAllText(filePath);
                     m_JoystickMapData = JsonUtility.FromJson<joystick_map_data>(jsonStr);

@@ -91,6 +91,9 @@ namespace weldetro
         private OnlineMenu m_OnlineMenu;
 
         [SerializeField]
+        private WelcomeDialog m_WelcomeDialog;
+
+        [SerializeField]
         private SetupWizardDialog m_SetupWizard;
 
         [SerializeField]
@@ -576,6 +579,12 @@ namespace weldetro
 
             set {
                 m_OnlineMenu = value;
+            }
+        }
+
+        public WelcomeDialog welcomeDialog {
+            get {
+                return m_WelcomeDialog;
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the FMOD Studio C# API (FMOD Studio not in this repository). No banks are loaded; buses keep their volume, pause and mute.
+// Stand-in for the FMOD Studio C# API (FMOD Studio not in this repository). No banks are loaded; buses keep their volume and mute.
 using System;
 using System.Collections.Generic;
 
@@ -23,7 +23,6 @@ namespace FMOD.Studio
 	internal class BusState
 	{
 		internal float volume = 1f;
-		internal bool paused;
 		internal bool mute;
 	}
 
@@ -112,11 +111,6 @@ namespace FMOD.Studio
 			get { return Handles.Get<BusState>(handle); }
 		}
 
-		public bool isValid()
-		{
-			return State != null;
-		}
-
 		public RESULT setVolume(float volume)
 		{
 			BusState s = State;
@@ -131,15 +125,6 @@ namespace FMOD.Studio
 			BusState s = State;
 			volume = s != null ? s.volume : 0f;
 			return s != null ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-		}
-
-		public RESULT setPaused(bool paused)
-		{
-			BusState s = State;
-			if (s == null)
-				return RESULT.ERR_INVALID_HANDLE;
-			s.paused = paused;
-			return RESULT.OK;
 		}
 
 		public RESULT setMute(bool mute)

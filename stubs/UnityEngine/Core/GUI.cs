@@ -1,4 +1,4 @@
-// Stand-in for Unity's immediate mode GUI: Event, GUI, GUILayout, GUISkin, GUIStyle (engine not in this repository).
+// Stand-in for Unity's immediate mode GUI: Event, GUI, GUILayout, GUIUtility, GUISkin, GUIStyle (engine not in this repository).
 // Nothing is drawn. OnGUI runs once per input event of the frame (keys and mouse buttons held through
 // FrameLoop.PressKey) and once for Repaint; Event.current is that event.
 
@@ -86,6 +86,12 @@ namespace UnityEngine
 		public static void Label(Rect position, string text)
 		{
 		}
+	}
+
+	public class GUIUtility
+	{
+		// The clipboard; there is no system clipboard here, so it is kept in memory.
+		public static string systemCopyBuffer { get; set; } = "";
 	}
 
 	public class GUILayout

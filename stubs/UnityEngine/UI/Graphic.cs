@@ -8,6 +8,8 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(RectTransform))]
 	public abstract class Graphic : UIBehaviour
 	{
+		static Material s_DefaultMaterial;
+
 		[SerializeField] protected Material m_Material;
 		[SerializeField] Color m_Color = Color.white;
 
@@ -25,8 +27,6 @@ namespace UnityEngine.UI
 				SetVerticesDirty();
 			}
 		}
-
-		static Material s_DefaultMaterial;
 
 		// The material set on the graphic, else the shared default UI material.
 		public virtual Material material
