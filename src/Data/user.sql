@@ -75,3 +75,21 @@ INSERT INTO sim_states (param, value) VALUES ('dblevel', '16');
 INSERT INTO sim_states (param, value) VALUES ('model_id', '0');
 INSERT INTO sim_states (param, value) VALUES ('scenery_id', '17');
 INSERT INTO sim_states (param, value) VALUES ('selected_row', '0');
+
+-- Settings that the settings panels only ever update (their SQL has no insert); no value until
+-- one is chosen, so the code's own defaults apply. fsaa must hold a sample count (0: off), as
+-- the graphics panel reads any other text as XML.
+INSERT INTO settings (param) VALUES ('renderquality'), ('framerate'), ('fullscreen'), ('vsync'),
+	('simspeed'), ('bladediskopacity'), ('bladeslapfrequency'), ('crashresettime'), ('defaultresponsemode'),
+	('language'), ('keyboard');
+INSERT INTO settings (param, value) VALUES ('fsaa', '0');
+-- Weather (WeatherDialog): calm air at the standard atmosphere's 15 C and 1013 mbar.
+INSERT INTO sim_states (param, value) VALUES ('wind_direction', '0');
+INSERT INTO sim_states (param, value) VALUES ('wind_strength', '0');
+INSERT INTO sim_states (param, value) VALUES ('wind_turbulence', '0');
+INSERT INTO sim_states (param, value) VALUES ('temperature', '15');
+INSERT INTO sim_states (param, value) VALUES ('pressure', '1013');
+-- Scenery day or night (ScenerySelector) and colour at 100 % (SceneryColour).
+INSERT INTO settings (param, value) VALUES ('night_fly', 'false');
+INSERT INTO settings (param, value) VALUES ('scenerysaturation', '100');
+INSERT INTO settings (param, value) VALUES ('sceneryGamma', '100');

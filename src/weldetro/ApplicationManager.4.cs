@@ -306,14 +306,13 @@ public partial class ApplicationManager : FBBehaviour
 
     public void SetVolume(float fVolume)
     {
-        // The volume arrives as a percentage, so 50 sets the AudioListener to 0.5. The FMOD bus
-        // receives the unscaled 50.
+        // The volume arrives as a percentage, so 50 sets the AudioListener and the FMOD bus to 0.5.
         AudioListener.volume = fVolume / 100.0f;
 
         string pattern = "bus:/";
         // "bus:/" is the FMOD Studio path of the master bus.
         FMOD.Studio.Bus masterBus = WeldetroRuntimeManager.GetBus(pattern);
-        masterBus.setVolume(fVolume);
+        masterBus.setVolume(fVolume / 100.0f);
     }
 
     public void setShadows(WeldetroTypes.EShadows val)

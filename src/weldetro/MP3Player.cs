@@ -153,7 +153,7 @@ namespace weldetro {
                 // Positions are in milliseconds, and a seek moves 5000 ms.
                 uint position = (uint)getPlaybackTime();
                 int length = getTrackLength();
-                if ((position - 5000) <= 0)
+                if (position <= 5000)
                 {
                     position = 0;
                 }

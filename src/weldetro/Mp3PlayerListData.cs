@@ -182,9 +182,6 @@ namespace weldetro
 
 		public IEnumerator BuildDataCoroutine()
 		{
-			// Clears paths as well as tracks before scanning.
-			ClearData();
-
 			yield return null;
 
 			BuildData();

@@ -33,9 +33,13 @@ namespace weldetro
 			}
 		}
 
+		/// <summary>
+		/// The core lives as long as the program, so its door outlives every scene load.
+		/// </summary>
 		void Awake()
 		{
 			s_Instance = this;
+			DontDestroyOnLoad(gameObject);
 		}
 
 		#region Lifecycle
@@ -116,11 +120,20 @@ namespace weldetro
 		}
 
 		/// <summary>
-		/// 0 when the installed content is whole.
+		/// 0 when the installed content is whole: the number of the folders handed to the core that
+		/// are not there.
 		/// </summary>
 		public int VerifyContent()
 		{
-			return 0;
+			int missing = 0;
+			foreach (string folder in CoreWorld.folders.Values)
+			{
+				if (!Directory.Exists(folder))
+				{
+					missing++;
+				}
+			}
+			return missing;
 		}
 
 		/// <summary>

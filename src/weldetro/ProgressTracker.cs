@@ -146,14 +146,14 @@ namespace weldetro
                 if (!statistics.finishedRace)
                 {
                     // A knocked-out racer keeps its last completion value.
-                    if (!statistics.knockedOut) raceCompletion = progressDistance / RaceManager.instance.raceDistance;
+                    if (!statistics.knockedOut) raceCompletion = progressDistance / RaceManager.instance.raceDistance * 100;
                 }
                 else
                 {
                     raceCompletion = 100;
                 }
 
-                // Rounds to two decimals, e.g. 0.4567 becomes 0.46.
+                // Rounds to two decimals, e.g. 45.678 becomes 45.68.
                 raceCompletion = Mathf.Round(raceCompletion * 100) / 100;
             }
             catch (Exception ex)

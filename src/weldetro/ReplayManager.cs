@@ -190,7 +190,7 @@ namespace weldetro
 
 			RaceManager.instance.viewingReplay = true;
 
-            RaceUI.instance.StartCoroutine("ScreenFadeOut", 5.0f);
+            UIManager.instance.StartCoroutine("ScreenFadeOut", 5.0f);
             RaceUI.instance.HandlePanelActivation();
 
             play = true;
@@ -217,7 +217,7 @@ namespace weldetro
 
 		void RestartReplay()
 		{
-			RaceUI.instance.StartCoroutine("ScreenFadeOut", 5.0f);
+			UIManager.instance.StartCoroutine("ScreenFadeOut", 5.0f);
 			// Playback adds speed before reading, so at speed 1 the next step shows sample 1.
 			progress = 0;
 		}

@@ -92,14 +92,13 @@ namespace weldetro
 
 
         /// <summary>
-        /// Mathf.SmoothStep interpolates from its first argument to its second by the third clamped
-        /// to 0..1, so the result is not limited to 0..1. With min 0, max 10, sm 2 and x 0.5, the
-        /// two factors are 1 and 2, giving 2.
+        /// A smoothed box from 0 to 1: rising over sm above min and falling over sm below max. With
+        /// min 0, max 10, sm 2 and x 0.5, the two factors are 0.156 and 1, giving 0.156.
         /// </summary>
         public float Weight(float min, float max, float sm, float x)
         {
             
-            return Mathf.SmoothStep(min, min + sm, x) * Mathf.SmoothStep(0, sm, max - x);
+            return Mathf.SmoothStep(0, 1, Mathf.InverseLerp(min, min + sm, x)) * Mathf.SmoothStep(0, 1, Mathf.InverseLerp(0, sm, max - x));
         }
 
         /// <summary>

@@ -868,13 +868,13 @@ namespace weldetro
         {
             try
             {
-                // At least one profile is always kept. Selection goes back to 0 so it stays in
-                // range after the removal. An out-of-range id throws and is logged.
+                // At least one profile is always kept. Selection goes back to 0, which is loaded,
+                // so it stays in range after the removal. An out-of-range id throws and is logged.
                 if (m_TransmitterProfiles != null && m_TransmitterProfiles.Profiles.Count > 1)
                 {
                     TransmitterProfile profile = m_TransmitterProfiles.Profiles[id];
                     m_TransmitterProfiles.Profiles.Remove(profile);
-                    m_TransmitterProfiles.SelectedProfile = 0;
+                    SelectProfile(0, true);
                 }
             }
             catch (Exception ex)
@@ -898,8 +898,9 @@ namespace weldetro
         {
             try
             {
-                // With an empty list this sets the selection to -1.
-                m_TransmitterProfiles.SelectedProfile = m_TransmitterProfiles.Profiles.Count - 1;
+                // With an empty list this sets the selection to -1. The profile is loaded here,
+                // as the panel's later SelectProfile sees no change of index.
+                SelectProfile(m_TransmitterProfiles.Profiles.Count - 1, false);
             }
             catch (Exception ex)
             {

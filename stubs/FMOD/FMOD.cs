@@ -1,4 +1,4 @@
-// Stand-in for the FMOD low-level C# API (FMOD sound engine not in this repository). It keeps the state it is given and plays nothing.
+// Stand-in for the FMOD low-level C# API (FMOD sound engine not in this repository). It keeps the state it is given and outputs no sound; playing channels run through their sound as the Studio system is updated.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -151,6 +151,7 @@ namespace FMOD
 	internal class SystemState
 	{
 		internal ChannelGroup master;
+		internal readonly List<IntPtr> channels = new List<IntPtr>();
 	}
 
 	internal class SoundState
@@ -233,7 +234,38 @@ namespace FMOD
 			state.paused = paused;
 			state.mode = s.mode;
 			channel.handle = Handles.Add(state);
+			Handles.Get<SystemState>(handle)?.channels.Add(channel.handle);
 			return RESULT.OK;
+		}
+
+		/// <summary>Unpaused channels move on by the time passed; at the end of its sound a channel loops or, not looping, stops.</summary>
+		internal void Advance(float seconds)
+		{
+			SystemState state = Handles.Get<SystemState>(handle);
+			if (state == null)
+				return;
+			foreach (IntPtr c in state.channels.ToArray())
+			{
+				ChannelState ch = Handles.Get<ChannelState>(c);
+				if (ch == null)
+				{
+					state.channels.Remove(c);
+					continue;
+				}
+				if (ch.paused)
+					continue;
+				ch.positionMs += (uint)Math.Round(seconds * 1000f);
+				SoundState sound = Handles.Get<SoundState>(ch.sound);
+				if (sound == null || sound.lengthMs == 0 || ch.positionMs < sound.lengthMs)
+					continue;
+				if ((ch.mode & MODE.LOOP_NORMAL) != 0)
+					ch.positionMs %= sound.lengthMs;
+				else
+				{
+					Handles.Remove(c);
+					state.channels.Remove(c);
+				}
+			}
 		}
 
 		public RESULT release()

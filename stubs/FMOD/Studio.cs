@@ -69,9 +69,14 @@ namespace FMOD.Studio
 			return RESULT.OK;
 		}
 
+		/// <summary>One frame of playback: the low-level channels move on by the frame's time.</summary>
 		public RESULT update()
 		{
-			return State != null ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+			StudioState s = State;
+			if (s == null)
+				return RESULT.ERR_INVALID_HANDLE;
+			s.lowLevel.Advance(UnityEngine.Time.unscaledDeltaTime);
+			return RESULT.OK;
 		}
 
 		public RESULT release()

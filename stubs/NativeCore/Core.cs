@@ -167,6 +167,14 @@ namespace NativeCore
 			case "modelReset":
 				CoreWorld.ResetModel();
 				break;
+			case "modelDelete":
+				int deleteId;
+				if (int.TryParse(data.arg1, out deleteId))
+					DeleteModel(deleteId);
+				break;
+			case "ResetUserData":
+				CoreDatabase.ResetUser();
+				break;
 			}
 		}
 
@@ -283,6 +291,17 @@ namespace NativeCore
 			end.type = EventLoadModelEnd;
 			end.arg1 = modelId.ToString();
 			Send(EventLoadModelEnd, end);
+		}
+
+		/// <summary>
+		/// A user model goes with its parts (its nested-set range of configured_models) and its attribs.
+		/// </summary>
+		static void DeleteModel(int modelId)
+		{
+			var parameters = new Dictionary<string, object>();
+			parameters["$id"] = modelId;
+			CoreDatabase.Execute("DELETE FROM attribs WHERE model_id = $id", parameters);
+			CoreDatabase.Execute("DELETE FROM configured_models WHERE lft BETWEEN (SELECT lft FROM configured_models WHERE id = $id) AND (SELECT rght FROM configured_models WHERE id = $id)", parameters);
 		}
 
 		static void SetSceneryId(int sceneId)

@@ -57,6 +57,17 @@ namespace NativeCore
 		}
 
 		/// <summary>
+		/// Factory state of the user's data: the user database is made anew from its schema.
+		/// </summary>
+		internal static void ResetUser()
+		{
+			string userPath = Path.GetFullPath(Path.Combine(s_UserDataFolder, UserDatabaseFile));
+			Close();
+			File.Delete(userPath);
+			Open();
+		}
+
+		/// <summary>
 		/// The folders are relative to the working directory (the install folder), so the files are
 		/// found again, and opened anew, whenever the folders or the working directory change.
 		/// </summary>

@@ -38,6 +38,7 @@ namespace NativeCore
 		}
 
 		internal static WeldetroModelData model;
+		internal static WeldetroSwitchIndicatorsData switchIndicators;
 		internal static int modelId;
 		internal static string modelSetupJson = string.Empty;
 		internal static bool isModelLoading;
@@ -49,6 +50,7 @@ namespace NativeCore
 		internal static WeldetroInputState inputState;
 		internal static WeldetroNetworkState networkState;
 		internal static float time;
+		internal static float stepTime;
 		internal static float rate;
 		internal static bool enableKeyboard;
 		internal static bool enableMouse;
@@ -90,6 +92,7 @@ namespace NativeCore
 		internal static void Step(float deltaTime)
 		{
 			time += deltaTime;
+			stepTime = deltaTime;
 		}
 
 		/// <summary>
@@ -132,6 +135,7 @@ namespace NativeCore
 			inputState = new WeldetroInputState();
 			networkState = null;
 			time = 0f;
+			stepTime = 0f;
 			keysDown.Clear();
 			mouseButtonsDown.Clear();
 			flightModes.Clear();
@@ -156,6 +160,8 @@ namespace NativeCore
 			model.scale = new WeldetroVec(1f, 1f, 1f);
 			model.linearVelocity = WeldetroVec.zero;
 			model.angularVelocity = WeldetroVec.zero;
+			// A reset model starts on a charged battery.
+			switchIndicators.batteryState = 1f;
 		}
 
 		/// <summary>
@@ -178,6 +184,10 @@ namespace NativeCore
 			state.isSceneLoading = isSceneLoading ? 1 : 0;
 			state.modelData = model;
 			state.cameraData = inputState.cameraData;
+			// The stats the HUD shows: steps per second and the model's speed (m/s in mph).
+			state.stats.physicsFPS = stepTime > 0f ? 1f / stepTime : 0f;
+			state.stats.velocityMPH = ToUnity(model.linearVelocity).magnitude * 2.236936f;
+			state.switchIndicatorsData = switchIndicators;
 			CopyPlayerInput(ref inputState.playerInputState, ref state.playerInputState);
 		}
 

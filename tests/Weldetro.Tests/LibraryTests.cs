@@ -1,14 +1,176 @@
+using System;
 using System.Collections.Generic;
 using Exploder.Utils;
 using PRIBETRO;
 using UnityEngine;
 using Xunit;
+using ZenleNix.SpatialDatabase;
 
 namespace Weldetro.Tests
 {
-	// Jobs 46, 49, 52: library code that other parts call.
+	// Jobs 46, 48, 49, 52: library code that other parts call (47, 50, 51, 53 in LibraryTests2).
 	public class LibraryTests
 	{
+		// A wizard whose pages the test hands in, as the inspector would.
+		class Wizard : FBWizardBase
+		{
+			public GameObject[] pages { set { m_Pages = value; } }
+		}
+
+		class Page : FBWizardPage
+		{
+			public List<string> log;
+			public override void OnPageEnable() { log.Add("on " + name); }
+			public override void OnPageDisable() { log.Add("off " + name); }
+		}
+
+		[Fact]
+		public void WizardShowsOnePageAtATimeAndFinishesAfterHidingIt()
+		{
+			FrameLoop.Reset();
+			var log = new List<string>();
+			var go = new GameObject("wizard");
+			go.SetActive(false);
+			var wiz = go.AddComponent<Wizard>();
+			var pages = new GameObject[3];
+			for (int i = 0; i < 3; i++)
+			{
+				pages[i] = new GameObject("p" + i);
+				pages[i].AddComponent<Page>().log = log;
+			}
+			wiz.pages = pages;
+			wiz.firstPageButtons = new GameObject("first");
+			wiz.normalPageButtons = new GameObject("normal");
+			wiz.lastPageButtons = new GameObject("last");
+			wiz.onFinish = () => log.Add("finish");
+
+			go.SetActive(true);
+			Assert.Equal(new[] { "off p1", "off p2", "on p0" }, log);
+			wiz.StartWizard();
+			Assert.True(wiz.firstPageButtons.activeSelf);
+			Assert.False(wiz.lastPageButtons.activeSelf);
+			wiz.ClickPreviousPage();
+			Assert.Equal(0, wiz.pageIdx);
+			wiz.ClickNextPage();
+			FrameLoop.Step();
+			Assert.True(wiz.normalPageButtons.activeSelf);
+			Assert.False(wiz.firstPageButtons.activeSelf);
+			wiz.ClickNextPage();
+			wiz.ClickNextPage();
+			Assert.Equal(2, wiz.pageIdx);
+			FrameLoop.Step();
+			Assert.True(wiz.lastPageButtons.activeSelf);
+			Assert.False(pages[0].activeSelf || pages[1].activeSelf);
+			log.Clear();
+			wiz.ClickFinish();
+			Assert.Equal(new[] { "off p2", "finish" }, log);
+			Assert.False(pages[2].activeSelf);
+		}
+
+		[Fact]
+		public void CollectionHelpersShuffleFillAndFind()
+		{
+			var seen = new HashSet<string>();
+			for (int i = 0; i < 600; i++)
+			{
+				var list = new List<int> { 0, 1, 2 };
+				FBCollectionUtil.Shuffle(ref list);
+				seen.Add(string.Join(",", list));
+			}
+			Assert.Equal(6, seen.Count);
+			var filled = new List<int> { 1, 2 };
+			FBCollectionUtil.MemSet(ref filled, 7);
+			Assert.Equal(new[] { 7, 7 }, filled);
+
+			FrameLoop.Reset();
+			var gone = new GameObject("gone");
+			var objects = new List<GameObject> { gone };
+			Assert.False(FBCollectionUtil.FindElement(objects, (GameObject)null));
+			UnityEngine.Object.Destroy(gone);
+			FrameLoop.Step();
+			Assert.True(FBCollectionUtil.FindElement(objects, (GameObject)null));
+			Assert.False(FBCollectionUtil.FindElement(new List<string> { "a" }, "b"));
+		}
+
+		[Fact]
+		public void GeometryHelpersFindClosestPointsSpheresAndBoxes()
+		{
+			Vector3 p1, p2;
+			Assert.True(FBMath.ClosestPointsOnTwoLines(out p1, out p2, Vector3.zero, new Vector3(2, 0, 0), new Vector3(1, 5, 1), Vector3.up));
+			Assert.Equal(new Vector3(1, 0, 0), p1);
+			Assert.Equal(new Vector3(1, 0, 1), p2);
+			Assert.False(FBMath.ClosestPointsOnTwoLines(out p1, out p2, Vector3.zero, Vector3.right, Vector3.up, new Vector3(-3, 0, 0)));
+			Assert.Equal(Vector3.zero, p1);
+
+			// The eight corners of a cube: the first sphere (from the x extremes) misses most of them and must grow.
+			var cube = new List<Vector3>();
+			for (int i = 0; i < 8; i++)
+				cube.Add(new Vector3((i & 4) > 0 ? 1 : -1, (i & 2) > 0 ? 1 : -1, (i & 1) > 0 ? 1 : -1));
+			var sphere = PRIBETRO.BoundingSphere.Calculate(cube);
+			foreach (var p in cube)
+				Assert.True((p - sphere.center).magnitude <= sphere.radius + 1e-4f);
+
+			var corners = new Bounds(Vector3.one, Vector3.one * 2).GetCorners();
+			Assert.Equal(Vector3.zero, corners[0]);
+			Assert.Equal(new Vector3(0, 0, 2), corners[1]);
+			Assert.Equal(new Vector3(2, 2, 2), corners[7]);
+			var t = new GameObject("turned").transform;
+			t.position = new Vector3(10, 0, 0);
+			t.rotation = Quaternion.Euler(0, 45, 0);
+			var turned = t.TransformBounds(new Bounds(Vector3.zero, Vector3.one));
+			Assert.Equal(10f, turned.center.x, 4);
+			Assert.Equal(Mathf.Sqrt(2), turned.size.x, 4);
+			Assert.Equal(1f, turned.size.y, 4);
+			Assert.Equal(Mathf.Sqrt(2), turned.size.z, 4);
+		}
+
+		[Fact]
+		public void OctreeFindsItemsByBoxSphereAndSegment()
+		{
+			var tree = new Octree(new Bounds(Vector3.zero, Vector3.one * 16));
+			tree.AddItem("a", new Bounds(new Vector3(1.5f, 1.5f, 1.5f), Vector3.one * 0.5f));
+			tree.AddItem("b", new Bounds(new Vector3(-5, -5, -5), Vector3.one * 0.5f));
+			tree.AddItem("c", new Bounds(Vector3.zero, Vector3.one));
+			tree.AddItem(new object(), new Bounds(new Vector3(3, 3, 3), Vector3.one));
+
+			using (var box = tree.ExecuteQuery<string>(new Bounds(Vector3.one * 4, Vector3.one * 8)))
+				Assert.Equal(new[] { "a", "c" }, Sorted(box.Results));
+			using (var near = tree.ExecuteQuery<string>(new Vector3(-5, -5, -4), 1.2f))
+				Assert.Equal(new[] { "b" }, Sorted(near.Results));
+			using (var line = tree.ExecuteQuery<string>(new Vector3(-8, -5, -5), new Vector3(8, -5, -5)))
+				Assert.Equal(new[] { "b" }, Sorted(line.Results));
+		}
+
+		[Fact]
+		public void OctreeTokensMoveAndRemoveItems()
+		{
+			var tree = new Octree(new Bounds(Vector3.zero, Vector3.one * 16));
+			var a = tree.AddItem("a", new Bounds(new Vector3(1.5f, 1.5f, 1.5f), Vector3.one * 0.5f));
+			var b = tree.AddItem("b", new Bounds(new Vector3(5.5f, 5.5f, 5.5f), Vector3.one * 0.5f));
+			var positive = new[] { new Plane(Vector3.right, Vector3.zero) };
+
+			a.Update(new Bounds(new Vector3(-6, -6, -6), Vector3.one * 0.5f));
+			b.Update(new Bounds(new Vector3(5.6f, 5.5f, 5.5f), Vector3.one * 0.5f));
+			var first = tree.ExecuteQuery<string>(positive);
+			Assert.Equal(new[] { "b" }, Sorted(first.Results));
+			first.Dispose();
+
+			b.Remove();
+			var second = tree.ExecuteQuery<string>(positive);
+			Assert.Same(first, second);
+			Assert.Empty(second.Results);
+			second.Dispose();
+			using (var all = tree.ExecuteQuery<string>(tree.EnclosedArea))
+				Assert.Equal(new[] { "a" }, Sorted(all.Results));
+			Assert.Throws<Exception>(() => b.Update(new Bounds(Vector3.zero, Vector3.one)));
+		}
+
+		static string[] Sorted(IList<string> items)
+		{
+			var list = new List<string>(items);
+			list.Sort(StringComparer.Ordinal);
+			return list.ToArray();
+		}
 		[Fact]
 		public void FBMathRangesAndAverages()
 		{
@@ -61,6 +223,20 @@ namespace Weldetro.Tests
 			chained.Remove(2);
 			Assert.Null(chained.Find(2));
 			Assert.Equal("b", chained.Find(7));
+		}
+
+		[Fact]
+		public void ChainedTableKeepsDuplicateKeysAndFindsTheEarliest()
+		{
+			var table = new FixedSizeGenericHashTable<int, string>(5);
+			table.Add(-3, "old");
+			table.Add(-3, "new");
+			Assert.Equal("old", table.Find(-3));
+			table.Remove(-3);
+			Assert.Equal("old", table.Find(-3));
+			table.Remove(-3);
+			Assert.Null(table.Find(-3));
+			table.Remove(-3);
 		}
 	}
 }

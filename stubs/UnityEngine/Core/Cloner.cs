@@ -150,7 +150,7 @@ namespace UnityEngine
 				return t.GetArrayRank() == 1 && IsSerializableType(t.GetElementType());
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
 				return IsSerializableType(t.GetGenericArguments()[0]);
-			if (t.Assembly == s_EngineAssembly)
+			if (t.Assembly == s_EngineAssembly && t.Namespace != null && t.Namespace.StartsWith("UnityEngine"))
 				return true;
 			return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericType && t.Assembly != typeof(object).Assembly && !t.IsAbstract;
 		}

@@ -27,6 +27,7 @@ namespace UnityEngine
 			Coroutines.RunInvokes();
 			Coroutines.Resume(WaitPhase.Update);
 			EngineState.SendToAll("LateUpdate");
+			CullingGroup.Tick();
 			foreach (KeyCode k in Input.PressedThisFrame())
 				SendGUIEvent(k, true);
 			foreach (KeyCode k in Input.ReleasedThisFrame())

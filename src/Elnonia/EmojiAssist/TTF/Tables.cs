@@ -163,6 +163,9 @@ namespace Elnonia.EmojiAssist.TTF
 
 
                 int glyphDataLen = GetGlyphDataLen(glyph_id);
+                // Equal offsets: no bitmap in this strike, so GetBytes moves on to the next one.
+                if (glyphDataLen == 0)
+                    return null;
 
                 // A zero offset throws. GetBytes does not catch it, so the exception leaves
                 // GetBytes instead of moving on to the next strike.

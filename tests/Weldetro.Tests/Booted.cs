@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using UnityEngine;
+using weldetro;
+
+namespace Weldetro.Tests
+{
+	/// <summary>
+	/// The program as the start creates it (start/Program.cs, Boot.Create), behind the licence check: the boot
+	/// scene's objects in a new install folder, run until the start menu. Made once and kept until a test resets
+	/// the frame loop.
+	/// </summary>
+	public static class Booted
+	{
+		static GameObject s_App;
+
+		public static string folder { get; private set; }
+
+		public static ApplicationManager app
+		{
+			get
+			{
+				if (s_App == null)
+				{
+					FrameLoop.Reset();
+					folder = Path.Combine(Path.GetTempPath(), "weldetro-tests", Guid.NewGuid().ToString("N"));
+					s_App = Boot.Create(folder);
+					FrameLoop.Run(10);
+				}
+				return s_App.GetComponent<ApplicationManager>();
+			}
+		}
+
+		/// <summary>Runs frames until the condition holds; false if it never does within maxFrames.</summary>
+		public static bool RunUntil(Func<bool> condition, int maxFrames = 600)
+		{
+			for (int i = 0; i < maxFrames; i++)
+			{
+				if (condition())
+					return true;
+				FrameLoop.Step();
+			}
+			return condition();
+		}
+	}
+}
