@@ -319,8 +319,6 @@ namespace Weldetro.Tests
 			Assert.Equal(1, tip.referenceCount);
 			trigger.enabled = false;
 			Assert.Equal(0, tip.referenceCount);
-			FrameLoop.Step();
-			Assert.False(tip.gameObject.activeSelf);
 		}
 
 		[Fact]

@@ -446,10 +446,10 @@ namespace NorvoLor.LAM
             float d = m_AlphaMaps[yp2, xp2, alphaIndex];
 
 
-            float temp1 = a * yr + c * (1 - yr);
-            float temp2 = b * yr + d * (1 - yr);
+            float temp1 = a * (1 - xr) + c * xr;
+            float temp2 = b * (1 - xr) + d * xr;
 
-            return temp1 * xr + temp2 * (1 - xr);
+            return temp1 * (1 - yr) + temp2 * yr;
         }
 
         int ProbRound(float v, float rnd)
