@@ -78,11 +78,15 @@ INSERT INTO sim_states (param, value) VALUES ('selected_row', '0');
 
 -- Settings that the settings panels only ever update (their SQL has no insert); no value until
 -- one is chosen, so the code's own defaults apply. fsaa must hold a sample count (0: off), as
--- the graphics panel reads any other text as XML.
+-- the graphics panel reads any other text as XML; language and keyboard are the code's first
+-- (i18n's native language, the layout shown first).
 INSERT INTO settings (param) VALUES ('renderquality'), ('framerate'), ('fullscreen'), ('vsync'),
-	('simspeed'), ('bladediskopacity'), ('bladeslapfrequency'), ('crashresettime'), ('defaultresponsemode'),
-	('language'), ('keyboard');
-INSERT INTO settings (param, value) VALUES ('fsaa', '0');
+	('simspeed'), ('bladediskopacity'), ('bladeslapfrequency'), ('crashresettime'), ('defaultresponsemode');
+INSERT INTO settings (param, value) VALUES ('fsaa', '0'), ('language', 'en'), ('keyboard', 'qwerty');
+
+-- The languages offered: the code's own (en) and the one whose .po file ships (StreamingAssets/languages).
+INSERT INTO languages (iso_code, english_name, display_name, enabled) VALUES ('en', 'English', 'English', 1), ('de', 'German', 'Deutsch', 1);
+
 -- Weather (WeatherDialog): calm air at the standard atmosphere's 15 C and 1013 mbar.
 INSERT INTO sim_states (param, value) VALUES ('wind_direction', '0');
 INSERT INTO sim_states (param, value) VALUES ('wind_strength', '0');

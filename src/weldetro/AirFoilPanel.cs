@@ -84,7 +84,7 @@ public class AirFoilPanel:UIDialog
 				byte[] bytes = new byte[arr.Length * 4];
 				Buffer.BlockCopy(arr, 0, bytes, 0, bytes.Length);
 
-				string path = "../../"+Application.dataPath+"/Data/MainFoil.dat";
+				string path = Application.dataPath+"/../../Data/MainFoil.dat";
 				File.WriteAllBytes(path, bytes);
 				appMgr.ResetModel();
 			}
@@ -112,7 +112,7 @@ public class AirFoilPanel:UIDialog
 		byte[] bytes = File.ReadAllBytes(filePath);
 		// Any trailing bytes that don't make a whole float are dropped.
 		float[] arr = new float[bytes.Length/4];
-		Buffer.BlockCopy(bytes, 0, arr, 0, bytes.Length);
+		Buffer.BlockCopy(bytes, 0, arr, 0, arr.Length*4);
 		
 		m_Curve.SetData( new List<float>(arr) );
 		

@@ -1235,6 +1235,7 @@ namespace weldetro
             }
 
             createRoomOnLevelLoadComplete = true;
+            StartCoroutine(MultiplayerRoomOpenProcess());
 
             yield return null;
         }

@@ -789,13 +789,8 @@ namespace weldetro
                                             }
 
 
-                                            // The saved range is applied and then replaced by the
-                                            // primary's range. Every extra control ends up with
-                                            // the primary's min and max.
                                             channelControl.minMaxSlider.minValue = assignData.minRange;
                                             channelControl.minMaxSlider.maxValue = assignData.maxRange;
-                                            channelControl.minMaxSlider.maxValue = primaryChnlCntrl.maxValue;
-                                            channelControl.minMaxSlider.minValue = primaryChnlCntrl.minValue;
                                         }
 
                                         // If the prefab has no ChannelAssignControl,

@@ -659,13 +659,13 @@ namespace weldetro
             if (joinRoomOnLevelLoad)
             {
                 applicationManager.JoinRoomLevelLoad();
-                // The join may already have resumed the queue. Only a queue that is still paused
-                // is restarted here, and the peer flag is cleared first so both stay in step.
-                if (!PhotonNetwork.isMessageQueueRunning)
-                {
-                    PhotonNetwork.networkingPeer.loadingLevelAndPausedNetwork = false;
-                    PhotonNetwork.isMessageQueueRunning = true;
-                }
+            }
+            // The join may already have resumed the queue. Only a queue that is still paused
+            // is restarted here, and the peer flag is cleared first so both stay in step.
+            if (!PhotonNetwork.isMessageQueueRunning)
+            {
+                PhotonNetwork.networkingPeer.loadingLevelAndPausedNetwork = false;
+                PhotonNetwork.isMessageQueueRunning = true;
             }
             yield break;
         }

@@ -176,6 +176,8 @@ namespace weldetro
 					{
 						raceCompleted = true;
 						raceEndTime = PhotonNetwork.time;
+						if (ReplayManager.instance)
+							ReplayManager.instance.record = false;
 					}
 				}
 			}
@@ -253,6 +255,13 @@ namespace weldetro
 				raceStartTime = PhotonNetwork.time;
 
 			RefreshRanks();
+
+			ReplayManager replay = ReplayManager.instance;
+			if (replay)
+			{
+				replay.AddRacers(FindObjectsOfType<Statistics>());
+				replay.record = true;
+			}
 
 			ShowCountdown("GO!");
 			StartCoroutine(ClearCountdown(1f));

@@ -641,9 +641,7 @@ namespace weldetro
                         eventData.language = lo.language;
                         eventData.languageCode = lo.code;
                         PlayerPrefs.SetString("languageCode", lo.code);
-                        // This writes under the key "langauge", spelled that way, while SetupPages
-                        // reads "language".
-                        databaseManager.SetSetting("langauge", eventData.languageCode);
+                        databaseManager.SetSetting("language", eventData.languageCode);
                     }
 
                     if ((bool)m_FlybarlessSettingDropDown)
@@ -659,6 +657,7 @@ namespace weldetro
                         List<string> opts = appManager.GetTxMakes();
                         string txMake = opts[m_TxMakeDropDown.value];
                         eventData.txMake = txMake;
+                        databaseManager.SetSetting("txmake", txMake);
                     }
 
                     if ((bool)m_TxModeDropDown)
@@ -670,6 +669,7 @@ namespace weldetro
                     {
                         eventData.adapter = appManager.adapterModeOptions[m_AdapterDropDown.value].value;
                         appManager.inputMode = eventData.adapter;
+                        databaseManager.SetSetting("adapter_mode", eventData.adapter);
                     }
 
                     if ((bool)m_DevicesDropDown)

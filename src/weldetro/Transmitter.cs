@@ -898,9 +898,8 @@ namespace weldetro
         {
             try
             {
-                // With an empty list this sets the selection to -1. The profile is loaded here,
-                // as the panel's later SelectProfile sees no change of index.
-                SelectProfile(m_TransmitterProfiles.Profiles.Count - 1, false);
+                // With an empty list this sets the selection to -1.
+                m_TransmitterProfiles.SelectedProfile = m_TransmitterProfiles.Profiles.Count - 1;
             }
             catch (Exception ex)
             {

@@ -376,7 +376,8 @@ namespace weldetro
                         trans.AddProfile(profile);
                         trans.SaveAll();
                     }
-                    trans.SelectLastProfile();
+                    // Loaded here: the SelectProfile of PopulateTransmitters sees no change of index.
+                    trans.SelectProfile(trans.transmitterProfiles.Profiles.Count - 1, false);
                 }
                 PopulateTransmitters();
             }

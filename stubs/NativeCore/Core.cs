@@ -35,6 +35,7 @@ namespace NativeCore
 		internal const int StateWorkBench = 6;
 		internal const int StateFlight = 7;
 		internal const int ModelStateReady = 1;
+		internal const int ModelSubStateNormal = 1;
 
 		// Function pointers the game registers: void (int eventHash, const char* json).
 		static IntPtr s_Callback;
@@ -155,8 +156,13 @@ namespace NativeCore
 				{
 					int previousModelState = CoreWorld.model.modelState;
 					CoreWorld.model.modelState = modelState;
+					// A model put into flight or onto the workbench is there in its normal sub-state.
+					CoreWorld.model.modelSubState = ModelSubStateNormal;
 					SendFsm(EventModelFSM, "model", previousModelState, modelState);
 				}
+				break;
+			case "createRigidBody":
+				CreateRigidBody(JsonConvert.DeserializeObject<weldetro.json.actor_event_data>(data.arg1));
 				break;
 			case "showModel":
 				CoreWorld.model.isVisible = 1;
@@ -302,6 +308,19 @@ namespace NativeCore
 			parameters["$id"] = modelId;
 			CoreDatabase.Execute("DELETE FROM attribs WHERE model_id = $id", parameters);
 			CoreDatabase.Execute("DELETE FROM configured_models WHERE lft BETWEEN (SELECT lft FROM configured_models WHERE id = $id) AND (SELECT rght FROM configured_models WHERE id = $id)", parameters);
+		}
+
+		/// <summary>
+		/// A scene body: it starts where the game placed its actor (sent in Unity's axes) and is kept
+		/// under the id of its rigid-body component.
+		/// </summary>
+		static void CreateRigidBody(weldetro.json.actor_event_data actor)
+		{
+			weldetro.json.vec4 p = actor.actorData.transformData.position;
+			weldetro.json.vec4 q = actor.actorData.transformData.orientation;
+			CoreWorld.RigidBody body = CoreWorld.GetRigidBody(actor.componentData.componentId);
+			body.data.position = CoreWorld.ToCore(new UnityEngine.Vector3(p.x, p.y, p.z));
+			body.data.orientation = CoreWorld.ToCore(new UnityEngine.Quaternion(q.x, q.y, q.z, q.w));
 		}
 
 		static void SetSceneryId(int sceneId)
