@@ -244,14 +244,34 @@ public static class PhotonNetwork
 			Debug.LogError("CloseConnection: No such player connected!");
 			return false;
 		}
-		// The server sends the close request to the kicked player; the only player here is the local one.
+		// The server sends the close request to the kicked player, who leaves the room.
 		if (kickPlayer.IsLocal)
 			Post(delegate
 			{
 				if (s_Room != null)
 					LeaveRoom();
 			});
+		else if (s_Room.players.Remove(kickPlayer))
+			Post(delegate { SendMonoMessage("OnPhotonPlayerDisconnected", kickPlayer); });
 		return true;
+	}
+
+	/// <summary>
+	/// For tests, a second client: a remote player joins the named room on the server, which it creates in the
+	/// joined lobby when there is none (listed there, its creator master). Players in the room get OnPhotonPlayerConnected.
+	/// </summary>
+	public static PhotonPlayer ConnectRemotePlayer(string nickName, string roomName, RoomOptions options)
+	{
+		Room r;
+		if (!s_ServerRooms.TryGetValue(roomName, out r))
+			r = NewServerRoom(roomName, options, s_Lobby);
+		PhotonPlayer remote = new PhotonPlayer(false, r.nextActorNumber++, nickName);
+		r.players.Add(remote);
+		if (r.players.Count == 1)
+			r.masterClientId = remote.ID;
+		if (r == s_Room)
+			Post(delegate { SendMonoMessage("OnPhotonPlayerConnected", remote); });
+		return remote;
 	}
 
 	// Lobby

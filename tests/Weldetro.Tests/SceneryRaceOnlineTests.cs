@@ -521,14 +521,13 @@ namespace Weldetro.Tests
 			return pair;
 		}
 
-		// Job 36: the online menu connects; a hosted session opens its room once its scenery is loaded;
-		// spectate and fly again; leave. (Listing and joining another's session, and kicking, need a
-		// second client.)
-		[Fact]
-		public void OnlineSessionIsHostedSpectatedAndLeft()
+		// The online menu with its name fields, players slider and session list, as its scene holds it;
+		// shown, it connects to the lobby.
+		static OnlineMenu Online(GameObject holder)
 		{
-			ApplicationManager app = Booted.app;
-			Scenery(17, "Field");
+			OnlineMenuSessionItem row = Make<OnlineMenuSessionItem>("Session", holder.transform);
+			foreach (string text in new[] { "m_NameText", "m_SceneryText", "m_PlayersText", "m_LatencyText" })
+				Set(row, text, Make<Text>(text, row.transform));
 			OnlineMenu menu = Panel<OnlineMenu>(m =>
 			{
 				foreach (string pair in new[] { "m_SessionNameText", "m_PlayerNameText", "m_RacePlayerNameText", "m_JoinPlayerNameText" })
@@ -536,8 +535,22 @@ namespace Weldetro.Tests
 				m.m_NumberOfPlayersSlider = MakeSlider(2, 16);
 				m.m_FreeFlyButton = Make<Button>("FreeFly", m.transform);
 				m.m_RaceButton = Make<Button>("Race", m.transform);
+				m.m_Content = Make<RectTransform>("Content", m.transform).gameObject;
+				m.m_SessionPrefab = row.gameObject;
 			});
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.isLobbyReady && MultiplayerConnector.insideLobby, 60));
+			return menu;
+		}
+
+		// Job 36: the online menu connects; a hosted session opens its room once its scenery is loaded;
+		// another player joins and is kicked; spectate and fly again; leave.
+		[Fact]
+		public void OnlineSessionIsHostedSpectatedAndLeft()
+		{
+			ApplicationManager app = Booted.app;
+			Scenery(17, "Field");
+			GameObject holder = Holder();
+			OnlineMenu menu = Online(holder);
 			Assert.Equal("My Session", menu.m_SessionNameText.valueText);
 
 			menu.m_SessionNameText.valueText = "Evening hover";
@@ -549,6 +562,11 @@ namespace Weldetro.Tests
 			Assert.Equal(8, PhotonNetwork.room.MaxPlayers);
 			Assert.Equal("Evening hover", DatabaseManager.instance.GetSetting("sessionName", ""));
 
+			PhotonPlayer guest = PhotonNetwork.ConnectRemotePlayer("Guest", PhotonNetwork.room.Name, null);
+			Assert.Contains(guest, PhotonNetwork.playerList);
+			app.HandleEventCallback(Util.hashInt("kickPlayer"), new PluginEvent { arg1 = "{\"user_id\":\"" + guest.ID + "\"}" });
+			Assert.DoesNotContain(guest, PhotonNetwork.playerList);
+
 			MultiplayControl control = Make<MultiplayControl>("MultiplayControl");
 			control.SpectateSession();
 			Assert.True(app.enableSpectatorMode);
@@ -557,7 +575,35 @@ namespace Weldetro.Tests
 			control.LeaveSession();
 			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.inRoom && !MultiplayerConnector.isConnected, 60));
 			Assert.False(app.isOnline);
-			Destroy(menu, control);
+			Destroy(menu, control, holder);
+		}
+
+		// Job 36: a session another player opened is listed in the online menu and joined from it.
+		[Fact]
+		public void AnotherPlayersSessionIsListedAndJoined()
+		{
+			ApplicationManager app = Booted.app;
+			Scenery(17, "Field");
+			GameObject holder = Holder();
+			OnlineMenu menu = Online(holder);
+			var props = new ExitGames.Client.Photon.Hashtable { { "id", "host-room" }, { "type", "free" }, { "name", "Host's field" }, { "scenery", "Field" }, { "sceneryId", 17 }, { "canJoin", true } };
+			PhotonPlayer host = PhotonNetwork.ConnectRemotePlayer("Host", "host-room",
+				new RoomOptions { MaxPlayers = 4, CustomRoomProperties = props, CustomRoomPropertiesForLobby = new[] { "id", "type", "name", "scenery", "sceneryId", "canJoin" } });
+
+			Assert.True(Booted.RunUntil(() => menu.m_Content.GetComponentsInChildren<OnlineMenuSessionItem>().Length == 1, 400));
+			OnlineMenuSessionItem row = menu.m_Content.GetComponentInChildren<OnlineMenuSessionItem>();
+			Assert.Equal(("Host's field", "Field", "1"), (row.m_NameText.text, row.m_SceneryText.text, row.m_PlayersText.text));
+			row.ClickSession();
+			menu.ClickJoinSession();
+			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
+			Assert.Equal("host-room", PhotonNetwork.room.Name);
+			Assert.False(MultiplayerConnector.isHost);
+			Assert.Equal(new[] { host, PhotonNetwork.player }, PhotonNetwork.playerList);
+
+			MultiplayControl control = Make<MultiplayControl>("MultiplayControl");
+			control.LeaveSession();
+			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.inRoom && !MultiplayerConnector.isConnected, 60));
+			Destroy(menu, control, holder);
 		}
 
 		// Job 37: the chat dialog, opened, connects the chat panel to Photon Chat under the player's name.
