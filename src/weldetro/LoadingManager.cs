@@ -831,6 +831,13 @@ namespace weldetro
             }
         }
 
+        // The scene the load sequences announce as ready once the model is in it.
+        void SceneLoaded(Scene s, LoadSceneMode l)
+        {
+            scene = s;
+            loadSceneMode = l;
+        }
+
         public void SceneReady(Scene s, LoadSceneMode l)
         {
             try
@@ -869,6 +876,7 @@ namespace weldetro
                 ApplicationManager.modelLoading += ModelLoading;
                 ApplicationManager.modelReady += ModelReady;
                 ApplicationManager.sceneReady += SceneReady;
+                ApplicationManager.sceneLoaded += SceneLoaded;
             }
             catch (Exception ex)
             {
@@ -2031,8 +2039,7 @@ namespace weldetro
                                 return;
                             }
 
-                            // This passes the scene and loadSceneMode fields. They hold whatever
-                            // was last assigned, or defaults if nothing set them.
+                            // This passes the scene last loaded and its load mode.
                             appManager.TriggerSceneReady(scene, loadSceneMode);
 
                             loadingState = LoadingState.MultiplayerConnect;

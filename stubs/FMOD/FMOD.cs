@@ -101,11 +101,6 @@ namespace FMOD
 			this.value = value;
 		}
 
-		public static implicit operator string(StringWrapper wrapper)
-		{
-			return wrapper.value ?? "";
-		}
-
 		public override string ToString()
 		{
 			return value ?? "";
@@ -119,7 +114,6 @@ namespace FMOD
 		public StringWrapper name;
 		public IntPtr data;
 		public uint datalen;
-		public bool updated;
 	}
 
 	/// <summary>The objects behind the handles.</summary>
@@ -358,19 +352,6 @@ namespace FMOD
 			return RESULT.OK;
 		}
 
-		public RESULT getPaused(out bool paused)
-		{
-			ChannelState s = State;
-			paused = s != null && s.paused;
-			return s != null ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-		}
-
-		public RESULT isPlaying(out bool isplaying)
-		{
-			isplaying = State != null;
-			return isplaying ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-		}
-
 		public RESULT setVolume(float volume)
 		{
 			ChannelState s = State;
@@ -378,13 +359,6 @@ namespace FMOD
 				return RESULT.ERR_INVALID_HANDLE;
 			s.volume = volume;
 			return RESULT.OK;
-		}
-
-		public RESULT getVolume(out float volume)
-		{
-			ChannelState s = State;
-			volume = s != null ? s.volume : 0f;
-			return s != null ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
 		}
 
 		public RESULT setMode(MODE mode)

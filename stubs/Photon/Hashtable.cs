@@ -10,10 +10,6 @@ namespace ExitGames.Client.Photon
 		{
 		}
 
-		public Hashtable(int x) : base(x)
-		{
-		}
-
 		public new object this[object key]
 		{
 			get

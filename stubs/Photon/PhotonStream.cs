@@ -24,38 +24,6 @@ public class PhotonStream
 		get { return write; }
 	}
 
-	public bool isReading
-	{
-		get { return !write; }
-	}
-
-	public int Count
-	{
-		get { return write ? writeData.Count : readData.Length; }
-	}
-
-	public void SendNext(object obj)
-	{
-		if (!write)
-		{
-			Debug.LogError("Error: you cannot write/send to this stream as it's not writing. Check if you are writing or reading with the isWriting property.");
-			return;
-		}
-		writeData.Add(obj);
-	}
-
-	public object ReceiveNext()
-	{
-		if (write)
-		{
-			Debug.LogError("Error: you cannot read this stream that you are writing!");
-			return null;
-		}
-		object obj = readData[currentItem];
-		currentItem++;
-		return obj;
-	}
-
 	public object[] ToArray()
 	{
 		return write ? writeData.ToArray() : readData;
@@ -74,12 +42,7 @@ public class PhotonStream
 
 	public void Serialize(ref bool myBool) { Next(ref myBool); }
 	public void Serialize(ref int myInt) { Next(ref myInt); }
-	public void Serialize(ref short value) { Next(ref value); }
-	public void Serialize(ref char value) { Next(ref value); }
 	public void Serialize(ref float obj) { Next(ref obj); }
-	public void Serialize(ref string value) { Next(ref value); }
-	public void Serialize(ref Vector2 obj) { Next(ref obj); }
 	public void Serialize(ref Vector3 obj) { Next(ref obj); }
 	public void Serialize(ref Quaternion obj) { Next(ref obj); }
-	public void Serialize(ref PhotonPlayer obj) { Next(ref obj); }
 }

@@ -60,9 +60,4 @@ public class PhotonView : Photon.MonoBehaviour
 	{
 		return component.GetComponent<PhotonView>();
 	}
-
-	public static PhotonView Get(GameObject gameObj)
-	{
-		return gameObj.GetComponent<PhotonView>();
-	}
 }

@@ -155,11 +155,6 @@ namespace Rewired
 
 		public string name { get; private set; }
 
-		public string hardwareName
-		{
-			get { return name; }
-		}
-
 		public string hardwareIdentifier
 		{
 			get { return name; }
@@ -248,16 +243,6 @@ namespace Rewired
 		public IList<Axis> Axes
 		{
 			get { return Array.AsReadOnly(axes); }
-		}
-
-		public float GetAxis(int index)
-		{
-			return axes[index].value;
-		}
-
-		public float GetAxisRaw(int index)
-		{
-			return axes[index].valueRaw;
 		}
 
 		/// <summary>Stand-in: sets what the device reports on an axis (-1..1).</summary>

@@ -109,14 +109,6 @@ namespace Rewired
 						return p;
 				return null;
 			}
-
-			public Player GetPlayer(string playerName)
-			{
-				foreach (Player p in allPlayers)
-					if (p.name == playerName)
-						return p;
-				return null;
-			}
 		}
 
 		public sealed class ControllerHelper
@@ -128,22 +120,9 @@ namespace Rewired
 			{
 			}
 
-			public int joystickCount
-			{
-				get { return joysticks.Count; }
-			}
-
 			public IList<Joystick> Joysticks
 			{
 				get { return joysticks.AsReadOnly(); }
-			}
-
-			public Joystick GetJoystick(int joystickId)
-			{
-				foreach (Joystick j in joysticks)
-					if (j.id == joystickId)
-						return j;
-				return null;
 			}
 
 			/// <summary>Plugs in a joystick: it is given to the first player without one, then ControllerConnectedEvent is raised.</summary>

@@ -18,11 +18,6 @@ namespace Steamworks
 			return false;
 		}
 
-		public static bool IsSteamRunning()
-		{
-			return false;
-		}
-
 		public static void Shutdown()
 		{
 		}

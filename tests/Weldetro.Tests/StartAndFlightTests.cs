@@ -8,9 +8,14 @@ using AppState = WeldetroTypes.ApplicationState;
 
 namespace Weldetro.Tests
 {
-	// Jobs 1-9: start-up, navigation, flight.
-	public class StartAndFlightTests
+	// Jobs 1-9: start-up, navigation, flight. Each test leaves the program to be started afresh for the next.
+	public class StartAndFlightTests : System.IDisposable
 	{
+		public void Dispose()
+		{
+			FrameLoop.Reset();
+		}
+
 		// A user's model and the default scenery (17) with their resource map rows, as the databases hold them.
 		static void AddModelAndScenery(DatabaseManager db)
 		{
@@ -79,8 +84,19 @@ namespace Weldetro.Tests
 		public void WorkbenchThenCurrentSceneryThenMainMenu()
 		{
 			ApplicationManager app = Booted.app;
-			GoTo(app, AppState.WELDETRO_STATE_WORK_BENCH);
+			string readyScene = null;
+			UnityAction<Scene, LoadSceneMode> onReady = (scene, mode) => readyScene = scene.name;
+			ApplicationManager.sceneReady += onReady;
+			try
+			{
+				GoTo(app, AppState.WELDETRO_STATE_WORK_BENCH);
+			}
+			finally
+			{
+				ApplicationManager.sceneReady -= onReady;
+			}
 			Assert.Equal("Workbench_Room", SceneManager.GetActiveScene().name);
+			Assert.Equal("Workbench_Room", readyScene);
 			Assert.Equal("TestHeli", app.modelController.modelPrefabName);
 			Assert.Equal(900, app.modelConfigId);
 			Assert.Equal((int)Model.ModelStates.MODEL_STATE_WORKBENCH, CoreWorld.model.modelState);
@@ -101,19 +117,26 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
+			Model model = NewModel(903);
+			app.modelController.modelAvatar = model;
 			int resets = 0;
 			UnityAction<int> onReset = _ => resets++;
 			ApplicationManager.modelReset += onReset;
 			try
 			{
+				// The core has flown the model away from its start.
+				CoreWorld.model.position = new WeldetroVec(5f, 5f, 5f);
 				FrameLoop.PressKey(KeyCode.Space);
 				FrameLoop.Step();
 				Assert.Equal(1, resets);
+				Assert.Equal(CoreWorld.startPosition, CoreWorld.model.position);
 				Assert.Contains((int)KeyCode.Space, CoreWorld.keysDown);
 			}
 			finally
 			{
 				ApplicationManager.modelReset -= onReset;
+				app.modelController.modelAvatar = null;
+				Object.Destroy(model.gameObject);
 			}
 
 			DatabaseManager.instance.SetSetting("keyboard", "qwerty");
@@ -123,26 +146,19 @@ namespace Weldetro.Tests
 		}
 
 		// Job 4: quit. The program's own OnApplicationQuit (MultiplayerConnector) kills the process, so the frame
-		// loop is not run into the quit: the test checks the teardown that comes before it, then starts afresh.
+		// loop is not run into the quit: the test checks the teardown that comes before it.
 		[Fact]
 		public void ExitTearsDownTheCoreAndManagers()
 		{
 			ApplicationManager app = Booted.app;
-			try
-			{
-				app.ClickStartMenuExit();
-				FrameLoop.Step();
-				Assert.True(app.isQuitting);
-				Assert.False(Core.isCreated);
-				Assert.False(Core.isLoaded);
-				Assert.True(app.modelController == null);
-				Assert.True(Transmitter.instance == null);
-				Assert.True(UIManager.instance == null);
-			}
-			finally
-			{
-				FrameLoop.Reset();
-			}
+			app.ClickStartMenuExit();
+			FrameLoop.Step();
+			Assert.True(app.isQuitting);
+			Assert.False(Core.isCreated);
+			Assert.False(Core.isLoaded);
+			Assert.True(app.modelController == null);
+			Assert.True(Transmitter.instance == null);
+			Assert.True(UIManager.instance == null);
 		}
 
 		// Job 5: fly a model, every frame: the stick goes to the core, the core's pose comes back onto the model.

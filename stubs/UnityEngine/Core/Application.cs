@@ -100,16 +100,5 @@ namespace UnityEngine
 		public static void OpenURL(string url)
 		{
 		}
-
-		public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
-		public static event LogCallback logMessageReceived;
-
-		internal static void RaiseLog(string message, string stackTrace, LogType type)
-		{
-			LogCallback cb = logMessageReceived;
-			if (cb != null)
-				cb(message, stackTrace, type);
-		}
 	}
 }

@@ -3,24 +3,14 @@ using System;
 
 namespace UnityEngine
 {
-	public enum LogType
-	{
-		Error = 0,
-		Assert = 1,
-		Warning = 2,
-		Log = 3,
-		Exception = 4
-	}
-
 	public static class Debug
 	{
 		static readonly object s_Lock = new object();
 
-		internal static void Write(LogType type, string message, string stackTrace)
+		static void Write(string message)
 		{
 			lock (s_Lock)
 				Console.Out.WriteLine(message);
-			Application.RaiseLog(message, stackTrace, type);
 		}
 
 		static string Text(object message)
@@ -30,37 +20,37 @@ namespace UnityEngine
 
 		public static void Log(object message)
 		{
-			Write(LogType.Log, Text(message), "");
+			Write(Text(message));
 		}
 
 		public static void LogWarning(object message)
 		{
-			Write(LogType.Warning, Text(message), "");
+			Write(Text(message));
 		}
 
 		public static void LogWarning(object message, Object context)
 		{
-			Write(LogType.Warning, Text(message), "");
+			Write(Text(message));
 		}
 
 		public static void LogWarningFormat(string format, params object[] args)
 		{
-			Write(LogType.Warning, string.Format(format, args), "");
+			Write(string.Format(format, args));
 		}
 
 		public static void LogError(object message)
 		{
-			Write(LogType.Error, Text(message), "");
+			Write(Text(message));
 		}
 
 		public static void LogError(object message, Object context)
 		{
-			Write(LogType.Error, Text(message), "");
+			Write(Text(message));
 		}
 
 		public static void LogException(Exception exception)
 		{
-			Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "");
+			Write(exception.GetType().FullName + ": " + exception.Message);
 			if (exception.StackTrace != null)
 				lock (s_Lock)
 					Console.Out.WriteLine(exception.StackTrace);

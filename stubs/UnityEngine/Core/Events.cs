@@ -19,21 +19,9 @@ namespace UnityEngine.Events
 			m_Listeners.Add(d);
 		}
 
-		internal void Remove(Delegate d)
-		{
-			int i = m_Listeners.LastIndexOf(d);
-			if (i >= 0)
-				m_Listeners.RemoveAt(i);
-		}
-
 		internal Delegate[] Snapshot()
 		{
 			return m_Listeners.ToArray();
-		}
-
-		public void RemoveAllListeners()
-		{
-			m_Listeners.Clear();
 		}
 	}
 
@@ -41,7 +29,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { Add(call); }
-		public void RemoveListener(UnityAction call) { Remove(call); }
 
 		public void Invoke()
 		{
@@ -54,7 +41,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
 
 		public void Invoke(T0 arg0)
 		{

@@ -58,11 +58,6 @@ namespace UnityEngine
 			get { return this; }
 		}
 
-		public SceneManagement.Scene scene
-		{
-			get { return new SceneManagement.Scene(m_Transform.root.gameObject.m_Scene); }
-		}
-
 		public string tag
 		{
 			get { return m_Tag; }

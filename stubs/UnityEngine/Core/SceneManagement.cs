@@ -45,16 +45,6 @@ namespace UnityEngine.SceneManagement
 			get { SceneManager.SceneData d = Data; return d != null ? d.buildIndex : -1; }
 		}
 
-		public bool isLoaded
-		{
-			get { SceneManager.SceneData d = Data; return d != null && d.isLoaded; }
-		}
-
-		public bool IsValid()
-		{
-			return Data != null;
-		}
-
 		public GameObject[] GetRootGameObjects()
 		{
 			List<GameObject> list = new List<GameObject>();

@@ -69,7 +69,6 @@ namespace UnityEngine
 
 	public struct LOD
 	{
-		public float screenRelativeTransitionHeight;
 		public Renderer[] renderers;
 	}
 
@@ -278,7 +277,6 @@ namespace UnityEngine
 		float[] m_Distances = new float[0];
 		int[] m_Bands = new int[0];
 		Transform m_ReferenceTransform;
-		Vector3 m_ReferencePoint;
 
 		public CullingGroup()
 		{
@@ -308,16 +306,10 @@ namespace UnityEngine
 			m_ReferenceTransform = transform;
 		}
 
-		public void SetDistanceReferencePoint(Vector3 point)
-		{
-			m_ReferenceTransform = null;
-			m_ReferencePoint = point;
-		}
-
 		// The band (0 = nearest) that the sphere is in now.
 		public int GetDistance(int index)
 		{
-			Vector3 p = m_ReferenceTransform != null ? m_ReferenceTransform.position : m_ReferencePoint;
+			Vector3 p = m_ReferenceTransform != null ? m_ReferenceTransform.position : Vector3.zero;
 			BoundingSphere s = m_Spheres[index];
 			float d = Math.Max(0f, Vector3.Distance(p, s.position) - s.radius);
 			int band = 0;

@@ -11,15 +11,9 @@ namespace UnityEngine.UI
 		{
 		}
 
-		[Serializable]
-		public class OnChangeEvent : UnityEvent<string>
-		{
-		}
-
 		[SerializeField] Text m_TextComponent;
 		[SerializeField] string m_Text = "";
 		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
-		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
 		bool m_HasFocus;
 
@@ -33,7 +27,7 @@ namespace UnityEngine.UI
 			set { m_TextComponent = value; UpdateLabel(); }
 		}
 
-		// Setting the text shows it in the text component and raises onValueChanged when it changes.
+		// Setting the text shows it in the text component.
 		public string text
 		{
 			get { return m_Text; }
@@ -45,18 +39,12 @@ namespace UnityEngine.UI
 					return;
 				m_Text = value;
 				UpdateLabel();
-				m_OnValueChanged.Invoke(m_Text);
 			}
 		}
 
 		public SubmitEvent onEndEdit
 		{
 			get { return m_OnEndEdit; }
-		}
-
-		public OnChangeEvent onValueChanged
-		{
-			get { return m_OnValueChanged; }
 		}
 
 		public bool isFocused

@@ -10,7 +10,6 @@ namespace UnityStandardAssets.Utility
 		[Serializable]
 		public class WaypointList
 		{
-			public WaypointCircuit circuit;
 			public Transform[] items = new Transform[0];
 		}
 
