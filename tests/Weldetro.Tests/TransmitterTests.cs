@@ -185,10 +185,10 @@ namespace Weldetro.Tests
 			TransmitterProfile exported = tx.currentProfile;
 			panel.ClickSave();
 			Submit(files, docs, "club");
-			Assert.Contains(exported.guid, File.ReadAllText(Path.Combine(docs, "club.accurctx")));
+			Assert.Contains(exported.guid, File.ReadAllText(Directory.GetFiles(docs, "club.*tx").Single()));
 			int before = tx.transmitterProfiles.Profiles.Count;
 			panel.ClickImport();
-			Submit(files, Path.Combine(docs, "club.accurctx"));
+			Submit(files, Directory.GetFiles(docs, "club.*tx").Single());
 			TransmitterProfile imported = tx.transmitterProfiles.Profiles.Last();
 			Assert.Equal(exported.name, imported.name);
 			Assert.NotEqual(exported.guid, imported.guid);
@@ -315,12 +315,12 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			panel.ClickSave();
 			Submit(files, docs, "sticks");
-			var saved = JsonUtility.FromJson<joystick_map_data>(File.ReadAllText(Path.Combine(docs, "sticks.accurcmap")));
+			var saved = JsonUtility.FromJson<joystick_map_data>(File.ReadAllText(Directory.GetFiles(docs, "sticks.*map").Single()));
 			Assert.Equal(3, saved.functions.Single(f => f.function == "Rudder" && f.modelType == "heli").channel);
 			item.OnNextChannel();
 			Assert.Equal(4, CmapAxis("Rudder"));
 			panel.ClickImport();
-			Submit(files, Path.Combine(docs, "sticks.accurcmap"));
+			Submit(files, Directory.GetFiles(docs, "sticks.*map").Single());
 			Assert.Equal("3", Scalar("select cmap from rx_map where value='Rudder' and type='heli'"));
 			Assert.Equal(3, item.cmap);
 			UIManager.instance.inputConfiguration.dialog.Hide();
