@@ -33,7 +33,6 @@ public static class PhotonNetwork
 
 	const int MaxViewIds = 1000;
 
-	static readonly Stopwatch s_Clock = Stopwatch.StartNew();
 	static readonly Queue<Action> s_Incoming = new Queue<Action>();
 	static readonly Dictionary<string, Room> s_ServerRooms = new Dictionary<string, Room>();
 	static readonly List<GameObject> s_Instantiated = new List<GameObject>();
@@ -138,9 +137,10 @@ public static class PhotonNetwork
 		}
 	}
 
+	// The in-process server keeps the frame loop's clock.
 	public static int ServerTimestamp
 	{
-		get { return (int)s_Clock.ElapsedMilliseconds; }
+		get { return (int)(Time.time * 1000f); }
 	}
 
 	public static int sendRate

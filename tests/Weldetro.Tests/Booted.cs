@@ -31,6 +31,21 @@ namespace Weldetro.Tests
 			}
 		}
 
+		static Type s_Class;
+
+		/// <summary>
+		/// Each test class starts from a boot of its own, so that none depends on what another class left behind
+		/// (xunit runs the classes in any order).
+		/// </summary>
+		public static void For(Type testClass)
+		{
+			if (s_Class == testClass)
+				return;
+			s_Class = testClass;
+			FrameLoop.Reset();
+			s_App = null;
+		}
+
 		/// <summary>Runs frames until the condition holds; false if it never does within maxFrames.</summary>
 		public static bool RunUntil(Func<bool> condition, int maxFrames = 600)
 		{

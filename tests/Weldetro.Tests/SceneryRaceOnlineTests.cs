@@ -15,13 +15,12 @@ namespace Weldetro.Tests
 	// Jobs 29-37: scenery, weather, scene editor, training, race, replay, online, chat.
 	public class SceneryRaceOnlineTests
 	{
+		public SceneryRaceOnlineTests() { Booted.For(GetType()); }
+
 		// Sets a serialized field as the scene would.
 		static void Set(object target, string name, object value)
 		{
-			Type t = target.GetType();
-			while (t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) == null)
-				t = t.BaseType;
-			t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+			Boot.Field(target, name).SetValue(target, value);
 		}
 
 		// Destroys the objects a test made (a component's whole object).

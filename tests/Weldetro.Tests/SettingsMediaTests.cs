@@ -13,9 +13,10 @@ namespace Weldetro.Tests
 	// Jobs 39-45: settings, language, auto quality, reset, camera views, music player, stats and HUD.
 	public class SettingsMediaTests
 	{
+		public SettingsMediaTests() { Booted.For(GetType()); }
+
 		static DatabaseManager db { get { return DatabaseManager.instance; } }
 		static UIManager ui { get { return UIManager.instance; } }
-		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
 		// A component on a new UI object (inactive when asked, so Awake/OnEnable wait for the fields).
 		static T Make<T>(Transform parent = null, bool active = true) where T : Component
@@ -32,10 +33,7 @@ namespace Weldetro.Tests
 		{
 			for (int i = 0; i < fields.Length; i += 2)
 			{
-				FieldInfo f = null;
-				for (Type t = target.GetType(); f == null; t = t.BaseType)
-					f = t.GetField((string)fields[i], Fields);
-				f.SetValue(target, fields[i + 1]);
+				Boot.Field(target, (string)fields[i]).SetValue(target, fields[i + 1]);
 			}
 			return target;
 		}
@@ -220,7 +218,7 @@ namespace Weldetro.Tests
 
 			NativeCore.CoreDatabase.Close();
 			File.Move(user + ".kept", user, true);
-			Text info = ((InformationText)typeof(UIManager).GetField("m_InformationText", Fields).GetValue(ui)).text;
+			Text info = ((InformationText)Boot.Field(ui, "m_InformationText").GetValue(ui)).text;
 			string media = Path.Combine(Booted.folder, "Media");
 			Directory.Move(media, media + ".away");
 			ui.HideMessageBox();

@@ -11,6 +11,8 @@ namespace Weldetro.Tests
 	// Jobs 1-9: start-up, navigation, flight. Each test leaves the program to be started afresh for the next.
 	public class StartAndFlightTests : System.IDisposable
 	{
+		public StartAndFlightTests() { Booted.For(GetType()); }
+
 		public void Dispose()
 		{
 			FrameLoop.Reset();
@@ -42,7 +44,7 @@ namespace Weldetro.Tests
 
 		static T Field<T>(object target, string name)
 		{
-			return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+			return (T)Boot.Field(target, name).GetValue(target);
 		}
 
 		static bool Loaded(ApplicationManager app, AppState state)

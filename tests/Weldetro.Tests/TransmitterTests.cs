@@ -14,6 +14,8 @@ namespace Weldetro.Tests
 	// Jobs 10-20: transmitter and input. Input comes from a Rewired joystick that the test plugs in.
 	public class TransmitterTests
 	{
+		public TransmitterTests() { Booted.For(GetType()); }
+
 		// The booted program's database and transmitter (the boot runs on first use).
 		static DatabaseManager db => Booted.app ? DatabaseManager.instance : null;
 		static Transmitter tx => Booted.app ? Transmitter.instance : null;
@@ -32,13 +34,7 @@ namespace Weldetro.Tests
 		}
 
 		// Sets or reads a serialized field as the scene would.
-		static FieldInfo Field(object target, string name)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-				if (t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f)
-					return f;
-			throw new MissingFieldException(target.GetType().Name, name);
-		}
+		static FieldInfo Field(object target, string name) => Boot.Field(target, name);
 		static void Set(object target, string name, object value) => Field(target, name).SetValue(target, value);
 		static void Set(object target, params (string name, object value)[] fields) { foreach (var f in fields) Set(target, f.name, f.value); }
 		static T Get<T>(object target, string name) => (T)Field(target, name).GetValue(target);

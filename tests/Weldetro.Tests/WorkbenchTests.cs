@@ -14,6 +14,8 @@ namespace Weldetro.Tests
 	// Jobs 21-28: the workbench and its models.
 	public class WorkbenchTests : IDisposable
 	{
+		public WorkbenchTests() { Booted.For(GetType()); }
+
 		// A user heli (1000) with its parts, as the core keeps it: pinion 1001 (reference row 9001), servo 1002 (9002).
 		const int ModelId = 1000, PinionRow = 1001, ServoRow = 1002;
 
@@ -32,16 +34,7 @@ namespace Weldetro.Tests
 
 		static void Set(object target, string name, object value)
 		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null)
-				{
-					f.SetValue(target, value);
-					return;
-				}
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
+			Boot.Field(target, name).SetValue(target, value);
 		}
 
 		static T Make<T>(string name, GameObject parent = null) where T : Component

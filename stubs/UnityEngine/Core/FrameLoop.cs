@@ -106,6 +106,7 @@ namespace UnityEngine
 			Application.s_QuitRequested = false;
 			Application.s_QuitCancelled = false;
 			s_FixedAccumulator = 0f;
+			Random.InitState(0);
 		}
 	}
 }
