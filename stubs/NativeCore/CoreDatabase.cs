@@ -12,7 +12,7 @@ namespace NativeCore
 	/// Runs the SQL it is given, as sqlite3_exec would: every statement of a batch in turn, the rows
 	/// of all of them collected, every value as text. The user database lives in the user data
 	/// folder and the reference database in the app data folder; each is created from its schema
-	/// file (Data/user.sql, Data/reference.sql beside the program) when it is not there yet. They are
+	/// file (Data/shared.sql, then Data/user.sql or Data/reference.sql, beside the program) when it is not there yet. They are
 	/// opened at the first query, with the folders known by then.
 	/// </summary>
 	internal static class CoreDatabase
@@ -118,7 +118,7 @@ namespace NativeCore
 			if (File.Exists(path))
 				return;
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			string schema = File.ReadAllText(Path.Combine(schemaFolder, schemaFile));
+			string schema = File.ReadAllText(Path.Combine(schemaFolder, "shared.sql")) + File.ReadAllText(Path.Combine(schemaFolder, schemaFile));
 			using (var connection = OpenFile(path))
 			using (var command = connection.CreateCommand())
 			{
