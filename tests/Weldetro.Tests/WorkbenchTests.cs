@@ -334,12 +334,11 @@ namespace Weldetro.Tests
 		public void HuePresetIsStoredOnTheModel()
 		{
 			Model model = Workbench();
-			ModelHue hue = app.modelController.gameObject.AddComponent<ModelHue>();
+			ModelHue hue = app.modelController.GetComponent<ModelHue>();
 			hue.SetupHuePreset(2);
 			Assert.Equal("2", Value("SELECT value FROM attribs WHERE title = 'hue_selected_preset' AND configured_model_id = 1000"));
 			hue.SetupHuePreset(0);
 			Assert.Equal("0", model.GetAttribute("hue_selected_preset"));
-			UnityEngine.Object.DestroyImmediate(hue);
 		}
 
 		// Job 27: pick parts with the mouse: a picked part is selected; a click on nothing deselects it.
