@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -231,13 +230,19 @@ namespace Weldetro.Tests
 			UnityEngine.Object.Destroy(data.gameObject);
 		}
 
-		// Job 43: camera views chosen with the camera settings dialog's buttons (photo scenery).
+		// Job 43: in flight, camera views chosen with the camera settings dialog's buttons (photo scenery) switch
+		// the camera manager's controller (the scene holds one controller per view on the camera manager).
 		[Fact]
 		public void CameraButtonsSwitchTheInGameCameraView()
 		{
-			Assert.NotNull(Booted.app);
+			ApplicationManager app = Booted.app;
 			CameraManager cameras = CameraManager.instance;
-			var before = cameras.inGameCameraType;
+			var types = new[] { WeldetroTypes.CameraControllerType.CM_PILOT_EYE, WeldetroTypes.CameraControllerType.CM_SMART_VIEW, WeldetroTypes.CameraControllerType.CM_FPS };
+			CameraController[] controllers = { cameras.gameObject.AddComponent<PilotEye>(), cameras.gameObject.AddComponent<SmartViewCamera>(), cameras.gameObject.AddComponent<CameraControllerFPS>() };
+			for (int i = 0; i < 3; i++)
+				controllers[i].cameraControllerType = types[i];
+			cameras.SetupCameraControllers();
+			StartAndFlightTests.GoTo(app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
 			CameraSettingsDialog dialog = ui.cameraSettings;
 			dialog.m_CameraNames = new[] { "piloteye", "smartview", "groundinview", "fpv", "spherical" };
 			var group = Make<ToggleButtonGroup>(dialog.transform);
@@ -260,14 +265,20 @@ namespace Weldetro.Tests
 			group.OnClick();
 			Assert.Equal(WeldetroTypes.CameraControllerType.CM_SMART_VIEW, cameras.inGameCameraType);
 			Assert.Equal(new[] { false, true, false, false, false }, dialog.m_CameraPhotoPanels.Select(p => p.activeSelf));
+			FrameLoop.Step();
+			Assert.Equal((WeldetroTypes.CameraControllerType.CM_SMART_VIEW, controllers[1]), (cameras.cameraControllerType, cameras.GetCameraController()));
+			Assert.Equal(new[] { false, true, false }, controllers.Select(c => c.enabled));
+			Assert.Same(cameras.currentCamera, controllers[1].targetCamera);
 			group.toggleButtons[4].OnClick();
 			group.OnClick();
 			Assert.Equal(WeldetroTypes.CameraControllerType.CM_FPS, cameras.inGameCameraType);
 			Assert.Same(dialog.m_CameraPhotoPanels[4], dialog.m_ActivePanel);
 			Assert.Equal(new[] { false, false, false, false, true }, group.toggleButtons.Select(b => b.isActivated));
+			FrameLoop.Step();
+			Assert.Equal(new[] { false, false, true }, controllers.Select(c => c.enabled));
 
-			dialog.dialog.Hide();
-			cameras.inGameCameraType = before;
+			// The flight and the added controllers are left behind: the next test boots afresh.
+			FrameLoop.Reset();
 		}
 
 		// A short MPEG-1 layer III file at 128 kbit/s: 32000 bytes play for 2 s.

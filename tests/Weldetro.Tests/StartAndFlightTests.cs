@@ -54,7 +54,7 @@ namespace Weldetro.Tests
 		}
 
 		// From the start menu (or the other of the two) into the workbench or the current scenery, until loaded.
-		static void GoTo(ApplicationManager app, AppState state)
+		internal static void GoTo(ApplicationManager app, AppState state)
 		{
 			AddModelAndScenery(DatabaseManager.instance);
 			if (state == AppState.WELDETRO_STATE_WORK_BENCH)
