@@ -133,6 +133,14 @@ public class ChatHandler : MonoBehaviour, IChatClientListener
 
     public void Connect()
     {
+        try
+        {
+            m_ChatClient.Connect(ChatAppId, "1.0", new AuthenticationValues(ChatUsername));
+        }
+        catch(Exception e)
+        {
+            Debug.Log(e.Message);
+        }
     }
 
     public void Disconnect()
@@ -365,7 +373,7 @@ public class ChatHandler : MonoBehaviour, IChatClientListener
             Debug.Log("ChatHandler: OnConnected!");
             m_Connected = true;
             m_ChatClient.SetOnlineStatus(ChatUserStatus.Online);       // You can set your online state without a message or additional information
-            m_SubscribedToRoom = true;
+            JoinRoomChannels();
             // The friend list loads only after connecting, because AddFriend registers each name
             // with the chat client.
             LoadFriendList();

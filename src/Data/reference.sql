@@ -71,3 +71,31 @@ CREATE TABLE options (
 	name TEXT,
 	value TEXT
 );
+
+-- Transmitter makes and their channel presets (refdb.rx_map; a profile of a make, "reset to
+-- preset" and the per-vehicle defaults copy these rows). The code names Spektrum (its default
+-- make), Custom (the custom wizard's base) and Game Controller; the transmitter panels show the
+-- eleventh make of the sorted list as their default (index 10), Spektrum, so ten makes sort
+-- before it. Every make has the same plain map: receiver channel n on the transmitter's axis n-1,
+-- not reversed. Function names per type are the code's channel lists (Transmitter
+-- spektrumChannelNames, spektrumChannelPlaneNames); drones fly on the four sticks and cars on
+-- throttle and steering (ApplicationManager.UpdateRxmapData keeps only those two mapped).
+-- The switch functions (type misc) are added by the code itself (WeldetroInputManager).
+INSERT INTO rx_map (channel, value, type, cmap, reverse, emulation)
+SELECT f.column1, f.column2, f.column3, f.column1 - 1, 'false', m.column1
+FROM (VALUES
+	(1, 'Throttle', 'heli'), (2, 'Aileron', 'heli'), (3, 'Elevator', 'heli'), (4, 'Rudder', 'heli'),
+	(5, 'Gyro', 'heli'), (6, 'Collective Pitch', 'heli'), (7, 'Aux2', 'heli'), (8, 'Aux3', 'heli'),
+	(9, 'Normal', 'heli'), (10, 'IdleUp', 'heli'), (11, 'ThrottleHold', 'heli'),
+	(1, 'Throttle', 'plane'), (2, 'Aileron', 'plane'), (3, 'Elevator', 'plane'), (4, 'Rudder', 'plane'),
+	(5, 'Gear', 'plane'), (6, 'Flaps', 'plane'), (7, 'Aux2', 'plane'), (8, 'Aux3', 'plane'),
+	(9, 'Normal', 'plane'), (10, 'IdleUp', 'plane'), (11, 'ThrottleHold', 'plane'),
+	(1, 'Throttle', 'drone'), (2, 'Aileron', 'drone'), (3, 'Elevator', 'drone'), (4, 'Rudder', 'drone'),
+	(1, 'Throttle', 'car'), (2, 'Aileron', 'car')) AS f,
+	(VALUES ('Airtronics'), ('Custom'), ('FrSky'), ('Futaba'), ('Game Controller'), ('Graupner'),
+	('Hitec'), ('JR'), ('Jeti'), ('Multiplex'), ('Spektrum')) AS m;
+
+-- The hangar's shipped model (Resources/data/Model/Heli.json, reference id 50): its configured_models row,
+-- under the helicopters' group (217, the parent that My Models lists), with the resource its bundle and
+-- prefab are found by. Picking it copies this row into the user's models.
+INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name) VALUES (50, 217, 1, 2, 'Heli', 'Models/Heli');

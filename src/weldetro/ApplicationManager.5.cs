@@ -429,6 +429,16 @@ namespace weldetro
         System.Collections.IEnumerator JoinChatCo()
         {
             yield return null;
+            // Joined online only, as the chat dialog joins; the chat user is the Photon player's ID as text,
+            // as the chat handler matches senders to players.
+            ChatHandler chatHandler = ChatHandler.Instance;
+            if (MultiplayerConnector.isConnected && MultiplayerConnector.inRoom && (chatHandler.Client == null || !chatHandler.Client.CanChat))
+            {
+                chatHandler.ChatUsername = PhotonNetwork.player.ID.ToString();
+                chatHandler.StartChat();
+                chatHandler.Connect();
+            }
+            yield return StartCoroutine(ConnectService());
         }
 
 

@@ -560,6 +560,13 @@ namespace weldetro
         {
             try
             {
+                switch ((WeldetroTypes.ENetworkEvents)eventcode)
+                {
+                    case WeldetroTypes.ENetworkEvents.E_NETWORK_EVENT_POST_MODEL_DATA:
+                        // The JSON of PostModelData; ReadNetworkData keeps it only for this model's view.
+                        ReadNetworkData(JsonUtility.FromJson<json.model_network_data>((string)content));
+                        break;
+                }
             }
             catch (System.Exception e)
             {

@@ -504,6 +504,13 @@ namespace weldetro
             switch (code)
             {
                 case WeldetroTypes.ENetworkEvents.E_NETWORK_EVENT_POST_MODEL_CTRL_DATA:
+                    // The controller data goes to every view; each reads only what carries its own id.
+                    var data = JsonUtility.FromJson<json.model_ctrl_network_data>((string)content);
+                    var pv = PhotonView.Get(this);
+                    if (pv && !pv.isMine && data.viewId == pv.viewID)
+                    {
+                        ReadNetworkData(data);
+                    }
                     break;
             }
         }

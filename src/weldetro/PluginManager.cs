@@ -299,6 +299,7 @@ namespace weldetro
 		public void GetCurrentState(ref WeldetroState state)
 		{
 			CoreWorld.GetCurrentState(ref state);
+			Core.GetTxData(ref state.playerInputState);
 		}
 
 		public WeldetroVec GetModelPosition()

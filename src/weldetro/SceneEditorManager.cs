@@ -251,6 +251,7 @@ namespace weldetro
                     seo.sceneObject = obj;
                     seo.type = seos.type;
                     seo.seed = (int)Time.time;
+                    seo.resourceName = resourceName;
 
                     m_SceneObjectData.objects.Add(seo);
                 }
@@ -282,6 +283,7 @@ namespace weldetro
         public SceneEditorData.SceneEditorObjectData GetObjectData(SceneEditorObject obj)
         {
             SceneEditorData.SceneEditorObjectData seo = new SceneEditorData.SceneEditorObjectData();
+            seo.resourceName = obj.resourceName;
             seo.localTransform = GetLocalTransform(obj.sceneObject.transform);
             seo.worldTransform = GetWorldTransform(obj.sceneObject.transform);
             return seo;
@@ -582,6 +584,7 @@ namespace weldetro
                     seo.sceneObject = go;
                     seo.type = SceneEditorObject.SceneEditorObjectType.Terrain;
                     seo.seed = (int)Time.time;
+                    seo.resourceName = m_TerrainPrefab.name;
                     m_SceneObjectData.objects.Add(seo);
 
                     SceneEditorTerrainManager terrainManager = SceneEditorTerrainManager.instance;

@@ -476,6 +476,7 @@ namespace weldetro
             {
                 PluginEvent ev = new PluginEvent();
             }
+            SceneEditorManager.instance.SaveScene();
         }
 
         [Button]

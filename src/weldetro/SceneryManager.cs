@@ -1109,6 +1109,7 @@ namespace weldetro
         {
             try	
 			{
+				CreateSceneCollision();
 			}
 			catch(Exception e)
 			{

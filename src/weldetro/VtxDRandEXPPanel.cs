@@ -116,7 +116,7 @@ namespace weldetro
         /// <summary>
         /// Both switches share this handler, so either change writes both values.
         /// </summary>
-        void OnSwitchChanged()
+        public override void OnSwitchChanged(int val)
         {
             try
             {

@@ -13,7 +13,7 @@ namespace NativeCore
 	/// event name (Util.hashInt), with a PluginEvent as JSON. The application state machine lives
 	/// here: going to the workbench, to a scenery or to the menu changes the state and sends the
 	/// state-change event; createModel is answered with the load-model event built from the model's
-	/// rows in the database.
+	/// rows in the database; addModel copies a reference model into the user's models.
 	/// </summary>
 	internal static class Core
 	{
@@ -47,11 +47,18 @@ namespace NativeCore
 		internal static int applicationState = StateInitialising;
 		internal static string systemSettingsJson = string.Empty;
 
+		// The transmitter data the core flies with: each receiver channel's axis (cmap) and reverse,
+		// from the rx_map rows of one model type, read again when the game says the map changed.
+		static string s_TxDataType = "heli";
+		static readonly Dictionary<int, KeyValuePair<int, bool>> s_TxChannels = new Dictionary<int, KeyValuePair<int, bool>>();
+
 		internal static void CreateApplicationManager()
 		{
 			isCreated = true;
 			isLoaded = false;
 			applicationState = StateInitialising;
+			s_TxDataType = "heli";
+			s_TxChannels.Clear();
 			CoreWorld.Reset();
 		}
 
@@ -177,6 +184,27 @@ namespace NativeCore
 				int deleteId;
 				if (int.TryParse(data.arg1, out deleteId))
 					DeleteModel(deleteId);
+				break;
+			case "addModelFromRefDB":
+				// From the start menu: the copy is chosen, and the workbench or scenery that follows loads it.
+				AddModel(data.arg1, data.arg2);
+				break;
+			case "addModel":
+				if (AddModel(data.arg1, data.arg2) > 0)
+					CreateModel();
+				break;
+			case "modelExport":
+				int exportId;
+				if (int.TryParse(data.arg1, out exportId))
+					ExportModel(exportId);
+				break;
+			case "modelImport":
+				ImportModel(data.arg1, data.arg2);
+				break;
+			case "setAdapterMode":
+				// setTxData (the type last read) or setTxDataHeli, ...Plane, ...Drone, ...Car, ...Misc.
+				if (data.arg1 != null && data.arg1.StartsWith("setTxData"))
+					LoadTxData(data.arg1.Length > 9 ? data.arg1.Substring(9).ToLowerInvariant() : s_TxDataType);
 				break;
 			case "ResetUserData":
 				CoreDatabase.ResetUser();
@@ -311,6 +339,135 @@ namespace NativeCore
 		}
 
 		/// <summary>
+		/// A reference model (refdb) becomes a user model: its rows are copied, each part keeping the
+		/// reference row it came from (ref_model_row_id), under the given name if there is one, and
+		/// the copy is the model chosen (sim_states.model_id). Returns the copy's id, 0 if there is no
+		/// such reference model.
+		/// </summary>
+		static int AddModel(string referenceId, string name)
+		{
+			int id;
+			int.TryParse(referenceId, out id);
+			var parts = ModelRows("refdb.", id);
+			if (parts.rows.Count == 0)
+			{
+				UnityEngine.Debug.LogError("addModel: no reference model " + referenceId);
+				return 0;
+			}
+			foreach (var row in parts.rows)
+				SetField(row, "ref_model_row_id", Util.GetFieldValue(row, "id"));
+			int modelId = CopyModel(parts, ModelAttribs("refdb.", id), name);
+			SetModelId(modelId);
+			return modelId;
+		}
+
+		// The export file: the core's own format is not known; this stand-in writes the model's rows
+		// (configured_models of its nested set, root first, and their attribs) as JSON, in the query
+		// form ({"rows":[{"fieldPairs":[...]}]}) under the table names, to Exports/<model name>.mxp in
+		// the user data folder; an import reads such a file back as a new user model.
+		static void ExportModel(int modelId)
+		{
+			var parts = ModelRows(string.Empty, modelId);
+			if (parts.rows.Count == 0)
+				return;
+			var model = new Dictionary<string, weldetro.json.query>();
+			model["configured_models"] = parts;
+			model["attribs"] = ModelAttribs(string.Empty, modelId);
+			string folder = System.IO.Path.Combine(CoreDatabase.userDataFolder, "Exports");
+			System.IO.Directory.CreateDirectory(folder);
+			string name = Util.GetFieldValue(parts.rows[0], "name");
+			System.IO.File.WriteAllText(System.IO.Path.Combine(folder, name + ".mxp"), JsonConvert.SerializeObject(model));
+		}
+
+		static void ImportModel(string file, string name)
+		{
+			var model = JsonConvert.DeserializeObject<Dictionary<string, weldetro.json.query>>(System.IO.File.ReadAllText(file));
+			CopyModel(model["configured_models"], model["attribs"], name);
+		}
+
+		/// <summary>
+		/// A model's rows, root first: its nested set in the user tables ("") or the reference ones ("refdb.").
+		/// </summary>
+		static weldetro.json.query ModelRows(string database, int modelId)
+		{
+			var parameters = new Dictionary<string, object>();
+			parameters["$id"] = modelId;
+			string table = database + "configured_models";
+			return CoreDatabase.Execute("SELECT * FROM " + table + " WHERE lft BETWEEN (SELECT lft FROM " + table + " WHERE id = $id) AND (SELECT rght FROM " + table + " WHERE id = $id) ORDER BY lft", parameters);
+		}
+
+		static weldetro.json.query ModelAttribs(string database, int modelId)
+		{
+			var parameters = new Dictionary<string, object>();
+			parameters["$id"] = modelId;
+			string table = database + "configured_models";
+			return CoreDatabase.Execute("SELECT * FROM " + database + "attribs WHERE configured_model_id IN (SELECT id FROM " + table + " WHERE lft BETWEEN (SELECT lft FROM " + table + " WHERE id = $id) AND (SELECT rght FROM " + table + " WHERE id = $id))", parameters);
+		}
+
+		/// <summary>
+		/// The rows go into the user tables as a new model: ids after the user's last one, the nested
+		/// set after the user's last rght, the root under its own parent (the model type's group) and
+		/// renamed when a name is given; the attribs follow their rows. Returns the new root id.
+		/// </summary>
+		static int CopyModel(weldetro.json.query parts, weldetro.json.query attribs, string name)
+		{
+			var root = parts.rows[0];
+			int rootId = Util.GetFieldValueAsInt(root, "id");
+			int minId = rootId;
+			foreach (var row in parts.rows)
+				minId = Math.Min(minId, Util.GetFieldValueAsInt(row, "id"));
+			var last = CoreDatabase.Execute("SELECT ifnull(max(id), 0) AS id, ifnull(max(rght), 0) AS rght FROM configured_models", null).rows[0];
+			int idShift = Util.GetFieldValueAsInt(last, "id") + 1 - minId;
+			int lftShift = Util.GetFieldValueAsInt(last, "rght") + 1 - Util.GetFieldValueAsInt(root, "lft");
+
+			foreach (var row in parts.rows)
+			{
+				SetField(row, "id", (Util.GetFieldValueAsInt(row, "id") + idShift).ToString());
+				if (row != root)
+					SetField(row, "parent_id", (Util.GetFieldValueAsInt(row, "parent_id") + idShift).ToString());
+				else if (!string.IsNullOrEmpty(name))
+					SetField(row, "name", name);
+				SetField(row, "lft", (Util.GetFieldValueAsInt(row, "lft") + lftShift).ToString());
+				SetField(row, "rght", (Util.GetFieldValueAsInt(row, "rght") + lftShift).ToString());
+				Insert("configured_models", row);
+			}
+			foreach (var row in attribs.rows)
+			{
+				SetField(row, "id", string.Empty);
+				SetField(row, "model_id", (rootId + idShift).ToString());
+				SetField(row, "configured_model_id", (Util.GetFieldValueAsInt(row, "configured_model_id") + idShift).ToString());
+				Insert("attribs", row);
+			}
+			return rootId + idShift;
+		}
+
+		/// <summary>
+		/// A row as the queries give it back (every value as text, an empty one for NULL).
+		/// </summary>
+		static void Insert(string table, weldetro.json.rows row)
+		{
+			var names = new List<string>();
+			var parameters = new Dictionary<string, object>();
+			foreach (var field in row.fieldPairs)
+			{
+				string parameter = "$p" + names.Count;
+				names.Add(field.name);
+				parameters[parameter] = string.IsNullOrEmpty(field.value) ? null : field.value;
+			}
+			var values = new List<string>(parameters.Keys);
+			CoreDatabase.Execute("INSERT INTO " + table + " (" + string.Join(", ", names) + ") VALUES (" + string.Join(", ", values) + ")", parameters);
+		}
+
+		static void SetField(weldetro.json.rows row, string name, string value)
+		{
+			foreach (var field in row.fieldPairs)
+			{
+				if (field.name == name)
+					field.value = value;
+			}
+		}
+
+		/// <summary>
 		/// A scene body: it starts where the game placed its actor (sent in Unity's axes) and is kept
 		/// under the id of its rigid-body component.
 		/// </summary>
@@ -321,6 +478,41 @@ namespace NativeCore
 			CoreWorld.RigidBody body = CoreWorld.GetRigidBody(actor.componentData.componentId);
 			body.data.position = CoreWorld.ToCore(new UnityEngine.Vector3(p.x, p.y, p.z));
 			body.data.orientation = CoreWorld.ToCore(new UnityEngine.Quaternion(q.x, q.y, q.z, q.w));
+		}
+
+		/// <summary>
+		/// A channel's cmap is an axis number or a CMapData JSON with its axis.
+		/// </summary>
+		static void LoadTxData(string type)
+		{
+			s_TxDataType = type;
+			s_TxChannels.Clear();
+			var parameters = new Dictionary<string, object>();
+			parameters["$type"] = type;
+			foreach (var row in CoreDatabase.Execute("SELECT channel, cmap, reverse FROM rx_map WHERE type = $type", parameters).rows)
+			{
+				string cmap = Util.GetFieldValue(row, "cmap");
+				int axis;
+				if (!int.TryParse(cmap, out axis))
+					axis = cmap.StartsWith("{") ? (int)(JObject.Parse(cmap)["axis"] ?? -1) : -1;
+				s_TxChannels[Util.GetFieldValueAsInt(row, "channel")] = new KeyValuePair<int, bool>(axis, Util.GetFieldValue(row, "reverse") == "true");
+			}
+		}
+
+		/// <summary>
+		/// The state hands back each channel's (one-based) axis and reverse at its index.
+		/// </summary>
+		internal static void GetTxData(ref WeldetroPlayerInputState state)
+		{
+			foreach (var channel in s_TxChannels)
+			{
+				int i = channel.Key - 1;
+				if (i >= 0 && i < state.map.Length)
+				{
+					state.map[i] = channel.Value.Key;
+					state.reversed[i] = channel.Value.Value ? 1 : 0;
+				}
+			}
 		}
 
 		static void SetSceneryId(int sceneId)

@@ -35,6 +35,11 @@ namespace NativeCore
 			get { return Path.Combine(AppContext.BaseDirectory, "Data"); }
 		}
 
+		internal static string userDataFolder
+		{
+			get { return s_UserDataFolder; }
+		}
+
 		internal static void SetUserDataFolder(string folder)
 		{
 			s_UserDataFolder = folder;

@@ -184,9 +184,12 @@ namespace NativeCore
 			state.isSceneLoading = isSceneLoading ? 1 : 0;
 			state.modelData = model;
 			state.cameraData = inputState.cameraData;
-			// The stats the HUD shows: steps per second and the model's speed (m/s in mph).
+			// The stats the HUD shows: steps per second, the model's speed (m/s in mph) and the head speed of its
+			// main rotor part.
 			state.stats.physicsFPS = stepTime > 0f ? 1f / stepTime : 0f;
 			state.stats.velocityMPH = ToUnity(model.linearVelocity).magnitude * 2.236936f;
+			WeldetroComponentData mainRotor;
+			state.stats.rotorRPM = components.TryGetValue(Util.hashInt("MainRotor"), out mainRotor) ? mainRotor.rpm : 0f;
 			state.switchIndicatorsData = switchIndicators;
 			CopyPlayerInput(ref inputState.playerInputState, ref state.playerInputState);
 		}

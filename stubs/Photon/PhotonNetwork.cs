@@ -274,6 +274,17 @@ public static class PhotonNetwork
 		return remote;
 	}
 
+	/// <summary>For tests, what a remote player in the local player's room sends: its event reaches the local event callback.</summary>
+	public static void RaiseEventFrom(PhotonPlayer remote, byte eventCode, object eventContent)
+	{
+		if (s_Room != null && s_Room.players.Contains(remote))
+			Post(delegate
+			{
+				if (OnEventCall != null)
+					OnEventCall(eventCode, eventContent, remote.ID);
+			});
+	}
+
 	// Lobby
 
 	public static bool JoinLobby()

@@ -149,7 +149,8 @@ namespace Weldetro.Tests
 			Destroy(weather);
 		}
 
-		// Job 31: the scene editor generates a terrain and saves the scene file, which reads back.
+		// Job 31: the scene editor generates a terrain and its Save button writes the scene file, which names the
+		// terrain's resource (what loading rebuilds it from) and holds its place.
 		[Fact]
 		public void SceneEditorGeneratesTerrainAndSavesScene()
 		{
@@ -171,9 +172,10 @@ namespace Weldetro.Tests
 			Assert.Contains(data.GetHeights(0, 0, data.heightmapWidth, data.heightmapHeight).Cast<float>(), h => h > 0);
 			Assert.Equal(new Vector3(-50, 0, -50), terrain.transform.position);
 
-			editor.SaveScene();
+			gui.SaveScene();
 			var scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(file));
-			Assert.Equal(new Vector3(-50, 0, -50), Assert.Single(scene.terrain).worldTransform.position);
+			Assert.Equal("Terrain", Assert.Single(scene.terrain).resourceName);
+			Assert.Equal(new Vector3(-50, 0, -50), scene.terrain[0].worldTransform.position);
 			Assert.Equal(Vector3.one, scene.terrain[0].localTransform.scale);
 			editor.DestroyScene();
 			Destroy(SceneEditorTerrainManager.instance, holder, gui);
@@ -541,6 +543,25 @@ namespace Weldetro.Tests
 			return menu;
 		}
 
+		// A session hosted from the online menu, once its room is open.
+		static OnlineMenu Host(GameObject holder)
+		{
+			Scenery(17, "Field");
+			OnlineMenu menu = Online(holder);
+			menu.ClickCreateSession();
+			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
+			return menu;
+		}
+
+		// Leaves the session from the in-flight controls until the connection is closed, then destroys what the test made.
+		static void Leave(params UnityEngine.Object[] made)
+		{
+			MultiplayControl control = Make<MultiplayControl>("MultiplayControl");
+			control.LeaveSession();
+			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.inRoom && !MultiplayerConnector.isConnected, 60));
+			Destroy(made.Append(control).ToArray());
+		}
+
 		// Job 36: the online menu connects; a hosted session opens its room once its scenery is loaded;
 		// another player joins and is kicked; spectate and fly again; leave.
 		[Fact]
@@ -598,31 +619,94 @@ namespace Weldetro.Tests
 			Assert.Equal("host-room", PhotonNetwork.room.Name);
 			Assert.False(MultiplayerConnector.isHost);
 			Assert.Equal(new[] { host, PhotonNetwork.player }, PhotonNetwork.playerList);
-
-			MultiplayControl control = Make<MultiplayControl>("MultiplayControl");
-			control.LeaveSession();
-			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.inRoom && !MultiplayerConnector.isConnected, 60));
-			Destroy(menu, control, holder);
+			Leave(menu, holder);
 		}
 
-		// Job 37: the chat dialog, opened, connects the chat panel to Photon Chat under the player's name.
+		// Job 37: in a hosted session the chat dialog opens and connects under the player's name; a line typed in it
+		// reaches another player's chat window through the chat server; the chat handler, started when the room was
+		// joined, gets the other player's line in the room's channel.
 		[Fact]
-		public void ChatDialogConnectsUnderThePlayersName()
+		public void ChatLineTypedInTheDialogReachesOtherPlayers()
 		{
 			ApplicationManager app = Booted.app;
 			string name = app.playerName;
 			app.playerName = "Pilot";
-			ChatDialog dialog = Panel<ChatDialog>(d =>
-			{
-				d.chat = d.gameObject.AddComponent<PhotonChatUI.Chat>();
-				d.chatUI = d.gameObject.AddComponent<PhotonChatUI.ChatUI>();
-			});
-			Assert.True(Booted.RunUntil(() => dialog.chatUI.isConnected, 10));
-			Assert.Equal("Pilot", dialog.chat.chatClient.UserId);
+			GameObject holder = Holder();
+			// The dialog's chat panel, as its scene holds it: the chat on the Global channel, its input and lines.
+			ChatDialog dialog = UIManager.instance.chat;
+			dialog.chat = dialog.gameObject.AddComponent<PhotonChatUI.Chat>();
+			dialog.chat.ChannelsToJoinOnConnect = new[] { "Global" };
+			dialog.chatUI = dialog.gameObject.AddComponent<PhotonChatUI.ChatUI>();
+			InputField input = dialog.chatUI.inputField = Make<InputField>("Input", dialog.transform);
+			Text lines = dialog.chatUI.messagesText = Make<Text>("Lines", dialog.transform);
+			OnlineMenu menu = Host(holder);
+			Assert.True(Booted.RunUntil(() => dialog.chatUI.isConnected && ChatHandler.Instance.Client?.CanChat == true, 10));
+			Assert.True(dialog.dialog.visible);
+			Assert.Equal(PhotonNetwork.player.ID.ToString(), ChatHandler.Instance.Client.UserId);
+
+			// The other player in the room and its chat window.
+			PhotonPlayer guest = PhotonNetwork.ConnectRemotePlayer("Guest", PhotonNetwork.room.Name, null);
+			PhotonChatUI.Chat other = Make<PhotonChatUI.Chat>("GuestChat");
+			other.ChannelsToJoinOnConnect = new[] { "Global" };
+			Text otherLines = other.gameObject.AddComponent<PhotonChatUI.ChatUI>().messagesText = Make<Text>("Lines", other.transform);
+			other.Connect(guest.ID.ToString());
+			FrameLoop.Step();
+			FrameLoop.Step();
+
+			input.ActivateInputField();
+			input.text = "Hello";
+			input.DeactivateInputField();
+			FrameLoop.Step();
+			Assert.Equal(("Pilot: Hello\n", "Pilot: Hello\n", ""), (otherLines.text, lines.text, input.text));
+			other.chatClient.PublishMessage(ChatHandler.Instance.RoomChannelName, "Hi there");
+			FrameLoop.Step();
+			Assert.Equal("Hi there", ChatHandler.Instance.GetMessages().Last());
+
+			other.Reset();
+			Leave(menu, other, holder, input, lines);
+			Assert.False(ChatHandler.Instance.Client.CanChat);
 			dialog.chat.Reset();
-			Assert.False(dialog.chatUI.isConnected);
+			dialog.dialog.Hide();
+			UnityEngine.Object.Destroy(dialog.chat);
+			UnityEngine.Object.Destroy(dialog.chatUI);
 			app.playerName = name;
-			Destroy(dialog);
+		}
+
+		// Job 38: a remote player's model set-up reaches its copy here through the event handler: the posted
+		// model data turns its rotor and the controller data names it; data stamped with another view is not taken.
+		[Fact]
+		public void RemotePlayersModelDataReachesItsCopy()
+		{
+			ApplicationManager app = Booted.app;
+			GameObject holder = Holder();
+			OnlineMenu menu = Host(holder);
+			PhotonPlayer guest = PhotonNetwork.ConnectRemotePlayer("Guest", PhotonNetwork.room.Name, null);
+
+			// The guest's model as its network instantiation arrives: the controller on the guest's view, its avatar with a rotor.
+			FieldInfo prefab = typeof(ApplicationManager).GetField("m_ModelControllerPrefab", BindingFlags.Instance | BindingFlags.NonPublic);
+			ModelController copy = UnityEngine.Object.Instantiate((GameObject)prefab.GetValue(app)).GetComponent<ModelController>();
+			copy.photonView = copy.gameObject.AddComponent<PhotonView>();
+			copy.photonView.viewID = guest.ID * 1000 + 1;
+			copy.modelControllerView = copy.gameObject.AddComponent<ModelControllerView>();
+			Model model = Make<Model>("Avatar", copy.transform);
+			model.modelController = copy;
+			RotorComponent rotor = new RotorComponent { hashName = Util.hashInt("MainRotor") };
+			model.rotors = new[] { rotor };
+			model.mufflers = new MufflerComponent[0];
+			copy.modelAvatar = model;
+
+			var data = new weldetro.json.model_network_data { viewId = copy.photonView.viewID };
+			data.rotors.Add(new weldetro.json.rotor_network_data { hashName = rotor.hashName, rpm = 1500 });
+			PhotonNetwork.RaiseEventFrom(guest, 5, JsonUtility.ToJson(data));
+			data.viewId++;
+			data.rotors[0].rpm = 900;
+			PhotonNetwork.RaiseEventFrom(guest, 5, JsonUtility.ToJson(data));
+			var ctrl = new weldetro.json.model_ctrl_network_data { viewId = copy.photonView.viewID, multiplayerName = "Guest" };
+			PhotonNetwork.RaiseEventFrom(guest, 6, JsonUtility.ToJson(ctrl));
+			FrameLoop.Step();
+			Assert.Equal(1500f, rotor.rpm);
+			Assert.Equal("Guest", copy.playerName);
+			Leave(menu, copy, holder);
 		}
 	}
 }

@@ -21,7 +21,6 @@ namespace Weldetro.Tests
 		static Transmitter tx => Booted.app ? Transmitter.instance : null;
 		static string docs => Path.Combine(Booted.folder, "Docs");
 		static string profilesFile => Path.Combine(docs, "TransmitterProfiles.accutx");
-		static int s_NextId = 1000;
 		static TransmittersPanel s_Panel;
 
 		// A component on a new object (inactive when asked, so Awake/OnEnable wait for the fields).
@@ -59,26 +58,15 @@ namespace Weldetro.Tests
 		static string Scalar(string sql) => db.ExecuteQuery(sql).rows.FirstOrDefault()?.fieldPairs[0].value;
 		static int CmapAxis(string function) => JsonUtility.FromJson<CMapData>(Scalar("select cmap from rx_map where value='" + function + "' and type='heli'")).axis;
 
-		// The reference rows of a make (the product's reference database is not here): channel n+1 on axis n.
-		static void SeedPreset(string make)
+		// The scene's adapter options (ApplicationManager fields the boot scene would set).
+		static void AdapterOptions(ApplicationManager app)
 		{
-			db.ExecuteQueryDML("delete from refdb.rx_map where emulation='" + make + "'");
-			for (int i = 0; i < Transmitter.spektrumChannelNames.Count; i++)
-				db.ExecuteQueryDML("insert into refdb.rx_map(id,channel,value,type,cmap,reverse,emulation) values(" + s_NextId++ + "," + (i + 1) + ",'" + Transmitter.spektrumChannelNames[i] + "','heli','" + i + "','false','" + make + "')");
-		}
-
-		// The scene's adapter options, and as many makes as the panels expect (their default is the 11th).
-		static void Options(ApplicationManager app)
-		{
-			foreach (string make in new[] { "Airtronics", "FrSky", "Futaba", "Graupner", "Hitec", "Jeti", "Multiplex", "Radiomaster", "Sanwa", "Taranis", "Turnigy" }.Except(app.GetTxMakes()))
-				SeedPreset(make);
 			app.m_AdapterModeOptions = new[] { new option { text = "Buddy Box", value = "buddybox" }, new option { text = "Game Controller", value = "gamepad" } };
 		}
 
 		// A profile of a make, added and selected as the transmitters panel does; removed by Drop.
 		static TransmitterProfile UseProfile(string make)
 		{
-			SeedPreset(make);
 			db.SetSetting("txmake", make);
 			tx.AddProfile(tx.CreateDefaultProfile());
 			tx.SaveAll();
@@ -153,7 +141,6 @@ namespace Weldetro.Tests
 			int before = panel.transmitterIcons.Count;
 			foreach (string make in new[] { "Spektrum", "JR" })
 			{
-				SeedPreset(make);
 				db.SetSetting("txmake", make);
 				panel.OnSetupWizardFinish();
 				Assert.True(panel.transmitterIcons.Last().isSelected);
@@ -197,7 +184,6 @@ namespace Weldetro.Tests
 		[Fact]
 		public void CustomWizardDetectsMovedAxisAndMapsIt()
 		{
-			SeedPreset("Custom");
 			Joystick stick = Plug("Custom Radio");
 			var panel = OpenTransmittersPanel();
 			var wizard = Get<TxWizardDialog>(panel, "m_Wizard");
@@ -225,6 +211,9 @@ namespace Weldetro.Tests
 			Assert.Equal(before + 1, tx.transmitterProfiles.Profiles.Count);
 			Assert.Equal(2, CmapAxis("Collective Pitch"));
 			Assert.Contains("\"axis\":2", tx.currentProfile.functions.First(c => c.value == "Collective Pitch").cmap);
+			// The wizard told the core that the map changed: channel 6 (Collective Pitch) on axis 2.
+			FrameLoop.Step();
+			Assert.Equal(2, Booted.app.weldetroState.playerInputState.map[5]);
 			Unplug(stick);
 			Drop(tx.currentProfile);
 		}
@@ -233,7 +222,7 @@ namespace Weldetro.Tests
 		[Fact]
 		public void CalibrationWizardWritesOffsetsAndEndPointMultipliers()
 		{
-			var profile = UseProfile("CalibTx");
+			var profile = UseProfile("Futaba");
 			tx.transmitterCalibration = Make<TransmitterCalibration>();
 			Joystick stick = Plug("Calib Radio");
 			var wizard = Make<TxCalibrateWizard>(false);
@@ -242,7 +231,7 @@ namespace Weldetro.Tests
 			stick.SetAxisRaw(0, 0.1f);
 			Assert.True(Booted.RunUntil(() => Math.Abs(Booted.app.weldetroState.playerInputState.rawAxes[0] - 0.1f) < 1e-4f));
 			wizard.gameObject.SetActive(true);
-			Assert.Equal(0f, float.Parse(Scalar("select offset from rx_map where value='Throttle'")));
+			Assert.Equal(0f, float.Parse(Scalar("select offset from rx_map where value='Throttle' and type='heli'")));
 			FrameLoop.Step();
 			wizard.ClickNextPage();
 			foreach (float position in new[] { 0.5f, -0.9f, 0.2f })
@@ -253,9 +242,9 @@ namespace Weldetro.Tests
 			wizard.ClickNextPage();
 			wizard.ClickFinish();
 			// offset = -centre; end point multiplier = |0.8 / (extreme + offset)|
-			Assert.Equal(-0.1f, float.Parse(Scalar("select offset from rx_map where value='Throttle'")), 4);
-			Assert.Equal(2f, float.Parse(Scalar("select high_multiplier from rx_map where value='Throttle'")), 4);
-			Assert.Equal(0.8f, float.Parse(Scalar("select low_multiplier from rx_map where value='Throttle'")), 4);
+			Assert.Equal(-0.1f, float.Parse(Scalar("select offset from rx_map where value='Throttle' and type='heli'")), 4);
+			Assert.Equal(2f, float.Parse(Scalar("select high_multiplier from rx_map where value='Throttle' and type='heli'")), 4);
+			Assert.Equal(0.8f, float.Parse(Scalar("select low_multiplier from rx_map where value='Throttle' and type='heli'")), 4);
 			Unplug(stick);
 			Drop(profile);
 		}
@@ -264,26 +253,27 @@ namespace Weldetro.Tests
 		[Fact]
 		public void DevicePanelStoresMakeAdapterDeviceAndResetsToPreset()
 		{
-			Options(Booted.app);
-			var profile = UseProfile("DeviceTx");
-			SeedPreset("OtherTx");
+			AdapterOptions(Booted.app);
+			var profile = UseProfile("Graupner");
 			Joystick stick = ReInput.controllers.AddJoystick("Panel Radio", 8, 8);
 			var panel = Make<TxDevicePanel>(false);
 			Dropdown make = DropDown(panel.transform), adapter = DropDown(panel.transform), devices = DropDown(panel.transform);
 			Set(panel, ("m_PresetsDropDown", make), ("m_AdapterDropDown", adapter), ("m_DevicesDropDown", devices), ("m_BindButton", Make<Button>(true, panel.transform)));
 			panel.gameObject.SetActive(true);
-			make.value = Booted.app.GetTxMakes().IndexOf("OtherTx");
+			// The panel's default (the 11th make) is set, then the stored make shown.
+			Assert.Equal("Graupner", make.captionText.text);
+			make.value = Booted.app.GetTxMakes().IndexOf("Multiplex");
 			panel.OnTxMakeDropDown(make.value);
 			adapter.value = 1;
 			panel.OnAdapterDropDown(1);
 			panel.OnTxModeDropDown(1);
 			devices.value = devices.options.FindIndex(o => o.text == "Panel Radio");
 			panel.OnDevicesDropDown(devices.value);
-			Assert.Equal("OtherTx", db.GetSetting("txmake"));
+			Assert.Equal("Multiplex", db.GetSetting("txmake"));
 			Assert.Equal("Panel Radio", db.GetSetting("selectedJoystick"));
 			Assert.Equal("gamepad", tx.currentProfile.adapterMode);
 			panel.OnResetClick();
-			Assert.Equal("OtherTx", Scalar("select emulation from rx_map where value='Throttle' and type='heli'"));
+			Assert.Equal("Multiplex", Scalar("select emulation from rx_map where value='Throttle' and type='heli'"));
 			ReInput.controllers.RemoveJoystick(stick);
 			UnityEngine.Object.Destroy(panel.gameObject);
 			Drop(profile);
@@ -303,8 +293,8 @@ namespace Weldetro.Tests
 		[Fact]
 		public void ControllerMapIsExportedAndImported()
 		{
-			Options(Booted.app);
-			var profile = UseProfile("MapTx");
+			AdapterOptions(Booted.app);
+			var profile = UseProfile("Jeti");
 			var files = ShowInputConfiguration();
 			var panel = Make<TxDevicePanel>(true);
 			var item = MakeAssignItem("Rudder", UIManager.instance.inputConfiguration.transform);
@@ -329,7 +319,7 @@ namespace Weldetro.Tests
 		[Fact]
 		public void StickChannelIsAssignedByMovingItAndReversed()
 		{
-			var profile = UseProfile("AssignTx");
+			var profile = UseProfile("Airtronics");
 			Joystick stick = Plug("Assign Radio");
 			var item = MakeAssignItem("Elevator", null);
 			Assert.Equal(2, item.cmap);
@@ -342,6 +332,10 @@ namespace Weldetro.Tests
 			item.OnReverseClick();
 			Assert.Equal("true", Scalar("select reverse from rx_map where channel=3 and type='heli'"));
 			Assert.True(tx.currentProfile.functions.First(c => c.value == "Elevator").reverse);
+			// The item told the core that the map changed (setAdapterMode): the core's state has channel 3 on axis 6, reversed.
+			FrameLoop.Step();
+			Assert.Equal(6, Booted.app.weldetroState.playerInputState.map[2]);
+			Assert.Equal(1, Booted.app.weldetroState.playerInputState.reversed[2]);
 			UnityEngine.Object.Destroy(item.gameObject);
 			Unplug(stick);
 			Drop(profile);
@@ -359,7 +353,7 @@ namespace Weldetro.Tests
 		[Fact]
 		public void SwitchFunctionControlsAreSavedAsCmapAndReadBack()
 		{
-			var profile = UseProfile("FunctionTx");
+			var profile = UseProfile("FrSky");
 			var item = Make<ChannelAssignItem>(false);
 			var controls = Child(item.transform);
 			var first = MakeControl(controls.transform);
@@ -377,6 +371,8 @@ namespace Weldetro.Tests
 			Assert.Equal(first.cmap, saved.axis);
 			Assert.True(saved.isToggleMode);
 			Assert.Equal(0.4f, saved.controlData.Single().minRange);
+			FrameLoop.Step();
+			Assert.Equal(saved.axis, Booted.app.weldetroState.playerInputState.map[10]);
 			UnityEngine.Object.DestroyImmediate(second.gameObject);
 			item.Setup();
 			var reread = controls.GetComponentsInChildren<ChannelAssignControl>();
@@ -406,14 +402,34 @@ namespace Weldetro.Tests
 			UnityEngine.Object.Destroy(panel.gameObject);
 		}
 
+		// Dual rate and expo switches: on is stored as "0"; either switch writes both.
+		[Fact]
+		public void DualRateAndExpoSwitchesStoreOnAsZero()
+		{
+			string model = db.GetStateValue("model_id");
+			db.ExecuteQueryDML("delete from virtual_tx where model_id = '" + model + "'; insert into virtual_tx(model_id, param, value) values('" + model + "', 'dr', '0'), ('" + model + "', 'expo', '1')");
+			var panel = Make<VtxDRandEXPPanel>(false);
+			SettingsSwitch dualRate = Switch(panel.transform), expo = Switch(panel.transform);
+			(dualRate.data, expo.data) = ("dr", "expo");
+			Set(panel, ("m_DualRatesSwitch", dualRate), ("m_ExponentialSwitch", expo));
+			panel.gameObject.SetActive(true);
+			FrameLoop.Step();
+			Assert.True(dualRate.isOn);
+			Assert.False(expo.isOn);
+			expo.ClickToggle();
+			dualRate.ClickToggle();
+			Assert.Equal("1", Scalar("select value from virtual_tx where param = 'dr' and model_id = '" + model + "'"));
+			Assert.Equal("0", Scalar("select value from virtual_tx where param = 'expo' and model_id = '" + model + "'"));
+			UnityEngine.Object.Destroy(panel.gameObject);
+		}
+
 		// Job 19: the first-run set-up wizard, opened from the transmitters panel, stores the choices and adds a profile of the make.
 		[Fact]
 		public void SetupWizardStoresChoicesAndAddsProfileOfChosenMake()
 		{
 			var app = Booted.app;
-			Options(app);
+			AdapterOptions(app);
 			app.m_FlybarlessOptions = new[] { "Sport", "Expert", "Pro", "Custom" };
-			db.ExecuteQueryDML("delete from languages; insert into languages(iso_code, display_name, english_name, enabled) values('en', 'English', 'English', 1), ('de', 'Deutsch', 'German', 1)");
 			Joystick stick = ReInput.controllers.AddJoystick("Wizard Radio", 8, 8);
 			var panel = OpenTransmittersPanel();
 			var wizard = Get<SetupWizardDialog>(panel, "m_SetupWizard");
@@ -467,12 +483,12 @@ namespace Weldetro.Tests
 		[Fact]
 		public void DeadbandsAndDeviceFollowTheSelectedProfile()
 		{
-			var first = UseProfile("DeadbandTx");
+			var first = UseProfile("Hitec");
 			db.SetSettingAsInt("cyclicDeadband", 30);
 			db.SetSetting("selectedJoystick", "Deadband Radio");
 			tx.SaveDeviceSettings();
 			Assert.Contains("\"cyclicDeadband\": 30", File.ReadAllText(profilesFile));
-			var second = UseProfile("OtherDeadbandTx");
+			var second = UseProfile("JR");
 			Assert.Equal(15, db.GetSettingAsInt("cyclicDeadband"));
 			tx.SelectProfile(tx.transmitterProfiles.Profiles.IndexOf(first), false);
 			Assert.Equal(30, db.GetSettingAsInt("cyclicDeadband"));

@@ -70,10 +70,10 @@ namespace Weldetro.Tests
 		static Model Workbench()
 		{
 			ApplicationManager a = app;
-			a.ExecuteQuery("DELETE FROM configured_models WHERE id BETWEEN 1000 AND 1009");
-			a.ExecuteQuery("DELETE FROM attribs WHERE model_id = 1000");
+			a.ExecuteQuery("DELETE FROM configured_models WHERE id BETWEEN 1000 AND 1019");
+			a.ExecuteQuery("DELETE FROM attribs WHERE model_id IN (1000, 1015)");
 			a.ExecuteQuery("INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, ref_model_row_id, resource_name) VALUES " +
-				"(1000, 217, 100, 109, 'My Heli', 'model', '', 50, 'Models/MyHeli'), (1001, 1000, 101, 102, 'Pinion 13T', 'WBpinion', '7001', 9001, ''), " +
+				"(1000, 217, 100, 129, 'My Heli', 'model', '', 50, 'Models/MyHeli'), (1001, 1000, 101, 102, 'Pinion 13T', 'WBpinion', '7001', 9001, ''), " +
 				"(1002, 1000, 103, 104, 'Servo', 'WBservo', '7010', 9002, '')");
 			a.ExecuteQuery("INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES " +
 				"('Label', '13T', '7001', 1000, 1001, 'true'), ('FlEqPinionGearTeeth', '13', '7001', 1000, 1001, 'true'), ('PinionSizes', '12,--,13,14', '7001', 1000, 1001, 'true'), " +
@@ -106,6 +106,8 @@ namespace Weldetro.Tests
 			model.modelType = Model.ModelType.E_MODEL_TYPE_HELICOPTER;
 			model.modelController = controller;
 			controller.modelAvatar = model;
+			// The load ends with the workbench's dialogs shown (UI ready), once the model is in place.
+			Assert.True(Booted.RunUntil(() => UIStateManager.instance.workbenchState == UIStateManager.WorkbenchState.Normal, 3000));
 			return model;
 		}
 
@@ -114,6 +116,12 @@ namespace Weldetro.Tests
 		{
 			ComponentConfig config = Dialog<ComponentConfig>("ComponentConfig");
 			Set(config, "m_ComponentInfo", Make<ComponentInfo>("Info", config.gameObject));
+			ComponentConfigButtons buttons = Make<ComponentConfigButtons>("Buttons", config.gameObject);
+			Set(buttons, "m_ApplyAndCancelPanel", new GameObject("ApplyCancel"));
+			Set(buttons, "m_ClosePanel", new GameObject("Close"));
+			config.componentConfigButtons = buttons;
+			foreach (ComponentConfigPanel panel in panels)
+				panel.transform.SetParent(config.transform, false);
 			Set(config, "m_Panels", panels);
 			Set(UIManager.instance, "m_ComponentConfig", config);
 			Set(UIManager.instance, "m_ComponentSelector", Dialog<ComponentSelector>("ComponentSelector"));
@@ -128,32 +136,64 @@ namespace Weldetro.Tests
 			return part;
 		}
 
-		// Job 21: pick a model from My Models, open it in the workbench, delete it.
+		// A hangar panel with its grid and its icon prefab, enabled (and so filled) when the user opens its tab.
+		static T HangarPanel<T>(out GameObject content) where T : ModelHangerPanel
+		{
+			GameObject go = new GameObject(typeof(T).Name);
+			go.SetActive(false);
+			T panel = go.AddComponent<T>();
+			foreach (string b in new[] { "m_WorkbenchButton", "m_FlyButton" })
+				Set(panel, b, Make<Button>(b, go));
+			if (panel is MyModelsPanel)
+				Set(panel, "m_DeleteButton", Make<Button>("Delete", go));
+			foreach (string t in new[] { "m_FlyText", "m_DriveText" })
+				Set(panel, t, Make<Text>(t, go));
+			GameObject prefab = new GameObject("ModelIconPrefab");
+			prefab.SetActive(false);
+			ModelIcon icon = prefab.AddComponent<ModelIcon>();
+			Set(icon, "m_HighlightObject", Make<Image>("Highlight", prefab).gameObject);
+			Set(icon, "m_SceneNameText", Make<Text>("Name", prefab));
+			content = new GameObject("Content");
+			Set(panel, "m_ItemPrefab", prefab);
+			Set(panel, "m_ScrollContent", content);
+			go.SetActive(true);
+			return panel;
+		}
+
+		static ModelIcon[] Icons(GameObject content)
+		{
+			return content.GetComponentsInChildren<ModelIcon>(true);
+		}
+
+		// Job 21: the hangar lists the shipped model set-ups, My Models the user's models made from them; one is
+		// opened in the workbench, then deleted with its parts.
 		[Fact]
-		public void MyModelsOpensTheChosenModelAndDeletesIt()
+		public void HangarListsModelsAndMyModelsOpensAndDeletesOne()
 		{
 			Workbench();
-			MyModelsPanel panel = Make<MyModelsPanel>("MyModels");
-			foreach (string b in new[] { "m_DeleteButton", "m_WorkbenchButton", "m_FlyButton" })
-				Set(panel, b, Make<Button>(b, panel.gameObject));
-			foreach (string t in new[] { "m_FlyText", "m_DriveText" })
-				Set(panel, t, Make<Text>(t, panel.gameObject));
-			ModelIcon icon = Make<ModelIcon>("Icon", panel.gameObject);
-			Set(icon, "m_ModelSetup", ScriptableObject.CreateInstance<ModelSetupData>());
-			Set(icon, "m_HighlightObject", new GameObject("Highlight"));
-			icon.configModelId = 1005;
-			app.ExecuteQuery("INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, resource_name) VALUES (1005, 217, 110, 113, 'Second', 'model', 'Models/Second'), (1006, 1005, 111, 112, 'Part', 'WBservo', '')");
-			app.ExecuteQuery("INSERT INTO attribs (title, value, model_id, configured_model_id, applied) VALUES ('Label', 'x', 1005, 1006, 'true')");
+			string[] scene = app.modelsSetupData;
+			app.modelsSetupData = new[] { "Heli" }; // the boot scene's list of model set-ups
+			app.ExecuteQuery("INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_model_row_id, resource_name) VALUES (1015, 217, 130, 133, 'Second', 'model', 50, 'Models/Second'), (1016, 1015, 131, 132, 'Part', 'WBservo', NULL, '')");
+			app.ExecuteQuery("INSERT INTO attribs (title, value, model_id, configured_model_id, applied) VALUES ('Label', 'x', 1015, 1016, 'true')");
 
-			icon.ClickIcon();
-			panel.ClickModelIcon(icon);
+			GameObject hangarGrid, myGrid;
+			HangarPanel<ModelSelectPanel>(out hangarGrid);
+			Assert.Equal(new[] { 50 }, Icons(hangarGrid).Select(i => i.modelSetup.referenceId));
+			MyModelsPanel panel = HangarPanel<MyModelsPanel>(out myGrid);
+			Assert.Equal(new[] { ModelId, 1015 }, Icons(myGrid).Select(i => i.configModelId).OrderBy(i => i));
+
+			ModelIcon second = Icons(myGrid).First(i => i.configModelId == 1015);
+			second.ClickIcon();
+			panel.ClickModelIcon(second);
 			panel.ClickSelectModelWB();
-			Assert.True(Booted.RunUntil(() => Value("SELECT value FROM sim_states WHERE param = 'model_id'") == "1005"));
+			Assert.True(Booted.RunUntil(() => Value("SELECT value FROM sim_states WHERE param = 'model_id'") == "1015"));
 
 			panel.ClickDelete();
-			Assert.Null(Value("SELECT id FROM configured_models WHERE id IN (1005, 1006)"));
-			Assert.Null(Value("SELECT id FROM attribs WHERE model_id = 1005"));
-			Assert.NotNull(Value("SELECT id FROM configured_models WHERE id = 1000"));
+			Assert.Null(Value("SELECT id FROM configured_models WHERE id IN (1015, 1016)"));
+			Assert.Null(Value("SELECT id FROM attribs WHERE model_id = 1015"));
+			FrameLoop.Step();
+			Assert.Equal(new[] { ModelId }, Icons(myGrid).Select(i => i.configModelId));
+			app.modelsSetupData = scene;
 		}
 
 		// Job 22: swap the pinion for another part, preview, then apply; a cancel drops the preview.
@@ -186,28 +226,185 @@ namespace Weldetro.Tests
 			Assert.Equal("7002", Value("SELECT ref_component_id FROM configured_models WHERE id = 1001"));
 		}
 
-		static ComponentConfigPinion PinionPanel(out Dropdown teeth)
+		// A config panel as the scene holds it: inactive until its part is selected.
+		static T Panel<T>(string configType) where T : ComponentConfigPanel
 		{
-			ComponentConfigPinion panel = Make<ComponentConfigPinion>("Pinion");
-			panel.configType = "wbpinion";
-			teeth = Make<Dropdown>("Teeth", panel.gameObject);
-			teeth.captionText = Make<Text>("Caption", teeth.gameObject);
-			teeth.onValueChanged.AddListener(panel.OnPinionTeethChanged);
-			Set(panel, "m_PinionTeethDropdown", teeth);
-			panel.gameObject.SetActive(false);
+			GameObject go = new GameObject(typeof(T).Name);
+			go.SetActive(false);
+			T panel = go.AddComponent<T>();
+			panel.configType = configType;
 			return panel;
 		}
 
-		// Job 23: configure the selected part in its panel: a new pinion sets the max head rpm.
+		static Dropdown Drop(string name, Component panel, UnityEngine.Events.UnityAction<int> changed, params string[] options)
+		{
+			Dropdown drop = Make<Dropdown>(name, panel.gameObject);
+			drop.captionText = Make<Text>("Caption", drop.gameObject);
+			foreach (string o in options)
+				drop.options.Add(new Dropdown.OptionData(o));
+			drop.onValueChanged.AddListener(changed);
+			Set(panel, "m_" + name + "Dropdown", drop);
+			return drop;
+		}
+
+		static SettingsSwitch Switch(string name, GameObject parent, string data = "")
+		{
+			SettingsSwitch s = Make<SettingsSwitch>(name, parent);
+			Set(s, "m_Slider", Make<Slider>("Slider", s.gameObject));
+			Set(s, "m_Button", Make<Button>("Button", s.gameObject));
+			s.data = data;
+			return s;
+		}
+
+		// Job 23: configure parts through ComponentConfig: a click on a part shows its panel loaded from the part's
+		// attribs, and the user's change is stored on the part.
 		[Fact]
-		public void PinionPanelStoresTeethAndMaxHeadRpm()
+		public void ComponentConfigPanelsLoadAndStoreTheSelectedPartsSettings()
 		{
 			Model model = Workbench();
-			Dropdown teeth;
-			ComponentConfigPinion pinion = PinionPanel(out teeth);
+			app.ExecuteQuery("INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, ref_model_row_id) VALUES " +
+				"(1003, 1000, 105, 106, 'Battery', 'WBbattery', '7020', 9003), (1004, 1000, 107, 108, 'Fuel', 'WBfuel', '7021', 9004), " +
+				"(1007, 1000, 109, 110, 'Horn', 'WBservohorn', '7022', 9007), (1008, 1000, 111, 112, 'Mount', 'WBmotormount', '7023', 9008), " +
+				"(1009, 1000, 113, 114, 'Governor', 'WBgovernor', '7024', 9009), (1010, 1000, 115, 116, 'Gyro', 'WBflybarless', '7025', 9010), " +
+				"(1011, 1000, 117, 118, 'Plane gyro', 'WBplanegyro', '7026', 9011), (1012, 1000, 119, 120, 'Canopy', 'WBcanopy', '7027', 9012)");
+			app.ExecuteQuery("INSERT INTO attribs (title, value, model_id, configured_model_id, applied) VALUES " +
+				"('Label', 'x', 1000, 1003, 'true'), ('FlEqEmulateBattery', 'no', 1000, 1003, 'true'), " +
+				"('Label', 'x', 1000, 1004, 'true'), ('FlEqNitroBoost', '15', 1000, 1004, 'true'), ('template', 'RedSmoke', 1000, 1004, 'true'), " +
+				"('Speed 4.8V', '0.1', 1000, 1002, 'true'), ('Speed 6V', '0.08', 1000, 1002, 'true'), ('Speed 8V', '--', 1000, 1002, 'true'), ('Voltage', '4.8V', 1000, 1002, 'true'), " +
+				"('Label', 'x', 1000, 1007, 'true'), ('Ball Position', 'Inner', 1000, 1007, 'true'), " +
+				"('Label', 'x', 1000, 1008, 'true'), ('FlEqPropSideThrust', '1', 1000, 1008, 'true'), ('FlEqPropDownThrust', '2', 1000, 1008, 'true'), " +
+				"('Label', 'x', 1000, 1009, 'true'), ('FlEqGovMode', '1', 1000, 1009, 'true'), ('FlEqGovReqHeadRPM', '1200', 1000, 1009, 'true'), " +
+				"('class', 'flybarctrl', 1000, 1010, 'true'), ('FlEqVBarDecayTime', '3', 1000, 1010, 'true'), ('ResponseMode', '1', 1000, 1010, 'true'), " +
+				"('VBarSportMode', '100', 1000, 1010, 'true'), ('VBarExpertMode', '100', 1000, 1010, 'true'), ('VBarProMode', '100', 1000, 1010, 'true'), ('VBarCustomMode', '100', 1000, 1010, 'true'), " +
+				"('Label', 'x', 1000, 1011, 'true'), ('FlEqPlaneGyroPropStab', 'false', 1000, 1011, 'true'), ('FlEqPlaneGyroRudderRateGain', '0.5', 1000, 1011, 'true'), " +
+				"('Label', 'x', 1000, 1012, 'true'), ('customcanopy', 'true', 1000, 1012, 'true')");
+
+			var battery = Panel<ComponentConfigBattery>("wbbattery");
+			SettingsSwitch emulate = Switch("Emulate", battery.gameObject);
+			emulate.valueChangedEvent.AddListener(battery.OnEmulationEnabledValueChanged);
+			Set(battery, "m_EmulationEnabledSwitch", emulate);
+			var fuel = Panel<ComponentConfigFuel>("wbfuel");
+			Dropdown nitro = Drop("FuelNitro", fuel, fuel.OnFuelNitroDropdownChanged, "5%", "10%", "15%", "20%", "25%", "30%");
+			Dropdown smoke = Drop("SmokeColour", fuel, fuel.OnSmokeColourDropdownChanged, "None", "White", "Red", "Blue", "Pink");
+			var servo = Panel<ComponentConfigServo>("wbservo");
+			Dropdown voltage = Drop("Voltage", servo, servo.OnClickServoVoltage);
+			var horn = Panel<ComponentConfigServoHorn>("wbservohorn");
+			Dropdown ball = Drop("ServoHornBall", horn, horn.OnServoHornBallDropdownChange, "Inner Hole", "Middle Hole", "Outer Hole");
+			var mount = Panel<ComponentConfigMotorMount>("wbmotormount");
+			SettingsSlider side = Slider("SideThrust", mount.gameObject, -10, 10), down = Slider("DownThrust", mount.gameObject, -10, 10);
+			Set(mount, "m_SideThrustSlider", side);
+			Set(mount, "m_DownThrustSlider", down);
+			var governor = Panel<ComponentConfigGovernor>("wbgovernor");
+			Dropdown mode = Drop("GovernorMode", governor, governor.OnGovernorModeChanged, "Off", "On", "Sensitivity");
+			Set(governor, "m_NormalSwitch", Switch("Normal", governor.gameObject));
+			foreach (string n in new[] { "", "0", "1", "2" })
+				Set(governor, "m_GovernorRpmSlider" + n, Slider("Rpm" + n, governor.gameObject, 0, 1000));
+			Set(governor, "m_RpmPanel", new GameObject("RpmPanel"));
+			Set(governor, "m_NormalPanel", new GameObject("NormalPanel"));
+			var flybarless = Panel<ComponentConfigFlybarless>("wbflybarless");
+			flybarless.gameObject.AddComponent<FlEqHelperService>();
+			SettingsSlider decay = Slider("Decay", flybarless.gameObject, 0, 100);
+			decay.data = "FlEqVBarDecayTime";
+			foreach (FieldInfo f in typeof(ComponentConfigFlybarless).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+				if (f.FieldType.IsArray && f.FieldType.GetElementType() != typeof(string))
+					f.SetValue(flybarless, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+			Set(flybarless, "m_SlidersM1", new[] { decay });
+			Set(flybarless, "m_ReverseGyroSenseSwitch", Switch("GyroSense", flybarless.gameObject, "FlEqGyroReverse"));
+			var planeGyro = Panel<FixedWingGyroPanel>("wbplanegyro");
+			SettingsSwitch propStab = Switch("PropStab", planeGyro.gameObject, "FlEqPlaneGyroPropStab");
+			SettingsSlider rudder = Slider("Rudder", planeGyro.gameObject, 0, 1);
+			rudder.data = "FlEqPlaneGyroRudderRateGain";
+			Set(planeGyro, "m_PropStabSwitch", propStab);
+			Set(planeGyro, "m_Sliders", new System.Collections.Generic.List<SettingsSlider> { rudder });
+			var canopy = Panel<ComponentConfigCanopy>("wbcanopy");
+			GameObject custom = new GameObject("Custom");
+			Set(canopy, "m_CustomPanel", custom);
+			custom.SetActive(false);
+			ComponentConfig config = ConfigDialog(battery, fuel, servo, horn, mount, governor, flybarless, planeGyro, canopy);
+
+			// The click on a part; its panel sets itself up a frame and 0.1 s after it is shown.
+			Action<string, int, ComponentConfigPanel> open = (name, refRow, panel) =>
+			{
+				Part(model, name, refRow).HandleSelected();
+				Assert.True(panel.gameObject.activeInHierarchy);
+				FrameLoop.Run(20);
+			};
+
+			open("Battery", 9003, battery);
+			Assert.False(emulate.isOn);
+			emulate.ClickToggle();
+			config.ClickApply();
+			Assert.Equal("yes", Attrib(1003, "FlEqEmulateBattery"));
+
+			open("Fuel", 9004, fuel);
+			Assert.Equal(2, nitro.value);
+			Assert.Equal(2, smoke.value);
+			smoke.value = 3;
+			Assert.Equal("BlueSmoke", Attrib(1004, "template"));
+
+			open("Servo", 9002, servo);
+			Assert.Equal(new[] { "4.8V", "6V" }, voltage.options.Select(o => o.text));
+			voltage.value = 1;
+			Assert.Equal("6.0V", Attrib(ServoRow, "Voltage"));
+
+			open("Horn", 9007, horn);
+			ball.value = 2;
+			Assert.Equal("Outer", Attrib(1007, "Ball Position"));
+
+			open("Mount", 9008, mount);
+			Assert.Equal(2f, down.GetValueAsFloat());
+			side.slider.value = 3.5f;
+			Assert.True(Booted.RunUntil(() => Attrib(1008, "FlEqPropSideThrust") == "3.5"));
+
+			open("Governor", 9009, governor);
+			Assert.Equal(1, mode.value);
+			Assert.Equal(3200f, governor.GetComponentsInChildren<SettingsSlider>()[0].maxValue); // twice 16000 rpm over 130/13
+			mode.value = 0;
+			Assert.True(Booted.RunUntil(() => Attrib(1009, "FlEqGovReqHeadRPM") == "0" && Attrib(1009, "FlEqGovMode") == "0"));
+
+			// The gyro's sliders show dialog units: a decay time of 3 s is 71; 81 is stored as 2 s.
+			open("Gyro", 9010, flybarless);
+			Assert.Equal(71f, decay.GetValueAsFloat(), 3);
+			decay.slider.value = 81f;
+			config.ClickApply();
+			Assert.True(Booted.RunUntil(() => Attrib(1010, "FlEqVBarDecayTime") == "2"));
+
+			open("Plane gyro", 9011, planeGyro);
+			Assert.Equal(0.5f, rudder.GetValueAsFloat());
+			rudder.slider.value = 0.75f;
+			propStab.ClickToggle();
+			config.ClickApply();
+			Assert.True(Booted.RunUntil(() => Attrib(1011, "FlEqPlaneGyroRudderRateGain") == "0.75" && Attrib(1011, "FlEqPlaneGyroPropStab") == "true"));
+
+			open("Canopy", 9012, canopy);
+			Assert.True(custom.activeSelf);
+		}
+
+		// The gyro's dialog units: decay time runs backwards from 101 (tenths), servo offset x50, stick sensitivity
+		// x0.861, other gains in percent; the tail gyro's own names pass unchanged; each way undoes the other.
+		[Fact]
+		public void FlybarlessDialogUnitsConvertBothWays()
+		{
+			FlEqHelperService helper = Make<FlEqHelperService>("Helper");
+			foreach (var (id, fleq, shown) in new[] { ("FlEqVBarDecayTime", 3f, 71f), ("FlEqGyroServoOffset", 0.4f, 20f),
+				("FlEqVBarStickSensitivity", 100f, 86.1f), ("FlEqVBarAilGain", 0.35f, 35f), ("FlEqGyroHLGain", 0.6f, 0.6f) })
+			{
+				Assert.Equal(shown, helper.convertFlEqToDialog(id, fleq), 3);
+				Assert.Equal(fleq, helper.convertDialogToFlEq(id, shown), 3);
+			}
+			UnityEngine.Object.Destroy(helper.gameObject);
+		}
+
+		// A new pinion sets the max head rpm over the gear ratio: electric from 2 x volts x KV at the motor, nitro
+		// from the engine's max rpm.
+		[Fact]
+		public void PinionSetsMaxHeadRpmFromMotorOrEngineOverTheGearRatio()
+		{
+			Model model = Workbench();
+			ComponentConfigPinion pinion = Panel<ComponentConfigPinion>("wbpinion");
+			Dropdown teeth = Drop("PinionTeeth", pinion, pinion.OnPinionTeethChanged);
 			ComponentConfig config = ConfigDialog(pinion);
 			app.SelectComponent(Part(model, "Pinion", 9001));
-			Assert.True(pinion.gameObject.activeSelf);
 			Assert.True(Booted.RunUntil(() => teeth.options.Count == 3));
 			Assert.Equal("13", teeth.options[teeth.value].text);
 
@@ -215,22 +412,12 @@ namespace Weldetro.Tests
 			config.ClickApply();
 			Assert.Equal("14", Attrib(PinionRow, "FlEqPinionGearTeeth"));
 			Assert.Equal("14T", Attrib(PinionRow, "Label"));
-			// Electric: 2 x 11.1 V x 500 KV = 11100 rpm at the motor, over 130/14.
-			Assert.Equal("1195", Attrib(ModelId, "FlEqGovMaxHeadRPM"));
-		}
+			Assert.Equal("1195", Attrib(ModelId, "FlEqGovMaxHeadRPM")); // 2 x 11.1 V x 500 KV = 11100 over 130/14
 
-		[Fact]
-		public void PinionHeadRpmOfANitroIsEngineRpmOverTheGearRatio()
-		{
-			Model model = Workbench();
-			Dropdown teeth;
-			ConfigDialog(PinionPanel(out teeth));
 			app.ExecuteQuery("UPDATE attribs SET value = 'true' WHERE model_id = 1000 AND title = 'FlEqNitro'");
-			app.SelectComponent(Part(model, "Pinion", 9001));
-			Assert.True(Booted.RunUntil(() => teeth.options.Count == 3));
 			teeth.value = 0;
 			Assert.Equal("12", Attrib(PinionRow, "FlEqPinionGearTeeth"));
-			Assert.Equal("1477", Attrib(ModelId, "FlEqGovMaxHeadRPM"));
+			Assert.Equal("1477", Attrib(ModelId, "FlEqGovMaxHeadRPM")); // 16000 over 130/12
 		}
 
 		static SettingsSlider Slider(string name, GameObject parent, float min, float max)
@@ -241,6 +428,7 @@ namespace Weldetro.Tests
 			slider.slider = Make<Slider>("Slider", slider.gameObject);
 			slider.sliderButtonLeft = Make<Button>("Left", slider.gameObject);
 			slider.sliderButtonRight = Make<Button>("Right", slider.gameObject);
+			slider.slider.onValueChanged.AddListener(v => slider.OnSliderChanged());
 			return slider;
 		}
 
@@ -274,23 +462,112 @@ namespace Weldetro.Tests
 			File.WriteAllBytes(path, MemoryMarshal.AsBytes(values.AsSpan()).ToArray().Concat(new byte[extraBytes]).ToArray());
 		}
 
-		// Job 24: quick tuning: the weight of the selected part follows its slider.
+		// A tuning dialog with its flybarless helper and sliders bound to attribs by their data, started with the
+		// scene and hidden until the user opens it.
+		static T Tuning<T>(out SettingsSlider[] sliders, Action<T> more, params string[] data) where T : UIDialog
+		{
+			GameObject go = new GameObject(typeof(T).Name);
+			go.SetActive(false);
+			T dialog = go.AddComponent<T>();
+			go.AddComponent<UnityDialog>();
+			go.AddComponent<FlEqHelperService>();
+			sliders = data.Select(d => Slider(d, go, 0, 100)).ToArray();
+			for (int i = 0; i < data.Length; i++)
+				sliders[i].data = data[i];
+			Set(dialog, "m_Sliders", sliders);
+			more(dialog);
+			go.SetActive(true);
+			FrameLoop.Run(5);
+			dialog.dialog.Hide();
+			return dialog;
+		}
+
+		// Job 24: quick tuning: the flybarless and tail dialogs load the gyro's settings in dialog units and store
+		// them on apply (a response mode loads its preset); the weight of the selected part follows its slider.
 		[Fact]
-		public void WeightPanelStoresThePartWeight()
+		public void QuickTuningStoresGyroSettingsAndPartWeight()
 		{
 			Model model = Workbench();
-			WeightPanel weight = Make<WeightPanel>("Weight");
-			weight.configType = "wbservo";
+			if (app.flybarlessOptions == null)
+				app.flybarlessOptions = new[] { "Sport", "Expert", "Pro", "Custom" }; // as the boot scene holds them
+			SettingsSlider[] fbl, tail;
+			Dropdown mode = null;
+			QuickFlybarless quick = Tuning<QuickFlybarless>(out fbl, q =>
+			{
+				mode = Make<Dropdown>("Mode", q.gameObject);
+				mode.captionText = Make<Text>("Caption", mode.gameObject);
+				mode.onValueChanged.AddListener(q.OnFlybarlessModeValueChanged);
+				Set(q, "m_FlybarlessMode", mode);
+			}, "FlEqVBarAilGain", "FlEqVBarDecayTime");
+			QuickTail quickTail = Tuning<QuickTail>(out tail, q => { }, "FlEqGyroHLGain", "FlEqGyroServoOffset");
+			app.ExecuteQuery("INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, ref_model_row_id) VALUES (1010, 1000, 115, 116, 'Gyro', 'WBflybarless', '7025', 9010)");
+			app.ExecuteQuery("INSERT INTO attribs (title, value, model_id, configured_model_id, applied) VALUES ('class', 'flybarctrl', 1000, 1010, 'true'), " +
+				"('FlEqVBarAilGain', '0.35', 1000, 1010, 'true'), ('FlEqVBarDecayTime', '3', 1000, 1010, 'true'), ('FlEqGyroHLGain', '0.6', 1000, 1010, 'true'), " +
+				"('FlEqGyroServoOffset', '0.4', 1000, 1010, 'true'), ('ResponseMode', '2', 1000, 1010, 'true'), ('VBarSportMode', '100,20', 1000, 1010, 'true'), " +
+				"('VBarExpertMode', '100,30', 1000, 1010, 'true'), ('VBarProMode', '100,45', 1000, 1010, 'true'), ('VBarCustomMode', '100,60', 1000, 1010, 'true')");
+
+			quick.dialog.Show();
+			Assert.True(Booted.RunUntil(() => !quick.isInitialising && fbl[1].GetValueAsFloat() == 71f));
+			Assert.Equal(35f, fbl[0].GetValueAsFloat(), 3);
+			Assert.Equal(1, mode.value);
+			mode.value = 2;
+			Assert.Equal(45f, fbl[0].GetValueAsFloat());
+			Assert.Equal("0.45", Attrib(1010, "FlEqVBarAilGain"));
+			fbl[0].slider.value = 50f;
+			quick.ClickApply();
+			Assert.True(Booted.RunUntil(() => !quick.dialog.visible));
+			Assert.Equal("0.5", Attrib(1010, "FlEqVBarAilGain"));
+
+			quickTail.dialog.Show();
+			Assert.Equal(0.6f, tail[0].GetValueAsFloat(), 3);
+			Assert.Equal(20f, tail[1].GetValueAsFloat(), 3);
+			tail[0].slider.value = 0.8f;
+			tail[1].slider.value = 30f;
+			quickTail.ClickApply();
+			Assert.Equal("0.8", Attrib(1010, "FlEqGyroHLGain"));
+			Assert.Equal("0.6", Attrib(1010, "FlEqGyroServoOffset"));
+
+			WeightPanel weight = Panel<WeightPanel>("wbservo");
 			SettingsSlider slider = Slider("WeightSlider", weight.gameObject, 0, 200);
-			slider.slider.onValueChanged.AddListener(v => slider.OnSliderChanged());
 			Set(weight, "m_WeightSlider", slider);
-			weight.gameObject.SetActive(false);
 			ConfigDialog(weight);
 			app.SelectComponent(Part(model, "Servo", 9002));
 			Assert.True(Booted.RunUntil(() => slider.GetValueAsFloat() == 40f));
-
 			slider.slider.value = 55f;
 			Assert.Equal("55", Attrib(ServoRow, "default"));
+		}
+
+		// A multirotor's PID sliders show percent of the term's maximum (P: 0.075); each flight mode keeps its own
+		// settings, and leaving the panel stores them all on the model.
+		[Fact]
+		public void MultiRotorPidSlidersArePercentOfTheTermMaximumPerMode()
+		{
+			Model model = Workbench();
+			model.modelType = Model.ModelType.E_MODEL_TYPE_MULTI_ROTOR;
+			model.SetAttribute("StabSettings", "{\"currentOptionId\":1,\"settingsData\":[" +
+				"{\"settings\":[{\"name\":\"Pid/Roll/P\",\"value\":\"0.015\"},{\"name\":\"Rates/Roll\",\"value\":\"200\"}]}," +
+				"{\"settings\":[{\"name\":\"Pid/Roll/P\",\"value\":\"0.0375\"},{\"name\":\"Rates/Roll\",\"value\":\"400\"}]}]}");
+			GameObject go = new GameObject("MultiRotorSettings");
+			go.SetActive(false);
+			MultiRotorSettings settings = go.AddComponent<MultiRotorSettings>();
+			foreach (string b in new[] { "m_AcroBtn", "m_HorizonBtn", "m_AngleBtn" })
+				Set(settings, b, Make<ToggleButton>(b, go));
+			SettingsSlider p = Slider("P", go, 0, 100), rate = Slider("Rate", go, 0, 1000);
+			p.settingName = "Pid/Roll/P";
+			rate.settingName = "Rates/Roll";
+			go.SetActive(true);
+			FrameLoop.Run(2);
+			Assert.Equal(50f, p.GetValueAsFloat(), 3);
+			Assert.Equal(400f, rate.GetValueAsFloat());
+
+			p.slider.value = 80f;
+			settings.MultiRotorModeFlybarClick();
+			Assert.Equal(20f, p.GetValueAsFloat(), 3);
+			go.SetActive(false);
+			var stored = JsonUtility.FromJson<weldetro.json.drone_stab_settings>(model.GetAttribute("StabSettings"));
+			Assert.Equal(0, stored.currentOptionId);
+			Assert.Equal(0.06f, float.Parse(stored.settingsData[1].GetValue("Pid/Roll/P")), 4);
+			Assert.Equal("200", stored.settingsData[0].GetValue("Rates/Roll"));
 		}
 
 		// Job 25: open an airfoil curve file, edit a lift point, save it, and reset the main foil.
@@ -329,16 +606,39 @@ namespace Weldetro.Tests
 			Assert.Equal(new[] { 0f, 0.5f, 0.25f, 1f }, curve.GetData().ToArray());
 		}
 
-		// Job 26: a hue preset is stored on the model (the controller prefab holds the ModelHue).
+		// Job 26: a hue preset button of the component selector's heli group is stored on the model (the controller
+		// prefab holds the ModelHue); the first button is the original colours.
 		[Fact]
-		public void HuePresetIsStoredOnTheModel()
+		public void ComponentSelectorHueButtonStoresThePreset()
 		{
 			Model model = Workbench();
-			ModelHue hue = app.modelController.GetComponent<ModelHue>();
-			hue.SetupHuePreset(2);
+			GameObject go = new GameObject("ComponentSelector");
+			go.SetActive(false);
+			ComponentSelector selector = go.AddComponent<ComponentSelector>();
+			go.AddComponent<UnityDialog>();
+			GameObject groupObject = new GameObject("HeliHues");
+			groupObject.SetActive(false);
+			groupObject.transform.SetParent(go.transform, false);
+			ToggleButtonGroup group = groupObject.AddComponent<ToggleButtonGroup>();
+			group.toggleMode = ToggleButtonGroup.ToggleMode.ToggleModeHighlight;
+			Button[] buttons = new Button[3];
+			group.toggleButtons = new ToggleButton[3];
+			for (int i = 0; i < 3; i++)
+			{
+				buttons[i] = Make<Button>("Hue" + i, groupObject);
+				group.toggleButtons[i] = buttons[i].gameObject.AddComponent<ToggleButton>();
+				buttons[i].onClick.AddListener(group.toggleButtons[i].OnClick);
+				buttons[i].onClick.AddListener(group.OnClick);
+			}
+			groupObject.SetActive(true);
+			Set(selector, "m_HelicopterToggleGroup", group);
+			go.SetActive(true);
+
+			buttons[2].OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			Assert.Equal("2", Value("SELECT value FROM attribs WHERE title = 'hue_selected_preset' AND configured_model_id = 1000"));
-			hue.SetupHuePreset(0);
+			buttons[0].OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			Assert.Equal("0", model.GetAttribute("hue_selected_preset"));
+			UnityEngine.Object.Destroy(go);
 		}
 
 		// Job 27: pick parts with the mouse: a picked part is selected; a click on nothing deselects it.
@@ -405,23 +705,78 @@ namespace Weldetro.Tests
 			Assert.Equal("10 20.5 30", Value("SELECT value FROM refdb.object_attributes WHERE object_id = 42 AND name = 'alimits'"));
 		}
 
-		// Job 28: model tools: a plane's rig data file is generated from its parts.
+		// A model as its prefab holds it for the rig tools: its parts under "Model", its reference set-up.
+		static Model RigModel(string name, Model.ModelType type, int referenceId, params string[] parts)
+		{
+			Assert.NotNull(app);
+			Model model = Make<Model>(name + "(Clone)");
+			model.modelType = type;
+			model.referenceModelSetupData = ScriptableObject.CreateInstance<ModelSetupData>();
+			Set(model.referenceModelSetupData, "m_ReferenceId", referenceId);
+			GameObject root = new GameObject("Model");
+			root.transform.SetParent(model.transform, false);
+			foreach (string part in parts)
+				new GameObject(part).transform.SetParent(root.transform, false);
+			return model;
+		}
+
+		// A truck's rig takes the four wheels by their exact names only.
+		[Fact]
+		public void TruckRigIsWrittenFromItsFourWheels()
+		{
+			string models = Path.Combine(Application.streamingAssetsPath, "models");
+			Directory.CreateDirectory(models);
+			Model truck = RigModel("Truck", Model.ModelType.E_MODEL_TYPE_TRUCK, 79, "WheelFrontLeft", "WheelRearRight", "WheelSpare");
+			truck.transform.Find("Model/WheelRearRight").localPosition = new Vector3(0.3f, 0, -0.5f);
+
+			truck.CreateModelRig();
+			var rig = JsonUtility.FromJson<weldetro.json.truck_data>(File.ReadAllText(Path.Combine(models, "Truck.modelrig")));
+			Assert.Equal(new[] { "WheelFrontLeft", "WheelRearRight" }, rig.wheelData.Select(w => w.name));
+			Assert.Equal(0.3f, rig.wheelData[1].localTransform.position.x);
+			string sql = File.ReadAllText(Path.Combine(models, "Truck.sql"));
+			Assert.Contains("VALUES(NULL, 79, 'wheel_data', 'WheelRearRight'", sql);
+			Assert.DoesNotContain("WheelSpare", sql);
+			UnityEngine.Object.Destroy(truck.gameObject);
+		}
+
+		// A heli's tail rig from its reference joints: the servo link's anchor snaps onto the horn's, a tail grip's
+		// anchors go to the tail holder point, the fork-to-slider joint is made a locked joint, and the node tree
+		// is written to the model's data file.
+		[Fact]
+		public void HeliTailRigPlacesAnchorsFromTheReferenceJoints()
+		{
+			Assert.NotNull(app);
+			app.ExecuteQuery("DELETE FROM refdb.model_objects WHERE model_id = 78; DELETE FROM refdb.object_attributes WHERE object_id BETWEEN 501 AND 503");
+			app.ExecuteQuery("INSERT INTO refdb.model_objects (id, model_id, class, ident) VALUES (501, 78, 'constraint', 'D6.059'), (502, 78, 'constraint', 'D6.101'), (503, 78, 'constraint', 'D6.102')");
+			app.ExecuteQuery("INSERT INTO refdb.object_attributes (object_id, name, value) VALUES " +
+				"(501, 'scenenode', 'TailServo'), (501, 'actor0', 'Servo'), (501, 'actor1', 'Link'), (501, 'anchor0', 'ServoHornAnchor'), (501, 'anchor1', 'LinkAnchor'), " +
+				"(502, 'scenenode', 'TailGrip1'), (502, 'actor0', 'null'), (502, 'actor1', 'TailGrip'), (502, 'anchor0', 'GripAnchor0'), (502, 'anchor1', 'GripAnchor1'), " +
+				"(503, 'scenenode', 'TailFork'), (503, 'actor0', 'TailSlider'), (503, 'actor1', 'TailFork'), (503, 'ctype', 'FFFFFF')");
+			string dataFiles = Path.Combine(Application.dataPath, "..", "media", "datafiles", "models");
+			Directory.CreateDirectory(dataFiles);
+			Model heli = RigModel("Heli", Model.ModelType.E_MODEL_TYPE_HELICOPTER, 78, "ServoHornAnchor", "LinkAnchor", "GripAnchor0", "GripAnchor1");
+			heli.transform.Find("Model/ServoHornAnchor").localPosition = new Vector3(0.2f, 0, 0.5f);
+
+			heli.CreateModelRig();
+			FrameLoop.Step(); // the rig's points are worked out each frame
+			heli.CreateModelRig();
+			Assert.Equal(new Vector3(0.2f, 0, 0.5f), heli.transform.Find("Model/LinkAnchor").position);
+			Assert.Equal(new Vector3(-0.1f, -0.01f, 1f), heli.transform.Find("Model/GripAnchor0").position);
+			Assert.Equal(new Vector3(-0.1f, -0.01f, 1f), heli.transform.Find("Model/GripAnchor1").position);
+			Assert.Equal("LLLLLL", Value("SELECT value FROM refdb.object_attributes WHERE object_id = 503 AND name = 'ctype'"));
+			Assert.Contains("GripAnchor1", File.ReadAllText(Path.Combine(dataFiles, "Heli.json")));
+			UnityEngine.Object.Destroy(heli.gameObject);
+		}
+
+		// A plane's rig is written from its wing, engine (spinner) and wheel parts.
 		[Fact]
 		public void PlaneRigIsWrittenFromWingEngineAndWheelParts()
 		{
-			Assert.NotNull(app);
 			Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "models"));
-			Model plane = Make<Model>("Trainer(Clone)");
-			plane.modelType = Model.ModelType.E_MODEL_TYPE_PLANE;
-			plane.referenceModelSetupData = ScriptableObject.CreateInstance<ModelSetupData>();
-			Set(plane.referenceModelSetupData, "m_ReferenceId", 77);
-			GameObject parts = new GameObject("Model");
-			parts.transform.SetParent(plane.transform, false);
-			BoxCollider wing = Make<BoxCollider>("WING_L", parts);
+			Model plane = RigModel("Trainer", Model.ModelType.E_MODEL_TYPE_PLANE, 77, "SPINNER", "WHEEL_NOSE");
+			BoxCollider wing = Make<BoxCollider>("WING_L", plane.transform.Find("Model").gameObject);
 			wing.transform.localPosition = new Vector3(1, 0, 0);
 			wing.size = new Vector3(2, 0.1f, 0.4f);
-			new GameObject("SPINNER").transform.SetParent(parts.transform, false);
-			new GameObject("WHEEL_NOSE").transform.SetParent(parts.transform, false);
 
 			plane.CreateModelRig();
 			var rig = JsonUtility.FromJson<weldetro.json.aircraft_data>(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "models", "Trainer.modelrig.json")));

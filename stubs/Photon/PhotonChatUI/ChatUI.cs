@@ -2,16 +2,21 @@
 using ExitGames.Client.Photon;
 using Photon.Chat;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace PhotonChatUI
 {
-	/// <summary>Holds the chat client, services it every frame and reports its connection to the ChatUI.</summary>
+	/// <summary>
+	/// Holds the chat client, services it every frame, joins its channels on connect and hands the
+	/// connection and the messages of its channels to the ChatUI.
+	/// </summary>
 	public class Chat : MonoBehaviour, IChatClientListener
 	{
 		public static Chat Instance { get; private set; }
 
 		public string ChatAppId = "";
 		public string ChatAppVersion = "1.0";
+		public string[] ChannelsToJoinOnConnect = new string[0];
 		public ChatClient chatClient;
 
 		void Awake()
@@ -47,11 +52,22 @@ namespace PhotonChatUI
 
 		public void SetChatConnected(bool connected)
 		{
-			ChatUI ui = GetComponent<ChatUI>();
-			if (!ui)
-				ui = ChatUI.Instance;
+			ChatUI ui = UI();
 			if (ui)
 				ui.isConnected = connected;
+		}
+
+		/// <summary>Publishes the text in the first channel joined on connect.</summary>
+		internal void Send(string text)
+		{
+			if (chatClient != null && ChannelsToJoinOnConnect.Length > 0 && !string.IsNullOrEmpty(text))
+				chatClient.PublishMessage(ChannelsToJoinOnConnect[0], text);
+		}
+
+		ChatUI UI()
+		{
+			ChatUI ui = GetComponent<ChatUI>();
+			return ui ? ui : ChatUI.Instance;
 		}
 
 		/// <summary>Drops the client, so the next Connect starts a new one.</summary>
@@ -69,6 +85,8 @@ namespace PhotonChatUI
 		public void OnConnected()
 		{
 			SetChatConnected(true);
+			if (ChannelsToJoinOnConnect.Length > 0)
+				chatClient.Subscribe(ChannelsToJoinOnConnect);
 		}
 
 		public void OnDisconnected()
@@ -82,6 +100,10 @@ namespace PhotonChatUI
 
 		public void OnGetMessages(string channelName, string[] senders, object[] messages)
 		{
+			ChatUI ui = UI();
+			if (ui)
+				for (int i = 0; i < senders.Length; i++)
+					ui.Show(senders[i] + ": " + messages[i]);
 		}
 
 		public void OnPrivateMessage(string sender, object message, string channelName)
@@ -109,17 +131,40 @@ namespace PhotonChatUI
 		}
 	}
 
-	/// <summary>The chat panel: connects the Chat of its GameObject (or the Chat instance) under a user name.</summary>
+	/// <summary>
+	/// The chat panel: connects the Chat of its GameObject (or the Chat instance) under a user name; the text
+	/// typed in its input field is sent when the edit ends, and the messages received are listed in its text.
+	/// </summary>
 	public class ChatUI : MonoBehaviour
 	{
 		public static ChatUI Instance { get; private set; }
 
 		public bool isConnected;
+		public InputField inputField;
+		public Text messagesText;
 
 		void Awake()
 		{
 			if (Instance == null)
 				Instance = this;
+			if (inputField)
+				inputField.onEndEdit.AddListener(Send);
+		}
+
+		void Send(string text)
+		{
+			Chat chat = GetComponent<Chat>();
+			if (!chat)
+				chat = Chat.Instance;
+			if (chat)
+				chat.Send(text);
+			inputField.text = "";
+		}
+
+		internal void Show(string line)
+		{
+			if (messagesText)
+				messagesText.text += line + "\n";
 		}
 
 		void OnDestroy()

@@ -1,12 +1,18 @@
-// Stand-in for Unity's UnityEngine.Resources and AssetBundle (engine not in this repository). There are no assets:
-// Resources finds nothing; a bundle file that exists loads as an empty bundle, a missing one gives null, as in Unity.
+// Stand-in for Unity's UnityEngine.Resources and AssetBundle (engine not in this repository). The build's Resources
+// hold data assets only: a ScriptableObject as its serialized fields in JSON, in Resources/<path>.json beside the
+// program, loaded once per path as Unity does; anything else is not found. A bundle file that exists loads as an
+// empty bundle, a missing one gives null, as in Unity.
+using System;
 using System.Collections.Generic;
 using System.IO;
+using Newtonsoft.Json;
 
 namespace UnityEngine
 {
 	public static class Resources
 	{
+		static readonly Dictionary<string, Object> s_Assets = new Dictionary<string, Object>();
+
 		public static Object Load(string path)
 		{
 			return null;
@@ -14,12 +20,25 @@ namespace UnityEngine
 
 		public static Object Load(string path, System.Type systemTypeInstance)
 		{
-			return null;
+			if (!typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
+				return null;
+			string key = systemTypeInstance.FullName + ":" + path;
+			Object asset;
+			if (s_Assets.TryGetValue(key, out asset) && asset != null)
+				return asset;
+			string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".json");
+			if (!File.Exists(file))
+				return null;
+			asset = ScriptableObject.CreateInstance(systemTypeInstance);
+			JsonConvert.PopulateObject(File.ReadAllText(file), asset, new JsonSerializerSettings { ContractResolver = new UnityContractResolver(), ObjectCreationHandling = ObjectCreationHandling.Replace });
+			asset.name = Path.GetFileName(path);
+			s_Assets[key] = asset;
+			return asset;
 		}
 
 		public static T Load<T>(string path) where T : Object
 		{
-			return null;
+			return Load(path, typeof(T)) as T;
 		}
 
 		public static AsyncOperation UnloadUnusedAssets()
