@@ -97,5 +97,6 @@ FROM (VALUES
 
 -- The hangar's shipped model (Resources/data/Model/Heli.json, reference id 50): its configured_models row,
 -- under the helicopters' group (217, the parent that My Models lists), with the resource its bundle and
--- prefab are found by. Picking it copies this row into the user's models.
-INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name) VALUES (50, 217, 1, 2, 'Heli', 'Models/Heli');
+-- prefab are found by, enabled (crud not 0: DatabaseManager.SetupEnabledModels). Picking it copies this row
+-- into the user's models.
+INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (50, 217, 1, 2, 'Heli', 'Models/Heli', 1);

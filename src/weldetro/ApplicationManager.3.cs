@@ -690,6 +690,19 @@ namespace weldetro
 
         private void HandleSendChatData(string eventName, PluginEvent eventData)
         {
+            try
+            {
+                var data = JsonUtility.FromJson<json.chat_data>(eventData.arg1);
+                var multiplayerManager = WeldetroNetworkManager.instance;
+                if (multiplayerManager)
+                {
+                    multiplayerManager.SendChatMessage(data);
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
 
 

@@ -230,6 +230,12 @@ namespace weldetro
             set { m_CameraSpeed = value; }
         }
 
+        public string sceneFilePath
+        {
+            get { return m_SceneFilePath; }
+            set { m_SceneFilePath = value; }
+        }
+
         [Sirenix.OdinInspector.Button]
         public void LoadScene()
         {

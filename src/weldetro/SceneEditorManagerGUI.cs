@@ -21,6 +21,13 @@ namespace weldetro
         #region Overrides
         public override void Start()
         {
+            // The file dialog that LoadScene opens hands its choice back through this event.
+            FileBrowserDialog.submitClicked += ClickFileDialogSubmit;
+        }
+
+        public override void OnDestroy()
+        {
+            FileBrowserDialog.submitClicked -= ClickFileDialogSubmit;
         }
 
         public override void Update()
@@ -465,6 +472,17 @@ namespace weldetro
             catch (Exception ex)
             {
                 Debug.LogException(ex);
+            }
+        }
+
+        public void ClickFileDialogSubmit(string filePath)
+        {
+            // Other dialogs share the static submit event, so only scene files are loaded.
+            if (filePath.Contains(".accurcscene"))
+            {
+                SceneEditorManager sem = SceneEditorManager.instance;
+                sem.sceneFilePath = filePath;
+                sem.LoadScene();
             }
         }
 

@@ -203,6 +203,16 @@ namespace weldetro
 
         public void SendChatMessage(json.chat_data chatData)
         {
+            try
+            {
+                // Sent in the room's channel, where the other players' chat handlers hand it to their plugin.
+                ChatHandler chatHandler = ChatHandler.Instance;
+                chatHandler.SendText(chatData.message, chatHandler.RoomChannelName, false);
+            }
+            catch (System.Exception e)
+            {
+                Debug.Log(e.Message);
+            }
         }
     }
 }

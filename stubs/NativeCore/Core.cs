@@ -12,8 +12,9 @@ namespace NativeCore
 	/// says back goes through the callback registered with SetPluginCallback, keyed by the hash of the
 	/// event name (Util.hashInt), with a PluginEvent as JSON. The application state machine lives
 	/// here: going to the workbench, to a scenery or to the menu changes the state and sends the
-	/// state-change event; createModel is answered with the load-model event built from the model's
-	/// rows in the database; addModel copies a reference model into the user's models.
+	/// state-change event; createModel (and selectModel at the workbench or in flight) is answered
+	/// with the load-model event built from the model's rows in the database; addModel copies a
+	/// reference model into the user's models.
 	/// </summary>
 	internal static class Core
 	{
@@ -145,9 +146,15 @@ namespace NativeCore
 				ChangeState(StateFlight);
 				break;
 			case "selectModel":
+				// At the workbench or in flight the chosen model is loaded at once (the game then waits
+				// for it); elsewhere the workbench or scenery that follows loads it (createModel).
 				int modelId;
 				if (int.TryParse(data.arg1, out modelId))
+				{
 					SetModelId(modelId);
+					if (applicationState == StateWorkBench || applicationState == StateFlight)
+						CreateModel();
+				}
 				break;
 			case "createModel":
 				CreateModel();

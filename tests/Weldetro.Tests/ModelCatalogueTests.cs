@@ -80,7 +80,6 @@ namespace Weldetro.Tests
 		static int PickHangarHeli(string name)
 		{
 			ApplicationManager a = app;
-			a.modelsSetupData = new[] { "Heli" }; // the model set-ups the scene lists (the boot leaves none)
 			a.ExecuteQuery("UPDATE refdb.configured_models SET rght = 4 WHERE id = 50");
 			a.ExecuteQuery("INSERT INTO refdb.configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode) VALUES (51, 50, 2, 3, 'Pinion', 'WBpinion', '7001', 'Pinion')");
 			a.ExecuteQuery("INSERT INTO refdb.attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES ('FlEqPinionGearTeeth', '13', '7001', 50, 51, 'true')");

@@ -150,9 +150,11 @@ namespace Weldetro.Tests
 		}
 
 		// Job 31: the scene editor generates a terrain and its Save button writes the scene file, which names the
-		// terrain's resource (what loading rebuilds it from) and holds its place.
+		// terrain's resource (what loading rebuilds it from) and holds its place. The Load button's file dialog
+		// hands the file picked back to the editor, which reads it and clears the scene; rebuilding the terrain
+		// takes the editor's asset bundles, which are not here.
 		[Fact]
-		public void SceneEditorGeneratesTerrainAndSavesScene()
+		public void SceneEditorSavesSceneAndLoadsItFromTheFileDialog()
 		{
 			_ = Booted.app;
 			SceneEditorManager editor = SceneEditorManager.instance;
@@ -161,7 +163,7 @@ namespace Weldetro.Tests
 			prefab.terrainData = new TerrainData();
 			prefab.terrainData.size = new Vector3(100, 20, 100);
 			Set(editor, "m_TerrainPrefab", prefab.gameObject);
-			string file = Path.Combine(Booted.folder, "test.scene");
+			string file = Path.Combine(Booted.folder, "test.accurcscene");
 			Set(editor, "m_SceneFilePath", file);
 			Make<SceneEditorTerrainManager>("TerrainManager");
 
@@ -177,8 +179,26 @@ namespace Weldetro.Tests
 			Assert.Equal("Terrain", Assert.Single(scene.terrain).resourceName);
 			Assert.Equal(new Vector3(-50, 0, -50), scene.terrain[0].worldTransform.position);
 			Assert.Equal(Vector3.one, scene.terrain[0].localTransform.scale);
+
+			FileBrowserDialog browser = Make<RectTransform>("FileBrowser").gameObject.AddComponent<FileBrowserDialog>();
+			browser.gameObject.AddComponent<UnityDialog>();
+			uFileBrowser.FileBrowser files = browser.gameObject.AddComponent<uFileBrowser.FileBrowser>();
+			object sceneBrowser = Boot.Field(UIManager.instance, "m_FileBrowser").GetValue(UIManager.instance);
+			Set(UIManager.instance, "m_FileBrowser", browser);
+			FrameLoop.Step();
+			gui.LoadScene();
+			Assert.True(browser.dialog.visible);
+			Assert.Equal(FileBrowserDialog.Mode.Open, browser.mode);
+			files.Goto(file);
+			browser.ClickSubmit();
+			FrameLoop.Step();
+			Assert.Equal(file, editor.sceneFilePath);
+			Assert.False(terrain);
+			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Terrain>());
+
+			Set(UIManager.instance, "m_FileBrowser", sceneBrowser);
 			editor.DestroyScene();
-			Destroy(SceneEditorTerrainManager.instance, holder, gui);
+			Destroy(SceneEditorTerrainManager.instance, holder, gui, browser);
 		}
 
 		// A terrain layer's splat weight is a smoothed box: none outside its slope range, full inside it.
@@ -514,6 +534,26 @@ namespace Weldetro.Tests
 			EndRace(race, circuit, player, rival);
 		}
 
+		// Job 35: a recorded flight's list item shows the recording and its click selects it for playback. Nothing in
+		// the code lists recordings, reads the selection or starts a flight's playback (the core's playback state does).
+		[Fact]
+		public void RecordingItemShowsItsFlightAndSelectsIt()
+		{
+			ApplicationManager app = Booted.app;
+			RecordingItem item = Make<RecordingItem>("RecordingItem");
+			string[] texts = { "m_RecordingText", "m_DateText", "m_DurationText", "m_ModelText", "m_ScneryText", "m_PilotText" };
+			foreach (string text in texts)
+				Set(item, text, Make<Text>(text, item.transform));
+			var flight = new weldetro.json.flightfileinfo { filename = "hover.rec", title = "Hover", date = "2026-12-14", duration = "01:30", modelName = "Heli", sceneryName = "Field", pilotName = "Pilot" };
+
+			item.Setup(flight);
+			Assert.Equal(new[] { "Hover", "2026-12-14", "01:30", "Heli", "Field", "Pilot" }, item.GetComponentsInChildren<Text>().Select(t => t.text));
+			item.OnClick();
+			Assert.Same(flight, app.selectedFlightfileinfo);
+			app.selectedFlightfileinfo = null;
+			Destroy(item);
+		}
+
 		static NameInputPair NameInput(Transform parent, string name)
 		{
 			NameInputPair pair = Make<NameInputPair>(name, parent);
@@ -622,9 +662,10 @@ namespace Weldetro.Tests
 			Leave(menu, holder);
 		}
 
-		// Job 37: in a hosted session the chat dialog opens and connects under the player's name; a line typed in it
-		// reaches another player's chat window through the chat server; the chat handler, started when the room was
-		// joined, gets the other player's line in the room's channel.
+		// Job 37: in a hosted session the boot's chat dialog opens and connects under the player's name; a line typed in
+		// it reaches another player's chat window through the chat server; a line the core sends (sendChatData) goes out
+		// through the network manager in the room's channel; the chat handler, started when the room was joined, gets
+		// the other player's line there.
 		[Fact]
 		public void ChatLineTypedInTheDialogReachesOtherPlayers()
 		{
@@ -632,43 +673,45 @@ namespace Weldetro.Tests
 			string name = app.playerName;
 			app.playerName = "Pilot";
 			GameObject holder = Holder();
-			// The dialog's chat panel, as its scene holds it: the chat on the Global channel, its input and lines.
 			ChatDialog dialog = UIManager.instance.chat;
-			dialog.chat = dialog.gameObject.AddComponent<PhotonChatUI.Chat>();
-			dialog.chat.ChannelsToJoinOnConnect = new[] { "Global" };
-			dialog.chatUI = dialog.gameObject.AddComponent<PhotonChatUI.ChatUI>();
-			InputField input = dialog.chatUI.inputField = Make<InputField>("Input", dialog.transform);
-			Text lines = dialog.chatUI.messagesText = Make<Text>("Lines", dialog.transform);
+			Assert.Same(app.chat, dialog.chat);
+			dialog.chat.Reset(); // leaving an earlier session marks the chat UI unconnected but keeps its client connected
+			InputField input = dialog.chatUI.inputField;
+			Text lines = dialog.chatUI.messagesText;
 			OnlineMenu menu = Host(holder);
 			Assert.True(Booted.RunUntil(() => dialog.chatUI.isConnected && ChatHandler.Instance.Client?.CanChat == true, 10));
 			Assert.True(dialog.dialog.visible);
-			Assert.Equal(PhotonNetwork.player.ID.ToString(), ChatHandler.Instance.Client.UserId);
+			string me = PhotonNetwork.player.ID.ToString();
+			Assert.Equal(me, ChatHandler.Instance.Client.UserId);
 
-			// The other player in the room and its chat window.
+			// The other player in the room and its chat window, on the Global and the room's channel.
 			PhotonPlayer guest = PhotonNetwork.ConnectRemotePlayer("Guest", PhotonNetwork.room.Name, null);
 			PhotonChatUI.Chat other = Make<PhotonChatUI.Chat>("GuestChat");
-			other.ChannelsToJoinOnConnect = new[] { "Global" };
+			other.ChannelsToJoinOnConnect = new[] { "Global", ChatHandler.Instance.RoomChannelName };
 			Text otherLines = other.gameObject.AddComponent<PhotonChatUI.ChatUI>().messagesText = Make<Text>("Lines", other.transform);
 			other.Connect(guest.ID.ToString());
 			FrameLoop.Step();
 			FrameLoop.Step();
 
+			lines.text = "";
 			input.ActivateInputField();
 			input.text = "Hello";
 			input.DeactivateInputField();
 			FrameLoop.Step();
 			Assert.Equal(("Pilot: Hello\n", "Pilot: Hello\n", ""), (otherLines.text, lines.text, input.text));
+			app.HandleEventCallback(Util.hashInt("sendChatData"), new PluginEvent { arg1 = JsonUtility.ToJson(new weldetro.json.chat_data { user_id = me, message = "Ready" }) });
+			FrameLoop.Step();
+			Assert.Equal("Pilot: Hello\n" + me + ": Ready\n", otherLines.text);
 			other.chatClient.PublishMessage(ChatHandler.Instance.RoomChannelName, "Hi there");
 			FrameLoop.Step();
 			Assert.Equal("Hi there", ChatHandler.Instance.GetMessages().Last());
 
 			other.Reset();
-			Leave(menu, other, holder, input, lines);
+			Leave(menu, other, holder);
 			Assert.False(ChatHandler.Instance.Client.CanChat);
 			dialog.chat.Reset();
 			dialog.dialog.Hide();
-			UnityEngine.Object.Destroy(dialog.chat);
-			UnityEngine.Object.Destroy(dialog.chatUI);
+			lines.text = "";
 			app.playerName = name;
 		}
 

@@ -244,36 +244,22 @@ namespace Weldetro.Tests
 			cameras.SetupCameraControllers();
 			StartAndFlightTests.GoTo(app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
 			CameraSettingsDialog dialog = ui.cameraSettings;
-			dialog.m_CameraNames = new[] { "piloteye", "smartview", "groundinview", "fpv", "spherical" };
-			var group = Make<ToggleButtonGroup>(dialog.transform);
-			group.toggleMode = ToggleButtonGroup.ToggleMode.ToggleModeHighlight;
-			group.toggleButtons = dialog.m_CameraNames.Select(n => Make<ToggleButton>(group.transform)).ToArray();
-			var group3d = Make<ToggleButtonGroup>(dialog.transform);
-			group3d.toggleButtons = dialog.m_CameraButtons = new ToggleButton[0];
-			dialog.m_CameraButtonsPhoto = group.toggleButtons;
-			dialog.m_CameraPhotoPanels = dialog.m_CameraNames.Select(n => new GameObject(n)).ToList();
-			dialog.m_CameraPanels = new GameObject[0];
-			dialog.m_CameraPanel3d = new GameObject("3d");
-			dialog.m_CameraPanelPhoto = new GameObject("photo");
-			Set(dialog, "m_ToggleGroupPhoto", group, "m_ToggleGroup3d", group3d);
+			ToggleButton[] buttons = dialog.m_CameraButtonsPhoto;
 			dialog.dialog.Show();
 			FrameLoop.Step();
 			Assert.Equal((true, false), (dialog.m_CameraPanelPhoto.activeSelf, dialog.m_CameraPanel3d.activeSelf));
 
-			// A camera button's click: its own toggle, then its group's.
-			group.toggleButtons[1].OnClick();
-			group.OnClick();
+			Click(buttons[1].GetComponent<Button>());
 			Assert.Equal(WeldetroTypes.CameraControllerType.CM_SMART_VIEW, cameras.inGameCameraType);
 			Assert.Equal(new[] { false, true, false, false, false }, dialog.m_CameraPhotoPanels.Select(p => p.activeSelf));
 			FrameLoop.Step();
 			Assert.Equal((WeldetroTypes.CameraControllerType.CM_SMART_VIEW, controllers[1]), (cameras.cameraControllerType, cameras.GetCameraController()));
 			Assert.Equal(new[] { false, true, false }, controllers.Select(c => c.enabled));
 			Assert.Same(cameras.currentCamera, controllers[1].targetCamera);
-			group.toggleButtons[4].OnClick();
-			group.OnClick();
+			Click(buttons[4].GetComponent<Button>());
 			Assert.Equal(WeldetroTypes.CameraControllerType.CM_FPS, cameras.inGameCameraType);
 			Assert.Same(dialog.m_CameraPhotoPanels[4], dialog.m_ActivePanel);
-			Assert.Equal(new[] { false, false, false, false, true }, group.toggleButtons.Select(b => b.isActivated));
+			Assert.Equal(new[] { false, false, false, false, true }, buttons.Select(b => b.isActivated));
 			FrameLoop.Step();
 			Assert.Equal(new[] { false, false, true }, controllers.Select(c => c.enabled));
 
@@ -368,8 +354,6 @@ namespace Weldetro.Tests
 			Assert.False(stats.gameObject.activeSelf);
 
 			Hud hud = ui.hud;
-			hud.m_VelocityText = Make<Text>();
-			hud.m_PhysicsFpsText = Make<Text>();
 			BatteryPanel battery = Make<BatteryPanel>(null, false);
 			battery.m_Text = Make<Text>();
 			battery.m_BatteryImage = Make<Image>();

@@ -58,12 +58,6 @@ namespace Weldetro.Tests
 		static string Scalar(string sql) => db.ExecuteQuery(sql).rows.FirstOrDefault()?.fieldPairs[0].value;
 		static int CmapAxis(string function) => JsonUtility.FromJson<CMapData>(Scalar("select cmap from rx_map where value='" + function + "' and type='heli'")).axis;
 
-		// The scene's adapter options (ApplicationManager fields the boot scene would set).
-		static void AdapterOptions(ApplicationManager app)
-		{
-			app.m_AdapterModeOptions = new[] { new option { text = "Buddy Box", value = "buddybox" }, new option { text = "Game Controller", value = "gamepad" } };
-		}
-
 		// A profile of a make, added and selected as the transmitters panel does; removed by Drop.
 		static TransmitterProfile UseProfile(string make)
 		{
@@ -253,7 +247,6 @@ namespace Weldetro.Tests
 		[Fact]
 		public void DevicePanelStoresMakeAdapterDeviceAndResetsToPreset()
 		{
-			AdapterOptions(Booted.app);
 			var profile = UseProfile("Graupner");
 			Joystick stick = ReInput.controllers.AddJoystick("Panel Radio", 8, 8);
 			var panel = Make<TxDevicePanel>(false);
@@ -264,9 +257,9 @@ namespace Weldetro.Tests
 			Assert.Equal("Graupner", make.captionText.text);
 			make.value = Booted.app.GetTxMakes().IndexOf("Multiplex");
 			panel.OnTxMakeDropDown(make.value);
-			adapter.value = 1;
-			panel.OnAdapterDropDown(1);
-			panel.OnTxModeDropDown(1);
+			adapter.value = 0;
+			panel.OnAdapterDropDown(0);
+			panel.OnTxModeDropDown(0);
 			devices.value = devices.options.FindIndex(o => o.text == "Panel Radio");
 			panel.OnDevicesDropDown(devices.value);
 			Assert.Equal("Multiplex", db.GetSetting("txmake"));
@@ -293,7 +286,6 @@ namespace Weldetro.Tests
 		[Fact]
 		public void ControllerMapIsExportedAndImported()
 		{
-			AdapterOptions(Booted.app);
 			var profile = UseProfile("Jeti");
 			var files = ShowInputConfiguration();
 			var panel = Make<TxDevicePanel>(true);
@@ -428,8 +420,6 @@ namespace Weldetro.Tests
 		public void SetupWizardStoresChoicesAndAddsProfileOfChosenMake()
 		{
 			var app = Booted.app;
-			AdapterOptions(app);
-			app.m_FlybarlessOptions = new[] { "Sport", "Expert", "Pro", "Custom" };
 			Joystick stick = ReInput.controllers.AddJoystick("Wizard Radio", 8, 8);
 			var panel = OpenTransmittersPanel();
 			var wizard = Get<SetupWizardDialog>(panel, "m_SetupWizard");

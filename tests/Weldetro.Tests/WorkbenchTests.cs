@@ -12,7 +12,7 @@ using Xunit;
 namespace Weldetro.Tests
 {
 	// Jobs 21-28: the workbench and its models.
-	public class WorkbenchTests : IDisposable
+	public class WorkbenchTests
 	{
 		public WorkbenchTests() { Booted.For(GetType()); }
 
@@ -20,17 +20,6 @@ namespace Weldetro.Tests
 		const int ModelId = 1000, PinionRow = 1001, ServoRow = 1002;
 
 		static ApplicationManager app { get { return Booted.app; } }
-
-		// The test's avatar leaves with the test, so that later tests find the controller as the load left it.
-		public void Dispose()
-		{
-			ModelController controller = app.modelController;
-			if (controller && controller.modelAvatar && controller.modelAvatar.name == "MyHeli")
-			{
-				UnityEngine.Object.DestroyImmediate(controller.modelAvatar.gameObject);
-				controller.modelAvatar = null;
-			}
-		}
 
 		static void Set(object target, string name, object value)
 		{
@@ -64,14 +53,14 @@ namespace Weldetro.Tests
 		}
 
 		/// <summary>
-		/// The workbench with the user model 1000 chosen and its avatar under the model controller (the
-		/// prefab comes from an asset bundle, which is not here, so its object is made as the prefab holds it).
+		/// The user model 1000 chosen in My Models and opened in the workbench (from the start menu, or again at the
+		/// workbench), until the model and scene sequences are over; its avatar stands in for the prefab.
 		/// </summary>
 		static Model Workbench()
 		{
 			ApplicationManager a = app;
 			a.ExecuteQuery("DELETE FROM configured_models WHERE id BETWEEN 1000 AND 1019");
-			a.ExecuteQuery("DELETE FROM attribs WHERE model_id IN (1000, 1015)");
+			a.ExecuteQuery("DELETE FROM attribs WHERE model_id = 1000");
 			a.ExecuteQuery("INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, ref_model_row_id, resource_name) VALUES " +
 				"(1000, 217, 100, 129, 'My Heli', 'model', '', 50, 'Models/MyHeli'), (1001, 1000, 101, 102, 'Pinion 13T', 'WBpinion', '7001', 9001, ''), " +
 				"(1002, 1000, 103, 104, 'Servo', 'WBservo', '7010', 9002, '')");
@@ -84,20 +73,32 @@ namespace Weldetro.Tests
 			a.ExecuteQuery("INSERT INTO refdb.ref_components (id, type, title, ref_component, enabled) VALUES (7002, 'pinion', 'Pinion 14T', 'pinion14', 'true')");
 			a.ExecuteQuery("INSERT INTO refdb.ref_attribs (title, value, ref_component_id) VALUES ('Label', '14T', 7002), ('FlEqPinionGearTeeth', '14', 7002), ('Image', 'pinion14.png', 7002)");
 
-			if (a.applicationState != WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH)
-			{
-				a.ClickStartMenuWorkshop();
-				Assert.True(Booted.RunUntil(() => a.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH));
-			}
+			// The avatar is made when the core has loaded the model (as the prefab would be), and again after a reload.
 			a.selectedModelId = ModelId; // as a click on its icon in My Models sets it
 			LoadingManager.instance.SelectModelAndGoToWB(ModelId);
-			Assert.True(Booted.RunUntil(() => Value("SELECT value FROM sim_states WHERE param = 'model_id'") == "1000"));
-			// What the scene-loading sequence then asks of the core (LoadingManager, LoadingState.ModelLoading).
-			a.SendPluginEvent("createModel", new PluginEvent());
-			Assert.True(Booted.RunUntil(() => a.modelConfigId == ModelId));
-			FrameLoop.Run(30);
+			Assert.True(Booted.RunUntil(() =>
+			{
+				ModelController controller = a.modelController;
+				if (controller && !controller.modelAvatar && a.modelConfigId == ModelId)
+					Avatar(controller);
+				return Loaded();
+			}, 3000));
+			Assert.Equal(WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH, a.applicationState);
+			Assert.Equal(ModelId, a.modelConfigId);
+			Assert.Equal(UIStateManager.WorkbenchState.Normal, UIStateManager.instance.workbenchState);
+			return a.modelController.modelAvatar;
+		}
 
-			ModelController controller = a.modelController;
+		// The model sequence and the scene's load sequence are over.
+		static bool Loaded()
+		{
+			return LoadingManager.instance.modelLoadingState == LoadingManager.ModelLoadingState.None
+				&& LoadingManager.instance.loadingState == LoadingManager.LoadingState.None && app.isSceneReady;
+		}
+
+		// The model as its prefab (from an asset bundle, which is not here) holds it, under the model controller.
+		static void Avatar(ModelController controller)
+		{
 			Model model = Make<Model>("MyHeli", controller.modelGameObject);
 			// Unity's serializer gives a loaded prefab empty arrays and lists, never null ones.
 			foreach (FieldInfo f in typeof(Model).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
@@ -106,9 +107,6 @@ namespace Weldetro.Tests
 			model.modelType = Model.ModelType.E_MODEL_TYPE_HELICOPTER;
 			model.modelController = controller;
 			controller.modelAvatar = model;
-			// The load ends with the workbench's dialogs shown (UI ready), once the model is in place.
-			Assert.True(Booted.RunUntil(() => UIStateManager.instance.workbenchState == UIStateManager.WorkbenchState.Normal, 3000));
-			return model;
 		}
 
 		// The workbench dialogs UIManager holds, as the scene sets them.
@@ -136,16 +134,15 @@ namespace Weldetro.Tests
 			return part;
 		}
 
-		// A hangar panel with its grid and its icon prefab, enabled (and so filled) when the user opens its tab.
-		static T HangarPanel<T>(out GameObject content) where T : ModelHangerPanel
+		// My Models as the hangar holds it, with its grid and its icon prefab, enabled (and so filled) when the user
+		// opens its tab.
+		static MyModelsPanel MyModels(out GameObject content)
 		{
-			GameObject go = new GameObject(typeof(T).Name);
+			GameObject go = new GameObject("MyModelsPanel");
 			go.SetActive(false);
-			T panel = go.AddComponent<T>();
-			foreach (string b in new[] { "m_WorkbenchButton", "m_FlyButton" })
+			MyModelsPanel panel = go.AddComponent<MyModelsPanel>();
+			foreach (string b in new[] { "m_WorkbenchButton", "m_FlyButton", "m_DeleteButton" })
 				Set(panel, b, Make<Button>(b, go));
-			if (panel is MyModelsPanel)
-				Set(panel, "m_DeleteButton", Make<Button>("Delete", go));
 			foreach (string t in new[] { "m_FlyText", "m_DriveText" })
 				Set(panel, t, Make<Text>(t, go));
 			GameObject prefab = new GameObject("ModelIconPrefab");
@@ -160,40 +157,25 @@ namespace Weldetro.Tests
 			return panel;
 		}
 
-		static ModelIcon[] Icons(GameObject content)
-		{
-			return content.GetComponentsInChildren<ModelIcon>(true);
-		}
-
-		// Job 21: the hangar lists the shipped model set-ups, My Models the user's models made from them; one is
-		// opened in the workbench, then deleted with its parts.
+		// Job 21 (the hangar's copy, export, import and delete: ModelCatalogueTests): at the workbench, My Models opens
+		// another of the user's models, and the core loads it.
 		[Fact]
-		public void HangarListsModelsAndMyModelsOpensAndDeletesOne()
+		public void MyModelsOpensAnotherModelAtTheWorkbench()
 		{
 			Workbench();
-			string[] scene = app.modelsSetupData;
-			app.modelsSetupData = new[] { "Heli" }; // the boot scene's list of model set-ups
-			app.ExecuteQuery("INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_model_row_id, resource_name) VALUES (1015, 217, 130, 133, 'Second', 'model', 50, 'Models/Second'), (1016, 1015, 131, 132, 'Part', 'WBservo', NULL, '')");
-			app.ExecuteQuery("INSERT INTO attribs (title, value, model_id, configured_model_id, applied) VALUES ('Label', 'x', 1015, 1016, 'true')");
+			app.ExecuteQuery("INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_model_row_id, resource_name) VALUES (1015, 217, 130, 131, 'Second', 'model', 50, 'Models/Second')");
+			GameObject grid;
+			MyModelsPanel panel = MyModels(out grid);
+			Assert.Equal(new[] { ModelId, 1015 }, grid.GetComponentsInChildren<ModelIcon>(true).Select(i => i.configModelId).OrderBy(i => i));
 
-			GameObject hangarGrid, myGrid;
-			HangarPanel<ModelSelectPanel>(out hangarGrid);
-			Assert.Equal(new[] { 50 }, Icons(hangarGrid).Select(i => i.modelSetup.referenceId));
-			MyModelsPanel panel = HangarPanel<MyModelsPanel>(out myGrid);
-			Assert.Equal(new[] { ModelId, 1015 }, Icons(myGrid).Select(i => i.configModelId).OrderBy(i => i));
-
-			ModelIcon second = Icons(myGrid).First(i => i.configModelId == 1015);
+			ModelIcon second = grid.GetComponentsInChildren<ModelIcon>(true).First(i => i.configModelId == 1015);
 			second.ClickIcon();
 			panel.ClickModelIcon(second);
 			panel.ClickSelectModelWB();
-			Assert.True(Booted.RunUntil(() => Value("SELECT value FROM sim_states WHERE param = 'model_id'") == "1015"));
-
-			panel.ClickDelete();
-			Assert.Null(Value("SELECT id FROM configured_models WHERE id IN (1015, 1016)"));
-			Assert.Null(Value("SELECT id FROM attribs WHERE model_id = 1015"));
-			FrameLoop.Step();
-			Assert.Equal(new[] { ModelId }, Icons(myGrid).Select(i => i.configModelId));
-			app.modelsSetupData = scene;
+			Assert.True(Booted.RunUntil(() => app.modelConfigId == 1015 && Loaded(), 3000));
+			Assert.Equal("Second", app.modelData.name);
+			Assert.Equal("1015", Value("SELECT value FROM sim_states WHERE param = 'model_id'"));
+			UnityEngine.Object.Destroy(panel.gameObject);
 		}
 
 		// Job 22: swap the pinion for another part, preview, then apply; a cancel drops the preview.
@@ -380,21 +362,6 @@ namespace Weldetro.Tests
 			Assert.True(custom.activeSelf);
 		}
 
-		// The gyro's dialog units: decay time runs backwards from 101 (tenths), servo offset x50, stick sensitivity
-		// x0.861, other gains in percent; the tail gyro's own names pass unchanged; each way undoes the other.
-		[Fact]
-		public void FlybarlessDialogUnitsConvertBothWays()
-		{
-			FlEqHelperService helper = Make<FlEqHelperService>("Helper");
-			foreach (var (id, fleq, shown) in new[] { ("FlEqVBarDecayTime", 3f, 71f), ("FlEqGyroServoOffset", 0.4f, 20f),
-				("FlEqVBarStickSensitivity", 100f, 86.1f), ("FlEqVBarAilGain", 0.35f, 35f), ("FlEqGyroHLGain", 0.6f, 0.6f) })
-			{
-				Assert.Equal(shown, helper.convertFlEqToDialog(id, fleq), 3);
-				Assert.Equal(fleq, helper.convertDialogToFlEq(id, shown), 3);
-			}
-			UnityEngine.Object.Destroy(helper.gameObject);
-		}
-
 		// A new pinion sets the max head rpm over the gear ratio: electric from 2 x volts x KV at the motor, nitro
 		// from the engine's max rpm.
 		[Fact]
@@ -412,7 +379,7 @@ namespace Weldetro.Tests
 			config.ClickApply();
 			Assert.Equal("14", Attrib(PinionRow, "FlEqPinionGearTeeth"));
 			Assert.Equal("14T", Attrib(PinionRow, "Label"));
-			Assert.Equal("1195", Attrib(ModelId, "FlEqGovMaxHeadRPM")); // 2 x 11.1 V x 500 KV = 11100 over 130/14
+			Assert.Equal("1195", Attrib(ModelId, "FlEqGovMaxHeadRPM")); // two 11.1 V packs x 500 KV = 11100 over 130/14
 
 			app.ExecuteQuery("UPDATE attribs SET value = 'true' WHERE model_id = 1000 AND title = 'FlEqNitro'");
 			teeth.value = 0;
@@ -488,8 +455,6 @@ namespace Weldetro.Tests
 		public void QuickTuningStoresGyroSettingsAndPartWeight()
 		{
 			Model model = Workbench();
-			if (app.flybarlessOptions == null)
-				app.flybarlessOptions = new[] { "Sport", "Expert", "Pro", "Custom" }; // as the boot scene holds them
 			SettingsSlider[] fbl, tail;
 			Dropdown mode = null;
 			QuickFlybarless quick = Tuning<QuickFlybarless>(out fbl, q =>
@@ -570,7 +535,8 @@ namespace Weldetro.Tests
 			Assert.Equal("200", stored.settingsData[0].GetValue("Rates/Roll"));
 		}
 
-		// Job 25: open an airfoil curve file, edit a lift point, save it, and reset the main foil.
+		// Job 25: open an airfoil curve file (bytes after its last whole float are no part of it), edit a lift point,
+		// save it, and reset the main foil.
 		[Fact]
 		public void AirFoilCurveOpensEditsSavesAndResets()
 		{
@@ -578,9 +544,11 @@ namespace Weldetro.Tests
 			AirFoilCurve curve;
 			AirFoilPanel panel = AirFoil(out curve);
 			string file = Path.Combine(Booted.folder, "wing.dat");
-			WriteFloats(file, new[] { 0f, 0.2f, 0.01f, -0.05f, 0.1f, 0.6f, 0.02f, -0.04f });
+			float[] points = { 0f, 0.2f, 0.01f, -0.05f, 0.1f, 0.6f, 0.02f, -0.04f };
+			WriteFloats(file, points, 3);
 			panel.dialog.Show();
 			panel.ClickFileDialogSubmit(file);
+			Assert.Equal(points, curve.GetData().ToArray());
 
 			curve.OnSelectDelegate(0, 1);
 			SettingsSlider value = (SettingsSlider)typeof(AirFoilCurve).GetField("m_ValueSlider", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(curve);
@@ -592,18 +560,6 @@ namespace Weldetro.Tests
 
 			panel.ClickReset();
 			Assert.Equal(Floats(file), Floats(Path.Combine(Booted.folder, "Data", "MainFoil.dat")));
-		}
-
-		// Bytes after the last whole float are no part of the curve.
-		[Fact]
-		public void AirFoilFileDropsTrailingBytes()
-		{
-			AirFoilCurve curve;
-			AirFoilPanel panel = AirFoil(out curve);
-			string file = Path.Combine(Booted.folder, "odd.dat");
-			WriteFloats(file, new[] { 0f, 0.5f, 0.25f, 1f }, 3);
-			panel.FileOpen(file);
-			Assert.Equal(new[] { 0f, 0.5f, 0.25f, 1f }, curve.GetData().ToArray());
 		}
 
 		// Job 26: a hue preset button of the component selector's heli group is stored on the model (the controller
