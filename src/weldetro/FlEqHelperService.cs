@@ -298,7 +298,11 @@ public class FlEqHelperService : MonoBehaviour
 	
 	public string getCurrentVBarModeValues()
 	{
-        return string.Empty;
+		// The current response mode's values, comma-separated in modeNames order as SetVBarModeValues stored them;
+		// mode 0 (unused) has none, as SetVBarModeValues stores nothing for it.
+		if (currentResponseMode == ResponseModes.Unused)
+			return string.Empty;
+		return string.Join(",", _VBarModes[((int)currentResponseMode).ToString()].Values);
 	}
 
 	public string getCurrentVBarModeValue(string name, string mode)
@@ -308,11 +312,15 @@ public class FlEqHelperService : MonoBehaviour
 
 	public string getCurrentVBarModeName()
 	{
-		return string.Empty;
+		// The attribs row of the current response mode: Sport = 1 ... Custom = 4, as QuickFlybarless keys them.
+		return new[] { string.Empty, "VBarSportMode", "VBarExpertMode", "VBarProMode", "VBarCustomMode" }[(int)currentResponseMode];
 	}
 
 	public void setVBarModeValue(string name, string value, string mode)
 	{
+		if (mode == "0")
+			return;
+		_VBarModes[mode][name] = float.Parse(value);
 	}
 
 	public void setVBarModeValue(string valueString, string mode)
@@ -391,6 +399,8 @@ public class FlEqHelperService : MonoBehaviour
 
 	public void applyNewSettings()
 	{
+		// As the flybarless panel's apply: once the attribs are written, the core takes them up.
+		ApplicationManager.instance.SendPluginEvent("applyFlybarless", new PluginEvent());
 	}
 
 

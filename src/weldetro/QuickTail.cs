@@ -65,6 +65,16 @@ namespace weldetro {
 			ApplicationManager am = ApplicationManager.instance;
 			if (am) {
 				FlEqHelperService helperService = GetComponent<FlEqHelperService> ();
+				addUnappliedAttribs ();
+				// The response mode and its VBar mode rows, handed to the helper as QuickFlybarless does.
+				string[] modes = { "ResponseMode", "VBarSportMode", "VBarExpertMode", "VBarProMode", "VBarCustomMode" };
+				foreach (rows r in am.ExecuteQuery ("SELECT * FROM attribs WHERE applied = 'true' AND title IN ('ResponseMode','VBarSportMode','VBarExpertMode','VBarProMode','VBarCustomMode') AND model_id = (select value from sim_states where param = 'model_id')").rows) {
+					int mode = Array.IndexOf (modes, Util.GetFieldValue (r, "title"));
+					if (mode == 0)
+						helperService.currentResponseMode = (FlEqHelperService.ResponseModes)int.Parse (Util.GetFieldValue (r, "value"));
+					else
+						helperService.SetVBarModeValues (Util.GetFieldValue (r, "value"), mode.ToString ());
+				}
 
 				foreach (SettingsSlider item in m_Sliders) {
 					float imin = item.GetValueAsFloat ();
@@ -181,7 +191,7 @@ namespace weldetro {
 			am.ExecuteQuery (tag, jsonStr_UpdateAttribs, OnQueryResult);
 		}
 
-		private void updateAttribsVBarMode(bool applied)
+		private void updateAttribsVBarMode(string applied)
 		{
 			ApplicationManager am = ApplicationManager.instance;
 
@@ -213,8 +223,8 @@ namespace weldetro {
 					float fldialogvalue = float.Parse (value);
 					if (helperService.isVBarModeValue(title))
 					{
-						helperService.setVBarModeValue (title, value);
-						updateAttribsVBarMode (false);
+						helperService.setVBarModeValue (title, value, ((int)helperService.currentResponseMode).ToString ());
+						updateAttribsVBarMode ("false");
 					}
 					float fleqvalue = helperService.convertDialogToFlEq (title, fldialogvalue);
 					string fleqstrvalue = fleqvalue.ToString ();

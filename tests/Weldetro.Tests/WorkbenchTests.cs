@@ -450,7 +450,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 24: quick tuning: the flybarless and tail dialogs load the gyro's settings in dialog units and store
-		// them on apply (a response mode loads its preset); the weight of the selected part follows its slider.
+		// them on apply (a response mode loads its preset; a tail value that is a VBar mode value also goes into the
+		// mode's draft row); the weight of the selected part follows its slider.
 		[Fact]
 		public void QuickTuningStoresGyroSettingsAndPartWeight()
 		{
@@ -469,7 +470,7 @@ namespace Weldetro.Tests
 			app.ExecuteQuery("INSERT INTO attribs (title, value, model_id, configured_model_id, applied) VALUES ('class', 'flybarctrl', 1000, 1010, 'true'), " +
 				"('FlEqVBarAilGain', '0.35', 1000, 1010, 'true'), ('FlEqVBarDecayTime', '3', 1000, 1010, 'true'), ('FlEqGyroHLGain', '0.6', 1000, 1010, 'true'), " +
 				"('FlEqGyroServoOffset', '0.4', 1000, 1010, 'true'), ('ResponseMode', '2', 1000, 1010, 'true'), ('VBarSportMode', '100,20', 1000, 1010, 'true'), " +
-				"('VBarExpertMode', '100,30', 1000, 1010, 'true'), ('VBarProMode', '100,45', 1000, 1010, 'true'), ('VBarCustomMode', '100,60', 1000, 1010, 'true')");
+				"('VBarExpertMode', '100,30,30,71,0,100,0,50,0,0,0,2,20,50', 1000, 1010, 'true'), ('VBarProMode', '100,45', 1000, 1010, 'true'), ('VBarCustomMode', '100,60', 1000, 1010, 'true')");
 
 			quick.dialog.Show();
 			Assert.True(Booted.RunUntil(() => !quick.isInitialising && fbl[1].GetValueAsFloat() == 71f));
@@ -491,6 +492,9 @@ namespace Weldetro.Tests
 			quickTail.ClickApply();
 			Assert.Equal("0.8", Attrib(1010, "FlEqGyroHLGain"));
 			Assert.Equal("0.6", Attrib(1010, "FlEqGyroServoOffset"));
+			// The servo offset is also a VBar mode value: it goes in its place (13th) in the draft of the stored mode's row.
+			Assert.Equal("100,30,30,71,0,100,0,50,0,0,0,2,30,50", Attrib(1010, "VBarExpertMode", "false"));
+			Assert.Equal("100,30,30,71,0,100,0,50,0,0,0,2,20,50", Attrib(1010, "VBarExpertMode"));
 
 			WeightPanel weight = Panel<WeightPanel>("wbservo");
 			SettingsSlider slider = Slider("WeightSlider", weight.gameObject, 0, 200);
