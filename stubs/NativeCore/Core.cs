@@ -213,6 +213,12 @@ namespace NativeCore
 				if (data.arg1 != null && data.arg1.StartsWith("setTxData"))
 					LoadTxData(data.arg1.Length > 9 ? data.arg1.Substring(9).ToLowerInvariant() : s_TxDataType);
 				break;
+			case "setEscMode":
+				// The ESC mode the game chose ("1" normal, "0" rpm) is handed back in the switch indicators.
+				int escMode;
+				if (int.TryParse(data.arg1, out escMode))
+					CoreWorld.switchIndicators.mode = escMode;
+				break;
 			case "ResetUserData":
 				CoreDatabase.ResetUser();
 				break;

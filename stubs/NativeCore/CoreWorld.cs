@@ -133,6 +133,7 @@ namespace NativeCore
 			startOrientation = new WeldetroVec(0f, 0f, 0f, 1f);
 			cameraPosition = WeldetroVec.zero;
 			inputState = new WeldetroInputState();
+			switchIndicators = new WeldetroSwitchIndicatorsData();
 			networkState = null;
 			time = 0f;
 			stepTime = 0f;

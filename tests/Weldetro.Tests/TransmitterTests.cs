@@ -469,6 +469,31 @@ namespace Weldetro.Tests
 			Unplug(stick);
 		}
 
+		// Job 20: at the workbench the switch lights show normal mode (norm/idle) or rpm mode as the ESC switch of the functions tab
+		// told the core. Leaves the program to be started afresh.
+		[Fact]
+		public void SwitchIndicatorsFollowTheEscModeOfTheFunctionsTab()
+		{
+			try
+			{
+				StartAndFlightTests.GoTo(Booted.app, WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH);
+				var lights = Make<SwitchIndicatorsPanel>();
+				var tab = Make<FunctionsTab>(false);
+				SettingsSwitch normal = Switch(tab.transform);
+				Set(tab, ("m_NormalSwitch", normal), ("m_NormalPanel", Make<FunctionsPanel>(true, Prefabs())), ("m_RpmPanel", Make<FunctionsPanel>(true, Prefabs())));
+				foreach (bool on in new[] { true, false })
+				{
+					normal.isOn = on;
+					tab.OnNormalSwitch();
+					Assert.True(Booted.RunUntil(() => lights.normalMode == on));
+				}
+			}
+			finally
+			{
+				FrameLoop.Reset();
+			}
+		}
+
 		// Deadbands and device: copied from the settings into the selected profile, written back when it is selected again.
 		[Fact]
 		public void DeadbandsAndDeviceFollowTheSelectedProfile()
