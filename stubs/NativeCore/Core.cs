@@ -513,7 +513,8 @@ namespace NativeCore
 		}
 
 		/// <summary>
-		/// The state hands back each channel's (one-based) axis and reverse at its index.
+		/// The state hands back each channel's (one-based) axis and reverse at its index, and the four stick
+		/// channels' functions read from their axes (the readers apply the reverse themselves).
 		/// </summary>
 		internal static void GetTxData(ref WeldetroPlayerInputState state)
 		{
@@ -525,6 +526,8 @@ namespace NativeCore
 					state.map[i] = channel.Value.Key;
 					state.reversed[i] = channel.Value.Value ? 1 : 0;
 				}
+				if (i >= 0 && i < 4 && channel.Value.Key >= 0 && channel.Value.Key < state.axes.Length)
+					state.functions[i] = state.axes[channel.Value.Key];
 			}
 		}
 

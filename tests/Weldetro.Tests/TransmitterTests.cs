@@ -469,6 +469,25 @@ namespace Weldetro.Tests
 			Unplug(stick);
 		}
 
+		// Job 20: the visual transmitter's sticks follow the joystick through the channel map (mode 2: throttle and rudder on
+		// the left stick, elevator and aileron on the right; the horizontal ones drawn negated).
+		[Fact]
+		public void VisualTransmitterSticksFollowTheMappedAxes()
+		{
+			var profile = UseProfile("Spektrum");
+			Joystick stick = Plug("Visual Radio");
+			float[] axes = { 0.5f, -0.25f, 0.75f, 0.4f };
+			for (int i = 0; i < axes.Length; i++)
+				stick.SetAxisRaw(i, axes[i]);
+			UIManager.instance.HandleFlightPanelAction("visual_tx", true);
+			var visualTx = Get<Transmitter2d>(UIManager.instance.visualTransmitterDialog, "m_Transmitter");
+			RectTransform left = visualTx.leftStick.GetComponent<RectTransform>(), right = visualTx.rightStick.GetComponent<RectTransform>();
+			Assert.True(Booted.RunUntil(() => left.anchoredPosition == new Vector2(-0.4f, 0.5f) && right.anchoredPosition == new Vector2(0.25f, 0.75f)));
+			UIManager.instance.HandleFlightPanelAction("visual_tx", false);
+			Unplug(stick);
+			Drop(profile);
+		}
+
 		// Job 20: at the workbench the switch lights show normal mode (norm/idle) or rpm mode as the ESC switch of the functions tab
 		// told the core. Leaves the program to be started afresh.
 		[Fact]
