@@ -300,11 +300,59 @@ namespace weldetro
 					wrongwayText.text=string.Empty;
 		}
 
+		/// <summary>
+		/// The final results as the race-complete panel lists them: RankManager's order, numbered
+		/// by row, each racer with its total time.
+		/// </summary>
 		void UpdateEndRaceStandings()
-		{}
+		{
+			List<Ranker> ranks = RankManager.instance.racerRanks;
+			for(int i=0;i<raceStandings.Count;i++)
+			{
+				Statistics stats = i < ranks.Count && ranks[i] != null ? ranks[i].racerStats : null;
+				SetStanding(raceStandings[i], stats ? (i+1).ToString() : string.Empty, stats);
+			}
+		}
 
+		/// <summary>
+		/// Live standings in RankManager's order: a finished racer shows its finish rank, the others
+		/// their current rank; the time is the race time so far (fixed once a racer has finished).
+		/// </summary>
 		void UpdateInRaceStandings()
-		{}
+		{
+			List<Ranker> ranks = RankManager.instance.racerRanks;
+			for(int i=0;i<raceStandings.Count;i++)
+			{
+				Statistics stats = i < ranks.Count && ranks[i] != null ? ranks[i].racerStats : null;
+				SetStanding(raceStandings[i], stats ? (stats.finishedRace ? stats.finishRank : stats.rank).ToString() : string.Empty, stats);
+			}
+		}
+
+		// Rows without a racer are left empty, as Start leaves them.
+		void SetStanding(RaceStandings row, string pos, Statistics stats)
+		{
+			row.pos.text = pos;
+			row.name.text = stats ? StandingName(stats.gameObject) : string.Empty;
+			row.time.text = stats ? stats.totalRaceTime : string.Empty;
+		}
+
+		/// <summary>
+		/// Named as on the results panel: the local pilot by the player's name (its own in a room),
+		/// others by their RacerName, then their model's name, then their object's name.
+		/// </summary>
+		static string StandingName(GameObject racer)
+		{
+			ModelController modelController = racer.GetComponent<ModelController>();
+			RacerName racerName = racer.GetComponent<RacerName>();
+			Model model = racer.GetComponentInChildren<Model>();
+			if(modelController && !modelController.isAiPlayer)
+				return MultiplayerConnector.inRoom && !string.IsNullOrEmpty(modelController.playerName) ? modelController.playerName : ApplicationManager.instance.playerName;
+			if(racerName && !string.IsNullOrEmpty(racerName.playerName))
+				return racerName.playerName;
+			if(model && !string.IsNullOrEmpty(model.referenceModelSetupData.modelName))
+				return model.referenceModelSetupData.modelName;
+			return racer.name;
+		}
 
 		void UpdateReplayUI()
 		{}

@@ -383,8 +383,12 @@ namespace Weldetro.Tests
 		public void RaceRunsFromCountdownToRankedResults()
 		{
 			ApplicationManager app = Booted.app;
+			(Vector3, Quaternion) start = (app.modelStartPosition, app.modelStartRotation);
+			StartAndFlightTests.GoTo(app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
+			app.isRaceMode = true;
 			WaypointCircuit circuit = RaceTrack(out RaceManager race);
-			Statistics fast = Racer(race, "Fast", Vector3.zero), slow = Racer(race, "Slow", new Vector3(-2, 0, 0));
+			ModelController flying = app.modelController;
+			Statistics fast = Racer(race, "Fast", Vector3.zero, Pilot(app, Vector3.zero, Quaternion.identity).gameObject), slow = Racer(race, "Slow", new Vector3(-2, 0, 0));
 			RaceSettings settings = Panel<RaceSettings>(r =>
 			{
 				foreach (string text in new[] { "m_LapsText", "m_OpponentsText", "m_RaceTypeText" })
@@ -399,19 +403,7 @@ namespace Weldetro.Tests
 			Assert.Equal("2", settings.m_LapsText.text);
 			Destroy(settings);
 
-			app.ClickRaceSessionStart();
-			Assert.True(race.raceStartTime > 0);
-			Assert.True(Booted.RunUntil(() => race.raceStarted, 400));
-			Assert.Equal(2, RankManager.instance.currentRacers);
-			Assert.True(Drive(circuit, () => fast.finishedRace, (fast, 40), (slow, 20)));
-			FrameLoop.Step();
-			Assert.Equal((1, 2), (fast.finishRank, fast.lap));
-			Assert.NotEqual(string.Empty, fast.bestLapTime);
-			Assert.Equal(2, slow.rank);
-			Assert.False(slow.finishedRace);
-			Assert.Equal(100f, fast.GetComponent<ProgressTracker>().raceCompletion);
-			Assert.InRange(slow.GetComponent<ProgressTracker>().raceCompletion, 30f, 70f);
-
+			// The race HUD with three standings rows and the results panel, whose row is a prefab.
 			GameObject holder = Holder();
 			RaceStandingsUI cell = Make<RaceStandingsUI>("Result", holder.transform);
 			foreach (string text in new[] { "m_Position", "m_RacerName", "m_TotalTime", "m_BestLapTime" })
@@ -421,12 +413,44 @@ namespace Weldetro.Tests
 			results.m_ResultPrefab = cell.gameObject;
 			results.m_HostButtons = Make<RectTransform>("Host", results.transform).gameObject;
 			results.m_ClientButtons = Make<RectTransform>("Client", results.transform).gameObject;
-			results.UpdateResults();
+			RaceUI ui = Panel<RaceUI>(u =>
+			{
+				u.race_completePanel = results.gameObject;
+				for (int i = 0; i < 3; i++)
+					u.raceStandings.Add(new RaceUI.RaceStandings { pos = Make<Text>("Pos", u.transform), name = Make<Text>("Name", u.transform), time = Make<Text>("Time", u.transform) });
+			});
+			string[] Column(Func<RaceUI.RaceStandings, Text> text) => ui.raceStandings.Select(r => text(r).text).ToArray();
+
+			app.ClickRaceSessionStart();
+			Assert.True(race.raceStartTime > 0);
+			Assert.True(Booted.RunUntil(() => race.raceStarted, 400));
+			Assert.Equal(2, RankManager.instance.currentRacers);
+			Assert.True(Drive(circuit, () => fast.lap == 2, (fast, 40), (slow, 20)));
+			Booted.RunUntil(() => false, 10);
+			Assert.Equal(new[] { "1", "2", "" }, Column(r => r.pos));
+			Assert.Equal(new[] { app.playerName, "Slow", "" }, Column(r => r.name));
+			Assert.True(Drive(circuit, () => race.raceCompleted, (fast, 40), (slow, 20)));
+			FrameLoop.Step();
+			Assert.Equal((1, 2), (fast.finishRank, fast.lap));
+			Assert.NotEqual(string.Empty, fast.bestLapTime);
+			Assert.Equal(2, slow.rank);
+			Assert.False(slow.finishedRace);
+			Assert.Equal(100f, fast.GetComponent<ProgressTracker>().raceCompletion);
+			Assert.InRange(slow.GetComponent<ProgressTracker>().raceCompletion, 30f, 70f);
+
 			RaceStandingsUI[] rows = results.m_Content.GetComponentsInChildren<RaceStandingsUI>();
-			Assert.Equal(new[] { "Fast", "Slow" }, rows.Select(r => r.racerName.text));
+			Assert.Equal(new[] { app.playerName, "Slow" }, rows.Select(r => r.racerName.text));
 			Assert.Equal(fast.totalRaceTime, rows[0].totalTime.text);
 			Assert.Equal("--:--:--", rows[1].bestLapTime.text);
-			Destroy(holder, results);
+			Assert.True(Drive(circuit, () => slow.finishedRace, (slow, 20)));
+			Booted.RunUntil(() => false, 10);
+			Assert.Equal(new[] { "1", "2", "" }, Column(r => r.pos));
+			Assert.Equal(new[] { app.playerName, "Slow", "" }, Column(r => r.name));
+			Assert.Equal(new[] { fast.totalRaceTime, slow.totalRaceTime, "" }, Column(r => r.time));
+			app.isRaceMode = false;
+			app.modelController = flying;
+			(app.modelStartPosition, app.modelStartRotation) = start;
+			Destroy(holder, results, ui);
 			EndRace(race, circuit, fast, slow);
 		}
 
