@@ -477,8 +477,8 @@ namespace weldetro
 
         public void ClickFileDialogSubmit(string filePath)
         {
-            // Other dialogs share the static submit event, so only scene files are loaded.
-            if (filePath.Contains(".accurcscene"))
+            // Other dialogs share the static submit event, so a file is loaded only while the editor is shown.
+            if (dialog.visible)
             {
                 SceneEditorManager sem = SceneEditorManager.instance;
                 sem.sceneFilePath = filePath;

@@ -163,11 +163,13 @@ namespace Weldetro.Tests
 			prefab.terrainData = new TerrainData();
 			prefab.terrainData.size = new Vector3(100, 20, 100);
 			Set(editor, "m_TerrainPrefab", prefab.gameObject);
-			string file = Path.Combine(Booted.folder, "test.accurcscene");
+			string file = Path.Combine(Booted.folder, "test.scene");
 			Set(editor, "m_SceneFilePath", file);
 			Make<SceneEditorTerrainManager>("TerrainManager");
 
-			SceneEditorManagerGUI gui = Make<SceneEditorManagerGUI>("SceneEditorGUI");
+			// The boot's editor window, shown as UIStateManager shows it in the editor.
+			SceneEditorManagerGUI gui = UIManager.instance.sceneEditorManagerGUI;
+			gui.dialog.Show();
 			gui.GenerateTerrain();
 			Terrain terrain = SceneEditorTerrainManager.instance.terrain;
 			TerrainData data = terrain.terrainData;
@@ -198,7 +200,8 @@ namespace Weldetro.Tests
 
 			Set(UIManager.instance, "m_FileBrowser", sceneBrowser);
 			editor.DestroyScene();
-			Destroy(SceneEditorTerrainManager.instance, holder, gui, browser);
+			gui.dialog.Hide();
+			Destroy(SceneEditorTerrainManager.instance, holder, browser);
 		}
 
 		// A terrain layer's splat weight is a smoothed box: none outside its slope range, full inside it.
