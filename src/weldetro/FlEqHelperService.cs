@@ -312,9 +312,14 @@ public class FlEqHelperService : MonoBehaviour
 
 	public string getCurrentVBarModeName()
 	{
-		// The attribs row of the current response mode: Sport = 1 ... Custom = 4, as QuickFlybarless keys them.
-		return new[] { string.Empty, "VBarSportMode", "VBarExpertMode", "VBarProMode", "VBarCustomMode" }[(int)currentResponseMode];
+		return VBarModeTitles[(int)currentResponseMode];
 	}
+
+	/// <summary>
+	/// The attribs row of each response mode's values, at the mode's number: Sport = 1 ... Custom = 4, as
+	/// QuickFlybarless keys them (Unused has none).
+	/// </summary>
+	public static readonly string[] VBarModeTitles = { string.Empty, "VBarSportMode", "VBarExpertMode", "VBarProMode", "VBarCustomMode" };
 
 	public void setVBarModeValue(string name, string value, string mode)
 	{

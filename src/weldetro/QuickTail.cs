@@ -67,13 +67,12 @@ namespace weldetro {
 				FlEqHelperService helperService = GetComponent<FlEqHelperService> ();
 				addUnappliedAttribs ();
 				// The response mode and its VBar mode rows, handed to the helper as QuickFlybarless does.
-				string[] modes = { "ResponseMode", "VBarSportMode", "VBarExpertMode", "VBarProMode", "VBarCustomMode" };
 				foreach (rows r in am.ExecuteQuery ("SELECT * FROM attribs WHERE applied = 'true' AND title IN ('ResponseMode','VBarSportMode','VBarExpertMode','VBarProMode','VBarCustomMode') AND model_id = (select value from sim_states where param = 'model_id')").rows) {
-					int mode = Array.IndexOf (modes, Util.GetFieldValue (r, "title"));
-					if (mode == 0)
+					string title = Util.GetFieldValue (r, "title");
+					if (title == "ResponseMode")
 						helperService.currentResponseMode = (FlEqHelperService.ResponseModes)int.Parse (Util.GetFieldValue (r, "value"));
 					else
-						helperService.SetVBarModeValues (Util.GetFieldValue (r, "value"), mode.ToString ());
+						helperService.SetVBarModeValues (Util.GetFieldValue (r, "value"), Array.IndexOf (FlEqHelperService.VBarModeTitles, title).ToString ());
 				}
 
 				foreach (SettingsSlider item in m_Sliders) {

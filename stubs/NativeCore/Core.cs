@@ -348,7 +348,15 @@ namespace NativeCore
 			var parameters = new Dictionary<string, object>();
 			parameters["$id"] = modelId;
 			CoreDatabase.Execute("DELETE FROM attribs WHERE model_id = $id", parameters);
-			CoreDatabase.Execute("DELETE FROM configured_models WHERE lft BETWEEN (SELECT lft FROM configured_models WHERE id = $id) AND (SELECT rght FROM configured_models WHERE id = $id)", parameters);
+			CoreDatabase.Execute("DELETE FROM configured_models WHERE " + PartsOf("configured_models"), parameters);
+		}
+
+		/// <summary>
+		/// The condition on a model's rows in a configured_models table: the nested-set range of the model $id.
+		/// </summary>
+		internal static string PartsOf(string table)
+		{
+			return "lft BETWEEN (SELECT lft FROM " + table + " WHERE id = $id) AND (SELECT rght FROM " + table + " WHERE id = $id)";
 		}
 
 		/// <summary>
@@ -406,7 +414,7 @@ namespace NativeCore
 			var parameters = new Dictionary<string, object>();
 			parameters["$id"] = modelId;
 			string table = database + "configured_models";
-			return CoreDatabase.Execute("SELECT * FROM " + table + " WHERE lft BETWEEN (SELECT lft FROM " + table + " WHERE id = $id) AND (SELECT rght FROM " + table + " WHERE id = $id) ORDER BY lft", parameters);
+			return CoreDatabase.Execute("SELECT * FROM " + table + " WHERE " + PartsOf(table) + " ORDER BY lft", parameters);
 		}
 
 		static weldetro.json.query ModelAttribs(string database, int modelId)
@@ -414,7 +422,7 @@ namespace NativeCore
 			var parameters = new Dictionary<string, object>();
 			parameters["$id"] = modelId;
 			string table = database + "configured_models";
-			return CoreDatabase.Execute("SELECT * FROM " + database + "attribs WHERE configured_model_id IN (SELECT id FROM " + table + " WHERE lft BETWEEN (SELECT lft FROM " + table + " WHERE id = $id) AND (SELECT rght FROM " + table + " WHERE id = $id))", parameters);
+			return CoreDatabase.Execute("SELECT * FROM " + database + "attribs WHERE configured_model_id IN (SELECT id FROM " + table + " WHERE " + PartsOf(table) + ")", parameters);
 		}
 
 		/// <summary>

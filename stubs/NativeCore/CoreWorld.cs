@@ -106,7 +106,7 @@ namespace NativeCore
 			components.Clear();
 			var parameters = new Dictionary<string, object>();
 			parameters["$id"] = id;
-			var parts = CoreDatabase.Execute("SELECT scenenode FROM " + table + " WHERE lft BETWEEN (SELECT lft FROM " + table + " WHERE id = $id) AND (SELECT rght FROM " + table + " WHERE id = $id) AND scenenode IS NOT NULL AND scenenode != ''", parameters);
+			var parts = CoreDatabase.Execute("SELECT scenenode FROM " + table + " WHERE " + Core.PartsOf(table) + " AND scenenode IS NOT NULL AND scenenode != ''", parameters);
 			foreach (var row in parts.rows)
 			{
 				var data = new WeldetroComponentData();
