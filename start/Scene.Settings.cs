@@ -1,10 +1,272 @@
 // The boot scene's part for online, settings, language, quality, cameras, music, stats (jobs 36-45).
+using System;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 using weldetro;
 
 public static partial class Boot
 {
 	static void SettingsScene()
 	{
+		OnlineMenuContents(s_UI.onlineMenu);
+		MultiplayControls();
+		Add<SceneryManagerView>(s_Scene);
+		SystemSettingsPanels(s_UI.systemSettings);
+		LanguageTranslator();
+		QualityAutoConfiguration();
+		ConfirmBox();
+		CameraControllers();
+		MusicPlayer(s_UI.mp3PlayerDialog);
+		StatsTexts(s_UI.statsMenu);
+		SwitchIndicatorsBattery(s_UI.switchIndicators);
+	}
+
+	// The online menu: the name fields, the players and racers sliders, the free-flight and race buttons, the
+	// region lists and the session list with its row prefab.
+	static void OnlineMenuContents(OnlineMenu menu)
+	{
+		GameObject d = menu.gameObject;
+		foreach (string pair in new[] { "m_SessionNameText", "m_SessionPasswordText", "m_PlayerNameText", "m_RaceSessionNameText", "m_RaceSessionPasswordText", "m_RacePlayerNameText", "m_JoinPlayerNameText" })
+		{
+			NameInputPair input = Child<NameInputPair>(d, pair);
+			input.m_Label = Child<Text>(input.gameObject, "Label");
+			input.m_InputField = Child<InputField>(input.gameObject, "Input");
+			Set(menu, pair, input);
+		}
+		menu.m_NumberOfPlayersSlider = SettingsControls.Slider(d, "NumberOfPlayers", 2, 16, null);
+		menu.m_NumberOfRacersSlider = SettingsControls.Slider(d, "NumberOfRacers", 2, 16, null);
+		menu.m_FreeFlyButton = Child<Button>(d, "FreeFly");
+		menu.m_RaceButton = Child<Button>(d, "Race");
+		foreach (string region in new[] { "m_RegionDropDown", "m_SessionRegionDropDown", "m_RaceSessionRegionDropDown" })
+			Set(menu, region, SettingsControls.Drop(d, region, null));
+		menu.m_Content = Child(d, "Content", typeof(RectTransform));
+		OnlineMenuSessionItem row = Child<OnlineMenuSessionItem>(s_Prefabs, "SessionItem");
+		foreach (string text in new[] { "m_NameText", "m_SceneryText", "m_PlayersText", "m_LatencyText", "m_TypeText" })
+			Set(row, text, Child<Text>(row.gameObject, text));
+		menu.m_SessionPrefab = row.gameObject;
+	}
+
+	// The in-flight multiplayer controls, shown while online: the host's and the client's panels and the player count.
+	static void MultiplayControls()
+	{
+		UIStateManager states = s_Scene.Select(go => go.GetComponent<UIStateManager>()).First(c => c != null);
+		MultiplayControl control = Child<MultiplayControl>(s_Canvas, "MultiplayControls");
+		control.m_HostSessionPanel = Child(control.gameObject, "HostSession", typeof(RectTransform));
+		control.m_ClientSessionPanel = Child(control.gameObject, "ClientSession", typeof(RectTransform));
+		control.m_NumPlayersText = Child<Text>(control.m_HostSessionPanel, "NumPlayers");
+		control.gameObject.SetActive(false);
+		states.m_MultiplayControlsMenu = control.gameObject;
+	}
+
+	// The system settings dialog's panels, each with its controls wired to its handlers; all shown with the dialog.
+	static void SystemSettingsPanels(SystemSettings dialog)
+	{
+		GameObject d = dialog.gameObject;
+		SystemSettingsGraphics graphics = Child<SystemSettingsGraphics>(d, "Graphics");
+		GameObject g = graphics.gameObject;
+		Set(graphics, "m_RenderQualityDropdown", SettingsControls.Drop(g, "RenderQuality", graphics.OnRenderQualityChanged));
+		Set(graphics, "m_ResolutionDropdown", SettingsControls.Drop(g, "Resolution", graphics.OnResolutionChanged));
+		Set(graphics, "m_AntiAliasingDropdown", SettingsControls.Drop(g, "AntiAliasing", graphics.OnAntiAliasingChanged));
+		Set(graphics, "m_TargetFrameRateDropdown", SettingsControls.Drop(g, "TargetFrameRate", graphics.OnTargetFrameRateChanged));
+		Set(graphics, "m_WorkbenchDropdown", SettingsControls.Drop(g, "Workbench", graphics.OnWorkbenchChanged, "Room", "Hangar", "Heliween"));
+		Set(graphics, "m_FullscreenSwitch", SettingsControls.Switch(g, "Fullscreen", graphics.OnFullscreenToggled));
+		Set(graphics, "m_VsyncSwitch", SettingsControls.Switch(g, "Vsync", graphics.OnVsyncToggled));
+		Set(graphics, "m_AaSwitch", SettingsControls.Switch(g, "Aa", graphics.OnAaSwitch));
+		Set(graphics, "m_SimpleLightingSwitch", SettingsControls.Switch(g, "SimpleLighting", graphics.OnSimpleLightingSwitch));
+		Set(graphics, "m_ShadowsSwitch", SettingsControls.Switch(g, "Shadows", graphics.OnShadowsSwitch));
+		Set(graphics, "m_GpuOptimisationsSwitch", SettingsControls.Switch(g, "GpuOptimisations", graphics.OnGpuOptimisationsSwitch));
+		Set(graphics, "m_RotorDiscBlurSwitch", SettingsControls.Switch(g, "RotorDiscBlur", graphics.OnRotorDiscBlur));
+		Set(graphics, "m_EnableVRSwitch", SettingsControls.Switch(g, "EnableVR", graphics.OnEnableVR));
+		Set(graphics, "m_AutoSelectWBSwitch", SettingsControls.Switch(g, "AutoSelectWB", graphics.OnAutoWorkbench));
+		Set(graphics, "m_ResolitionScale", SettingsControls.Slider(g, "ResolutionScale", 50, 100, null));
+		dialog.m_GraphicsPanel = graphics;
+
+		SystemSettingsAudio audio = Child<SystemSettingsAudio>(d, "Audio");
+		foreach (string volume in new[] { "Master", "Ambient", "MainBlades", "TailBlades", "Motor" })
+			Set(audio, "m_" + volume + "VolumeSlider", SettingsControls.Slider(audio.gameObject, volume + "Volume", 0, 100, v => audio.VolumeSliderChanged()));
+
+		SystemSettingsSimulation simulation = Child<SystemSettingsSimulation>(d, "Simulation");
+		GameObject s = simulation.gameObject;
+		Set(simulation, "m_FullControlModeSwitch", SettingsControls.Switch(s, "FullControlMode", simulation.OnControlSystemSwitch));
+		Set(simulation, "m_AggressiveCpuUtilisationSwitch", SettingsControls.Switch(s, "AggressiveCpuUtilisation", simulation.OnAggressiveCpuUtilisationSwitch));
+		Set(simulation, "m_SimulationSpeedSlider", SettingsControls.Slider(s, "SimulationSpeed", 10, 100, v => simulation.OnSimspeed()));
+		Set(simulation, "m_BladeOpacitySlider", SettingsControls.Slider(s, "BladeOpacity", 0, 100, v => simulation.OnBladediskopacity()));
+		Set(simulation, "m_BladeSlapSlider", SettingsControls.Slider(s, "BladeSlap", 0, 100, v => simulation.OnBladeslapfrequency()));
+		Set(simulation, "m_CrashResetTimeSlider", SettingsControls.Slider(s, "CrashResetTime", 0, 10, v => simulation.OnCrashresettime()));
+		Set(simulation, "m_CrashToleranceSlider", SettingsControls.Slider(s, "CrashTolerance", 0, 100, null));
+		Dropdown responseMode = Child<Dropdown>(s, "DefaultFlybarless");
+		responseMode.captionText = Child<Text>(responseMode.gameObject, "Caption");
+		foreach (string mode in s_App.m_FlybarlessOptions)
+			responseMode.options.Add(new Dropdown.OptionData(mode));
+		responseMode.onValueChanged.AddListener(simulation.OnDefaultresponsemode);
+		Set(simulation, "m_DefaultFlybarlessDropdown", responseMode);
+
+		SystemSettingsRegional regional = Child<SystemSettingsRegional>(d, "Regional");
+		GameObject r = regional.gameObject;
+		Set(regional, "m_LanguageDropdown", SettingsControls.Drop(r, "Language", regional.OnSelectLanguage));
+		Set(regional, "m_KeyboardLayoutDropdown", SettingsControls.Drop(r, "Keyboard", regional.OnSelectKeyboardLayout, "QWERTY", "AZERTY"));
+		Set(regional, "m_SpeedUnitsDropdown", SettingsControls.Drop(r, "Speed units", regional.OnUnitsSpeed, "mph", "km/h"));
+
+		SystemSettingsGeneral general = Child<SystemSettingsGeneral>(d, "General");
+		Set(general, "m_Text", Child<Text>(general.gameObject, "DeviceRating"));
+		Set(general, "m_AutoConfigSwitch", SettingsControls.Switch(general.gameObject, "AutoConfig", general.ToggleAutoConfigSwitch));
+		Button setup = Child<Button>(general.gameObject, "SetupSettings");
+		setup.onClick.AddListener(general.OnClickSetupSettings);
+
+		SystemSettingsData data = Child<SystemSettingsData>(d, "Data");
+		Button reset = Child<Button>(data.gameObject, "ResetUserData");
+		reset.onClick.AddListener(data.ResetAllUserData);
+		Set(data, "m_ResetUserData", reset);
+		Button verify = Child<Button>(data.gameObject, "VerifyData");
+		verify.onClick.AddListener(data.VerifyData);
+	}
+
+	// The translator of the UI manager's tagged texts and the setter the regional settings call.
+	static void LanguageTranslator()
+	{
+		i18n translator = s_UI.gameObject.AddComponent<i18n>();
+		languageSetters setter = s_UI.gameObject.AddComponent<languageSetters>();
+		Set(setter, "i18nObject", translator);
+		s_UI.translator = translator;
+		s_UI.languageTextSetter = setter;
+	}
+
+	// Auto configuration: the device rating and the quality picker it switches on and off.
+	static void QualityAutoConfiguration()
+	{
+		AutoConfiguration auto = Add<AutoConfiguration>(s_Scene);
+		auto.autoQuality = Child<eageramoeba.DeviceRating.AutoQuality>(auto.gameObject, "AutoQuality");
+		auto.deviceRating = Child<eageramoeba.DeviceRating.DeviceRating>(auto.gameObject, "DeviceRating");
+	}
+
+	// The confirm box the UI manager shows over the dialogs, hidden until asked.
+	static void ConfirmBox()
+	{
+		MessageBoxConfirm box = Child<MessageBoxConfirm>(s_Canvas, "MessageBoxConfirm");
+		Set(box, "m_MessageText", Child<Text>(box.gameObject, "Message"));
+		foreach (string button in new[] { "Confirm", "Cancel" })
+		{
+			Button b = Child<Button>(box.gameObject, button);
+			Set(box, "m_" + button + "Button", b);
+			Set(box, "m_" + button + "Text", Child<Text>(b.gameObject, "Text"));
+		}
+		((Button)Field(box, "m_ConfirmButton").GetValue(box)).onClick.AddListener(box.OnComfirmButton);
+		((Button)Field(box, "m_CancelButton").GetValue(box)).onClick.AddListener(box.OnCancelButton);
+		box.gameObject.SetActive(false);
+		Set(s_UI, "m_MessageBoxConfirm", box);
+	}
+
+	// One camera controller per view the camera manager switches to, on the camera manager, which finds them there.
+	static void CameraControllers()
+	{
+		CameraManager cameras = s_Scene.Select(go => go.GetComponent<CameraManager>()).First(c => c != null);
+		cameras.gameObject.AddComponent<PilotEye>().cameraControllerType = WeldetroTypes.CameraControllerType.CM_PILOT_EYE;
+		cameras.gameObject.AddComponent<SmartViewCamera>().cameraControllerType = WeldetroTypes.CameraControllerType.CM_SMART_VIEW;
+		cameras.gameObject.AddComponent<GroundInView>().cameraControllerType = WeldetroTypes.CameraControllerType.CM_GROUND_IN_VIEW;
+		cameras.gameObject.AddComponent<CameraControllerFPV>().cameraControllerType = WeldetroTypes.CameraControllerType.CM_FPV;
+		cameras.gameObject.AddComponent<CameraControllerFPS>().cameraControllerType = WeldetroTypes.CameraControllerType.CM_FPS;
+		cameras.gameObject.AddComponent<WorkbenchCameraController>().cameraControllerType = WeldetroTypes.CameraControllerType.CM_WORK_BENCH;
+	}
+
+	// The music player: the player and its track list data, the dialog's timer, volume, play and pause buttons,
+	// and its list of folders and tracks with the row prefab.
+	static void MusicPlayer(Mp3PlayerDialog dialog)
+	{
+		Add<MP3Player>(s_Scene);
+		Add<Mp3PlayerListData>(s_Scene);
+		GameObject d = dialog.gameObject;
+		Slider timer = Child<Slider>(d, "Timer");
+		timer.gameObject.AddComponent<PlayerTimer>();
+		Slider volume = Child<Slider>(d, "Volume");
+		volume.maxValue = 100;
+		volume.onValueChanged.AddListener(v => dialog.OnVolumeSlider());
+		Button play = Child<Button>(d, "Play");
+		play.onClick.AddListener(dialog.OnClickPlay);
+		Button pause = Child<Button>(d, "Pause");
+		pause.onClick.AddListener(dialog.OnClickPause);
+		pause.gameObject.SetActive(false);
+		Mp3Item item = Child<Mp3Item>(s_Prefabs, "Mp3Item");
+		Set(item, "m_FilenameText", Child<Text>(item.gameObject, "Filename"));
+		Mp3PlayerList list = Child<Mp3PlayerList>(d, "List");
+		Set(list, "m_Content", Child(list.gameObject, "Tracks", typeof(RectTransform)));
+		Set(list, "m_PathsContent", Child(list.gameObject, "Folders", typeof(RectTransform)));
+		Set(list, "m_Mp3ItemPrefab", item.gameObject);
+		Set(dialog, "m_Timer", timer);
+		Set(dialog, "m_Volume", volume);
+		Set(dialog, "m_Mp3PlayerList", list);
+		// The options: the folders and their tracks.
+		Set(dialog, "m_OptionsPanel", list.gameObject);
+		Child<Button>(d, "Options").onClick.AddListener(dialog.ClickLoadOptionsPanel);
+		Set(dialog, "m_PlayButton", play);
+		Set(dialog, "m_PauseButton", pause);
+	}
+
+	// The pilot's stats: name, crashes, current model.
+	static void StatsTexts(StatsMenu stats)
+	{
+		foreach (string text in new[] { "m_PlayerNameText", "m_NumCrashesText", "m_CurrentModelText" })
+			Set(stats, text, Child<Text>(stats.gameObject, text));
+	}
+
+	// The switch indicators' battery: its charge text and bar.
+	static void SwitchIndicatorsBattery(SwitchIndicators indicators)
+	{
+		BatteryPanel battery = Child<BatteryPanel>(indicators.gameObject, "Battery");
+		battery.m_Text = Child<Text>(battery.gameObject, "Charge");
+		battery.m_BatteryImage = Child<Image>(battery.gameObject, "Bar");
+		battery.m_BatteryImage.GetComponent<RectTransform>().sizeDelta = new Vector2(100, 20);
+		indicators.m_BatteryPanel = battery;
+	}
+
+	// The settings controls as the panels' prefabs hold them: a labelled drop-down, a slider with its child
+	// "Slider", a switch (a 0/1 slider toggled by its button). The label is translated (tag i18n).
+	static class SettingsControls
+	{
+		public static SettingsDropDown Drop(GameObject panel, string name, UnityAction<int> changed, params string[] options)
+		{
+			SettingsDropDown drop = Child<SettingsDropDown>(panel, name);
+			drop.label = Label(drop.gameObject, name);
+			drop.dropdown = Child<Dropdown>(drop.gameObject, "Dropdown");
+			drop.dropdown.captionText = Child<Text>(drop.dropdown.gameObject, "Caption");
+			foreach (string option in options)
+				drop.dropdown.options.Add(new Dropdown.OptionData(option));
+			if (changed != null)
+				drop.dropdown.onValueChanged.AddListener(changed);
+			return drop;
+		}
+
+		public static SettingsSlider Slider(GameObject panel, string name, float min, float max, UnityAction<float> changed)
+		{
+			SettingsSlider slider = Child<SettingsSlider>(panel, name);
+			Label(slider.gameObject, name);
+			slider.slider = Child<UnityEngine.UI.Slider>(slider.gameObject, "Slider");
+			slider.minValue = slider.slider.minValue = min;
+			slider.maxValue = slider.slider.maxValue = max;
+			if (changed != null)
+				slider.slider.onValueChanged.AddListener(changed);
+			return slider;
+		}
+
+		public static SettingsSwitch Switch(GameObject panel, string name, UnityAction changed)
+		{
+			SettingsSwitch toggle = Child<SettingsSwitch>(panel, name);
+			Set(toggle, "m_Label", Label(toggle.gameObject, name));
+			Set(toggle, "m_Slider", Child<UnityEngine.UI.Slider>(toggle.gameObject, "Slider"));
+			Button button = Child<Button>(toggle.gameObject, "Button");
+			button.onClick.AddListener(toggle.ClickToggle);
+			Set(toggle, "m_Button", button);
+			toggle.valueChangedEvent.AddListener(changed);
+			return toggle;
+		}
+
+		static Text Label(GameObject control, string text)
+		{
+			Text label = Child<Text>(control, "Label");
+			label.text = text;
+			label.gameObject.tag = "i18n";
+			return label;
+		}
 	}
 }

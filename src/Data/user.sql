@@ -34,7 +34,7 @@ INSERT INTO sim_states (param, value) VALUES ('selected_row', '0');
 -- the graphics panel reads any other text as XML; language and keyboard are the code's first
 -- (i18n's native language, the layout shown first).
 INSERT INTO settings (param) VALUES ('renderquality'), ('framerate'), ('fullscreen'), ('vsync'),
-	('simspeed'), ('bladediskopacity'), ('bladeslapfrequency'), ('crashresettime'), ('defaultresponsemode');
+	('simspeed'), ('bladediskopacity'), ('crashresettime'), ('defaultresponsemode');
 INSERT INTO settings (param, value) VALUES ('fsaa', '0'), ('language', 'en'), ('keyboard', 'qwerty');
 
 -- The languages offered: the code's own (en) and the one whose .po file ships (StreamingAssets/languages).
@@ -50,3 +50,7 @@ INSERT INTO sim_states (param, value) VALUES ('pressure', '1013');
 INSERT INTO settings (param, value) VALUES ('night_fly', 'false');
 INSERT INTO settings (param, value) VALUES ('scenerysaturation', '100');
 INSERT INTO settings (param, value) VALUES ('sceneryGamma', '100');
+
+-- Blade slap (SystemSettingsSimulation): the simulation panel reads the value as a number; 100, the
+-- value a first run sets (DatabaseManager.UpdateDatabaseLevel, SetupWizardDialog).
+INSERT INTO settings (param, value) VALUES ('bladeslapfrequency', '100');

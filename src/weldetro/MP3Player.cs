@@ -428,6 +428,20 @@ namespace weldetro {
             return m_trackPosition;
         }
 
+        /// <summary>
+        /// True while the track is played or paused; false once it played to its end without
+        /// repeating, or with nothing played.
+        /// </summary>
+        public bool isPlaying()
+        {
+            bool playing = false;
+            if (m_channel.handle != IntPtr.Zero)
+            {
+                m_channel.isPlaying(out playing);
+            }
+            return playing;
+        }
+
         public void setPlaybackTime(int val) {
             if (m_channel.handle != IntPtr.Zero)
             {

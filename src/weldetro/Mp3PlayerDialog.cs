@@ -112,6 +112,13 @@ namespace weldetro
                 SetPlaybackTime(mp3Player.getPlaybackTime() / 1000.0f);
                 SetTotalTime(mp3Player.getTrackLength() / 1000.0f);
 
+                // A track shown playing that played to its end (a repeated one plays on) is shown
+                // stopped.
+                if (m_PauseButton.gameObject.activeSelf && !mp3Player.isPlaying())
+                {
+                    OnMp3Ended();
+                }
+
             }
         }
 

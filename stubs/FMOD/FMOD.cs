@@ -343,6 +343,13 @@ namespace FMOD
 			return RESULT.OK;
 		}
 
+		/// <summary>True while the channel is there, paused or not; one that played its sound to the end, not looping, is gone.</summary>
+		public RESULT isPlaying(out bool isplaying)
+		{
+			isplaying = State != null;
+			return isplaying ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+		}
+
 		public RESULT setPaused(bool paused)
 		{
 			ChannelState s = State;
