@@ -50,8 +50,8 @@ namespace colorpicker {
 
         /// <summary>
         /// Normalised positions of the knobs, each in 0..1. axis1val1 is the slider,
-        /// axis2val1/axis2val2 are the field's x/y and axis3val1 is alpha. Alpha starts at 1, so
-        /// the colour is opaque until Axis3 is moved.
+        /// axis2val1/axis2val2 are the field's x/y and axis3val1 is alpha. Alpha starts at 1 and
+        /// is set by Axis3 and by each colour handed to SetAxisFromColour.
         /// </summary>
         private float axis3val1 = 1;
         private float axis1val1;
@@ -102,35 +102,32 @@ namespace colorpicker {
                     OnCancelPicker.Invoke();
                 }
             });
-            // Typed channels are floored before scaling. In 0-255 mode, 200.7 becomes 200, then
-            // 200 / 255 ≈ 0.784. Text that does not parse counts as 0.
+            // In 0-255 mode a typed channel is floored before scaling: 200.7 becomes 200, then
+            // 200 / 255 ≈ 0.784. In 0-1 mode it is used as typed. Text that does not parse counts
+            // as 0.
             InputRed.GetComponent<InputField>().onEndEdit.AddListener((string call) => {
                 float tmp;
                 if (!float.TryParse(InputRed.GetComponent<InputField>().text, out tmp)) { tmp = 0; }
-                tmp = Mathf.Floor(tmp);
-                if (Mode == ScaleMode.ZeroTo255) { tmp = tmp / 255.0f; }
+                if (Mode == ScaleMode.ZeroTo255) { tmp = Mathf.Floor(tmp) / 255.0f; }
                 var prev = CurrentColour.GetComponent<Image>().color;
-                // Only red is replaced. Green and blue come from the colour on screen, and this
-                // Color constructor gives alpha 1.
-                var newcol = new Color(tmp, prev.g, prev.b);
+                // Only red is replaced. Green, blue and alpha come from the colour on screen.
+                var newcol = new Color(tmp, prev.g, prev.b, prev.a);
                 SetAxisFromColour(newcol);
             });
             InputGreen.GetComponent<InputField>().onEndEdit.AddListener((string call) => {
                 float tmp;
                 if (!float.TryParse(InputGreen.GetComponent<InputField>().text, out tmp)) { tmp = 0; }
-                tmp = Mathf.Floor(tmp);
-                if (Mode == ScaleMode.ZeroTo255) { tmp = tmp / 255.0f; }
+                if (Mode == ScaleMode.ZeroTo255) { tmp = Mathf.Floor(tmp) / 255.0f; }
                 var prev = CurrentColour.GetComponent<Image>().color;
-                var newcol = new Color(prev.r, tmp, prev.b);
+                var newcol = new Color(prev.r, tmp, prev.b, prev.a);
                 SetAxisFromColour(newcol);
             });
             InputBlue.GetComponent<InputField>().onEndEdit.AddListener((string call) => {
                 float tmp;
                 if (!float.TryParse(InputBlue.GetComponent<InputField>().text, out tmp)) { tmp = 0; }
-                tmp = Mathf.Floor(tmp);
-                if (Mode == ScaleMode.ZeroTo255) { tmp = tmp / 255.0f; }
+                if (Mode == ScaleMode.ZeroTo255) { tmp = Mathf.Floor(tmp) / 255.0f; }
                 var prev = CurrentColour.GetComponent<Image>().color;
-                var newcol = new Color(prev.r, prev.g, tmp);
+                var newcol = new Color(prev.r, prev.g, tmp, prev.a);
                 SetAxisFromColour(newcol);
             });
 
@@ -139,44 +136,44 @@ namespace colorpicker {
             InputHue.GetComponent<InputField>().onEndEdit.AddListener((string call) => {
                 float tmp;
                 if (!float.TryParse(InputHue.GetComponent<InputField>().text, out tmp)) { tmp = 0; }
-                tmp = Mathf.Floor(tmp);
-                if (Mode == ScaleMode.ZeroTo255) { tmp = tmp / 255.0f; }
+                if (Mode == ScaleMode.ZeroTo255) { tmp = Mathf.Floor(tmp) / 255.0f; }
 
                 float h, s, v;
                 var prev = CurrentColour.GetComponent<Image>().color;
-                // The other two HSV components come from the current colour, so only the edited
-                // one changes.
+                // The other two HSV components and alpha come from the current colour, so only
+                // the edited one changes (HSVToRGB gives alpha 1).
                 Color.RGBToHSV(prev, out h, out s, out v);
                 h = tmp;
                 var newcol = Color.HSVToRGB(h, s, v);
+                newcol.a = prev.a;
 
                 SetAxisFromColour(newcol);
             });
             InputSaturation.GetComponent<InputField>().onEndEdit.AddListener((string call) => {
                 float tmp;
                 if (!float.TryParse(InputSaturation.GetComponent<InputField>().text, out tmp)) { tmp = 0; }
-                tmp = Mathf.Floor(tmp);
-                if (Mode == ScaleMode.ZeroTo255) { tmp = tmp / 255.0f; }
+                if (Mode == ScaleMode.ZeroTo255) { tmp = Mathf.Floor(tmp) / 255.0f; }
 
                 float h, s, v;
                 var prev = CurrentColour.GetComponent<Image>().color;
                 Color.RGBToHSV(prev, out h, out s, out v);
                 s = tmp;
                 var newcol = Color.HSVToRGB(h, s, v);
+                newcol.a = prev.a;
 
                 SetAxisFromColour(newcol);
             });
             InputValue.GetComponent<InputField>().onEndEdit.AddListener((string call) => {
                 float tmp;
                 if (!float.TryParse(InputValue.GetComponent<InputField>().text, out tmp)) { tmp = 0; }
-                tmp = Mathf.Floor(tmp);
-                if (Mode == ScaleMode.ZeroTo255) { tmp = tmp / 255.0f; }
+                if (Mode == ScaleMode.ZeroTo255) { tmp = Mathf.Floor(tmp) / 255.0f; }
 
                 float h, s, v;
                 var prev = CurrentColour.GetComponent<Image>().color;
                 Color.RGBToHSV(prev, out h, out s, out v);
                 v = tmp;
                 var newcol = Color.HSVToRGB(h, s, v);
+                newcol.a = prev.a;
 
                 SetAxisFromColour(newcol);
             });
@@ -504,7 +501,8 @@ namespace colorpicker {
                     axis2val2 = S;
                     break;
             }
-            // The alpha knob is placed from col.a.
+            // The alpha knob is placed from col.a, and the alpha is taken from it.
+            axis3val1 = col.a;
             Axis3Knob.GetComponent<RectTransform>().localPosition = new Vector3(col.a * Axis3W, axis3color.y, axiscolor.z);
             UpdateColour();
         }

@@ -38,13 +38,16 @@ namespace Weldetro.Tests
 			Assert.True(cancelled);
 		}
 
+		// Typed values are floored in 0-255 mode only; the alpha of the default colour and of a typed hex colour is
+		// kept, and typing a channel (RGB or HSV) leaves it as it is.
 		[Fact]
-		public void ColourPickerFloorsTypedValuesAndKeepsTheColourAcrossAxes()
+		public void ColourPickerFloorsOnly0To255InputAndKeepsTheColourAndAlpha()
 		{
 			FrameLoop.Reset();
 			var p = Picker();
 			FrameLoop.Step();
 			Color picked = Color.clear;
+			p.DefaultColor = new Color(0f, 0f, 1f, 0.5f);
 			p.PickColor(c => picked = c);
 			Edit(p.InputRed, "200.7");
 			Assert.Equal("200", p.InputRed.GetComponent<InputField>().text);
@@ -52,10 +55,16 @@ namespace Weldetro.Tests
 			Edit(p.InputBlue, "not a number");
 			Edit(p.InputHex, "12345");
 			Click(p.OkButton);
-			AssertColour(new Color(200 / 255f, 0f, 0f, 1f), picked);
+			AssertColour(new Color(200 / 255f, 0f, 0f, 0.5f), picked);
 			p.SwitchMode();
 			Assert.Equal("0 - 255", p.ModeText.GetComponent<Text>().text);
 			Assert.Equal("0.7843", p.InputRed.GetComponent<InputField>().text);
+
+			Edit(p.InputHex, "FF000080");
+			Edit(p.InputBlue, "0.6");
+			Edit(p.InputValue, "0.5");
+			Click(p.OkButton);
+			AssertColour(new Color(0.5f, 0f, 0.3f, 128 / 255f), picked);
 		}
 
 		static vc3ColorPicker Picker()
