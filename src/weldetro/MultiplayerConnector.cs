@@ -660,8 +660,9 @@ namespace weldetro
             {
                 applicationManager.JoinRoomLevelLoad();
             }
-            // The join may already have resumed the queue. Only a queue that is still paused
-            // is restarted here, and the peer flag is cleared first so both stay in step.
+            // A queue still paused for the load is restarted here, whether or not a room was
+            // joined (a join may already have resumed it). The peer flag is cleared first so both
+            // stay in step.
             if (!PhotonNetwork.isMessageQueueRunning)
             {
                 PhotonNetwork.networkingPeer.loadingLevelAndPausedNetwork = false;
