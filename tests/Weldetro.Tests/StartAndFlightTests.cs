@@ -374,8 +374,9 @@ namespace Weldetro.Tests
 			Assert.Equal(new WeldetroVec(5f, 5f, 5f), CoreWorld.model.position);
 		}
 
-		// Hotkeys: W switches between flight and workbench only on a qwerty keyboard (Z on azerty); while the keyboard
-		// is locked (a text field holds it) no hotkey acts and no key reaches the core.
+		// Hotkeys: W switches between flight and workbench only on a qwerty keyboard, Z on azerty; while the keyboard
+		// is locked (a text field holds it) no hotkey acts and no key reaches the core; unlocked, Z on azerty goes to
+		// the workbench.
 		[Fact]
 		public void HotkeysFollowTheKeyboardLayoutAndTheKeyboardLock()
 		{
@@ -392,6 +393,11 @@ namespace Weldetro.Tests
 			Assert.DoesNotContain((int)KeyCode.Z, CoreWorld.keysDown);
 			Booted.RunUntil(() => false, 3);
 			Assert.Equal(AppState.WELDETRO_STATE_FLIGHT, app.applicationState);
+
+			app.keyboardLockInputRefCount = 0;
+			FrameLoop.PressKey(KeyCode.Z);
+			Assert.True(Booted.RunUntil(() => Loaded(app, AppState.WELDETRO_STATE_WORK_BENCH), 1200));
+			Assert.Equal("Workbench_Room", SceneManager.GetActiveScene().name);
 		}
 
 		// Interpolation of remote models: a pose that is not finite goes out as the origin and no turn; received poses
