@@ -93,7 +93,6 @@ namespace weldetro
 
 		public void SetRate(float fps)
 		{
-			CoreWorld.rate = fps;
 		}
 
 		public GameState getGameState()
@@ -157,7 +156,6 @@ namespace weldetro
 
 		public void SetUseEditor(bool useEditor)
 		{
-			CoreWorld.useEditor = useEditor;
 		}
 
 		public void SetInstallFolder(string folder)
@@ -194,25 +192,18 @@ namespace weldetro
 
 		public void SetAvailableResolutionsJSON(string json)
 		{
-			CoreWorld.availableResolutionsJson = json;
 		}
 
 		public void SetSystemSetting(string name, string value)
 		{
-			CoreWorld.systemSettings[name] = value;
 		}
 
 		public void SetModelCollisionMatrixJSON(string json)
 		{
-			CoreWorld.modelCollisionMatrixJson = json;
 		}
 
 		public void SetKeycode(string keyName, int keyCode)
 		{
-			if (keyName != null)
-			{
-				CoreWorld.keycodes[keyName] = keyCode;
-			}
 		}
 
 		#endregion
@@ -382,19 +373,10 @@ namespace weldetro
 
 		public void SetCameraPosition(WeldetroVec position)
 		{
-			CoreWorld.cameraPosition = position;
 		}
 
 		public void SetFMode(int id, bool active, float channelValue)
 		{
-			if (active)
-			{
-				CoreWorld.flightModes[id] = channelValue;
-			}
-			else
-			{
-				CoreWorld.flightModes.Remove(id);
-			}
 		}
 
 		public WeldetroRigidBodies GetWeldetroRigidBodiesData()
@@ -416,7 +398,6 @@ namespace weldetro
 
 		public void AddForceAtPosition(int id, Vector3 force, Vector3 position)
 		{
-			CoreWorld.GetRigidBody(id).force += force;
 		}
 
 		/// <summary>
@@ -429,7 +410,6 @@ namespace weldetro
 
 		public void SetCenterOfMass(int id, Vector3 position)
 		{
-			CoreWorld.GetRigidBody(id).centerOfMass = position;
 		}
 
 		public WeldetroDebugData GetDebugData()
@@ -439,7 +419,6 @@ namespace weldetro
 
 		public void SetEnableDebugDisplay(bool enable)
 		{
-			CoreWorld.enableDebugDisplay = enable;
 		}
 
 		#endregion
@@ -448,35 +427,19 @@ namespace weldetro
 
 		public int CreateCollisionMesh(string name)
 		{
-			return CoreWorld.CreateCollisionMesh(name, string.Empty, false);
+			return CoreWorld.CreateCollisionMesh(string.Empty);
 		}
 
 		public void AddCollisionMeshVertex(int mesh, WeldetroVec vertex)
 		{
-			CoreWorld.GetCollisionMesh(mesh)?.vertices.Add(vertex);
 		}
 
 		public void AddCollisionMeshIndex(int mesh, int index, int subMesh)
 		{
-			CoreWorld.CollisionMesh collisionMesh = CoreWorld.GetCollisionMesh(mesh);
-			if (collisionMesh == null)
-			{
-				return;
-			}
-			if (!collisionMesh.indices.ContainsKey(subMesh))
-			{
-				collisionMesh.indices[subMesh] = new System.Collections.Generic.List<int>();
-			}
-			collisionMesh.indices[subMesh].Add(index);
 		}
 
 		public void SetCollisionMeshTransform(int mesh, int subMesh, WeldetroVec position, WeldetroVec scale, WeldetroVec rotation)
 		{
-			CoreWorld.CollisionMesh collisionMesh = CoreWorld.GetCollisionMesh(mesh);
-			if (collisionMesh != null)
-			{
-				collisionMesh.subMeshTransforms[subMesh] = new WeldetroVec[] { position, scale, rotation };
-			}
 		}
 
 		public void BuildCollisionMesh(int mesh)
@@ -490,7 +453,7 @@ namespace weldetro
 
 		public int LoadCollisionMeshFromFile(string path)
 		{
-			return CoreWorld.CreateCollisionMesh(string.Empty, path, false);
+			return CoreWorld.CreateCollisionMesh(path);
 		}
 
 		public void SetCollisionTransform(int mesh, WeldetroVec position, WeldetroVec scale, WeldetroVec rotation)
@@ -504,7 +467,7 @@ namespace weldetro
 
 		public int LoadCollisionTerrainFromFile(string path)
 		{
-			return CoreWorld.CreateCollisionMesh(string.Empty, path, true);
+			return CoreWorld.CreateCollisionMesh(path);
 		}
 
 		public void SetCollisionTerrainTransform(int mesh, WeldetroVec position, WeldetroVec scale, WeldetroVec rotation)
@@ -529,17 +492,14 @@ namespace weldetro
 
 		public void LoadTerrainData(string path)
 		{
-			CoreWorld.terrainDataFile = path;
 		}
 
 		public void AddWeldetroCollision(WeldetroCollision collision)
 		{
-			CoreWorld.collisions[collision.id] = collision;
 		}
 
 		public void RemoveWeldetroCollision(WeldetroCollision collision)
 		{
-			CoreWorld.collisions.Remove(collision.id);
 		}
 
 		/// <summary>
@@ -561,12 +521,10 @@ namespace weldetro
 
 		public void SetEnableKeyboard(bool enable)
 		{
-			CoreWorld.enableKeyboard = enable;
 		}
 
 		public void SetEnableMouse(bool enable)
 		{
-			CoreWorld.enableMouse = enable;
 		}
 
 		public void KeyPressed(int keyCode, char character, bool shift)
@@ -581,24 +539,18 @@ namespace weldetro
 
 		public void MousePressed(int x, int y, int button)
 		{
-			CoreWorld.mousePosition = new Vector2(x, y);
-			CoreWorld.mouseButtonsDown.Add(button);
 		}
 
 		public void MouseReleased(int x, int y, int button)
 		{
-			CoreWorld.mousePosition = new Vector2(x, y);
-			CoreWorld.mouseButtonsDown.Remove(button);
 		}
 
 		public void MouseMoved(int x, int y, int dx, int dy, bool left, bool right, bool middle)
 		{
-			CoreWorld.mousePosition = new Vector2(x, y);
 		}
 
 		public void MouseWheel(float dx, float dy)
 		{
-			CoreWorld.mouseWheel += new Vector2(dx, dy);
 		}
 
 		#endregion
@@ -607,7 +559,6 @@ namespace weldetro
 
 		public void SetWeldetroNetworkState(WeldetroNetworkState networkState)
 		{
-			CoreWorld.networkState = networkState;
 		}
 
 		/// <summary>
@@ -615,16 +566,6 @@ namespace weldetro
 		/// </summary>
 		public void SetDialogTextureData(string dialogName, IntPtr texture, int width, int height)
 		{
-			if (texture == IntPtr.Zero)
-			{
-				CoreWorld.dialogs.Remove(dialogName);
-				return;
-			}
-			CoreWorld.Dialog dialog = new CoreWorld.Dialog();
-			dialog.texture = texture;
-			dialog.width = width;
-			dialog.height = height;
-			CoreWorld.dialogs[dialogName] = dialog;
 		}
 
 		#endregion

@@ -1,4 +1,4 @@
-// Stand-in for the native core's simulation side (not in this repository): keeps what the game gives it (input, start pose, bodies, collision meshes, component data, dialogs) and answers with it; it computes no flight model.
+// Stand-in for the native core's simulation side (not in this repository): keeps what the game gives it that is read back (input, start pose, bodies, collision meshes, component data) and answers with it; it computes no flight model.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -13,66 +13,32 @@ namespace NativeCore
 	{
 		internal class CollisionMesh
 		{
-			public string name = string.Empty;
 			public string file = string.Empty;
-			public bool isTerrain;
 			public bool isBuilt;
-			public List<WeldetroVec> vertices = new List<WeldetroVec>();
-			public Dictionary<int, List<int>> indices = new Dictionary<int, List<int>>();
-			public Dictionary<int, WeldetroVec[]> subMeshTransforms = new Dictionary<int, WeldetroVec[]>();
 			public WeldetroVec[] transform = new WeldetroVec[3];
 		}
 
 		internal class RigidBody
 		{
 			public WeldetroRigidBodyData data;
-			public Vector3 centerOfMass;
-			public Vector3 force;
-		}
-
-		internal class Dialog
-		{
-			public IntPtr texture;
-			public int width;
-			public int height;
 		}
 
 		internal static WeldetroModelData model;
 		internal static WeldetroSwitchIndicatorsData switchIndicators;
-		internal static int modelId;
 		internal static string modelSetupJson = string.Empty;
 		internal static bool isModelLoading;
 		internal static bool isSceneLoading;
 		internal static bool isLoadComplete;
 		internal static WeldetroVec startPosition;
 		internal static WeldetroVec startOrientation = new WeldetroVec(0f, 0f, 0f, 1f);
-		internal static WeldetroVec cameraPosition;
 		internal static WeldetroInputState inputState;
-		internal static WeldetroNetworkState networkState;
-		internal static float time;
 		internal static float stepTime;
-		internal static float rate;
-		internal static bool enableKeyboard;
-		internal static bool enableMouse;
-		internal static bool enableDebugDisplay;
-		internal static bool useEditor;
-		internal static string terrainDataFile = string.Empty;
-		internal static string availableResolutionsJson = string.Empty;
-		internal static string modelCollisionMatrixJson = string.Empty;
 		internal static readonly Dictionary<string, string> folders = new Dictionary<string, string>();
-		internal static readonly Dictionary<string, string> systemSettings = new Dictionary<string, string>();
-		internal static readonly Dictionary<string, int> keycodes = new Dictionary<string, int>();
 		internal static readonly HashSet<int> keysDown = new HashSet<int>();
-		internal static readonly HashSet<int> mouseButtonsDown = new HashSet<int>();
-		internal static Vector2 mousePosition;
-		internal static Vector2 mouseWheel;
-		internal static readonly Dictionary<int, float> flightModes = new Dictionary<int, float>();
 		internal static readonly Dictionary<int, CollisionMesh> collisionMeshes = new Dictionary<int, CollisionMesh>();
 		internal static int nextCollisionMeshId = 1;
-		internal static readonly Dictionary<int, WeldetroCollision> collisions = new Dictionary<int, WeldetroCollision>();
 		internal static readonly Dictionary<int, RigidBody> rigidBodies = new Dictionary<int, RigidBody>();
 		internal static readonly Dictionary<int, WeldetroComponentData> components = new Dictionary<int, WeldetroComponentData>();
-		internal static readonly Dictionary<string, Dialog> dialogs = new Dictionary<string, Dialog>();
 
 		internal static WeldetroVec ToCore(Vector3 v)
 		{
@@ -91,7 +57,6 @@ namespace NativeCore
 
 		internal static void Step(float deltaTime)
 		{
-			time += deltaTime;
 			stepTime = deltaTime;
 		}
 
@@ -102,7 +67,6 @@ namespace NativeCore
 		/// </summary>
 		internal static void LoadModel(string table, int id)
 		{
-			modelId = id;
 			components.Clear();
 			var parameters = new Dictionary<string, object>();
 			parameters["$id"] = id;
@@ -131,26 +95,18 @@ namespace NativeCore
 			isLoadComplete = false;
 			startPosition = WeldetroVec.zero;
 			startOrientation = new WeldetroVec(0f, 0f, 0f, 1f);
-			cameraPosition = WeldetroVec.zero;
 			inputState = new WeldetroInputState();
 			switchIndicators = new WeldetroSwitchIndicatorsData();
-			networkState = null;
-			time = 0f;
 			stepTime = 0f;
 			keysDown.Clear();
-			mouseButtonsDown.Clear();
-			flightModes.Clear();
 			collisionMeshes.Clear();
 			nextCollisionMeshId = 1;
-			collisions.Clear();
 			rigidBodies.Clear();
-			dialogs.Clear();
 		}
 
 		internal static void ClearModel()
 		{
 			model = new WeldetroModelData();
-			modelId = 0;
 			components.Clear();
 		}
 
@@ -244,12 +200,10 @@ namespace NativeCore
 			return data;
 		}
 
-		internal static int CreateCollisionMesh(string name, string file, bool isTerrain)
+		internal static int CreateCollisionMesh(string file)
 		{
 			var mesh = new CollisionMesh();
-			mesh.name = name ?? string.Empty;
 			mesh.file = file ?? string.Empty;
-			mesh.isTerrain = isTerrain;
 			int id = nextCollisionMeshId++;
 			collisionMeshes[id] = mesh;
 			return id;
