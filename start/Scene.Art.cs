@@ -1,10 +1,101 @@
-// The boot scene's part for art placeholders (models, sceneries, pictures) and the file dialog.
+// The boot scene's part for art: the models', sceneries' and pictures' bundles and the sceneries' scenes are art
+// that is not in this repository. The install holds a blank placeholder file for each bundle that the shipped data
+// names; an asset asked of a bundle is a blank placeholder that holds only the project's own scripts that the code
+// reads there. Also the file dialog's browser.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using weldetro;
 
 public static partial class Boot
 {
+	// The picture bundles the code opens (LoadingManager, the scene editor).
+	static readonly string[] s_PictureBundles = { "thumbs_scenery", "thumbs_models", "thumbs_components", "wallpapers", "editor_thumbs" };
+
 	static void Art()
 	{
+		List<string> bundles = new List<string>(s_PictureBundles);
+		foreach (string name in s_App.modelsSetupData)
+			bundles.Add(ModelPrefabName(Resources.Load<ModelSetupData>("data/Model/" + name)).ToLower() + "." + Util.GetBundleExtension());
+		SceneryManager scenery = s_Scene.Find(go => go.GetComponent<SceneryManager>()).GetComponent<SceneryManager>();
+		List<SceneSetup> sceneries = (List<SceneSetup>)Field(scenery, "m_Sceneries").GetValue(scenery);
+		foreach (SceneSetup setup in sceneries)
+			if (!string.IsNullOrEmpty(setup.assetBundle))
+				bundles.Add(setup.assetBundle);
+		foreach (string bundle in bundles)
+			File.WriteAllBytes(Path.Combine(Application.streamingAssetsPath, bundle), new byte[0]);
+
+		AssetBundle.placeholder = Asset;
+		SceneManager.content = scene =>
+		{
+			SceneSetup setup = sceneries.Find(s => s.sceneName == scene.name);
+			if (setup != null)
+				SceneryContent(setup);
+		};
+		s_UI.fileBrowser.gameObject.AddComponent<uFileBrowser.FileBrowser>();
+	}
+
+	// A model's prefab is named as its resource (Models/Heli: Heli.prefab in the bundle heli.<platform>).
+	static string ModelPrefabName(ModelSetupData setup)
+	{
+		return Path.GetFileNameWithoutExtension(setup.resourceName);
+	}
+
+	static UnityEngine.Object Asset(string bundle, string name, Type type)
+	{
+		if (type == typeof(Sprite))
+			return new Sprite { name = name };
+		if (type == typeof(Texture2D))
+			return new Texture2D(1, 1) { name = name };
+		if (type == typeof(GameObject))
+			return ModelPrefab(name);
+		return null;
+	}
+
+	// A shipped model's prefab: the model's own scripts as the editor makes the prefab, its Model with the model's
+	// set-up and with its parts made from the model's reference rows (Model.SetupComponentsFromDB). Made once.
+	static GameObject ModelPrefab(string assetName)
+	{
+		foreach (string name in s_App.modelsSetupData)
+		{
+			ModelSetupData setup = Resources.Load<ModelSetupData>("data/Model/" + name);
+			string prefabName = ModelPrefabName(setup);
+			if (!string.Equals(prefabName + ".prefab", assetName, StringComparison.OrdinalIgnoreCase))
+				continue;
+			Transform made = s_Prefabs.transform.Find(prefabName);
+			if (made)
+				return made.gameObject;
+			GameObject prefab = Child(s_Prefabs, prefabName);
+			Model model = Serialized(prefab.AddComponent<Model>());
+			model.modelId = setup.referenceId;
+			model.referenceModelSetupData = setup;
+			model.SetupComponentsFromDB();
+			return prefab;
+		}
+		return null;
+	}
+
+	// A scenery's scene: its Scenery with the scenery's set-up, and where the model starts.
+	static void SceneryContent(SceneSetup setup)
+	{
+		Scenery scenery = Serialized(new GameObject("Scenery").AddComponent<Scenery>());
+		scenery.m_Data = setup;
+		scenery.m_Is3d = setup.sceneType == Scenery.ESceneType.ESCENE_TYPE_3D;
+		ModelStart start = Serialized(new GameObject("ModelStart").AddComponent<ModelStart>());
+		start.m_DefaultStartPosition = Child(start.gameObject, "StartPosition");
+		start.m_StartPositions = new[] { start.m_DefaultStartPosition };
+	}
+
+	// A component as a scene or prefab holds it: Unity's serializer leaves no serialized array or list null.
+	static T Serialized<T>(T component) where T : Component
+	{
+		for (Type t = component.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				if (f.GetValue(component) == null && (f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
+					f.SetValue(component, Activator.CreateInstance(f.FieldType, 0));
+		return component;
 	}
 }

@@ -114,7 +114,7 @@ namespace Weldetro.Tests
 			Assert.Equal(copy, app.modelConfigId);
 			Assert.Equal(50, app.modelReferenceId);
 			Assert.Equal(copy.ToString(), Value("SELECT value FROM sim_states WHERE param = 'model_id'"));
-			Assert.Equal("50,,,,; 51,WBpinion,Pinion,FlEqPinionGearTeeth,13", Parts(copy));
+			Assert.Equal("50,,,hue_data,{\"hueObjectData\":[]}; 51,WBpinion,Pinion,FlEqPinionGearTeeth,13", Parts(copy));
 
 			MyModelsPanel myModels = Panel<MyModelsPanel>("MyModelsPanel");
 			ModelIcon icon = Assert.Single(Icons(myModels));

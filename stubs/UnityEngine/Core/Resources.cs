@@ -1,7 +1,8 @@
 // Stand-in for Unity's UnityEngine.Resources and AssetBundle (engine not in this repository). The build's Resources
 // hold data assets only: a ScriptableObject as its serialized fields in JSON, in Resources/<path>.json beside the
-// program, loaded once per path as Unity does; anything else is not found. A bundle file that exists loads as an
-// empty bundle, a missing one gives null, as in Unity.
+// program, loaded once per path as Unity does; anything else is not found. A bundle file that exists loads, a
+// missing one gives null, as in Unity; a bundle's assets are art, which is not here: each asset is the blank
+// placeholder the start hands in for it (AssetBundle.placeholder), or null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -119,9 +120,12 @@ namespace UnityEngine
 			return s_Loaded.ToArray();
 		}
 
+		// The placeholder for an asset: (bundle name, asset name, asset type) to the object that stands for it.
+		public static Func<string, string, Type, Object> placeholder;
+
 		public T LoadAsset<T>(string name) where T : Object
 		{
-			return null;
+			return placeholder != null ? placeholder(this.name, name, typeof(T)) as T : null;
 		}
 
 		public AssetBundleRequest LoadAssetAsync<T>(string name)

@@ -102,6 +102,10 @@ namespace UnityEngine.SceneManagement
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 		public static event UnityAction<Scene> sceneUnloaded;
 
+		// A scene's content is art, which is not here: the start hands in what stands for it, made as the scene
+		// loads (its objects are the scene's, and awake before sceneLoaded is raised).
+		public static UnityAction<Scene> content;
+
 		static SceneManager()
 		{
 			Reset();
@@ -114,6 +118,7 @@ namespace UnityEngine.SceneManagement
 			s_NextHandle = 0;
 			sceneLoaded = null;
 			sceneUnloaded = null;
+			content = null;
 			s_DontDestroyOnLoad = NewScene("DontDestroyOnLoad", -1);
 			s_Active = NewScene("", -1);
 		}
@@ -179,6 +184,8 @@ namespace UnityEngine.SceneManagement
 			if (mode == LoadSceneMode.Single)
 				s_Active = h;
 			Time.s_LevelLoadTime = Time.time;
+			if (content != null)
+				content(new Scene(h));
 			if (sceneLoaded != null)
 				sceneLoaded(new Scene(h), mode);
 			if (mode == LoadSceneMode.Single)
