@@ -24,7 +24,7 @@ public static partial class Boot
 	}
 
 	// The online menu: the name fields, the players and racers sliders, the free-flight and race buttons, the
-	// region lists and the session list with its row prefab.
+	// region lists, the session list with its row prefab, the create and join buttons.
 	static void OnlineMenuContents(OnlineMenu menu)
 	{
 		GameObject d = menu.gameObject;
@@ -42,13 +42,16 @@ public static partial class Boot
 		foreach (string region in new[] { "m_RegionDropDown", "m_SessionRegionDropDown", "m_RaceSessionRegionDropDown" })
 			Set(menu, region, SettingsControls.Drop(d, region, null));
 		menu.m_Content = Child(d, "Content", typeof(RectTransform));
+		Child<Button>(d, "CreateSession").onClick.AddListener(menu.ClickCreateSession);
+		Child<Button>(d, "JoinSession").onClick.AddListener(menu.ClickJoinSession);
 		OnlineMenuSessionItem row = Child<OnlineMenuSessionItem>(s_Prefabs, "SessionItem");
 		foreach (string text in new[] { "m_NameText", "m_SceneryText", "m_PlayersText", "m_LatencyText", "m_TypeText" })
 			Set(row, text, Child<Text>(row.gameObject, text));
 		menu.m_SessionPrefab = row.gameObject;
 	}
 
-	// The in-flight multiplayer controls, shown while online: the host's and the client's panels and the player count.
+	// The in-flight multiplayer controls, shown while online: the host's and the client's panels (fly, spectate,
+	// leave) and the count of players.
 	static void MultiplayControls()
 	{
 		UIStateManager states = s_Scene.Select(go => go.GetComponent<UIStateManager>()).First(c => c != null);
@@ -56,6 +59,12 @@ public static partial class Boot
 		control.m_HostSessionPanel = Child(control.gameObject, "HostSession", typeof(RectTransform));
 		control.m_ClientSessionPanel = Child(control.gameObject, "ClientSession", typeof(RectTransform));
 		control.m_NumPlayersText = Child<Text>(control.m_HostSessionPanel, "NumPlayers");
+		foreach (GameObject panel in new[] { control.m_HostSessionPanel, control.m_ClientSessionPanel })
+		{
+			Child<Button>(panel, "Fly").onClick.AddListener(control.JoinSession);
+			Child<Button>(panel, "Spectate").onClick.AddListener(control.SpectateSession);
+			Child<Button>(panel, "Leave").onClick.AddListener(control.LeaveSession);
+		}
 		control.gameObject.SetActive(false);
 		states.m_MultiplayControlsMenu = control.gameObject;
 	}

@@ -560,8 +560,43 @@ namespace weldetro
         {
             try
             {
+                PhotonView photonView = modelController.photonView;
                 switch ((WeldetroTypes.ENetworkEvents)eventcode)
                 {
+                    case WeldetroTypes.ENetworkEvents.E_NETWORK_EVENT_REQUEST_MODEL_SETUP:
+                        {
+                            // Another player asks for this model's set-up: its parts go out, stamped
+                            // with this model's view, as the posted set-up (code 2).
+                            json.model_data setup = new json.model_data();
+                            setup.modelId = modelId;
+                            setup.components = GetComponentData();
+                            foreach (json.component_data component in setup.components)
+                            {
+                                component.viewId = photonView.viewID;
+                            }
+                            PhotonNetwork.RaiseEvent((byte)WeldetroTypes.ENetworkEvents.E_NETWORK_EVENT_POST_MODEL_SETUP, JsonUtility.ToJson(setup), true, null);
+                        }
+                        break;
+                    case WeldetroTypes.ENetworkEvents.E_NETWORK_EVENT_POST_MODEL_SETUP:
+                        // A player's posted set-up: the parts stamped with this copy's view are changed.
+                        foreach (json.component_data component in JsonUtility.FromJson<json.model_data>((string)content).components)
+                        {
+                            if (component.viewId == photonView.viewID)
+                            {
+                                ChangeComponentNetwork(component);
+                            }
+                        }
+                        break;
+                    case WeldetroTypes.ENetworkEvents.E_NETWORK_EVENT_POST_MODEL_COMPONENT_SETUP:
+                        {
+                            // One part a player changed, for this copy when stamped with its view.
+                            json.component_data component = JsonUtility.FromJson<json.component_data>((string)content);
+                            if (component.viewId == photonView.viewID)
+                            {
+                                ChangeComponentNetwork(component);
+                            }
+                        }
+                        break;
                     case WeldetroTypes.ENetworkEvents.E_NETWORK_EVENT_POST_MODEL_DATA:
                         // The JSON of PostModelData; ReadNetworkData keeps it only for this model's view.
                         ReadNetworkData(JsonUtility.FromJson<json.model_network_data>((string)content));

@@ -165,10 +165,9 @@ namespace weldetro
         {
             try
             {
-                // Needs a ChatHandler on this GameObject. Without one, the exception is caught and
-                // only its message is logged.
-                ChatHandler chatHandler = base.GetComponent<ChatHandler>();
-                chatHandler.SendText(message, "global", false);
+                // Sent in the room's channel, which the chat handler joined with the room.
+                ChatHandler chatHandler = ChatHandler.Instance;
+                chatHandler.SendText(message, chatHandler.RoomChannelName, false);
             }
             catch (System.Exception e)
             {

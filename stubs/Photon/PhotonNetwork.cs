@@ -120,10 +120,18 @@ public static class PhotonNetwork
 		get { return s_OfflineMode || (s_Room != null && s_Room.masterClientId == s_Player.ID); }
 	}
 
-	/// <summary>Players on the server: the local one while connected online.</summary>
+	/// <summary>Players on the server, seen while connected online: the local one and those in the server's rooms.</summary>
 	public static int countOfPlayers
 	{
-		get { return !s_OfflineMode && s_State == ConnectionState.Connected ? 1 : 0; }
+		get
+		{
+			if (s_OfflineMode || s_State != ConnectionState.Connected)
+				return 0;
+			int players = s_Room != null && s_ServerRooms.ContainsValue(s_Room) ? 0 : 1;
+			foreach (Room r in s_ServerRooms.Values)
+				players += r.players.Count;
+			return players;
+		}
 	}
 
 	/// <summary>Server time in seconds (Time.time in offline mode).</summary>

@@ -581,98 +581,123 @@ namespace Weldetro.Tests
 			Destroy(item);
 		}
 
-		static NameInputPair NameInput(Transform parent, string name)
+		static void Click(Button button) => button.onClick.Invoke();
+
+		static Button ButtonOf(Component parent, string name) => parent.gameObject.GetComponentsInChildren<Button>(true).First(b => b.name == name);
+
+		// The UI state manager's state follows the program's (it does so a frame later).
+		static bool UISettled()
 		{
-			NameInputPair pair = Make<NameInputPair>(name, parent);
-			pair.m_Label = Make<Text>("Label", pair.transform);
-			pair.m_InputField = Make<InputField>("Input", pair.transform);
-			return pair;
+			var state = ApplicationManager.instance.applicationState;
+			var ui = UIStateManager.instance.state;
+			return (state == WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) == (ui == UIStateManager.State.Flight)
+				&& (state == WeldetroTypes.ApplicationState.WELDETRO_STATE_START_MENU) == (ui == UIStateManager.State.Home);
 		}
 
-		// The online menu with its name fields, players slider and session list, as its scene holds it;
-		// shown, it connects to the lobby.
-		static OnlineMenu Online(GameObject holder)
+		// The boot's online menu, opened from the quick menu; shown, it connects to the lobby.
+		static OnlineMenu Online()
 		{
-			OnlineMenuSessionItem row = Make<OnlineMenuSessionItem>("Session", holder.transform);
-			foreach (string text in new[] { "m_NameText", "m_SceneryText", "m_PlayersText", "m_LatencyText" })
-				Set(row, text, Make<Text>(text, row.transform));
-			OnlineMenu menu = Panel<OnlineMenu>(m =>
-			{
-				foreach (string pair in new[] { "m_SessionNameText", "m_PlayerNameText", "m_RacePlayerNameText", "m_JoinPlayerNameText" })
-					Set(m, pair, NameInput(m.transform, pair));
-				m.m_NumberOfPlayersSlider = MakeSlider(2, 16);
-				m.m_FreeFlyButton = Make<Button>("FreeFly", m.transform);
-				m.m_RaceButton = Make<Button>("Race", m.transform);
-				m.m_Content = Make<RectTransform>("Content", m.transform).gameObject;
-				m.m_SessionPrefab = row.gameObject;
-			});
-			Assert.True(Booted.RunUntil(() => MultiplayerConnector.isLobbyReady && MultiplayerConnector.insideLobby, 60));
+			Assert.True(Booted.RunUntil(UISettled, 1200));
+			UIStateManager.instance.QuickMenuClick1();
+			OnlineMenu menu = UIManager.instance.onlineMenu;
+			Assert.True(Booted.RunUntil(() => menu.gameObject.activeSelf && MultiplayerConnector.isLobbyReady && MultiplayerConnector.insideLobby, 60));
 			return menu;
 		}
 
 		// A session hosted from the online menu, once its room is open.
-		static OnlineMenu Host(GameObject holder)
+		static OnlineMenu Host()
 		{
 			Scenery(17, "Field");
-			OnlineMenu menu = Online(holder);
-			menu.ClickCreateSession();
+			OnlineMenu menu = Online();
+			Click(ButtonOf(menu, "CreateSession"));
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			return menu;
 		}
 
-		// Leaves the session from the in-flight controls until the connection is closed, then destroys what the test made.
+		// The in-flight multiplayer controls of the boot.
+		static MultiplayControl Controls() => UIStateManager.instance.m_MultiplayControlsMenu.GetComponent<MultiplayControl>();
+
+		// Leaves the session with the in-flight controls' button until the connection is closed, then destroys what the
+		// test made.
 		static void Leave(params UnityEngine.Object[] made)
 		{
-			MultiplayControl control = Make<MultiplayControl>("MultiplayControl");
-			control.LeaveSession();
-			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.inRoom && !MultiplayerConnector.isConnected, 60));
-			Destroy(made.Append(control).ToArray());
+			Click(ButtonOf(Controls(), "Leave"));
+			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.inRoom && !MultiplayerConnector.isConnected && UISettled(), 1200), $"{MultiplayerConnector.inRoom} {MultiplayerConnector.isConnected} {ApplicationManager.instance.applicationState} {UIStateManager.instance.state} {ApplicationManager.instance.isModelReady} {ApplicationManager.instance.isSceneReady} {UIManager.instance.loadingScreen.visible} {UIManager.instance.splashScreen.visible}");
+			Destroy(made);
 		}
 
-		// Job 36: the online menu connects; a hosted session opens its room once its scenery is loaded;
-		// another player joins and is kicked; spectate and fly again; leave.
+		// Job 36: the online menu connects; a hosted session opens its room once its scenery is loaded; the in-flight
+		// controls show the host's panel and count the players; another player joins and is kicked; spectate and fly
+		// again; leave.
 		[Fact]
 		public void OnlineSessionIsHostedSpectatedAndLeft()
 		{
 			ApplicationManager app = Booted.app;
 			Scenery(17, "Field");
-			GameObject holder = Holder();
-			OnlineMenu menu = Online(holder);
+			OnlineMenu menu = Online();
 			Assert.Equal("My Session", menu.m_SessionNameText.valueText);
 
-			menu.m_SessionNameText.valueText = "Evening hover";
+			menu.m_SessionNameText.m_InputField.text = "Evening hover";
 			menu.m_NumberOfPlayersSlider.slider.value = 8;
-			menu.ClickCreateSession();
+			Click(ButtonOf(menu, "CreateSession"));
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
+			Assert.False(menu.gameObject.activeSelf);
 			Assert.True(MultiplayerConnector.isHost);
 			Assert.Equal("Evening hover", MultiplayerConnector.getSessionInfo(PhotonNetwork.room).name);
 			Assert.Equal(8, PhotonNetwork.room.MaxPlayers);
 			Assert.Equal("Evening hover", DatabaseManager.instance.GetSetting("sessionName", ""));
 
+			// The count is of the players on the server (those other tests left in their rooms among them).
+			MultiplayControl control = Controls();
+			FrameLoop.Step();
+			int players = int.Parse(control.m_NumPlayersText.text);
+			Assert.InRange(players, 1, 10);
 			PhotonPlayer guest = PhotonNetwork.ConnectRemotePlayer("Guest", PhotonNetwork.room.Name, null);
 			Assert.Contains(guest, PhotonNetwork.playerList);
+			FrameLoop.Step();
+			Assert.Equal((true, false, (players + 1).ToString()), (control.m_HostSessionPanel.activeSelf, control.m_ClientSessionPanel.activeSelf, control.m_NumPlayersText.text));
 			app.HandleEventCallback(Util.hashInt("kickPlayer"), new PluginEvent { arg1 = "{\"user_id\":\"" + guest.ID + "\"}" });
 			Assert.DoesNotContain(guest, PhotonNetwork.playerList);
+			FrameLoop.Step();
+			Assert.Equal(players.ToString(), control.m_NumPlayersText.text);
 
-			MultiplayControl control = Make<MultiplayControl>("MultiplayControl");
-			control.SpectateSession();
+			Click(ButtonOf(control, "Spectate"));
 			Assert.True(app.enableSpectatorMode);
-			control.JoinSession();
+			Click(ButtonOf(control, "Fly"));
 			Assert.False(app.enableSpectatorMode);
-			control.LeaveSession();
-			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.inRoom && !MultiplayerConnector.isConnected, 60));
+			Leave();
 			Assert.False(app.isOnline);
-			Destroy(menu, control, holder);
+			FrameLoop.Step();
+			Assert.False(control.gameObject.activeSelf);
 		}
 
-		// Job 36: a session another player opened is listed in the online menu and joined from it.
+		// Job 36: a session another player opened is listed in the online menu, opened in flight elsewhere, and joined
+		// from it; the scenery manager view then loads the session's scenery here too.
 		[Fact]
 		public void AnotherPlayersSessionIsListedAndJoined()
 		{
 			ApplicationManager app = Booted.app;
 			Scenery(17, "Field");
-			GameObject holder = Holder();
-			OnlineMenu menu = Online(holder);
+			Scenery(18, "Hill");
+			// Their scenes, which hold their sceneries (art placeholders for the listed scenery set-ups).
+			foreach (var (id, name) in new[] { (17, "Field"), (18, "Hill") })
+			{
+				if (SceneryManager.instance.sceneries.Exists(s => s.sceneName == name))
+					continue;
+				SceneSetup setup = ScriptableObject.CreateInstance<SceneSetup>();
+				setup.sceneId = id;
+				setup.label = setup.sceneName = name;
+				setup.sceneType = weldetro.Scenery.ESceneType.ESCENE_TYPE_3D;
+				SceneryManager.instance.sceneries.Add(setup);
+			}
+			// Flying at the hill, chosen as the scenery selector chooses it (from the start menu: the current scenery).
+			DatabaseManager.instance.SetCurrentSceneId(18);
+			if (app.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT)
+				app.LoadCurrentScene();
+			else
+				app.ClickStartMenuCurrentScene();
+			Assert.True(Booted.RunUntil(() => app.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT && SceneManager.GetActiveScene().name == "Hill" && UISettled(), 1200));
+			OnlineMenu menu = Online();
 			var props = new ExitGames.Client.Photon.Hashtable { { "id", "host-room" }, { "type", "free" }, { "name", "Host's field" }, { "scenery", "Field" }, { "sceneryId", 17 }, { "canJoin", true } };
 			PhotonPlayer host = PhotonNetwork.ConnectRemotePlayer("Host", "host-room",
 				new RoomOptions { MaxPlayers = 4, CustomRoomProperties = props, CustomRoomPropertiesForLobby = new[] { "id", "type", "name", "scenery", "sceneryId", "canJoin" } });
@@ -681,31 +706,34 @@ namespace Weldetro.Tests
 			OnlineMenuSessionItem row = menu.m_Content.GetComponentInChildren<OnlineMenuSessionItem>();
 			Assert.Equal(("Host's field", "Field", "1"), (row.m_NameText.text, row.m_SceneryText.text, row.m_PlayersText.text));
 			row.ClickSession();
-			menu.ClickJoinSession();
+			Click(ButtonOf(menu, "JoinSession"));
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			Assert.Equal("host-room", PhotonNetwork.room.Name);
 			Assert.False(MultiplayerConnector.isHost);
 			Assert.Equal(new[] { host, PhotonNetwork.player }, PhotonNetwork.playerList);
-			Leave(menu, holder);
+			Assert.Equal("Hill", SceneManager.GetActiveScene().name);
+			FrameLoop.Step();
+			Assert.Equal((false, true), (Controls().m_HostSessionPanel.activeSelf, Controls().m_ClientSessionPanel.activeSelf));
+			Assert.True(Booted.RunUntil(() => SceneManager.GetActiveScene().name == "Field" && SceneryManager.instance.gameStateSceneId == 17, 1500));
+			Leave();
 		}
 
 		// Job 37: in a hosted session the boot's chat dialog opens and connects under the player's name; a line typed in
-		// it reaches another player's chat window through the chat server; a line the core sends (sendChatData) goes out
-		// through the network manager in the room's channel; the chat handler, started when the room was joined, gets
-		// the other player's line there.
+		// it reaches another player's chat window through the chat server; the core's chat data and chat message
+		// (sendChatData, sendChatMessage) go out through the network manager in the room's channel; the chat handler,
+		// started when the room was joined, gets the other player's line there.
 		[Fact]
 		public void ChatLineTypedInTheDialogReachesOtherPlayers()
 		{
 			ApplicationManager app = Booted.app;
 			string name = app.playerName;
 			app.playerName = "Pilot";
-			GameObject holder = Holder();
 			ChatDialog dialog = UIManager.instance.chat;
 			Assert.Same(app.chat, dialog.chat);
 			dialog.chat.Reset(); // leaving an earlier session marks the chat UI unconnected but keeps its client connected
 			InputField input = dialog.chatUI.inputField;
 			Text lines = dialog.chatUI.messagesText;
-			OnlineMenu menu = Host(holder);
+			Host();
 			Assert.True(Booted.RunUntil(() => dialog.chatUI.isConnected && ChatHandler.Instance.Client?.CanChat == true, 10));
 			Assert.True(dialog.dialog.visible);
 			string me = PhotonNetwork.player.ID.ToString();
@@ -729,12 +757,15 @@ namespace Weldetro.Tests
 			app.HandleEventCallback(Util.hashInt("sendChatData"), new PluginEvent { arg1 = JsonUtility.ToJson(new weldetro.json.chat_data { user_id = me, message = "Ready" }) });
 			FrameLoop.Step();
 			Assert.Equal("Pilot: Hello\n" + me + ": Ready\n", otherLines.text);
+			app.HandleEventCallback(Util.hashInt("sendChatMessage"), new PluginEvent { arg1 = PhotonNetwork.room.Name, arg2 = "Go" });
+			FrameLoop.Step();
+			Assert.EndsWith(me + ": Go\n", otherLines.text);
 			other.chatClient.PublishMessage(ChatHandler.Instance.RoomChannelName, "Hi there");
 			FrameLoop.Step();
 			Assert.Equal("Hi there", ChatHandler.Instance.GetMessages().Last());
 
 			other.Reset();
-			Leave(menu, other, holder);
+			Leave(other);
 			Assert.False(ChatHandler.Instance.Client.CanChat);
 			dialog.chat.Reset();
 			dialog.dialog.Hide();
@@ -748,8 +779,7 @@ namespace Weldetro.Tests
 		public void RemotePlayersModelDataReachesItsCopy()
 		{
 			ApplicationManager app = Booted.app;
-			GameObject holder = Holder();
-			OnlineMenu menu = Host(holder);
+			Host();
 			PhotonPlayer guest = PhotonNetwork.ConnectRemotePlayer("Guest", PhotonNetwork.room.Name, null);
 
 			// The guest's model as its network instantiation arrives: the controller on the guest's view, its avatar with a rotor.
@@ -776,7 +806,7 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			Assert.Equal(1500f, rotor.rpm);
 			Assert.Equal("Guest", copy.playerName);
-			Leave(menu, copy, holder);
+			Leave(copy);
 		}
 	}
 }

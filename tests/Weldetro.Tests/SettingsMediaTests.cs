@@ -239,10 +239,13 @@ namespace Weldetro.Tests
 			dialog.ClickLoadOptionsPanel();
 			FrameLoop.Step();
 			Assert.True(list.gameObject.activeInHierarchy);
-			list.ClickFileDialogSubmit(folder);
+			FileBrowserDialog files = ui.fileBrowser;
+			files.dialog.Show();
+			files.GetComponent<uFileBrowser.FileBrowser>().Goto(folder);
+			files.ClickSubmit();
 			Assert.True(Booted.RunUntil(() => content.transform.childCount == 1, 10));
 			FrameLoop.Step();
-			Assert.Equal(1, paths.transform.childCount);
+			Assert.Equal((1, false), (paths.transform.childCount, files.gameObject.activeSelf));
 			Mp3Item item = content.GetComponentInChildren<Mp3Item>();
 			Assert.Equal("song.mp3", item.GetComponentInChildren<Text>().text);
 			Assert.Contains("song.mp3", PlayerPrefs.GetString("mp3player_list_data"));
