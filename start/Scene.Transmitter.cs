@@ -1,10 +1,346 @@
 // The boot scene's part for the transmitter's panels and wizards (jobs 10-20).
+using System;
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 using weldetro;
 
 public static partial class Boot
 {
+	// The tabs of the input configuration, in their order: profiles, device and deadband settings, stick
+	// channels, switch functions, live axes and buttons.
+	static readonly string[] s_InputTabs = { "Transmitters", "Settings", "Sticks", "Functions", "Axes" };
+
 	static void TransmitterScene()
 	{
+		Transmitter transmitter = null;
+		foreach (GameObject go in s_Scene)
+			transmitter = transmitter ?? go.GetComponent<Transmitter>();
+		Set(transmitter, "m_TransmitterCalibration", Child<TransmitterCalibration>(transmitter.gameObject, "Calibration"));
+
+		SetupWizardDialog setupWizard = SetupWizard();
+		InputConfiguration config = s_UI.inputConfiguration;
+		GameObject[] panels =
+		{
+			TxProfiles(config.gameObject, setupWizard),
+			TxSettings(config.gameObject),
+			StickRows(config.gameObject),
+			FunctionRows(config.gameObject),
+			AxisDisplays(config.gameObject),
+		};
+		TabButtonsUI tabs = TxTabs(config.gameObject, panels);
+		Set(config, "m_TransmittersToggleButton", tabs.buttons[0]);
+		Set(config, "m_SettingsToggleButton", tabs.buttons[1]);
+		Set(config, "m_CalibrationWizard", CalibrationWizard(config.gameObject));
+		VirtualTxPanels(s_UI.virtualTransmitter);
+		IndicatorPanels(s_UI.switchIndicators);
+	}
+
+	// A row of tab buttons (highlighted toggle buttons in a group) over its panels, the first one chosen; a
+	// click on a button toggles it, then its group, and the tabs show its panel in the next frame.
+	static TabButtonsUI TxTabs(GameObject parent, GameObject[] panels)
+	{
+		TabButtonsUI tabs = Child<TabButtonsUI>(parent, "Tabs");
+		ToggleButtonGroup group = tabs.gameObject.AddComponent<ToggleButtonGroup>();
+		ToggleButton[] buttons = new ToggleButton[panels.Length];
+		for (int i = 0; i < panels.Length; i++)
+		{
+			Button button = Child<Button>(tabs.gameObject, panels[i].name);
+			buttons[i] = button.gameObject.AddComponent<ToggleButton>();
+			button.onClick.AddListener(buttons[i].OnClick);
+			button.onClick.AddListener(group.OnClick);
+			panels[i].SetActive(i == 0);
+		}
+		buttons[0].isActivated = true;
+		group.toggleButtons = buttons;
+		group.toggleMode = ToggleButtonGroup.ToggleMode.ToggleModeHighlight;
+		tabs.buttons = buttons;
+		tabs.panels = panels;
+		return tabs;
+	}
+
+	// The transmitters tab: the profile icons in a scrolled list (one TxIcon per profile, from its prefab),
+	// the custom transmitter wizard and the set-up wizard that adding a transmitter opens.
+	static GameObject TxProfiles(GameObject config, SetupWizardDialog setupWizard)
+	{
+		TransmittersPanel panel = Child<TransmittersPanel>(config, "Transmitters");
+		GameObject list = Child(panel.gameObject, "List", typeof(RectTransform));
+		GameObject content = Child(Child(list, "Viewport", typeof(RectTransform)), "Content", typeof(RectTransform));
+		TxIcon icon = Child<TxIcon>(s_Prefabs, "TxIcon");
+		icon.inputField = Child<InputField>(icon.gameObject, "Name");
+		icon.highlight = Child<Image>(icon.gameObject, "Highlight");
+		Set(panel, "m_Content", content);
+		Set(panel, "m_TxIconPrefab", icon.gameObject);
+		Set(panel, "m_TransmittersPanel", list);
+		Set(panel, "m_Wizard", TxWizard(panel.gameObject));
+		Set(panel, "m_SetupWizard", setupWizard);
+		return panel.gameObject;
+	}
+
+	// The custom transmitter wizard: one page per step (the gyro page steps through the switch's three
+	// positions), the transmitter drawn with its arrows and the detected channel's text.
+	static TxWizardDialog TxWizard(GameObject parent)
+	{
+		GameObject go = Child(parent, "TxWizard", typeof(RectTransform));
+		go.SetActive(false);
+		TxWizardDialog wizard = go.AddComponent<TxWizardDialog>();
+		List<TxWizardDialog.Pages> steps = new List<TxWizardDialog.Pages>((TxWizardDialog.Pages[])Enum.GetValues(typeof(TxWizardDialog.Pages)));
+		GameObject[] pages = new GameObject[steps.Count];
+		for (int i = 0; i < pages.Length; i++)
+		{
+			pages[i] = Child(go, steps[i].ToString(), typeof(RectTransform));
+			pages[i].SetActive(false);
+		}
+		TxSwitchWizardPanel gyro = pages[(int)TxWizardDialog.Pages.Gyro].AddComponent<TxSwitchWizardPanel>();
+		gyro.numPages = 3;
+		Set(gyro, "m_TxWizardDialog", wizard);
+		foreach (string text in new[] { "Gyro", "NormalButton", "IdleUp", "ThrottleHold", "ChannelNormal", "ChannelIdleUp", "ChannelThrottleHold" })
+			Set(gyro, "m_" + text + "Text", Child<Text>(gyro.gameObject, text));
+		Set(wizard, "m_Pages", pages);
+		Set(wizard, "m_CurrentPages", steps);
+		Transmitter2d transmitter = VisualTransmitter(go);
+		foreach (TransmitterStick stick in new[] { transmitter.leftStick, transmitter.rightStick })
+		{
+			List<GameObject> arrows = new List<GameObject>();
+			foreach (string arrow in new[] { "Up", "Down", "Left", "Right" })
+				arrows.Add(Child(stick.gameObject, arrow, typeof(RectTransform)));
+			Set(stick, "m_Arrows", arrows);
+		}
+		Set(wizard, "m_Transmitter", transmitter);
+		wizard.resultText = Child<Text>(go, "Result");
+		return wizard;
+	}
+
+	// The set-up wizard (UIManager's, shown on the first run and from the transmitters tab): language and
+	// flybarless response on its first page, transmitter make, adapter and device on its second.
+	static SetupWizardDialog SetupWizard()
+	{
+		GameObject go = Child(s_Canvas, "SetupWizard", typeof(RectTransform));
+		go.SetActive(false);
+		SetupWizardDialog wizard = go.AddComponent<SetupWizardDialog>();
+		GameObject first = Child(go, "Preferences", typeof(RectTransform)), second = Child(go, "Transmitter", typeof(RectTransform));
+		first.SetActive(false);
+		second.SetActive(false);
+		Set(wizard, "m_Pages", new[] { first, second });
+		Set(wizard, "m_LanguageDropDown", TxDropDown(first, "Language"));
+		Set(wizard, "m_FlybarlessSettingDropDown", TxDropDown(first, "Flybarless"));
+		Set(wizard, "m_TxMakeDropDown", TxDropDown(second, "Make"));
+		Set(wizard, "m_AdapterDropDown", TxDropDown(second, "Adapter"));
+		Dropdown devices = TxDropDown(second, "Devices");
+		devices.onValueChanged.AddListener(wizard.OnDeviceDropDown);
+		Set(wizard, "m_DevicesDropDown", devices);
+		Set(s_UI, "m_SetupWizard", wizard);
+		return wizard;
+	}
+
+	// The settings tab: the device panel (make, adapter, device, bind) and the deadband panel.
+	static GameObject TxSettings(GameObject config)
+	{
+		GameObject settings = Child(config, "Settings", typeof(RectTransform));
+		TxDevicePanel device = Child<TxDevicePanel>(settings, "Device");
+		Dropdown make = TxDropDown(device.gameObject, "Make"), adapter = TxDropDown(device.gameObject, "Adapter"), devices = TxDropDown(device.gameObject, "Devices");
+		make.onValueChanged.AddListener(device.OnTxMakeDropDown);
+		adapter.onValueChanged.AddListener(device.OnAdapterDropDown);
+		adapter.onValueChanged.AddListener(device.OnTxModeDropDown);
+		devices.onValueChanged.AddListener(device.OnDevicesDropDown);
+		Set(device, "m_PresetsDropDown", make);
+		Set(device, "m_AdapterDropDown", adapter);
+		Set(device, "m_DevicesDropDown", devices);
+		Set(device, "m_BindButton", Child<Button>(device.gameObject, "Bind"));
+
+		InputSettingsPanel deadbands = Child<InputSettingsPanel>(settings, "Deadbands");
+		Set(deadbands, "m_BindButton", Child<Button>(deadbands.gameObject, "Bind"));
+		Set(deadbands, "m_AdapterDropDown", TxDropDown(deadbands.gameObject, "Adapter"));
+		Set(deadbands, "m_DevicesDropDown", TxDropDown(deadbands.gameObject, "Devices"));
+		foreach (string slider in new[] { "CyclicDeadband", "GyroDeadband" })
+		{
+			SettingsSlider item = Child<SettingsSlider>(deadbands.gameObject, slider);
+			item.slider = Child<Slider>(item.gameObject, "Slider");
+			Set(deadbands, "m_" + slider + "Slider", item);
+		}
+		return settings;
+	}
+
+	// The sticks tab: one tab per vehicle type, each with its rows of stick functions (as the panel's Setup
+	// lays them out in the editor: function, label, type; aileron and rudder drawn reversed).
+	static GameObject StickRows(GameObject config)
+	{
+		InputAssignPanel panel = Child<InputAssignPanel>(config, "Sticks");
+		string[][] rows =
+		{
+			new[] { "Throttle", "Aileron", "Elevator", "Rudder", "Collective Pitch" },
+			new[] { "Throttle", "Aileron", "Elevator", "Rudder" },
+			new[] { "Throttle", "Aileron", "Elevator", "Rudder" },
+			new[] { "Throttle", "Aileron" },
+		};
+		string[] types = { "Heli", "Plane", "Drone", "Car" };
+		Model.ModelType[] modelTypes = { Model.ModelType.E_MODEL_TYPE_HELICOPTER, Model.ModelType.E_MODEL_TYPE_PLANE, Model.ModelType.E_MODEL_TYPE_MULTI_ROTOR, Model.ModelType.E_MODEL_TYPE_CAR };
+		GameObject[] panels = new GameObject[types.Length];
+		for (int t = 0; t < types.Length; t++)
+		{
+			panels[t] = Child(panel.gameObject, types[t], typeof(RectTransform));
+			GameObject content = Child(panels[t], "Content", typeof(RectTransform));
+			Set(panel, "m_" + types[t] + "Panel", panels[t]);
+			Set(panel, "m_" + types[t] + "PanelContent", content);
+			foreach (string function in rows[t])
+			{
+				InputAssignItem item = Child<InputAssignItem>(content, function);
+				item.function = item.reference = function;
+				item.modelType = modelTypes[t];
+				Set(item, "m_Reverse", TxSwitch(item.gameObject, "Reverse"));
+				Set(item, "m_InputDropDown", TxDropDown(item.gameObject, "Input"));
+				Set(item, "m_InputButton", Child<Button>(item.gameObject, "Assign"));
+				Set(item, "m_InputText", Child<Text>(item.gameObject, "InputText"));
+				Set(item, "m_FunctionText", Child<Text>(item.gameObject, "Label"));
+				item.SetLabelText(function == "Aileron" && t == 3 ? "Steering" : function);
+				Set(item, "m_PositionSlider", Child<Slider>(item.gameObject, "Position"));
+				item.downImage = Child<Image>(item.gameObject, "Down");
+				item.upImage = Child<Image>(item.gameObject, "Up");
+				item.reverseSlider = function == "Aileron" || function == "Rudder";
+			}
+		}
+		Set(panel, "m_Tab", TxTabs(panel.gameObject, panels));
+		return panel.gameObject;
+	}
+
+	// The functions tab: the ESC mode switch over the helicopter's switch functions, one panel for normal
+	// mode (normal and idle up) and one for rpm mode (three rpm switches), each row with its first control.
+	static GameObject FunctionRows(GameObject config)
+	{
+		FunctionsTab tab = Child<FunctionsTab>(config, "Functions");
+		SettingsSwitch normal = TxSwitch(tab.gameObject, "NormalMode");
+		normal.valueChangedEvent.AddListener(tab.OnNormalSwitch);
+		Set(tab, "m_NormalSwitch", normal);
+		GameObject control = Child(s_Prefabs, "ChannelAssignControl", typeof(RectTransform));
+		ChannelControl(control);
+		string[] common = { "ThrottleHold", "DualRates", "GroundLight", "BailOut", "Weapons" };
+		foreach (bool isNormal in new[] { true, false })
+		{
+			FunctionsPanel panel = Child<FunctionsPanel>(tab.gameObject, isNormal ? "Normal" : "Rpm");
+			Set(panel, "m_IsNormalMode", isNormal);
+			GameObject content = Child(panel.gameObject, "Content", typeof(RectTransform));
+			Set(panel, "m_Content", content);
+			List<string> functions = new List<string>(isNormal ? new[] { "Normal", "IdleUp" } : new[] { "RPM1", "RPM2", "RPM3" });
+			functions.AddRange(common);
+			List<ChannelAssignItem> items = new List<ChannelAssignItem>();
+			foreach (string function in functions)
+			{
+				ChannelAssignItem item = Child<ChannelAssignItem>(content, function);
+				item.function = item.reference = function;
+				GameObject controls = Child(item.gameObject, "Controls", typeof(RectTransform));
+				ChannelControl(Child(controls, "Control", typeof(RectTransform)));
+				Set(item, "m_ChannelAssignControls", controls);
+				Set(item, "m_ChannelAssignControlPrefab", control);
+				Set(item, "m_Reverse", TxSwitch(item.gameObject, "Reverse"));
+				item.functionText = Child<Text>(item.gameObject, "Label");
+				item.functionText.text = function;
+				item.bgImage = item.gameObject.AddComponent<Image>();
+				items.Add(item);
+			}
+			Set(panel, "m_ChannelAssignItems", items);
+			Set(tab, isNormal ? "m_NormalPanel" : "m_RpmPanel", panel);
+		}
+		return tab.gameObject;
+	}
+
+	// A switch function's control: its channel, range, reverse and toggle mode.
+	static ChannelAssignControl ChannelControl(GameObject go)
+	{
+		ChannelAssignControl control = go.AddComponent<ChannelAssignControl>();
+		control.minMaxSlider = Child<RangeSlider>(go, "Range");
+		control.reverse = TxSwitch(go, "Reverse");
+		Set(control, "m_ToggleMode", TxSwitch(go, "ToggleMode"));
+		Set(control, "m_DropDown", TxDropDown(go, "Channel"));
+		return control;
+	}
+
+	// The axes tab: the joystick's axes and its buttons, each as a row of label, slider and value.
+	static GameObject AxisDisplays(GameObject config)
+	{
+		GameObject axes = Child(config, "Axes", typeof(RectTransform));
+		AxisDisplayItem item = Child<AxisDisplayItem>(s_Prefabs, "AxisDisplayItem");
+		item.labelText = Child<Text>(item.gameObject, "Label");
+		item.slider = Child<Slider>(item.gameObject, "Slider");
+		item.sliderText = Child<Text>(item.gameObject, "Value");
+		foreach (bool buttons in new[] { false, true })
+		{
+			AxisDisplayPanel panel = Child<AxisDisplayPanel>(axes, buttons ? "Buttons" : "Axes");
+			panel.isAxis = !buttons;
+			panel.isButtons = buttons;
+			Set(panel, "m_PanelContent", Child(panel.gameObject, "Content", typeof(RectTransform)));
+			Set(panel, "m_AxisDisplayItemPrefab", item);
+		}
+		return axes;
+	}
+
+	// The calibration wizard over the input configuration: the device's own calibration (Windows), the
+	// stick centres, the end points, done.
+	static InputCalibrationPanel CalibrationWizard(GameObject config)
+	{
+		GameObject go = Child(config, "CalibrationWizard", typeof(RectTransform));
+		go.SetActive(false);
+		TxCalibrateWizard wizard = go.AddComponent<TxCalibrateWizard>();
+		GameObject device = Child(go, "Device", typeof(RectTransform)), finish = Child(go, "Finish", typeof(RectTransform));
+		GameObject[] pages = { device, Child<TxWizardCenterSticks>(go, "CenterSticks").gameObject, Child<TxWizardFindExtents>(go, "EndPoints").gameObject, finish };
+		foreach (GameObject page in pages)
+			page.SetActive(false);
+		Set(wizard, "m_Pages", pages);
+		return go.AddComponent<InputCalibrationPanel>();
+	}
+
+	// The virtual transmitter: the tab groups per vehicle type, its reverse and its dual rate and expo
+	// panels (the rows they read and write are the model's virtual_tx rows, by the controls' names).
+	static void VirtualTxPanels(VirtualTransmitter vtx)
+	{
+		foreach (string tabs in new[] { "FixedWing", "Flybar", "Flybarless", "MultiRotor", "Car" })
+			Set(vtx, "m_" + tabs + "Tabs", Child(vtx.gameObject, tabs + "Tabs", typeof(RectTransform)));
+		VtxReversePanel reverse = Child<VtxReversePanel>(vtx.gameObject, "Reverse");
+		List<SettingsSwitch> switches = new List<SettingsSwitch>();
+		foreach (string channel in new[] { "thr", "ail", "ele", "rud", "pitch" })
+		{
+			SettingsSwitch item = TxSwitch(reverse.gameObject, channel + "_reverse");
+			item.data = item.name;
+			switches.Add(item);
+		}
+		Set(reverse, "m_SettingsSwitches", switches.ToArray());
+		VtxDRandEXPPanel rates = Child<VtxDRandEXPPanel>(vtx.gameObject, "DualRates");
+		SettingsSwitch dualRate = TxSwitch(rates.gameObject, "dr"), expo = TxSwitch(rates.gameObject, "expo");
+		dualRate.data = dualRate.name;
+		expo.data = expo.name;
+		Set(rates, "m_DualRatesSwitch", dualRate);
+		Set(rates, "m_ExponentialSwitch", expo);
+		GameObject[] panels = { reverse.gameObject, rates.gameObject };
+		Set(vtx, "m_Panels", new List<GameObject>(panels));
+		TxTabs(vtx.gameObject, panels);
+	}
+
+	// The switch lights in flight and at the workbench, one panel per vehicle type; the helicopter's has its
+	// lights (norm and idle up, or the three rpm switches, hold, dual rate, rescue and its mode, adapter, tx).
+	static void IndicatorPanels(SwitchIndicators indicators)
+	{
+		SwitchIndicatorsPanel heli = Child<SwitchIndicatorsPanel>(indicators.gameObject, "Heli");
+		foreach (string light in new[] { "Norm", "Idle", "Hold", "DR", "Bail", "Mode", "Adapter", "Tx" })
+			Set(heli, "m_" + light, Child<SwitchIndicator>(heli.gameObject, light));
+		Set(heli, "m_RPM", new List<SwitchIndicator> { Child<SwitchIndicator>(heli.gameObject, "RPM1"), Child<SwitchIndicator>(heli.gameObject, "RPM2"), Child<SwitchIndicator>(heli.gameObject, "RPM3") });
+		indicators.m_HeliPanel = heli;
+		indicators.m_PlanePanel = Child<SwitchIndicatorsPanel>(indicators.gameObject, "Plane");
+		indicators.m_DronePanel = Child<SwitchIndicatorsPanel>(indicators.gameObject, "Drone");
+		indicators.m_CarPanel = Child<SwitchIndicatorsPanel>(indicators.gameObject, "Car");
+	}
+
+	// A settings switch: its slider (0 off, 1 on).
+	static SettingsSwitch TxSwitch(GameObject parent, string name)
+	{
+		SettingsSwitch item = Child<SettingsSwitch>(parent, name);
+		Set(item, "m_Slider", Child<Slider>(item.gameObject, "Slider"));
+		return item;
+	}
+
+	// A drop-down with the text that shows its choice.
+	static Dropdown TxDropDown(GameObject parent, string name)
+	{
+		Dropdown dropDown = Child<Dropdown>(parent, name);
+		dropDown.captionText = Child<Text>(dropDown.gameObject, "Label");
+		return dropDown;
 	}
 }
