@@ -1018,8 +1018,8 @@ namespace weldetro
         }
 
         /// <summary>
-        /// Writes the mapping as JSON into rx_map for the owner's function, then pushes adapter
-        /// mode and saves.
+        /// Writes the mapping as JSON into rx_map for the owner's function, saves the owner's map,
+        /// then pushes adapter mode.
         /// </summary>
         void UpdateSimChannel()
         {
@@ -1052,8 +1052,8 @@ namespace weldetro
                 string query = "UPDATE rx_map SET cmap='" + EscapeSqlLiteral(jsonStr) + "' WHERE value='" + EscapeSqlLiteral(function) + "';";
                 app.ExecuteQuery(query);
 
-                SetupTx();
                 owner.SaveCmap();
+                SetupTx();
             }
             catch(Exception e)
             {

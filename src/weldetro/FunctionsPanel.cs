@@ -28,6 +28,9 @@ namespace weldetro {
 		
 		weldetro.json.joystick_map_data m_JoystickMapData = new weldetro.json.joystick_map_data();
 		
+		// Set while the file dialog is open for this panel's import or save.
+		bool m_AskedForFile = false;
+		
 		#region Properties
 		public bool isInitialising {
 			get { return m_IsInitialising; }
@@ -240,7 +243,12 @@ namespace weldetro {
 			UIManager uiMan = UIManager.instance;
 			
 			// The handler is shared with every other user of the file browser, so it acts only
-			// while the input configuration dialog exists and is visible.
+			// on a submit it asked for, while the input configuration dialog exists and is visible.
+			if (!m_AskedForFile) {
+				return;
+			}
+			m_AskedForFile = false;
+			
 			if (!uiMan.inputConfiguration) {
 				return;
 			}
@@ -288,6 +296,7 @@ namespace weldetro {
 				// save dialog
 				UIStateManager uiStateManager = UIStateManager.instance;
 				if ((bool)uiStateManager) {
+					m_AskedForFile = true;
 					uiStateManager.ShowFileSaveDialog(mydocumentsPath, "*.accurcmap");
 				}
 			}
@@ -304,6 +313,7 @@ namespace weldetro {
 				// load dialog
 				UIStateManager uiStateManager = UIStateManager.instance;
 				if ((bool)uiStateManager) {
+					m_AskedForFile = true;
 					uiStateManager.ShowFileOpenDialog(mydocumentsPath, "*.accurcmap");
 				}
 			}

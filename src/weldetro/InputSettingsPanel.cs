@@ -42,6 +42,12 @@ namespace weldetro
 
         private json.joystick_map_data m_JoystickMapData = new weldetro.json.joystick_map_data();
 
+        /// <summary>
+        /// Set while the file dialog is open for this panel's import or save; the dialog's submit
+        /// is heard by every panel, and only the one that asked acts on it.
+        /// </summary>
+        private bool m_AskedForFile = false;
+
         public SwitchIndicatorsPanel m_TxPanel = null;
 
         /// <summary>
@@ -339,6 +345,11 @@ namespace weldetro
         public void ClickFileDialogSubmit(string filePath)
         {
             UIManager ui = UIManager.instance;
+            if (!m_AskedForFile)
+            {
+                return;
+            }
+            m_AskedForFile = false;
             if (!ui.inputConfiguration)
             {
                 return;
@@ -395,6 +406,7 @@ namespace weldetro
                 UIStateManager m_State = UIStateManager.instance;
                 if (m_State)
                 {
+                    m_AskedForFile = true;
                     m_State.ShowFileSaveDialog(filePath, "*.accurcmap");
                 }
             }
@@ -414,6 +426,7 @@ namespace weldetro
                 UIStateManager m_State = UIStateManager.instance;
                 if (m_State)
                 {
+                    m_AskedForFile = true;
                     m_State.ShowFileOpenDialog(filePath, "*.accurcmap");
                 }
             }

@@ -43,6 +43,9 @@ namespace weldetro
         [SerializeField]
         private bool m_NeedsReset = false;
 
+        // m_AskedForFile is set while the file dialog is open for this panel's import or save.
+        private bool m_AskedForFile = false;
+
         // transmitterIcons is the public access to m_TransmitterIcons.
         public List<TxIcon> transmitterIcons {
 			get { return m_TransmitterIcons; }
@@ -65,8 +68,7 @@ namespace weldetro
 			try
 			{
                 // Subscribes to a static event, so this handler stays attached for as long as the
-                // event lives and runs for every file dialog submit, including those opened by
-                // other screens.
+                // event lives and hears every file dialog submit; it acts only on its own.
                 FileBrowserDialog.submitClicked += new UnityEngine.Events.UnityAction<string>(ClickFileDialogSubmit);
                 m_SetupWizard.onClose += new UnityEngine.Events.UnityAction(OnSetupWizardClose);
 				m_SetupWizard.onFinish += new UnityEngine.Events.UnityAction(OnSetupWizardFinish);
@@ -419,6 +421,7 @@ namespace weldetro
                 UIStateManager mgrUI = UIStateManager.instance;
                 if (mgrUI)
                 {
+                    m_AskedForFile = true;
                     mgrUI.ShowFileOpenDialog(initialFilePath, "*.accurctx");
                 }
             }
@@ -440,6 +443,7 @@ namespace weldetro
                 UIStateManager mgrUI = UIStateManager.instance;
                 if (mgrUI)
                 {
+                    m_AskedForFile = true;
                     mgrUI.ShowFileSaveDialog(initialFilePath, "*.accurctx");
                 }
             }
@@ -455,8 +459,13 @@ namespace weldetro
         public void ClickFileDialogSubmit(string filePath)
         {
             UIManager uiMgr = UIManager.instance;
-            // The submit event is shared with other screens, so this handler acts only while the
-            // input configuration dialog is showing.
+            // The submit event is shared with other screens and panels, so this handler acts only
+            // on a submit it asked for, while the input configuration dialog is showing.
+            if (!m_AskedForFile)
+            {
+                return;
+            }
+            m_AskedForFile = false;
             if (!uiMgr.inputConfiguration)
             {
                 return;

@@ -52,6 +52,11 @@ namespace weldetro
         private joystick_map_data m_JoystickMapData = new joystick_map_data();
 
         /// <summary>
+        /// Set while the file dialog is open for this panel's import or save.
+        /// </summary>
+        private bool m_AskedForFile = false;
+
+        /// <summary>
         /// Device lists change when a controller connects, so the dropdowns are rebuilt.
         /// </summary>
         private void JoystickConnected(StateChangedEventArgs args)
@@ -318,12 +323,19 @@ namespace weldetro
         }
 
         /// <summary>
-        /// Shared by every file dialog, so it ignores submits unless the input configuration dialog
-        /// is visible. Load replaces the whole map data from the file; save rebuilds it first.
+        /// Shared by every file dialog, so it ignores submits that it did not ask for, and those
+        /// while the input configuration dialog is hidden. Load replaces the whole map data from
+        /// the file; save rebuilds it first.
         /// </summary>
         public void ClickFileDialogSubmit(string filePath)
         {
             var uiMan = UIManager.instance;
+
+            if (!m_AskedForFile)
+            {
+                return;
+            }
+            m_AskedForFile = false;
 
             if (!uiMan.inputConfiguration)
             {
@@ -375,6 +387,7 @@ namespace weldetro
                 var uiState = UIStateManager.instance;
                 if (uiState)
                 {
+                    m_AskedForFile = true;
                     uiState.ShowFileSaveDialog(path, "*.accurcmap");
                 }
             }
@@ -394,6 +407,7 @@ namespace weldetro
                 var uiState = UIStateManager.instance;
                 if (uiState)
                 {
+                    m_AskedForFile = true;
                     uiState.ShowFileOpenDialog(path, "*.accurcmap");
                 }
             }  

@@ -219,6 +219,11 @@ namespace NativeCore
 				if (int.TryParse(data.arg1, out escMode))
 					CoreWorld.switchIndicators.mode = escMode;
 				break;
+			case "vtxUpdate":
+				// A virtual transmitter value changed: its name and value (none when all are to be read again).
+				if (!string.IsNullOrEmpty(data.arg1))
+					CoreWorld.virtualTx[data.arg1] = data.arg2;
+				break;
 			case "ResetUserData":
 				CoreDatabase.ResetUser();
 				break;
@@ -378,6 +383,11 @@ namespace NativeCore
 			foreach (var row in parts.rows)
 				SetField(row, "ref_model_row_id", Util.GetFieldValue(row, "id"));
 			int modelId = CopyModel(parts, ModelAttribs("refdb.", id), name);
+			// The model's virtual transmitter settings come with it.
+			var parameters = new Dictionary<string, object>();
+			parameters["$id"] = id;
+			parameters["$copy"] = modelId;
+			CoreDatabase.Execute("INSERT INTO virtual_tx (model_id, param, value) SELECT $copy, param, value FROM refdb.virtual_tx WHERE model_id = $id", parameters);
 			SetModelId(modelId);
 			return modelId;
 		}

@@ -67,6 +67,8 @@ namespace NativeCore
 		internal static Vector2 mousePosition;
 		internal static Vector2 mouseWheel;
 		internal static readonly Dictionary<int, float> flightModes = new Dictionary<int, float>();
+		// The virtual transmitter's values, by name, as the game sent them (vtxUpdate).
+		internal static readonly Dictionary<string, string> virtualTx = new Dictionary<string, string>();
 		internal static readonly Dictionary<int, CollisionMesh> collisionMeshes = new Dictionary<int, CollisionMesh>();
 		internal static int nextCollisionMeshId = 1;
 		internal static readonly Dictionary<int, WeldetroCollision> collisions = new Dictionary<int, WeldetroCollision>();
@@ -140,6 +142,7 @@ namespace NativeCore
 			keysDown.Clear();
 			mouseButtonsDown.Clear();
 			flightModes.Clear();
+			virtualTx.Clear();
 			collisionMeshes.Clear();
 			nextCollisionMeshId = 1;
 			collisions.Clear();
