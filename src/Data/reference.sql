@@ -100,3 +100,9 @@ FROM (VALUES
 -- prefab are found by, enabled (crud not 0: DatabaseManager.SetupEnabledModels). Picking it copies this row
 -- into the user's models.
 INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (50, 217, 1, 2, 'Heli', 'Models/Heli', 1);
+
+-- The virtual transmitter settings of the hangar's Heli (reference 50), copied with the model when it is
+-- picked: the boot scene's reverse switches (on is "1") and its dual rate and expo switches (on is "0"),
+-- all off.
+INSERT INTO virtual_tx (model_id, param, value) VALUES (50, 'thr_reverse', '0'), (50, 'ail_reverse', '0'),
+	(50, 'ele_reverse', '0'), (50, 'rud_reverse', '0'), (50, 'pitch_reverse', '0'), (50, 'dr', '1'), (50, 'expo', '1');

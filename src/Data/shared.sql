@@ -31,6 +31,14 @@ CREATE TABLE attribs (
 	applied TEXT
 );
 
+-- A model's virtual transmitter settings (the reference models' in refdb, copied with the model).
+CREATE TABLE virtual_tx (
+	id INTEGER PRIMARY KEY,
+	model_id INTEGER,
+	param TEXT,
+	value TEXT
+);
+
 -- A nested set: a model and its parts lie between the model's lft and rght.
 CREATE TABLE configured_models (
 	id INTEGER PRIMARY KEY,

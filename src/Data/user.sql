@@ -7,13 +7,6 @@ CREATE TABLE settings (
 	value TEXT
 );
 
-CREATE TABLE virtual_tx (
-	id INTEGER PRIMARY KEY,
-	model_id INTEGER,
-	param TEXT,
-	value TEXT
-);
-
 CREATE TABLE languages (
 	iso_code TEXT,
 	english_name TEXT,
