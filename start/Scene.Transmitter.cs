@@ -74,6 +74,7 @@ public static partial class Boot
 		Set(panel, "m_TransmittersPanel", list);
 		Set(panel, "m_Wizard", TxWizard(panel.gameObject));
 		Set(panel, "m_SetupWizard", setupWizard);
+		Set(s_UI, "m_TransmittersPanel", panel);
 		return panel.gameObject;
 	}
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using NativeCore;
 using Rewired;
 using UnityEngine;
 using UnityEngine.UI;
@@ -21,38 +22,10 @@ namespace Weldetro.Tests
 		static Transmitter tx => Booted.app ? Transmitter.instance : null;
 		static string docs => Path.Combine(Booted.folder, "Docs");
 		static string profilesFile => Path.Combine(docs, "TransmitterProfiles.accutx");
-		static TransmittersPanel s_Panel;
-
-		// A component on a new object (inactive when asked, so Awake/OnEnable wait for the fields).
-		static T Make<T>(bool active = true, Transform parent = null) where T : Component
-		{
-			var go = new GameObject(typeof(T).Name);
-			go.SetActive(active);
-			go.transform.SetParent(parent, false);
-			return go.AddComponent<T>();
-		}
 
 		// Sets or reads a serialized field as the scene would.
 		static FieldInfo Field(object target, string name) => Boot.Field(target, name);
-		static void Set(object target, string name, object value) => Field(target, name).SetValue(target, value);
-		static void Set(object target, params (string name, object value)[] fields) { foreach (var f in fields) Set(target, f.name, f.value); }
 		static T Get<T>(object target, string name) => (T)Field(target, name).GetValue(target);
-
-		static GameObject Page<T>(Transform parent) where T : Component => Make<T>(false, parent).gameObject;
-		static GameObject Child(Transform parent) { var go = new GameObject("Child"); go.transform.SetParent(parent, false); return go; }
-
-		// An inactive holder for prefabs (assets are not in the scene).
-		static Transform Prefabs() { var holder = new GameObject("Prefabs"); holder.SetActive(false); return holder.transform; }
-
-		static Dropdown DropDown(Transform parent) { var d = Make<Dropdown>(true, parent); d.captionText = Make<Text>(true, d.transform); return d; }
-
-		static SettingsSwitch Switch(Transform parent)
-		{
-			var item = Make<SettingsSwitch>(false, parent);
-			Set(item, "m_Slider", Make<Slider>(true, item.transform));
-			item.gameObject.SetActive(true);
-			return item;
-		}
 
 		// The first column of the first row.
 		static string Scalar(string sql) => db.ExecuteQuery(sql).rows.FirstOrDefault()?.fieldPairs[0].value;
@@ -83,61 +56,77 @@ namespace Weldetro.Tests
 
 		static void Unplug(Joystick joystick) { ReInput.controllers.RemoveJoystick(joystick); Booted.app.inputMode = string.Empty; }
 
-		// The transmitters panel with its two wizards: one in the scene (its file browser handler is never removed), opened anew.
-		static TransmittersPanel OpenTransmittersPanel()
+		// The boot's input configuration, opened from the start menu's transmitter button; Close goes back.
+		static InputConfiguration config => UIManager.instance.inputConfiguration;
+
+		static InputConfiguration Open()
 		{
 			Assert.NotNull(Booted.app);
-			if (s_Panel == null)
-			{
-				s_Panel = Make<TransmittersPanel>(false);
-				var icon = Make<TxIcon>(true, Prefabs());
-				icon.inputField = Make<InputField>(true, icon.transform);
-				icon.highlight = Make<Image>(true, icon.transform);
-				var setup = Make<SetupWizardDialog>(false);
-				Set(setup, "m_Pages", new[] { Page<Transform>(setup.transform) });
-				Set(s_Panel, ("m_Content", Child(Child(null).transform)), ("m_TxIconPrefab", icon.gameObject), ("m_TransmittersPanel", new GameObject("List")));
-				Set(s_Panel, ("m_Wizard", Make<TxWizardDialog>(false)), ("m_SetupWizard", setup));
-				Set(UIManager.instance, "m_TransmittersPanel", s_Panel);
-			}
-			s_Panel.gameObject.SetActive(false);
-			s_Panel.gameObject.SetActive(true);
+			UIStateManager.instance.ClickTransmitter();
 			FrameLoop.Step();
-			return s_Panel;
+			Assert.True(config.dialog.visible);
+			return config;
 		}
 
-		// The input configuration dialog, shown, and the file browser the panels open.
-		static uFileBrowser.FileBrowser ShowInputConfiguration()
+		static void Close()
 		{
-			Assert.NotNull(Booted.app);
-			var config = Make<InputConfiguration>(false);
-			config.gameObject.AddComponent<UnityDialog>();
-			Set(UIManager.instance, "m_InputConfiguration", config);
-			config.dialog.Show();
-			var browser = Make<FileBrowserDialog>(false);
-			browser.gameObject.AddComponent<UnityDialog>();
-			Set(UIManager.instance, "m_FileBrowser", browser);
-			return browser.gameObject.AddComponent<uFileBrowser.FileBrowser>();
+			config.ClickClose();
+			FrameLoop.Step();
 		}
 
-		// The user picks a file (or a folder and a name) in the browser and submits.
-		static void Submit(uFileBrowser.FileBrowser files, string path, string name = null)
+		// A click on one of the input configuration's tabs (or of the tabs in it): its panel shows in the next frame and
+		// has started by the one after.
+		static void Tab(string name, Component tabs = null)
 		{
+			Button button = (tabs ?? config).gameObject.GetComponentsInChildren<Button>(true).First(b => b.name == name && b.transform.parent.name == "Tabs");
+			button.onClick.Invoke();
+			FrameLoop.Step();
+			FrameLoop.Step();
+		}
+
+		// A part of a dialog, found by its name.
+		static T In<T>(Component dialog, string name) where T : Component => dialog.gameObject.GetComponentsInChildren<T>(true).First(c => c.name == name);
+
+		// The transmitters tab shown: the profiles panel, with the set-up wizard that its add button opens.
+		static TransmittersPanel TransmittersTab()
+		{
+			Open();
+			Tab("Transmitters");
+			return UIManager.instance.transmittersPanel;
+		}
+
+		// Adds a transmitter as the user does: the add button opens the set-up wizard, the make is chosen, finish.
+		static void AddTransmitter(TransmittersPanel panel, string make)
+		{
+			panel.OnClickAddTransmitter();
+			SetupWizardDialog wizard = UIManager.instance.setupWizard;
+			Assert.True(wizard.gameObject.activeInHierarchy);
+			In<Dropdown>(wizard, "Make").value = Booted.app.GetTxMakes().IndexOf(make);
+			wizard.ClickFinish();
+		}
+
+		// The file dialog that the panels open, and the user picking a file (or a folder and a name) in it and submitting.
+		static uFileBrowser.FileBrowser files => UIManager.instance.fileBrowser.GetComponent<uFileBrowser.FileBrowser>();
+
+		static void Submit(string path, string name = null)
+		{
+			Assert.True(UIManager.instance.fileBrowser.dialog.visible);
 			files.Goto(path);
 			files.FileName = name ?? files.FileName;
-			files.GetComponent<FileBrowserDialog>().ClickSubmit();
+			UIManager.instance.fileBrowser.ClickSubmit();
 		}
 
-		// Job 10: transmitter profiles: add, rename, select, delete.
+		// Job 10: transmitter profiles: added through the set-up wizard, renamed, selected and deleted on their icons.
 		[Fact]
 		public void ProfilesAreAddedRenamedSelectedAndDeleted()
 		{
-			var panel = OpenTransmittersPanel();
+			var panel = TransmittersTab();
 			int before = panel.transmitterIcons.Count;
 			foreach (string make in new[] { "Spektrum", "JR" })
 			{
-				db.SetSetting("txmake", make);
-				panel.OnSetupWizardFinish();
+				AddTransmitter(panel, make);
 				Assert.True(panel.transmitterIcons.Last().isSelected);
+				Assert.Equal(make, tx.currentProfile.name);
 				Assert.Equal(tx.currentProfile.guid, db.GetSetting("selectedTxProfile"));
 				Assert.Equal(make, Scalar("select emulation from rx_map where value='Throttle'"));
 			}
@@ -150,47 +139,48 @@ namespace Weldetro.Tests
 			panel.transmitterIcons[before + 1].OnClickDelete();
 			panel.transmitterIcons[before].OnClickDelete();
 			Assert.Equal(before, tx.transmitterProfiles.Profiles.Count);
+			Assert.Equal(before, panel.transmitterIcons.Count);
 			Assert.DoesNotContain("Club radio", File.ReadAllText(profilesFile));
+			Close();
 		}
 
-		// Job 11: export the current profile to a file and import it as a new profile.
+		// Job 11: export the current profile to a file and import it as a new profile. The other tabs' panels hear the
+		// same file dialog (their tabs were shown before): none of them writes or reads a controller map.
 		[Fact]
 		public void ProfileIsExportedAndImportedAsNewProfile()
 		{
-			var files = ShowInputConfiguration();
-			var panel = OpenTransmittersPanel();
+			Open();
+			foreach (string tab in new[] { "Settings", "Functions" })
+				Tab(tab);
+			var panel = TransmittersTab();
 			TransmitterProfile exported = tx.currentProfile;
 			panel.ClickSave();
-			Submit(files, docs, "club");
+			Submit(docs, "club");
 			Assert.Contains(exported.guid, File.ReadAllText(Directory.GetFiles(docs, "club.*tx").Single()));
+			Assert.Empty(Directory.GetFiles(docs, "club*map"));
 			int before = tx.transmitterProfiles.Profiles.Count;
 			panel.ClickImport();
-			Submit(files, Directory.GetFiles(docs, "club.*tx").Single());
+			Submit(Directory.GetFiles(docs, "club.*tx").Single());
+			Assert.Equal(before + 1, tx.transmitterProfiles.Profiles.Count);
 			TransmitterProfile imported = tx.transmitterProfiles.Profiles.Last();
 			Assert.Equal(exported.name, imported.name);
 			Assert.NotEqual(exported.guid, imported.guid);
 			Assert.Contains(imported.guid, File.ReadAllText(profilesFile));
+			Assert.Equal(before + 1, panel.transmitterIcons.Count);
 			panel.DeleteProfile(before);
-			UIManager.instance.inputConfiguration.dialog.Hide();
+			Close();
 		}
 
-		// Job 12: the custom transmitter wizard finds the throttle axis by its movement and maps it.
+		// Job 12: the custom transmitter wizard (the set-up wizard's Custom make) finds the throttle axis by its movement and maps it.
 		[Fact]
 		public void CustomWizardDetectsMovedAxisAndMapsIt()
 		{
 			Joystick stick = Plug("Custom Radio");
-			var panel = OpenTransmittersPanel();
+			var panel = TransmittersTab();
 			var wizard = Get<TxWizardDialog>(panel, "m_Wizard");
-			var pages = Enum.GetValues(typeof(TxWizardDialog.Pages)).Cast<TxWizardDialog.Pages>().ToList();
-			Set(wizard, ("m_CurrentPages", pages), ("m_Pages", pages.Select(p => p == TxWizardDialog.Pages.Gyro ? Page<TxSwitchWizardPanel>(wizard.transform) : Page<Transform>(wizard.transform)).ToArray()));
-			var tx2d = Make<Transmitter2d>(false, wizard.transform);
-			(tx2d.leftStick, tx2d.rightStick) = (Make<TransmitterStick>(true, tx2d.transform), Make<TransmitterStick>(true, tx2d.transform));
-			(tx2d.leftSwitch, tx2d.rightSwitch) = (Make<TransmitterSwitch>(true, tx2d.transform), Make<TransmitterSwitch>(true, tx2d.transform));
-			Set(wizard, "m_Transmitter", tx2d);
-			wizard.resultText = Make<Text>(true, wizard.transform);
-			db.SetSetting("txmake", "Custom");
 			int before = tx.transmitterProfiles.Profiles.Count;
-			panel.OnSetupWizardFinish();
+			AddTransmitter(panel, "Custom");
+			Assert.True(wizard.gameObject.activeInHierarchy);
 			FrameLoop.Step();
 			wizard.ClickNextPage();
 			stick.SetAxisRaw(2, 0.9f);
@@ -202,29 +192,31 @@ namespace Weldetro.Tests
 			while (wizard.currentPage != TxWizardDialog.Pages.Finish)
 				wizard.ClickSkipPage();
 			wizard.ClickFinish();
+			Assert.False(wizard.gameObject.activeSelf);
 			Assert.Equal(before + 1, tx.transmitterProfiles.Profiles.Count);
 			Assert.Equal(2, CmapAxis("Collective Pitch"));
 			Assert.Contains("\"axis\":2", tx.currentProfile.functions.First(c => c.value == "Collective Pitch").cmap);
 			// The wizard told the core that the map changed: channel 6 (Collective Pitch) on axis 2.
 			FrameLoop.Step();
 			Assert.Equal(2, Booted.app.weldetroState.playerInputState.map[5]);
+			Close();
 			Unplug(stick);
 			Drop(tx.currentProfile);
 		}
 
-		// Job 13: calibrate stick centres and end points with the calibration wizard.
+		// Job 13: calibrate stick centres and end points with the input configuration's calibration wizard.
 		[Fact]
 		public void CalibrationWizardWritesOffsetsAndEndPointMultipliers()
 		{
 			var profile = UseProfile("Futaba");
-			tx.transmitterCalibration = Make<TransmitterCalibration>();
 			Joystick stick = Plug("Calib Radio");
-			var wizard = Make<TxCalibrateWizard>(false);
-			Set(wizard, "m_Pages", new[] { Page<Transform>(wizard.transform), Page<TxWizardCenterSticks>(wizard.transform), Page<TxWizardFindExtents>(wizard.transform), Page<Transform>(wizard.transform) });
 			db.ExecuteQuery("update rx_map set offset = '0.3', low_multiplier = '3'");
 			stick.SetAxisRaw(0, 0.1f);
 			Assert.True(Booted.RunUntil(() => Math.Abs(Booted.app.weldetroState.playerInputState.rawAxes[0] - 0.1f) < 1e-4f));
-			wizard.gameObject.SetActive(true);
+			Open().ClickShowCalibrationWizard();
+			var wizard = config.GetComponentInChildren<TxCalibrateWizard>();
+			// Off Windows the wizard opens on the stick centres, which starts from no offset.
+			Assert.Equal(1, wizard.pageIdx);
 			Assert.Equal(0f, float.Parse(Scalar("select offset from rx_map where value='Throttle' and type='heli'")));
 			FrameLoop.Step();
 			wizard.ClickNextPage();
@@ -235,85 +227,83 @@ namespace Weldetro.Tests
 			}
 			wizard.ClickNextPage();
 			wizard.ClickFinish();
+			config.ClickHideCalibrationWizard();
 			// offset = -centre; end point multiplier = |0.8 / (extreme + offset)|
 			Assert.Equal(-0.1f, float.Parse(Scalar("select offset from rx_map where value='Throttle' and type='heli'")), 4);
 			Assert.Equal(2f, float.Parse(Scalar("select high_multiplier from rx_map where value='Throttle' and type='heli'")), 4);
 			Assert.Equal(0.8f, float.Parse(Scalar("select low_multiplier from rx_map where value='Throttle' and type='heli'")), 4);
+			Close();
 			Unplug(stick);
 			Drop(profile);
 		}
 
-		// Job 14: device panel: transmitter make, adapter and device, reset to the make's preset.
+		// Job 14: the settings tab's device panel: transmitter make, adapter and device, reset to the make's preset.
 		[Fact]
 		public void DevicePanelStoresMakeAdapterDeviceAndResetsToPreset()
 		{
 			var profile = UseProfile("Graupner");
 			Joystick stick = ReInput.controllers.AddJoystick("Panel Radio", 8, 8);
-			var panel = Make<TxDevicePanel>(false);
-			Dropdown make = DropDown(panel.transform), adapter = DropDown(panel.transform), devices = DropDown(panel.transform);
-			Set(panel, ("m_PresetsDropDown", make), ("m_AdapterDropDown", adapter), ("m_DevicesDropDown", devices), ("m_BindButton", Make<Button>(true, panel.transform)));
-			panel.gameObject.SetActive(true);
+			Open();
+			Tab("Settings");
+			var panel = config.GetComponentInChildren<TxDevicePanel>();
+			Dropdown make = In<Dropdown>(panel, "Make"), adapter = In<Dropdown>(panel, "Adapter"), devices = In<Dropdown>(panel, "Devices");
 			// The panel's default (the 11th make) is set, then the stored make shown.
 			Assert.Equal("Graupner", make.captionText.text);
 			make.value = Booted.app.GetTxMakes().IndexOf("Multiplex");
-			panel.OnTxMakeDropDown(make.value);
+			adapter.value = 1;
+			Assert.Equal("vbar", tx.currentProfile.adapterMode);
 			adapter.value = 0;
-			panel.OnAdapterDropDown(0);
-			panel.OnTxModeDropDown(0);
 			devices.value = devices.options.FindIndex(o => o.text == "Panel Radio");
-			panel.OnDevicesDropDown(devices.value);
 			Assert.Equal("Multiplex", db.GetSetting("txmake"));
 			Assert.Equal("Panel Radio", db.GetSetting("selectedJoystick"));
 			Assert.Equal("gamepad", tx.currentProfile.adapterMode);
 			panel.OnResetClick();
 			Assert.Equal("Multiplex", Scalar("select emulation from rx_map where value='Throttle' and type='heli'"));
+			Close();
 			ReInput.controllers.RemoveJoystick(stick);
-			UnityEngine.Object.Destroy(panel.gameObject);
 			Drop(profile);
 		}
 
-		// A row of the stick assignment page for one helicopter function.
-		static InputAssignItem MakeAssignItem(string function, Transform parent)
-		{
-			var item = Make<InputAssignItem>(false, parent);
-			Set(item, ("m_Reverse", Switch(item.transform)), ("m_InputDropDown", DropDown(item.transform)), ("m_Function", function));
-			item.gameObject.SetActive(true);
-			item.Setup();
-			return item;
-		}
+		// The sticks tab's row of a helicopter function.
+		static InputAssignItem StickRow(string function) => In<InputAssignItem>(In<InputAssignPanel>(config, "Sticks"), function);
 
-		// Job 15: export the controller map from the device panel and import it over a changed mapping.
+		// Job 15: export the controller map from the device panel and import it over a changed mapping; the transmitters
+		// panel, which hears the same dialog, adds no profile.
 		[Fact]
 		public void ControllerMapIsExportedAndImported()
 		{
 			var profile = UseProfile("Jeti");
-			var files = ShowInputConfiguration();
-			var panel = Make<TxDevicePanel>(true);
-			var item = MakeAssignItem("Rudder", UIManager.instance.inputConfiguration.transform);
-			FrameLoop.Step();
+			Open();
+			Tab("Sticks");
+			var item = StickRow("Rudder");
+			Tab("Settings");
+			var panel = config.GetComponentInChildren<TxDevicePanel>();
 			panel.ClickSave();
-			Submit(files, docs, "sticks");
+			Submit(docs, "sticks");
 			var saved = JsonUtility.FromJson<joystick_map_data>(File.ReadAllText(Directory.GetFiles(docs, "sticks.*map").Single()));
 			Assert.Equal(3, saved.functions.Single(f => f.function == "Rudder" && f.modelType == "heli").channel);
+			Assert.Empty(Directory.GetFiles(docs, "sticks*tx"));
 			item.OnNextChannel();
 			Assert.Equal(4, CmapAxis("Rudder"));
+			int profiles = tx.transmitterProfiles.Profiles.Count;
 			panel.ClickImport();
-			Submit(files, Directory.GetFiles(docs, "sticks.*map").Single());
+			Submit(Directory.GetFiles(docs, "sticks.*map").Single());
 			Assert.Equal("3", Scalar("select cmap from rx_map where value='Rudder' and type='heli'"));
 			Assert.Equal(3, item.cmap);
-			UIManager.instance.inputConfiguration.dialog.Hide();
-			UnityEngine.Object.Destroy(panel.gameObject);
-			UnityEngine.Object.Destroy(item.gameObject);
+			Assert.Equal(profiles, tx.transmitterProfiles.Profiles.Count);
+			Close();
 			Drop(profile);
 		}
 
-		// Job 16: assign a stick channel by moving the stick, and reverse it.
+		// Job 16: the sticks tab: assign a stick channel by moving the stick, and reverse it.
 		[Fact]
 		public void StickChannelIsAssignedByMovingItAndReversed()
 		{
 			var profile = UseProfile("Airtronics");
 			Joystick stick = Plug("Assign Radio");
-			var item = MakeAssignItem("Elevator", null);
+			Open();
+			Tab("Sticks");
+			var item = StickRow("Elevator");
 			Assert.Equal(2, item.cmap);
 			item.OnInputAssignClick();
 			stick.SetAxisRaw(6, 0.9f);
@@ -328,29 +318,22 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			Assert.Equal(6, Booted.app.weldetroState.playerInputState.map[2]);
 			Assert.Equal(1, Booted.app.weldetroState.playerInputState.reversed[2]);
-			UnityEngine.Object.Destroy(item.gameObject);
+			Close();
 			Unplug(stick);
 			Drop(profile);
 		}
 
-		static ChannelAssignControl MakeControl(Transform parent)
-		{
-			var control = Make<ChannelAssignControl>(false, parent);
-			Set(control, ("m_MinMaxSlider", Make<RangeSlider>(true, control.transform)), ("m_Reverse", Switch(control.transform)), ("m_ToggleMode", Switch(control.transform)), ("m_DropDown", DropDown(control.transform)));
-			control.gameObject.SetActive(true);
-			return control;
-		}
-
-		// Job 17: a switch function with two controls, a range and toggle mode, kept as cmap JSON and read back.
+		// Job 17: the functions tab: a switch function with two controls, a range and toggle mode, kept as cmap JSON,
+		// flown by the core as saved, and read back.
 		[Fact]
 		public void SwitchFunctionControlsAreSavedAsCmapAndReadBack()
 		{
 			var profile = UseProfile("FrSky");
-			var item = Make<ChannelAssignItem>(false);
-			var controls = Child(item.transform);
-			var first = MakeControl(controls.transform);
-			Set(item, ("m_ChannelAssignControls", controls), ("m_ChannelAssignControlPrefab", MakeControl(Prefabs()).gameObject), ("m_Reverse", Switch(item.transform)), ("m_Function", "ThrottleHold"));
-			item.gameObject.SetActive(true);
+			Open();
+			Tab("Functions");
+			var item = config.GetComponentsInChildren<ChannelAssignItem>().First(i => i.function == "ThrottleHold");
+			var controls = Get<GameObject>(item, "m_ChannelAssignControls");
+			var first = controls.GetComponentInChildren<ChannelAssignControl>();
 			first.OnNextChannel();
 			first.toggleMode.isOn = true;
 			first.OnClickToggleMode();
@@ -359,10 +342,13 @@ namespace Weldetro.Tests
 			second.minMaxSlider.minValue = 0.4f;
 			second.minMaxSlider.maxValue = 0.6f;
 			second.OnNextChannel();
+			second.OnNextChannel();
+			Assert.NotEqual(first.cmap, second.cmap);
 			var saved = JsonUtility.FromJson<CMapData>(Scalar("select cmap from rx_map where value='ThrottleHold' and type='heli'"));
 			Assert.Equal(first.cmap, saved.axis);
 			Assert.True(saved.isToggleMode);
 			Assert.Equal(0.4f, saved.controlData.Single().minRange);
+			// The core read the map after it was saved: channel 11 (ThrottleHold) on the first control's axis, not the second's.
 			FrameLoop.Step();
 			Assert.Equal(saved.axis, Booted.app.weldetroState.playerInputState.map[10]);
 			UnityEngine.Object.DestroyImmediate(second.gameObject);
@@ -371,101 +357,137 @@ namespace Weldetro.Tests
 			Assert.Equal(2, reread.Length);
 			Assert.True(reread[0].isToggleMode);
 			Assert.Equal(0.6f, reread[1].minMaxSlider.maxValue);
-			UnityEngine.Object.Destroy(item.gameObject);
+			UnityEngine.Object.DestroyImmediate(reread[1].gameObject);
+			Close();
 			Drop(profile);
 		}
 
-		// Job 18: virtual transmitter programming: a reverse switch writes the model's virtual_tx rows.
-		[Fact]
-		public void VirtualTransmitterReverseSwitchWritesModelRows()
+		// From the start menu, the hangar's Heli is picked under a name and the workbench is opened with it, as the
+		// hangar's icon and workbench button do. Returns the id of the user's copy.
+		static int PickHangarHeli(string name)
 		{
-			string model = db.GetStateValue("model_id");
-			db.ExecuteQueryDML("delete from virtual_tx where model_id = '" + model + "'; insert into virtual_tx(model_id, param, value) values('" + model + "', 'ail_reverse', '0'), ('" + model + "', 'ele_reverse', '1')");
-			var panel = Make<VtxReversePanel>(false);
-			var switches = new[] { "ail_reverse", "ele_reverse" }.Select(name => { var s = Switch(panel.transform); s.data = name; return s; }).ToArray();
-			Set(panel, "m_SettingsSwitches", switches);
-			panel.gameObject.SetActive(true);
-			FrameLoop.Step();
-			Assert.False(switches[0].isOn);
-			Assert.True(switches[1].isOn);
-			switches[0].ClickToggle();
-			Assert.Equal("1", Scalar("select value from virtual_tx where param = 'ail_reverse' and model_id = '" + model + "'"));
-			Assert.Equal("1", Scalar("select value from virtual_tx where param = 'ele_reverse' and model_id = '" + model + "'"));
-			UnityEngine.Object.Destroy(panel.gameObject);
+			var app = Booted.app;
+			app.selectedModelData = Resources.Load<ModelSetupData>("data/Model/Heli");
+			LoadingManager.instance.SelectReferenceModelAndGoToWB(app.selectedModelData.referenceId, name);
+			Assert.True(Booted.RunUntil(() => app.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH && app.isSceneReady
+				&& LoadingManager.instance.loadingState == LoadingManager.LoadingState.None && app.modelController.modelAvatar, 1200));
+			return int.Parse(Scalar("select id from configured_models where ref_model_row_id = 50 and name = '" + name + "'"));
 		}
 
-		// Dual rate and expo switches: on is stored as "0"; either switch writes both.
+		// The virtual transmitter, shown with its key (V); at the workbench its panels read the loaded model's rows.
+		static VirtualTransmitter ShowVirtualTransmitter()
+		{
+			FrameLoop.PressKey(KeyCode.V);
+			FrameLoop.Step();
+			FrameLoop.Step();
+			var vtx = UIManager.instance.virtualTransmitter;
+			Assert.True(vtx.dialog.visible);
+			return vtx;
+		}
+
+		static string VtxRow(int model, string param) => Scalar("select value from virtual_tx where param = '" + param + "' and model_id = " + model);
+
+		// Job 18: virtual transmitter programming: the picked model comes with its virtual transmitter rows; a reverse
+		// switch writes them and tells the core, which keeps the value. Leaves the program to be started afresh.
+		[Fact]
+		public void VirtualTransmitterReverseSwitchWritesModelRowsAndTellsTheCore()
+		{
+			try
+			{
+				int model = PickHangarHeli("Vtx Heli");
+				var reverse = ShowVirtualTransmitter().GetComponentInChildren<VtxReversePanel>();
+				SettingsSwitch aileron = In<SettingsSwitch>(reverse, "ail_reverse");
+				Assert.False(aileron.isOn);
+				aileron.ClickToggle();
+				Assert.Equal("1", VtxRow(model, "ail_reverse"));
+				Assert.Equal("0", VtxRow(model, "ele_reverse"));
+				Assert.Equal("1", CoreWorld.virtualTx["ail_reverse"]);
+				Assert.Equal("0", CoreWorld.virtualTx["ele_reverse"]);
+			}
+			finally
+			{
+				FrameLoop.Reset();
+			}
+		}
+
+		// Dual rate and expo switches (the virtual transmitter's second tab): on is stored as "0"; either switch writes
+		// both. Leaves the program to be started afresh.
 		[Fact]
 		public void DualRateAndExpoSwitchesStoreOnAsZero()
 		{
-			string model = db.GetStateValue("model_id");
-			db.ExecuteQueryDML("delete from virtual_tx where model_id = '" + model + "'; insert into virtual_tx(model_id, param, value) values('" + model + "', 'dr', '0'), ('" + model + "', 'expo', '1')");
-			var panel = Make<VtxDRandEXPPanel>(false);
-			SettingsSwitch dualRate = Switch(panel.transform), expo = Switch(panel.transform);
-			(dualRate.data, expo.data) = ("dr", "expo");
-			Set(panel, ("m_DualRatesSwitch", dualRate), ("m_ExponentialSwitch", expo));
-			panel.gameObject.SetActive(true);
-			FrameLoop.Step();
-			Assert.True(dualRate.isOn);
-			Assert.False(expo.isOn);
-			expo.ClickToggle();
-			dualRate.ClickToggle();
-			Assert.Equal("1", Scalar("select value from virtual_tx where param = 'dr' and model_id = '" + model + "'"));
-			Assert.Equal("0", Scalar("select value from virtual_tx where param = 'expo' and model_id = '" + model + "'"));
-			UnityEngine.Object.Destroy(panel.gameObject);
+			try
+			{
+				int model = PickHangarHeli("Rates Heli");
+				var vtx = ShowVirtualTransmitter();
+				Tab("DualRates", vtx);
+				var panel = vtx.GetComponentInChildren<VtxDRandEXPPanel>();
+				SettingsSwitch dualRate = In<SettingsSwitch>(panel, "dr"), expo = In<SettingsSwitch>(panel, "expo");
+				Assert.False(dualRate.isOn);
+				Assert.False(expo.isOn);
+				expo.ClickToggle();
+				Assert.Equal("1", VtxRow(model, "dr"));
+				Assert.Equal("0", VtxRow(model, "expo"));
+				dualRate.ClickToggle();
+				expo.ClickToggle();
+				Assert.Equal("0", VtxRow(model, "dr"));
+				Assert.Equal("1", VtxRow(model, "expo"));
+			}
+			finally
+			{
+				FrameLoop.Reset();
+			}
 		}
 
-		// Job 19: the first-run set-up wizard, opened from the transmitters panel, stores the choices and adds a profile of the make.
+		// Job 19: the first-run set-up wizard shows on the start menu of a new install; opened again from the start menu's
+		// button it stores the choices. Starts the program afresh and leaves it to be started afresh.
 		[Fact]
-		public void SetupWizardStoresChoicesAndAddsProfileOfChosenMake()
+		public void SetupWizardShowsOnFirstRunAndStoresChoices()
 		{
-			var app = Booted.app;
-			Joystick stick = ReInput.controllers.AddJoystick("Wizard Radio", 8, 8);
-			var panel = OpenTransmittersPanel();
-			var wizard = Get<SetupWizardDialog>(panel, "m_SetupWizard");
-			var dropDowns = new[] { "m_LanguageDropDown", "m_FlybarlessSettingDropDown", "m_TxMakeDropDown", "m_AdapterDropDown", "m_DevicesDropDown" }.Select(name => { var d = DropDown(wizard.transform); Set(wizard, name, d); return d; }).ToArray();
-			panel.OnClickAddTransmitter();
-			Assert.True(wizard.gameObject.activeSelf);
-			dropDowns[0].value = 1;
-			dropDowns[1].value = 2;
-			dropDowns[2].value = app.GetTxMakes().IndexOf("Futaba");
-			dropDowns[4].value = dropDowns[4].options.FindIndex(o => o.text == "Wizard Radio");
-			wizard.OnDeviceDropDown(dropDowns[4].value);
-			wizard.ClickFinish();
-			Assert.False(wizard.gameObject.activeSelf);
-			Assert.Equal("de", db.GetSetting("language"));
-			Assert.Equal("Wizard Radio", db.GetSetting("selectedJoystick"));
-			Assert.Contains("Futaba", PlayerPrefs.GetString("setup_wizard_data"));
-			Assert.Equal("gamepad", tx.currentProfile.adapterMode);
-			Assert.Equal("Futaba", Scalar("select emulation from rx_map where value='Throttle'"));
-			ReInput.controllers.RemoveJoystick(stick);
-			PlayerPrefs.SetString("setup_wizard_data", string.Empty);
-			PlayerPrefs.SetString("languageCode", string.Empty);
-			Drop(tx.currentProfile);
+			try
+			{
+				FrameLoop.Reset();
+				var app = Booted.app;
+				var wizard = UIManager.instance.setupWizard;
+				Assert.True(wizard.gameObject.activeInHierarchy);
+				wizard.ClickClose();
+				Assert.False(wizard.gameObject.activeSelf);
+				Joystick stick = ReInput.controllers.AddJoystick("Wizard Radio", 8, 8);
+				UIStateManager.instance.ClickSetupWizard();
+				Assert.True(wizard.gameObject.activeSelf);
+				In<Dropdown>(wizard, "Language").value = 1;
+				In<Dropdown>(wizard, "Flybarless").value = 2;
+				In<Dropdown>(wizard, "Make").value = app.GetTxMakes().IndexOf("Futaba");
+				Dropdown devices = In<Dropdown>(wizard, "Devices");
+				devices.value = devices.options.FindIndex(o => o.text == "Wizard Radio");
+				wizard.ClickFinish();
+				Assert.False(wizard.gameObject.activeSelf);
+				Assert.Equal("de", db.GetSetting("language"));
+				Assert.Equal("Futaba", db.GetSetting("txmake"));
+				Assert.Equal("3", db.GetSetting("defaultresponsemode"));
+				Assert.Equal("Wizard Radio", db.GetSetting("selectedJoystick"));
+				Assert.Equal("gamepad", db.GetSetting("adapter_mode"));
+				Assert.Contains("Futaba", PlayerPrefs.GetString("setup_wizard_data"));
+			}
+			finally
+			{
+				FrameLoop.Reset();
+			}
 		}
 
-		// Job 20: live axis and button indicators follow the joystick.
+		// Job 20: the axes tab's live axis and button rows follow the joystick.
 		[Fact]
 		public void AxisDisplayShowsLiveAxesAndButtons()
 		{
 			Joystick stick = Plug("Display Radio");
-			var prefab = Make<AxisDisplayItem>(true, Prefabs());
-			prefab.labelText = Make<Text>(true, prefab.transform);
-			prefab.slider = Make<Slider>(true, prefab.transform);
-			prefab.sliderText = Make<Text>(true, prefab.transform);
-			var panel = Make<AxisDisplayPanel>(false);
-			var content = Child(panel.transform);
-			Set(panel, ("m_PanelContent", content), ("m_AxisDisplayItemPrefab", prefab));
-			panel.isButtons = true;
 			stick.SetAxisRaw(1, -0.505f);
 			stick.SetButton(2, true);
 			Assert.True(Booted.RunUntil(() => WeldetroInputManager.instance.GetButtonValue(2)));
-			panel.gameObject.SetActive(true);
+			Open();
+			Tab("Axes");
 			FrameLoop.Step();
-			var items = content.GetComponentsInChildren<AxisDisplayItem>();
-			Assert.Equal("-50", items.Single(i => i.labelText.text == "Axis 2").sliderText.text);
-			Assert.Equal("100", items.Single(i => i.labelText.text == "Button 3").sliderText.text);
-			UnityEngine.Object.Destroy(panel.gameObject);
+			Assert.Equal("-50", In<AxisDisplayPanel>(config, "Axes").GetComponentsInChildren<AxisDisplayItem>().Single(i => i.labelText.text == "Axis 2").sliderText.text);
+			Assert.Equal("100", In<AxisDisplayPanel>(config, "Buttons").GetComponentsInChildren<AxisDisplayItem>().Single(i => i.labelText.text == "Button 3").sliderText.text);
+			Close();
 			Unplug(stick);
 		}
 
@@ -495,16 +517,18 @@ namespace Weldetro.Tests
 		{
 			try
 			{
-				StartAndFlightTests.GoTo(Booted.app, WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH);
-				var lights = Make<SwitchIndicatorsPanel>();
-				var tab = Make<FunctionsTab>(false);
-				SettingsSwitch normal = Switch(tab.transform);
-				Set(tab, ("m_NormalSwitch", normal), ("m_NormalPanel", Make<FunctionsPanel>(true, Prefabs())), ("m_RpmPanel", Make<FunctionsPanel>(true, Prefabs())));
+				PickHangarHeli("Lights Heli");
+				var lights = UIManager.instance.switchIndicators.m_HeliPanel;
 				foreach (bool on in new[] { true, false })
 				{
-					normal.isOn = on;
-					tab.OnNormalSwitch();
-					Assert.True(Booted.RunUntil(() => lights.normalMode == on));
+					Open();
+					Tab("Functions");
+					SettingsSwitch normal = In<SettingsSwitch>(config, "NormalMode");
+					Assert.NotEqual(on, normal.isOn);
+					normal.ClickToggle();
+					Assert.Equal(on, In<FunctionsPanel>(config, "Normal").gameObject.activeSelf);
+					Close();
+					Assert.True(Booted.RunUntil(() => lights.isActiveAndEnabled && lights.normalMode == on));
 				}
 			}
 			finally
