@@ -141,6 +141,7 @@ public static partial class Boot
 		TxDevicePanel device = Child<TxDevicePanel>(settings, "Device");
 		Dropdown make = TxDropDown(device.gameObject, "Make"), adapter = TxDropDown(device.gameObject, "Adapter"), devices = TxDropDown(device.gameObject, "Devices");
 		make.onValueChanged.AddListener(device.OnTxMakeDropDown);
+		// The adapter's choice is taken as the input mode, then stored (OnTxModeDropDown reads the adapter drop-down).
 		adapter.onValueChanged.AddListener(device.OnAdapterDropDown);
 		adapter.onValueChanged.AddListener(device.OnTxModeDropDown);
 		devices.onValueChanged.AddListener(device.OnDevicesDropDown);
