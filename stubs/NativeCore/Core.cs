@@ -322,10 +322,10 @@ namespace NativeCore
 
 			CoreWorld.LoadModel(table, modelId);
 
-			// The model's physics set-up comes from the game's prefab data.
+			// The core asks the game for the model's physics set-up (its prefab data); it flies no model, so keeps none.
 			var setup = new PluginEvent();
 			setup.arg1 = model.prefab;
-			CoreWorld.modelSetupJson = Ask("getModelSetupData", setup);
+			Ask("getModelSetupData", setup);
 
 			var data = new PluginEvent();
 			data.type = EventLoadModel;

@@ -25,7 +25,6 @@ namespace NativeCore
 
 		internal static WeldetroModelData model;
 		internal static WeldetroSwitchIndicatorsData switchIndicators;
-		internal static string modelSetupJson = string.Empty;
 		internal static bool isModelLoading;
 		internal static bool isSceneLoading;
 		internal static bool isLoadComplete;
@@ -89,7 +88,6 @@ namespace NativeCore
 		internal static void Reset()
 		{
 			ClearModel();
-			modelSetupJson = string.Empty;
 			isModelLoading = false;
 			isSceneLoading = false;
 			isLoadComplete = false;
