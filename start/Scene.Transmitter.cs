@@ -7,10 +7,6 @@ using weldetro;
 
 public static partial class Boot
 {
-	// The tabs of the input configuration, in their order: profiles, device and deadband settings, stick
-	// channels, switch functions, live axes and buttons.
-	static readonly string[] s_InputTabs = { "Transmitters", "Settings", "Sticks", "Functions", "Axes" };
-
 	static void TransmitterScene()
 	{
 		Transmitter transmitter = null;
@@ -19,6 +15,8 @@ public static partial class Boot
 		Set(transmitter, "m_TransmitterCalibration", Child<TransmitterCalibration>(transmitter.gameObject, "Calibration"));
 
 		SetupWizardDialog setupWizard = SetupWizard();
+		// The input configuration's tabs, in their order: profiles, device and deadband settings, stick channels,
+		// switch functions, live axes and buttons.
 		InputConfiguration config = s_UI.inputConfiguration;
 		GameObject[] panels =
 		{
