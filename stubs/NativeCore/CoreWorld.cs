@@ -25,7 +25,6 @@ namespace NativeCore
 
 		internal static WeldetroModelData model;
 		internal static WeldetroSwitchIndicatorsData switchIndicators;
-		internal static string modelSetupJson = string.Empty;
 		internal static bool isModelLoading;
 		internal static bool isSceneLoading;
 		internal static bool isLoadComplete;
@@ -35,6 +34,8 @@ namespace NativeCore
 		internal static float stepTime;
 		internal static readonly Dictionary<string, string> folders = new Dictionary<string, string>();
 		internal static readonly HashSet<int> keysDown = new HashSet<int>();
+		// The virtual transmitter's values, by name, as the game sent them (vtxUpdate).
+		internal static readonly Dictionary<string, string> virtualTx = new Dictionary<string, string>();
 		internal static readonly Dictionary<int, CollisionMesh> collisionMeshes = new Dictionary<int, CollisionMesh>();
 		internal static int nextCollisionMeshId = 1;
 		internal static readonly Dictionary<int, RigidBody> rigidBodies = new Dictionary<int, RigidBody>();
@@ -89,7 +90,6 @@ namespace NativeCore
 		internal static void Reset()
 		{
 			ClearModel();
-			modelSetupJson = string.Empty;
 			isModelLoading = false;
 			isSceneLoading = false;
 			isLoadComplete = false;
@@ -99,6 +99,7 @@ namespace NativeCore
 			switchIndicators = new WeldetroSwitchIndicatorsData();
 			stepTime = 0f;
 			keysDown.Clear();
+			virtualTx.Clear();
 			collisionMeshes.Clear();
 			nextCollisionMeshId = 1;
 			rigidBodies.Clear();
