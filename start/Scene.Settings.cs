@@ -167,16 +167,26 @@ public static partial class Boot
 		Set(s_UI, "m_MessageBoxConfirm", box);
 	}
 
-	// One camera controller per view the camera manager switches to, on the camera manager, which finds them there.
+	// One camera controller per view the camera manager switches to, on the camera manager, which finds them there;
+	// disabled until it switches to one.
 	static void CameraControllers()
 	{
 		CameraManager cameras = s_Scene.Select(go => go.GetComponent<CameraManager>()).First(c => c != null);
-		cameras.gameObject.AddComponent<PilotEye>().cameraControllerType = WeldetroTypes.CameraControllerType.CM_PILOT_EYE;
-		cameras.gameObject.AddComponent<SmartViewCamera>().cameraControllerType = WeldetroTypes.CameraControllerType.CM_SMART_VIEW;
-		cameras.gameObject.AddComponent<GroundInView>().cameraControllerType = WeldetroTypes.CameraControllerType.CM_GROUND_IN_VIEW;
-		cameras.gameObject.AddComponent<CameraControllerFPV>().cameraControllerType = WeldetroTypes.CameraControllerType.CM_FPV;
-		cameras.gameObject.AddComponent<CameraControllerFPS>().cameraControllerType = WeldetroTypes.CameraControllerType.CM_FPS;
-		cameras.gameObject.AddComponent<WorkbenchCameraController>().cameraControllerType = WeldetroTypes.CameraControllerType.CM_WORK_BENCH;
+		CameraController[] controllers =
+		{
+			cameras.gameObject.AddComponent<PilotEye>(), cameras.gameObject.AddComponent<SmartViewCamera>(), cameras.gameObject.AddComponent<GroundInView>(),
+			cameras.gameObject.AddComponent<CameraControllerFPV>(), cameras.gameObject.AddComponent<CameraControllerFPS>(), cameras.gameObject.AddComponent<WorkbenchCameraController>()
+		};
+		WeldetroTypes.CameraControllerType[] types =
+		{
+			WeldetroTypes.CameraControllerType.CM_PILOT_EYE, WeldetroTypes.CameraControllerType.CM_SMART_VIEW, WeldetroTypes.CameraControllerType.CM_GROUND_IN_VIEW,
+			WeldetroTypes.CameraControllerType.CM_FPV, WeldetroTypes.CameraControllerType.CM_FPS, WeldetroTypes.CameraControllerType.CM_WORK_BENCH
+		};
+		for (int i = 0; i < controllers.Length; i++)
+		{
+			controllers[i].cameraControllerType = types[i];
+			controllers[i].enabled = false;
+		}
 	}
 
 	// The music player: the player and its track list data, the dialog's timer, volume, play and pause buttons,
