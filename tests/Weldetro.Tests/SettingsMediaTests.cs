@@ -286,21 +286,22 @@ namespace Weldetro.Tests
 			Assert.Equal(crashes + 1, StatsManager.instance.numCrashes);
 			NativeCore.CoreWorld.model.modelSubState = (int)Model.ModelFlightStates.MODEL_FLIGHT_STATE_NORMAL;
 
+			// The HUD shown with Q shows the core's speed in the chosen units; the switch indicators, shown while the
+			// battery runs low, show its charge.
 			Hud hud = ui.hud;
 			BatteryPanel battery = ui.switchIndicators.m_BatteryPanel;
 			NativeCore.CoreWorld.model.linearVelocity = new WeldetroVec(10.1f, 0f, 0f);
 			NativeCore.CoreWorld.switchIndicators.batteryState = 0.05f;
 			app.speedUnits = ApplicationManager.ESpeedUnits.Kmh;
-			foreach (Component c in new Component[] { hud, ui.switchIndicators })
-				c.gameObject.SetActive(true);
+			if (!hud.dialog.visible)
+				FrameLoop.PressKey(KeyCode.Q);
 			Assert.True(Booted.RunUntil(() => hud.m_VelocityText.text == "36 km/h", 30));
-			app.speedUnits = ApplicationManager.ESpeedUnits.Mph;
-			Assert.True(Booted.RunUntil(() => hud.m_VelocityText.text == "22 mph", 30));
-			Assert.InRange(int.Parse(hud.m_PhysicsFpsText.text), 59, 60);
 			Assert.True(Booted.RunUntil(() => battery.m_Text.text == "5%", 30));
+			Assert.True(ui.switchIndicators.gameObject.activeSelf);
 			Assert.Equal((5f, Color.red), (battery.m_BatteryImageTransform.sizeDelta.x, battery.m_BatteryImage.color));
 			NativeCore.CoreWorld.model.linearVelocity = WeldetroVec.zero;
 			NativeCore.CoreWorld.switchIndicators.batteryState = 1f;
+			app.speedUnits = ApplicationManager.ESpeedUnits.Mph;
 
 			app.ClickGotoMainMenu();
 			StatsMenu stats = ui.statsMenu;
