@@ -581,9 +581,8 @@ namespace Weldetro.Tests
 			Destroy(item);
 		}
 
-		static void Click(Button button) => button.onClick.Invoke();
-
-		static Button ButtonOf(Component parent, string name) => parent.gameObject.GetComponentsInChildren<Button>(true).First(b => b.name == name);
+		// Clicks the button of that name among the boot's object's children.
+		static void PressButton(Component parent, string name) => parent.gameObject.GetComponentsInChildren<Button>(true).First(b => b.name == name).onClick.Invoke();
 
 		// The UI state manager's state follows the program's (it does so a frame later).
 		static bool UISettled()
@@ -609,7 +608,7 @@ namespace Weldetro.Tests
 		{
 			Scenery(17, "Field");
 			OnlineMenu menu = Online();
-			Click(ButtonOf(menu, "CreateSession"));
+			PressButton(menu, "CreateSession");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			return menu;
 		}
@@ -621,7 +620,7 @@ namespace Weldetro.Tests
 		// test made.
 		static void Leave(params UnityEngine.Object[] made)
 		{
-			Click(ButtonOf(Controls(), "Leave"));
+			PressButton(Controls(), "Leave");
 			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.inRoom && !MultiplayerConnector.isConnected && UISettled(), 1200), $"{MultiplayerConnector.inRoom} {MultiplayerConnector.isConnected} {ApplicationManager.instance.applicationState} {UIStateManager.instance.state} {ApplicationManager.instance.isModelReady} {ApplicationManager.instance.isSceneReady} {UIManager.instance.loadingScreen.visible} {UIManager.instance.splashScreen.visible}");
 			Destroy(made);
 		}
@@ -639,7 +638,7 @@ namespace Weldetro.Tests
 
 			menu.m_SessionNameText.m_InputField.text = "Evening hover";
 			menu.m_NumberOfPlayersSlider.slider.value = 8;
-			Click(ButtonOf(menu, "CreateSession"));
+			PressButton(menu, "CreateSession");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			Assert.False(menu.gameObject.activeSelf);
 			Assert.True(MultiplayerConnector.isHost);
@@ -661,9 +660,9 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			Assert.Equal(players.ToString(), control.m_NumPlayersText.text);
 
-			Click(ButtonOf(control, "Spectate"));
+			PressButton(control, "Spectate");
 			Assert.True(app.enableSpectatorMode);
-			Click(ButtonOf(control, "Fly"));
+			PressButton(control, "Fly");
 			Assert.False(app.enableSpectatorMode);
 			Leave();
 			Assert.False(app.isOnline);
@@ -706,7 +705,7 @@ namespace Weldetro.Tests
 			OnlineMenuSessionItem row = menu.m_Content.GetComponentInChildren<OnlineMenuSessionItem>();
 			Assert.Equal(("Host's field", "Field", "1"), (row.m_NameText.text, row.m_SceneryText.text, row.m_PlayersText.text));
 			row.ClickSession();
-			Click(ButtonOf(menu, "JoinSession"));
+			PressButton(menu, "JoinSession");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			Assert.Equal("host-room", PhotonNetwork.room.Name);
 			Assert.False(MultiplayerConnector.isHost);

@@ -102,7 +102,7 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 
 			Assert.True(toggle.isOn);
-			StringAssert(Control<Text>(general, "m_Text").text, "Processors: ");
+			Assert.StartsWith("Processors: ", Control<Text>(general, "m_Text").text);
 			Click(toggle.GetComponentInChildren<Button>());
 			Assert.Equal(("false", false), (Setting("enableAutoConfig"), auto.autoQuality.gameObject.activeSelf));
 
@@ -115,8 +115,6 @@ namespace Weldetro.Tests
 			UIStateManager.instance.HideSystemSettings();
 			QualitySettings.vSyncCount = vsync;
 		}
-
-		static void StringAssert(string text, string start) => Assert.StartsWith(start, text);
 
 		// Job 42: reset all user data after the confirm box (a cancel wipes nothing), and verify the
 		// installed files (they fail while a folder is missing).
