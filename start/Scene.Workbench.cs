@@ -1,10 +1,327 @@
 // The boot scene's part for the workbench's dialogs (jobs 21-28).
+using System.Collections.Generic;
+using CP.ProChart;
+using LapinerTools.Steam.Data;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 using weldetro;
 
 public static partial class Boot
 {
 	static void WorkbenchScene()
 	{
+		ModelHanger(s_UI.modelHanger);
+		GameObject componentItem = ComponentItemPrefab();
+		ComponentChange(s_UI.componentChange, componentItem);
+		ComponentConfig(s_UI.componentConfig);
+		ComponentSelector(s_UI.componentSelector, componentItem);
+		QuickTuning();
+		AirFoil(s_UI.airFoilPanel);
+		ModelEditor(s_UI.modelEditor);
+		WorkbenchCamera();
+	}
+
+	// The model hangar: the shipped models, My Models and the workshop, one panel each, picked by a group of three
+	// toggle buttons (in that order); the model name field that the pick hands on.
+	static void ModelHanger(ModelHangerDialog hangar)
+	{
+		GameObject d = hangar.gameObject;
+		InputField name = Child<InputField>(d, "ModelName");
+		GameObject icon = Child(s_Prefabs, "ModelIcon", typeof(RectTransform));
+		ModelIcon modelIcon = icon.AddComponent<ModelIcon>();
+		Set(modelIcon, "m_Thumb", Child<Image>(icon, "Thumb"));
+		Set(modelIcon, "m_HighlightImage", icon.AddComponent<Image>());
+		Set(modelIcon, "m_SceneNameText", Child<Text>(icon, "Name"));
+		ModelHangerPanel models = HangerPanel<ModelSelectPanel>(hangar, "ModelSelectPanel", icon, name);
+		ModelHangerPanel myModels = HangerPanel<MyModelsPanel>(hangar, "MyModelsPanel", icon, name);
+		Set(myModels, "m_DeleteButton", Child<Button>(myModels.gameObject, "Delete"));
+		myModels.gameObject.SetActive(false);
+		ModelHangerPanel online = Child<OnlineModelsPanel>(d, "OnlineModelsPanel");
+		online.gameObject.SetActive(false);
+		ToggleButtonGroup group = Child<ToggleButtonGroup>(d, "Panels");
+		group.toggleButtons = new[] { CameraButton(group, "Models"), CameraButton(group, "MyModels"), CameraButton(group, "Online") };
+		group.toggleMode = ToggleButtonGroup.ToggleMode.ToggleModeHighlight;
+		Set(hangar, "m_ModelSelectPanel", models);
+		Set(hangar, "m_MyModelsPanel", myModels);
+		Set(hangar, "m_OnlineModelsPanel", online);
+		Set(hangar, "m_SteamWorkshopBrowser", Child<SteamWorkshopBrowser>(online.gameObject, "Workshop"));
+		Set(hangar, "m_PanelToggleGroup", group);
+		Set(hangar, "m_ModelNameText", name);
+	}
+
+	static T HangerPanel<T>(ModelHangerDialog hangar, string name, GameObject icon, InputField modelName) where T : ModelHangerPanel
+	{
+		T panel = Child<T>(hangar.gameObject, name);
+		GameObject go = panel.gameObject;
+		Set(panel, "m_ItemPrefab", icon);
+		Set(panel, "m_ScrollContent", Child(go, "Content", typeof(RectTransform)));
+		Set(panel, "m_ModelNameText", modelName);
+		Set(panel, "m_WorkbenchButton", Child<Button>(go, "Workbench"));
+		Set(panel, "m_FlyButton", Child<Button>(go, "Fly"));
+		Set(panel, "m_FlyText", Child<Text>(go, "FlyText"));
+		Set(panel, "m_DriveText", Child<Text>(go, "DriveText"));
+		Set(panel, "m_ModelHangerDialog", hangar);
+		return panel;
+	}
+
+	// A part in the component selector's and the part change's lists: its thumbnail and its name.
+	static GameObject ComponentItemPrefab()
+	{
+		GameObject item = Child(s_Prefabs, "ComponentItem", typeof(RectTransform));
+		ModelComponentItem component = item.AddComponent<ModelComponentItem>();
+		component.thumb = Child<Image>(item, "Thumb");
+		component.text = Child<Text>(item, "Text");
+		return item;
+	}
+
+	// The part's properties, one coloured row each.
+	static ComponentInfo ComponentInfo(GameObject dialog)
+	{
+		ComponentInfo info = Child<ComponentInfo>(dialog, "ComponentInfo");
+		GameObject row = Child(s_Prefabs, "ComponentInfoItem", typeof(RectTransform));
+		ComponentInfoItem item = row.AddComponent<ComponentInfoItem>();
+		Set(item, "m_TitleText", Child<Text>(row, "Title"));
+		Set(item, "m_ValueText", Child<Text>(row, "Value"));
+		Set(item, "m_BgPanel", row.AddComponent<Image>());
+		Set(info, "m_ComponentItemPrefab", row);
+		Set(info, "m_ScrollContent", Child(info.gameObject, "Content", typeof(RectTransform)));
+		Set(info, "m_Colors", new List<Color> { Color.white, Color.grey });
+		return info;
+	}
+
+	// The part change: the parts that can take the selected part's place, and the chosen one's properties.
+	static void ComponentChange(ComponentChange change, GameObject item)
+	{
+		Set(change, "m_ScrollContent", Child(change.gameObject, "Content", typeof(RectTransform)));
+		Set(change, "m_ComponentItemPrefab", item);
+		Set(change, "m_ComponentInfo", ComponentInfo(change.gameObject));
+	}
+
+	// The part set-up: one panel per part type (hidden until its part is selected), the part's properties, the
+	// apply and cancel or close buttons.
+	static void ComponentConfig(ComponentConfig config)
+	{
+		GameObject d = config.gameObject;
+		Set(config, "m_ComponentInfo", ComponentInfo(d));
+		ComponentConfigButtons buttons = Child<ComponentConfigButtons>(d, "Buttons");
+		Set(buttons, "m_ApplyAndCancelPanel", Child(buttons.gameObject, "ApplyAndCancel", typeof(RectTransform)));
+		Set(buttons, "m_ClosePanel", Child(buttons.gameObject, "Close", typeof(RectTransform)));
+		config.componentConfigButtons = buttons;
+
+		var battery = ConfigPanel<ComponentConfigBattery>(d, "wbbattery");
+		SettingsSwitch emulate = Switch(battery.gameObject, "Emulate");
+		emulate.valueChangedEvent.AddListener(battery.OnEmulationEnabledValueChanged);
+		Set(battery, "m_EmulationEnabledSwitch", emulate);
+
+		var fuel = ConfigPanel<ComponentConfigFuel>(d, "wbfuel");
+		Drop(fuel, "FuelNitro", fuel.OnFuelNitroDropdownChanged, "5%", "10%", "15%", "20%", "25%", "30%");
+		Drop(fuel, "SmokeColour", fuel.OnSmokeColourDropdownChanged, "None", "White", "Red", "Blue", "Pink");
+
+		var servo = ConfigPanel<ComponentConfigServo>(d, "wbservo");
+		Drop(servo, "Voltage", servo.OnClickServoVoltage);
+		var horn = ConfigPanel<ComponentConfigServoHorn>(d, "wbservohorn");
+		Drop(horn, "ServoHornBall", horn.OnServoHornBallDropdownChange, "Inner Hole", "Middle Hole", "Outer Hole");
+
+		var mount = ConfigPanel<ComponentConfigMotorMount>(d, "wbmotormount");
+		Set(mount, "m_SideThrustSlider", Slider(mount.gameObject, "SideThrust", -10, 10));
+		Set(mount, "m_DownThrustSlider", Slider(mount.gameObject, "DownThrust", -10, 10));
+
+		var governor = ConfigPanel<ComponentConfigGovernor>(d, "wbgovernor");
+		Drop(governor, "GovernorMode", governor.OnGovernorModeChanged, "Off", "On", "Sensitivity");
+		Set(governor, "m_NormalSwitch", Switch(governor.gameObject, "Normal"));
+		Set(governor, "m_RpmPanel", Child(governor.gameObject, "RpmPanel", typeof(RectTransform)));
+		Set(governor, "m_NormalPanel", Child(governor.gameObject, "NormalPanel", typeof(RectTransform)));
+		foreach (string n in new[] { "", "0", "1", "2" })
+			Set(governor, "m_GovernorRpmSlider" + n, Slider(governor.gameObject, "Rpm" + n, 0, 1000));
+
+		var pinion = ConfigPanel<ComponentConfigPinion>(d, "wbpinion");
+		Drop(pinion, "PinionTeeth", pinion.OnPinionTeethChanged);
+
+		// The flybarless gyro: its sliders and switches by the attribs they edit (data); each slider group of
+		// the code is there, the decay time (first of the main group) and the gyro sense switch hold controls.
+		var flybarless = ConfigPanel<ComponentConfigFlybarless>(d, "wbflybarless");
+		flybarless.gameObject.AddComponent<FlEqHelperService>();
+		SettingsSlider decay = Slider(flybarless.gameObject, "Decay", 0, 100);
+		decay.data = "FlEqVBarDecayTime";
+		foreach (string group in new[] { "M2", "M3", "M4", "M5", "M6", "T1", "T2", "T3", "T4" })
+			Set(flybarless, "m_Sliders" + group, new SettingsSlider[0]);
+		Set(flybarless, "m_SlidersM1", new[] { decay });
+		Set(flybarless, "m_ReverseGyroSenseSwitch", Switch(flybarless.gameObject, "GyroSense", "FlEqGyroReverse"));
+		foreach (string side in new[] { "Left", "Right", "Centre" })
+			Set(flybarless, "m_" + side + "ServoReverse", new SettingsSwitch[0]);
+
+		var planeGyro = ConfigPanel<FixedWingGyroPanel>(d, "wbplanegyro");
+		Set(planeGyro, "m_PropStabSwitch", Switch(planeGyro.gameObject, "PropStab", "FlEqPlaneGyroPropStab"));
+		SettingsSlider rudder = Slider(planeGyro.gameObject, "Rudder", 0, 1);
+		rudder.data = "FlEqPlaneGyroRudderRateGain";
+		Set(planeGyro, "m_Sliders", new List<SettingsSlider> { rudder });
+
+		var canopy = ConfigPanel<ComponentConfigCanopy>(d, "wbcanopy");
+		GameObject custom = Child(canopy.gameObject, "Custom", typeof(RectTransform));
+		custom.SetActive(false);
+		Set(canopy, "m_CustomPanel", custom);
+		Set(canopy, "m_ScrollContent", Child(custom, "Content", typeof(RectTransform)));
+		config.canopyPanel = canopy;
+
+		// The main blades' panel shows the pitch gauge.
+		var blades = ConfigPanel<ComponentConfigMainBlades>(d, "wbmainblades");
+		Set(blades, "m_EditPanel", Child(blades.gameObject, "Edit", typeof(RectTransform)));
+
+		var weight = ConfigPanel<WeightPanel>(d, "wbweight");
+		Set(weight, "m_WeightSlider", Slider(weight.gameObject, "Weight", 0, 200));
+
+		config.panels = d.GetComponentsInChildren<ComponentConfigPanel>(true);
+		config.defaultPanel = Child<ComponentConfigPanel>(d, "Default");
+		config.defaultPanel.gameObject.SetActive(false);
+	}
+
+	static T ConfigPanel<T>(GameObject config, string configType) where T : ComponentConfigPanel
+	{
+		T panel = Child<T>(config, typeof(T).Name);
+		panel.configType = configType;
+		panel.gameObject.SetActive(false);
+		return panel;
+	}
+
+	// A dropdown m_<name>Dropdown of a panel, its change handled by the panel.
+	static Dropdown Drop(Component panel, string name, UnityAction<int> changed, params string[] options)
+	{
+		Dropdown drop = Child<Dropdown>(panel.gameObject, name);
+		drop.captionText = Child<Text>(drop.gameObject, "Caption");
+		foreach (string o in options)
+			drop.options.Add(new Dropdown.OptionData(o));
+		drop.onValueChanged.AddListener(changed);
+		Set(panel, "m_" + name + "Dropdown", drop);
+		return drop;
+	}
+
+	// A settings slider: its slider and its step buttons, found by their names.
+	static SettingsSlider Slider(GameObject parent, string name, float min, float max)
+	{
+		SettingsSlider slider = Child<SettingsSlider>(parent, name);
+		slider.minValue = min;
+		slider.maxValue = max;
+		slider.slider = Child<Slider>(slider.gameObject, "Slider");
+		slider.slider.onValueChanged.AddListener(v => slider.OnSliderChanged());
+		slider.sliderButtonLeft = Child<Button>(slider.gameObject, "SliderButtonLeft");
+		slider.sliderButtonLeft.onClick.AddListener(slider.LeftButtonClick);
+		slider.sliderButtonRight = Child<Button>(slider.gameObject, "SliderButtonRight");
+		slider.sliderButtonRight.onClick.AddListener(slider.RightButtonClick);
+		return slider;
+	}
+
+	// An on/off switch: its slider and the button that toggles it.
+	static SettingsSwitch Switch(GameObject parent, string name, string data = "")
+	{
+		SettingsSwitch s = Child<SettingsSwitch>(parent, name);
+		Set(s, "m_Slider", Child<Slider>(s.gameObject, "Slider"));
+		Button button = Child<Button>(s.gameObject, "Button");
+		button.onClick.AddListener(s.ClickToggle);
+		Set(s, "m_Button", button);
+		s.data = data;
+		return s;
+	}
+
+	// The component selector: the model's parts, its name, and the hue presets of a helicopter (original colours
+	// first) in a group of toggle buttons.
+	static void ComponentSelector(ComponentSelector selector, GameObject item)
+	{
+		GameObject d = selector.gameObject;
+		GameObject main = Child(d, "MainPanel", typeof(RectTransform));
+		Set(selector, "m_MainPanel", main);
+		Set(selector, "m_ShowButton", Child(d, "Show", typeof(RectTransform)));
+		Set(selector, "m_UploadPanel", Child(d, "Upload", typeof(RectTransform)));
+		selector.transform.Find("Upload").gameObject.SetActive(false);
+		selector.transform.Find("Show").gameObject.SetActive(false);
+		Set(selector, "m_ScrollContent", Child(main, "Content", typeof(RectTransform)));
+		Set(selector, "m_ComponentItemPrefab", item);
+		Set(selector, "m_ModelText", Child<Text>(main, "ModelName"));
+		Set(selector, "m_VirtualTxToggles", new Toggle[0]);
+		ToggleButtonGroup hues = Child<ToggleButtonGroup>(main, "HeliHues");
+		hues.toggleButtons = new[] { CameraButton(hues, "Original"), CameraButton(hues, "Hue1"), CameraButton(hues, "Hue2") };
+		hues.toggleMode = ToggleButtonGroup.ToggleMode.ToggleModeHighlight;
+		Set(selector, "m_HelicopterToggleGroup", hues);
+	}
+
+	// Quick tuning: the flybarless and tail dialogs with their sliders by the attribs they edit and the flybarless
+	// helper they read; the multirotor's PID and rate sliders under the model settings.
+	static void QuickTuning()
+	{
+		GameObject quick = s_UI.quickSettings.gameObject;
+		QuickFlybarless flybarless = quick.AddComponent<QuickFlybarless>();
+		quick.AddComponent<FlEqHelperService>();
+		Set(flybarless, "m_Sliders", TuningSliders(quick, "FlEqVBarAilGain", "FlEqVBarDecayTime"));
+		Dropdown mode = Child<Dropdown>(quick, "Mode");
+		mode.captionText = Child<Text>(mode.gameObject, "Caption");
+		mode.onValueChanged.AddListener(flybarless.OnFlybarlessModeValueChanged);
+		Set(flybarless, "m_FlybarlessMode", mode);
+
+		GameObject tail = s_UI.quickTail.gameObject;
+		QuickTail quickTail = tail.AddComponent<QuickTail>();
+		tail.AddComponent<FlEqHelperService>();
+		Set(quickTail, "m_Sliders", TuningSliders(tail, "FlEqGyroHLGain", "FlEqGyroServoOffset"));
+
+		GameObject multi = Child(s_UI.modelSettings.gameObject, "MultiRotorSettings", typeof(RectTransform));
+		MultiRotorSettings settings = multi.AddComponent<MultiRotorSettings>();
+		foreach (string b in new[] { "Acro", "Horizon", "Angle" })
+		{
+			Button button = Child<Button>(multi, b);
+			ToggleButton toggle = button.gameObject.AddComponent<ToggleButton>();
+			button.onClick.AddListener(toggle.OnClick);
+			Set(settings, "m_" + b + "Btn", toggle);
+		}
+		Slider(multi, "RollP", 0, 100).settingName = "Pid/Roll/P";
+		Slider(multi, "RollRate", 0, 1000).settingName = "Rates/Roll";
+	}
+
+	static SettingsSlider[] TuningSliders(GameObject dialog, params string[] data)
+	{
+		SettingsSlider[] sliders = new SettingsSlider[data.Length];
+		for (int i = 0; i < data.Length; i++)
+		{
+			sliders[i] = Slider(dialog, data[i], 0, 100);
+			sliders[i].data = data[i];
+		}
+		return sliders;
+	}
+
+	// The airfoil panel's curve: a chart per curve (lift, drag, moment) picked by tabs, the value slider of the
+	// chosen point, and the translate and scale buttons with their step sliders.
+	static void AirFoil(AirFoilPanel panel)
+	{
+		AirFoilCurve curve = Child<AirFoilCurve>(panel.gameObject, "Curve");
+		var charts = new List<LineChart>();
+		foreach (string c in new[] { "Lift", "Drag", "Moment" })
+			charts.Add(Child<LineChart>(curve.gameObject, c));
+		Set(curve, "m_Charts", charts);
+		Set(curve, "m_GraphTab", Child<TabButtonsUI>(curve.gameObject, "Tabs"));
+		Set(curve, "m_TranslateButtons", Child<ArrowButtons>(curve.gameObject, "Translate"));
+		Set(curve, "m_ScaleButtons", Child<ArrowButtons>(curve.gameObject, "Scale"));
+		Set(curve, "m_ValueSlider", Slider(curve.gameObject, "Value", -100, 100));
+		Set(curve, "m_TranslateSlider", Slider(curve.gameObject, "TranslateBy", 0, 10));
+		Set(curve, "m_ScaleSlider", Slider(curve.gameObject, "ScaleBy", 0, 1));
+		Set(panel, "m_Curve", curve);
+	}
+
+	// The model editor: the object's name or id, its joint limits and its properties.
+	static void ModelEditor(ModelEditor editor)
+	{
+		Set(editor, "m_SelectedObjectText", Child<InputField>(editor.gameObject, "Object"));
+		Set(editor, "m_AngularLimitsText", Child<Text>(editor.gameObject, "AngularLimits"));
+		Set(editor, "m_PropertiesText", Child<Text>(editor.gameObject, "Properties"));
+	}
+
+	// The workbench camera, with the selection buffer that picks a part under the mouse through a camera of its
+	// own (kept inactive between picks).
+	static void WorkbenchCamera()
+	{
+		GameObject camera = Child(s_Prefabs, "WorkbenchCamera");
+		camera.AddComponent<Camera>();
+		SelectionBuffer buffer = camera.AddComponent<SelectionBuffer>();
+		buffer.m_SelectionCamera = Child(camera, "SelectionCamera", typeof(Camera)).GetComponent<Camera>();
+		buffer.m_SelectionCamera.gameObject.SetActive(false);
+		CameraManager cameras = s_Scene.Find(go => go.GetComponent<CameraManager>()).GetComponent<CameraManager>();
+		cameras.m_WorkbenchCameraPrefabs = System.Array.ConvertAll(cameras.m_WorkbenchCameraPrefabs, c => camera);
 	}
 }

@@ -50,3 +50,7 @@ INSERT INTO sim_states (param, value) VALUES ('pressure', '1013');
 INSERT INTO settings (param, value) VALUES ('night_fly', 'false');
 INSERT INTO settings (param, value) VALUES ('scenerysaturation', '100');
 INSERT INTO settings (param, value) VALUES ('sceneryGamma', '100');
+
+-- The HUD and visual transmitter visibility (UIStateManager.RestoreDialogState parses it on entering the
+-- workbench or flight; SaveDialogState updates it): the HUD shown, the visual transmitter hidden.
+INSERT INTO settings (param, value) VALUES ('ui_visibility_state', '{"bHudVisible":true,"bVisualTxVisible":false}');

@@ -253,6 +253,36 @@ namespace weldetro
                 }
             }
 
+            string query2 = "SELECT (SELECT value FROM attribs WHERE title = 'FlEqMainGearTeeth' AND applied = 'true' AND model_id = (select value from sim_states where param = 'model_id')) as FlEqMainGearTeeth,(SELECT value FROM attribs WHERE title = 'FlEqPinionGearTeeth' AND applied = 'true' AND model_id = (select value from sim_states where param = 'model_id')) as FlEqPinionGearTeeth,(SELECT value FROM attribs WHERE title = 'EngineMaxRPM' AND applied = 'true' AND model_id = (select value from sim_states where param = 'model_id')) as EngineMaxRPM";
+
+            weldetro.json.query queryResult2 = appManager.ExecuteQuery(query2);
+
+            if (queryResult2 != null)
+            {
+                foreach (weldetro.json.rows r in queryResult2.rows)
+                {
+                    esc.FlEqMainGearTeeth = Util.GetFieldValueAsInt(r, "FlEqMainGearTeeth");
+                    esc.FlEqPinionGearTeeth = Util.GetFieldValueAsInt(r, "FlEqPinionGearTeeth");
+                    esc.EngineMaxRPM = Util.GetFieldValueAsInt(r, "EngineMaxRPM");
+                    // A pinion count of 0 gives an infinite or NaN gearing, and the clamp below
+                    // then does not work as expected. Example: 150 main teeth and 15 pinion teeth
+                    // give gearing 10, and EngineMaxRPM 30000 gives 3000, doubled to a slider
+                    // maximum of 6000.
+                    esc.gearing = esc.FlEqMainGearTeeth / esc.FlEqPinionGearTeeth;
+                    esc.maxRPMSlider = esc.EngineMaxRPM / esc.gearing;
+                    esc.maxRPMSlider *= 2.0f;
+                }
+            }
+
+            // The maximum is never below the stored head RPM, so the stored value still fits on
+            // the slider.
+            if (esc.maxRPMSlider < esc.FlEqGovReqHeadRPM)
+            {
+                esc.maxRPMSlider = esc.FlEqGovReqHeadRPM;
+            }
+ 
+            m_GovernorRpmSlider.maxValue = esc.maxRPMSlider;
+
             string query = "SELECT (SELECT value FROM attribs WHERE title = 'FlEqGovMode' AND applied = 'true' AND configured_model_id = '" + s + "') as FlEqGovMode,(SELECT value FROM attribs WHERE title = 'FlEqGovReqHeadRPM' AND applied = 'true' AND configured_model_id = '" + s + "') as FlEqGovReqHeadRPM,(SELECT value FROM attribs WHERE title = 'escdata' AND applied = 'true' AND configured_model_id = '" + s + "') as escdata";
 
             weldetro.json.query queryResult = appManager.ExecuteQuery(query);
@@ -295,6 +325,12 @@ namespace weldetro
                         // below overrides it.
                         m_NormalSwitch.isOn = escData.mode == 0 ? false : true;
 
+                        // The three ESC sliders get the new maximum only when escdata was found,
+                        // before their values, so a stored rpm above the old maximum is not clamped.
+                        m_GovernorRpmSlider0.maxValue = esc.maxRPMSlider;
+                        m_GovernorRpmSlider1.maxValue = esc.maxRPMSlider;
+                        m_GovernorRpmSlider2.maxValue = esc.maxRPMSlider;
+
                         m_GovernorRpmSlider0.SetValue(escData.rpm1);
                         m_GovernorRpmSlider1.SetValue(escData.rpm2);
                         m_GovernorRpmSlider2.SetValue(escData.rpm3);
@@ -302,43 +338,6 @@ namespace weldetro
                 }
             }
 
-            string query2 = "SELECT (SELECT value FROM attribs WHERE title = 'FlEqMainGearTeeth' AND applied = 'true' AND model_id = (select value from sim_states where param = 'model_id')) as FlEqMainGearTeeth,(SELECT value FROM attribs WHERE title = 'FlEqPinionGearTeeth' AND applied = 'true' AND model_id = (select value from sim_states where param = 'model_id')) as FlEqPinionGearTeeth,(SELECT value FROM attribs WHERE title = 'EngineMaxRPM' AND applied = 'true' AND model_id = (select value from sim_states where param = 'model_id')) as EngineMaxRPM";
-
-            weldetro.json.query queryResult2 = appManager.ExecuteQuery(query2);
-
-            if (queryResult2 != null)
-            {
-                foreach (weldetro.json.rows r in queryResult2.rows)
-                {
-                    esc.FlEqMainGearTeeth = Util.GetFieldValueAsInt(r, "FlEqMainGearTeeth");
-                    esc.FlEqPinionGearTeeth = Util.GetFieldValueAsInt(r, "FlEqPinionGearTeeth");
-                    esc.EngineMaxRPM = Util.GetFieldValueAsInt(r, "EngineMaxRPM");
-                    // A pinion count of 0 gives an infinite or NaN gearing, and the clamp below
-                    // then does not work as expected. Example: 150 main teeth and 15 pinion teeth
-                    // give gearing 10, and EngineMaxRPM 30000 gives 3000, doubled to a slider
-                    // maximum of 6000.
-                    esc.gearing = esc.FlEqMainGearTeeth / esc.FlEqPinionGearTeeth;
-                    esc.maxRPMSlider = esc.EngineMaxRPM / esc.gearing;
-                    esc.maxRPMSlider *= 2.0f;
-                }
-            }
-
-            // The maximum is never below the stored head RPM, so the stored value still fits on
-            // the slider.
-            if (esc.maxRPMSlider < esc.FlEqGovReqHeadRPM)
-            {
-                esc.maxRPMSlider = esc.FlEqGovReqHeadRPM;
-            }
- 
-            m_GovernorRpmSlider.maxValue = esc.maxRPMSlider;
-
-            // The three ESC sliders get the new maximum only when escdata was found.
-            if (escData != null)
-            {
-                m_GovernorRpmSlider0.maxValue = esc.maxRPMSlider;
-                m_GovernorRpmSlider1.maxValue = esc.maxRPMSlider;
-                m_GovernorRpmSlider2.maxValue = esc.maxRPMSlider;
-            }
 
             bool value2 = appManager.GetSettingAsBool("normalMode", false);
 

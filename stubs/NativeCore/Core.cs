@@ -385,7 +385,8 @@ namespace NativeCore
 		// The export file: the core's own format is not known; this stand-in writes the model's rows
 		// (configured_models of its nested set, root first, and their attribs) as JSON, in the query
 		// form ({"rows":[{"fieldPairs":[...]}]}) under the table names, to Exports/<model name>.mxp in
-		// the user data folder; an import reads such a file back as a new user model.
+		// the user's documents folder (where My Models' import looks); an import reads such a file back
+		// as a new user model.
 		static void ExportModel(int modelId)
 		{
 			var parts = ModelRows(string.Empty, modelId);
@@ -394,7 +395,7 @@ namespace NativeCore
 			var model = new Dictionary<string, weldetro.json.query>();
 			model["configured_models"] = parts;
 			model["attribs"] = ModelAttribs(string.Empty, modelId);
-			string folder = System.IO.Path.Combine(CoreDatabase.userDataFolder, "Exports");
+			string folder = System.IO.Path.Combine(weldetro.ApplicationManager.instance.pathData.mydocumentsPath, "Exports");
 			System.IO.Directory.CreateDirectory(folder);
 			string name = Util.GetFieldValue(parts.rows[0], "name");
 			System.IO.File.WriteAllText(System.IO.Path.Combine(folder, name + ".mxp"), JsonConvert.SerializeObject(model));
