@@ -298,7 +298,10 @@ public static partial class Boot
 		Set(curve, "m_GraphTab", Child<TabButtonsUI>(curve.gameObject, "Tabs"));
 		Set(curve, "m_TranslateButtons", Child<ArrowButtons>(curve.gameObject, "Translate"));
 		Set(curve, "m_ScaleButtons", Child<ArrowButtons>(curve.gameObject, "Scale"));
-		Set(curve, "m_ValueSlider", Slider(curve.gameObject, "Value", -100, 100));
+		// The value slider's change writes the chosen point (the handler reads the slider itself).
+		SettingsSlider value = Slider(curve.gameObject, "Value", -100, 100);
+		value.slider.onValueChanged.AddListener(v => curve.OnValueSliderChanged(0));
+		Set(curve, "m_ValueSlider", value);
 		Set(curve, "m_TranslateSlider", Slider(curve.gameObject, "TranslateBy", 0, 10));
 		Set(curve, "m_ScaleSlider", Slider(curve.gameObject, "ScaleBy", 0, 1));
 		Set(panel, "m_Curve", curve);

@@ -104,8 +104,11 @@ INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, cr
 -- The Heli's parts (the workbench's part list, part swap and part set-up read them): its pinion, a servo,
 -- a governor and a flybarless gyro, each a row of the Heli's nested set with its reference part
 -- (ref_component_id) and its attribs, and the Heli's own drive attribs (main gear, motor KV on a
--- 11.1 V pack, engine rpm, electric). The pinion can be swapped for the two spare pinions: the three
--- share a component group with the Heli (ComponentChange lists a group's parts by their Image and Label).
+-- 11.1 V pack, engine rpm, electric). A part's class makes it one of the model's components
+-- (Model.SetupComponentsFromDB, with the code's spelling 'govenor'); the gyro also holds the value
+-- 'flybarctrl' that the flybarless dialogs find its row by. The pinion can be swapped for the two spare
+-- pinions: the three share a component group with the Heli (ComponentChange lists a group's parts by
+-- their Image and Label).
 UPDATE configured_models SET rght = 10 WHERE id = 50;
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode, channel) VALUES
 	(51, 50, 2, 3, 'Pinion 13T', 'WBpinion', '7001', 'Pinion', NULL),
@@ -117,13 +120,14 @@ INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_
 	('FlightVoltage', '11.1', '', 50, 50, 'true'), ('EngineMaxRPM', '16000', '', 50, 50, 'true'),
 	('FlEqNitro', 'false', '', 50, 50, 'true'), ('FlEqGovMaxHeadRPM', '0', '', 50, 50, 'true'),
 	('Label', '13T', '7001', 50, 51, 'true'), ('Image', 'pinion13.png', '7001', 50, 51, 'true'),
-	('FlEqPinionGearTeeth', '13', '7001', 50, 51, 'true'), ('PinionSizes', '12,--,13,14', '7001', 50, 51, 'true'),
-	('Label', 'Servo', '7010', 50, 52, 'true'), ('Image', 'servo.png', '7010', 50, 52, 'true'),
+	('class', 'default', '7001', 50, 51, 'true'), ('FlEqPinionGearTeeth', '13', '7001', 50, 51, 'true'), ('PinionSizes', '12,--,13,14', '7001', 50, 51, 'true'),
+	('Label', 'Servo', '7010', 50, 52, 'true'), ('class', 'servo', '7010', 50, 52, 'true'), ('Image', 'servo.png', '7010', 50, 52, 'true'),
 	('default', '40', '7010', 50, 52, 'true'), ('Voltage', '4.8V', '7010', 50, 52, 'true'),
 	('Speed 4.8V', '0.1', '7010', 50, 52, 'true'), ('Speed 6V', '0.08', '7010', 50, 52, 'true'), ('Speed 8V', '--', '7010', 50, 52, 'true'),
-	('Label', 'Governor', '7020', 50, 53, 'true'), ('Image', 'governor.png', '7020', 50, 53, 'true'),
+	('Label', 'Governor', '7020', 50, 53, 'true'), ('class', 'govenor', '7020', 50, 53, 'true'), ('Image', 'governor.png', '7020', 50, 53, 'true'),
 	('FlEqGovMode', '1', '7020', 50, 53, 'true'), ('FlEqGovReqHeadRPM', '1500', '7020', 50, 53, 'true'),
-	('Label', 'Gyro', '7030', 50, 54, 'true'), ('Image', 'gyro.png', '7030', 50, 54, 'true'), ('class', 'flybarctrl', '7030', 50, 54, 'true'),
+	('Label', 'Gyro', '7030', 50, 54, 'true'), ('Image', 'gyro.png', '7030', 50, 54, 'true'), ('class', 'gyro', '7030', 50, 54, 'true'),
+	('controller', 'flybarctrl', '7030', 50, 54, 'true'),
 	('FlEqVBarAilGain', '0.35', '7030', 50, 54, 'true'), ('FlEqVBarDecayTime', '3', '7030', 50, 54, 'true'),
 	('FlEqGyroHLGain', '0.6', '7030', 50, 54, 'true'), ('FlEqGyroServoOffset', '0.4', '7030', 50, 54, 'true'),
 	('ResponseMode', '1', '7030', 50, 54, 'true'), ('VBarSportMode', '100,20', '7030', 50, 54, 'true'),
