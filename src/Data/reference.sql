@@ -128,9 +128,9 @@ INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_
 	('FlEqGovMode', '1', '7020', 50, 53, 'true'), ('FlEqGovReqHeadRPM', '1500', '7020', 50, 53, 'true'),
 	('Label', 'Gyro', '7030', 50, 54, 'true'), ('Image', 'gyro.png', '7030', 50, 54, 'true'), ('class', 'gyro', '7030', 50, 54, 'true'),
 	('controller', 'flybarctrl', '7030', 50, 54, 'true'),
-	('FlEqVBarAilGain', '0.35', '7030', 50, 54, 'true'), ('FlEqVBarDecayTime', '3', '7030', 50, 54, 'true'),
+	('FlEqVBarAilGain', '0.3', '7030', 50, 54, 'true'), ('FlEqVBarDecayTime', '3', '7030', 50, 54, 'true'),
 	('FlEqGyroHLGain', '0.6', '7030', 50, 54, 'true'), ('FlEqGyroServoOffset', '0.4', '7030', 50, 54, 'true'),
-	('ResponseMode', '1', '7030', 50, 54, 'true'), ('VBarSportMode', '100,20', '7030', 50, 54, 'true'),
+	('ResponseMode', '2', '7030', 50, 54, 'true'), ('VBarSportMode', '100,20', '7030', 50, 54, 'true'),
 	('VBarExpertMode', '100,30,30,71,0,100,0,50,0,0,0,2,20,50', '7030', 50, 54, 'true'),
 	('VBarProMode', '100,45', '7030', 50, 54, 'true'), ('VBarCustomMode', '100,60', '7030', 50, 54, 'true');
 INSERT INTO ref_components (id, type, title, ref_component, enabled) VALUES

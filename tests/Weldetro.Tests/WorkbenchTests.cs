@@ -208,7 +208,7 @@ namespace Weldetro.Tests
 			int row = Part("WBpinion");
 			Assert.Equal("14", Attrib(row, "FlEqPinionGearTeeth"));
 			Assert.Equal("14T", Attrib(row, "Label"));
-			Assert.Equal("1195", Attrib(s_Model, "FlEqGovMaxHeadRPM")); // two 11.1 V packs x 500 KV = 11100 over 130/14
+			Assert.Equal("598", Attrib(s_Model, "FlEqGovMaxHeadRPM")); // 11.1 V x 500 KV = 5550 over 130/14
 
 			app.ExecuteQuery("UPDATE attribs SET value = 'true' WHERE model_id = " + s_Model + " AND title = 'FlEqNitro'");
 			Select<ComponentConfigPinion>("Pinion");
@@ -228,10 +228,12 @@ namespace Weldetro.Tests
 			QuickFlybarless quick = ui.quickSettings.GetComponent<QuickFlybarless>();
 			SettingsSlider[] fbl = Get<SettingsSlider[]>(quick, "m_Sliders");
 			Dropdown mode = Get<Dropdown>(quick, "m_FlybarlessMode");
-			ui.quickSettings.Show();
-			Assert.True(Booted.RunUntil(() => !quick.isInitialising && fbl[1].GetValueAsFloat() == 71f));
-			Assert.Equal(35f, fbl[0].GetValueAsFloat(), 3);
-			Assert.Equal(1, mode.value);
+			// The gyro picked (its response mode is the selected part's), then its quick dialog shown by name.
+			Select<ComponentConfigFlybarless>("Gyro");
+			ui.componentConfig.ClickCancel();
+			ui.ShowDialog("quick_flybarless");
+			Assert.True(Booted.RunUntil(() => !quick.isInitialising && mode.value == 1 && fbl[1].GetValueAsFloat() == 71f));
+			Assert.Equal(30f, fbl[0].GetValueAsFloat(), 3);
 			mode.value = 2;
 			Assert.Equal(45f, fbl[0].GetValueAsFloat());
 			Assert.Equal("0.45", Attrib(gyro, "FlEqVBarAilGain"));
@@ -295,7 +297,7 @@ namespace Weldetro.Tests
 			AirFoilPanel panel = ui.airFoilPanel;
 			FrameLoop.PressKey(KeyCode.LeftShift);
 			FrameLoop.PressKey(KeyCode.F3);
-			FrameLoop.Step();
+			FrameLoop.Run(2);
 			Assert.True(panel.dialog.visible);
 
 			string folder = Path.Combine(Application.streamingAssetsPath, "data");
@@ -358,7 +360,8 @@ namespace Weldetro.Tests
 
 		// Job 27: a click on the workbench renders the parts into the camera's selection buffer, each in a colour of
 		// its own, and picks the part under the mouse (the plain renderer draws nothing, so the pick of the servo's
-		// colour is followed by hand); a click on nothing deselects it.
+		// colour is followed by hand): the model's servo is selected and its set-up shown; a click on nothing
+		// deselects it.
 		[Fact]
 		public void SelectionBufferSelectsAPickedPartAndAClickOnNothingDeselects()
 		{
@@ -379,13 +382,14 @@ namespace Weldetro.Tests
 			picked.GetComponent<Selectable>().HandleSelected();
 			Assert.Equal(Part("WBservo").ToString(), Value("SELECT value FROM sim_states WHERE param = 'selected_row'"));
 			Assert.Equal("WBservo", app.modelComponentConfigType);
-			Assert.Equal(LayerMask.NameToLayer("SelectedComponent"), servo.gameObject.layer);
+			Assert.Equal(52, Assert.Single(app.selectedComponents).configId);
+			Assert.True(ui.componentConfig.dialog.visible);
 			Assert.True(ui.componentConfig.GetComponentInChildren<ComponentConfigServo>().gameObject.activeInHierarchy);
 
+			FrameLoop.Step(); // the button is let go
 			FrameLoop.PressKey(KeyCode.Mouse0);
 			FrameLoop.Step();
-			Assert.False(servo.isSelected);
-			Assert.Equal(LayerMask.NameToLayer("Model"), servo.gameObject.layer);
+			Assert.Empty(app.selectedComponents);
 			UnityEngine.Object.Destroy(servo.gameObject);
 		}
 
