@@ -111,6 +111,7 @@ namespace Weldetro.Tests
 			ui.startMenu.OnClickModels();
 			ModelHangerDialog hangar = ui.modelHanger;
 			Assert.True(Booted.RunUntil(() => hangar.dialog.visible, 10));
+			FrameLoop.Step(); // shown, before the user's click
 			ToggleButtonGroup tabs = Get<ToggleButtonGroup>(hangar, "m_PanelToggleGroup");
 			tabs.toggleButtons[1].GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			MyModelsPanel myModels = Get<MyModelsPanel>(hangar, "m_MyModelsPanel");
