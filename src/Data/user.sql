@@ -52,5 +52,5 @@ INSERT INTO settings (param, value) VALUES ('scenerysaturation', '100');
 INSERT INTO settings (param, value) VALUES ('sceneryGamma', '100');
 
 -- The HUD and visual transmitter visibility (UIStateManager.RestoreDialogState parses it on entering the
--- workbench or flight; SaveDialogState updates it): the HUD shown, the visual transmitter hidden.
-INSERT INTO settings (param, value) VALUES ('ui_visibility_state', '{"bHudVisible":true,"bVisualTxVisible":false}');
+-- workbench or flight; SaveDialogState updates it): both hidden until the user shows them (the HUD with Q).
+INSERT INTO settings (param, value) VALUES ('ui_visibility_state', '{"bHudVisible":false,"bVisualTxVisible":false}');
