@@ -102,19 +102,20 @@ FROM (VALUES
 INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (50, 217, 1, 2, 'Heli', 'Models/Heli', 1);
 
 -- The Heli's parts (the workbench's part list, part swap and part set-up read them): its pinion, a servo,
--- a governor and a flybarless gyro, each a row of the Heli's nested set with its reference part
+-- a governor, a flybarless gyro and a weight (its grams as the 'default' the weight panel edits), each a row of the Heli's nested set with its reference part
 -- (ref_component_id) and its attribs, and the Heli's own drive attribs (main gear, motor KV on a
 -- 11.1 V pack, engine rpm, electric). A part's class makes it one of the model's components
 -- (Model.SetupComponentsFromDB, with the code's spelling 'govenor'); the gyro also holds the value
 -- 'flybarctrl' that the flybarless dialogs find its row by. The pinion can be swapped for the two spare
 -- pinions: the three share a component group with the Heli (ComponentChange lists a group's parts by
 -- their Image and Label).
-UPDATE configured_models SET rght = 10 WHERE id = 50;
+UPDATE configured_models SET rght = 12 WHERE id = 50;
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode, channel) VALUES
 	(51, 50, 2, 3, 'Pinion 13T', 'WBpinion', '7001', 'Pinion', NULL),
 	(52, 50, 4, 5, 'Servo', 'WBservo', '7010', 'Servo', 2),
 	(53, 50, 6, 7, 'Governor', 'WBgovernor', '7020', 'Governor', NULL),
-	(54, 50, 8, 9, 'Gyro', 'WBflybarless', '7030', 'Gyro', NULL);
+	(54, 50, 8, 9, 'Gyro', 'WBflybarless', '7030', 'Gyro', NULL),
+	(55, 50, 10, 11, 'Weight', 'WBweight', '7040', 'Weight', NULL);
 INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES
 	('FlEqMainGearTeeth', '130', '', 50, 50, 'true'), ('KV', '500', '', 50, 50, 'true'),
 	('FlightVoltage', '11.1', '', 50, 50, 'true'), ('EngineMaxRPM', '16000', '', 50, 50, 'true'),
@@ -122,7 +123,7 @@ INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_
 	('Label', '13T', '7001', 50, 51, 'true'), ('Image', 'pinion13.png', '7001', 50, 51, 'true'),
 	('class', 'default', '7001', 50, 51, 'true'), ('FlEqPinionGearTeeth', '13', '7001', 50, 51, 'true'), ('PinionSizes', '12,--,13,14', '7001', 50, 51, 'true'),
 	('Label', 'Servo', '7010', 50, 52, 'true'), ('class', 'servo', '7010', 50, 52, 'true'), ('Image', 'servo.png', '7010', 50, 52, 'true'),
-	('default', '40', '7010', 50, 52, 'true'), ('Voltage', '4.8V', '7010', 50, 52, 'true'),
+	('Voltage', '4.8V', '7010', 50, 52, 'true'),
 	('Speed 4.8V', '0.1', '7010', 50, 52, 'true'), ('Speed 6V', '0.08', '7010', 50, 52, 'true'), ('Speed 8V', '--', '7010', 50, 52, 'true'),
 	('Label', 'Governor', '7020', 50, 53, 'true'), ('class', 'govenor', '7020', 50, 53, 'true'), ('Image', 'governor.png', '7020', 50, 53, 'true'),
 	('FlEqGovMode', '1', '7020', 50, 53, 'true'), ('FlEqGovReqHeadRPM', '1500', '7020', 50, 53, 'true'),
@@ -132,11 +133,13 @@ INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_
 	('FlEqGyroHLGain', '0.6', '7030', 50, 54, 'true'), ('FlEqGyroServoOffset', '0.4', '7030', 50, 54, 'true'),
 	('ResponseMode', '2', '7030', 50, 54, 'true'), ('VBarSportMode', '100,20', '7030', 50, 54, 'true'),
 	('VBarExpertMode', '100,30,30,71,0,100,0,50,0,0,0,2,20,50', '7030', 50, 54, 'true'),
-	('VBarProMode', '100,45', '7030', 50, 54, 'true'), ('VBarCustomMode', '100,60', '7030', 50, 54, 'true');
+	('VBarProMode', '100,45', '7030', 50, 54, 'true'), ('VBarCustomMode', '100,60', '7030', 50, 54, 'true'),
+	('Label', 'Weight', '7040', 50, 55, 'true'), ('class', 'weight', '7040', 50, 55, 'true'), ('default', '40', '7040', 50, 55, 'true');
 INSERT INTO ref_components (id, type, title, ref_component, enabled) VALUES
 	(7001, 'pinion', 'Pinion 13T', 'pinion13', 'true'), (7002, 'pinion', 'Pinion 12T', 'pinion12', 'true'),
 	(7003, 'pinion', 'Pinion 14T', 'pinion14', 'true'), (7010, 'servo', 'Servo', 'servo', 'true'),
-	(7020, 'governor', 'Governor', 'governor', 'true'), (7030, 'flybarless', 'Gyro', 'gyro', 'true');
+	(7020, 'governor', 'Governor', 'governor', 'true'), (7030, 'flybarless', 'Gyro', 'gyro', 'true'),
+	(7040, 'weight', 'Weight', 'weight', 'true');
 INSERT INTO ref_attribs (title, value, ref_component_id) VALUES
 	('Label', '13T', 7001), ('Image', 'pinion13.png', 7001), ('FlEqPinionGearTeeth', '13', 7001),
 	('Label', '12T', 7002), ('Image', 'pinion12.png', 7002), ('FlEqPinionGearTeeth', '12', 7002),

@@ -79,8 +79,8 @@ namespace Weldetro.Tests
 				+ ") + 1 AND (SELECT rght FROM configured_models WHERE id = " + modelId + ") ORDER BY cm.lft").rows.ConvertAll(r => string.Join(",", r.fieldPairs.ConvertAll(f => f.value))));
 		}
 
-		// The Heli's parts: its pinion, servo, governor and gyro.
-		const string HeliParts = "51,WBpinion,5; 52,WBservo,8; 53,WBgovernor,5; 54,WBflybarless,13";
+		// The Heli's parts: its pinion, servo, governor, gyro and weight.
+		const string HeliParts = "51,WBpinion,5; 52,WBservo,7; 53,WBgovernor,5; 54,WBflybarless,13; 55,WBweight,3";
 
 		// Job 21: the hangar's Heli picked from the start menu is copied into the user's models and the workbench
 		// loads the copy; My Models exports the copy, and its import opens the folder of the exports, where the file

@@ -360,38 +360,41 @@ namespace Weldetro.Tests
 		}
 
 		// Job 27: a click on the workbench renders the parts into the camera's selection buffer, each in a colour of
-		// its own, and picks the part under the mouse (the plain renderer draws nothing, so the pick of the servo's
-		// colour is followed by hand): the model's servo is selected and its set-up shown; a click on nothing
-		// deselects it.
+		// its own, and picks the part under the mouse (the plain renderer draws nothing, so the pick of the part's
+		// colour is followed by hand): the weight, which the component selector does not list, is selected and its
+		// panel shows and stores its grams (job 24's weight panel); a click on nothing deselects it.
 		[Fact]
-		public void SelectionBufferSelectsAPickedPartAndAClickOnNothingDeselects()
+		public void SelectionBufferPicksAPartAndAClickOnNothingDeselects()
 		{
 			Model model = Workbench();
 			SelectionBuffer buffer = SelectionBuffer.instance;
 			Assert.Same(CameraManager.instance.currentCamera.gameObject, buffer.gameObject);
-			// The placeholder avatar has no meshes: the servo's mesh as the prefab holds it, selectable as its row.
-			Selectable servo = new GameObject("Servo").AddComponent<Selectable>();
-			servo.transform.SetParent(model.transform, false);
-			servo.componentConfigId = 52;
-			servo.objectReference = "Servo";
+			// The placeholder avatar has no meshes: the weight's mesh as the prefab holds it, selectable as its row.
+			Selectable weight = new GameObject("Weight").AddComponent<Selectable>();
+			weight.transform.SetParent(model.transform, false);
+			weight.componentConfigId = 55;
+			weight.objectReference = "Weight";
 			FrameLoop.Step();
 
 			FrameLoop.PressKey(KeyCode.Mouse0);
 			FrameLoop.Step();
 			GameObject picked = buffer.m_GameObjects.Values.Single();
-			Assert.Same(servo.gameObject, picked);
+			Assert.Same(weight.gameObject, picked);
 			picked.GetComponent<Selectable>().HandleSelected();
-			Assert.Equal(Part("WBservo").ToString(), Value("SELECT value FROM sim_states WHERE param = 'selected_row'"));
-			Assert.Equal("WBservo", app.modelComponentConfigType);
-			Assert.Equal(52, Assert.Single(app.selectedComponents).configId);
+			int row = Part("WBweight");
+			Assert.Equal(row.ToString(), Value("SELECT value FROM sim_states WHERE param = 'selected_row'"));
+			Assert.Equal(55, Assert.Single(app.selectedComponents).configId);
 			Assert.True(ui.componentConfig.dialog.visible);
-			Assert.True(ui.componentConfig.GetComponentInChildren<ComponentConfigServo>().gameObject.activeInHierarchy);
+			WeightPanel panel = ui.componentConfig.GetComponentInChildren<WeightPanel>();
+			SettingsSlider grams = Get<SettingsSlider>(panel, "m_WeightSlider");
+			Assert.True(Booted.RunUntil(() => grams.GetValueAsFloat() == 40f));
+			grams.slider.value = 55f;
+			Assert.True(Booted.RunUntil(() => Attrib(row, "default") == "55"));
 
-			FrameLoop.Step(); // the button is let go
 			FrameLoop.PressKey(KeyCode.Mouse0);
 			FrameLoop.Step();
 			Assert.Empty(app.selectedComponents);
-			UnityEngine.Object.Destroy(servo.gameObject);
+			UnityEngine.Object.Destroy(weight.gameObject);
 		}
 
 		// Colour ids count up red, then green, then blue; a colour maps to the first object given it.
