@@ -147,3 +147,9 @@ INSERT INTO ref_attribs (title, value, ref_component_id) VALUES
 INSERT INTO component_groups (id, title, group_type) VALUES (1, 'Pinions', 'pinion');
 INSERT INTO component_groups_ref_components (ref_component_id, component_group_id) VALUES (7001, 1), (7002, 1), (7003, 1);
 INSERT INTO configured_models_component_groups (configured_model_id, component_group_id) VALUES (50, 1);
+
+-- The virtual transmitter settings of the hangar's Heli (reference 50), copied with the model when it is
+-- picked: the boot scene's reverse switches (on is "1") and its dual rate and expo switches (on is "0"),
+-- all off.
+INSERT INTO virtual_tx (model_id, param, value) VALUES (50, 'thr_reverse', '0'), (50, 'ail_reverse', '0'),
+	(50, 'ele_reverse', '0'), (50, 'rud_reverse', '0'), (50, 'pitch_reverse', '0'), (50, 'dr', '1'), (50, 'expo', '1');
