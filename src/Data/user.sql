@@ -47,3 +47,7 @@ INSERT INTO settings (param, value) VALUES ('sceneryGamma', '100');
 -- Blade slap (SystemSettingsSimulation): the simulation panel reads the value as a number; 100, the
 -- value a first run sets (DatabaseManager.UpdateDatabaseLevel, SetupWizardDialog).
 INSERT INTO settings (param, value) VALUES ('bladeslapfrequency', '100');
+
+-- The HUD and visual transmitter visibility (UIStateManager.RestoreDialogState parses it on entering the
+-- workbench or flight; SaveDialogState updates it): both hidden until the user shows them (the HUD with Q).
+INSERT INTO settings (param, value) VALUES ('ui_visibility_state', '{"bHudVisible":false,"bVisualTxVisible":false}');
