@@ -291,8 +291,8 @@ namespace Weldetro.Tests
 			NativeCore.CoreWorld.model.linearVelocity = new WeldetroVec(10.1f, 0f, 0f);
 			NativeCore.CoreWorld.switchIndicators.batteryState = 0.05f;
 			app.speedUnits = ApplicationManager.ESpeedUnits.Kmh;
-			if (!hud.dialog.visible)
-				FrameLoop.PressKey(KeyCode.Q);
+			Assert.False(hud.dialog.visible);
+			FrameLoop.PressKey(KeyCode.Q);
 			Assert.True(Booted.RunUntil(() => hud.m_VelocityText.text == "36 km/h", 30));
 			Assert.True(Booted.RunUntil(() => battery.m_Text.text == "5%", 30));
 			Assert.True(ui.switchIndicators.gameObject.activeSelf);
