@@ -1,10 +1,302 @@
 // The boot scene's part for scenery, weather, scene editor, training, race, replay (jobs 29-35).
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 using weldetro;
 
 public static partial class Boot
 {
 	static void SceneryScene()
 	{
+		SceneryManager scenery = BootManager<SceneryManager>();
+		// The shipped sceneries (src/Data/reference.sql: refdb.scenery and refdb.resourcemap), as the selector lists them.
+		Set(scenery, "m_Sceneries", new List<SceneSetup> { ShippedScenery(17, "Field", false), ShippedScenery(18, "Circuit", true) });
+		Cones(scenery);
+		ScenerySelectorDialog(s_UI.scenerySelector);
+		// The weather and scenery colour dialogs, opened by their buttons in the flight's quick settings.
+		GameObject quickSettings = ((Component)Field(s_UI, "m_QuickSettings").GetValue(s_UI)).gameObject;
+		Weather(quickSettings);
+		SceneryColourDialog(quickSettings);
+		SceneEditor(BootManager<SceneEditorManager>());
+		Training(BootManager<TrainingManager>());
+		Race();
+	}
+
+	// A manager of the boot scene, before it wakes.
+	static T BootManager<T>() where T : Component
+	{
+		return s_Scene.Find(go => go.GetComponent<T>()).GetComponent<T>();
+	}
+
+	static SceneSetup ShippedScenery(int id, string name, bool raceTrack)
+	{
+		SceneSetup setup = ScriptableObject.CreateInstance<SceneSetup>();
+		setup.name = name;
+		setup.sceneId = id;
+		setup.label = setup.sceneName = setup.thumbnailName = name;
+		setup.sceneType = Scenery.ESceneType.ESCENE_TYPE_3D;
+		setup.isRaceTrack = raceTrack;
+		return setup;
+	}
+
+	// The cone layouts (square, M, T) that a scenery reset places in front of the model start: each group a
+	// prefab whose nodes hold one cone.
+	static void Cones(SceneryManager scenery)
+	{
+		Set(scenery, "m_Cones", Child(scenery.gameObject, "Cones"));
+		Cone cone = Child(s_Prefabs, "Cone").AddComponent<Cone>();
+		Set(scenery, "m_ConeGroupSquare", ConeLayout(cone, "ConeGroupSquare", new Vector3(-5, 0, -5), new Vector3(5, 0, -5), new Vector3(5, 0, 5), new Vector3(-5, 0, 5)));
+		Set(scenery, "m_ConeGroupM", ConeLayout(cone, "ConeGroupM", new Vector3(-6, 0, 0), new Vector3(-3, 0, 6), new Vector3(0, 0, 0), new Vector3(3, 0, 6), new Vector3(6, 0, 0)));
+		Set(scenery, "m_ConeGroupT", ConeLayout(cone, "ConeGroupT", new Vector3(-5, 0, 6), new Vector3(0, 0, 6), new Vector3(5, 0, 6), new Vector3(0, 0, 0)));
+	}
+
+	static ConeGroup ConeLayout(Cone cone, string name, params Vector3[] places)
+	{
+		GameObject group = Child(s_Prefabs, name);
+		var nodes = new List<GameObject>();
+		foreach (Vector3 place in places)
+		{
+			GameObject node = Child(group, "Node");
+			node.transform.localPosition = place;
+			Object.Instantiate(cone.gameObject, node.transform, false).name = "Cone";
+			nodes.Add(node);
+		}
+		ConeGroup coneGroup = group.AddComponent<ConeGroup>();
+		Set(coneGroup, "m_ConePrefab", cone);
+		Set(coneGroup, "m_ConeParents", nodes);
+		return coneGroup;
+	}
+
+	// The scenery selector: its icon prefab (label and thumbnail), the built-in grid, the custom and online
+	// panels, the scenery and race panels and the select button.
+	static void ScenerySelectorDialog(ScenerySelector selector)
+	{
+		GameObject d = selector.gameObject;
+		GameObject icon = Child(s_Prefabs, "SceneIcon", typeof(RectTransform));
+		SceneIcon sceneIcon = icon.AddComponent<SceneIcon>();
+		sceneIcon.m_SceneNameText = Child<Text>(icon, "Label");
+		sceneIcon.m_Thumb = Child<Image>(icon, "Thumb");
+		Button click = icon.AddComponent<Button>();
+		click.onClick.AddListener(sceneIcon.ClickScenery);
+		selector.m_ItemPrefab = icon;
+		selector.m_ScenerySelectPanel = Child(d, "ScenerySelect", typeof(RectTransform));
+		selector.m_RaceSelectPanel = Child(d, "RaceSelect", typeof(RectTransform));
+		GameObject builtIn = Child(selector.m_ScenerySelectPanel, "BuiltIn", typeof(RectTransform));
+		Set(selector, "m_BuiltInSelectPanel", builtIn);
+		selector.m_ScrollContent = Child(builtIn, "Content", typeof(RectTransform));
+		GameObject custom = Child(selector.m_ScenerySelectPanel, "Custom", typeof(RectTransform));
+		Set(selector, "m_CustomSelectPanel", custom);
+		selector.m_CustomScrollContent = Child(custom, "Content", typeof(RectTransform));
+		Set(selector, "m_OnlineScenesPanel", Child(selector.m_ScenerySelectPanel, "Online", typeof(RectTransform)));
+		Button select = Child<Button>(d, "Select");
+		select.onClick.AddListener(selector.ClickSelectScenery);
+		Set(selector, "m_SelectButton", select);
+	}
+
+	// A dialog of the canvas that only the scene's buttons open: hidden, with its fade image.
+	static T CanvasDialog<T>(string name) where T : Component
+	{
+		GameObject d = Child(s_Canvas, name, typeof(RectTransform));
+		d.SetActive(false);
+		T dialog = d.AddComponent<T>();
+		Set(d.AddComponent<UnityDialog>(), "m_FadeImage", Child<Image>(d, "Fade"));
+		return dialog;
+	}
+
+	static Button OpenButton(GameObject parent, string name, Component dialog)
+	{
+		Button button = Child<Button>(parent, name);
+		button.onClick.AddListener(dialog.GetComponent<UnityDialog>().Show);
+		return button;
+	}
+
+	// A settings slider with its child "Slider" and its range; changed calls the dialog's handler.
+	static SettingsSlider ScenerySlider(GameObject parent, string name, float min, float max, UnityAction changed)
+	{
+		SettingsSlider s = Child<SettingsSlider>(parent, name);
+		s.slider = Child<Slider>(s.gameObject, "Slider");
+		s.minValue = s.slider.minValue = min;
+		s.maxValue = s.slider.maxValue = max;
+		if (changed != null)
+			s.slider.onValueChanged.AddListener(v => changed());
+		return s;
+	}
+
+	// The weather dialog: wind direction (degrees), strength (mph), turbulence, temperature (C), pressure (mbar).
+	static void Weather(GameObject opener)
+	{
+		WeatherDialog weather = CanvasDialog<WeatherDialog>("Weather");
+		GameObject d = weather.gameObject;
+		Set(weather, "m_WindDirectionSlider", ScenerySlider(d, "WindDirection", 0, 360, weather.OnWeatherSliderChanged));
+		Set(weather, "m_WindStrengthSlider", ScenerySlider(d, "WindStrength", 0, 50, weather.OnWeatherSliderChanged));
+		Set(weather, "m_WindTurbulenceSlider", ScenerySlider(d, "WindTurbulence", 0, 10, weather.OnWeatherSliderChanged));
+		Set(weather, "m_TemperatureSlider", ScenerySlider(d, "Temperature", -20, 50, weather.OnWeatherSliderChanged));
+		Set(weather, "m_AtmosphericPressureSlider", ScenerySlider(d, "AtmosphericPressure", 900, 1100, weather.OnWeatherSliderChanged));
+		Child<Button>(d, "Apply").onClick.AddListener(weather.OnClickApply);
+		Child<Button>(d, "Close").onClick.AddListener(weather.ClickClose);
+		OpenButton(opener, "Weather", weather);
+	}
+
+	// The scenery colour dialog: saturation, brightness and contrast in percent, applied as they change.
+	static void SceneryColourDialog(GameObject opener)
+	{
+		SceneryColour colour = CanvasDialog<SceneryColour>("SceneryColour");
+		GameObject d = colour.gameObject;
+		colour.m_SaturationSlider = ScenerySlider(d, "Saturation", 0, 200, colour.OnSaturationSliderChanged);
+		colour.m_BrightnessSlider = ScenerySlider(d, "Brightness", 0, 200, colour.OnBrightnessSliderChanged);
+		colour.m_ContrastSlider = ScenerySlider(d, "Contrast", 0, 200, colour.OnContrastSliderChanged);
+		Child<Button>(d, "Close").onClick.AddListener(colour.ClickClose);
+		OpenButton(opener, "SceneryColour", colour);
+	}
+
+	// The scene editor's prefabs (cursor, directional light, physics plane, water plane, terrain) and its
+	// terrain manager; the editor's window shows its top bar's buttons.
+	static void SceneEditor(SceneEditorManager editor)
+	{
+		Set(editor, "m_DefaultCursorPrefab", Child(s_Prefabs, "Cursor"));
+		Child(s_Prefabs, "DirectionalLight").AddComponent<Light>();
+		Set(editor, "m_DirectionalLightPrefab", s_Prefabs.transform.Find("DirectionalLight").gameObject);
+		Set(editor, "m_DefaultPlanePrefab", Child(s_Prefabs, "PhysicsPlane", typeof(BoxCollider)));
+		Set(editor, "m_WaterPlanePrefab", Child(s_Prefabs, "WaterPlane"));
+		Terrain terrain = Child(s_Prefabs, "Terrain").AddComponent<Terrain>();
+		terrain.terrainData = new TerrainData();
+		terrain.terrainData.size = new Vector3(100, 20, 100);
+		Set(editor, "m_TerrainPrefab", terrain.gameObject);
+		SceneEditorTerrainManager terrainManager = Add<SceneEditorTerrainManager>(s_Scene);
+		Set(terrainManager, "m_TerrainPrefab", terrain.gameObject);
+
+		SceneEditorManagerGUI gui = s_UI.sceneEditorManagerGUI;
+		GameObject d = gui.gameObject;
+		foreach (string panel in new[] { "m_EditPanel", "m_PanelsGo", "m_SelectorPanel", "m_UploadPanel", "m_EditorButtons", "m_ObjectListContent", "m_ObjectTransformPanel" })
+			Set(gui, panel, Child(d, panel.Substring(2), typeof(RectTransform)));
+		Set(gui, "m_SelectorContent", Child((GameObject)Field(gui, "m_SelectorPanel").GetValue(gui), "Content", typeof(RectTransform)));
+		Set(gui, "m_EditButton", Child<Button>(d, "Edit"));
+		Child<Button>(d, "Load").onClick.AddListener(gui.LoadScene);
+		Child<Button>(d, "Save").onClick.AddListener(gui.SaveScene);
+		Child<Button>(d, "GenerateTerrain").onClick.AddListener(gui.GenerateTerrain);
+	}
+
+	// Training: the exercises (each with its hover and model spot prefabs) that the manager instantiates, the
+	// training menu's hover and follow panels with their mode buttons and start buttons, its settings, the
+	// cone layout dropdown and the HUD's progress pie chart.
+	static void Training(TrainingManager training)
+	{
+		HoverSpot hoverSpot = Child(s_Prefabs, "HoverSpot").AddComponent<HoverSpot>();
+		hoverSpot.material = new Material((Shader)null);
+		ModelSpot modelSpot = Child(s_Prefabs, "ModelSpot").AddComponent<ModelSpot>();
+		modelSpot.material = new Material((Shader)null);
+		var games = new List<TrainingGame>();
+		void Game<T>(TrainingGame.ETrainingGame type) where T : TrainingGame
+		{
+			T game = Child(s_Prefabs, type.ToString()).AddComponent<T>();
+			Set(game, "m_TrainingGame", type);
+			game.hoverSpotPrefab = hoverSpot;
+			game.modelSpotPrefab = modelSpot;
+			games.Add(game);
+		}
+		Game<HoverTailInGame>(TrainingGame.ETrainingGame.HoverTailIn);
+		Game<HoverNoseInGame>(TrainingGame.ETrainingGame.HoverNoseIn);
+		Game<HoverSideInGame>(TrainingGame.ETrainingGame.HoverSideIn);
+		Game<HoverInvertedGame>(TrainingGame.ETrainingGame.HoverInverted);
+		Game<FollowSideToSide>(TrainingGame.ETrainingGame.FollowSideToSide);
+		Game<FollowForwardAndBack>(TrainingGame.ETrainingGame.FollowForwardAndBack);
+		Set(training, "m_TrainingGames", games);
+
+		GameObject menu = s_UI.trainingMenu.gameObject;
+		TrainingModes(Child<TrainingHoverPanel>(menu, "Hover"), "TailIn", "NoseIn", "SideIn", "Inverted");
+		TrainingModes(Child<TrainingFollowPanel>(menu, "Follow"), "FigureEight", "SideToSide", "ForwardAndBack");
+		TrainingSettings settings = Child<TrainingSettings>(menu, "Settings");
+		Set(settings, "m_TargetSizeSlider", ScenerySlider(settings.gameObject, "TargetSize", 0, 100, settings.OnTargetSizeSlider));
+		Set(settings, "m_TargetDistanceSlider", ScenerySlider(settings.gameObject, "TargetDistance", 0, 100, settings.OnTargetDistanceSlider));
+		Set(settings, "m_TargetSpeedSlider", ScenerySlider(settings.gameObject, "TargetSpeed", 0, 100, settings.OnTargetSpeedSlider));
+
+		ConeModes cones = (ConeModes)Field(s_UI, "m_ConeModes").GetValue(s_UI);
+		OpenButton(menu, "ConeLayout", cones);
+		Dropdown dropdown = Child<Dropdown>(cones.gameObject, "Cones");
+		foreach (string option in new[] { "off", "square", "m shape", "t shape" })
+			dropdown.options.Add(new Dropdown.OptionData(option));
+		dropdown.onValueChanged.AddListener(cones.OnConeDropdownValueChanged);
+		Set(cones, "m_ConeDropdown", dropdown);
+
+		TrainingHud hud = s_UI.trainingHud;
+		ProgressPieChart pie = Child<ProgressPieChart>(hud.gameObject, "Progress");
+		pie.fillImage = Child<Image>(pie.gameObject, "Fill");
+		pie.text = Child<Text>(pie.gameObject, "Text");
+		hud.progressPieChart = pie;
+	}
+
+	// A training panel's mode buttons, one toggled at a time, and its start button.
+	static void TrainingModes(TrainingPanel panel, params string[] modes)
+	{
+		ToggleButtonGroup group = Child<ToggleButtonGroup>(panel.gameObject, "Modes");
+		var buttons = new ToggleButton[modes.Length];
+		for (int i = 0; i < modes.Length; i++)
+			buttons[i] = CameraButton(group, modes[i]);
+		group.toggleButtons = buttons;
+		group.toggleMode = ToggleButtonGroup.ToggleMode.ToggleModeHighlight;
+		Set(panel, "m_ToggleButtonGroup", group);
+		Child<Button>(panel.gameObject, "Start").onClick.AddListener(panel.OnClickStart);
+	}
+
+	// The race: the race manager (kept across loads) with its rank manager and the replay recorder; the race
+	// canvas with the race HUD and its panels; the race settings' controls; on the player's model controller
+	// prefab the statistics, progress tracker and race view that ranking reads.
+	static void Race()
+	{
+		RaceManager race = Add<RaceManager>(s_Scene);
+		race.gameObject.AddComponent<RankManager>();
+		ReplayManager replay = race.gameObject.AddComponent<ReplayManager>();
+		for (int i = 0; i < replay.racers.Count; i++)
+			replay.racers[i] = new ReplayManager.Racers();
+
+		GameObject controller = (GameObject)Field(s_App, "m_ModelControllerPrefab").GetValue(s_App);
+		controller.AddComponent<Statistics>();
+		controller.AddComponent<ProgressTracker>();
+		controller.AddComponent<RaceView>();
+
+		GameObject canvas = Child(s_UI.gameObject, "RaceCanvas", typeof(RectTransform));
+		Set(s_UI, "m_RaceCanvas", canvas.AddComponent<Canvas>());
+		RaceUI ui = canvas.AddComponent<RaceUI>();
+		ui.racePanel = Child(canvas, "Race", typeof(RectTransform));
+		ui.pausePanel = Child(canvas, "Pause", typeof(RectTransform));
+		ui.race_ko_Panel = Child(canvas, "KnockedOut", typeof(RectTransform));
+		ui.raceSessionStartPanel = Child(canvas, "SessionStart", typeof(RectTransform));
+		Child<Button>(ui.raceSessionStartPanel, "Start").onClick.AddListener(s_App.ClickRaceSessionStart);
+		foreach (string text in new[] { "rank", "lap", "currentLapTime", "previousLapTime", "bestLapTime", "totalTime", "currentSpeed", "currentGear", "countdown", "raceInfo", "wrongwayText" })
+			Set(ui, text, Child<Text>(ui.racePanel, text));
+		for (int i = 0; i < 3; i++)
+		{
+			GameObject row = Child(ui.racePanel, "Standing", typeof(RectTransform));
+			ui.raceStandings.Add(new RaceUI.RaceStandings { pos = Child<Text>(row, "Pos"), name = Child<Text>(row, "Name"), time = Child<Text>(row, "Time") });
+		}
+		RaceCompletedUI results = Child<RaceCompletedUI>(canvas, "RaceCompleted");
+		ui.race_completePanel = results.gameObject;
+		results.m_Content = Child(ui.race_completePanel, "Content", typeof(RectTransform));
+		results.m_HostButtons = Child(ui.race_completePanel, "Host", typeof(RectTransform));
+		results.m_ClientButtons = Child(ui.race_completePanel, "Client", typeof(RectTransform));
+		Child<Button>(results.m_HostButtons, "Replay").onClick.AddListener(replay.ViewReplay);
+		Child<Button>(results.m_HostButtons, "Restart").onClick.AddListener(race.RestartRace);
+		RaceStandingsUI result = Child<RaceStandingsUI>(s_Prefabs, "Result");
+		foreach (string text in new[] { "m_Position", "m_RacerName", "m_VehicleName", "m_BestLapTime", "m_TotalTime" })
+			Set(result, text, Child<Text>(result.gameObject, text));
+		results.m_ResultPrefab = result.gameObject;
+
+		Image fade = Child<Image>(s_Canvas, "ScreenFade");
+		fade.gameObject.SetActive(false);
+		Set(s_UI, "screenFade", fade);
+
+		RaceSettings settings = s_UI.raceSettingsMenu;
+		GameObject d = settings.gameObject;
+		settings.m_LapsText = Child<Text>(d, "Laps");
+		settings.m_OpponentsText = Child<Text>(d, "Opponents");
+		settings.m_RaceTypeText = Child<Text>(d, "RaceType");
+		settings.m_AiDifficultyText = Child<Text>(d, "AiDifficulty");
+		settings.m_PlayerNameText = Child<InputField>(d, "PlayerName");
+		settings.m_OfflineButtonPanel = Child(d, "Offline", typeof(RectTransform));
+		settings.m_OnlineButtonPanel = Child(d, "Online", typeof(RectTransform));
+		Child<Button>(d, "LessLaps").onClick.AddListener(() => settings.AddLaps(-1));
+		Child<Button>(d, "MoreLaps").onClick.AddListener(() => settings.AddLaps(1));
+		Child<Button>(d, "RaceType").onClick.AddListener(() => settings.AddRaceType(1));
 	}
 }

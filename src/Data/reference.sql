@@ -100,3 +100,9 @@ FROM (VALUES
 -- prefab are found by, enabled (crud not 0: DatabaseManager.SetupEnabledModels). Picking it copies this row
 -- into the user's models.
 INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (50, 217, 1, 2, 'Heli', 'Models/Heli', 1);
+
+-- The shipped sceneries (SceneryManager.m_Sceneries of the boot scene lists them; the selector shows them):
+-- 17, the code's default scenery (DatabaseManager.GetCurrentSceneId), and 18, a race track. The resource
+-- map gives the scene that each scenery's name loads.
+INSERT INTO scenery (id, name) VALUES (17, 'Field'), (18, 'Circuit');
+INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Field', 'Field', 'scene'), ('Circuit', 'Circuit', 'scene');

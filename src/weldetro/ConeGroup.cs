@@ -10,8 +10,16 @@ namespace weldetro {
         [SerializeField]
         private List<GameObject> m_ConeParents = new List<GameObject>();
 
+        /// <summary>
+        /// Sets each cone on the floor below it.
+        /// </summary>
         public void PlaceOnFloor() {
-
+            foreach (Cone cone in GetComponentsInChildren<Cone>()) {
+                RaycastHit hit;
+                if (Physics.Raycast(cone.transform.position + Vector3.up, Vector3.down, out hit)) {
+                    cone.transform.position = hit.point;
+                }
+            }
         }
 
         // Start is called before the first frame update

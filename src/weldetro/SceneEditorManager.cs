@@ -11,6 +11,7 @@ using UnityEngine.SceneManagement;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using System.Linq;
 
 namespace weldetro
 {
@@ -247,11 +248,19 @@ namespace weldetro
                 DestroyScene();
                 CreateSceneRoot();
 
-                foreach (SceneEditorData.SceneEditorObjectData data in scene.terrain)
+                // The terrain and the objects placed, each back at its place. The editor's own objects
+                // (cursor, light, physics plane, camera) are saved without a resource and are not rebuilt.
+                foreach (SceneEditorData.SceneEditorObjectData data in scene.terrain.Concat(scene.misc))
                 {
                     string resourceName = data.resourceName;
+                    if (string.IsNullOrEmpty(resourceName))
+                    {
+                        continue;
+                    }
                     SceneEditorObjectData seos = GetData(resourceName);
                     GameObject obj = CreateObject(seos);
+                    obj.transform.position = data.worldTransform.position;
+                    obj.transform.rotation = data.worldTransform.rotation;
 
                     SceneEditorObject seo = new SceneEditorObject();
                     seo.sceneObject = obj;
@@ -339,7 +348,14 @@ namespace weldetro
             try
             {
                 SceneEditorData.SceneEditorScene scene = CreateSceneData();
-                if(scene != null)
+                // A scene that was not loaded from a file asks for the file to save to; the file dialog's
+                // submit saves it there (SceneEditorManagerGUI.ClickFileDialogSubmit).
+                if (string.IsNullOrEmpty(m_SceneFilePath))
+                {
+                    ApplicationManager am = ApplicationManager.instance;
+                    UIStateManager.instance.ShowFileSaveDialog(am.pathData.mydocumentsPath + "/Exports/", "*.accurcscene");
+                }
+                else if(scene != null)
                 {
                     string sceneData = JsonUtility.ToJson(scene, true);
                     System.IO.File.WriteAllText(m_SceneFilePath, sceneData);
@@ -448,7 +464,7 @@ namespace weldetro
             if (selectorMode == SelectorMode.Place)
             {
                 Event e = Event.current;
-                if(e.button == 0 && e.isMouse)
+                if(e.button == 0 && e.type == EventType.MouseDown)
                 {
                     SceneEditorObject cursor = m_SceneObjectData.GetObjectByType(SceneEditorObject.SceneEditorObjectType.Cursor);
                     if(cursor != null)
@@ -457,6 +473,14 @@ namespace weldetro
                         obj.transform.SetParent(m_SceneRoot.transform, false);
                         obj.transform.position = cursor.sceneObject.transform.position;
                         obj.transform.rotation = cursor.sceneObject.transform.rotation;
+
+                        // The object placed is one of the scene's, which a save writes.
+                        SceneEditorObject seo = new SceneEditorObject();
+                        seo.sceneObject = obj;
+                        seo.type = m_CurrentObjectData.type;
+                        seo.seed = (int)Time.time;
+                        seo.resourceName = m_CurrentObjectData.name;
+                        m_SceneObjectData.objects.Add(seo);
                     }
                 }
             }

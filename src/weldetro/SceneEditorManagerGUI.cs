@@ -482,7 +482,15 @@ namespace weldetro
             {
                 SceneEditorManager sem = SceneEditorManager.instance;
                 sem.sceneFilePath = filePath;
-                sem.LoadScene();
+                // The file asked for by a save (SceneEditorManager.SaveScene) is saved to, any other is loaded.
+                if (UIManager.instance.fileBrowser.mode == FileBrowserDialog.Mode.Save)
+                {
+                    sem.SaveScene();
+                }
+                else
+                {
+                    sem.LoadScene();
+                }
             }
         }
 

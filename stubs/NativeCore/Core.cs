@@ -186,6 +186,8 @@ namespace NativeCore
 				break;
 			case "modelReset":
 				CoreWorld.ResetModel();
+				// The scenery is reset with the model: its handler places the chosen cone layout.
+				Send("sceneryReset", new PluginEvent());
 				break;
 			case "modelDelete":
 				int deleteId;
