@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using UnityStandardAssets.Utility;
 using weldetro;
 
 public static partial class Boot
@@ -11,7 +12,13 @@ public static partial class Boot
 	{
 		SceneryManager scenery = BootManager<SceneryManager>();
 		// The shipped sceneries (src/Data/reference.sql: refdb.scenery and refdb.resourcemap), as the selector lists them.
-		Set(scenery, "m_Sceneries", new List<SceneSetup> { ShippedScenery(17, "Field", false), ShippedScenery(18, "Circuit", true) });
+		scenery.sceneries.AddRange(new[] { ShippedScenery(17, "Field", false), ShippedScenery(18, "Circuit", true) });
+		// A race track's scene holds its waypoint circuit too, made as it loads (before the game hears of the load).
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+		{
+			if (scenery.sceneries.Exists(s => s.sceneName == scene.name && s.isRaceTrack))
+				RaceCircuit();
+		};
 		Cones(scenery);
 		ScenerySelectorDialog(s_UI.scenerySelector);
 		// The weather and scenery colour dialogs, opened by their buttons in the flight's quick settings.
@@ -27,6 +34,19 @@ public static partial class Boot
 	static T BootManager<T>() where T : Component
 	{
 		return s_Scene.Find(go => go.GetComponent<T>()).GetComponent<T>();
+	}
+
+	// A square circuit of 20 m sides whose last waypoint, the start and finish line, is at the model start.
+	static void RaceCircuit()
+	{
+		WaypointCircuit circuit = new GameObject("Circuit").AddComponent<WaypointCircuit>();
+		Vector3[] points = { new Vector3(20, 0, 0), new Vector3(20, 0, 20), new Vector3(0, 0, 20), Vector3.zero };
+		circuit.waypointList.items = System.Array.ConvertAll(points, p =>
+		{
+			Transform waypoint = Child(circuit.gameObject, "Waypoint").transform;
+			waypoint.position = p;
+			return waypoint;
+		});
 	}
 
 	static SceneSetup ShippedScenery(int id, string name, bool raceTrack)
@@ -77,8 +97,6 @@ public static partial class Boot
 		SceneIcon sceneIcon = icon.AddComponent<SceneIcon>();
 		sceneIcon.m_SceneNameText = Child<Text>(icon, "Label");
 		sceneIcon.m_Thumb = Child<Image>(icon, "Thumb");
-		Button click = icon.AddComponent<Button>();
-		click.onClick.AddListener(sceneIcon.ClickScenery);
 		selector.m_ItemPrefab = icon;
 		selector.m_ScenerySelectPanel = Child(d, "ScenerySelect", typeof(RectTransform));
 		selector.m_RaceSelectPanel = Child(d, "RaceSelect", typeof(RectTransform));
@@ -298,5 +316,6 @@ public static partial class Boot
 		Child<Button>(d, "LessLaps").onClick.AddListener(() => settings.AddLaps(-1));
 		Child<Button>(d, "MoreLaps").onClick.AddListener(() => settings.AddLaps(1));
 		Child<Button>(d, "RaceType").onClick.AddListener(() => settings.AddRaceType(1));
+		Child<Button>(settings.m_OfflineButtonPanel, "Start").onClick.AddListener(s_App.ClickRaceSettingsStart);
 	}
 }

@@ -465,8 +465,9 @@ namespace weldetro
           instance.startMenu.dialog.Hide();
         if ((bool) (UnityEngine.Object) instance.raceSettingsMenu)
           instance.raceSettingsMenu.dialog.Hide();
+        // Shown through the UI state, which hides the selector again when the race track loads.
         if ((bool) (UnityEngine.Object) instance.scenerySelector)
-          instance.scenerySelector.dialog.Show();
+          UIStateManager.instance.ShowScenerySelector();
       }
       // The flag is set even without a UIManager, so the next level load still enters race mode.
       this.enterRaceModeOnLevelLoad = true;

@@ -367,7 +367,7 @@ namespace weldetro
 
 		public void ResetModel()
 		{
-			CoreWorld.ResetModel();
+			Core.ResetModel();
 		}
 
 		public void SetModelStartPosition(Vector3 position)

@@ -185,9 +185,7 @@ namespace NativeCore
 				CoreWorld.ClearModel();
 				break;
 			case "modelReset":
-				CoreWorld.ResetModel();
-				// The scenery is reset with the model: its handler places the chosen cone layout.
-				Send("sceneryReset", new PluginEvent());
+				ResetModel();
 				break;
 			case "modelDelete":
 				int deleteId;
@@ -225,6 +223,15 @@ namespace NativeCore
 				CoreDatabase.ResetUser();
 				break;
 			}
+		}
+
+		/// <summary>
+		/// The model back at its start, and the scenery reset with it (its handler places the chosen cone layout).
+		/// </summary>
+		internal static void ResetModel()
+		{
+			CoreWorld.ResetModel();
+			Send("sceneryReset", new PluginEvent());
 		}
 
 		/// <summary>

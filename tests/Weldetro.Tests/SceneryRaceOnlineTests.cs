@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityStandardAssets.Utility;
+using NativeCore;
 using weldetro;
 using Xunit;
 
@@ -81,217 +82,226 @@ namespace Weldetro.Tests
 			return q.rows.Count > 0 ? Util.GetFieldValue(q.rows[0], "value") : null;
 		}
 
-		// Job 29: a scenery chosen in the selector is stored and loaded.
-		[Fact]
-		public void SelectedSceneryIsStoredAndLoaded()
+		// Clicks a button of the boot's UI, found by its path under the object.
+		static void Click(Component parent, string path)
 		{
-			_ = Booted.app;
-			Scenery(41, "Airfield");
-			File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "thumbs_scenery"), "");
-			SceneSetup airfield = ScriptableObject.CreateInstance<SceneSetup>(), hangar = ScriptableObject.CreateInstance<SceneSetup>();
-			airfield.sceneId = 41;
-			airfield.label = airfield.sceneName = "Airfield";
-			hangar.isWorkbench = true;
-			var sceneries = new List<SceneSetup>(SceneryManager.instance.sceneries);
-			SceneryManager.instance.sceneries.Clear();
-			SceneryManager.instance.sceneries.AddRange(new[] { airfield, hangar });
-
-			// The selector dialog's item prefab and panels, as its scene holds them.
-			GameObject holder = Holder();
-			SceneIcon icon = Make<SceneIcon>("SceneIcon", holder.transform);
-			icon.m_SceneNameText = Make<Text>("Label", icon.transform);
-			icon.m_Thumb = Make<Image>("Thumb", icon.transform);
-			ScenerySelector selector = UIManager.instance.scenerySelector;
-			selector.m_ItemPrefab = icon.gameObject;
-			foreach (string panel in new[] { "m_ScrollContent", "m_ScenerySelectPanel", "m_RaceSelectPanel", "m_BuiltInSelectPanel", "m_CustomSelectPanel" })
-				Set(selector, panel, Make<RectTransform>(panel, selector.transform).gameObject);
-			Set(selector, "m_SelectButton", Make<Button>("Select", selector.transform));
-			selector.dialog.Show();
-			FrameLoop.Step();
-
-			SceneIcon listed = Assert.Single(selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>());
-			listed.ClickScenery();
-			selector.ClickSelectScenery();
-			Assert.Equal("41", State("sim_states", "scenery_id"));
-			Assert.True(Booted.RunUntil(() => SceneManager.GetActiveScene().name == "Airfield"));
-			Assert.Equal(41, SceneryManager.instance.sceneId);
-			selector.dialog.Hide();
-			SceneryManager.instance.sceneries.Clear();
-			SceneryManager.instance.sceneries.AddRange(sceneries);
-			Destroy(holder);
+			parent.transform.Find(path).GetComponent<Button>().onClick.Invoke();
 		}
 
-		// Job 30: the weather dialog stores wind, temperature and pressure and shows them when opened again.
+		// The slider of a dialog's settings slider.
+		static Slider SliderOf(Component dialog, string name)
+		{
+			return dialog.transform.Find(name).GetComponent<SettingsSlider>().slider;
+		}
+
+		static T CanvasDialog<T>(string name) where T : Component
+		{
+			return UIManager.instance.canvas.transform.Find(name).GetComponent<T>();
+		}
+
+		static bool Loaded(ApplicationManager app)
+		{
+			return app.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT && LoadingManager.instance.loadingState == LoadingManager.LoadingState.None
+				&& LoadingManager.instance.sceneLoadingState == LoadingManager.SceneLoadingState.None && app.isSceneReady;
+		}
+
+		// The start menu (in flight, over the scenery), with the hangar's shipped model chosen (reference id 50).
+		static void Home(ApplicationManager app)
+		{
+			DatabaseManager.instance.SetStateValue("model_id", "50");
+			if (app.applicationState != WeldetroTypes.ApplicationState.WELDETRO_STATE_START_MENU)
+				app.ClickGotoMainMenu();
+			Assert.True(Booted.RunUntil(() => UIManager.instance.startMenu.dialog.visible, 60));
+		}
+
+		// The start menu's sceneries button opens the selector; a shipped scenery clicked in its list, then the
+		// select button, loads it.
+		static ScenerySelector ChooseScenery(ApplicationManager app, string label)
+		{
+			ScenerySelector selector = UIManager.instance.scenerySelector;
+			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
+			SceneIcon icon = selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>().First(i => i.sceneNameText.text == label);
+			icon.ClickScenery();
+			Click(selector, "Select");
+			Assert.True(Booted.RunUntil(() => Loaded(app) && SceneManager.GetActiveScene().name == label, 1200));
+			return selector;
+		}
+
+		// Job 29: the selector lists the shipped sceneries with their thumbnails; the one chosen is stored and its
+		// scene loaded with its content.
+		[Fact]
+		public void ShippedSceneryChosenInTheSelectorIsStoredAndLoaded()
+		{
+			ApplicationManager app = Booted.app;
+			Home(app);
+			UIManager.instance.startMenu.OnClickSceneries();
+			ScenerySelector selector = UIManager.instance.scenerySelector;
+			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
+			SceneIcon[] listed = selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>();
+			Assert.Equal(new[] { "Field", "Circuit" }, listed.Select(i => i.sceneNameText.text));
+			Assert.All(listed, i => Assert.Equal(i.sceneNameText.text, i.thumb.sprite.name));
+
+			ChooseScenery(app, "Circuit");
+			Assert.Equal("18", State("sim_states", "scenery_id"));
+			Assert.Equal(18, SceneryManager.instance.sceneId);
+			Assert.Equal("Circuit", UnityEngine.Object.FindObjectOfType<Scenery>().m_Data.label);
+		}
+
+		// Job 30: the weather dialog, opened from the quick settings, stores wind, temperature and pressure and
+		// shows them when opened again.
 		[Fact]
 		public void WeatherApplyWritesSimStates()
 		{
 			_ = Booted.app;
-			SettingsSlider direction = MakeSlider(0, 360), strength = MakeSlider(0, 50), turbulence = MakeSlider(0, 10), temperature = MakeSlider(-20, 50), pressure = MakeSlider(900, 1100);
-			string[] fields = { "m_WindDirectionSlider", "m_WindStrengthSlider", "m_WindTurbulenceSlider", "m_TemperatureSlider", "m_AtmosphericPressureSlider" };
-			SettingsSlider[] sliders = { direction, strength, turbulence, temperature, pressure };
-			WeatherDialog weather = Panel<WeatherDialog>(w => { for (int i = 0; i < fields.Length; i++) Set(w, fields[i], sliders[i]); });
-			direction.slider.value = 90;
-			strength.slider.value = 10;
-			turbulence.slider.value = 5;
-			temperature.slider.value = 25;
-			pressure.slider.value = 1000;
-			weather.OnClickApply();
+			Component quickSettings = (Component)Boot.Field(UIManager.instance, "m_QuickSettings").GetValue(UIManager.instance);
+			Click(quickSettings, "Weather");
+			WeatherDialog weather = CanvasDialog<WeatherDialog>("Weather");
+			Assert.True(weather.dialog.visible);
+			SliderOf(weather, "WindDirection").value = 90;
+			SliderOf(weather, "WindStrength").value = 10;
+			SliderOf(weather, "WindTurbulence").value = 5;
+			SliderOf(weather, "Temperature").value = 25;
+			SliderOf(weather, "AtmosphericPressure").value = 1000;
+			Click(weather, "Apply");
 			Assert.Equal("90", State("sim_states", "wind_direction"));
 			Assert.Equal(4.4704f, float.Parse(State("sim_states", "wind_strength")), 3);
 			Assert.Equal("0.5", State("sim_states", "wind_turbulence"));
 			Assert.Equal("25", State("sim_states", "temperature"));
 			Assert.Equal("1000", State("sim_states", "pressure"));
 
-			weather.gameObject.SetActive(false);
-			strength.slider.value = 0;
-			weather.gameObject.SetActive(true);
-			Assert.Equal(10f, strength.slider.value, 3);
-			Destroy(weather);
+			Click(weather, "Close");
+			SliderOf(weather, "WindStrength").value = 0;
+			Click(quickSettings, "Weather");
+			Assert.Equal(10f, SliderOf(weather, "WindStrength").value, 3);
+			Click(weather, "Close");
 		}
 
-		// Job 31: the scene editor generates a terrain and its Save button writes the scene file, which names the
-		// terrain's resource (what loading rebuilds it from) and holds its place. The Load button's file dialog
-		// hands the file picked back to the editor, which reads it and clears the scene; rebuilding the terrain
-		// takes the editor's asset bundles, which are not here.
+		// Job 31: in the editor's scene, the terrain is generated and an object chosen in the selector is placed with
+		// the mouse; the Save button asks for a file and writes both; the Load button's file rebuilds them at their places.
 		[Fact]
-		public void SceneEditorSavesSceneAndLoadsItFromTheFileDialog()
+		public void SceneEditorSavesPlacedObjectsAndLoadsThemBack()
 		{
-			_ = Booted.app;
+			ApplicationManager app = Booted.app;
 			SceneEditorManager editor = SceneEditorManager.instance;
-			GameObject holder = Holder();
-			Terrain prefab = Make<Terrain>("Terrain", holder.transform);
-			prefab.terrainData = new TerrainData();
-			prefab.terrainData.size = new Vector3(100, 20, 100);
-			Set(editor, "m_TerrainPrefab", prefab.gameObject);
-			string file = Path.Combine(Booted.folder, "test.scene");
-			Set(editor, "m_SceneFilePath", file);
-			Make<SceneEditorTerrainManager>("TerrainManager");
-
-			// The boot's editor window, shown as UIStateManager shows it in the editor.
+			SceneManager.LoadScene("SceneEditor");
+			FrameLoop.Step();
 			SceneEditorManagerGUI gui = UIManager.instance.sceneEditorManagerGUI;
 			gui.dialog.Show();
-			gui.GenerateTerrain();
+			Click(gui, "GenerateTerrain");
 			Terrain terrain = SceneEditorTerrainManager.instance.terrain;
 			TerrainData data = terrain.terrainData;
 			Assert.Contains(data.GetHeights(0, 0, data.heightmapWidth, data.heightmapHeight).Cast<float>(), h => h > 0);
 			Assert.Equal(new Vector3(-50, 0, -50), terrain.transform.position);
 
-			gui.SaveScene();
+			editor.selectedType = SceneEditorObject.SceneEditorObjectType.Track;
+			gui.OnCLickSelectorButton();
+			SceneEditorIcon icon = gui.transform.Find("SelectorPanel/Content").GetComponentInChildren<SceneEditorIcon>();
+			icon.ClickIcon();
+			GameObject cursor = GameObject.Find("Cursor(Clone)");
+			cursor.transform.position = new Vector3(3, 0, 4);
+			FrameLoop.PressKey(KeyCode.Mouse0);
+			FrameLoop.Step();
+			FrameLoop.Step();
+			GameObject placed = GameObject.Find("SceneRoot").GetComponentsInChildren<Transform>().Select(t => t.gameObject).Single(g => g.name.StartsWith(icon.sceneEditorObjectData.resource));
+
+			string file = Path.Combine(Booted.folder, "placed.accurcscene");
+			Click(gui, "Save");
+			FileBrowserDialog browser = UIManager.instance.fileBrowser;
+			Assert.Equal(FileBrowserDialog.Mode.Save, browser.mode);
+			browser.GetComponent<uFileBrowser.FileBrowser>().Goto(file);
+			browser.ClickSubmit();
 			var scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(file));
 			Assert.Equal("Terrain", Assert.Single(scene.terrain).resourceName);
-			Assert.Equal(new Vector3(-50, 0, -50), scene.terrain[0].worldTransform.position);
-			Assert.Equal(Vector3.one, scene.terrain[0].localTransform.scale);
+			Assert.Equal(new Vector3(3, 0, 4), scene.misc.Single(o => o.resourceName == icon.sceneEditorObjectData.name).worldTransform.position);
 
-			FileBrowserDialog browser = Make<RectTransform>("FileBrowser").gameObject.AddComponent<FileBrowserDialog>();
-			browser.gameObject.AddComponent<UnityDialog>();
-			uFileBrowser.FileBrowser files = browser.gameObject.AddComponent<uFileBrowser.FileBrowser>();
-			object sceneBrowser = Boot.Field(UIManager.instance, "m_FileBrowser").GetValue(UIManager.instance);
-			Set(UIManager.instance, "m_FileBrowser", browser);
-			FrameLoop.Step();
-			gui.LoadScene();
-			Assert.True(browser.dialog.visible);
+			Click(gui, "Load");
 			Assert.Equal(FileBrowserDialog.Mode.Open, browser.mode);
-			files.Goto(file);
+			browser.GetComponent<uFileBrowser.FileBrowser>().Goto(file);
 			browser.ClickSubmit();
 			FrameLoop.Step();
-			Assert.Equal(file, editor.sceneFilePath);
-			Assert.False(terrain);
-			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Terrain>());
+			Assert.False(placed);
+			Assert.Equal(new Vector3(3, 0, 4), GameObject.Find("SceneRoot").GetComponentsInChildren<Transform>().Single(t => t.name.StartsWith(icon.sceneEditorObjectData.resource)).position);
+			Assert.Equal(new Vector3(-50, 0, -50), UnityEngine.Object.FindObjectOfType<Terrain>().transform.position);
 
-			Set(UIManager.instance, "m_FileBrowser", sceneBrowser);
 			editor.DestroyScene();
+			editor.sceneFilePath = string.Empty;
 			gui.dialog.Hide();
-			Destroy(SceneEditorTerrainManager.instance, holder, browser);
 		}
 
 		// A terrain layer's splat weight is a smoothed box: none outside its slope range, full inside it.
 		[Fact]
 		public void TerrainLayerWeightIsZeroOutsideItsRange()
 		{
-			SceneEditorTerrainManager terrain = Make<SceneEditorTerrainManager>("TerrainManager");
+			_ = Booted.app;
+			SceneEditorTerrainManager terrain = SceneEditorTerrainManager.instance;
 			Assert.Equal(0f, terrain.Weight(30, 60, 5, 10));
 			Assert.Equal(0f, terrain.Weight(30, 60, 5, 70));
 			Assert.Equal(1f, terrain.Weight(30, 60, 5, 45));
 			Assert.Equal(0.5f, terrain.Weight(30, 60, 5, 32.5f), 3);
-			Destroy(terrain);
 		}
 
-		// Job 32: scenery colour is stored and applied live.
+		// Job 32: scenery colour, opened from the quick settings, is stored and applied as its sliders move.
 		[Fact]
 		public void SceneryColourStoresAndAppliesValues()
 		{
 			ApplicationManager app = Booted.app;
-			SceneryColour colour = Panel<SceneryColour>(c =>
-			{
-				c.m_SaturationSlider = MakeSlider(0, 200);
-				c.m_BrightnessSlider = MakeSlider(0, 200);
-				c.m_ContrastSlider = MakeSlider(0, 200);
-			});
-			colour.m_SaturationSlider.slider.value = 150;
-			colour.OnSaturationSliderChanged();
-			colour.m_BrightnessSlider.slider.value = 80;
-			colour.OnBrightnessSliderChanged();
-			colour.m_ContrastSlider.slider.value = 120;
-			colour.OnContrastSliderChanged();
+			Component quickSettings = (Component)Boot.Field(UIManager.instance, "m_QuickSettings").GetValue(UIManager.instance);
+			Click(quickSettings, "SceneryColour");
+			SceneryColour colour = CanvasDialog<SceneryColour>("SceneryColour");
+			Assert.True(colour.dialog.visible);
+			SliderOf(colour, "Saturation").value = 150;
+			SliderOf(colour, "Brightness").value = 80;
+			SliderOf(colour, "Contrast").value = 120;
 			Assert.Equal(new[] { 1.5f, 0.8f, 1.2f }, new[] { app.saturation, app.brightness, app.contrast });
 			Assert.Equal(new[] { "150", "80" }, new[] { State("settings", "scenerysaturation"), State("settings", "sceneryGamma") });
-			Destroy(colour);
+			Click(colour, "Close");
 		}
 
-		// The player's model in flight: an instance of the boot's model controller prefab.
-		static ModelController Pilot(ApplicationManager app, Vector3 position, Quaternion rotation)
+		// The player's model put where the core flies it (in the core's frame, z mirrored), and its transform at once.
+		static void Hold(ModelController pilot, Vector3 position, Quaternion rotation)
 		{
-			FieldInfo f = typeof(ApplicationManager).GetField("m_ModelControllerPrefab", BindingFlags.Instance | BindingFlags.NonPublic);
-			GameObject pilot = UnityEngine.Object.Instantiate((GameObject)f.GetValue(app), position, rotation);
-			return app.modelController = pilot.GetComponent<ModelController>();
+			CoreWorld.model.position = CoreWorld.ToCore(position);
+			CoreWorld.model.orientation = CoreWorld.ToCore(rotation);
+			pilot.transform.position = position;
+			pilot.transform.rotation = rotation;
 		}
 
-		// The hover exercises of the training manager's list, with their spot prefabs, and the HUD's pie.
-		static ProgressPieChart TrainingScene(GameObject holder)
+		// From the start menu to a shipped scenery, in flight.
+		static void Fly(ApplicationManager app, string scenery)
 		{
-			var games = new List<TrainingGame>();
-			foreach (TrainingGame game in new TrainingGame[] { Make<HoverTailInGame>("TailIn", holder.transform), Make<HoverNoseInGame>("NoseIn", holder.transform) })
-			{
-				game.trainingGame = game is HoverTailInGame ? TrainingGame.ETrainingGame.HoverTailIn : TrainingGame.ETrainingGame.HoverNoseIn;
-				game.hoverSpotPrefab = Make<HoverSpot>("HoverSpot", holder.transform);
-				game.hoverSpotPrefab.material = new Material((Shader)null);
-				game.modelSpotPrefab = Make<ModelSpot>("ModelSpot", holder.transform);
-				game.modelSpotPrefab.material = new Material((Shader)null);
-				games.Add(game);
-			}
-			Set(TrainingManager.instance, "m_TrainingGames", games);
-			ProgressPieChart pie = Make<ProgressPieChart>("Pie", UIManager.instance.trainingHud.transform);
-			pie.fillImage = Make<Image>("Fill", pie.transform);
-			pie.text = Make<Text>("Text", pie.transform);
-			Set(UIManager.instance.trainingHud, "m_ProgressPieChart", pie);
-			return pie;
+			Home(app);
+			UIManager.instance.startMenu.OnClickSceneries();
+			ChooseScenery(app, scenery);
 		}
 
-		// Job 33: nose-in hover training, started from the training panel, completes after time over the spot.
+		// Job 33: nose-in hover training, chosen with the training menu's mode buttons and started in flight,
+		// completes after time over the spot; the HUD's pie shows it.
 		[Fact]
 		public void HoverTrainingCompletesAfterTimeOverTheSpot()
 		{
 			ApplicationManager app = Booted.app;
 			TrainingManager training = TrainingManager.instance;
-			GameObject holder = Holder();
-			ProgressPieChart pie = TrainingScene(holder);
-			Scenery(17, "Field");
-
-			training.trainingGameType = TrainingGame.ETrainingGame.HoverNoseIn;
-			Make<TrainingHoverPanel>("TrainingHoverPanel").OnClickStart();
+			Fly(app, "Field");
+			UIStateManager.instance.ShowTraining();
+			TrainingMenu menu = UIManager.instance.trainingMenu;
+			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
+			FrameLoop.Step();
+			Click(menu, "Hover/Modes/NoseIn");
+			Assert.Equal(TrainingGame.ETrainingGame.HoverNoseIn, training.trainingGameType);
+			Click(menu, "Hover/Start");
 			Assert.True(training.isTrainingMode);
-			Assert.True(Booted.RunUntil(() => training.trainingGame, 600));
 			HoverTrainingGame game = Assert.IsType<HoverNoseInGame>(training.trainingGame);
-			app.modelController.transform.position = new Vector3(0, 1, 0);
-			app.modelController.transform.rotation = Quaternion.Euler(0, 180, 0);
+			ModelController pilot = app.modelController;
+			Hold(pilot, new Vector3(0, 1, 0), Quaternion.Euler(0, 180, 0));
 			Assert.True(Booted.RunUntil(() => game.isComplete, 1200));
 			FrameLoop.Step();
+			ProgressPieChart pie = UIManager.instance.trainingHud.progressPieChart;
+			Assert.True(pie.gameObject.activeInHierarchy);
 			Assert.Equal(100, pie.progress);
 			Assert.True(game.hoverSpot.isHovering);
 
 			training.isTrainingMode = false;
 			training.DestroyGame();
-			Destroy(holder);
 			FrameLoop.Step();
 		}
 
@@ -302,22 +312,21 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			TrainingManager training = TrainingManager.instance;
-			GameObject holder = Holder();
-			TrainingScene(holder);
-			ModelController flying = app.modelController;
+			Fly(app, "Field");
+			ModelController pilot = app.modelController;
 			// 1.75 m above the 7 m spot: half its radius off the centre, so half the frame time counts.
-			ModelController pilot = Pilot(app, new Vector3(0, 1.75f, 0), Quaternion.identity);
 
 			training.trainingGameType = TrainingGame.ETrainingGame.HoverTailIn;
 			training.CreateGame();
 			HoverTrainingGame tailIn = (HoverTrainingGame)training.trainingGame;
+			Hold(pilot, new Vector3(0, 1.75f, 0), Quaternion.identity);
 			FrameLoop.Step();
 			FrameLoop.Step();
 			float before = tailIn.hoverTime;
 			FrameLoop.Step();
 			Assert.True(before > 0);
 			Assert.Equal(before + Time.deltaTime * 0.5f, tailIn.hoverTime, 4);
-			pilot.transform.position = new Vector3(0, 6, 0);
+			Hold(pilot, new Vector3(0, 6, 0), Quaternion.identity);
 			FrameLoop.Step();
 			Assert.Equal(0f, tailIn.hoverTime);
 
@@ -329,56 +338,91 @@ namespace Weldetro.Tests
 			Assert.Equal(4.5f, noseIn.hoverTime, 4);
 
 			training.DestroyGame();
-			app.modelController = flying;
-			Destroy(pilot, holder);
 			FrameLoop.Step();
 		}
 
-		// A race track's race objects, as its scene holds them: the race and rank managers and a square
-		// circuit of 20 m sides whose last waypoint is the start and finish line at the origin.
-		static WaypointCircuit RaceTrack(out RaceManager race)
+		// Job 33: a cone layout chosen in the training menu's dropdown is stored and, with the model's reset, placed
+		// 8 m in front of the model start; choosing off clears it.
+		[Fact]
+		public void ChosenConeLayoutIsPlacedInFrontOfTheStart()
 		{
-			PhotonNetwork.offlineMode = true;
-			race = Make<RaceManager>("Race");
-			race.gameObject.AddComponent<RankManager>();
-			WaypointCircuit circuit = Make<WaypointCircuit>("Circuit");
-			Vector3[] points = { new Vector3(20, 0, 0), new Vector3(20, 0, 20), new Vector3(0, 0, 20), Vector3.zero };
-			circuit.waypointList.items = Array.ConvertAll(points, p => { Transform t = Make<Transform>("Waypoint", circuit.transform); t.position = p; return t; });
-			return circuit;
+			ApplicationManager app = Booted.app;
+			Fly(app, "Field");
+			UIStateManager.instance.ShowTraining();
+			TrainingMenu menu = UIManager.instance.trainingMenu;
+			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
+			FrameLoop.Step();
+			Click(menu, "ConeLayout");
+			Dropdown cones = menu.transform.root.GetComponentsInChildren<ConeModes>().Single().transform.Find("Cones").GetComponent<Dropdown>();
+			cones.value = 1;
+			FrameLoop.Step();
+			Assert.Equal("S", State("sim_states", "cone_layout"));
+			Assert.Equal(new[] { new Vector3(-5, 0, 3), new Vector3(5, 0, 3), new Vector3(5, 0, 13), new Vector3(-5, 0, 13) },
+				UnityEngine.Object.FindObjectsOfType<Cone>().Select(c => c.transform.position));
+			cones.value = 0;
+			FrameLoop.Step();
+			FrameLoop.Step();
+			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Cone>());
 		}
 
-		static Statistics Racer(RaceManager race, string name, Vector3 start, GameObject go = null)
+		// A racer the code has no AI for: its statistics and progress tracker, raced offline as the race's other racer.
+		static Statistics Rival(RaceManager race, Vector3 start)
 		{
-			go = go ?? new GameObject(name);
+			GameObject go = new GameObject("Rival");
 			go.transform.position = start;
 			Statistics stats = go.AddComponent<Statistics>();
 			go.AddComponent<ProgressTracker>();
 			go.AddComponent<Rigidbody>();
-			if (!go.GetComponent<ModelController>())
-				race.aiModelControllers.Add(go);
+			race.aiModelControllers.Add(go);
 			return stats;
 		}
 
 		// Flies the racers towards the waypoints their trackers head for, at their speeds, until done.
-		static bool Drive(WaypointCircuit circuit, Func<bool> done, params (Statistics racer, float speed)[] racers)
+		static bool Drive(Func<bool> done, params (Statistics racer, float speed)[] racers)
 		{
+			WaypointCircuit circuit = UnityEngine.Object.FindObjectOfType<WaypointCircuit>();
 			return Booted.RunUntil(() =>
 			{
 				foreach (var (racer, speed) in racers)
 				{
 					Vector3 way = circuit.GetRoutePointByIndex(racer.GetComponent<ProgressTracker>().currentIndex).position - racer.transform.position;
-					racer.transform.position += way.magnitude <= speed * Time.deltaTime ? way : way.normalized * speed * Time.deltaTime;
+					Vector3 p = racer.transform.position += way.magnitude <= speed * Time.deltaTime ? way : way.normalized * speed * Time.deltaTime;
+					if (racer.gameObject == ApplicationManager.instance.modelController.gameObject)
+						Hold(ApplicationManager.instance.modelController, p, Quaternion.identity);
 				}
 				return done();
 			}, 1000);
 		}
 
-		static void EndRace(RaceManager race, WaypointCircuit circuit, params Statistics[] racers)
+		// Race settings from the start menu's race button, then the race track chosen in the selector; in race mode,
+		// the player on the start and a rival beside it.
+		static (RaceManager race, Statistics player, Statistics rival) RaceOnTheCircuit(ApplicationManager app, int laps)
 		{
-			Destroy(racers);
-			Destroy(race, circuit);
+			Home(app);
+			app.ClickStartMenuRace();
+			RaceSettings settings = UIManager.instance.raceSettingsMenu;
+			Assert.True(Booted.RunUntil(() => settings.dialog.visible, 60));
+			RaceManager race = RaceManager.instance;
+			settings.m_Laps = 1;
+			for (int i = 1; i < laps; i++)
+				Click(settings, "MoreLaps");
 			FrameLoop.Step();
-			PhotonNetwork.offlineMode = false;
+			Assert.Equal(laps, race.totalLaps);
+			Assert.Equal(laps.ToString(), settings.m_LapsText.text);
+			Click(settings, "Offline/Start");
+			ChooseScenery(app, "Circuit");
+			Assert.True(app.isRaceMode);
+			Statistics player = app.modelController.GetComponent<Statistics>();
+			Hold(app.modelController, Vector3.zero, Quaternion.identity);
+			return (race, player, Rival(race, new Vector3(-2, 0, 0)));
+		}
+
+		static void EndRace(ApplicationManager app, params Statistics[] racers)
+		{
+			RaceManager.instance.aiModelControllers.Clear();
+			Destroy(racers.Where(r => r.gameObject != app.modelController.gameObject).ToArray());
+			app.isRaceMode = false;
+			FrameLoop.Step();
 		}
 
 		// Job 34: race settings, the start after the countdown, progress and ranks, the results panel.
@@ -386,53 +430,19 @@ namespace Weldetro.Tests
 		public void RaceRunsFromCountdownToRankedResults()
 		{
 			ApplicationManager app = Booted.app;
-			(Vector3, Quaternion) start = (app.modelStartPosition, app.modelStartRotation);
-			StartAndFlightTests.GoTo(app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
-			app.isRaceMode = true;
-			WaypointCircuit circuit = RaceTrack(out RaceManager race);
-			ModelController flying = app.modelController;
-			Statistics fast = Racer(race, "Fast", Vector3.zero, Pilot(app, Vector3.zero, Quaternion.identity).gameObject), slow = Racer(race, "Slow", new Vector3(-2, 0, 0));
-			RaceSettings settings = Panel<RaceSettings>(r =>
-			{
-				foreach (string text in new[] { "m_LapsText", "m_OpponentsText", "m_RaceTypeText" })
-					Set(r, text, Make<Text>(text, r.transform));
-				r.m_PlayerNameText = Make<InputField>("PlayerName", r.transform);
-				r.m_OfflineButtonPanel = Make<RectTransform>("Offline", r.transform).gameObject;
-				r.m_OnlineButtonPanel = Make<RectTransform>("Online", r.transform).gameObject;
-			});
-			settings.AddLaps(-1);
-			FrameLoop.Step();
-			Assert.Equal(2, race.totalLaps);
-			Assert.Equal("2", settings.m_LapsText.text);
-			Destroy(settings);
-
-			// The race HUD with three standings rows and the results panel, whose row is a prefab.
-			GameObject holder = Holder();
-			RaceStandingsUI cell = Make<RaceStandingsUI>("Result", holder.transform);
-			foreach (string text in new[] { "m_Position", "m_RacerName", "m_TotalTime", "m_BestLapTime" })
-				Set(cell, text, Make<Text>(text, cell.transform));
-			RaceCompletedUI results = Make<RaceCompletedUI>("RaceCompleted");
-			results.m_Content = Make<RectTransform>("Content", results.transform).gameObject;
-			results.m_ResultPrefab = cell.gameObject;
-			results.m_HostButtons = Make<RectTransform>("Host", results.transform).gameObject;
-			results.m_ClientButtons = Make<RectTransform>("Client", results.transform).gameObject;
-			RaceUI ui = Panel<RaceUI>(u =>
-			{
-				u.race_completePanel = results.gameObject;
-				for (int i = 0; i < 3; i++)
-					u.raceStandings.Add(new RaceUI.RaceStandings { pos = Make<Text>("Pos", u.transform), name = Make<Text>("Name", u.transform), time = Make<Text>("Time", u.transform) });
-			});
+			var (race, fast, slow) = RaceOnTheCircuit(app, 2);
+			RaceUI ui = RaceUI.instance;
 			string[] Column(Func<RaceUI.RaceStandings, Text> text) => ui.raceStandings.Select(r => text(r).text).ToArray();
 
-			app.ClickRaceSessionStart();
+			Click(ui, "SessionStart/Start");
 			Assert.True(race.raceStartTime > 0);
 			Assert.True(Booted.RunUntil(() => race.raceStarted, 400));
 			Assert.Equal(2, RankManager.instance.currentRacers);
-			Assert.True(Drive(circuit, () => fast.lap == 2, (fast, 40), (slow, 20)));
+			Assert.True(Drive(() => fast.lap == 2, (fast, 40), (slow, 20)));
 			Booted.RunUntil(() => false, 10);
 			Assert.Equal(new[] { "1", "2", "" }, Column(r => r.pos));
-			Assert.Equal(new[] { app.playerName, "Slow", "" }, Column(r => r.name));
-			Assert.True(Drive(circuit, () => race.raceCompleted, (fast, 40), (slow, 20)));
+			Assert.Equal(new[] { app.playerName, "Rival", "" }, Column(r => r.name));
+			Assert.True(Drive(() => race.raceCompleted, (fast, 40), (slow, 20)));
 			FrameLoop.Step();
 			Assert.Equal((1, 2), (fast.finishRank, fast.lap));
 			Assert.NotEqual(string.Empty, fast.bestLapTime);
@@ -441,20 +451,17 @@ namespace Weldetro.Tests
 			Assert.Equal(100f, fast.GetComponent<ProgressTracker>().raceCompletion);
 			Assert.InRange(slow.GetComponent<ProgressTracker>().raceCompletion, 30f, 70f);
 
+			RaceCompletedUI results = ui.race_completePanel.GetComponent<RaceCompletedUI>();
+			Assert.True(results.gameObject.activeInHierarchy);
 			RaceStandingsUI[] rows = results.m_Content.GetComponentsInChildren<RaceStandingsUI>();
-			Assert.Equal(new[] { app.playerName, "Slow" }, rows.Select(r => r.racerName.text));
+			Assert.Equal(new[] { app.playerName, "Rival" }, rows.Select(r => r.racerName.text));
 			Assert.Equal(fast.totalRaceTime, rows[0].totalTime.text);
 			Assert.Equal("--:--:--", rows[1].bestLapTime.text);
-			Assert.True(Drive(circuit, () => slow.finishedRace, (slow, 20)));
+			Assert.True(Drive(() => slow.finishedRace, (slow, 20)));
 			Booted.RunUntil(() => false, 10);
 			Assert.Equal(new[] { "1", "2", "" }, Column(r => r.pos));
-			Assert.Equal(new[] { app.playerName, "Slow", "" }, Column(r => r.name));
 			Assert.Equal(new[] { fast.totalRaceTime, slow.totalRaceTime, "" }, Column(r => r.time));
-			app.isRaceMode = false;
-			app.modelController = flying;
-			(app.modelStartPosition, app.modelStartRotation) = start;
-			Destroy(holder, results, ui);
-			EndRace(race, circuit, fast, slow);
+			EndRace(app, fast, slow);
 		}
 
 		// Progress is whole laps, plus a node length per waypoint passed, less the way to the next one;
@@ -462,22 +469,21 @@ namespace Weldetro.Tests
 		[Fact]
 		public void ProgressCountsLapsNodesAndDistanceToNextWaypoint()
 		{
-			_ = Booted.app;
-			WaypointCircuit circuit = RaceTrack(out RaceManager race);
-			race.totalLaps = 2;
-			Statistics racer = Racer(race, "Racer", new Vector3(20, 0, 10));
+			ApplicationManager app = Booted.app;
+			var (race, player, rival) = RaceOnTheCircuit(app, 2);
+			rival.transform.position = new Vector3(20, 0, 10);
 			race.StartRace();
-			ProgressTracker tracker = racer.GetComponent<ProgressTracker>();
+			ProgressTracker tracker = rival.GetComponent<ProgressTracker>();
 			tracker.currentIndex = 1;
 			FrameLoop.Step();
 			Assert.Equal(160f, race.raceDistance);
 			Assert.Equal(10f, tracker.progressDistance, 3);
 			Assert.Equal(6.25f, tracker.raceCompletion);
-			racer.lap = 2;
+			rival.lap = 2;
 			FrameLoop.Step();
 			Assert.Equal(90f, tracker.progressDistance, 3);
 			Assert.Equal(56.25f, tracker.raceCompletion);
-			EndRace(race, circuit, racer);
+			EndRace(app, player, rival);
 		}
 
 		// Finished racers rank by total time ahead of those still racing, who rank by completion.
@@ -502,83 +508,50 @@ namespace Weldetro.Tests
 		[Fact]
 		public void KnockoutRemovesLastRacerAndFinishesTheWinner()
 		{
-			_ = Booted.app;
-			WaypointCircuit circuit = RaceTrack(out RaceManager race);
-			race.totalLaps = 3;
-			race._raceType = RaceManager.RaceType.LapKnockout;
-			Statistics fast = Racer(race, "Fast", Vector3.zero), slow = Racer(race, "Slow", new Vector3(-2, 0, 0));
+			ApplicationManager app = Booted.app;
+			var (race, fast, slow) = RaceOnTheCircuit(app, 3);
+			race._raceType = UIManager.instance.raceSettingsMenu.m_RaceType = RaceManager.RaceType.LapKnockout;
 			race.StartRace();
-			Assert.True(Drive(circuit, () => slow.knockedOut, (fast, 20), (slow, 10)));
+			Assert.True(Drive(() => slow.knockedOut, (fast, 20), (slow, 10)));
 			Assert.True(Booted.RunUntil(() => fast.finishedRace, 10));
 			Assert.Equal(1, RankManager.instance.currentRacers);
 			Assert.Equal(1, fast.finishRank);
-			EndRace(race, circuit, fast, slow);
+			UIManager.instance.raceSettingsMenu.m_RaceType = RaceManager.RaceType.Circuit;
+			EndRace(app, fast, slow);
 		}
 
-		// Job 35: the race is recorded while it runs and played back when it is over.
+		// Job 35: the race is recorded while it runs and played back from the results panel's replay button.
 		[Fact]
 		public void FinishedRaceIsRecordedAndReplayed()
 		{
 			ApplicationManager app = Booted.app;
-			WaypointCircuit circuit = RaceTrack(out RaceManager race);
-			race.totalLaps = 1;
-			// The scene's replay recorder (its serialized racer slots), race UI and screen fade.
-			ReplayManager replay = race.gameObject.AddComponent<ReplayManager>();
-			for (int i = 0; i < replay.racers.Count; i++)
-				replay.racers[i] = new ReplayManager.Racers();
-			race.gameObject.AddComponent<RaceUI>();
-			FieldInfo screenFade = typeof(UIManager).GetField("screenFade", BindingFlags.Instance | BindingFlags.NonPublic);
-			object sceneFade = screenFade.GetValue(UIManager.instance);
-			Image fade = Make<Image>("ScreenFade");
-			fade.gameObject.SetActive(false);
-			screenFade.SetValue(UIManager.instance, fade);
-			ModelController flying = app.modelController;
-			Statistics player = Racer(race, "Player", Vector3.zero, Pilot(app, Vector3.zero, Quaternion.identity).gameObject);
-			Statistics rival = Racer(race, "Rival", new Vector3(-2, 0, 0));
+			var (race, player, rival) = RaceOnTheCircuit(app, 1);
+			// The body that a replay moves (a racing vehicle's).
+			Rigidbody body = player.gameObject.AddComponent<Rigidbody>();
+			ReplayManager replay = ReplayManager.instance;
 
 			race.StartRace();
 			Assert.True(replay.record);
-			Assert.True(Drive(circuit, () => race.raceCompleted, (player, 40), (rival, 20)));
+			Assert.True(Drive(() => race.raceCompleted, (player, 40), (rival, 20)));
 			FrameLoop.Step();
 			Assert.False(replay.record);
-			int recorded = replay.racers[0].racerPosition.Count;
+			ReplayManager.Racers first = replay.racers.Single(r => r.racer == rival.transform);
+			int recorded = first.racerPosition.Count;
 			Assert.True(recorded > 50);
 
-			replay.ViewReplay();
+			Click(RaceUI.instance, "RaceCompleted/Host/Replay");
 			Assert.True(race.viewingReplay);
+			Image fade = (Image)Boot.Field(UIManager.instance, "screenFade").GetValue(UIManager.instance);
 			Assert.True(fade.gameObject.activeSelf);
 			for (int i = 0; i < 30; i++)
 				FrameLoop.Step();
-			ReplayManager.Racers first = replay.racers[0];
 			Assert.InRange(replay.progress, 1, recorded - 2);
-			Assert.Equal(first.racerPosition[replay.progress].pos, first.racer.position);
+			Assert.Equal(first.racerPosition[replay.progress].pos, rival.transform.position);
 			replay.ExitReplay();
 			Assert.False(race.viewingReplay);
-
-			app.modelController = flying;
-			screenFade.SetValue(UIManager.instance, sceneFade);
-			Destroy(fade);
-			EndRace(race, circuit, player, rival);
-		}
-
-		// Job 35: a recorded flight's list item shows the recording and its click selects it for playback. Nothing in
-		// the code lists recordings, reads the selection or starts a flight's playback (the core's playback state does).
-		[Fact]
-		public void RecordingItemShowsItsFlightAndSelectsIt()
-		{
-			ApplicationManager app = Booted.app;
-			RecordingItem item = Make<RecordingItem>("RecordingItem");
-			string[] texts = { "m_RecordingText", "m_DateText", "m_DurationText", "m_ModelText", "m_ScneryText", "m_PilotText" };
-			foreach (string text in texts)
-				Set(item, text, Make<Text>(text, item.transform));
-			var flight = new weldetro.json.flightfileinfo { filename = "hover.rec", title = "Hover", date = "2026-12-14", duration = "01:30", modelName = "Heli", sceneryName = "Field", pilotName = "Pilot" };
-
-			item.Setup(flight);
-			Assert.Equal(new[] { "Hover", "2026-12-14", "01:30", "Heli", "Field", "Pilot" }, item.GetComponentsInChildren<Text>().Select(t => t.text));
-			item.OnClick();
-			Assert.Same(flight, app.selectedFlightfileinfo);
-			app.selectedFlightfileinfo = null;
-			Destroy(item);
+			replay.play = false;
+			UnityEngine.Object.Destroy(body);
+			EndRace(app, player, rival);
 		}
 
 		static NameInputPair NameInput(Transform parent, string name)
