@@ -1,5 +1,6 @@
 // The boot scene's part for scenery, weather, scene editor, training, race, replay (jobs 29-35).
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -11,8 +12,16 @@ public static partial class Boot
 	static void SceneryScene()
 	{
 		SceneryManager scenery = BootManager<SceneryManager>();
-		// The shipped sceneries (src/Data/reference.sql: refdb.scenery and refdb.resourcemap), as the selector lists them.
-		scenery.sceneries.AddRange(new[] { ShippedScenery(17, "Field", false), ShippedScenery(18, "Circuit", true) });
+		s_EditorAssets = false;
+		// The shipped sceneries (src/Data/reference.sql: refdb.scenery and refdb.resourcemap), as the selector lists them:
+		// a photo scenery and a 3-D race track.
+		SceneSetup field = ShippedScenery(17, "Field", false);
+		field.sceneType = Scenery.ESceneType.ESCENE_TYPE_PHOTO;
+		scenery.sceneries.AddRange(new[] { field, ShippedScenery(18, "Circuit", true) });
+		// The scene editor's scene, which the selector's new custom scene button opens (as scenery 35).
+		SceneSetup editorScene = ShippedScenery(35, "SceneEditor", false);
+		editorScene.isSceneEditor = true;
+		scenery.sceneries.Add(editorScene);
 		// A race track's scene holds its waypoint circuit too, made as it loads (before the game hears of the load).
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
 		{
@@ -98,15 +107,17 @@ public static partial class Boot
 		sceneIcon.m_SceneNameText = Child<Text>(icon, "Label");
 		sceneIcon.m_Thumb = Child<Image>(icon, "Thumb");
 		selector.m_ItemPrefab = icon;
+		// The filter buttons of the sceneries, or in race mode of the race tracks, over the lists.
 		selector.m_ScenerySelectPanel = Child(d, "ScenerySelect", typeof(RectTransform));
 		selector.m_RaceSelectPanel = Child(d, "RaceSelect", typeof(RectTransform));
-		GameObject builtIn = Child(selector.m_ScenerySelectPanel, "BuiltIn", typeof(RectTransform));
+		GameObject builtIn = Child(d, "BuiltIn", typeof(RectTransform));
 		Set(selector, "m_BuiltInSelectPanel", builtIn);
 		selector.m_ScrollContent = Child(builtIn, "Content", typeof(RectTransform));
-		GameObject custom = Child(selector.m_ScenerySelectPanel, "Custom", typeof(RectTransform));
+		GameObject custom = Child(d, "Custom", typeof(RectTransform));
 		Set(selector, "m_CustomSelectPanel", custom);
 		selector.m_CustomScrollContent = Child(custom, "Content", typeof(RectTransform));
-		Set(selector, "m_OnlineScenesPanel", Child(selector.m_ScenerySelectPanel, "Online", typeof(RectTransform)));
+		Set(selector, "m_OnlineScenesPanel", Child(d, "Online", typeof(RectTransform)));
+		Child<Button>(custom, "New").onClick.AddListener(selector.ClickNewCustomScene);
 		Button select = Child<Button>(d, "Select");
 		select.onClick.AddListener(selector.ClickSelectScenery);
 		Set(selector, "m_SelectButton", select);
@@ -168,8 +179,8 @@ public static partial class Boot
 		OpenButton(opener, "SceneryColour", colour);
 	}
 
-	// The scene editor's prefabs (cursor, directional light, physics plane, water plane, terrain) and its
-	// terrain manager; the editor's window shows its top bar's buttons.
+	// The scene editor's prefabs (cursor, directional light, physics plane, water plane, terrain), its terrain
+	// manager and the objects it places; its window's top bar, edit button, object panel and selector.
 	static void SceneEditor(SceneEditorManager editor)
 	{
 		Set(editor, "m_DefaultCursorPrefab", Child(s_Prefabs, "Cursor"));
@@ -183,17 +194,84 @@ public static partial class Boot
 		Set(editor, "m_TerrainPrefab", terrain.gameObject);
 		SceneEditorTerrainManager terrainManager = Add<SceneEditorTerrainManager>(s_Scene);
 		Set(terrainManager, "m_TerrainPrefab", terrain.gameObject);
+		SceneEditorObjects(editor, terrain.gameObject);
 
 		SceneEditorManagerGUI gui = s_UI.sceneEditorManagerGUI;
 		GameObject d = gui.gameObject;
-		foreach (string panel in new[] { "m_EditPanel", "m_PanelsGo", "m_SelectorPanel", "m_UploadPanel", "m_EditorButtons", "m_ObjectListContent", "m_ObjectTransformPanel" })
+		foreach (string panel in new[] { "m_EditPanel", "m_PanelsGo", "m_SelectorPanel", "m_UploadPanel", "m_ObjectListContent" })
 			Set(gui, panel, Child(d, panel.Substring(2), typeof(RectTransform)));
+		GameObject panels = (GameObject)Field(gui, "m_PanelsGo").GetValue(gui);
+		Set(gui, "m_ObjectTransformPanel", Child(panels, "ObjectTransform", typeof(RectTransform)));
+		Set(gui, "m_SelectObjectRow", Child(panels, "SelectObject", typeof(RectTransform)));
 		Set(gui, "m_SelectorContent", Child((GameObject)Field(gui, "m_SelectorPanel").GetValue(gui), "Content", typeof(RectTransform)));
 		Set(gui, "m_EditButton", Child<Button>(d, "Edit"));
 		Child<Button>(d, "Load").onClick.AddListener(gui.LoadScene);
 		Child<Button>(d, "Save").onClick.AddListener(gui.SaveScene);
 		Child<Button>(d, "GenerateTerrain").onClick.AddListener(gui.GenerateTerrain);
+
+		// The icon prefab (thumbnail, name, highlight) of the editor buttons and the selector.
+		GameObject iconPrefab = Child(s_Prefabs, "SceneEditorIcon", typeof(RectTransform));
+		SceneEditorIcon icon = iconPrefab.AddComponent<SceneEditorIcon>();
+		icon.thumb = Child<Image>(iconPrefab, "Thumb");
+		icon.sceneNameText = Child<Text>(iconPrefab, "Name");
+		Set(icon, "m_HighlightObject", Child(iconPrefab, "Highlight", typeof(RectTransform)));
+		Set(gui, "m_SceneEditorIconPrefab", iconPrefab);
+
+		// The track objects' panel, opened by its edit button, whose select button opens the selector.
+		SceneEditorPanel track = Child<SceneEditorPanel>(panels, "Track");
+		track.panelName = "Track";
+		track.type = SceneEditorObject.SceneEditorObjectType.Track;
+		Child<Button>(track.gameObject, "Select").onClick.AddListener(gui.OnCLickSelectorButton);
+		Set(gui, "m_Panels", new List<SceneEditorPanel> { track });
+		GameObject editorButtons = Child((GameObject)Field(gui, "m_EditPanel").GetValue(gui), "EditorButtons", typeof(RectTransform));
+		Set(gui, "m_EditorButtons", editorButtons);
+		SceneEditorIcon trackButton = Object.Instantiate(iconPrefab, editorButtons.transform, false).GetComponent<SceneEditorIcon>();
+		trackButton.name = "Track";
+		trackButton.SetIconName("Track");
+		trackButton.userData = "Track";
+		trackButton.isEditPanel = true;
+		trackButton.gameObject.AddComponent<Button>().onClick.AddListener(trackButton.ClickIcon);
 	}
+
+	// What the editor places, from its bundles (editor_data: each object's data; scene_data_<type>: its prefab):
+	// a gate among the track objects, and the terrain. The bundles' assets are art; their placeholders are
+	// handed in once the editor's scene loads (after the start's art, start/Scene.Art.cs).
+	static void SceneEditorObjects(SceneEditorManager editor, GameObject terrain)
+	{
+		var data = new Dictionary<string, SceneEditorObjectData>();
+		var prefabs = new Dictionary<string, GameObject> { { "Terrain", terrain }, { "Gate", Child(s_Prefabs, "Gate") } };
+		foreach (var (name, type) in new[] { ("Gate", SceneEditorObject.SceneEditorObjectType.Track), ("Terrain", SceneEditorObject.SceneEditorObjectType.Terrain) })
+		{
+			SceneEditorObjectData objectData = ScriptableObject.CreateInstance<SceneEditorObjectData>();
+			objectData.name = name;
+			Set(objectData, "m_Type", type);
+			Set(objectData, "m_Label", name);
+			Set(objectData, "m_ThumbnailName", name);
+			Set(objectData, "m_Resource", name);
+			data[name] = objectData;
+			File.WriteAllBytes(Path.Combine(Application.streamingAssetsPath, editor.GetBundleNameByType(type)), new byte[0]);
+		}
+		File.WriteAllBytes(Path.Combine(Application.streamingAssetsPath, "editor_data"), new byte[0]);
+		editor.objectData = new Dictionary<SceneEditorObject.SceneEditorObjectType, List<string>> { { SceneEditorObject.SceneEditorObjectType.Track, new List<string> { "Gate" } } };
+
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+		{
+			if (scene.name != "SceneEditor" || s_EditorAssets)
+				return;
+			s_EditorAssets = true;
+			System.Func<string, string, System.Type, Object> art = AssetBundle.placeholder;
+			AssetBundle.placeholder = (bundle, name, type) =>
+			{
+				if (bundle == "editor_data" && type == typeof(SceneEditorObjectData) && data.ContainsKey(name))
+					return data[name];
+				if (bundle.StartsWith("scene_data_") && type == typeof(GameObject) && prefabs.ContainsKey(name))
+					return prefabs[name];
+				return art(bundle, name, type);
+			};
+		};
+	}
+
+	static bool s_EditorAssets;
 
 	// Training: the exercises (each with its hover and model spot prefabs) that the manager instantiates, the
 	// training menu's hover and follow panels with their mode buttons and start buttons, its settings, the

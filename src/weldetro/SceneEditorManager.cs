@@ -410,6 +410,12 @@ namespace weldetro
             }
         }
 
+        // The static event outlives this object, as the other managers' subscriptions do (SceneryManager.OnDestroy).
+        private void OnDestroy()
+        {
+            ApplicationManager.sceneLoaded -= OnSceneLoad;
+        }
+
         void Start()
         {
             try
@@ -530,6 +536,8 @@ namespace weldetro
             {
                 Util.DestroyAllChildren(m_SceneRoot);
                 Util.Destroy(m_SceneRoot);
+                // The root goes at the end of the frame: a scene built after this (LoadScene) has a new one.
+                m_SceneRoot = null;
             }
         }
 

@@ -120,6 +120,7 @@ namespace Weldetro.Tests
 		{
 			ScenerySelector selector = UIManager.instance.scenerySelector;
 			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
+			FrameLoop.Step();
 			SceneIcon icon = selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>().First(i => i.sceneNameText.text == label);
 			icon.ClickScenery();
 			Click(selector, "Select");
@@ -137,6 +138,7 @@ namespace Weldetro.Tests
 			UIManager.instance.startMenu.OnClickSceneries();
 			ScenerySelector selector = UIManager.instance.scenerySelector;
 			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
+			FrameLoop.Step();
 			SceneIcon[] listed = selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>();
 			Assert.Equal(new[] { "Field", "Circuit" }, listed.Select(i => i.sceneNameText.text));
 			Assert.All(listed, i => Assert.Equal(i.sceneNameText.text, i.thumb.sprite.name));
@@ -176,56 +178,66 @@ namespace Weldetro.Tests
 			Click(weather, "Close");
 		}
 
-		// Job 31: in the editor's scene, the terrain is generated and an object chosen in the selector is placed with
-		// the mouse; the Save button asks for a file and writes both; the Load button's file rebuilds them at their places.
+		// Job 31: the selector's new custom scene opens the editor's scene and window; the terrain is generated and a
+		// track object chosen in the selector is placed with the mouse; the Save button asks for a file and writes
+		// both; the Load button's file rebuilds them at their places.
 		[Fact]
 		public void SceneEditorSavesPlacedObjectsAndLoadsThemBack()
 		{
 			ApplicationManager app = Booted.app;
 			SceneEditorManager editor = SceneEditorManager.instance;
-			SceneManager.LoadScene("SceneEditor");
-			FrameLoop.Step();
+			editor.sceneFilePath = string.Empty;
+			Home(app);
+			UIManager.instance.startMenu.OnClickSceneries();
+			ScenerySelector selector = UIManager.instance.scenerySelector;
+			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
+			Click(selector, "Custom/New");
+			Assert.True(Booted.RunUntil(() => Loaded(app) && SceneManager.GetActiveScene().name == "SceneEditor", 1200));
 			SceneEditorManagerGUI gui = UIManager.instance.sceneEditorManagerGUI;
-			gui.dialog.Show();
+			Assert.True(Booted.RunUntil(() => gui.dialog.visible, 60));
+			Assert.True(editor.isEditor);
+
 			Click(gui, "GenerateTerrain");
 			Terrain terrain = SceneEditorTerrainManager.instance.terrain;
 			TerrainData data = terrain.terrainData;
 			Assert.Contains(data.GetHeights(0, 0, data.heightmapWidth, data.heightmapHeight).Cast<float>(), h => h > 0);
 			Assert.Equal(new Vector3(-50, 0, -50), terrain.transform.position);
 
-			editor.selectedType = SceneEditorObject.SceneEditorObjectType.Track;
-			gui.OnCLickSelectorButton();
-			SceneEditorIcon icon = gui.transform.Find("SelectorPanel/Content").GetComponentInChildren<SceneEditorIcon>();
-			icon.ClickIcon();
-			GameObject cursor = GameObject.Find("Cursor(Clone)");
-			cursor.transform.position = new Vector3(3, 0, 4);
+			Click(gui, "EditPanel/EditorButtons/Track");
+			Click(gui, "PanelsGo/Track/Select");
+			SceneEditorIcon gate = gui.transform.Find("SelectorPanel/Content").GetComponentInChildren<SceneEditorIcon>();
+			Assert.Equal("Gate", gate.sceneNameText.text);
+			gate.ClickIcon();
+			// The cursor is where the mouse points on the ground (the stand-in's physics world is empty).
+			GameObject.Find("Cursor(Clone)").transform.position = new Vector3(3, 0, 4);
 			FrameLoop.PressKey(KeyCode.Mouse0);
 			FrameLoop.Step();
 			FrameLoop.Step();
-			GameObject placed = GameObject.Find("SceneRoot").GetComponentsInChildren<Transform>().Select(t => t.gameObject).Single(g => g.name.StartsWith(icon.sceneEditorObjectData.resource));
+			GameObject placed = Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Gate(Clone)")).gameObject;
+			Assert.Equal(new Vector3(3, 0, 4), placed.transform.position);
 
 			string file = Path.Combine(Booted.folder, "placed.accurcscene");
-			Click(gui, "Save");
 			FileBrowserDialog browser = UIManager.instance.fileBrowser;
+			Click(gui, "Save");
+			Assert.True(browser.dialog.visible);
 			Assert.Equal(FileBrowserDialog.Mode.Save, browser.mode);
-			browser.GetComponent<uFileBrowser.FileBrowser>().Goto(file);
+			uFileBrowser.FileBrowser files = browser.GetComponent<uFileBrowser.FileBrowser>();
+			files.Goto(Booted.folder);
+			files.FileName = "placed.accurcscene";
 			browser.ClickSubmit();
 			var scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(file));
 			Assert.Equal("Terrain", Assert.Single(scene.terrain).resourceName);
-			Assert.Equal(new Vector3(3, 0, 4), scene.misc.Single(o => o.resourceName == icon.sceneEditorObjectData.name).worldTransform.position);
+			Assert.Equal(new Vector3(3, 0, 4), Assert.Single(scene.misc, o => o.resourceName == "Gate").worldTransform.position);
 
 			Click(gui, "Load");
 			Assert.Equal(FileBrowserDialog.Mode.Open, browser.mode);
-			browser.GetComponent<uFileBrowser.FileBrowser>().Goto(file);
+			files.Goto(file);
 			browser.ClickSubmit();
 			FrameLoop.Step();
 			Assert.False(placed);
-			Assert.Equal(new Vector3(3, 0, 4), GameObject.Find("SceneRoot").GetComponentsInChildren<Transform>().Single(t => t.name.StartsWith(icon.sceneEditorObjectData.resource)).position);
-			Assert.Equal(new Vector3(-50, 0, -50), UnityEngine.Object.FindObjectOfType<Terrain>().transform.position);
-
-			editor.DestroyScene();
+			Assert.Equal(new Vector3(3, 0, 4), Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Gate(Clone)")).position);
+			Assert.Equal(new Vector3(-50, 0, -50), Assert.Single(UnityEngine.Object.FindObjectsOfType<Terrain>()).transform.position);
 			editor.sceneFilePath = string.Empty;
-			gui.dialog.Hide();
 		}
 
 		// A terrain layer's splat weight is a smoothed box: none outside its slope range, full inside it.
@@ -292,7 +304,8 @@ namespace Weldetro.Tests
 			Assert.True(training.isTrainingMode);
 			HoverTrainingGame game = Assert.IsType<HoverNoseInGame>(training.trainingGame);
 			ModelController pilot = app.modelController;
-			Hold(pilot, new Vector3(0, 1, 0), Quaternion.Euler(0, 180, 0));
+			// Over the spot, facing back to the start.
+			Hold(pilot, new Vector3(0, 1, 0), app.modelStartRotation * Quaternion.Euler(0, 180, 0));
 			Assert.True(Booted.RunUntil(() => game.isComplete, 1200));
 			FrameLoop.Step();
 			ProgressPieChart pie = UIManager.instance.trainingHud.progressPieChart;
@@ -319,14 +332,14 @@ namespace Weldetro.Tests
 			training.trainingGameType = TrainingGame.ETrainingGame.HoverTailIn;
 			training.CreateGame();
 			HoverTrainingGame tailIn = (HoverTrainingGame)training.trainingGame;
-			Hold(pilot, new Vector3(0, 1.75f, 0), Quaternion.identity);
+			Hold(pilot, new Vector3(0, 1.75f, 0), app.modelStartRotation);
 			FrameLoop.Step();
 			FrameLoop.Step();
 			float before = tailIn.hoverTime;
 			FrameLoop.Step();
 			Assert.True(before > 0);
 			Assert.Equal(before + Time.deltaTime * 0.5f, tailIn.hoverTime, 4);
-			Hold(pilot, new Vector3(0, 6, 0), Quaternion.identity);
+			Hold(pilot, new Vector3(0, 6, 0), app.modelStartRotation);
 			FrameLoop.Step();
 			Assert.Equal(0f, tailIn.hoverTime);
 
