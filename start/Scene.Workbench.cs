@@ -20,17 +20,10 @@ public static partial class Boot
 		AirFoil(s_UI.airFoilPanel);
 		ModelEditor(s_UI.modelEditor);
 		WorkbenchCamera();
-		// The dialogs' references, by which the UI manager lists them (UpdateUnityDialogList: shown by name, hidden
-		// together on each change of UI state); the quick flybarless and model settings by the names the code shows.
-		Register("modelhanger", s_UI.modelHanger);
-		Register("component_selector", s_UI.componentSelector);
-		Register("component_config", s_UI.componentConfig);
-		Register("component_change", s_UI.componentChange);
+		// The dialogs that the code shows by another name than their field's (UpdateUnityDialogList lists them by it).
 		Register("quick_flybarless", s_UI.quickSettings);
-		Register("quick_tail", s_UI.quickTail);
+		Register("quick_fixedwing", s_UI.quickFixedWing);
 		Register("modelsettings", s_UI.modelSettings);
-		Register("airfoil", s_UI.airFoilPanel);
-		Register("model_editor", s_UI.modelEditor);
 	}
 
 	static void Register(string name, Component dialog)
