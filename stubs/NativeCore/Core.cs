@@ -219,6 +219,11 @@ namespace NativeCore
 				if (int.TryParse(data.arg1, out escMode))
 					CoreWorld.switchIndicators.mode = escMode;
 				break;
+			case "vtxUpdate":
+				// A virtual transmitter value changed: its name and value (none when all are to be read again).
+				if (!string.IsNullOrEmpty(data.arg1))
+					CoreWorld.virtualTx[data.arg1] = data.arg2;
+				break;
 			case "ResetUserData":
 				CoreDatabase.ResetUser();
 				break;
@@ -331,10 +336,10 @@ namespace NativeCore
 
 			CoreWorld.LoadModel(table, modelId);
 
-			// The model's physics set-up comes from the game's prefab data.
+			// The core asks the game for the model's physics set-up (its prefab data); it flies no model, so keeps none.
 			var setup = new PluginEvent();
 			setup.arg1 = model.prefab;
-			CoreWorld.modelSetupJson = Ask("getModelSetupData", setup);
+			Ask("getModelSetupData", setup);
 
 			var data = new PluginEvent();
 			data.type = EventLoadModel;
@@ -387,6 +392,11 @@ namespace NativeCore
 			foreach (var row in parts.rows)
 				SetField(row, "ref_model_row_id", Util.GetFieldValue(row, "id"));
 			int modelId = CopyModel(parts, ModelAttribs("refdb.", id), name);
+			// The model's virtual transmitter settings come with it.
+			var parameters = new Dictionary<string, object>();
+			parameters["$id"] = id;
+			parameters["$copy"] = modelId;
+			CoreDatabase.Execute("INSERT INTO virtual_tx (model_id, param, value) SELECT $copy, param, value FROM refdb.virtual_tx WHERE model_id = $id", parameters);
 			SetModelId(modelId);
 			return modelId;
 		}
@@ -394,7 +404,8 @@ namespace NativeCore
 		// The export file: the core's own format is not known; this stand-in writes the model's rows
 		// (configured_models of its nested set, root first, and their attribs) as JSON, in the query
 		// form ({"rows":[{"fieldPairs":[...]}]}) under the table names, to Exports/<model name>.mxp in
-		// the user data folder; an import reads such a file back as a new user model.
+		// the user's documents folder (where My Models' import looks); an import reads such a file back
+		// as a new user model.
 		static void ExportModel(int modelId)
 		{
 			var parts = ModelRows(string.Empty, modelId);
@@ -403,7 +414,7 @@ namespace NativeCore
 			var model = new Dictionary<string, weldetro.json.query>();
 			model["configured_models"] = parts;
 			model["attribs"] = ModelAttribs(string.Empty, modelId);
-			string folder = System.IO.Path.Combine(CoreDatabase.userDataFolder, "Exports");
+			string folder = System.IO.Path.Combine(weldetro.ApplicationManager.instance.pathData.mydocumentsPath, "Exports");
 			System.IO.Directory.CreateDirectory(folder);
 			string name = Util.GetFieldValue(parts.rows[0], "name");
 			System.IO.File.WriteAllText(System.IO.Path.Combine(folder, name + ".mxp"), JsonConvert.SerializeObject(model));
