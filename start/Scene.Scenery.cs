@@ -123,13 +123,15 @@ public static partial class Boot
 		Set(selector, "m_SelectButton", select);
 	}
 
-	// A dialog of the canvas that only the scene's buttons open: hidden, with its fade image.
-	static T CanvasDialog<T>(string name) where T : Component
+	// A dialog of the canvas that only the scene's buttons open: hidden, with its fade image and its reference.
+	static T CanvasDialog<T>(string name, string reference) where T : Component
 	{
 		GameObject d = Child(s_Canvas, name, typeof(RectTransform));
 		d.SetActive(false);
 		T dialog = d.AddComponent<T>();
-		Set(d.AddComponent<UnityDialog>(), "m_FadeImage", Child<Image>(d, "Fade"));
+		UnityDialog unityDialog = d.AddComponent<UnityDialog>();
+		Set(unityDialog, "m_FadeImage", Child<Image>(d, "Fade"));
+		unityDialog.dialogReference = reference;
 		return dialog;
 	}
 
@@ -155,7 +157,7 @@ public static partial class Boot
 	// The weather dialog: wind direction (degrees), strength (mph), turbulence, temperature (C), pressure (mbar).
 	static void Weather(GameObject opener)
 	{
-		WeatherDialog weather = CanvasDialog<WeatherDialog>("Weather");
+		WeatherDialog weather = CanvasDialog<WeatherDialog>("Weather", "weather");
 		GameObject d = weather.gameObject;
 		Set(weather, "m_WindDirectionSlider", ScenerySlider(d, "WindDirection", 0, 360, weather.OnWeatherSliderChanged));
 		Set(weather, "m_WindStrengthSlider", ScenerySlider(d, "WindStrength", 0, 50, weather.OnWeatherSliderChanged));
@@ -170,7 +172,7 @@ public static partial class Boot
 	// The scenery colour dialog: saturation, brightness and contrast in percent, applied as they change.
 	static void SceneryColourDialog(GameObject opener)
 	{
-		SceneryColour colour = CanvasDialog<SceneryColour>("SceneryColour");
+		SceneryColour colour = CanvasDialog<SceneryColour>("SceneryColour", "scenery_colour");
 		GameObject d = colour.gameObject;
 		colour.m_SaturationSlider = ScenerySlider(d, "Saturation", 0, 200, colour.OnSaturationSliderChanged);
 		colour.m_BrightnessSlider = ScenerySlider(d, "Brightness", 0, 200, colour.OnBrightnessSliderChanged);
