@@ -153,3 +153,9 @@ INSERT INTO configured_models_component_groups (configured_model_id, component_g
 -- all off.
 INSERT INTO virtual_tx (model_id, param, value) VALUES (50, 'thr_reverse', '0'), (50, 'ail_reverse', '0'),
 	(50, 'ele_reverse', '0'), (50, 'rud_reverse', '0'), (50, 'pitch_reverse', '0'), (50, 'dr', '1'), (50, 'expo', '1');
+
+-- The shipped sceneries (SceneryManager.m_Sceneries of the boot scene lists them; the selector shows them):
+-- 17, the code's default scenery (DatabaseManager.GetCurrentSceneId), and 18, a race track. The resource
+-- map gives the scene that each scenery's name loads.
+INSERT INTO scenery (id, name) VALUES (17, 'Field'), (18, 'Circuit');
+INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Field', 'Field', 'scene'), ('Circuit', 'Circuit', 'scene');

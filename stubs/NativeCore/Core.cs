@@ -185,7 +185,7 @@ namespace NativeCore
 				CoreWorld.ClearModel();
 				break;
 			case "modelReset":
-				CoreWorld.ResetModel();
+				ResetModel();
 				break;
 			case "modelDelete":
 				int deleteId;
@@ -228,6 +228,15 @@ namespace NativeCore
 				CoreDatabase.ResetUser();
 				break;
 			}
+		}
+
+		/// <summary>
+		/// The model back at its start, and the scenery reset with it (its handler places the chosen cone layout).
+		/// </summary>
+		internal static void ResetModel()
+		{
+			CoreWorld.ResetModel();
+			Send("sceneryReset", new PluginEvent());
 		}
 
 		/// <summary>
