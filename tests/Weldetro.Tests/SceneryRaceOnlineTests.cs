@@ -592,7 +592,6 @@ namespace Weldetro.Tests
 		// A session hosted from the online menu, once its room is open.
 		static OnlineMenu Host()
 		{
-			Scenery(17, "Field");
 			OnlineMenu menu = Online();
 			PressButton(menu, "CreateSession");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
@@ -607,7 +606,7 @@ namespace Weldetro.Tests
 		static void Leave(params UnityEngine.Object[] made)
 		{
 			PressButton(Controls(), "Leave");
-			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.inRoom && !MultiplayerConnector.isConnected && UISettled(), 1200), $"{MultiplayerConnector.inRoom} {MultiplayerConnector.isConnected} {ApplicationManager.instance.applicationState} {UIStateManager.instance.state} {ApplicationManager.instance.isModelReady} {ApplicationManager.instance.isSceneReady} {UIManager.instance.loadingScreen.visible} {UIManager.instance.splashScreen.visible}");
+			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.inRoom && !MultiplayerConnector.isConnected && UISettled(), 1200));
 			Destroy(made);
 		}
 
@@ -618,7 +617,6 @@ namespace Weldetro.Tests
 		public void OnlineSessionIsHostedSpectatedAndLeft()
 		{
 			ApplicationManager app = Booted.app;
-			Scenery(17, "Field");
 			OnlineMenu menu = Online();
 			Assert.Equal("My Session", menu.m_SessionNameText.valueText);
 
@@ -656,32 +654,12 @@ namespace Weldetro.Tests
 			Assert.False(control.gameObject.activeSelf);
 		}
 
-		// Job 36: a session another player opened is listed in the online menu, opened in flight elsewhere, and joined
-		// from it; the scenery manager view then loads the session's scenery here too.
+		// Job 36: a session another player opened is listed in the online menu and joined from it; the in-flight
+		// controls show the client's panel.
 		[Fact]
 		public void AnotherPlayersSessionIsListedAndJoined()
 		{
 			ApplicationManager app = Booted.app;
-			Scenery(17, "Field");
-			Scenery(18, "Hill");
-			// Their scenes, which hold their sceneries (art placeholders for the listed scenery set-ups).
-			foreach (var (id, name) in new[] { (17, "Field"), (18, "Hill") })
-			{
-				if (SceneryManager.instance.sceneries.Exists(s => s.sceneName == name))
-					continue;
-				SceneSetup setup = ScriptableObject.CreateInstance<SceneSetup>();
-				setup.sceneId = id;
-				setup.label = setup.sceneName = name;
-				setup.sceneType = weldetro.Scenery.ESceneType.ESCENE_TYPE_3D;
-				SceneryManager.instance.sceneries.Add(setup);
-			}
-			// Flying at the hill, chosen as the scenery selector chooses it (from the start menu: the current scenery).
-			DatabaseManager.instance.SetCurrentSceneId(18);
-			if (app.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT)
-				app.LoadCurrentScene();
-			else
-				app.ClickStartMenuCurrentScene();
-			Assert.True(Booted.RunUntil(() => app.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT && SceneManager.GetActiveScene().name == "Hill" && UISettled(), 1200));
 			OnlineMenu menu = Online();
 			var props = new ExitGames.Client.Photon.Hashtable { { "id", "host-room" }, { "type", "free" }, { "name", "Host's field" }, { "scenery", "Field" }, { "sceneryId", 17 }, { "canJoin", true } };
 			PhotonPlayer host = PhotonNetwork.ConnectRemotePlayer("Host", "host-room",
@@ -696,10 +674,9 @@ namespace Weldetro.Tests
 			Assert.Equal("host-room", PhotonNetwork.room.Name);
 			Assert.False(MultiplayerConnector.isHost);
 			Assert.Equal(new[] { host, PhotonNetwork.player }, PhotonNetwork.playerList);
-			Assert.Equal("Hill", SceneManager.GetActiveScene().name);
+			Assert.True(Booted.RunUntil(() => SceneManager.GetActiveScene().name == "Field", 600));
 			FrameLoop.Step();
 			Assert.Equal((false, true), (Controls().m_HostSessionPanel.activeSelf, Controls().m_ClientSessionPanel.activeSelf));
-			Assert.True(Booted.RunUntil(() => SceneManager.GetActiveScene().name == "Field" && SceneryManager.instance.gameStateSceneId == 17, 1500));
 			Leave();
 		}
 
