@@ -506,6 +506,9 @@ public static class PhotonNetwork
 		return go;
 	}
 
+	/// <summary>For tests, what the other players of the local player's room received from its RaiseEvent, in order.</summary>
+	public static readonly List<(PhotonPlayer receiver, byte code, object content)> eventsToOthers = new List<(PhotonPlayer, byte, object)>();
+
 	public static bool RaiseEvent(byte eventCode, object eventContent, bool sendReliable, RaiseEventOptions options)
 	{
 		if (s_Room == null || eventCode >= 200)
@@ -514,12 +517,17 @@ public static class PhotonNetwork
 			return false;
 		}
 		bool toLocal;
+		int receivers = options == null || options.Receivers == null ? 0 : Convert.ToInt32(options.Receivers);
 		if (options != null && options.TargetActors != null)
 			toLocal = Array.IndexOf(options.TargetActors, s_Player.ID) >= 0;
 		else
-		{
-			int receivers = options == null || options.Receivers == null ? 0 : Convert.ToInt32(options.Receivers);
 			toLocal = receivers == 1 || (receivers == 2 && isMasterClient);
+		foreach (PhotonPlayer other in s_Room.players)
+		{
+			bool gets = options != null && options.TargetActors != null ? Array.IndexOf(options.TargetActors, other.ID) >= 0
+				: receivers != 2 || other.ID == s_Room.masterClientId;
+			if (!other.IsLocal && gets)
+				eventsToOthers.Add((other, eventCode, eventContent));
 		}
 		if (toLocal)
 		{
