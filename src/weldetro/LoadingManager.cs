@@ -3317,6 +3317,7 @@ namespace weldetro
 
                 if (modelAvatar)
                 {
+                    modelAvatar.modelController = modelController;
                     modelController.modelAvatar = modelAvatar;
 
                     DontDestroyOnLoad(modelAvatar);

@@ -305,7 +305,8 @@ namespace Weldetro.Tests
 			StatsMenu stats = ui.statsMenu;
 			UIStateManager.instance.ShowStats();
 			Assert.True(stats.gameObject.activeSelf);
-			Assert.Equal(new[] { "Ann", (crashes + 1).ToString(), "Test Heli" }, new[] { "m_PlayerNameText", "m_NumCrashesText", "m_CurrentModelText" }.Select(t => Control<Text>(stats, t).text));
+			string model = DatabaseManager.GetQueryValue(db.ExecuteQuery("select name as value from configured_models where id=" + db.GetCurrentModelId()));
+			Assert.Equal(new[] { "Ann", (crashes + 1).ToString(), model }, new[] { "m_PlayerNameText", "m_NumCrashesText", "m_CurrentModelText" }.Select(t => Control<Text>(stats, t).text));
 			stats.OnClickClose();
 			Assert.False(stats.gameObject.activeSelf);
 			PlayerPrefs.SetString("playerName", pilot);
