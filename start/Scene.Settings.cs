@@ -1,6 +1,4 @@
 // The boot scene's part for online, settings, language, quality, cameras, music, stats (jobs 36-45).
-using System;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -28,7 +26,7 @@ public static partial class Boot
 	static void OnlineMenuContents(OnlineMenu menu)
 	{
 		GameObject d = menu.gameObject;
-		foreach (string pair in new[] { "m_SessionNameText", "m_SessionPasswordText", "m_PlayerNameText", "m_RaceSessionNameText", "m_RaceSessionPasswordText", "m_RacePlayerNameText", "m_JoinPlayerNameText" })
+		foreach (string pair in new[] { "m_SessionNameText", "m_PlayerNameText", "m_RaceSessionNameText", "m_RacePlayerNameText", "m_JoinPlayerNameText" })
 		{
 			NameInputPair input = Child<NameInputPair>(d, pair);
 			input.m_Label = Child<Text>(input.gameObject, "Label");
@@ -45,7 +43,7 @@ public static partial class Boot
 		Child<Button>(d, "CreateSession").onClick.AddListener(menu.ClickCreateSession);
 		Child<Button>(d, "JoinSession").onClick.AddListener(menu.ClickJoinSession);
 		OnlineMenuSessionItem row = Child<OnlineMenuSessionItem>(s_Prefabs, "SessionItem");
-		foreach (string text in new[] { "m_NameText", "m_SceneryText", "m_PlayersText", "m_LatencyText", "m_TypeText" })
+		foreach (string text in new[] { "m_NameText", "m_SceneryText", "m_PlayersText", "m_LatencyText" })
 			Set(row, text, Child<Text>(row.gameObject, text));
 		menu.m_SessionPrefab = row.gameObject;
 	}
@@ -54,7 +52,7 @@ public static partial class Boot
 	// leave) and the count of players.
 	static void MultiplayControls()
 	{
-		UIStateManager states = s_Scene.Select(go => go.GetComponent<UIStateManager>()).First(c => c != null);
+		UIStateManager states = BootManager<UIStateManager>();
 		MultiplayControl control = Child<MultiplayControl>(s_Canvas, "MultiplayControls");
 		control.m_HostSessionPanel = Child(control.gameObject, "HostSession", typeof(RectTransform));
 		control.m_ClientSessionPanel = Child(control.gameObject, "ClientSession", typeof(RectTransform));
@@ -171,7 +169,7 @@ public static partial class Boot
 	// disabled until it switches to one.
 	static void CameraControllers()
 	{
-		CameraManager cameras = s_Scene.Select(go => go.GetComponent<CameraManager>()).First(c => c != null);
+		CameraManager cameras = BootManager<CameraManager>();
 		CameraController[] controllers =
 		{
 			cameras.gameObject.AddComponent<PilotEye>(), cameras.gameObject.AddComponent<SmartViewCamera>(), cameras.gameObject.AddComponent<GroundInView>(),
