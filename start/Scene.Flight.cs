@@ -6,5 +6,50 @@ public static partial class Boot
 {
 	static void FlightScene()
 	{
+		TransmitterFunctions();
+		DebugView();
+		NetworkedPlayer();
+	}
+
+	// The transmitter's function rows (RPM 1 ... Arm), made from the function prefab by Transmitter.SetupFunctions as
+	// in the scene. A row's first control is made from the control prefab: no channel, so a hotkey sets it, over the
+	// whole range a control's data has by default (0 to 1); the rows are the transmitter's functions, sent to the core.
+	static void TransmitterFunctions()
+	{
+		GameObject controlPrefab = Child(s_Prefabs, "TransmitterFunctionControl");
+		Set(controlPrefab.AddComponent<TransmitterFunctionControl>(), "m_MaxValue", 1f);
+		GameObject functionPrefab = Child(s_Prefabs, "TransmitterFunction");
+		TransmitterFunction function = functionPrefab.AddComponent<TransmitterFunction>();
+		Set(function, "m_ChannelAssignControls", Child(functionPrefab, "Controls"));
+		Set(function, "m_ChannelAssignControlPrefab", controlPrefab);
+		function.isTxFunction = true;
+		Transmitter transmitter = s_Scene.Find(go => go.GetComponent<Transmitter>()).GetComponent<Transmitter>();
+		Set(transmitter, "m_TransmitterFunctionPrefab", functionPrefab);
+		typeof(Transmitter).GetMethod("SetupFunctions", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(transmitter, null);
+	}
+
+	// The debug lines (GLDebug) and the debug menu that Ctrl+Shift+D shows and hides.
+	static void DebugView()
+	{
+		Add<GLDebug>(s_Scene);
+		GameObject menu = Child(s_Canvas, "DebugMenu", typeof(RectTransform), typeof(DebugMenu));
+		menu.SetActive(false);
+		s_Scene.Find(go => go.GetComponent<UIStateManager>()).GetComponent<UIStateManager>().m_DebugMenu = menu;
+	}
+
+	// The networked pilot that joining a room makes (PhotonNetwork.Instantiate("prefabs/ModelControllerPlayer")): the
+	// model controller with its PhotonView observing the controller's view and its pose interpolation.
+	static void NetworkedPlayer()
+	{
+		GameObject controllerPrefab = (GameObject)Field(s_App, "m_ModelControllerPrefab").GetValue(s_App);
+		GameObject player = Object.Instantiate(controllerPrefab, s_Prefabs.transform, false);
+		player.name = "ModelControllerPlayer";
+		PhotonView view = player.AddComponent<PhotonView>();
+		ModelController controller = player.GetComponent<ModelController>();
+		controller.photonView = view;
+		controller.modelControllerView = player.AddComponent<ModelControllerView>();
+		view.ObservedComponents.Add(controller.modelControllerView);
+		view.ObservedComponents.Add(player.AddComponent<ModelInterpolation>());
+		PhotonNetwork.PrefabCache["prefabs/ModelControllerPlayer"] = player;
 	}
 }

@@ -89,6 +89,7 @@ namespace NativeCore
 		{
 			systemSettingsJson = settingsJson ?? string.Empty;
 			isLoaded = true;
+			LoadTxData(s_TxDataType);
 			ChangeState(StateStartMenu);
 		}
 
@@ -100,6 +101,7 @@ namespace NativeCore
 		{
 			systemSettingsJson = settingsJson ?? string.Empty;
 			isLoaded = true;
+			LoadTxData(s_TxDataType);
 			bool startWorkbench = true;
 			int startSceneId = -1;
 			if (!string.IsNullOrEmpty(settingsJson))
@@ -502,7 +504,8 @@ namespace NativeCore
 		}
 
 		/// <summary>
-		/// A channel's cmap is an axis number or a CMapData JSON with its axis.
+		/// A channel's cmap is an axis number or a CMapData JSON with its axis. The stored map is read when the core
+		/// is loaded and again when the game says it changed.
 		/// </summary>
 		static void LoadTxData(string type)
 		{

@@ -52,6 +52,9 @@ namespace NativeCore
 		internal static float time;
 		internal static float stepTime;
 		internal static float rate;
+		// The core time at which input last came, and the time since the input before it.
+		internal static float inputTime;
+		internal static float inputInterval;
 		internal static bool enableKeyboard;
 		internal static bool enableMouse;
 		internal static bool enableDebugDisplay;
@@ -137,6 +140,8 @@ namespace NativeCore
 			networkState = null;
 			time = 0f;
 			stepTime = 0f;
+			inputTime = 0f;
+			inputInterval = 0f;
 			keysDown.Clear();
 			mouseButtonsDown.Clear();
 			flightModes.Clear();
@@ -166,10 +171,16 @@ namespace NativeCore
 		}
 
 		/// <summary>
-		/// The input is kept as a copy, as the native call would take it.
+		/// The input is kept as a copy, as the native call would take it; the rate at which it comes is measured
+		/// on the core's clock.
 		/// </summary>
 		internal static void SetInputState(ref WeldetroInputState state)
 		{
+			if (time > inputTime)
+			{
+				inputInterval = time - inputTime;
+				inputTime = time;
+			}
 			WeldetroPlayerInputState kept = inputState.playerInputState;
 			CopyPlayerInput(ref state.playerInputState, ref kept);
 			inputState = state;
@@ -185,9 +196,10 @@ namespace NativeCore
 			state.isSceneLoading = isSceneLoading ? 1 : 0;
 			state.modelData = model;
 			state.cameraData = inputState.cameraData;
-			// The stats the HUD shows: steps per second, the model's speed (m/s in mph) and the head speed of its
+			// The stats the HUD shows: steps and inputs per second, the model's speed (m/s in mph) and the head speed of its
 			// main rotor part.
 			state.stats.physicsFPS = stepTime > 0f ? 1f / stepTime : 0f;
+			state.stats.controlsFPS = inputInterval > 0f ? 1f / inputInterval : 0f;
 			state.stats.velocityMPH = ToUnity(model.linearVelocity).magnitude * 2.236936f;
 			WeldetroComponentData mainRotor;
 			state.stats.rotorRPM = components.TryGetValue(Util.hashInt("MainRotor"), out mainRotor) ? mainRotor.rpm : 0f;

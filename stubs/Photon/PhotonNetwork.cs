@@ -49,6 +49,8 @@ public static class PhotonNetwork
 	static int s_SendInterval = 50;
 	static int s_SendIntervalOnSerialize = 100;
 	static int s_LastViewNumber;
+	static GameObject s_RemoteClients;
+	static PhotonHandler s_Handler;
 
 	// State
 
@@ -269,6 +271,8 @@ public static class PhotonNetwork
 		r.players.Add(remote);
 		if (r.players.Count == 1)
 			r.masterClientId = remote.ID;
+		foreach (NetworkObject obj in r.objects)
+			Deliver(obj, remote);
 		if (r == s_Room)
 			Post(delegate { SendMonoMessage("OnPhotonPlayerConnected", remote); });
 		return remote;
@@ -439,7 +443,7 @@ public static class PhotonNetwork
 
 	// Objects, RPCs and events
 
-	/// <summary>Creates the prefab (from PrefabCache or Resources) here, its PhotonViews owned by the local player.</summary>
+	/// <summary>Creates the prefab (from PrefabCache or Resources) here, its PhotonViews owned by the local player; the server hands it to the room's other players.</summary>
 	public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group)
 	{
 		return Instantiate(prefabName, position, rotation, group, null);
@@ -470,32 +474,160 @@ public static class PhotonNetwork
 			Debug.LogError("PhotonNetwork.Instantiate() can only instantiate objects with a PhotonView component. This prefab does not have one: " + prefabName);
 			return null;
 		}
-		int[] ids = new int[prefabViews.Length];
-		for (int i = 0; i < ids.Length; i++)
-			ids[i] = AllocateViewID(s_Player.ID);
-		// The ids are set on the prefab while it is copied, so the copy's Awake already sees its owner.
-		for (int i = 0; i < prefabViews.Length; i++)
+		NetworkObject obj = new NetworkObject(s_Player, prefab, position, rotation, data, prefabViews.Length);
+		s_Room.objects.Add(obj);
+		foreach (PhotonPlayer p in s_Room.players.ToArray())
+			Deliver(obj, p);
+		return obj.copies[s_Player];
+	}
+
+	/// <summary>
+	/// For tests, a second client's PhotonNetwork.Instantiate: a remote player in a room instantiates the prefab; the
+	/// server delivers it to the room's other players (the local player's copy is made here, not owned by it). Returns
+	/// the remote player's own copy, which stands for the object on that player's client (inactive: its scripts run
+	/// there, not here): what it holds is what that side writes when the views are serialized.
+	/// </summary>
+	public static GameObject InstantiateFrom(PhotonPlayer remote, string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data)
+	{
+		Room r = null;
+		foreach (Room serverRoom in s_ServerRooms.Values)
+			if (serverRoom.players.Contains(remote))
+				r = serverRoom;
+		GameObject prefab;
+		if (r == null || !PrefabCache.TryGetValue(prefabName, out prefab) || prefab == null)
+			return null;
+		NetworkObject obj = new NetworkObject(remote, prefab, position, rotation, data, prefab.GetComponentsInChildren<PhotonView>(true).Length);
+		r.objects.Add(obj);
+		foreach (PhotonPlayer p in r.players.ToArray())
+			if (p != s_Player || r == s_Room)
+				Deliver(obj, p);
+		return obj.copies[remote];
+	}
+
+	/// <summary>An instantiated object as the server keeps it: its owner, what it was made from, and each client's copy.</summary>
+	internal class NetworkObject
+	{
+		internal readonly PhotonPlayer owner;
+		internal readonly GameObject prefab;
+		internal readonly Vector3 position;
+		internal readonly Quaternion rotation;
+		internal readonly object[] data;
+		internal readonly int[] ids;
+		internal readonly Dictionary<PhotonPlayer, GameObject> copies = new Dictionary<PhotonPlayer, GameObject>();
+
+		internal NetworkObject(PhotonPlayer owner, GameObject prefab, Vector3 position, Quaternion rotation, object[] data, int views)
 		{
-			prefabViews[i].viewID = ids[i];
-			prefabViews[i].instantiationData = data;
+			this.owner = owner;
+			this.prefab = prefab;
+			this.position = position;
+			this.rotation = rotation;
+			this.data = data;
+			ids = new int[views];
+			for (int i = 0; i < ids.Length; i++)
+				ids[i] = AllocateViewID(owner.ID);
 		}
-		GameObject go = (GameObject)Object.Instantiate(prefab, position, rotation);
+	}
+
+	/// <summary>
+	/// Makes a player's copy of an instantiated object: the local player's is made live (OnPhotonInstantiate, removed
+	/// when the room is left); a remote player's lies inactive under a kept holder.
+	/// </summary>
+	static void Deliver(NetworkObject obj, PhotonPlayer to)
+	{
+		if (obj.copies.ContainsKey(to) || obj.prefab == null)
+			return;
+		bool local = to == s_Player;
+		PhotonView[] prefabViews = obj.prefab.GetComponentsInChildren<PhotonView>(true);
+		// The ids are set on the prefab while it is copied, so the copy's Awake already sees its owner.
+		for (int i = 0; i < prefabViews.Length && i < obj.ids.Length; i++)
+		{
+			prefabViews[i].viewID = obj.ids[i];
+			prefabViews[i].instantiationData = obj.data;
+		}
+		GameObject go;
+		if (local)
+			go = (GameObject)Object.Instantiate(obj.prefab, obj.position, obj.rotation);
+		else
+		{
+			if (!s_RemoteClients)
+			{
+				s_RemoteClients = new GameObject("PhotonRemoteClients");
+				s_RemoteClients.SetActive(false);
+				Object.DontDestroyOnLoad(s_RemoteClients);
+			}
+			go = (GameObject)Object.Instantiate(obj.prefab, s_RemoteClients.transform, false);
+			go.transform.localPosition = obj.position;
+			go.transform.localRotation = obj.rotation;
+		}
 		for (int i = 0; i < prefabViews.Length; i++)
 		{
 			prefabViews[i].viewID = 0;
 			prefabViews[i].instantiationData = null;
 		}
 		PhotonView[] views = go.GetComponentsInChildren<PhotonView>(true);
-		for (int i = 0; i < views.Length && i < ids.Length; i++)
+		for (int i = 0; i < views.Length && i < obj.ids.Length; i++)
 		{
-			views[i].viewID = ids[i];
-			views[i].instantiationData = data;
+			views[i].viewID = obj.ids[i];
+			views[i].instantiationData = obj.data;
 		}
+		obj.copies[to] = go;
+		if (!local)
+			return;
 		s_Instantiated.Add(go);
-		PhotonMessageInfo info = new PhotonMessageInfo(s_Player, ServerTimestamp, null);
+		PhotonMessageInfo info = new PhotonMessageInfo(obj.owner, ServerTimestamp, null);
 		foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
 			Invoke(mb, "OnPhotonInstantiate", new object[] { info });
-		return go;
+	}
+
+	/// <summary>
+	/// The views' serialization (run every 1/sendRateOnSerialize seconds) while others are in the local player's room: the
+	/// owner's copy of each view writes its observed components (OnPhotonSerializeView) into one stream, which every
+	/// other player's copy of that view reads back in the same order.
+	/// </summary>
+	internal static void RunViewUpdate()
+	{
+		if (s_Room == null || s_OfflineMode || !s_QueueRunning || s_Room.players.Count < 2)
+			return;
+		foreach (NetworkObject obj in s_Room.objects.ToArray())
+		{
+			GameObject own;
+			if (!obj.copies.TryGetValue(obj.owner, out own) || !own)
+				continue;
+			PhotonView[] ownViews = own.GetComponentsInChildren<PhotonView>(true);
+			for (int i = 0; i < ownViews.Length; i++)
+			{
+				PhotonStream sent = new PhotonStream(true, null);
+				PhotonMessageInfo info = new PhotonMessageInfo(obj.owner, ServerTimestamp, ownViews[i]);
+				Serialize(ownViews[i], sent, info);
+				foreach (KeyValuePair<PhotonPlayer, GameObject> copy in obj.copies)
+				{
+					if (copy.Key == obj.owner || !copy.Value)
+						continue;
+					PhotonView[] views = copy.Value.GetComponentsInChildren<PhotonView>(true);
+					if (i < views.Length)
+						Serialize(views[i], new PhotonStream(false, sent.ToArray()), new PhotonMessageInfo(obj.owner, ServerTimestamp, views[i]));
+				}
+			}
+		}
+	}
+
+	static void Serialize(PhotonView view, PhotonStream stream, PhotonMessageInfo info)
+	{
+		// The observed scripts' OnPhotonSerializeView (the game's IPunObservable), found as PUN finds it.
+		foreach (Component observed in view.ObservedComponents)
+		{
+			MethodInfo m = observed ? observed.GetType().GetMethod("OnPhotonSerializeView", new[] { typeof(PhotonStream), typeof(PhotonMessageInfo) }) : null;
+			if (m == null)
+				continue;
+			try
+			{
+				m.Invoke(observed, new object[] { stream, info });
+			}
+			catch (TargetInvocationException e)
+			{
+				Debug.LogException(e.InnerException);
+			}
+		}
 	}
 
 	public static bool RaiseEvent(byte eventCode, object eventContent, bool sendReliable, RaiseEventOptions options)
@@ -751,9 +883,22 @@ public static class PhotonNetwork
 		if (r.players.Count == 1)
 			r.masterClientId = s_Player.ID;
 		s_Room = r;
+		StartHandler();
 		if (created)
 			SendMonoMessage("OnCreatedRoom");
 		SendMonoMessage("OnJoinedRoom");
+		foreach (NetworkObject obj in r.objects.ToArray())
+			Deliver(obj, s_Player);
+	}
+
+	/// <summary>PUN's PhotonHandler object, which runs the views' serialization from the frame loop.</summary>
+	static void StartHandler()
+	{
+		if (s_Handler)
+			return;
+		GameObject go = new GameObject("PhotonMono");
+		Object.DontDestroyOnLoad(go);
+		s_Handler = go.AddComponent<PhotonHandler>();
 	}
 
 	static bool EnterOfflineRoom(string roomName, RoomOptions options)
@@ -791,7 +936,15 @@ public static class PhotonNetwork
 				if (go)
 					Object.Destroy(go);
 			s_Instantiated.Clear();
+			foreach (NetworkObject obj in left.objects)
+				if (obj.owner == s_Player)
+					foreach (GameObject copy in obj.copies.Values)
+						if (copy)
+							Object.Destroy(copy);
+			left.objects.RemoveAll(obj => obj.owner == s_Player);
 		}
+		foreach (NetworkObject obj in left.objects)
+			obj.copies.Remove(s_Player);
 		SendMonoMessage("OnLeftRoom");
 	}
 
@@ -824,5 +977,19 @@ public class NetworkingPeer
 		Hashtable props = new Hashtable();
 		props["curScn"] = levelId;
 		room.SetCustomProperties(props);
+	}
+}
+
+/// <summary>PUN's PhotonHandler: the object that runs the views' serialization from the frame loop.</summary>
+public class PhotonHandler : MonoBehaviour
+{
+	float m_NextSerializeTime;
+
+	void LateUpdate()
+	{
+		if (Time.time < m_NextSerializeTime)
+			return;
+		m_NextSerializeTime = Time.time + 1f / PhotonNetwork.sendRateOnSerialize;
+		PhotonNetwork.RunViewUpdate();
 	}
 }

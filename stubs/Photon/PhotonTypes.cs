@@ -165,6 +165,8 @@ public class Room : RoomInfo
 	internal int masterClientId;
 	internal int nextActorNumber = 1;
 	internal bool autoCleanUp;
+	// What the room's players instantiated, kept by the server for players who join later.
+	internal readonly List<PhotonNetwork.NetworkObject> objects = new List<PhotonNetwork.NetworkObject>();
 
 	internal Room(string roomName, RoomOptions options) : base(roomName)
 	{
