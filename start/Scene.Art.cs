@@ -72,7 +72,10 @@ public static partial class Boot
 			Model model = Serialized(prefab.AddComponent<Model>());
 			model.modelId = setup.referenceId;
 			model.referenceModelSetupData = setup;
+			model.modelType = setup.modelType;
 			model.SetupComponentsFromDB();
+			if (model.modelType == Model.ModelType.E_MODEL_TYPE_CAR)
+				CarParts(model);
 			return prefab;
 		}
 		return null;

@@ -37,6 +37,22 @@ public static partial class Boot
 		s_Scene.Find(go => go.GetComponent<UIStateManager>()).GetComponent<UIStateManager>().m_DebugMenu = menu;
 	}
 
+	// A car model's prefab (called by the art's ModelPrefab): its wheels, blank nodes named as FourWheeledVehicle finds
+	// them, and its FourWheeledVehicle with the wheels it finds, as the editor's set-up of a car's prefab makes them.
+	static void CarParts(Model car)
+	{
+		foreach (string wheel in new[] { "WheelLeftFront", "WheelLeftRear", "WheelRightFront", "WheelRightRear" })
+			Child(car.gameObject, wheel);
+		car.fourWheeledVehicle = new FourWheeledVehicle();
+		car.fourWheeledVehicle.owner = car;
+		car.fourWheeledVehicle.Setup();
+		foreach (ModelWheel wheel in car.wheels)
+		{
+			wheel.owner = car;
+			wheel.Setup();
+		}
+	}
+
 	// The networked pilot that joining a room makes (PhotonNetwork.Instantiate("prefabs/ModelControllerPlayer")): the
 	// model controller with its PhotonView observing the controller's view and its pose interpolation.
 	static void NetworkedPlayer()

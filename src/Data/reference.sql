@@ -100,3 +100,15 @@ FROM (VALUES
 -- prefab are found by, enabled (crud not 0: DatabaseManager.SetupEnabledModels). Picking it copies this row
 -- into the user's models.
 INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (50, 217, 1, 2, 'Heli', 'Models/Heli', 1);
+
+-- The hangar's shipped car (Resources/data/Model/Car.json, reference id 60, a nitro car): its configured_models
+-- row under a group that My Models lists (220), enabled, with its four wheels, each under the scene node that
+-- FourWheeledVehicle finds it by (the core keeps their state under those names), and the resource map row that
+-- names its prefab.
+INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, resource_name, scenenode, crud) VALUES
+	(60, 220, 11, 20, 'Car', NULL, 'Models/Car', NULL, 1),
+	(61, 60, 12, 13, 'Wheel Left Front', 'WBwheel', NULL, 'WheelLeftFront', 1),
+	(62, 60, 14, 15, 'Wheel Left Rear', 'WBwheel', NULL, 'WheelLeftRear', 1),
+	(63, 60, 16, 17, 'Wheel Right Front', 'WBwheel', NULL, 'WheelRightFront', 1),
+	(64, 60, 18, 19, 'Wheel Right Rear', 'WBwheel', NULL, 'WheelRightRear', 1);
+INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Car', 'Car', 'model');

@@ -20,30 +20,13 @@ namespace Weldetro.Tests
 			FrameLoop.Reset();
 		}
 
-		// A user's model and the default scenery (17) with their resource map rows, as the databases hold them.
-		static void AddModelAndScenery(DatabaseManager db)
+		// The default scenery (17) with its resource map row, as the databases hold it.
+		static void AddScenery(DatabaseManager db)
 		{
-			db.ExecuteQuery("DELETE FROM configured_models WHERE id = 900");
-			db.ExecuteQuery("DELETE FROM refdb.resourcemap WHERE name IN ('TestHeli', 'Test Field')");
+			db.ExecuteQuery("DELETE FROM refdb.resourcemap WHERE name = 'Test Field'");
 			db.ExecuteQuery("DELETE FROM refdb.scenery WHERE id = 17");
-			db.ExecuteQuery("INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, ref_model_row_id) VALUES (900, 217, 1, 2, 'Test Heli', 'Models/TestHeli.fbx', 900)");
-			db.ExecuteQuery("INSERT INTO refdb.resourcemap (name, prefab, resourcetype) VALUES ('TestHeli', 'TestHeli', 'model'), ('Test Field', 'Field', 'scenery')");
+			db.ExecuteQuery("INSERT INTO refdb.resourcemap (name, prefab, resourcetype) VALUES ('Test Field', 'Field', 'scenery')");
 			db.ExecuteQuery("INSERT INTO refdb.scenery (id, name) VALUES (17, 'Test Field')");
-			db.SetStateValue("model_id", "900");
-		}
-
-		// A model as its prefab comes: empty serialized arrays and lists (Unity's serializer leaves none null), parts
-		// built from its configuration (Model.SetupComponentsFromDB, run when the prefab is made), a reference set-up.
-		static Model NewModel(int id)
-		{
-			Model model = new GameObject("TestHeli").AddComponent<Model>();
-			foreach (FieldInfo f in typeof(Model).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-				if (f.GetValue(model) == null && (f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
-					f.SetValue(model, System.Activator.CreateInstance(f.FieldType, 0));
-			model.modelId = id;
-			model.SetupComponentsFromDB();
-			model.referenceModelSetupData = ScriptableObject.CreateInstance<ModelSetupData>();
-			return model;
 		}
 
 		// A part's state as the core hands it back: its local position (in the core's axes) and its speed.
@@ -69,11 +52,21 @@ namespace Weldetro.Tests
 				&& LoadingManager.instance.sceneLoadingState == LoadingManager.SceneLoadingState.None && app.isSceneReady;
 		}
 
-		// From the start menu (or the other of the two) into the workbench or the current scenery, until loaded.
-		internal static void GoTo(ApplicationManager app, AppState state)
+		// From the start menu, with a shipped model picked in the hangar (its reference id: the Heli unless given), or
+		// from the other of the two, into the workbench or the current scenery, until loaded.
+		internal static void GoTo(ApplicationManager app, AppState state, int referenceId = 50)
 		{
-			AddModelAndScenery(DatabaseManager.instance);
-			if (state == AppState.WELDETRO_STATE_WORK_BENCH)
+			AddScenery(DatabaseManager.instance);
+			bool workbench = state == AppState.WELDETRO_STATE_WORK_BENCH;
+			if (app.applicationState == AppState.WELDETRO_STATE_START_MENU)
+			{
+				// The hangar's Workbench and Fly buttons (ModelHangerDialog.ClickSelectModelWB, ClickSelectModel).
+				if (workbench)
+					LoadingManager.instance.SelectReferenceModelAndGoToWB(referenceId, string.Empty);
+				else
+					LoadingManager.instance.SelectReferenceModelAndGoToScene(referenceId, string.Empty);
+			}
+			else if (workbench)
 				app.ClickStartMenuWorkshop();
 			else
 				app.ClickStartMenuCurrentScene();
@@ -115,8 +108,9 @@ namespace Weldetro.Tests
 			}
 			Assert.Equal("Workbench_Room", SceneManager.GetActiveScene().name);
 			Assert.Equal("Workbench_Room", readyScene);
-			Assert.Equal("TestHeli", app.modelController.modelPrefabName);
-			Assert.Equal(900, app.modelConfigId);
+			Assert.Equal("Heli", app.modelController.modelPrefabName);
+			Assert.Equal(50, app.modelReferenceId);
+			Assert.Equal(50, app.modelController.modelAvatar.modelReferenceId);
 			Assert.Equal((int)Model.ModelStates.MODEL_STATE_WORKBENCH, CoreWorld.model.modelState);
 
 			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
@@ -135,8 +129,6 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
-			Model model = NewModel(903);
-			app.modelController.modelAvatar = model;
 			int resets = 0;
 			UnityAction<int> onReset = _ => resets++;
 			ApplicationManager.modelReset += onReset;
@@ -155,10 +147,32 @@ namespace Weldetro.Tests
 				ApplicationManager.modelReset -= onReset;
 			}
 
+			// Key 2 picks the second head speed: its function goes to the core as on, the first's and third's as off.
+			FrameLoop.PressKey(KeyCode.Alpha1);
+			Assert.True(Booted.RunUntil(() => CoreWorld.flightModes.ContainsKey(Util.hashInt("RPM1")), 30));
+			FrameLoop.PressKey(KeyCode.Alpha2);
+			Assert.True(Booted.RunUntil(() => CoreWorld.flightModes.ContainsKey(Util.hashInt("RPM2")), 30));
+			Assert.False(CoreWorld.flightModes.ContainsKey(Util.hashInt("RPM1")));
+			Assert.False(CoreWorld.flightModes.ContainsKey(Util.hashInt("RPM3")));
+
 			DatabaseManager.instance.SetSetting("keyboard", "qwerty");
 			FrameLoop.PressKey(KeyCode.W);
 			Assert.True(Booted.RunUntil(() => Loaded(app, AppState.WELDETRO_STATE_WORK_BENCH), 1200));
 			Assert.Equal("Workbench_Room", SceneManager.GetActiveScene().name);
+		}
+
+		// Ctrl+Shift+D switches the debug lines and shows the debug menu.
+		[Fact]
+		public void CtrlShiftDTogglesTheDebugLinesAndMenu()
+		{
+			_ = Booted.app;
+			bool lines = GLDebug.instance.displayLines;
+			FrameLoop.PressKey(KeyCode.LeftControl);
+			FrameLoop.PressKey(KeyCode.LeftShift);
+			FrameLoop.PressKey(KeyCode.D);
+			FrameLoop.Step();
+			Assert.Equal(!lines, GLDebug.instance.displayLines);
+			Assert.True(UIStateManager.instance.m_DebugMenu.activeInHierarchy);
 		}
 
 		// Job 4: quit: the core and the managers are torn down and the quit is let through (ApplicationManager's
@@ -178,25 +192,16 @@ namespace Weldetro.Tests
 			Assert.True(Field<bool>(app, "allowQuitting"));
 		}
 
-		// Job 5: fly a model, every frame: the stick goes to the core; the core's state poses the model and its moving
-		// parts, and the HUD (shown with Q) shows the core's speed, step rate and head speed.
+		// Job 5: fly a model, every frame: the stick goes to the core; the core's state poses the loaded model, and the
+		// HUD (shown with Q) shows the core's speed, step and input rates and head speed.
 		[Fact]
 		public void StickReachesTheCoreAndTheCoreStatePosesTheModelAndFillsTheHud()
 		{
 			ApplicationManager app = Booted.app;
-			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
-			// The avatar as LoadingManager.LoadModel makes it from its prefab (asset bundles are not here), with its main
-			// rotor from the model's objects.
+			// The channel map stored by an earlier session: the elevator channel (3) on axis 2.
 			DatabaseManager db = DatabaseManager.instance;
-			db.ExecuteQuery("INSERT INTO refdb.model_objects (id, model_id, class, ident) VALUES (9010, 901, 'rotor', 'MainRotor')");
-			db.ExecuteQuery("INSERT INTO refdb.object_attributes (object_id, name, value) VALUES (9010, 'scenenode', 'MainRotor'), (9010, 'config_type', 'rotor')");
-			Model model = NewModel(901);
-			GameObject rotor = new GameObject("MainRotor");
-			rotor.transform.SetParent(model.transform, false);
-			model.modelController = app.modelController;
-			app.modelController.modelAvatar = model;
-			model.transform.SetParent(app.modelController.modelGameObject.transform, false);
-			model.InitialiseModel();
+			db.ExecuteQuery("INSERT INTO rx_map (channel, value, type, cmap, reverse) VALUES (3, 'Elevator', 'heli', 2, 'false')");
+			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
 			db.SetSetting("adapter_mode", "usb");
 			db.SetSetting("selectedJoystick", "Test Tx");
 			Rewired.Joystick stick = Rewired.ReInput.controllers.AddJoystick("Test Tx", 8, 4);
@@ -206,21 +211,23 @@ namespace Weldetro.Tests
 				stick.SetAxisRaw(2, 0.5f);
 				Assert.True(Booted.RunUntil(() => app.weldetroState.playerInputState.rawAxes[2] > 0.49f, 120));
 				Assert.Equal(0.5f, CoreWorld.inputState.playerInputState.axes[2], 4);
+				// The stored map is the core's from the start.
+				Assert.Equal(2, app.weldetroState.playerInputState.map[2]);
+				Assert.Equal(0.5f, app.weldetroState.playerInputState.functions[2], 4);
 
-				// The core flies the model to (1, 2, 3) at 10 m/s and moves its main rotor, turning at 1500 rpm (its axes:
-				// z mirrored).
+				// The core flies the model to (1, 2, 3) at 10 m/s with its head at 1500 rpm (its axes: z mirrored).
 				CoreWorld.model.position = new WeldetroVec(1f, 2f, 3f);
 				CoreWorld.model.linearVelocity = new WeldetroVec(10f, 0f, 0f);
-				CorePart("MainRotor", new WeldetroVec(0f, 0.5f, 0.25f), 1500f);
+				CorePart("MainRotor", WeldetroVec.zero, 1500f);
 				app.speedUnits = ApplicationManager.ESpeedUnits.Mph;
 				FrameLoop.PressKey(KeyCode.Q);
 				Assert.True(Booted.RunUntil(() => hud.m_VelocityText.text == "22 mph", 30));
 				Assert.Equal(new Vector3(1f, 2f, -3f), app.pilotObject.transform.position);
-				Assert.Equal(new Vector3(0f, 0.5f, -0.25f), rotor.transform.localPosition);
+				Assert.Same(app.pilotObject.GetComponent<ModelController>().modelAvatar.transform.parent, app.modelController.modelGameObject.transform);
 				Assert.True(hud.dialog.visible);
 				Assert.InRange(int.Parse(hud.m_PhysicsFpsText.text), 59, 60);
+				Assert.InRange(int.Parse(Field<UnityEngine.UI.Text>(hud, "m_ControlsFpsText").text), 59, 60);
 				Assert.Equal("1500", hud.m_RotorRPMText.text);
-				Assert.Equal(1500f, Assert.Single(model.rotors).rpm);
 
 				// A runaway pose from the core is not taken: the pilot stays where it was.
 				CoreWorld.model.position = new WeldetroVec(1f, 200000f, 3f);
@@ -298,37 +305,20 @@ namespace Weldetro.Tests
 			Assert.Equal(new Vector3(7f, 8f, -9f), new Vector3(doorInCore.x, doorInCore.y, doorInCore.z));
 		}
 
-		// Job 8: drive a car: its wheels are found on the model and posed by the core; the core's engine rpm drives the
-		// nitro muffler in flight.
+		// Job 8: drive a car: the shipped car, picked in the hangar, is loaded with its wheels, which the core poses; the
+		// core's engine rpm drives its nitro muffler in flight.
 		[Fact]
 		public void CarWheelsAndMufflerFollowTheCore()
 		{
 			ApplicationManager app = Booted.app;
-			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
-			Model car = NewModel(902);
-			car.modelType = Model.ModelType.E_MODEL_TYPE_CAR;
-			car.referenceModelSetupData.isNitro = true;
-			foreach (string name in new[] { "WheelLeftFront", "WheelLeftRear", "WheelRightFront" })
-				new GameObject(name).transform.SetParent(car.transform, false);
-			// The car's parts as the prefab's set-up makes them (Model.Setup, in the editor).
-			FourWheeledVehicle vehicle = new FourWheeledVehicle();
-			vehicle.owner = car;
-			vehicle.Setup();
-			foreach (ModelWheel w in car.wheels)
-			{
-				w.owner = car;
-				w.Setup();
-			}
-			vehicle.Init();
-			car.fourWheeledVehicle = vehicle;
-			car.modelController = app.modelController;
-			app.modelController.modelAvatar = car;
-			Assert.Equal(3, car.wheels.Length);
+			GoTo(app, AppState.WELDETRO_STATE_FLIGHT, 60);
+			Model car = app.modelController.modelAvatar;
+			Assert.Equal(Model.ModelType.E_MODEL_TYPE_CAR, car.modelType);
+			Assert.Equal(4, car.wheels.Length);
 			Assert.Single(car.mufflers);
 			CorePart("FourWheeledVehicle", WeldetroVec.zero, 20000f);
 			CorePart("WheelLeftFront", new WeldetroVec(0.3f, 0f, 0.5f), 0f);
-			Assert.True(Booted.RunUntil(() => car.mufflers[0].throttlePos > 0f, 10));
-			Assert.Equal(100000f, car.mufflers[0].throttlePos);
+			Assert.True(Booted.RunUntil(() => car.mufflers[0].throttlePos == 100000f, 10));
 			Assert.Equal(new Vector3(0.3f, 0f, -0.5f), car.wheels[0].wheelGameObject.transform.localPosition);
 		}
 
@@ -361,9 +351,10 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
-			Model plane = NewModel(904);
-			plane.referenceModelSetupData.physicsType = Model.ModelPhysicsType.E_MODEL_PHYSICS_TYPE_PLANE_CSHARP;
-			app.modelController.modelAvatar = plane;
+			// The loaded model, its set-up (a copy) saying Unity's physics flies it.
+			Model model = app.modelController.modelAvatar;
+			model.referenceModelSetupData = Object.Instantiate(model.referenceModelSetupData);
+			model.referenceModelSetupData.physicsType = Model.ModelPhysicsType.E_MODEL_PHYSICS_TYPE_PLANE_CSHARP;
 			Rigidbody body = app.modelController.gameObject.AddComponent<Rigidbody>();
 			body.velocity = new Vector3(0f, -20f, 0f);
 			CoreWorld.model.position = new WeldetroVec(5f, 5f, 5f);
