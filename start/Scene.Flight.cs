@@ -64,8 +64,11 @@ public static partial class Boot
 		ModelController controller = player.GetComponent<ModelController>();
 		controller.photonView = view;
 		controller.modelControllerView = player.AddComponent<ModelControllerView>();
+		controller.modelControllerView.modelController = controller;
+		ModelInterpolation interpolation = player.AddComponent<ModelInterpolation>();
+		interpolation.modelController = controller;
 		view.ObservedComponents.Add(controller.modelControllerView);
-		view.ObservedComponents.Add(player.AddComponent<ModelInterpolation>());
+		view.ObservedComponents.Add(interpolation);
 		PhotonNetwork.PrefabCache["prefabs/ModelControllerPlayer"] = player;
 	}
 }

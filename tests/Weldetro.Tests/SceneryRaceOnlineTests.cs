@@ -282,8 +282,12 @@ namespace Weldetro.Tests
 			Assert.True(training.isTrainingMode);
 			Assert.True(Booted.RunUntil(() => training.trainingGame, 600));
 			HoverTrainingGame game = Assert.IsType<HoverNoseInGame>(training.trainingGame);
+			// Once the model is in flight; with a model loaded, the core's pose places it.
+			Assert.True(Booted.RunUntil(() => LoadingManager.instance.sceneLoadingState == LoadingManager.SceneLoadingState.None, 600));
 			app.modelController.transform.position = new Vector3(0, 1, 0);
 			app.modelController.transform.rotation = Quaternion.Euler(0, 180, 0);
+			NativeCore.CoreWorld.model.position = NativeCore.CoreWorld.ToCore(new Vector3(0, 1, 0));
+			NativeCore.CoreWorld.model.orientation = NativeCore.CoreWorld.ToCore(Quaternion.Euler(0, 180, 0));
 			Assert.True(Booted.RunUntil(() => game.isComplete, 1200));
 			FrameLoop.Step();
 			Assert.Equal(100, pie.progress);

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Reflection;
 using NativeCore;
 using UnityEngine;
 using UnityEngine.Events;
@@ -15,8 +13,10 @@ namespace Weldetro.Tests
 	{
 		public StartAndFlightTests() { Booted.For(GetType()); }
 
+		// A session a test hosted ends with it (the game server outlives the boot).
 		public void Dispose()
 		{
+			PhotonNetwork.Disconnect();
 			FrameLoop.Reset();
 		}
 
@@ -322,26 +322,41 @@ namespace Weldetro.Tests
 			Assert.Equal(new Vector3(0.3f, 0f, -0.5f), car.wheels[0].wheelGameObject.transform.localPosition);
 		}
 
-		// Job 9: remote players' models: what the local player's view writes, a remote copy of the model reads back.
+		// In flight, a session hosted from the online menu (shown, it connects; its Create button in flight opens the
+		// room at once), which another player joins and where that player makes its pilot. Returns that player's own
+		// pilot (what its side writes) and the copy of it here.
+		static (ModelController theirs, ModelController copy) HostWithAnotherPilot(ApplicationManager app)
+		{
+			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
+			UIStateManager.instance.ShowOnlineMenu();
+			Assert.True(Booted.RunUntil(() => MultiplayerConnector.isConnected && MultiplayerConnector.insideLobby, 60));
+			ServerOptions.CreateRoom("room-9", new weldetro.json.session { numMaxPlayers = 4 }, 5);
+			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 60));
+			PhotonPlayer other = PhotonNetwork.ConnectRemotePlayer("Other", PhotonNetwork.room.Name, null);
+			GameObject theirs = PhotonNetwork.InstantiateFrom(other, "prefabs/ModelControllerPlayer", Vector3.zero, Quaternion.identity, 0, null);
+			ModelController copy = Assert.Single(Object.FindObjectsOfType<ModelController>(), c => c.photonView && c.photonView.ownerId == other.ID);
+			return (theirs.GetComponent<ModelController>(), copy);
+		}
+
+		// Job 9: remote players' models: joining the session makes the local networked pilot, which takes the model;
+		// another player's pilot appears here, and what that player's side writes (its controller's state and pose)
+		// reaches this copy through the views' serialization and is played back.
 		[Fact]
-		public void RemoteModelTakesTheStateTheLocalViewSends()
+		public void RemotePlayersModelAppearsAndTakesTheStateItsSideWrites()
 		{
 			ApplicationManager app = Booted.app;
-			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
-			ModelController local = app.modelController;
-			ModelControllerView localView = local.gameObject.AddComponent<ModelControllerView>();
-			ModelController remote = Object.Instantiate(local.gameObject).GetComponent<ModelController>();
-			ModelControllerView remoteView = remote.GetComponent<ModelControllerView>();
-			local.linearVelocity = new Vector3(1f, 2f, 3f);
-			local.playerId = 7;
-			PhotonStream sent = new PhotonStream(true, null);
-			localView.OnPhotonSerializeView(sent, new PhotonMessageInfo());
-			remoteView.OnPhotonSerializeView(new PhotonStream(false, sent.ToArray()), new PhotonMessageInfo());
-			Assert.Equal(AppState.WELDETRO_STATE_FLIGHT, remote.applicationState);
-			Assert.Equal(Model.ModelStates.MODEL_STATE_FLIGHT, remote.modelState);
-			Assert.Equal(Model.ModelFlightStates.MODEL_FLIGHT_STATE_NORMAL, remote.modelFlightState);
-			Assert.Equal(new Vector3(1f, 2f, 3f), remote.linearVelocity);
-			Assert.Equal(7, remote.playerId);
+			(ModelController theirs, ModelController copy) = HostWithAnotherPilot(app);
+			Assert.True(app.pilotObject.GetComponent<PhotonView>().isMine);
+			Assert.Same(app.pilotObject, app.modelController.gameObject);
+			Assert.NotNull(app.modelController.modelAvatar);
+			Assert.False(copy.photonView.isMine);
+
+			theirs.transform.localPosition = new Vector3(4f, 5f, 6f);
+			theirs.linearVelocity = new Vector3(1f, 2f, 3f);
+			theirs.playerId = theirs.photonView.ownerId;
+			Assert.True(Booted.RunUntil(() => copy.linearVelocity == new Vector3(1f, 2f, 3f), 30));
+			Assert.Equal(theirs.playerId, copy.playerId);
+			Assert.True(Booted.RunUntil(() => Vector3.Distance(copy.transform.localPosition, new Vector3(4f, 5f, 6f)) < 0.01f, 120));
 		}
 
 		// Reset of a plane flown by Unity's own physics (not the core): it is put 5 m above its start, at rest; the core's
@@ -390,26 +405,17 @@ namespace Weldetro.Tests
 		[Fact]
 		public void NonFinitePoseIsSentAsOriginAndReceivedPosesAreBufferedNewestFirst()
 		{
-			ModelController local = Object.Instantiate(Booted.app.modelController.gameObject).GetComponent<ModelController>();
-			ModelInterpolation sender = local.gameObject.AddComponent<ModelInterpolation>();
-			ModelInterpolation receiver = new GameObject("Remote").AddComponent<ModelInterpolation>();
-			sender.m_ModelController = local;
-			local.transform.localPosition = new Vector3(1f, 2f, 3f);
-			local.linearVelocity = new Vector3(4f, 0f, 0f);
-			receiver.OnPhotonSerializeView(Send(sender), new PhotonMessageInfo());
-			local.transform.localPosition = new Vector3(float.NaN, 2f, 3f);
-			local.linearVelocity = new Vector3(float.PositiveInfinity, 0f, 0f);
-			receiver.OnPhotonSerializeView(Send(sender), new PhotonMessageInfo());
-			Assert.Equal(2, receiver.m_TimestampCount);
+			(ModelController theirs, ModelController copy) = HostWithAnotherPilot(Booted.app);
+			ModelInterpolation receiver = copy.GetComponent<ModelInterpolation>();
+			theirs.transform.localPosition = new Vector3(1f, 2f, 3f);
+			theirs.linearVelocity = new Vector3(4f, 0f, 0f);
+			Assert.True(Booted.RunUntil(() => receiver.m_BufferedState[0].pos == new Vector3(1f, 2f, 3f), 30));
+			int received = receiver.m_TimestampCount;
+			theirs.transform.localPosition = new Vector3(float.NaN, 2f, 3f);
+			theirs.linearVelocity = new Vector3(float.PositiveInfinity, 0f, 0f);
+			Assert.True(Booted.RunUntil(() => receiver.m_TimestampCount == received + 1, 30));
 			Assert.Equal((Vector3.zero, Quaternion.identity, Vector3.zero), (receiver.m_BufferedState[0].pos, receiver.m_BufferedState[0].rot, receiver.m_BufferedState[0].vel));
 			Assert.Equal((new Vector3(1f, 2f, 3f), new Vector3(4f, 0f, 0f)), (receiver.m_BufferedState[1].pos, receiver.m_BufferedState[1].vel));
-		}
-
-		static PhotonStream Send(ModelInterpolation sender)
-		{
-			PhotonStream sent = new PhotonStream(true, null);
-			sender.OnPhotonSerializeView(sent, new PhotonMessageInfo());
-			return new PhotonStream(false, sent.ToArray());
 		}
 
 		// Rules of the start's database upgrade: a bad head speed stops it below the last level; a good one is split into
