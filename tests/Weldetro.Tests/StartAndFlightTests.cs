@@ -240,20 +240,21 @@ namespace Weldetro.Tests
 			}
 		}
 
-		// Job 6: build a model from its configuration: its configured parts, by class, become its components.
+		// Job 6: build a model from its configuration: the shipped Heli's configured parts, by class, become the
+		// components of the model the workbench loads.
 		[Fact]
 		public void ConfiguredPartsBecomeTheModelsComponents()
 		{
-			_ = Booted.app;
+			ApplicationManager app = Booted.app;
 			DatabaseManager db = DatabaseManager.instance;
+			db.ExecuteQuery("UPDATE refdb.configured_models SET rght = 8 WHERE id = 50");
 			db.ExecuteQuery("INSERT INTO refdb.configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode) VALUES "
-				+ "(910, 217, 100, 107, 'Test Heli', 'WBmodel', NULL, ''), (911, 910, 101, 102, 'Canopy', 'WBbodyshell', '5', 'canopy'), "
-				+ "(912, 910, 103, 104, 'Boom', 'WBfuselage', '6', 'boom'), (913, 910, 105, 106, 'Old shell', 'WBbodyshell', '7', 'old')");
+				+ "(911, 50, 2, 3, 'Canopy', 'WBbodyshell', '5', 'canopy'), (912, 50, 4, 5, 'Boom', 'WBfuselage', '6', 'boom'), "
+				+ "(913, 50, 6, 7, 'Old shell', 'WBbodyshell', '7', 'old')");
 			db.ExecuteQuery("INSERT INTO refdb.attribs (title, value, configured_model_id, applied) VALUES "
 				+ "('class', 'bodyshell', 911, 'true'), ('class', 'fuselage', 912, 'true'), ('class', 'bodyshell', 913, 'false')");
-			Model model = new GameObject("TestHeli").AddComponent<Model>();
-			model.modelId = 910;
-			model.SetupComponentsFromDB();
+			GoTo(app, AppState.WELDETRO_STATE_WORK_BENCH);
+			Model model = app.modelController.modelAvatar;
 			BodyShell[] shells = Field<BodyShell[]>(model, "m_BodyParts");
 			Fuselage[] fuselages = Field<Fuselage[]>(model, "m_Fuselages");
 			Assert.Single(shells);
