@@ -112,3 +112,9 @@ INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, reso
 	(63, 60, 16, 17, 'Wheel Right Front', 'WBwheel', NULL, 'WheelRightFront', 1),
 	(64, 60, 18, 19, 'Wheel Right Rear', 'WBwheel', NULL, 'WheelRightRear', 1);
 INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Car', 'Car', 'model');
+
+-- The virtual transmitter settings of the hangar's Heli (reference 50), copied with the model when it is
+-- picked: the boot scene's reverse switches (on is "1") and its dual rate and expo switches (on is "0"),
+-- all off.
+INSERT INTO virtual_tx (model_id, param, value) VALUES (50, 'thr_reverse', '0'), (50, 'ail_reverse', '0'),
+	(50, 'ele_reverse', '0'), (50, 'rud_reverse', '0'), (50, 'pitch_reverse', '0'), (50, 'dr', '1'), (50, 'expo', '1');

@@ -1,4 +1,4 @@
-// Stand-in for the native core's simulation side (not in this repository): keeps what the game gives it (input, start pose, bodies, collision meshes, component data, dialogs) and answers with it; it computes no flight model.
+// Stand-in for the native core's simulation side (not in this repository): keeps what the game gives it that is read back (input, start pose, bodies, collision meshes, component data) and answers with it; it computes no flight model.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -13,69 +13,36 @@ namespace NativeCore
 	{
 		internal class CollisionMesh
 		{
-			public string name = string.Empty;
 			public string file = string.Empty;
-			public bool isTerrain;
 			public bool isBuilt;
-			public List<WeldetroVec> vertices = new List<WeldetroVec>();
-			public Dictionary<int, List<int>> indices = new Dictionary<int, List<int>>();
-			public Dictionary<int, WeldetroVec[]> subMeshTransforms = new Dictionary<int, WeldetroVec[]>();
 			public WeldetroVec[] transform = new WeldetroVec[3];
 		}
 
 		internal class RigidBody
 		{
 			public WeldetroRigidBodyData data;
-			public Vector3 centerOfMass;
-			public Vector3 force;
-		}
-
-		internal class Dialog
-		{
-			public IntPtr texture;
-			public int width;
-			public int height;
 		}
 
 		internal static WeldetroModelData model;
 		internal static WeldetroSwitchIndicatorsData switchIndicators;
-		internal static int modelId;
-		internal static string modelSetupJson = string.Empty;
 		internal static bool isModelLoading;
 		internal static bool isSceneLoading;
 		internal static bool isLoadComplete;
 		internal static WeldetroVec startPosition;
 		internal static WeldetroVec startOrientation = new WeldetroVec(0f, 0f, 0f, 1f);
-		internal static WeldetroVec cameraPosition;
 		internal static WeldetroInputState inputState;
-		internal static WeldetroNetworkState networkState;
-		internal static float time;
 		internal static float stepTime;
-		internal static float rate;
-		// The core time at which input last came, and the time since the input before it.
-		internal static float inputTime;
+		// The core time since input last came, and the time between the last two inputs.
+		internal static float sinceInput;
 		internal static float inputInterval;
-		internal static bool enableKeyboard;
-		internal static bool enableMouse;
-		internal static bool enableDebugDisplay;
-		internal static bool useEditor;
-		internal static string terrainDataFile = string.Empty;
-		internal static string availableResolutionsJson = string.Empty;
-		internal static string modelCollisionMatrixJson = string.Empty;
 		internal static readonly Dictionary<string, string> folders = new Dictionary<string, string>();
-		internal static readonly Dictionary<string, string> systemSettings = new Dictionary<string, string>();
-		internal static readonly Dictionary<string, int> keycodes = new Dictionary<string, int>();
 		internal static readonly HashSet<int> keysDown = new HashSet<int>();
-		internal static readonly HashSet<int> mouseButtonsDown = new HashSet<int>();
-		internal static Vector2 mousePosition;
-		internal static Vector2 mouseWheel;
-		internal static readonly Dictionary<int, float> flightModes = new Dictionary<int, float>();
+		// The virtual transmitter's values, by name, as the game sent them (vtxUpdate).
+		internal static readonly Dictionary<string, string> virtualTx = new Dictionary<string, string>();
 		internal static readonly Dictionary<int, CollisionMesh> collisionMeshes = new Dictionary<int, CollisionMesh>();
 		internal static int nextCollisionMeshId = 1;
-		internal static readonly Dictionary<int, WeldetroCollision> collisions = new Dictionary<int, WeldetroCollision>();
 		internal static readonly Dictionary<int, RigidBody> rigidBodies = new Dictionary<int, RigidBody>();
 		internal static readonly Dictionary<int, WeldetroComponentData> components = new Dictionary<int, WeldetroComponentData>();
-		internal static readonly Dictionary<string, Dialog> dialogs = new Dictionary<string, Dialog>();
 
 		internal static WeldetroVec ToCore(Vector3 v)
 		{
@@ -94,8 +61,8 @@ namespace NativeCore
 
 		internal static void Step(float deltaTime)
 		{
-			time += deltaTime;
 			stepTime = deltaTime;
+			sinceInput += deltaTime;
 		}
 
 		/// <summary>
@@ -105,7 +72,6 @@ namespace NativeCore
 		/// </summary>
 		internal static void LoadModel(string table, int id)
 		{
-			modelId = id;
 			components.Clear();
 			var parameters = new Dictionary<string, object>();
 			parameters["$id"] = id;
@@ -128,35 +94,55 @@ namespace NativeCore
 		internal static void Reset()
 		{
 			ClearModel();
-			modelSetupJson = string.Empty;
 			isModelLoading = false;
 			isSceneLoading = false;
 			isLoadComplete = false;
 			startPosition = WeldetroVec.zero;
 			startOrientation = new WeldetroVec(0f, 0f, 0f, 1f);
-			cameraPosition = WeldetroVec.zero;
 			inputState = new WeldetroInputState();
 			switchIndicators = new WeldetroSwitchIndicatorsData();
-			networkState = null;
-			time = 0f;
 			stepTime = 0f;
-			inputTime = 0f;
+			sinceInput = 0f;
 			inputInterval = 0f;
 			keysDown.Clear();
-			mouseButtonsDown.Clear();
-			flightModes.Clear();
+			virtualTx.Clear();
 			collisionMeshes.Clear();
 			nextCollisionMeshId = 1;
-			collisions.Clear();
 			rigidBodies.Clear();
-			dialogs.Clear();
 		}
 
 		internal static void ClearModel()
 		{
 			model = new WeldetroModelData();
-			modelId = 0;
 			components.Clear();
+		}
+
+		// The switch indicators that show a transmitter function on, by the hash of the function's name (SetFMode).
+		static readonly Dictionary<int, Action<int>> s_FunctionIndicators = new Dictionary<int, Action<int>>
+		{
+			{ Util.hashInt("RPM1"), on => switchIndicators.rpm1 = on },
+			{ Util.hashInt("RPM2"), on => switchIndicators.rpm2 = on },
+			{ Util.hashInt("RPM3"), on => switchIndicators.rpm3 = on },
+			{ Util.hashInt("Normal"), on => switchIndicators.norm = on },
+			{ Util.hashInt("IdleUp"), on => switchIndicators.idle = on },
+			{ Util.hashInt("ThrottleHold"), on => switchIndicators.hold = on },
+			{ Util.hashInt("BailOut"), on => switchIndicators.bail = on },
+			{ Util.hashInt("Gear"), on => switchIndicators.gearDown = on },
+			{ Util.hashInt("Flaps"), on => switchIndicators.flapDown = on },
+			{ Util.hashInt("DualRates"), on => switchIndicators.dualRate = on },
+			{ Util.hashInt("Acro"), on => switchIndicators.acroMode = on },
+			{ Util.hashInt("Horizon"), on => switchIndicators.horizonMode = on },
+			{ Util.hashInt("Angle"), on => switchIndicators.angleMode = on },
+		};
+
+		/// <summary>
+		/// A transmitter function the game switches on or off is handed back in the switch indicators.
+		/// </summary>
+		internal static void SetFunction(int id, bool active)
+		{
+			Action<int> indicator;
+			if (s_FunctionIndicators.TryGetValue(id, out indicator))
+				indicator(active ? 1 : 0);
 		}
 
 		internal static void ResetModel()
@@ -176,10 +162,10 @@ namespace NativeCore
 		/// </summary>
 		internal static void SetInputState(ref WeldetroInputState state)
 		{
-			if (time > inputTime)
+			if (sinceInput > 0f)
 			{
-				inputInterval = time - inputTime;
-				inputTime = time;
+				inputInterval = sinceInput;
+				sinceInput = 0f;
 			}
 			WeldetroPlayerInputState kept = inputState.playerInputState;
 			CopyPlayerInput(ref state.playerInputState, ref kept);
@@ -196,7 +182,7 @@ namespace NativeCore
 			state.isSceneLoading = isSceneLoading ? 1 : 0;
 			state.modelData = model;
 			state.cameraData = inputState.cameraData;
-			// The stats the HUD shows: steps and inputs per second, the model's speed (m/s in mph) and the head speed of its
+			// The stats the HUD shows: steps per second, the model's speed (m/s in mph) and the head speed of its
 			// main rotor part.
 			state.stats.physicsFPS = stepTime > 0f ? 1f / stepTime : 0f;
 			state.stats.controlsFPS = inputInterval > 0f ? 1f / inputInterval : 0f;
@@ -256,12 +242,10 @@ namespace NativeCore
 			return data;
 		}
 
-		internal static int CreateCollisionMesh(string name, string file, bool isTerrain)
+		internal static int CreateCollisionMesh(string file)
 		{
 			var mesh = new CollisionMesh();
-			mesh.name = name ?? string.Empty;
 			mesh.file = file ?? string.Empty;
-			mesh.isTerrain = isTerrain;
 			int id = nextCollisionMeshId++;
 			collisionMeshes[id] = mesh;
 			return id;

@@ -147,13 +147,13 @@ namespace Weldetro.Tests
 				ApplicationManager.modelReset -= onReset;
 			}
 
-			// Key 2 picks the second head speed: its function goes to the core as on, the first's and third's as off.
+			// Keys 1 to 3 pick a head speed: its function goes to the core as on, the others as off, and the core's
+			// switch indicators show it.
 			FrameLoop.PressKey(KeyCode.Alpha1);
-			Assert.True(Booted.RunUntil(() => CoreWorld.flightModes.ContainsKey(Util.hashInt("RPM1")), 30));
+			Assert.True(Booted.RunUntil(() => CoreWorld.switchIndicators.rpm1 == 1, 30));
 			FrameLoop.PressKey(KeyCode.Alpha2);
-			Assert.True(Booted.RunUntil(() => CoreWorld.flightModes.ContainsKey(Util.hashInt("RPM2")), 30));
-			Assert.False(CoreWorld.flightModes.ContainsKey(Util.hashInt("RPM1")));
-			Assert.False(CoreWorld.flightModes.ContainsKey(Util.hashInt("RPM3")));
+			Assert.True(Booted.RunUntil(() => CoreWorld.switchIndicators.rpm2 == 1, 30));
+			Assert.Equal((0, 0), (CoreWorld.switchIndicators.rpm1, CoreWorld.switchIndicators.rpm3));
 
 			DatabaseManager.instance.SetSetting("keyboard", "qwerty");
 			FrameLoop.PressKey(KeyCode.W);
@@ -381,8 +381,9 @@ namespace Weldetro.Tests
 			Assert.Equal(new WeldetroVec(5f, 5f, 5f), CoreWorld.model.position);
 		}
 
-		// Hotkeys: W switches between flight and workbench only on a qwerty keyboard (Z on azerty); while the keyboard
-		// is locked (a text field holds it) no hotkey acts and no key reaches the core.
+		// Hotkeys: W switches between flight and workbench only on a qwerty keyboard, Z on azerty; while the keyboard
+		// is locked (a text field holds it) no hotkey acts and no key reaches the core; unlocked, Z on azerty goes to
+		// the workbench.
 		[Fact]
 		public void HotkeysFollowTheKeyboardLayoutAndTheKeyboardLock()
 		{
@@ -399,6 +400,11 @@ namespace Weldetro.Tests
 			Assert.DoesNotContain((int)KeyCode.Z, CoreWorld.keysDown);
 			Booted.RunUntil(() => false, 3);
 			Assert.Equal(AppState.WELDETRO_STATE_FLIGHT, app.applicationState);
+
+			app.keyboardLockInputRefCount = 0;
+			FrameLoop.PressKey(KeyCode.Z);
+			Assert.True(Booted.RunUntil(() => Loaded(app, AppState.WELDETRO_STATE_WORK_BENCH), 1200));
+			Assert.Equal("Workbench_Room", SceneManager.GetActiveScene().name);
 		}
 
 		// Interpolation of remote models: a pose that is not finite goes out as the origin and no turn; received poses
