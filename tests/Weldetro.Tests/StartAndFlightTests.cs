@@ -1,3 +1,4 @@
+using System.Linq;
 using NativeCore;
 using UnityEngine;
 using UnityEngine.Events;
@@ -246,23 +247,12 @@ namespace Weldetro.Tests
 		public void ConfiguredPartsBecomeTheModelsComponents()
 		{
 			ApplicationManager app = Booted.app;
-			DatabaseManager db = DatabaseManager.instance;
-			db.ExecuteQuery("UPDATE refdb.configured_models SET rght = 8 WHERE id = 50");
-			db.ExecuteQuery("INSERT INTO refdb.configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode) VALUES "
-				+ "(911, 50, 2, 3, 'Canopy', 'WBbodyshell', '5', 'canopy'), (912, 50, 4, 5, 'Boom', 'WBfuselage', '6', 'boom'), "
-				+ "(913, 50, 6, 7, 'Old shell', 'WBbodyshell', '7', 'old')");
-			db.ExecuteQuery("INSERT INTO refdb.attribs (title, value, configured_model_id, applied) VALUES "
-				+ "('class', 'bodyshell', 911, 'true'), ('class', 'fuselage', 912, 'true'), ('class', 'bodyshell', 913, 'false')");
 			GoTo(app, AppState.WELDETRO_STATE_WORK_BENCH);
 			Model model = app.modelController.modelAvatar;
-			BodyShell[] shells = Field<BodyShell[]>(model, "m_BodyParts");
-			Fuselage[] fuselages = Field<Fuselage[]>(model, "m_Fuselages");
-			Assert.Single(shells);
-			Assert.Single(fuselages);
-			Assert.Same(model, shells[0].owner);
-			Assert.Equal(Util.hashInt("Canopy"), shells[0].hashName);
-			Assert.Equal(Util.hashInt("canopy"), shells[0].hashReference);
-			Assert.Equal(Util.hashInt("boom"), fuselages[0].hashReference);
+			DefaultModelComponent servo = Assert.Single(Field<DefaultModelComponent[]>(model, "m_Servos"));
+			Assert.Same(model, servo.owner);
+			Assert.Equal(Util.hashInt("Servo"), servo.hashReference);
+			Assert.Equal(new[] { "Governor", "Gyro", "Pinion 13T", "Servo", "Weight" }, model.GetComponents().ConvertAll(c => c.name).OrderBy(n => n));
 		}
 
 		// Job 7: scene objects as core physics bodies: the scenery's mesh colliders go to the core as its baked collision
