@@ -61,11 +61,17 @@ namespace Weldetro.Tests
 			bool workbench = state == AppState.WELDETRO_STATE_WORK_BENCH;
 			if (app.applicationState == AppState.WELDETRO_STATE_START_MENU)
 			{
-				// The hangar's Workbench and Fly buttons (ModelHangerDialog.ClickSelectModelWB, ClickSelectModel).
+				// The start menu's Models button opens the hangar; the model's icon is clicked, then Workbench or Fly.
+				UIManager.instance.startMenu.OnClickModels();
+				ModelHangerDialog hangar = UIManager.instance.modelHanger;
+				Assert.True(Booted.RunUntil(() => hangar.dialog.visible, 10));
+				FrameLoop.Step();
+				ModelHangerPanel models = Field<ModelHangerPanel>(hangar, "m_ModelSelectPanel");
+				Field<System.Collections.Generic.List<ModelIcon>>(models, "m_ModelIcons").Find(i => i.modelSetup.referenceId == referenceId).ClickIcon();
 				if (workbench)
-					LoadingManager.instance.SelectReferenceModelAndGoToWB(referenceId, string.Empty);
+					hangar.ClickSelectModelWB();
 				else
-					LoadingManager.instance.SelectReferenceModelAndGoToScene(referenceId, string.Empty);
+					hangar.ClickSelectModel();
 			}
 			else if (workbench)
 				app.ClickStartMenuWorkshop();
