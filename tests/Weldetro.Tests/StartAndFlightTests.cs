@@ -336,8 +336,9 @@ namespace Weldetro.Tests
 		}
 
 		// Job 9: remote players' models: joining the session makes the local networked pilot, which takes the model;
-		// another player's pilot appears here, and what that player's side writes (its controller's state and pose)
-		// reaches this copy through the views' serialization and is played back.
+		// another player's pilot appears here, what that player's side writes (its controller's state and pose)
+		// reaches this copy through the views' serialization and is played back, and the model its controller data
+		// names is loaded onto it.
 		[Fact]
 		public void RemotePlayersModelAppearsAndTakesTheStateItsSideWrites()
 		{
@@ -354,6 +355,14 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => copy.linearVelocity == new Vector3(1f, 2f, 3f), 30));
 			Assert.Equal(theirs.playerId, copy.playerId);
 			Assert.True(Booted.RunUntil(() => Vector3.Distance(copy.transform.localPosition, new Vector3(4f, 5f, 6f)) < 0.01f, 120));
+
+			// The other player flies the Heli: its controller data names the model, which is loaded onto the copy.
+			theirs.modelPrefabName = "Heli";
+			weldetro.json.model_ctrl_network_data data = new weldetro.json.model_ctrl_network_data();
+			theirs.modelControllerView.WriteNetworkData(ref data);
+			PhotonNetwork.RaiseEventFrom(PhotonPlayer.Find(theirs.photonView.ownerId), (byte)WeldetroTypes.ENetworkEvents.E_NETWORK_EVENT_POST_MODEL_CTRL_DATA, JsonUtility.ToJson(data));
+			Assert.True(Booted.RunUntil(() => copy.modelAvatar, 600));
+			Assert.Equal(50, copy.modelAvatar.modelReferenceId);
 		}
 
 		// Reset of a plane flown by Unity's own physics (not the core): it is put 5 m above its start, at rest; the core's
