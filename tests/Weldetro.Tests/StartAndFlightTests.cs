@@ -21,15 +21,6 @@ namespace Weldetro.Tests
 			FrameLoop.Reset();
 		}
 
-		// The default scenery (17) with its resource map row, as the databases hold it.
-		static void AddScenery(DatabaseManager db)
-		{
-			db.ExecuteQuery("DELETE FROM refdb.resourcemap WHERE name = 'Test Field'");
-			db.ExecuteQuery("DELETE FROM refdb.scenery WHERE id = 17");
-			db.ExecuteQuery("INSERT INTO refdb.resourcemap (name, prefab, resourcetype) VALUES ('Test Field', 'Field', 'scenery')");
-			db.ExecuteQuery("INSERT INTO refdb.scenery (id, name) VALUES (17, 'Test Field')");
-		}
-
 		// A part's state as the core hands it back: its local position (in the core's axes) and its speed.
 		static void CorePart(string name, WeldetroVec localPosition, float rpm)
 		{
@@ -54,10 +45,9 @@ namespace Weldetro.Tests
 		}
 
 		// From the start menu, with a shipped model picked in the hangar (its reference id: the Heli unless given), or
-		// from the other of the two, into the workbench or the current scenery, until loaded.
+		// from the other of the two, into the workbench or the current scenery (the default, Field), until loaded.
 		internal static void GoTo(ApplicationManager app, AppState state, int referenceId = 50)
 		{
-			AddScenery(DatabaseManager.instance);
 			bool workbench = state == AppState.WELDETRO_STATE_WORK_BENCH;
 			if (app.applicationState == AppState.WELDETRO_STATE_START_MENU)
 			{
