@@ -15,9 +15,14 @@ public static partial class Boot
 	// The picture bundles the code opens (LoadingManager, the scene editor).
 	static readonly string[] s_PictureBundles = { "thumbs_scenery", "thumbs_models", "thumbs_components", "wallpapers", "editor_thumbs" };
 
+	// The placeholders that the scene's parts hand in, by bundle and asset name ("editor_data/Gate").
+	static Dictionary<string, UnityEngine.Object> s_BundleAssets;
+
 	static void Art()
 	{
 		List<string> bundles = new List<string>(s_PictureBundles);
+		foreach (string key in s_BundleAssets.Keys)
+			bundles.Add(key.Substring(0, key.IndexOf('/')));
 		foreach (string name in s_App.modelsSetupData)
 			bundles.Add(ModelPrefabName(Resources.Load<ModelSetupData>("data/Model/" + name)).ToLower() + "." + Util.GetBundleExtension());
 		SceneryManager scenery = s_Scene.Find(go => go.GetComponent<SceneryManager>()).GetComponent<SceneryManager>();
@@ -46,6 +51,9 @@ public static partial class Boot
 
 	static UnityEngine.Object Asset(string bundle, string name, Type type)
 	{
+		UnityEngine.Object asset;
+		if (s_BundleAssets.TryGetValue(bundle + "/" + name, out asset))
+			return asset;
 		if (type == typeof(Sprite))
 			return new Sprite { name = name };
 		if (type == typeof(Texture2D))
@@ -78,7 +86,7 @@ public static partial class Boot
 		return null;
 	}
 
-	// A scenery's scene: its Scenery with the scenery's set-up, and where the model starts.
+	// A scenery's scene: its Scenery with the scenery's set-up, where the model starts, and a race track's circuit.
 	static void SceneryContent(SceneSetup setup)
 	{
 		Scenery scenery = Serialized(new GameObject("Scenery").AddComponent<Scenery>());
@@ -87,6 +95,8 @@ public static partial class Boot
 		ModelStart start = Serialized(new GameObject("ModelStart").AddComponent<ModelStart>());
 		start.m_DefaultStartPosition = Child(start.gameObject, "StartPosition");
 		start.m_StartPositions = new[] { start.m_DefaultStartPosition };
+		if (setup.isRaceTrack)
+			RaceCircuit();
 	}
 
 	// A component as a scene or prefab holds it: Unity's serializer leaves no serialized array or list null.

@@ -1,6 +1,5 @@
 // The boot scene's part for scenery, weather, scene editor, training, race, replay (jobs 29-35).
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -12,7 +11,6 @@ public static partial class Boot
 	static void SceneryScene()
 	{
 		SceneryManager scenery = BootManager<SceneryManager>();
-		s_EditorAssets = false;
 		// The shipped sceneries (src/Data/reference.sql: refdb.scenery and refdb.resourcemap), as the selector lists them:
 		// a photo scenery and a 3-D race track.
 		SceneSetup field = ShippedScenery(17, "Field", false);
@@ -22,12 +20,6 @@ public static partial class Boot
 		SceneSetup editorScene = ShippedScenery(35, "SceneEditor", false);
 		editorScene.isSceneEditor = true;
 		scenery.sceneries.Add(editorScene);
-		// A race track's scene holds its waypoint circuit too, made as it loads (before the game hears of the load).
-		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
-		{
-			if (scenery.sceneries.Exists(s => s.sceneName == scene.name && s.isRaceTrack))
-				RaceCircuit();
-		};
 		Cones(scenery);
 		ScenerySelectorDialog(s_UI.scenerySelector);
 		// The weather and scenery colour dialogs, opened by their buttons in the flight's quick settings.
@@ -45,7 +37,8 @@ public static partial class Boot
 		return s_Scene.Find(go => go.GetComponent<T>()).GetComponent<T>();
 	}
 
-	// A square circuit of 20 m sides whose last waypoint, the start and finish line, is at the model start.
+	// A race track's scene holds its waypoint circuit (start/Scene.Art.cs makes it with the scene's content): a
+	// square circuit of 20 m sides whose last waypoint, the start and finish line, is at the model start.
 	static void RaceCircuit()
 	{
 		WaypointCircuit circuit = new GameObject("Circuit").AddComponent<WaypointCircuit>();
@@ -236,11 +229,9 @@ public static partial class Boot
 	}
 
 	// What the editor places, from its bundles (editor_data: each object's data; scene_data_<type>: its prefab):
-	// a gate among the track objects, and the terrain. The bundles' assets are art; their placeholders are
-	// handed in once the editor's scene loads (after the start's art, start/Scene.Art.cs).
+	// a gate among the track objects, and the terrain. The bundles' assets are art; these are their placeholders.
 	static void SceneEditorObjects(SceneEditorManager editor, GameObject terrain)
 	{
-		var data = new Dictionary<string, SceneEditorObjectData>();
 		var prefabs = new Dictionary<string, GameObject> { { "Terrain", terrain }, { "Gate", Child(s_Prefabs, "Gate") } };
 		foreach (var (name, type) in new[] { ("Gate", SceneEditorObject.SceneEditorObjectType.Track), ("Terrain", SceneEditorObject.SceneEditorObjectType.Terrain) })
 		{
@@ -250,30 +241,11 @@ public static partial class Boot
 			Set(objectData, "m_Label", name);
 			Set(objectData, "m_ThumbnailName", name);
 			Set(objectData, "m_Resource", name);
-			data[name] = objectData;
-			File.WriteAllBytes(Path.Combine(Application.streamingAssetsPath, editor.GetBundleNameByType(type)), new byte[0]);
+			s_BundleAssets["editor_data/" + name] = objectData;
+			s_BundleAssets[editor.GetBundleNameByType(type) + "/" + name] = prefabs[name];
 		}
-		File.WriteAllBytes(Path.Combine(Application.streamingAssetsPath, "editor_data"), new byte[0]);
 		editor.objectData = new Dictionary<SceneEditorObject.SceneEditorObjectType, List<string>> { { SceneEditorObject.SceneEditorObjectType.Track, new List<string> { "Gate" } } };
-
-		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
-		{
-			if (scene.name != "SceneEditor" || s_EditorAssets)
-				return;
-			s_EditorAssets = true;
-			System.Func<string, string, System.Type, Object> art = AssetBundle.placeholder;
-			AssetBundle.placeholder = (bundle, name, type) =>
-			{
-				if (bundle == "editor_data" && type == typeof(SceneEditorObjectData) && data.ContainsKey(name))
-					return data[name];
-				if (bundle.StartsWith("scene_data_") && type == typeof(GameObject) && prefabs.ContainsKey(name))
-					return prefabs[name];
-				return art(bundle, name, type);
-			};
-		};
 	}
-
-	static bool s_EditorAssets;
 
 	// Training: the exercises (each with its hover and model spot prefabs) that the manager instantiates, the
 	// training menu's hover and follow panels with their mode buttons and start buttons, its settings, the
