@@ -148,6 +148,18 @@ INSERT INTO component_groups (id, title, group_type) VALUES (1, 'Pinions', 'pini
 INSERT INTO component_groups_ref_components (ref_component_id, component_group_id) VALUES (7001, 1), (7002, 1), (7003, 1);
 INSERT INTO configured_models_component_groups (configured_model_id, component_group_id) VALUES (50, 1);
 
+-- The hangar's shipped car (Resources/data/Model/Car.json, reference id 60, a nitro car): its configured_models
+-- row under a group that My Models lists (220), enabled, with its four wheels, each under the scene node that
+-- FourWheeledVehicle finds it by (the core keeps their state under those names), and the resource map row that
+-- names its prefab.
+INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, resource_name, scenenode, crud) VALUES
+	(60, 220, 21, 30, 'Car', NULL, 'Models/Car', NULL, 1),
+	(61, 60, 22, 23, 'Wheel Left Front', 'WBwheel', NULL, 'WheelLeftFront', 1),
+	(62, 60, 24, 25, 'Wheel Left Rear', 'WBwheel', NULL, 'WheelLeftRear', 1),
+	(63, 60, 26, 27, 'Wheel Right Front', 'WBwheel', NULL, 'WheelRightFront', 1),
+	(64, 60, 28, 29, 'Wheel Right Rear', 'WBwheel', NULL, 'WheelRightRear', 1);
+INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Car', 'Car', 'model');
+
 -- The virtual transmitter settings of the hangar's Heli (reference 50), copied with the model when it is
 -- picked: the boot scene's reverse switches (on is "1") and its dual rate and expo switches (on is "0"),
 -- all off.

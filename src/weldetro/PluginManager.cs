@@ -377,6 +377,7 @@ namespace weldetro
 
 		public void SetFMode(int id, bool active, float channelValue)
 		{
+			CoreWorld.SetFunction(id, active);
 		}
 
 		public WeldetroRigidBodies GetWeldetroRigidBodiesData()

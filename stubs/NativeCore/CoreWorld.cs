@@ -32,6 +32,9 @@ namespace NativeCore
 		internal static WeldetroVec startOrientation = new WeldetroVec(0f, 0f, 0f, 1f);
 		internal static WeldetroInputState inputState;
 		internal static float stepTime;
+		// The core time since input last came, and the time between the last two inputs.
+		internal static float sinceInput;
+		internal static float inputInterval;
 		internal static readonly Dictionary<string, string> folders = new Dictionary<string, string>();
 		internal static readonly HashSet<int> keysDown = new HashSet<int>();
 		// The virtual transmitter's values, by name, as the game sent them (vtxUpdate).
@@ -59,6 +62,7 @@ namespace NativeCore
 		internal static void Step(float deltaTime)
 		{
 			stepTime = deltaTime;
+			sinceInput += deltaTime;
 		}
 
 		/// <summary>
@@ -98,6 +102,8 @@ namespace NativeCore
 			inputState = new WeldetroInputState();
 			switchIndicators = new WeldetroSwitchIndicatorsData();
 			stepTime = 0f;
+			sinceInput = 0f;
+			inputInterval = 0f;
 			keysDown.Clear();
 			virtualTx.Clear();
 			collisionMeshes.Clear();
@@ -109,6 +115,34 @@ namespace NativeCore
 		{
 			model = new WeldetroModelData();
 			components.Clear();
+		}
+
+		// The switch indicators that show a transmitter function on, by the hash of the function's name (SetFMode).
+		static readonly Dictionary<int, Action<int>> s_FunctionIndicators = new Dictionary<int, Action<int>>
+		{
+			{ Util.hashInt("RPM1"), on => switchIndicators.rpm1 = on },
+			{ Util.hashInt("RPM2"), on => switchIndicators.rpm2 = on },
+			{ Util.hashInt("RPM3"), on => switchIndicators.rpm3 = on },
+			{ Util.hashInt("Normal"), on => switchIndicators.norm = on },
+			{ Util.hashInt("IdleUp"), on => switchIndicators.idle = on },
+			{ Util.hashInt("ThrottleHold"), on => switchIndicators.hold = on },
+			{ Util.hashInt("BailOut"), on => switchIndicators.bail = on },
+			{ Util.hashInt("Gear"), on => switchIndicators.gearDown = on },
+			{ Util.hashInt("Flaps"), on => switchIndicators.flapDown = on },
+			{ Util.hashInt("DualRates"), on => switchIndicators.dualRate = on },
+			{ Util.hashInt("Acro"), on => switchIndicators.acroMode = on },
+			{ Util.hashInt("Horizon"), on => switchIndicators.horizonMode = on },
+			{ Util.hashInt("Angle"), on => switchIndicators.angleMode = on },
+		};
+
+		/// <summary>
+		/// A transmitter function the game switches on or off is handed back in the switch indicators.
+		/// </summary>
+		internal static void SetFunction(int id, bool active)
+		{
+			Action<int> indicator;
+			if (s_FunctionIndicators.TryGetValue(id, out indicator))
+				indicator(active ? 1 : 0);
 		}
 
 		internal static void ResetModel()
@@ -123,10 +157,16 @@ namespace NativeCore
 		}
 
 		/// <summary>
-		/// The input is kept as a copy, as the native call would take it.
+		/// The input is kept as a copy, as the native call would take it; the rate at which it comes is measured
+		/// on the core's clock.
 		/// </summary>
 		internal static void SetInputState(ref WeldetroInputState state)
 		{
+			if (sinceInput > 0f)
+			{
+				inputInterval = sinceInput;
+				sinceInput = 0f;
+			}
 			WeldetroPlayerInputState kept = inputState.playerInputState;
 			CopyPlayerInput(ref state.playerInputState, ref kept);
 			inputState = state;
@@ -145,6 +185,7 @@ namespace NativeCore
 			// The stats the HUD shows: steps per second, the model's speed (m/s in mph) and the head speed of its
 			// main rotor part.
 			state.stats.physicsFPS = stepTime > 0f ? 1f / stepTime : 0f;
+			state.stats.controlsFPS = inputInterval > 0f ? 1f / inputInterval : 0f;
 			state.stats.velocityMPH = ToUnity(model.linearVelocity).magnitude * 2.236936f;
 			WeldetroComponentData mainRotor;
 			state.stats.rotorRPM = components.TryGetValue(Util.hashInt("MainRotor"), out mainRotor) ? mainRotor.rpm : 0f;

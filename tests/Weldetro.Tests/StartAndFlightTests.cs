@@ -1,5 +1,4 @@
-using System.Collections.Generic;
-using System.Reflection;
+using System.Linq;
 using NativeCore;
 using UnityEngine;
 using UnityEngine.Events;
@@ -15,35 +14,11 @@ namespace Weldetro.Tests
 	{
 		public StartAndFlightTests() { Booted.For(GetType()); }
 
+		// A session a test hosted ends with it (the game server outlives the boot).
 		public void Dispose()
 		{
+			PhotonNetwork.Disconnect();
 			FrameLoop.Reset();
-		}
-
-		// A user's model and the default scenery (17) with their resource map rows, as the databases hold them.
-		static void AddModelAndScenery(DatabaseManager db)
-		{
-			db.ExecuteQuery("DELETE FROM configured_models WHERE id = 900");
-			db.ExecuteQuery("DELETE FROM refdb.resourcemap WHERE name IN ('TestHeli', 'Test Field')");
-			db.ExecuteQuery("DELETE FROM refdb.scenery WHERE id = 17");
-			db.ExecuteQuery("INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, ref_model_row_id) VALUES (900, 217, 1, 2, 'Test Heli', 'Models/TestHeli.fbx', 900)");
-			db.ExecuteQuery("INSERT INTO refdb.resourcemap (name, prefab, resourcetype) VALUES ('TestHeli', 'TestHeli', 'model'), ('Test Field', 'Field', 'scenery')");
-			db.ExecuteQuery("INSERT INTO refdb.scenery (id, name) VALUES (17, 'Test Field')");
-			db.SetStateValue("model_id", "900");
-		}
-
-		// A model as its prefab comes: empty serialized arrays and lists (Unity's serializer leaves none null), parts
-		// built from its configuration (Model.SetupComponentsFromDB, run when the prefab is made), a reference set-up.
-		static Model NewModel(int id)
-		{
-			Model model = new GameObject("TestHeli").AddComponent<Model>();
-			foreach (FieldInfo f in typeof(Model).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-				if (f.GetValue(model) == null && (f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
-					f.SetValue(model, System.Activator.CreateInstance(f.FieldType, 0));
-			model.modelId = id;
-			model.SetupComponentsFromDB();
-			model.referenceModelSetupData = ScriptableObject.CreateInstance<ModelSetupData>();
-			return model;
 		}
 
 		// A part's state as the core hands it back: its local position (in the core's axes) and its speed.
@@ -69,11 +44,26 @@ namespace Weldetro.Tests
 				&& LoadingManager.instance.sceneLoadingState == LoadingManager.SceneLoadingState.None && app.isSceneReady;
 		}
 
-		// From the start menu (or the other of the two) into the workbench or the current scenery, until loaded.
-		internal static void GoTo(ApplicationManager app, AppState state)
+		// From the start menu, with a shipped model picked in the hangar (its reference id: the Heli unless given), or
+		// from the other of the two, into the workbench or the current scenery (the default, Field), until loaded.
+		internal static void GoTo(ApplicationManager app, AppState state, int referenceId = 50)
 		{
-			AddModelAndScenery(DatabaseManager.instance);
-			if (state == AppState.WELDETRO_STATE_WORK_BENCH)
+			bool workbench = state == AppState.WELDETRO_STATE_WORK_BENCH;
+			if (app.applicationState == AppState.WELDETRO_STATE_START_MENU)
+			{
+				// The start menu's Models button opens the hangar; the model's icon is clicked, then Workbench or Fly.
+				UIManager.instance.startMenu.OnClickModels();
+				ModelHangerDialog hangar = UIManager.instance.modelHanger;
+				Assert.True(Booted.RunUntil(() => hangar.dialog.visible, 10));
+				FrameLoop.Step();
+				ModelHangerPanel models = Field<ModelHangerPanel>(hangar, "m_ModelSelectPanel");
+				Field<System.Collections.Generic.List<ModelIcon>>(models, "m_ModelIcons").Find(i => i.modelSetup.referenceId == referenceId).ClickIcon();
+				if (workbench)
+					hangar.ClickSelectModelWB();
+				else
+					hangar.ClickSelectModel();
+			}
+			else if (workbench)
 				app.ClickStartMenuWorkshop();
 			else
 				app.ClickStartMenuCurrentScene();
@@ -115,8 +105,9 @@ namespace Weldetro.Tests
 			}
 			Assert.Equal("Workbench_Room", SceneManager.GetActiveScene().name);
 			Assert.Equal("Workbench_Room", readyScene);
-			Assert.Equal("TestHeli", app.modelController.modelPrefabName);
-			Assert.Equal(900, app.modelConfigId);
+			Assert.Equal("Heli", app.modelController.modelPrefabName);
+			Assert.Equal(50, app.modelReferenceId);
+			Assert.Equal(50, app.modelController.modelAvatar.modelReferenceId);
 			Assert.Equal((int)Model.ModelStates.MODEL_STATE_WORKBENCH, CoreWorld.model.modelState);
 
 			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
@@ -135,8 +126,6 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
-			Model model = NewModel(903);
-			app.modelController.modelAvatar = model;
 			int resets = 0;
 			UnityAction<int> onReset = _ => resets++;
 			ApplicationManager.modelReset += onReset;
@@ -155,10 +144,32 @@ namespace Weldetro.Tests
 				ApplicationManager.modelReset -= onReset;
 			}
 
+			// Keys 1 to 3 pick a head speed: its function goes to the core as on, the others as off, and the core's
+			// switch indicators show it.
+			FrameLoop.PressKey(KeyCode.Alpha1);
+			Assert.True(Booted.RunUntil(() => CoreWorld.switchIndicators.rpm1 == 1, 30));
+			FrameLoop.PressKey(KeyCode.Alpha2);
+			Assert.True(Booted.RunUntil(() => CoreWorld.switchIndicators.rpm2 == 1, 30));
+			Assert.Equal((0, 0), (CoreWorld.switchIndicators.rpm1, CoreWorld.switchIndicators.rpm3));
+
 			DatabaseManager.instance.SetSetting("keyboard", "qwerty");
 			FrameLoop.PressKey(KeyCode.W);
 			Assert.True(Booted.RunUntil(() => Loaded(app, AppState.WELDETRO_STATE_WORK_BENCH), 1200));
 			Assert.Equal("Workbench_Room", SceneManager.GetActiveScene().name);
+		}
+
+		// Ctrl+Shift+D switches the debug lines and shows the debug menu.
+		[Fact]
+		public void CtrlShiftDTogglesTheDebugLinesAndMenu()
+		{
+			_ = Booted.app;
+			bool lines = GLDebug.instance.displayLines;
+			FrameLoop.PressKey(KeyCode.LeftControl);
+			FrameLoop.PressKey(KeyCode.LeftShift);
+			FrameLoop.PressKey(KeyCode.D);
+			FrameLoop.Step();
+			Assert.Equal(!lines, GLDebug.instance.displayLines);
+			Assert.True(UIStateManager.instance.m_DebugMenu.activeInHierarchy);
 		}
 
 		// Job 4: quit: the core and the managers are torn down and the quit is let through (ApplicationManager's
@@ -178,25 +189,16 @@ namespace Weldetro.Tests
 			Assert.True(Field<bool>(app, "allowQuitting"));
 		}
 
-		// Job 5: fly a model, every frame: the stick goes to the core; the core's state poses the model and its moving
-		// parts, and the HUD (shown with Q) shows the core's speed, step rate and head speed.
+		// Job 5: fly a model, every frame: the stick goes to the core; the core's state poses the loaded model, and the
+		// HUD (shown with Q) shows the core's speed, step and input rates and head speed.
 		[Fact]
 		public void StickReachesTheCoreAndTheCoreStatePosesTheModelAndFillsTheHud()
 		{
 			ApplicationManager app = Booted.app;
-			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
-			// The avatar as LoadingManager.LoadModel makes it from its prefab (asset bundles are not here), with its main
-			// rotor from the model's objects.
+			// The channel map stored by an earlier session: the elevator channel (3) on axis 2.
 			DatabaseManager db = DatabaseManager.instance;
-			db.ExecuteQuery("INSERT INTO refdb.model_objects (id, model_id, class, ident) VALUES (9010, 901, 'rotor', 'MainRotor')");
-			db.ExecuteQuery("INSERT INTO refdb.object_attributes (object_id, name, value) VALUES (9010, 'scenenode', 'MainRotor'), (9010, 'config_type', 'rotor')");
-			Model model = NewModel(901);
-			GameObject rotor = new GameObject("MainRotor");
-			rotor.transform.SetParent(model.transform, false);
-			model.modelController = app.modelController;
-			app.modelController.modelAvatar = model;
-			model.transform.SetParent(app.modelController.modelGameObject.transform, false);
-			model.InitialiseModel();
+			db.ExecuteQuery("INSERT INTO rx_map (channel, value, type, cmap, reverse) VALUES (3, 'Elevator', 'heli', 2, 'false')");
+			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
 			db.SetSetting("adapter_mode", "usb");
 			db.SetSetting("selectedJoystick", "Test Tx");
 			Rewired.Joystick stick = Rewired.ReInput.controllers.AddJoystick("Test Tx", 8, 4);
@@ -206,21 +208,23 @@ namespace Weldetro.Tests
 				stick.SetAxisRaw(2, 0.5f);
 				Assert.True(Booted.RunUntil(() => app.weldetroState.playerInputState.rawAxes[2] > 0.49f, 120));
 				Assert.Equal(0.5f, CoreWorld.inputState.playerInputState.axes[2], 4);
+				// The stored map is the core's from the start.
+				Assert.Equal(2, app.weldetroState.playerInputState.map[2]);
+				Assert.Equal(0.5f, app.weldetroState.playerInputState.functions[2], 4);
 
-				// The core flies the model to (1, 2, 3) at 10 m/s and moves its main rotor, turning at 1500 rpm (its axes:
-				// z mirrored).
+				// The core flies the model to (1, 2, 3) at 10 m/s with its head at 1500 rpm (its axes: z mirrored).
 				CoreWorld.model.position = new WeldetroVec(1f, 2f, 3f);
 				CoreWorld.model.linearVelocity = new WeldetroVec(10f, 0f, 0f);
-				CorePart("MainRotor", new WeldetroVec(0f, 0.5f, 0.25f), 1500f);
+				CorePart("MainRotor", WeldetroVec.zero, 1500f);
 				app.speedUnits = ApplicationManager.ESpeedUnits.Mph;
 				FrameLoop.PressKey(KeyCode.Q);
 				Assert.True(Booted.RunUntil(() => hud.m_VelocityText.text == "22 mph", 30));
 				Assert.Equal(new Vector3(1f, 2f, -3f), app.pilotObject.transform.position);
-				Assert.Equal(new Vector3(0f, 0.5f, -0.25f), rotor.transform.localPosition);
+				Assert.Same(app.pilotObject.GetComponent<ModelController>().modelAvatar.transform.parent, app.modelController.modelGameObject.transform);
 				Assert.True(hud.dialog.visible);
 				Assert.InRange(int.Parse(hud.m_PhysicsFpsText.text), 59, 60);
+				Assert.InRange(int.Parse(Field<UnityEngine.UI.Text>(hud, "m_ControlsFpsText").text), 59, 60);
 				Assert.Equal("1500", hud.m_RotorRPMText.text);
-				Assert.Equal(1500f, Assert.Single(model.rotors).rpm);
 
 				// A runaway pose from the core is not taken: the pilot stays where it was.
 				CoreWorld.model.position = new WeldetroVec(1f, 200000f, 3f);
@@ -233,28 +237,18 @@ namespace Weldetro.Tests
 			}
 		}
 
-		// Job 6: build a model from its configuration: its configured parts, by class, become its components.
+		// Job 6: build a model from its configuration: the shipped Heli's configured parts, by class, become the
+		// components of the model the workbench loads.
 		[Fact]
 		public void ConfiguredPartsBecomeTheModelsComponents()
 		{
-			_ = Booted.app;
-			DatabaseManager db = DatabaseManager.instance;
-			db.ExecuteQuery("INSERT INTO refdb.configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode) VALUES "
-				+ "(910, 217, 100, 107, 'Test Heli', 'WBmodel', NULL, ''), (911, 910, 101, 102, 'Canopy', 'WBbodyshell', '5', 'canopy'), "
-				+ "(912, 910, 103, 104, 'Boom', 'WBfuselage', '6', 'boom'), (913, 910, 105, 106, 'Old shell', 'WBbodyshell', '7', 'old')");
-			db.ExecuteQuery("INSERT INTO refdb.attribs (title, value, configured_model_id, applied) VALUES "
-				+ "('class', 'bodyshell', 911, 'true'), ('class', 'fuselage', 912, 'true'), ('class', 'bodyshell', 913, 'false')");
-			Model model = new GameObject("TestHeli").AddComponent<Model>();
-			model.modelId = 910;
-			model.SetupComponentsFromDB();
-			BodyShell[] shells = Field<BodyShell[]>(model, "m_BodyParts");
-			Fuselage[] fuselages = Field<Fuselage[]>(model, "m_Fuselages");
-			Assert.Single(shells);
-			Assert.Single(fuselages);
-			Assert.Same(model, shells[0].owner);
-			Assert.Equal(Util.hashInt("Canopy"), shells[0].hashName);
-			Assert.Equal(Util.hashInt("canopy"), shells[0].hashReference);
-			Assert.Equal(Util.hashInt("boom"), fuselages[0].hashReference);
+			ApplicationManager app = Booted.app;
+			GoTo(app, AppState.WELDETRO_STATE_WORK_BENCH);
+			Model model = app.modelController.modelAvatar;
+			DefaultModelComponent servo = Assert.Single(Field<DefaultModelComponent[]>(model, "m_Servos"));
+			Assert.Same(model, servo.owner);
+			Assert.Equal(Util.hashInt("Servo"), servo.hashReference);
+			Assert.Equal(new[] { "Governor", "Gyro", "Pinion 13T", "Servo", "Weight" }, model.GetComponents().ConvertAll(c => c.name).OrderBy(n => n));
 		}
 
 		// Job 7: scene objects as core physics bodies: the scenery's mesh colliders go to the core as its baked collision
@@ -298,60 +292,67 @@ namespace Weldetro.Tests
 			Assert.Equal(new Vector3(7f, 8f, -9f), new Vector3(doorInCore.x, doorInCore.y, doorInCore.z));
 		}
 
-		// Job 8: drive a car: its wheels are found on the model and posed by the core; the core's engine rpm drives the
-		// nitro muffler in flight.
+		// Job 8: drive a car: the shipped car, picked in the hangar, is loaded with its wheels, which the core poses; the
+		// core's engine rpm drives its nitro muffler in flight.
 		[Fact]
 		public void CarWheelsAndMufflerFollowTheCore()
 		{
 			ApplicationManager app = Booted.app;
-			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
-			Model car = NewModel(902);
-			car.modelType = Model.ModelType.E_MODEL_TYPE_CAR;
-			car.referenceModelSetupData.isNitro = true;
-			foreach (string name in new[] { "WheelLeftFront", "WheelLeftRear", "WheelRightFront" })
-				new GameObject(name).transform.SetParent(car.transform, false);
-			// The car's parts as the prefab's set-up makes them (Model.Setup, in the editor).
-			FourWheeledVehicle vehicle = new FourWheeledVehicle();
-			vehicle.owner = car;
-			vehicle.Setup();
-			foreach (ModelWheel w in car.wheels)
-			{
-				w.owner = car;
-				w.Setup();
-			}
-			vehicle.Init();
-			car.fourWheeledVehicle = vehicle;
-			car.modelController = app.modelController;
-			app.modelController.modelAvatar = car;
-			Assert.Equal(3, car.wheels.Length);
+			GoTo(app, AppState.WELDETRO_STATE_FLIGHT, 60);
+			Model car = app.modelController.modelAvatar;
+			Assert.Equal(Model.ModelType.E_MODEL_TYPE_CAR, car.modelType);
+			Assert.Equal(4, car.wheels.Length);
 			Assert.Single(car.mufflers);
 			CorePart("FourWheeledVehicle", WeldetroVec.zero, 20000f);
 			CorePart("WheelLeftFront", new WeldetroVec(0.3f, 0f, 0.5f), 0f);
-			Assert.True(Booted.RunUntil(() => car.mufflers[0].throttlePos > 0f, 10));
-			Assert.Equal(100000f, car.mufflers[0].throttlePos);
+			Assert.True(Booted.RunUntil(() => car.mufflers[0].throttlePos == 100000f, 10));
 			Assert.Equal(new Vector3(0.3f, 0f, -0.5f), car.wheels[0].wheelGameObject.transform.localPosition);
 		}
 
-		// Job 9: remote players' models: what the local player's view writes, a remote copy of the model reads back.
+		// In flight, a session hosted from the online menu (shown, it connects; its Create button in flight opens the
+		// room at once), which another player joins and where that player makes its pilot. Returns that player's own
+		// pilot (what its side writes) and the copy of it here.
+		static (ModelController theirs, ModelController copy) HostWithAnotherPilot(ApplicationManager app)
+		{
+			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
+			UIStateManager.instance.ShowOnlineMenu();
+			Assert.True(Booted.RunUntil(() => MultiplayerConnector.isConnected && MultiplayerConnector.insideLobby, 60));
+			ServerOptions.CreateRoom("room-9", new weldetro.json.session { numMaxPlayers = 4 }, 5);
+			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 60));
+			PhotonPlayer other = PhotonNetwork.ConnectRemotePlayer("Other", PhotonNetwork.room.Name, null);
+			GameObject theirs = PhotonNetwork.InstantiateFrom(other, "prefabs/ModelControllerPlayer", Vector3.zero, Quaternion.identity, 0, null);
+			ModelController copy = Assert.Single(Object.FindObjectsOfType<ModelController>(), c => c.photonView && c.photonView.ownerId == other.ID);
+			return (theirs.GetComponent<ModelController>(), copy);
+		}
+
+		// Job 9: remote players' models: joining the session makes the local networked pilot, which takes the model;
+		// another player's pilot appears here, what that player's side writes (its controller's state and pose)
+		// reaches this copy through the views' serialization and is played back, and the model its controller data
+		// names is loaded onto it.
 		[Fact]
-		public void RemoteModelTakesTheStateTheLocalViewSends()
+		public void RemotePlayersModelAppearsAndTakesTheStateItsSideWrites()
 		{
 			ApplicationManager app = Booted.app;
-			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
-			ModelController local = app.modelController;
-			ModelControllerView localView = local.gameObject.AddComponent<ModelControllerView>();
-			ModelController remote = Object.Instantiate(local.gameObject).GetComponent<ModelController>();
-			ModelControllerView remoteView = remote.GetComponent<ModelControllerView>();
-			local.linearVelocity = new Vector3(1f, 2f, 3f);
-			local.playerId = 7;
-			PhotonStream sent = new PhotonStream(true, null);
-			localView.OnPhotonSerializeView(sent, new PhotonMessageInfo());
-			remoteView.OnPhotonSerializeView(new PhotonStream(false, sent.ToArray()), new PhotonMessageInfo());
-			Assert.Equal(AppState.WELDETRO_STATE_FLIGHT, remote.applicationState);
-			Assert.Equal(Model.ModelStates.MODEL_STATE_FLIGHT, remote.modelState);
-			Assert.Equal(Model.ModelFlightStates.MODEL_FLIGHT_STATE_NORMAL, remote.modelFlightState);
-			Assert.Equal(new Vector3(1f, 2f, 3f), remote.linearVelocity);
-			Assert.Equal(7, remote.playerId);
+			(ModelController theirs, ModelController copy) = HostWithAnotherPilot(app);
+			Assert.True(app.pilotObject.GetComponent<PhotonView>().isMine);
+			Assert.Same(app.pilotObject, app.modelController.gameObject);
+			Assert.NotNull(app.modelController.modelAvatar);
+			Assert.False(copy.photonView.isMine);
+
+			theirs.transform.localPosition = new Vector3(4f, 5f, 6f);
+			theirs.linearVelocity = new Vector3(1f, 2f, 3f);
+			theirs.playerId = theirs.photonView.ownerId;
+			Assert.True(Booted.RunUntil(() => copy.linearVelocity == new Vector3(1f, 2f, 3f), 30));
+			Assert.Equal(theirs.playerId, copy.playerId);
+			Assert.True(Booted.RunUntil(() => Vector3.Distance(copy.transform.localPosition, new Vector3(4f, 5f, 6f)) < 0.01f, 120));
+
+			// The other player flies the Heli: its controller data names the model, which is loaded onto the copy.
+			theirs.modelPrefabName = "Heli";
+			weldetro.json.model_ctrl_network_data data = new weldetro.json.model_ctrl_network_data();
+			theirs.modelControllerView.WriteNetworkData(ref data);
+			PhotonNetwork.RaiseEventFrom(PhotonPlayer.Find(theirs.photonView.ownerId), (byte)WeldetroTypes.ENetworkEvents.E_NETWORK_EVENT_POST_MODEL_CTRL_DATA, JsonUtility.ToJson(data));
+			Assert.True(Booted.RunUntil(() => copy.modelAvatar, 600));
+			Assert.Equal(50, copy.modelAvatar.modelReferenceId);
 		}
 
 		// Reset of a plane flown by Unity's own physics (not the core): it is put 5 m above its start, at rest; the core's
@@ -361,9 +362,10 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
-			Model plane = NewModel(904);
-			plane.referenceModelSetupData.physicsType = Model.ModelPhysicsType.E_MODEL_PHYSICS_TYPE_PLANE_CSHARP;
-			app.modelController.modelAvatar = plane;
+			// The loaded model, its set-up (a copy) saying Unity's physics flies it.
+			Model model = app.modelController.modelAvatar;
+			model.referenceModelSetupData = Object.Instantiate(model.referenceModelSetupData);
+			model.referenceModelSetupData.physicsType = Model.ModelPhysicsType.E_MODEL_PHYSICS_TYPE_PLANE_CSHARP;
 			Rigidbody body = app.modelController.gameObject.AddComponent<Rigidbody>();
 			body.velocity = new Vector3(0f, -20f, 0f);
 			CoreWorld.model.position = new WeldetroVec(5f, 5f, 5f);
@@ -405,26 +407,17 @@ namespace Weldetro.Tests
 		[Fact]
 		public void NonFinitePoseIsSentAsOriginAndReceivedPosesAreBufferedNewestFirst()
 		{
-			ModelController local = Object.Instantiate(Booted.app.modelController.gameObject).GetComponent<ModelController>();
-			ModelInterpolation sender = local.gameObject.AddComponent<ModelInterpolation>();
-			ModelInterpolation receiver = new GameObject("Remote").AddComponent<ModelInterpolation>();
-			sender.m_ModelController = local;
-			local.transform.localPosition = new Vector3(1f, 2f, 3f);
-			local.linearVelocity = new Vector3(4f, 0f, 0f);
-			receiver.OnPhotonSerializeView(Send(sender), new PhotonMessageInfo());
-			local.transform.localPosition = new Vector3(float.NaN, 2f, 3f);
-			local.linearVelocity = new Vector3(float.PositiveInfinity, 0f, 0f);
-			receiver.OnPhotonSerializeView(Send(sender), new PhotonMessageInfo());
-			Assert.Equal(2, receiver.m_TimestampCount);
+			(ModelController theirs, ModelController copy) = HostWithAnotherPilot(Booted.app);
+			ModelInterpolation receiver = copy.GetComponent<ModelInterpolation>();
+			theirs.transform.localPosition = new Vector3(1f, 2f, 3f);
+			theirs.linearVelocity = new Vector3(4f, 0f, 0f);
+			Assert.True(Booted.RunUntil(() => receiver.m_BufferedState[0].pos == new Vector3(1f, 2f, 3f), 30));
+			int received = receiver.m_TimestampCount;
+			theirs.transform.localPosition = new Vector3(float.NaN, 2f, 3f);
+			theirs.linearVelocity = new Vector3(float.PositiveInfinity, 0f, 0f);
+			Assert.True(Booted.RunUntil(() => receiver.m_TimestampCount == received + 1, 30));
 			Assert.Equal((Vector3.zero, Quaternion.identity, Vector3.zero), (receiver.m_BufferedState[0].pos, receiver.m_BufferedState[0].rot, receiver.m_BufferedState[0].vel));
 			Assert.Equal((new Vector3(1f, 2f, 3f), new Vector3(4f, 0f, 0f)), (receiver.m_BufferedState[1].pos, receiver.m_BufferedState[1].vel));
-		}
-
-		static PhotonStream Send(ModelInterpolation sender)
-		{
-			PhotonStream sent = new PhotonStream(true, null);
-			sender.OnPhotonSerializeView(sent, new PhotonMessageInfo());
-			return new PhotonStream(false, sent.ToArray());
 		}
 
 		// Rules of the start's database upgrade: a bad head speed stops it below the last level; a good one is split into
