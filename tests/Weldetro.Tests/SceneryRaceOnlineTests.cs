@@ -735,40 +735,55 @@ namespace Weldetro.Tests
 			app.playerName = name;
 		}
 
-		// Job 38: a remote player's model set-up reaches its copy here through the event handler: the posted
-		// model data turns its rotor and the controller data names it; data stamped with another view is not taken.
+		// Job 38: model set-up shared in a session, through the event handler. Asked for it (code 1), this player's own
+		// model posts its set-up (code 2) to the others, its parts stamped with its view; another player's copy here
+		// takes the parts that player posts, its whole set-up (code 2) or one part (code 4), those stamped with the
+		// copy's view only.
 		[Fact]
-		public void RemotePlayersModelDataReachesItsCopy()
+		public void ModelSetUpIsSharedWithTheOtherPlayers()
 		{
 			ApplicationManager app = Booted.app;
+			// Flying the shipped Heli, picked in the hangar, then hosting.
+			StartAndFlightTests.GoTo(app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
 			Host();
-			PhotonPlayer guest = PhotonNetwork.ConnectRemotePlayer("Guest", PhotonNetwork.room.Name, null);
+			Assert.True(Booted.RunUntil(() => app.modelController && app.modelController.photonView && app.modelController.modelAvatar, 600));
+			Model mine = app.modelController.modelAvatar;
+			PhotonPlayer other = PhotonNetwork.ConnectRemotePlayer("Other", PhotonNetwork.room.Name, null);
+			GameObject theirs = PhotonNetwork.InstantiateFrom(other, "prefabs/ModelControllerPlayer", Vector3.zero, Quaternion.identity, 0, null);
+			ModelController copy = Assert.Single(UnityEngine.Object.FindObjectsOfType<ModelController>(), c => c.photonView && c.photonView.ownerId == other.ID);
+			// The other player flies the Heli: its controller data names the model, which is loaded onto the copy.
+			ModelController theirController = theirs.GetComponent<ModelController>();
+			theirController.modelPrefabName = "Heli";
+			weldetro.json.model_ctrl_network_data ctrl = new weldetro.json.model_ctrl_network_data();
+			theirController.modelControllerView.WriteNetworkData(ref ctrl);
+			PhotonNetwork.RaiseEventFrom(other, 6, JsonUtility.ToJson(ctrl));
+			Assert.True(Booted.RunUntil(() => copy.modelAvatar, 600));
+			Model model = copy.modelAvatar;
+			int[] parts = model.modelComponents.Keys.Take(2).ToArray();
 
-			// The guest's model as its network instantiation arrives: the controller on the guest's view, its avatar with a rotor.
-			FieldInfo prefab = typeof(ApplicationManager).GetField("m_ModelControllerPrefab", BindingFlags.Instance | BindingFlags.NonPublic);
-			ModelController copy = UnityEngine.Object.Instantiate((GameObject)prefab.GetValue(app)).GetComponent<ModelController>();
-			copy.photonView = copy.gameObject.AddComponent<PhotonView>();
-			copy.photonView.viewID = guest.ID * 1000 + 1;
-			copy.modelControllerView = copy.gameObject.AddComponent<ModelControllerView>();
-			Model model = Make<Model>("Avatar", copy.transform);
-			model.modelController = copy;
-			RotorComponent rotor = new RotorComponent { hashName = Util.hashInt("MainRotor") };
-			model.rotors = new[] { rotor };
-			model.mufflers = new MufflerComponent[0];
-			copy.modelAvatar = model;
-
-			var data = new weldetro.json.model_network_data { viewId = copy.photonView.viewID };
-			data.rotors.Add(new weldetro.json.rotor_network_data { hashName = rotor.hashName, rpm = 1500 });
-			PhotonNetwork.RaiseEventFrom(guest, 5, JsonUtility.ToJson(data));
-			data.viewId++;
-			data.rotors[0].rpm = 900;
-			PhotonNetwork.RaiseEventFrom(guest, 5, JsonUtility.ToJson(data));
-			var ctrl = new weldetro.json.model_ctrl_network_data { viewId = copy.photonView.viewID, multiplayerName = "Guest" };
-			PhotonNetwork.RaiseEventFrom(guest, 6, JsonUtility.ToJson(ctrl));
+			// This player's model, a part set up, asked for its set-up.
+			int part = mine.modelComponents.Keys.First();
+			mine.ChangeComponent(part, new weldetro.json.component_data { hashName = part, ident = mine.modelComponents[part].name, prefab = "Mine" });
+			int sent = PhotonNetwork.eventsToOthers.Count;
+			PhotonNetwork.RaiseEventFrom(other, 1, string.Empty);
 			FrameLoop.Step();
-			Assert.Equal(1500f, rotor.rpm);
-			Assert.Equal("Guest", copy.playerName);
-			Leave(copy);
+			int view = app.modelController.photonView.viewID;
+			var posted = PhotonNetwork.eventsToOthers.Skip(sent).Where(e => e.code == 2 && e.receiver == other)
+				.Select(e => JsonUtility.FromJson<weldetro.json.model_data>((string)e.content)).First(d => d.components.Exists(c => c.viewId == view));
+			Assert.Equal(new[] { (part, "Mine", view) }, posted.components.Select(c => (c.hashName, c.prefab, c.viewId)));
+
+			weldetro.json.component_data Part(int hash, int viewId, string prefabName) => new weldetro.json.component_data
+				{ hashName = hash, ident = model.modelComponents[hash].name, viewId = viewId, prefab = prefabName };
+			var setup = new weldetro.json.model_data();
+			setup.components.Add(Part(parts[0], copy.photonView.viewID, "Swapped"));
+			setup.components.Add(Part(parts[1], copy.photonView.viewID + 1, "Other"));
+			PhotonNetwork.RaiseEventFrom(other, 2, JsonUtility.ToJson(setup));
+			FrameLoop.Run(4);
+			Assert.Equal(("Swapped", ""), (model.GetComponentData(parts[0]).prefab, model.GetComponentData(parts[1]).prefab));
+			PhotonNetwork.RaiseEventFrom(other, 4, JsonUtility.ToJson(Part(parts[1], copy.photonView.viewID, "Changed")));
+			FrameLoop.Run(4);
+			Assert.Equal("Changed", model.GetComponentData(parts[1]).prefab);
+			Leave();
 		}
 	}
 }
