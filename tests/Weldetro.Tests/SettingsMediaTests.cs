@@ -312,6 +312,26 @@ namespace Weldetro.Tests
 			PlayerPrefs.SetString("playerName", pilot);
 		}
 
+		// A track set to repeat plays on past its end: the music dialog keeps showing it playing.
+		[Fact]
+		public void RepeatedTrackPlaysOnPastItsEnd()
+		{
+			Assert.NotNull(Booted.app);
+			MP3Player player = MP3Player.instance;
+			Mp3PlayerDialog dialog = ui.mp3PlayerDialog;
+			Button play = Control<Button>(dialog, "m_PlayButton"), pause = Control<Button>(dialog, "m_PauseButton");
+			UIStateManager.instance.ClickToggleMp3Player();
+			player.Load(WriteTrack(Path.Combine(Booted.folder, "Repeat"), "r.mp3"));
+			player.setRepeat(true);
+			Click(play);
+			FrameLoop.Run(150);
+			Assert.Equal((true, false, true), (player.isPlaying(), play.gameObject.activeSelf, pause.gameObject.activeSelf));
+			Assert.InRange(player.getPlaybackTime(), 400, 600);
+			Click(pause);
+			player.setRepeat(false);
+			UIStateManager.instance.ClickToggleMp3Player();
+		}
+
 		// Seeking moves 5 s within the track: not past its end, not back before its start.
 		[Fact]
 		public void SeekingStaysWithinTheTrack()
