@@ -17,12 +17,6 @@ namespace Weldetro.Tests
 	{
 		public SceneryRaceOnlineTests() { Booted.For(GetType()); }
 
-		// Sets a serialized field as the scene would.
-		static void Set(object target, string name, object value)
-		{
-			Boot.Field(target, name).SetValue(target, value);
-		}
-
 		// Destroys the objects a test made (a component's whole object).
 		static void Destroy(params UnityEngine.Object[] made)
 		{
@@ -36,43 +30,6 @@ namespace Weldetro.Tests
 			if (parent)
 				go.transform.SetParent(parent, false);
 			return go.AddComponent<T>();
-		}
-
-		// A panel given its scene fields before it wakes, then shown.
-		static T Panel<T>(Action<T> fields) where T : Component
-		{
-			GameObject go = new GameObject(typeof(T).Name);
-			go.SetActive(false);
-			T panel = go.AddComponent<T>();
-			fields(panel);
-			go.SetActive(true);
-			return panel;
-		}
-
-		// A settings slider with its child "Slider", as the dialogs' prefabs hold it.
-		static SettingsSlider MakeSlider(float min, float max)
-		{
-			SettingsSlider s = Make<SettingsSlider>("SettingsSlider");
-			s.slider = Make<Slider>("Slider", s.transform);
-			s.minValue = s.slider.minValue = min;
-			s.maxValue = s.slider.maxValue = max;
-			return s;
-		}
-
-		// An inactive holder that no scene load unloads, for the prefabs (assets) a scene refers to.
-		static GameObject Holder()
-		{
-			GameObject holder = new GameObject("Prefabs");
-			holder.SetActive(false);
-			UnityEngine.Object.DontDestroyOnLoad(holder);
-			return holder;
-		}
-
-		// A scenery of the reference database (the shipped one lists them) and its scene.
-		static void Scenery(int id, string name)
-		{
-			DatabaseManager.instance.ExecuteQuery("INSERT OR REPLACE INTO refdb.scenery (id, name) VALUES (" + id + ", '" + name + "')");
-			DatabaseManager.instance.ExecuteQuery("INSERT INTO refdb.resourcemap (name, prefab, resourcetype) VALUES ('" + name + "', '" + name + "', 'scene')");
 		}
 
 		static string State(string table, string param)
