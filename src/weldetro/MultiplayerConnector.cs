@@ -659,14 +659,13 @@ namespace weldetro
             if (joinRoomOnLevelLoad)
             {
                 applicationManager.JoinRoomLevelLoad();
-            }
-            // A queue still paused for the load is restarted here, whether or not a room was
-            // joined (a join may already have resumed it). The peer flag is cleared first so both
-            // stay in step.
-            if (!PhotonNetwork.isMessageQueueRunning)
-            {
-                PhotonNetwork.networkingPeer.loadingLevelAndPausedNetwork = false;
-                PhotonNetwork.isMessageQueueRunning = true;
+                // The join may already have resumed the queue. Only a queue that is still paused
+                // is restarted here, and the peer flag is cleared first so both stay in step.
+                if (!PhotonNetwork.isMessageQueueRunning)
+                {
+                    PhotonNetwork.networkingPeer.loadingLevelAndPausedNetwork = false;
+                    PhotonNetwork.isMessageQueueRunning = true;
+                }
             }
             yield break;
         }

@@ -199,6 +199,7 @@ public static class PhotonNetwork
 			return false;
 		}
 		s_State = ConnectionState.Connecting;
+		StartHandler();
 		Post(delegate
 		{
 			if (s_State != ConnectionState.Connecting)
@@ -907,7 +908,7 @@ public static class PhotonNetwork
 			Deliver(obj, s_Player);
 	}
 
-	/// <summary>PUN's PhotonHandler object, which runs the views' serialization from the frame loop.</summary>
+	/// <summary>PUN's PhotonHandler object, which runs the views' serialization from the frame loop and resumes the queue after a level load.</summary>
 	static void StartHandler()
 	{
 		if (s_Handler)
@@ -994,12 +995,36 @@ public class NetworkingPeer
 		props["curScn"] = levelId;
 		room.SetCustomProperties(props);
 	}
+
+	/// <summary>Once a new scene has loaded, a queue paused for the level load (loadingLevelAndPausedNetwork) runs again.</summary>
+	internal void NewSceneLoaded()
+	{
+		if (!loadingLevelAndPausedNetwork)
+			return;
+		loadingLevelAndPausedNetwork = false;
+		PhotonNetwork.isMessageQueueRunning = true;
+	}
 }
 
-/// <summary>PUN's PhotonHandler: the object that runs the views' serialization from the frame loop.</summary>
+/// <summary>PUN's PhotonHandler: the object that runs the views' serialization from the frame loop and tells the peer of each loaded scene.</summary>
 public class PhotonHandler : MonoBehaviour
 {
 	float m_NextSerializeTime;
+
+	void OnEnable()
+	{
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += OnSceneLoaded;
+	}
+
+	void OnDisable()
+	{
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= OnSceneLoaded;
+	}
+
+	void OnSceneLoaded(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
+	{
+		PhotonNetwork.networkingPeer.NewSceneLoaded();
+	}
 
 	void LateUpdate()
 	{
