@@ -610,12 +610,14 @@ namespace Weldetro.Tests
 			Assert.False(control.gameObject.activeSelf);
 		}
 
-		// Job 36: a session another player opened is listed in the online menu and joined from it; the in-flight
-		// controls show the client's panel.
+		// Job 36: a session another player opened is listed in the online menu and joined from it in flight over another
+		// scenery; in the room the scenery manager view loads the session's scenery; the in-flight controls show the
+		// client's panel; the guest can leave.
 		[Fact]
 		public void AnotherPlayersSessionIsListedAndJoined()
 		{
 			ApplicationManager app = Booted.app;
+			Fly(app, "Circuit");
 			OnlineMenu menu = Online();
 			var props = new ExitGames.Client.Photon.Hashtable { { "id", "host-room" }, { "type", "free" }, { "name", "Host's field" }, { "scenery", "Field" }, { "sceneryId", 17 }, { "canJoin", true } };
 			PhotonPlayer host = PhotonNetwork.ConnectRemotePlayer("Host", "host-room",
@@ -630,7 +632,9 @@ namespace Weldetro.Tests
 			Assert.Equal("host-room", PhotonNetwork.room.Name);
 			Assert.False(MultiplayerConnector.isHost);
 			Assert.Equal(new[] { host, PhotonNetwork.player }, PhotonNetwork.playerList);
-			Assert.True(Booted.RunUntil(() => SceneManager.GetActiveScene().name == "Field", 600));
+			Assert.Equal("Circuit", SceneManager.GetActiveScene().name);
+			Assert.True(Booted.RunUntil(() => SceneManager.GetActiveScene().name == "Field", 1200));
+			Assert.Equal(17, SceneryManager.instance.gameStateSceneId);
 			FrameLoop.Step();
 			Assert.Equal((false, true), (Controls().m_HostSessionPanel.activeSelf, Controls().m_ClientSessionPanel.activeSelf));
 			Leave();
