@@ -25,7 +25,7 @@ public static partial class Boot
 			bundles.Add(key.Substring(0, key.IndexOf('/')));
 		foreach (string name in s_App.modelsSetupData)
 			bundles.Add(ModelPrefabName(Resources.Load<ModelSetupData>("data/Model/" + name)).ToLower() + "." + Util.GetBundleExtension());
-		SceneryManager scenery = s_Scene.Find(go => go.GetComponent<SceneryManager>()).GetComponent<SceneryManager>();
+		SceneryManager scenery = BootManager<SceneryManager>();
 		List<SceneSetup> sceneries = (List<SceneSetup>)Field(scenery, "m_Sceneries").GetValue(scenery);
 		foreach (SceneSetup setup in sceneries)
 			if (!string.IsNullOrEmpty(setup.assetBundle))

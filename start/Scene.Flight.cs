@@ -23,7 +23,7 @@ public static partial class Boot
 		Set(function, "m_ChannelAssignControls", Child(functionPrefab, "Controls"));
 		Set(function, "m_ChannelAssignControlPrefab", controlPrefab);
 		function.isTxFunction = true;
-		Transmitter transmitter = s_Scene.Find(go => go.GetComponent<Transmitter>()).GetComponent<Transmitter>();
+		Transmitter transmitter = BootManager<Transmitter>();
 		Set(transmitter, "m_TransmitterFunctionPrefab", functionPrefab);
 		typeof(Transmitter).GetMethod("SetupFunctions", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(transmitter, null);
 	}
@@ -34,7 +34,7 @@ public static partial class Boot
 		Add<GLDebug>(s_Scene);
 		GameObject menu = Child(s_Canvas, "DebugMenu", typeof(RectTransform), typeof(DebugMenu));
 		menu.SetActive(false);
-		s_Scene.Find(go => go.GetComponent<UIStateManager>()).GetComponent<UIStateManager>().m_DebugMenu = menu;
+		BootManager<UIStateManager>().m_DebugMenu = menu;
 	}
 
 	// A car model's prefab (called by the art's ModelPrefab): its wheels, blank nodes named as FourWheeledVehicle finds

@@ -31,12 +31,6 @@ public static partial class Boot
 		Race();
 	}
 
-	// A manager of the boot scene, before it wakes.
-	static T BootManager<T>() where T : Component
-	{
-		return s_Scene.Find(go => go.GetComponent<T>()).GetComponent<T>();
-	}
-
 	// A race track's scene holds its waypoint circuit (start/Scene.Art.cs makes it with the scene's content): a
 	// square circuit of 20 m sides whose last waypoint, the start and finish line, is at the model start.
 	static void RaceCircuit()

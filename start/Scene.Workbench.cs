@@ -333,7 +333,7 @@ public static partial class Boot
 		SelectionBuffer buffer = camera.AddComponent<SelectionBuffer>();
 		buffer.m_SelectionCamera = Child(camera, "SelectionCamera", typeof(Camera)).GetComponent<Camera>();
 		buffer.m_SelectionCamera.gameObject.SetActive(false);
-		CameraManager cameras = s_Scene.Find(go => go.GetComponent<CameraManager>()).GetComponent<CameraManager>();
+		CameraManager cameras = BootManager<CameraManager>();
 		cameras.m_WorkbenchCameraPrefabs = System.Array.ConvertAll(cameras.m_WorkbenchCameraPrefabs, c => camera);
 	}
 }
