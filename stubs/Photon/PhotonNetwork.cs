@@ -696,10 +696,35 @@ public static class PhotonNetwork
 				if (isMasterClient)
 					ExecuteRpc(view, methodName, parameters, info);
 				break;
-			default:
-				// Others: the local player is the only one in the room.
-				break;
 		}
+		// The server hands it to the room's other players it is for: each runs it on its copy of the view.
+		foreach (PhotonPlayer other in s_Room.players.ToArray())
+		{
+			if (other.IsLocal || (target == PhotonTargets.MasterClient && other.ID != s_Room.masterClientId))
+				continue;
+			PhotonView theirs = CopyOfView(view.viewID, other);
+			rpcsToOthers.Add((other, theirs, methodName, parameters));
+			if (theirs)
+				ExecuteRpc(theirs, methodName, parameters, new PhotonMessageInfo(s_Player, ServerTimestamp, theirs));
+		}
+	}
+
+	/// <summary>
+	/// For tests, the RPCs the other players of the local player's room received from it, in order, each with that
+	/// player's copy of the view it ran on (null for a view the server did not instantiate, whose copy is not here).
+	/// </summary>
+	public static readonly List<(PhotonPlayer receiver, PhotonView view, string method, object[] parameters)> rpcsToOthers = new List<(PhotonPlayer, PhotonView, string, object[])>();
+
+	/// <summary>A player's copy of an instantiated object's view.</summary>
+	static PhotonView CopyOfView(int viewId, PhotonPlayer player)
+	{
+		GameObject copy;
+		foreach (NetworkObject obj in s_Room.objects)
+			if (Array.IndexOf(obj.ids, viewId) >= 0 && obj.copies.TryGetValue(player, out copy) && copy)
+				foreach (PhotonView v in copy.GetComponentsInChildren<PhotonView>(true))
+					if (v.viewID == viewId)
+						return v;
+		return null;
 	}
 
 	/// <summary>Calls the [PunRPC] methods of that name on the view's GameObject whose parameters fit (optionally plus a PhotonMessageInfo).</summary>

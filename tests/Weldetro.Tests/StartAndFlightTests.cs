@@ -353,6 +353,15 @@ namespace Weldetro.Tests
 			PhotonNetwork.RaiseEventFrom(PhotonPlayer.Find(theirs.photonView.ownerId), (byte)WeldetroTypes.ENetworkEvents.E_NETWORK_EVENT_POST_MODEL_CTRL_DATA, JsonUtility.ToJson(data));
 			Assert.True(Booted.RunUntil(() => copy.modelAvatar, 600));
 			Assert.Equal(50, copy.modelAvatar.modelReferenceId);
+
+			// Our controller data (an RPC to the others every 3 s) names our model on the other player's copy of our
+			// pilot; our copy of theirs, with its model, asks that player for its set-up the same way.
+			PhotonPlayer other = PhotonPlayer.Find(theirs.photonView.ownerId);
+			ModelController ours = app.modelController;
+			PhotonView OtherGot(PhotonView view, string method) => PhotonNetwork.rpcsToOthers.LastOrDefault(r => r.receiver == other && r.method == method && r.view && r.view.viewID == view.viewID).view;
+			Assert.True(Booted.RunUntil(() => OtherGot(ours.photonView, "OnPostModelDataRPC") && OtherGot(theirs.photonView, "RequestModelSetupRPC"), 1200));
+			ModelController ourCopy = OtherGot(ours.photonView, "OnPostModelDataRPC").GetComponent<ModelController>();
+			Assert.Equal(("Heli", ours.modelAvatar.modelReferenceId), (ourCopy.modelPrefabName, ourCopy.modelReferenceId));
 		}
 
 		// Reset of a plane flown by Unity's own physics (not the core): it is put 5 m above its start, at rest; the core's
