@@ -477,8 +477,9 @@ namespace weldetro
 
         public void ClickFileDialogSubmit(string filePath)
         {
-            // Other dialogs share the static submit event, so a file is loaded only while the editor is shown.
-            if (dialog.visible)
+            // Other dialogs share the static submit event, so a file is loaded only while the editor is shown;
+            // a submit with no file name (the folder alone) names no scene file.
+            if (dialog.visible && !string.IsNullOrEmpty(System.IO.Path.GetFileName(filePath)))
             {
                 SceneEditorManager sem = SceneEditorManager.instance;
                 sem.sceneFilePath = filePath;
