@@ -247,9 +247,16 @@ namespace weldetro
 
                 DestroyScene();
                 CreateSceneRoot();
+                // The editor's own objects (cursor, light, physics plane, camera) are made anew, as for the
+                // editor's scene, and only the loaded scene's objects are recorded besides them.
+                m_SceneObjectData.objects.Clear();
+                SetupCursor();
+                CreateDefaultLighting();
+                CreatePhysicsPlane();
+                CreateCameraSceneObject();
 
-                // The terrain and the objects placed, each back at its place. The editor's own objects
-                // (cursor, light, physics plane, camera) are saved without a resource and are not rebuilt.
+                // The terrain and the objects placed, each back at its place. The editor's own objects are
+                // saved without a resource and are not rebuilt from the file.
                 foreach (SceneEditorData.SceneEditorObjectData data in scene.terrain.Concat(scene.misc))
                 {
                     string resourceName = data.resourceName;

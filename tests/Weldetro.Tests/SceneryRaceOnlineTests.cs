@@ -178,6 +178,11 @@ namespace Weldetro.Tests
 			Assert.True(browser.dialog.visible);
 			Assert.Equal(FileBrowserDialog.Mode.Save, browser.mode);
 			uFileBrowser.FileBrowser files = browser.GetComponent<uFileBrowser.FileBrowser>();
+			// A submit with no file name saves nowhere, and the next Save asks for a file again.
+			files.FileName = "";
+			browser.ClickSubmit();
+			Click(gui, "Save");
+			Assert.Equal((true, FileBrowserDialog.Mode.Save), (browser.dialog.visible, browser.mode));
 			files.Goto(Booted.folder);
 			files.FileName = "placed.accurcscene";
 			browser.ClickSubmit();
@@ -193,6 +198,19 @@ namespace Weldetro.Tests
 			Assert.False(placed);
 			Assert.Equal(new Vector3(3, 0, 4), Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Gate(Clone)")).position);
 			Assert.Equal(new Vector3(-50, 0, -50), Assert.Single(UnityEngine.Object.FindObjectsOfType<Terrain>()).transform.position);
+
+			// The editor has its own objects again: a click places a gate at the new cursor, and the next Save
+			// writes the loaded scene's objects with it, no others.
+			foreach (string own in new[] { "Cursor(Clone)", "DirectionalLight(Clone)", "PhysicsPlane(Clone)" })
+				Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == own);
+			GameObject.Find("Cursor(Clone)").transform.position = new Vector3(5, 0, 6);
+			FrameLoop.PressKey(KeyCode.Mouse0);
+			FrameLoop.Step();
+			FrameLoop.Step();
+			Click(gui, "Save");
+			scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(file));
+			Assert.Single(scene.terrain);
+			Assert.Equal(new[] { new Vector3(3, 0, 4), new Vector3(5, 0, 6) }, scene.misc.Where(o => o.resourceName == "Gate").Select(o => o.worldTransform.position));
 			editor.sceneFilePath = string.Empty;
 		}
 
