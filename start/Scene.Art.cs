@@ -64,7 +64,8 @@ public static partial class Boot
 	}
 
 	// A shipped model's prefab: the model's own scripts as the editor makes the prefab, its Model with the model's
-	// set-up and with its parts made from the model's reference rows (Model.SetupComponentsFromDB). Made once.
+	// set-up and with its parts made from the model's reference rows (Model.SetupComponentsFromDB), each on a blank
+	// node with the Selectable that the editor adds. Made once.
 	static GameObject ModelPrefab(string assetName)
 	{
 		foreach (string name in s_App.modelsSetupData)
@@ -82,8 +83,28 @@ public static partial class Boot
 			model.referenceModelSetupData = setup;
 			model.modelType = setup.modelType;
 			model.SetupComponentsFromDB();
+			// A blank node for each part, where its mesh would be, which the part then finds.
+			foreach (ModelComponent part in model.GetComponents())
+				if (part != null && !string.IsNullOrEmpty(part.gameObjectName) && !prefab.transform.Find(part.gameObjectName))
+				{
+					Child(prefab, part.gameObjectName);
+					part.Setup();
+				}
 			if (model.modelType == Model.ModelType.E_MODEL_TYPE_CAR)
 				CarParts(model);
+			// A Selectable on each node, as the model editor's set-up adds them.
+			typeof(Model).GetMethod("AddSelectableComponentToChildren", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(model, new object[] { prefab });
+			// Each part's Selectable names the part and its row, as the prefab holds it (as a part put in is labelled).
+			foreach (ModelComponent part in model.GetComponents())
+			{
+				GameObject node = part != null ? part.GetGameObject() : null;
+				if (node)
+				{
+					Selectable selectable = node.GetComponent<Selectable>();
+					selectable.objectReference = node.name;
+					selectable.componentConfigId = part.configId;
+				}
+			}
 			return prefab;
 		}
 		return null;

@@ -43,7 +43,10 @@ public static partial class Boot
 		Set(modelIcon, "m_HighlightImage", icon.AddComponent<Image>());
 		Set(modelIcon, "m_SceneNameText", Child<Text>(icon, "Name"));
 		ModelHangerPanel models = HangerPanel<ModelSelectPanel>(hangar, "ModelSelectPanel", icon, name);
-		ModelHangerPanel myModels = HangerPanel<MyModelsPanel>(hangar, "MyModelsPanel", icon, name);
+		MyModelsPanel myModels = HangerPanel<MyModelsPanel>(hangar, "MyModelsPanel", icon, name);
+		// Workbench and Fly: a shipped model's pick is taken on by the dialog, one of My Models' by its panel.
+		HangerButtons(models, hangar.ClickSelectModelWB, hangar.ClickSelectModel);
+		HangerButtons(myModels, myModels.ClickSelectModelWB, myModels.ClickSelectModel);
 		Set(myModels, "m_DeleteButton", Child<Button>(myModels.gameObject, "Delete"));
 		myModels.gameObject.SetActive(false);
 		ModelHangerPanel online = Child<OnlineModelsPanel>(d, "OnlineModelsPanel");
@@ -70,8 +73,13 @@ public static partial class Boot
 		Set(panel, "m_FlyButton", Child<Button>(go, "Fly"));
 		Set(panel, "m_FlyText", Child<Text>(go, "FlyText"));
 		Set(panel, "m_DriveText", Child<Text>(go, "DriveText"));
-		Set(panel, "m_ModelHangerDialog", hangar);
 		return panel;
+	}
+
+	static void HangerButtons(ModelHangerPanel panel, UnityAction workbench, UnityAction fly)
+	{
+		panel.transform.Find("Workbench").GetComponent<Button>().onClick.AddListener(workbench);
+		panel.transform.Find("Fly").GetComponent<Button>().onClick.AddListener(fly);
 	}
 
 	// A part in the component selector's and the part change's lists: its thumbnail and its name.
@@ -138,11 +146,17 @@ public static partial class Boot
 
 		var governor = ConfigPanel<ComponentConfigGovernor>(d, "wbgovernor");
 		Drop(governor, "GovernorMode", governor.OnGovernorModeChanged, "Off", "On", "Sensitivity");
-		Set(governor, "m_NormalSwitch", Switch(governor.gameObject, "Normal"));
+		SettingsSwitch normal = Switch(governor.gameObject, "Normal");
+		normal.valueChangedEvent.AddListener(governor.OnNormalSwitchChanged);
+		Set(governor, "m_NormalSwitch", normal);
 		Set(governor, "m_RpmPanel", Child(governor.gameObject, "RpmPanel", typeof(RectTransform)));
 		Set(governor, "m_NormalPanel", Child(governor.gameObject, "NormalPanel", typeof(RectTransform)));
 		foreach (string n in new[] { "", "0", "1", "2" })
-			Set(governor, "m_GovernorRpmSlider" + n, Slider(governor.gameObject, "Rpm" + n, 0, 1000));
+		{
+			SettingsSlider rpm = Slider(governor.gameObject, "Rpm" + n, 0, 1000);
+			rpm.slider.onValueChanged.AddListener(v => governor.OnGovernorRpmChanged());
+			Set(governor, "m_GovernorRpmSlider" + n, rpm);
+		}
 
 		var pinion = ConfigPanel<ComponentConfigPinion>(d, "wbpinion");
 		Drop(pinion, "PinionTeeth", pinion.OnPinionTeethChanged);
@@ -304,7 +318,15 @@ public static partial class Boot
 		foreach (string c in new[] { "Lift", "Drag", "Moment" })
 			charts.Add(Child<LineChart>(curve.gameObject, c));
 		Set(curve, "m_Charts", charts);
-		Set(curve, "m_GraphTab", Child<TabButtonsUI>(curve.gameObject, "Tabs"));
+		// The tabs: a toggle button per chart (the first one on), each showing its chart.
+		TabButtonsUI tabs = Child<TabButtonsUI>(curve.gameObject, "Tabs");
+		ToggleButtonGroup group = tabs.gameObject.AddComponent<ToggleButtonGroup>();
+		group.toggleButtons = new[] { CameraButton(group, "LiftTab"), CameraButton(group, "DragTab"), CameraButton(group, "MomentTab") };
+		group.toggleMode = ToggleButtonGroup.ToggleMode.ToggleModeHighlight;
+		group.toggleButtons[0].isActivated = true;
+		tabs.buttons = group.toggleButtons;
+		tabs.panels = charts.ConvertAll(c => c.gameObject).ToArray();
+		Set(curve, "m_GraphTab", tabs);
 		Set(curve, "m_TranslateButtons", Child<ArrowButtons>(curve.gameObject, "Translate"));
 		Set(curve, "m_ScaleButtons", Child<ArrowButtons>(curve.gameObject, "Scale"));
 		// The value slider's change writes the chosen point (the handler reads the slider itself).

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Microsoft.Data.Sqlite;
 using UnityEngine;
 using weldetro;
 
@@ -44,6 +45,23 @@ namespace Weldetro.Tests
 			s_Class = testClass;
 			FrameLoop.Reset();
 			s_App = null;
+		}
+
+		/// <summary>
+		/// The first value that a query of the user's database answers (null if none), its values given as parameters
+		/// ($0, $1, ...).
+		/// </summary>
+		public static string Value(string query, params object[] values)
+		{
+			using (var db = new SqliteConnection("Data Source=" + Path.Combine(folder, "User", "user.db") + ";Pooling=False"))
+			{
+				db.Open();
+				SqliteCommand command = db.CreateCommand();
+				command.CommandText = query;
+				for (int i = 0; i < values.Length; i++)
+					command.Parameters.AddWithValue("$" + i, values[i]);
+				return command.ExecuteScalar()?.ToString();
+			}
 		}
 
 		/// <summary>Runs frames until the condition holds; false if it never does within maxFrames.</summary>

@@ -61,13 +61,15 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager a = app;
 			ModelHangerDialog hangar = Hangar();
-			Icons(Get<ModelHangerPanel>(hangar, "m_ModelSelectPanel"))[0].ClickIcon();
+			ModelHangerPanel models = Get<ModelHangerPanel>(hangar, "m_ModelSelectPanel");
+			Icons(models)[0].ClickIcon();
+			FrameLoop.Step(); // the buttons follow the pick
 			Get<InputField>(hangar, "m_ModelNameText").text = name;
 			int before = a.modelConfigId;
-			hangar.ClickSelectModelWB();
+			Get<Button>(models, "m_WorkbenchButton").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			Assert.True(Booted.RunUntil(() => a.applicationState == AppState.WELDETRO_STATE_WORK_BENCH && a.modelConfigId != before && a.isSceneReady
 				&& LoadingManager.instance.loadingState == LoadingManager.LoadingState.None && LoadingManager.instance.modelLoadingState == LoadingManager.ModelLoadingState.None, 3000));
-			return int.Parse(Value("SELECT id FROM configured_models WHERE ref_model_row_id = 50 AND name = '" + name + "'"));
+			return int.Parse(Booted.Value("SELECT id FROM configured_models WHERE name = $0", name));
 		}
 
 		// A model's parts as the user's tables hold them: each part's reference row and type, and the count of its

@@ -58,10 +58,8 @@ namespace Weldetro.Tests
 				FrameLoop.Step();
 				ModelHangerPanel models = Field<ModelHangerPanel>(hangar, "m_ModelSelectPanel");
 				Field<System.Collections.Generic.List<ModelIcon>>(models, "m_ModelIcons").Find(i => i.modelSetup.referenceId == referenceId).ClickIcon();
-				if (workbench)
-					hangar.ClickSelectModelWB();
-				else
-					hangar.ClickSelectModel();
+				FrameLoop.Step(); // the buttons follow the pick
+				Field<UnityEngine.UI.Button>(models, workbench ? "m_WorkbenchButton" : "m_FlyButton").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			}
 			else if (workbench)
 				app.ClickStartMenuWorkshop();

@@ -37,12 +37,12 @@ namespace Weldetro.Tests
 		// The copy's part of a type (the Heli's parts in the shipped rows: pinion, servo, governor, gyro).
 		static int Part(string configType)
 		{
-			return int.Parse(Value("SELECT id FROM configured_models WHERE parent_id = " + s_Model + " AND config_type = '" + configType + "'"));
+			return int.Parse(Booted.Value("SELECT id FROM configured_models WHERE parent_id = $0 AND config_type = $1", s_Model, configType));
 		}
 
 		static string Attrib(int row, string title, string applied = "true")
 		{
-			return Value("SELECT value FROM attribs WHERE configured_model_id = " + row + " AND title = '" + title + "' AND applied = '" + applied + "'");
+			return Booted.Value("SELECT value FROM attribs WHERE configured_model_id = $0 AND title = $1 AND applied = $2", row, title, applied);
 		}
 
 		static List<ModelIcon> Icons(ModelHangerPanel panel)
@@ -67,12 +67,16 @@ namespace Weldetro.Tests
 			ui.startMenu.OnClickModels();
 			ModelHangerDialog hangar = ui.modelHanger;
 			Assert.True(Booted.RunUntil(() => hangar.dialog.visible, 10));
-			Icons(Get<ModelHangerPanel>(hangar, "m_ModelSelectPanel"))[0].ClickIcon();
+			FrameLoop.Step(); // shown, before the user's click
+			Get<ToggleButtonGroup>(hangar, "m_PanelToggleGroup").toggleButtons[0].GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			ModelHangerPanel models = Get<ModelHangerPanel>(hangar, "m_ModelSelectPanel");
+			Icons(models)[0].ClickIcon();
+			FrameLoop.Step(); // the buttons follow the pick
 			InputField field = Get<InputField>(hangar, "m_ModelNameText");
 			Assert.Equal("Heli", field.text);
 			field.text = name;
 			int before = a.modelConfigId;
-			hangar.ClickSelectModelWB();
+			Get<Button>(models, "m_WorkbenchButton").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			Assert.True(Booted.RunUntil(() => a.modelConfigId != before && a.modelController && a.modelController.modelAvatar && Loaded(), 3000));
 			s_Model = a.modelConfigId;
 			Assert.Equal(name, Value("SELECT name FROM configured_models WHERE id = " + s_Model));
@@ -119,7 +123,8 @@ namespace Weldetro.Tests
 			Assert.Contains(first, Icons(myModels).Select(i => i.configModelId));
 
 			Icons(myModels).First(i => i.configModelId == first).ClickIcon();
-			myModels.ClickSelectModelWB();
+			FrameLoop.Step();
+			Get<Button>(myModels, "m_WorkbenchButton").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			Assert.True(Booted.RunUntil(() => app.modelConfigId == first && Loaded(), 3000));
 			Assert.Equal("First", app.modelData.name);
 			Assert.Equal(first.ToString(), Value("SELECT value FROM sim_states WHERE param = 'model_id'"));
@@ -159,8 +164,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 23: a click on a part in the selector shows its set-up panel loaded from the part's attribs, and the
-		// user's change is stored on the part: the servo's voltage, the governor's mode (its stored rpm shown above
-		// the slider's old maximum), the gyro's decay time in dialog units.
+		// user's change is stored on the part: the servo's voltage, the governor's rpm (the stored one shown above the
+		// slider's old maximum), Normal switch and mode, the gyro's decay time in dialog units.
 		[Fact]
 		public void ComponentConfigPanelsLoadAndStoreTheSelectedPartsSettings()
 		{
@@ -178,8 +183,16 @@ namespace Weldetro.Tests
 			Assert.Equal(1, Get<Dropdown>(governor, "m_GovernorModeDropdown").value);
 			Assert.Equal(3200f, rpm.maxValue); // twice 16000 rpm over 130/13
 			Assert.Equal(1500f, rpm.GetValueAsFloat());
-			Get<Dropdown>(governor, "m_GovernorModeDropdown").value = 0;
 			int row = Part("WBgovernor");
+			rpm.slider.value = 1800f;
+			config.ClickApply();
+			Assert.Equal("1800", Attrib(row, "FlEqGovReqHeadRPM"));
+			Select<ComponentConfigGovernor>("Governor");
+			governor.transform.Find("Normal/Button").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			config.ClickApply();
+			Assert.Equal("true", DatabaseManager.instance.GetSetting("normalMode"));
+			Select<ComponentConfigGovernor>("Governor");
+			Get<Dropdown>(governor, "m_GovernorModeDropdown").value = 0;
 			Assert.True(Booted.RunUntil(() => Attrib(row, "FlEqGovReqHeadRPM") == "0" && Attrib(row, "FlEqGovMode") == "0"));
 			config.ClickApply();
 
@@ -289,8 +302,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 25: Shift+F3 opens the airfoil panel; a curve file chosen in the file dialog opens (bytes after its last
-		// whole float are no part of it), a click on a lift point and its value slider edit it, save writes it, and
-		// reset writes the main foil.
+		// whole float are no part of it), the tabs pick the chart, a click on a lift point and its value slider edit
+		// it, save writes it, and reset writes the main foil.
 		[Fact]
 		public void AirFoilCurveOpensEditsSavesAndResets()
 		{
@@ -314,7 +327,16 @@ namespace Weldetro.Tests
 			AirFoilCurve curve = Get<AirFoilCurve>(panel, "m_Curve");
 			Assert.Equal(points, curve.GetData().ToArray());
 
-			Get<List<CP.ProChart.LineChart>>(curve, "m_Charts")[0].onSelectDelegate(0, 1);
+			// The Drag tab shows the drag chart alone, which alone takes clicks; the Lift tab brings the lift back.
+			List<CP.ProChart.LineChart> charts = Get<List<CP.ProChart.LineChart>>(curve, "m_Charts");
+			ToggleButton[] tabs = Get<TabButtonsUI>(curve, "m_GraphTab").buttons;
+			tabs[1].GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			FrameLoop.Step();
+			Assert.True(charts[1].gameObject.activeSelf && charts[1].Interactable);
+			Assert.False(charts[0].gameObject.activeSelf || charts[0].Interactable);
+			tabs[0].GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			FrameLoop.Step();
+			charts[0].onSelectDelegate(0, 1);
 			SettingsSlider value = Get<SettingsSlider>(curve, "m_ValueSlider");
 			Assert.Equal(30f, value.GetValueAsFloat(), 3);
 			value.slider.value = 40f;
@@ -359,31 +381,24 @@ namespace Weldetro.Tests
 			Assert.Equal(new[] { "Gyro", "Governor", "13T", "Ch 2: Servo" }, Items(ui.componentSelector).Select(i => i.text.text));
 		}
 
-		// Job 27: a click on the workbench renders the parts into the camera's selection buffer, each in a colour of
-		// its own, and picks the part under the mouse (the plain renderer draws nothing, so the pick of the part's
-		// colour is followed by hand): the weight, which the component selector does not list, is selected and its
-		// panel shows and stores its grams (job 24's weight panel); a click on nothing deselects it.
+		// Job 27: a click on the workbench renders the parts (the prefab's part nodes) into the camera's selection
+		// buffer, each in a colour of its own, and picks the part under the mouse (the plain renderer draws nothing, so
+		// the pick of the weight's colour is followed by hand): the weight, which the component selector does not list,
+		// is selected and its panel shows and stores its grams (job 24's weight panel); a click on nothing deselects it.
 		[Fact]
 		public void SelectionBufferPicksAPartAndAClickOnNothingDeselects()
 		{
 			Model model = Workbench();
 			SelectionBuffer buffer = SelectionBuffer.instance;
 			Assert.Same(CameraManager.instance.currentCamera.gameObject, buffer.gameObject);
-			// The placeholder avatar has no meshes: the weight's mesh as the prefab holds it, selectable as its row.
-			Selectable weight = new GameObject("Weight").AddComponent<Selectable>();
-			weight.transform.SetParent(model.transform, false);
-			weight.componentConfigId = 55;
-			weight.objectReference = "Weight";
-			FrameLoop.Step();
+			GameObject weight = model.transform.Find("Weight").gameObject;
 
 			FrameLoop.PressKey(KeyCode.Mouse0);
 			FrameLoop.Step();
-			GameObject picked = buffer.m_GameObjects.Values.Single();
-			Assert.Same(weight.gameObject, picked);
-			picked.GetComponent<Selectable>().HandleSelected();
+			buffer.m_GameObjects.Values.Single(g => g == weight).GetComponent<Selectable>().HandleSelected();
 			int row = Part("WBweight");
 			Assert.Equal(row.ToString(), Value("SELECT value FROM sim_states WHERE param = 'selected_row'"));
-			Assert.Equal(55, Assert.Single(app.selectedComponents).configId);
+			Assert.Same(model.GetComponentByName("Weight"), Assert.Single(app.selectedComponents));
 			Assert.True(ui.componentConfig.dialog.visible);
 			WeightPanel panel = ui.componentConfig.GetComponentInChildren<WeightPanel>();
 			SettingsSlider grams = Get<SettingsSlider>(panel, "m_WeightSlider");
@@ -394,7 +409,6 @@ namespace Weldetro.Tests
 			FrameLoop.PressKey(KeyCode.Mouse0);
 			FrameLoop.Step();
 			Assert.Empty(app.selectedComponents);
-			UnityEngine.Object.Destroy(weight.gameObject);
 		}
 
 		// Colour ids count up red, then green, then blue; a colour maps to the first object given it.
