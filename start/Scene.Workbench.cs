@@ -47,7 +47,9 @@ public static partial class Boot
 		// Workbench and Fly: a shipped model's pick is taken on by the dialog, one of My Models' by its panel.
 		HangerButtons(models, hangar.ClickSelectModelWB, hangar.ClickSelectModel);
 		HangerButtons(myModels, myModels.ClickSelectModelWB, myModels.ClickSelectModel);
-		Set(myModels, "m_DeleteButton", Child<Button>(myModels.gameObject, "Delete"));
+		Button delete = Child<Button>(myModels.gameObject, "Delete");
+		delete.onClick.AddListener(myModels.ClickDelete);
+		Set(myModels, "m_DeleteButton", delete);
 		myModels.gameObject.SetActive(false);
 		ModelHangerPanel online = Child<OnlineModelsPanel>(d, "OnlineModelsPanel");
 		online.gameObject.SetActive(false);
@@ -274,7 +276,7 @@ public static partial class Boot
 		GameObject quick = s_UI.quickSettings.gameObject;
 		QuickFlybarless flybarless = quick.AddComponent<QuickFlybarless>();
 		quick.AddComponent<FlEqHelperService>();
-		Set(flybarless, "m_Sliders", TuningSliders(quick, "FlEqVBarAilGain", "FlEqVBarDecayTime"));
+		Set(flybarless, "m_Sliders", TuningSliders(quick, flybarless.OnSliderChanged, "FlEqVBarAilGain", "FlEqVBarDecayTime"));
 		Dropdown mode = Child<Dropdown>(quick, "Mode");
 		mode.captionText = Child<Text>(mode.gameObject, "Caption");
 		mode.onValueChanged.AddListener(flybarless.OnFlybarlessModeValueChanged);
@@ -283,27 +285,32 @@ public static partial class Boot
 		GameObject tail = s_UI.quickTail.gameObject;
 		QuickTail quickTail = tail.AddComponent<QuickTail>();
 		tail.AddComponent<FlEqHelperService>();
-		Set(quickTail, "m_Sliders", TuningSliders(tail, "FlEqGyroHLGain", "FlEqGyroServoOffset"));
+		Set(quickTail, "m_Sliders", TuningSliders(tail, quickTail.OnSliderChanged, "FlEqGyroHLGain", "FlEqGyroServoOffset"));
 
 		GameObject multi = Child(s_UI.modelSettings.gameObject, "MultiRotorSettings", typeof(RectTransform));
 		MultiRotorSettings settings = multi.AddComponent<MultiRotorSettings>();
-		foreach (string b in new[] { "Acro", "Horizon", "Angle" })
+		// The flight mode buttons, each loading the mode that the settings highlight it for.
+		var modes = new Dictionary<string, UnityAction> { { "Acro", settings.MultiRotorModeRateClick },
+			{ "Horizon", settings.MultiRotorModeRattitudeClick }, { "Angle", settings.MultiRotorModeAttitudeClick } };
+		foreach (KeyValuePair<string, UnityAction> m in modes)
 		{
-			Button button = Child<Button>(multi, b);
+			Button button = Child<Button>(multi, m.Key);
 			ToggleButton toggle = button.gameObject.AddComponent<ToggleButton>();
 			button.onClick.AddListener(toggle.OnClick);
-			Set(settings, "m_" + b + "Btn", toggle);
+			button.onClick.AddListener(m.Value);
+			Set(settings, "m_" + m.Key + "Btn", toggle);
 		}
 		Slider(multi, "RollP", 0, 100).settingName = "Pid/Roll/P";
 		Slider(multi, "RollRate", 0, 1000).settingName = "Rates/Roll";
 	}
 
-	static SettingsSlider[] TuningSliders(GameObject dialog, params string[] data)
+	static SettingsSlider[] TuningSliders(GameObject dialog, UnityAction changed, params string[] data)
 	{
 		SettingsSlider[] sliders = new SettingsSlider[data.Length];
 		for (int i = 0; i < data.Length; i++)
 		{
 			sliders[i] = Slider(dialog, data[i], 0, 100);
+			sliders[i].slider.onValueChanged.AddListener(v => changed());
 			sliders[i].data = data[i];
 		}
 		return sliders;

@@ -133,7 +133,7 @@ namespace Weldetro.Tests
 			Assert.False(delete.interactable);
 			Icons(myModels).Find(i => i.configModelId == old).ClickIcon();
 			Assert.True(delete.interactable);
-			myModels.ClickDelete();
+			delete.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 
 			Assert.Equal(added, Assert.Single(Icons(myModels)).configModelId);
 			Assert.Equal("0", Value("SELECT count(*) FROM configured_models WHERE parent_id = " + old));

@@ -273,15 +273,15 @@ namespace Weldetro.Tests
 		}
 
 		// A multirotor's PID sliders (under the model settings) show percent of the term's maximum (P: 0.075); each
-		// flight mode keeps its own settings, and leaving the panel stores them all on the model.
+		// flight mode (its button) keeps its own settings, and leaving the panel stores them all on the model.
 		[Fact]
 		public void MultiRotorPidSlidersArePercentOfTheTermMaximumPerMode()
 		{
 			Model model = Workbench();
 			model.modelType = Model.ModelType.E_MODEL_TYPE_MULTI_ROTOR;
-			model.SetAttribute("StabSettings", "{\"currentOptionId\":1,\"settingsData\":[" +
-				"{\"settings\":[{\"name\":\"Pid/Roll/P\",\"value\":\"0.015\"},{\"name\":\"Rates/Roll\",\"value\":\"200\"}]}," +
-				"{\"settings\":[{\"name\":\"Pid/Roll/P\",\"value\":\"0.0375\"},{\"name\":\"Rates/Roll\",\"value\":\"400\"}]}]}");
+			string other = "{\"settings\":[{\"name\":\"Pid/Roll/P\",\"value\":\"0.015\"},{\"name\":\"Rates/Roll\",\"value\":\"200\"}]}";
+			model.SetAttribute("StabSettings", "{\"currentOptionId\":1,\"settingsData\":[" + other + "," +
+				"{\"settings\":[{\"name\":\"Pid/Roll/P\",\"value\":\"0.0375\"},{\"name\":\"Rates/Roll\",\"value\":\"400\"}]}," + other + "]}");
 			MultiRotorSettings settings = ui.modelSettings.gameObject.GetComponentsInChildren<MultiRotorSettings>(true)[0];
 			SettingsSlider p = settings.transform.Find("RollP").GetComponent<SettingsSlider>();
 			SettingsSlider rate = settings.transform.Find("RollRate").GetComponent<SettingsSlider>();
@@ -291,14 +291,14 @@ namespace Weldetro.Tests
 			Assert.Equal(400f, rate.GetValueAsFloat());
 
 			p.slider.value = 80f;
-			settings.MultiRotorModeFlybarClick();
+			settings.transform.Find("Horizon").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			Assert.Equal(20f, p.GetValueAsFloat(), 3);
 			ui.modelSettings.dialog.Hide();
 			FrameLoop.Run(2);
 			var stored = JsonUtility.FromJson<weldetro.json.drone_stab_settings>(model.GetAttribute("StabSettings"));
-			Assert.Equal(0, stored.currentOptionId);
+			Assert.Equal(2, stored.currentOptionId);
 			Assert.Equal(0.06f, float.Parse(stored.settingsData[1].GetValue("Pid/Roll/P")), 4);
-			Assert.Equal("200", stored.settingsData[0].GetValue("Rates/Roll"));
+			Assert.Equal("200", stored.settingsData[2].GetValue("Rates/Roll"));
 		}
 
 		// Job 25: Shift+F3 opens the airfoil panel; a curve file chosen in the file dialog opens (bytes after its last
