@@ -88,7 +88,7 @@ public static partial class Boot
 				if (part != null && !string.IsNullOrEmpty(part.gameObjectName) && !prefab.transform.Find(part.gameObjectName))
 				{
 					Child(prefab, part.gameObjectName);
-					part.Setup();
+					try { part.Setup(); } catch (Exception e) { Debug.LogException(e); }
 				}
 			if (model.modelType == Model.ModelType.E_MODEL_TYPE_CAR)
 				CarParts(model);
@@ -98,9 +98,9 @@ public static partial class Boot
 			foreach (ModelComponent part in model.GetComponents())
 			{
 				GameObject node = part != null ? part.GetGameObject() : null;
-				if (node)
+				Selectable selectable = node ? node.GetComponent<Selectable>() : null;
+				if (selectable)
 				{
-					Selectable selectable = node.GetComponent<Selectable>();
 					selectable.objectReference = node.name;
 					selectable.componentConfigId = part.configId;
 				}
