@@ -43,8 +43,13 @@ public static partial class Boot
 		Set(modelIcon, "m_HighlightImage", icon.AddComponent<Image>());
 		Set(modelIcon, "m_SceneNameText", Child<Text>(icon, "Name"));
 		ModelHangerPanel models = HangerPanel<ModelSelectPanel>(hangar, "ModelSelectPanel", icon, name);
-		ModelHangerPanel myModels = HangerPanel<MyModelsPanel>(hangar, "MyModelsPanel", icon, name);
-		Set(myModels, "m_DeleteButton", Child<Button>(myModels.gameObject, "Delete"));
+		MyModelsPanel myModels = HangerPanel<MyModelsPanel>(hangar, "MyModelsPanel", icon, name);
+		// Workbench and Fly: a shipped model's pick is taken on by the dialog, one of My Models' by its panel.
+		HangerButtons(models, hangar.ClickSelectModelWB, hangar.ClickSelectModel);
+		HangerButtons(myModels, myModels.ClickSelectModelWB, myModels.ClickSelectModel);
+		Button delete = Child<Button>(myModels.gameObject, "Delete");
+		delete.onClick.AddListener(myModels.ClickDelete);
+		Set(myModels, "m_DeleteButton", delete);
 		myModels.gameObject.SetActive(false);
 		ModelHangerPanel online = Child<OnlineModelsPanel>(d, "OnlineModelsPanel");
 		online.gameObject.SetActive(false);
@@ -70,8 +75,13 @@ public static partial class Boot
 		Set(panel, "m_FlyButton", Child<Button>(go, "Fly"));
 		Set(panel, "m_FlyText", Child<Text>(go, "FlyText"));
 		Set(panel, "m_DriveText", Child<Text>(go, "DriveText"));
-		Set(panel, "m_ModelHangerDialog", hangar);
 		return panel;
+	}
+
+	static void HangerButtons(ModelHangerPanel panel, UnityAction workbench, UnityAction fly)
+	{
+		panel.transform.Find("Workbench").GetComponent<Button>().onClick.AddListener(workbench);
+		panel.transform.Find("Fly").GetComponent<Button>().onClick.AddListener(fly);
 	}
 
 	// A part in the component selector's and the part change's lists: its thumbnail and its name.
@@ -138,11 +148,17 @@ public static partial class Boot
 
 		var governor = ConfigPanel<ComponentConfigGovernor>(d, "wbgovernor");
 		Drop(governor, "GovernorMode", governor.OnGovernorModeChanged, "Off", "On", "Sensitivity");
-		Set(governor, "m_NormalSwitch", Switch(governor.gameObject, "Normal"));
+		SettingsSwitch normal = Switch(governor.gameObject, "Normal");
+		normal.valueChangedEvent.AddListener(governor.OnNormalSwitchChanged);
+		Set(governor, "m_NormalSwitch", normal);
 		Set(governor, "m_RpmPanel", Child(governor.gameObject, "RpmPanel", typeof(RectTransform)));
 		Set(governor, "m_NormalPanel", Child(governor.gameObject, "NormalPanel", typeof(RectTransform)));
 		foreach (string n in new[] { "", "0", "1", "2" })
-			Set(governor, "m_GovernorRpmSlider" + n, Slider(governor.gameObject, "Rpm" + n, 0, 1000));
+		{
+			SettingsSlider rpm = Slider(governor.gameObject, "Rpm" + n, 0, 1000);
+			rpm.slider.onValueChanged.AddListener(v => governor.OnGovernorRpmChanged());
+			Set(governor, "m_GovernorRpmSlider" + n, rpm);
+		}
 
 		var pinion = ConfigPanel<ComponentConfigPinion>(d, "wbpinion");
 		Drop(pinion, "PinionTeeth", pinion.OnPinionTeethChanged);
@@ -260,7 +276,7 @@ public static partial class Boot
 		GameObject quick = s_UI.quickSettings.gameObject;
 		QuickFlybarless flybarless = quick.AddComponent<QuickFlybarless>();
 		quick.AddComponent<FlEqHelperService>();
-		Set(flybarless, "m_Sliders", TuningSliders(quick, "FlEqVBarAilGain", "FlEqVBarDecayTime"));
+		Set(flybarless, "m_Sliders", TuningSliders(quick, flybarless.OnSliderChanged, "FlEqVBarAilGain", "FlEqVBarDecayTime"));
 		Dropdown mode = Child<Dropdown>(quick, "Mode");
 		mode.captionText = Child<Text>(mode.gameObject, "Caption");
 		mode.onValueChanged.AddListener(flybarless.OnFlybarlessModeValueChanged);
@@ -269,27 +285,32 @@ public static partial class Boot
 		GameObject tail = s_UI.quickTail.gameObject;
 		QuickTail quickTail = tail.AddComponent<QuickTail>();
 		tail.AddComponent<FlEqHelperService>();
-		Set(quickTail, "m_Sliders", TuningSliders(tail, "FlEqGyroHLGain", "FlEqGyroServoOffset"));
+		Set(quickTail, "m_Sliders", TuningSliders(tail, quickTail.OnSliderChanged, "FlEqGyroHLGain", "FlEqGyroServoOffset"));
 
 		GameObject multi = Child(s_UI.modelSettings.gameObject, "MultiRotorSettings", typeof(RectTransform));
 		MultiRotorSettings settings = multi.AddComponent<MultiRotorSettings>();
-		foreach (string b in new[] { "Acro", "Horizon", "Angle" })
+		// The flight mode buttons, each loading the mode that the settings highlight it for.
+		var modes = new Dictionary<string, UnityAction> { { "Acro", settings.MultiRotorModeRateClick },
+			{ "Horizon", settings.MultiRotorModeRattitudeClick }, { "Angle", settings.MultiRotorModeAttitudeClick } };
+		foreach (KeyValuePair<string, UnityAction> m in modes)
 		{
-			Button button = Child<Button>(multi, b);
+			Button button = Child<Button>(multi, m.Key);
 			ToggleButton toggle = button.gameObject.AddComponent<ToggleButton>();
 			button.onClick.AddListener(toggle.OnClick);
-			Set(settings, "m_" + b + "Btn", toggle);
+			button.onClick.AddListener(m.Value);
+			Set(settings, "m_" + m.Key + "Btn", toggle);
 		}
 		Slider(multi, "RollP", 0, 100).settingName = "Pid/Roll/P";
 		Slider(multi, "RollRate", 0, 1000).settingName = "Rates/Roll";
 	}
 
-	static SettingsSlider[] TuningSliders(GameObject dialog, params string[] data)
+	static SettingsSlider[] TuningSliders(GameObject dialog, UnityAction changed, params string[] data)
 	{
 		SettingsSlider[] sliders = new SettingsSlider[data.Length];
 		for (int i = 0; i < data.Length; i++)
 		{
 			sliders[i] = Slider(dialog, data[i], 0, 100);
+			sliders[i].slider.onValueChanged.AddListener(v => changed());
 			sliders[i].data = data[i];
 		}
 		return sliders;
@@ -304,7 +325,15 @@ public static partial class Boot
 		foreach (string c in new[] { "Lift", "Drag", "Moment" })
 			charts.Add(Child<LineChart>(curve.gameObject, c));
 		Set(curve, "m_Charts", charts);
-		Set(curve, "m_GraphTab", Child<TabButtonsUI>(curve.gameObject, "Tabs"));
+		// The tabs: a toggle button per chart (the first one on), each showing its chart.
+		TabButtonsUI tabs = Child<TabButtonsUI>(curve.gameObject, "Tabs");
+		ToggleButtonGroup group = tabs.gameObject.AddComponent<ToggleButtonGroup>();
+		group.toggleButtons = new[] { CameraButton(group, "LiftTab"), CameraButton(group, "DragTab"), CameraButton(group, "MomentTab") };
+		group.toggleMode = ToggleButtonGroup.ToggleMode.ToggleModeHighlight;
+		group.toggleButtons[0].isActivated = true;
+		tabs.buttons = group.toggleButtons;
+		tabs.panels = charts.ConvertAll(c => c.gameObject).ToArray();
+		Set(curve, "m_GraphTab", tabs);
 		Set(curve, "m_TranslateButtons", Child<ArrowButtons>(curve.gameObject, "Translate"));
 		Set(curve, "m_ScaleButtons", Child<ArrowButtons>(curve.gameObject, "Scale"));
 		// The value slider's change writes the chosen point (the handler reads the slider itself).
