@@ -168,7 +168,7 @@ public static partial class Boot
 		OpenButton(opener, "SceneryColour", colour);
 	}
 
-	// The scene editor's prefabs (cursor, directional light, physics plane, water plane, terrain), its terrain
+	// The scene editor's prefabs (cursor, directional light, physics plane, terrain), its terrain
 	// manager and the objects it places; its window's top bar, edit button, object panel and selector.
 	static void SceneEditor(SceneEditorManager editor)
 	{
@@ -176,7 +176,6 @@ public static partial class Boot
 		Child(s_Prefabs, "DirectionalLight").AddComponent<Light>();
 		Set(editor, "m_DirectionalLightPrefab", s_Prefabs.transform.Find("DirectionalLight").gameObject);
 		Set(editor, "m_DefaultPlanePrefab", Child(s_Prefabs, "PhysicsPlane", typeof(BoxCollider)));
-		Set(editor, "m_WaterPlanePrefab", Child(s_Prefabs, "WaterPlane"));
 		Terrain terrain = Child(s_Prefabs, "Terrain").AddComponent<Terrain>();
 		terrain.terrainData = new TerrainData();
 		terrain.terrainData.size = new Vector3(100, 20, 100);

@@ -88,7 +88,6 @@ public static partial class Boot
 		Set(graphics, "m_EnableVRSwitch", SettingsControls.Switch(g, "EnableVR", graphics.OnEnableVR));
 		Set(graphics, "m_AutoSelectWBSwitch", SettingsControls.Switch(g, "AutoSelectWB", graphics.OnAutoWorkbench));
 		Set(graphics, "m_ResolitionScale", SettingsControls.Slider(g, "ResolutionScale", 50, 100, null));
-		dialog.m_GraphicsPanel = graphics;
 
 		SystemSettingsAudio audio = Child<SystemSettingsAudio>(d, "Audio");
 		foreach (string volume in new[] { "Master", "Ambient", "MainBlades", "TailBlades", "Motor" })
@@ -187,15 +186,17 @@ public static partial class Boot
 		}
 	}
 
-	// The music player: the player and its track list data, the dialog's timer, volume, play and pause buttons,
-	// and its list of folders and tracks with the row prefab.
+	// The music player: the player and its track list data, the dialog's timer (with its played and left times), volume,
+	// play and pause buttons, and its list of folders and tracks with the row prefab.
 	static void MusicPlayer(Mp3PlayerDialog dialog)
 	{
 		Add<MP3Player>(s_Scene);
 		Add<Mp3PlayerListData>(s_Scene);
 		GameObject d = dialog.gameObject;
 		Slider timer = Child<Slider>(d, "Timer");
-		timer.gameObject.AddComponent<PlayerTimer>();
+		PlayerTimer times = timer.gameObject.AddComponent<PlayerTimer>();
+		Set(times, "m_StartTimeText", Child<Text>(timer.gameObject, "StartTime"));
+		Set(times, "m_EndTimeText", Child<Text>(timer.gameObject, "EndTime"));
 		Slider volume = Child<Slider>(d, "Volume");
 		volume.maxValue = 100;
 		volume.onValueChanged.AddListener(v => dialog.OnVolumeSlider());

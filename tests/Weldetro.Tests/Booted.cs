@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using UnityEngine;
 using weldetro;
+using Xunit;
 
 namespace Weldetro.Tests
 {
@@ -44,6 +45,27 @@ namespace Weldetro.Tests
 			s_Class = testClass;
 			FrameLoop.Reset();
 			s_App = null;
+		}
+
+		/// <summary>
+		/// In the room this player is in, another player joins and makes its pilot (the networked player); with a model
+		/// named, that player flies it: its controller data names the model, which is loaded onto the copy here. Returns
+		/// that player's own pilot (what its side writes) and the copy of it here.
+		/// </summary>
+		public static (ModelController theirs, ModelController copy) AnotherPilot(string model = null)
+		{
+			PhotonPlayer other = PhotonNetwork.ConnectRemotePlayer("Other", PhotonNetwork.room.Name, null);
+			ModelController theirs = PhotonNetwork.InstantiateFrom(other, "prefabs/ModelControllerPlayer", Vector3.zero, Quaternion.identity, 0, null).GetComponent<ModelController>();
+			ModelController copy = Assert.Single(UnityEngine.Object.FindObjectsOfType<ModelController>(), c => c.photonView && c.photonView.ownerId == other.ID);
+			if (model != null)
+			{
+				theirs.modelPrefabName = model;
+				weldetro.json.model_ctrl_network_data data = new weldetro.json.model_ctrl_network_data();
+				theirs.modelControllerView.WriteNetworkData(ref data);
+				PhotonNetwork.RaiseEventFrom(other, (byte)WeldetroTypes.ENetworkEvents.E_NETWORK_EVENT_POST_MODEL_CTRL_DATA, JsonUtility.ToJson(data));
+				Assert.True(RunUntil(() => copy.modelAvatar, 600));
+			}
+			return (theirs, copy);
 		}
 
 		/// <summary>Runs frames until the condition holds; false if it never does within maxFrames.</summary>

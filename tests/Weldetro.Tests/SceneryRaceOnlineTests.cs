@@ -32,11 +32,7 @@ namespace Weldetro.Tests
 			return go.AddComponent<T>();
 		}
 
-		static string State(string table, string param)
-		{
-			var q = DatabaseManager.instance.ExecuteQuery("SELECT value FROM " + table + " WHERE param = '" + param + "'");
-			return q.rows.Count > 0 ? Util.GetFieldValue(q.rows[0], "value") : null;
-		}
+		static DatabaseManager db => DatabaseManager.instance;
 
 		// Clicks a button of the boot's UI, found by its path under the object.
 		static void Click(Component parent, string path)
@@ -100,7 +96,7 @@ namespace Weldetro.Tests
 			Assert.All(listed, i => Assert.Equal(i.sceneNameText.text, i.thumb.sprite.name));
 
 			ChooseScenery(app, "Circuit");
-			Assert.Equal("18", State("sim_states", "scenery_id"));
+			Assert.Equal("18", db.GetStateValue("scenery_id"));
 			Assert.Equal(18, SceneryManager.instance.sceneId);
 			Assert.Equal("Circuit", UnityEngine.Object.FindObjectOfType<Scenery>().m_Data.label);
 		}
@@ -121,11 +117,11 @@ namespace Weldetro.Tests
 			SliderOf(weather, "Temperature").value = 25;
 			SliderOf(weather, "AtmosphericPressure").value = 1000;
 			Click(weather, "Apply");
-			Assert.Equal("90", State("sim_states", "wind_direction"));
-			Assert.Equal(4.4704f, float.Parse(State("sim_states", "wind_strength")), 3);
-			Assert.Equal("0.5", State("sim_states", "wind_turbulence"));
-			Assert.Equal("25", State("sim_states", "temperature"));
-			Assert.Equal("1000", State("sim_states", "pressure"));
+			Assert.Equal("90", db.GetStateValue("wind_direction"));
+			Assert.Equal(4.4704f, float.Parse(db.GetStateValue("wind_strength")), 3);
+			Assert.Equal("0.5", db.GetStateValue("wind_turbulence"));
+			Assert.Equal("25", db.GetStateValue("temperature"));
+			Assert.Equal("1000", db.GetStateValue("pressure"));
 
 			Click(weather, "Close");
 			SliderOf(weather, "WindStrength").value = 0;
@@ -172,14 +168,14 @@ namespace Weldetro.Tests
 			GameObject placed = Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Gate(Clone)")).gameObject;
 			Assert.Equal(new Vector3(3, 0, 4), placed.transform.position);
 
-			string file = Path.Combine(Booted.folder, "placed.accurcscene");
+			string file = Path.Combine(Booted.folder, "placed.scene");
 			FileBrowserDialog browser = UIManager.instance.fileBrowser;
 			Click(gui, "Save");
 			Assert.True(browser.dialog.visible);
 			Assert.Equal(FileBrowserDialog.Mode.Save, browser.mode);
 			uFileBrowser.FileBrowser files = browser.GetComponent<uFileBrowser.FileBrowser>();
 			files.Goto(Booted.folder);
-			files.FileName = "placed.accurcscene";
+			files.FileName = "placed.scene";
 			browser.ClickSubmit();
 			var scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(file));
 			Assert.Equal("Terrain", Assert.Single(scene.terrain).resourceName);
@@ -208,11 +204,13 @@ namespace Weldetro.Tests
 			Assert.Equal(0.5f, terrain.Weight(30, 60, 5, 32.5f), 3);
 		}
 
-		// Job 32: scenery colour, opened from the quick settings, is stored and applied as its sliders move.
+		// Job 32: scenery colour, opened from the quick settings in flight, is stored and applied to the flight camera's
+		// colour effect as its sliders move.
 		[Fact]
 		public void SceneryColourStoresAndAppliesValues()
 		{
 			ApplicationManager app = Booted.app;
+			Fly(app, "Field");
 			Component quickSettings = (Component)Boot.Field(UIManager.instance, "m_QuickSettings").GetValue(UIManager.instance);
 			Click(quickSettings, "SceneryColour");
 			SceneryColour colour = CanvasDialog<SceneryColour>("SceneryColour");
@@ -220,8 +218,9 @@ namespace Weldetro.Tests
 			SliderOf(colour, "Saturation").value = 150;
 			SliderOf(colour, "Brightness").value = 80;
 			SliderOf(colour, "Contrast").value = 120;
-			Assert.Equal(new[] { 1.5f, 0.8f, 1.2f }, new[] { app.saturation, app.brightness, app.contrast });
-			Assert.Equal(new[] { "150", "80" }, new[] { State("settings", "scenerysaturation"), State("settings", "sceneryGamma") });
+			ContrastSaturationBrightness effect = CameraManager.instance.currentCamera.GetComponent<ContrastSaturationBrightness>();
+			Assert.Equal(new[] { 1 + (1.5f + app.saturationBoost) * 0.6f, 0.8f, 1.2f }, new[] { effect.saturationAmount, effect.brightnessAmount, effect.contrastAmount });
+			Assert.Equal(new[] { "150", "80" }, new[] { db.GetSetting("scenerysaturation"), db.GetSetting("sceneryGamma") });
 			Click(colour, "Close");
 		}
 
@@ -325,7 +324,7 @@ namespace Weldetro.Tests
 			Dropdown cones = menu.transform.root.GetComponentsInChildren<ConeModes>().Single().transform.Find("Cones").GetComponent<Dropdown>();
 			cones.value = 1;
 			FrameLoop.Step();
-			Assert.Equal("S", State("sim_states", "cone_layout"));
+			Assert.Equal("S", db.GetStateValue("cone_layout"));
 			Assert.Equal(new[] { new Vector3(-5, 0, 3), new Vector3(5, 0, 3), new Vector3(5, 0, 13), new Vector3(-5, 0, 13) },
 				UnityEngine.Object.FindObjectsOfType<Cone>().Select(c => c.transform.position));
 			cones.value = 0;
@@ -495,8 +494,6 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			var (race, player, rival) = RaceOnTheCircuit(app, 1);
-			// The body that a replay moves (a racing vehicle's).
-			Rigidbody body = player.gameObject.AddComponent<Rigidbody>();
 			ReplayManager replay = ReplayManager.instance;
 
 			race.StartRace();
@@ -516,10 +513,12 @@ namespace Weldetro.Tests
 				FrameLoop.Step();
 			Assert.InRange(replay.progress, 1, recorded - 2);
 			Assert.Equal(first.racerPosition[replay.progress].pos, rival.transform.position);
+			// The replay camera joined the flight camera, whose player camera it switched off, and looks at the player.
+			ReplayCamera replayCamera = CameraManager.instance.currentCamera.GetComponent<ReplayCamera>();
+			Assert.Equal((false, player.transform), (replayCamera.GetComponent<PlayerCamera>().enabled, replayCamera.target));
 			replay.ExitReplay();
 			Assert.False(race.viewingReplay);
 			replay.play = false;
-			UnityEngine.Object.Destroy(body);
 			EndRace(app, player, rival);
 		}
 
@@ -708,16 +707,9 @@ namespace Weldetro.Tests
 			Host();
 			Assert.True(Booted.RunUntil(() => app.modelController && app.modelController.photonView && app.modelController.modelAvatar, 600));
 			Model mine = app.modelController.modelAvatar;
-			PhotonPlayer other = PhotonNetwork.ConnectRemotePlayer("Other", PhotonNetwork.room.Name, null);
-			GameObject theirs = PhotonNetwork.InstantiateFrom(other, "prefabs/ModelControllerPlayer", Vector3.zero, Quaternion.identity, 0, null);
-			ModelController copy = Assert.Single(UnityEngine.Object.FindObjectsOfType<ModelController>(), c => c.photonView && c.photonView.ownerId == other.ID);
-			// The other player flies the Heli: its controller data names the model, which is loaded onto the copy.
-			ModelController theirController = theirs.GetComponent<ModelController>();
-			theirController.modelPrefabName = "Heli";
-			weldetro.json.model_ctrl_network_data ctrl = new weldetro.json.model_ctrl_network_data();
-			theirController.modelControllerView.WriteNetworkData(ref ctrl);
-			PhotonNetwork.RaiseEventFrom(other, 6, JsonUtility.ToJson(ctrl));
-			Assert.True(Booted.RunUntil(() => copy.modelAvatar, 600));
+			// Another player flies the Heli; its copy here.
+			ModelController copy = Booted.AnotherPilot("Heli").copy;
+			PhotonPlayer other = PhotonPlayer.Find(copy.photonView.ownerId);
 			Model model = copy.modelAvatar;
 			int[] parts = model.modelComponents.Keys.Take(2).ToArray();
 

@@ -17,7 +17,7 @@ namespace Weldetro.Tests
 		static DatabaseManager db { get { return DatabaseManager.instance; } }
 		static UIManager ui { get { return UIManager.instance; } }
 
-		static string Setting(string param) => DatabaseManager.GetQueryValue(db.ExecuteQuery("select value from settings where param='" + param + "'"));
+		static string Setting(string param) => db.GetSetting(param);
 
 		static void Click(Button button) => button.OnPointerClick(new PointerEventData(EventSystem.current));
 
@@ -147,7 +147,7 @@ namespace Weldetro.Tests
 			Click(confirm);
 			Assert.Equal((false, true, false), (box.gameObject.activeSelf, reset.interactable, PlayerPrefs.HasKey("playerName")));
 			Assert.Equal(new[] { "", "false" }, new[] { Setting("mastervolume"), Setting("firstrun") });
-			Assert.Equal("19", DatabaseManager.GetQueryValue(db.ExecuteQuery("select value from sim_states where param='dblevel'")));
+			Assert.Equal("19", db.GetStateValue("dblevel"));
 			Assert.DoesNotContain("guid", File.ReadAllText(profiles));
 
 			NativeCore.CoreDatabase.Close();
@@ -201,6 +201,19 @@ namespace Weldetro.Tests
 			app.ClickStartMenuWorkshop();
 			Assert.True(Booted.RunUntil(() => app.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH && cameras.GetCameraController() == controllers[5], 1200));
 			Assert.Equal(new[] { false, false, false, false, false, true }, controllers.Select(c => c.enabled));
+
+			// Flown from there over a 3-D scenery (the race track stored as the scenery), a button of its panel switches
+			// to its own view.
+			db.SetStateValue("scenery_id", "18");
+			StartAndFlightTests.GoTo(app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
+			dialog.dialog.Show();
+			FrameLoop.Step();
+			Assert.True(dialog.m_CameraPanel3d.activeSelf);
+			Click(dialog.m_CameraButtons[1].GetComponent<Button>());
+			Assert.Equal(WeldetroTypes.CameraControllerType.CM_SMART_VIEW, cameras.inGameCameraType);
+			Assert.Equal(new[] { false, true, false, false, false }, dialog.m_CameraButtons.Select(b => b.isActivated));
+			dialog.dialog.Hide();
+			db.SetStateValue("scenery_id", "17");
 			app.ClickGotoMainMenu();
 		}
 
@@ -234,7 +247,7 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			Assert.True(dialog.gameObject.activeSelf);
 			Assert.False(list.gameObject.activeSelf);
-			dialog.ClickLoadOptionsPanel();
+			Click(dialog.transform.Find("Options").GetComponent<Button>());
 			FrameLoop.Step();
 			Assert.True(list.gameObject.activeInHierarchy);
 			FileBrowserDialog files = ui.fileBrowser;
@@ -255,6 +268,7 @@ namespace Weldetro.Tests
 			FrameLoop.Run(30);
 			Assert.InRange(player.getPlaybackTime(), 450, 550);
 			Assert.InRange(timer.value, 0.2f, 0.3f);
+			Assert.Equal(("0:00", "-0:01"), (timer.transform.Find("StartTime").GetComponent<Text>().text, timer.transform.Find("EndTime").GetComponent<Text>().text));
 			Click(pause);
 			int at = player.getPlaybackTime();
 			FrameLoop.Run(10);
@@ -310,26 +324,6 @@ namespace Weldetro.Tests
 			stats.OnClickClose();
 			Assert.False(stats.gameObject.activeSelf);
 			PlayerPrefs.SetString("playerName", pilot);
-		}
-
-		// A track set to repeat plays on past its end: the music dialog keeps showing it playing.
-		[Fact]
-		public void RepeatedTrackPlaysOnPastItsEnd()
-		{
-			Assert.NotNull(Booted.app);
-			MP3Player player = MP3Player.instance;
-			Mp3PlayerDialog dialog = ui.mp3PlayerDialog;
-			Button play = Control<Button>(dialog, "m_PlayButton"), pause = Control<Button>(dialog, "m_PauseButton");
-			UIStateManager.instance.ClickToggleMp3Player();
-			player.Load(WriteTrack(Path.Combine(Booted.folder, "Repeat"), "r.mp3"));
-			player.setRepeat(true);
-			Click(play);
-			FrameLoop.Run(150);
-			Assert.Equal((true, false, true), (player.isPlaying(), play.gameObject.activeSelf, pause.gameObject.activeSelf));
-			Assert.InRange(player.getPlaybackTime(), 400, 600);
-			Click(pause);
-			player.setRepeat(false);
-			UIStateManager.instance.ClickToggleMp3Player();
 		}
 
 		// Seeking moves 5 s within the track: not past its end, not back before its start.

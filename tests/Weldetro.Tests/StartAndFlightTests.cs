@@ -310,30 +310,27 @@ namespace Weldetro.Tests
 		}
 
 		// In flight, a session hosted from the online menu (shown, it connects; its Create button in flight opens the
-		// room at once), which another player joins and where that player makes its pilot. Returns that player's own
-		// pilot (what its side writes) and the copy of it here.
-		static (ModelController theirs, ModelController copy) HostWithAnotherPilot(ApplicationManager app)
+		// room at once), which another player joins and where that player makes its pilot (flying the model named).
+		static (ModelController theirs, ModelController copy) HostWithAnotherPilot(ApplicationManager app, string model = null)
 		{
 			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
 			UIStateManager.instance.ShowOnlineMenu();
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.isConnected && MultiplayerConnector.insideLobby, 60));
 			ServerOptions.CreateRoom("room-9", new weldetro.json.session { numMaxPlayers = 4 }, 5);
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 60));
-			PhotonPlayer other = PhotonNetwork.ConnectRemotePlayer("Other", PhotonNetwork.room.Name, null);
-			GameObject theirs = PhotonNetwork.InstantiateFrom(other, "prefabs/ModelControllerPlayer", Vector3.zero, Quaternion.identity, 0, null);
-			ModelController copy = Assert.Single(Object.FindObjectsOfType<ModelController>(), c => c.photonView && c.photonView.ownerId == other.ID);
-			return (theirs.GetComponent<ModelController>(), copy);
+			return Booted.AnotherPilot(model);
 		}
 
 		// Job 9: remote players' models: joining the session makes the local networked pilot, which takes the model;
-		// another player's pilot appears here, what that player's side writes (its controller's state and pose)
-		// reaches this copy through the views' serialization and is played back, and the model its controller data
-		// names is loaded onto it.
+		// another player's pilot appears here, the model its controller data names is loaded onto it, and what that
+		// player's side writes (its controller's state and pose) reaches this copy through the views' serialization and
+		// is played back.
 		[Fact]
 		public void RemotePlayersModelAppearsAndTakesTheStateItsSideWrites()
 		{
 			ApplicationManager app = Booted.app;
-			(ModelController theirs, ModelController copy) = HostWithAnotherPilot(app);
+			(ModelController theirs, ModelController copy) = HostWithAnotherPilot(app, "Heli");
+			Assert.Equal(app.modelController.modelAvatar.modelReferenceId, copy.modelAvatar.modelReferenceId);
 			Assert.True(app.pilotObject.GetComponent<PhotonView>().isMine);
 			Assert.Same(app.pilotObject, app.modelController.gameObject);
 			Assert.NotNull(app.modelController.modelAvatar);
@@ -345,14 +342,6 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => copy.linearVelocity == new Vector3(1f, 2f, 3f), 30));
 			Assert.Equal(theirs.playerId, copy.playerId);
 			Assert.True(Booted.RunUntil(() => Vector3.Distance(copy.transform.localPosition, new Vector3(4f, 5f, 6f)) < 0.01f, 120));
-
-			// The other player flies the Heli: its controller data names the model, which is loaded onto the copy.
-			theirs.modelPrefabName = "Heli";
-			weldetro.json.model_ctrl_network_data data = new weldetro.json.model_ctrl_network_data();
-			theirs.modelControllerView.WriteNetworkData(ref data);
-			PhotonNetwork.RaiseEventFrom(PhotonPlayer.Find(theirs.photonView.ownerId), (byte)WeldetroTypes.ENetworkEvents.E_NETWORK_EVENT_POST_MODEL_CTRL_DATA, JsonUtility.ToJson(data));
-			Assert.True(Booted.RunUntil(() => copy.modelAvatar, 600));
-			Assert.Equal(50, copy.modelAvatar.modelReferenceId);
 		}
 
 		// Reset of a plane flown by Unity's own physics (not the core): it is put 5 m above its start, at rest; the core's
@@ -366,7 +355,7 @@ namespace Weldetro.Tests
 			Model model = app.modelController.modelAvatar;
 			model.referenceModelSetupData = Object.Instantiate(model.referenceModelSetupData);
 			model.referenceModelSetupData.physicsType = Model.ModelPhysicsType.E_MODEL_PHYSICS_TYPE_PLANE_CSHARP;
-			Rigidbody body = app.modelController.gameObject.AddComponent<Rigidbody>();
+			Rigidbody body = app.modelController.GetComponent<Rigidbody>();
 			body.velocity = new Vector3(0f, -20f, 0f);
 			CoreWorld.model.position = new WeldetroVec(5f, 5f, 5f);
 			FrameLoop.PressKey(KeyCode.Space);

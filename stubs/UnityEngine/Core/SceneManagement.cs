@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.SceneManagement (engine not in this repository). There are no scene files:
-// loading a scene by name makes a new empty scene the active one.
+// loading a scene by name makes a new scene the active one, holding the content the start hands in (content).
 using System.Collections.Generic;
 using UnityEngine.Events;
 
