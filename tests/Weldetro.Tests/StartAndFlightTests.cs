@@ -330,10 +330,10 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			(ModelController theirs, ModelController copy) = HostWithAnotherPilot(app, "Heli");
-			Assert.Equal(app.modelController.modelAvatar.modelReferenceId, copy.modelAvatar.modelReferenceId);
 			Assert.True(app.pilotObject.GetComponent<PhotonView>().isMine);
 			Assert.Same(app.pilotObject, app.modelController.gameObject);
 			Assert.NotNull(app.modelController.modelAvatar);
+			Assert.Equal(app.modelController.modelAvatar.modelReferenceId, copy.modelAvatar.modelReferenceId);
 			Assert.False(copy.photonView.isMine);
 
 			theirs.transform.localPosition = new Vector3(4f, 5f, 6f);
