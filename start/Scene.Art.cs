@@ -21,6 +21,8 @@ public static partial class Boot
 	static void Art()
 	{
 		List<string> bundles = new List<string>(s_PictureBundles);
+		// The shaders' bundle, opened at start (LoadingManager.LoadShadersBundle); its shaders are art.
+		bundles.Add("shaders");
 		foreach (string key in s_BundleAssets.Keys)
 			bundles.Add(key.Substring(0, key.IndexOf('/')));
 		foreach (string name in s_App.modelsSetupData)

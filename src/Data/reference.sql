@@ -95,11 +95,11 @@ FROM (VALUES
 	(VALUES ('Airtronics'), ('Custom'), ('FrSky'), ('Futaba'), ('Game Controller'), ('Graupner'),
 	('Hitec'), ('JR'), ('Jeti'), ('Multiplex'), ('Spektrum')) AS m;
 
--- The hangar's shipped model (Resources/data/Model/Heli.json, reference id 50): its configured_models row,
--- under the helicopters' group (217, the parent that My Models lists), with the resource its bundle and
--- prefab are found by, enabled (crud not 0: DatabaseManager.SetupEnabledModels). Picking it copies this row
--- into the user's models.
-INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (50, 217, 1, 2, 'Heli', 'Models/Heli', 1);
+-- The hangar's shipped model (Resources/data/Model/Heli.json, reference id 3912, the model a first run gives the
+-- pilot: DatabaseManager.UpdateDatabaseLevel, SetupWizardDialog): its configured_models row, under the
+-- helicopters' group (217, the parent that My Models lists), with the resource its bundle and prefab are found
+-- by, enabled (crud not 0: DatabaseManager.SetupEnabledModels). Picking it copies this row into the user's models.
+INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (3912, 217, 1, 2, 'Heli', 'Models/Heli', 1);
 
 -- The Heli's parts (the workbench's part list, part swap and part set-up read them): its pinion, a servo,
 -- a governor, a flybarless gyro and a weight (its grams as the 'default' the weight panel edits), each a row of the Heli's nested set with its reference part
@@ -108,33 +108,34 @@ INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, cr
 -- (Model.SetupComponentsFromDB, with the code's spelling 'govenor'); the gyro also holds the value
 -- 'flybarctrl' that the flybarless dialogs find its row by. The pinion can be swapped for the two spare
 -- pinions: the three share a component group with the Heli (ComponentChange lists a group's parts by
--- their Image and Label).
-UPDATE configured_models SET rght = 12 WHERE id = 50;
+-- their Image and Label); a swap gives the part its new pinion's reference attribs (ComponentChange), so each
+-- pinion's reference attribs hold its class and the sizes the pinion panel lists.
+UPDATE configured_models SET rght = 12 WHERE id = 3912;
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode, channel) VALUES
-	(51, 50, 2, 3, 'Pinion 13T', 'WBpinion', '7001', 'Pinion', NULL),
-	(52, 50, 4, 5, 'Servo', 'WBservo', '7010', 'Servo', 2),
-	(53, 50, 6, 7, 'Governor', 'WBgovernor', '7020', 'Governor', NULL),
-	(54, 50, 8, 9, 'Gyro', 'WBflybarless', '7030', 'Gyro', NULL),
-	(55, 50, 10, 11, 'Weight', 'WBweight', '7040', 'Weight', NULL);
+	(3913, 3912, 2, 3, 'Pinion 13T', 'WBpinion', '7001', 'Pinion', NULL),
+	(3914, 3912, 4, 5, 'Servo', 'WBservo', '7010', 'Servo', 2),
+	(3915, 3912, 6, 7, 'Governor', 'WBgovernor', '7020', 'Governor', NULL),
+	(3916, 3912, 8, 9, 'Gyro', 'WBflybarless', '7030', 'Gyro', NULL),
+	(3917, 3912, 10, 11, 'Weight', 'WBweight', '7040', 'Weight', NULL);
 INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES
-	('FlEqMainGearTeeth', '130', '', 50, 50, 'true'), ('KV', '500', '', 50, 50, 'true'),
-	('FlightVoltage', '11.1', '', 50, 50, 'true'), ('EngineMaxRPM', '16000', '', 50, 50, 'true'),
-	('FlEqNitro', 'false', '', 50, 50, 'true'), ('FlEqGovMaxHeadRPM', '0', '', 50, 50, 'true'),
-	('Label', '13T', '7001', 50, 51, 'true'), ('Image', 'pinion13.png', '7001', 50, 51, 'true'),
-	('class', 'default', '7001', 50, 51, 'true'), ('FlEqPinionGearTeeth', '13', '7001', 50, 51, 'true'), ('PinionSizes', '12,--,13,14', '7001', 50, 51, 'true'),
-	('Label', 'Servo', '7010', 50, 52, 'true'), ('class', 'servo', '7010', 50, 52, 'true'), ('Image', 'servo.png', '7010', 50, 52, 'true'),
-	('Voltage', '4.8V', '7010', 50, 52, 'true'),
-	('Speed 4.8V', '0.1', '7010', 50, 52, 'true'), ('Speed 6V', '0.08', '7010', 50, 52, 'true'), ('Speed 8V', '--', '7010', 50, 52, 'true'),
-	('Label', 'Governor', '7020', 50, 53, 'true'), ('class', 'govenor', '7020', 50, 53, 'true'), ('Image', 'governor.png', '7020', 50, 53, 'true'),
-	('FlEqGovMode', '1', '7020', 50, 53, 'true'), ('FlEqGovReqHeadRPM', '1500', '7020', 50, 53, 'true'),
-	('Label', 'Gyro', '7030', 50, 54, 'true'), ('Image', 'gyro.png', '7030', 50, 54, 'true'), ('class', 'gyro', '7030', 50, 54, 'true'),
-	('controller', 'flybarctrl', '7030', 50, 54, 'true'),
-	('FlEqVBarAilGain', '0.3', '7030', 50, 54, 'true'), ('FlEqVBarDecayTime', '3', '7030', 50, 54, 'true'),
-	('FlEqGyroHLGain', '0.6', '7030', 50, 54, 'true'), ('FlEqGyroServoOffset', '0.4', '7030', 50, 54, 'true'),
-	('ResponseMode', '2', '7030', 50, 54, 'true'), ('VBarSportMode', '100,20', '7030', 50, 54, 'true'),
-	('VBarExpertMode', '100,30,30,71,0,100,0,50,0,0,0,2,20,50', '7030', 50, 54, 'true'),
-	('VBarProMode', '100,45', '7030', 50, 54, 'true'), ('VBarCustomMode', '100,60', '7030', 50, 54, 'true'),
-	('Label', 'Weight', '7040', 50, 55, 'true'), ('class', 'weight', '7040', 50, 55, 'true'), ('default', '40', '7040', 50, 55, 'true');
+	('FlEqMainGearTeeth', '130', '', 3912, 3912, 'true'), ('KV', '500', '', 3912, 3912, 'true'),
+	('FlightVoltage', '11.1', '', 3912, 3912, 'true'), ('EngineMaxRPM', '16000', '', 3912, 3912, 'true'),
+	('FlEqNitro', 'false', '', 3912, 3912, 'true'), ('FlEqGovMaxHeadRPM', '0', '', 3912, 3912, 'true'),
+	('Label', '13T', '7001', 3912, 3913, 'true'), ('Image', 'pinion13.png', '7001', 3912, 3913, 'true'),
+	('class', 'default', '7001', 3912, 3913, 'true'), ('FlEqPinionGearTeeth', '13', '7001', 3912, 3913, 'true'), ('PinionSizes', '12,--,13,14', '7001', 3912, 3913, 'true'),
+	('Label', 'Servo', '7010', 3912, 3914, 'true'), ('class', 'servo', '7010', 3912, 3914, 'true'), ('Image', 'servo.png', '7010', 3912, 3914, 'true'),
+	('Voltage', '4.8V', '7010', 3912, 3914, 'true'),
+	('Speed 4.8V', '0.1', '7010', 3912, 3914, 'true'), ('Speed 6V', '0.08', '7010', 3912, 3914, 'true'), ('Speed 8V', '--', '7010', 3912, 3914, 'true'),
+	('Label', 'Governor', '7020', 3912, 3915, 'true'), ('class', 'govenor', '7020', 3912, 3915, 'true'), ('Image', 'governor.png', '7020', 3912, 3915, 'true'),
+	('FlEqGovMode', '1', '7020', 3912, 3915, 'true'), ('FlEqGovReqHeadRPM', '1500', '7020', 3912, 3915, 'true'),
+	('Label', 'Gyro', '7030', 3912, 3916, 'true'), ('Image', 'gyro.png', '7030', 3912, 3916, 'true'), ('class', 'gyro', '7030', 3912, 3916, 'true'),
+	('controller', 'flybarctrl', '7030', 3912, 3916, 'true'),
+	('FlEqVBarAilGain', '0.3', '7030', 3912, 3916, 'true'), ('FlEqVBarDecayTime', '3', '7030', 3912, 3916, 'true'),
+	('FlEqGyroHLGain', '0.6', '7030', 3912, 3916, 'true'), ('FlEqGyroServoOffset', '0.4', '7030', 3912, 3916, 'true'),
+	('ResponseMode', '2', '7030', 3912, 3916, 'true'), ('VBarSportMode', '100,20', '7030', 3912, 3916, 'true'),
+	('VBarExpertMode', '100,30,30,71,0,100,0,50,0,0,0,2,20,50', '7030', 3912, 3916, 'true'),
+	('VBarProMode', '100,45', '7030', 3912, 3916, 'true'), ('VBarCustomMode', '100,60', '7030', 3912, 3916, 'true'),
+	('Label', 'Weight', '7040', 3912, 3917, 'true'), ('class', 'weight', '7040', 3912, 3917, 'true'), ('default', '40', '7040', 3912, 3917, 'true');
 INSERT INTO ref_components (id, type, title, ref_component, enabled) VALUES
 	(7001, 'pinion', 'Pinion 13T', 'pinion13', 'true'), (7002, 'pinion', 'Pinion 12T', 'pinion12', 'true'),
 	(7003, 'pinion', 'Pinion 14T', 'pinion14', 'true'), (7010, 'servo', 'Servo', 'servo', 'true'),
@@ -143,10 +144,17 @@ INSERT INTO ref_components (id, type, title, ref_component, enabled) VALUES
 INSERT INTO ref_attribs (title, value, ref_component_id) VALUES
 	('Label', '13T', 7001), ('Image', 'pinion13.png', 7001), ('FlEqPinionGearTeeth', '13', 7001),
 	('Label', '12T', 7002), ('Image', 'pinion12.png', 7002), ('FlEqPinionGearTeeth', '12', 7002),
-	('Label', '14T', 7003), ('Image', 'pinion14.png', 7003), ('FlEqPinionGearTeeth', '14', 7003);
+	('Label', '14T', 7003), ('Image', 'pinion14.png', 7003), ('FlEqPinionGearTeeth', '14', 7003),
+	('class', 'default', 7001), ('PinionSizes', '12,--,13,14', 7001), ('class', 'default', 7002), ('PinionSizes', '12,--,13,14', 7002),
+	('class', 'default', 7003), ('PinionSizes', '12,--,13,14', 7003);
 INSERT INTO component_groups (id, title, group_type) VALUES (1, 'Pinions', 'pinion');
 INSERT INTO component_groups_ref_components (ref_component_id, component_group_id) VALUES (7001, 1), (7002, 1), (7003, 1);
-INSERT INTO configured_models_component_groups (configured_model_id, component_group_id) VALUES (50, 1);
+INSERT INTO configured_models_component_groups (configured_model_id, component_group_id) VALUES (3912, 1);
+-- The Heli's objects (refdb.model_objects, each with its object_attributes): its main rotor (a rotor found by its
+-- ident, Model.SetupComponentsFromDB; its speed goes to other players in a session) and a joint with its angular
+-- limits (alimits, which the model editor edits under the object's id; its ident is the one the editor shows first).
+INSERT INTO model_objects (id, model_id, class, ident) VALUES (1, 3912, 'rotor', 'MainRotor'), (2, 3912, 'constraint', 'D6.028');
+INSERT INTO object_attributes (object_id, name, value) VALUES (2, 'alimits', '0 0 0');
 
 -- The hangar's shipped car (Resources/data/Model/Car.json, reference id 60, a nitro car): its configured_models
 -- row under a group that My Models lists (220), enabled, with its four wheels, each under the scene node that
@@ -160,11 +168,11 @@ INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, reso
 	(64, 60, 28, 29, 'Wheel Right Rear', 'WBwheel', NULL, 'WheelRightRear', 1);
 INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Car', 'Car', 'model');
 
--- The virtual transmitter settings of the hangar's Heli (reference 50), copied with the model when it is
+-- The virtual transmitter settings of the hangar's Heli (reference 3912), copied with the model when it is
 -- picked: the boot scene's reverse switches (on is "1") and its dual rate and expo switches (on is "0"),
 -- all off.
-INSERT INTO virtual_tx (model_id, param, value) VALUES (50, 'thr_reverse', '0'), (50, 'ail_reverse', '0'),
-	(50, 'ele_reverse', '0'), (50, 'rud_reverse', '0'), (50, 'pitch_reverse', '0'), (50, 'dr', '1'), (50, 'expo', '1');
+INSERT INTO virtual_tx (model_id, param, value) VALUES (3912, 'thr_reverse', '0'), (3912, 'ail_reverse', '0'),
+	(3912, 'ele_reverse', '0'), (3912, 'rud_reverse', '0'), (3912, 'pitch_reverse', '0'), (3912, 'dr', '1'), (3912, 'expo', '1');
 
 -- The shipped sceneries (SceneryManager.m_Sceneries of the boot scene lists them; the selector shows them):
 -- 17, the code's default scenery (DatabaseManager.GetCurrentSceneId), and 18, a race track. The resource

@@ -26,8 +26,7 @@ INSERT INTO sim_states (param, value) VALUES ('selected_row', '0');
 -- one is chosen, so the code's own defaults apply. fsaa must hold a sample count (0: off), as
 -- the graphics panel reads any other text as XML; language and keyboard are the code's first
 -- (i18n's native language, the layout shown first).
-INSERT INTO settings (param) VALUES ('renderquality'), ('framerate'), ('fullscreen'), ('vsync'),
-	('simspeed'), ('bladediskopacity'), ('crashresettime'), ('defaultresponsemode');
+INSERT INTO settings (param) VALUES ('renderquality'), ('framerate'), ('fullscreen'), ('vsync');
 INSERT INTO settings (param, value) VALUES ('fsaa', '0'), ('language', 'en'), ('keyboard', 'qwerty');
 
 -- The languages offered: the code's own (en) and the one whose .po file ships (StreamingAssets/languages).
@@ -47,6 +46,16 @@ INSERT INTO settings (param, value) VALUES ('sceneryGamma', '100');
 -- Blade slap (SystemSettingsSimulation): the simulation panel reads the value as a number; 100, the
 -- value a first run sets (DatabaseManager.UpdateDatabaseLevel, SetupWizardDialog).
 INSERT INTO settings (param, value) VALUES ('bladeslapfrequency', '100');
+-- The simulation panel's other values, which it reads as numbers too (SystemSettingsSimulation), at their
+-- first-run values: full simulation speed (percent), opaque blade discs (the panel shows the fraction as percent),
+-- 3 s before a crashed model is reset, and the wizard's first flybarless response mode (1-based, as
+-- SetupWizardDialog stores it).
+INSERT INTO settings (param, value) VALUES ('simspeed', '100'), ('bladediskopacity', '1'), ('crashresettime', '3'),
+	('defaultresponsemode', '1');
+
+-- A new install's first run (DatabaseManager.UpdateDatabaseLevel, SetupWizardDialog.ClickFinish): it gives the
+-- pilot the default model (setDefaultModel).
+INSERT INTO settings (param, value) VALUES ('firstrun', 'true');
 
 -- The HUD and visual transmitter visibility (UIStateManager.RestoreDialogState parses it on entering the
 -- workbench or flight; SaveDialogState updates it): both hidden until the user shows them (the HUD with Q).

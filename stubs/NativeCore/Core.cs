@@ -13,8 +13,8 @@ namespace NativeCore
 	/// event name (Util.hashInt), with a PluginEvent as JSON. The application state machine lives
 	/// here: going to the workbench, to a scenery or to the menu changes the state and sends the
 	/// state-change event; createModel (and selectModel at the workbench or in flight) is answered
-	/// with the load-model event built from the model's rows in the database; addModel copies a
-	/// reference model into the user's models.
+	/// with the load-model event built from the model's rows in the database; addModel (and a first
+	/// run's setDefaultModel) copies a reference model into the user's models.
 	/// </summary>
 	internal static class Core
 	{
@@ -195,7 +195,9 @@ namespace NativeCore
 					DeleteModel(deleteId);
 				break;
 			case "addModelFromRefDB":
-				// From the start menu: the copy is chosen, and the workbench or scenery that follows loads it.
+			case "setDefaultModel":
+				// From the start menu, or a first run's default model: the copy is chosen, and the workbench or
+				// scenery that follows loads it.
 				AddModel(data.arg1, data.arg2);
 				break;
 			case "addModel":
@@ -338,10 +340,10 @@ namespace NativeCore
 
 			CoreWorld.LoadModel(table, modelId);
 
-			// The core asks the game for the model's physics set-up (its prefab data); it flies no model, so keeps none.
+			// The core asks the game for the model's physics set-up (its prefab data) and keeps it; it flies no model.
 			var setup = new PluginEvent();
 			setup.arg1 = model.prefab;
-			Ask("getModelSetupData", setup);
+			CoreWorld.modelSetupData = Ask("getModelSetupData", setup);
 
 			var data = new PluginEvent();
 			data.type = EventLoadModel;

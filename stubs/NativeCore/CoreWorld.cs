@@ -24,6 +24,8 @@ namespace NativeCore
 		}
 
 		internal static WeldetroModelData model;
+		// The model's physics set-up, as the game answered getModelSetupData (JSON; empty when it had none).
+		internal static string modelSetupData = string.Empty;
 		internal static WeldetroSwitchIndicatorsData switchIndicators;
 		internal static bool isModelLoading;
 		internal static bool isSceneLoading;
@@ -114,6 +116,7 @@ namespace NativeCore
 		internal static void ClearModel()
 		{
 			model = new WeldetroModelData();
+			modelSetupData = string.Empty;
 			components.Clear();
 		}
 

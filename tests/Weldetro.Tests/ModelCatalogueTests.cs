@@ -67,7 +67,7 @@ namespace Weldetro.Tests
 			hangar.ClickSelectModelWB();
 			Assert.True(Booted.RunUntil(() => a.applicationState == AppState.WELDETRO_STATE_WORK_BENCH && a.modelConfigId != before && a.isSceneReady
 				&& LoadingManager.instance.loadingState == LoadingManager.LoadingState.None && LoadingManager.instance.modelLoadingState == LoadingManager.ModelLoadingState.None, 3000));
-			return int.Parse(Value("SELECT id FROM configured_models WHERE ref_model_row_id = 50 AND name = '" + name + "'"));
+			return int.Parse(Value("SELECT id FROM configured_models WHERE ref_model_row_id = " + a.modelReferenceId + " AND name = '" + name + "'"));
 		}
 
 		// A model's parts as the user's tables hold them: each part's reference row and type, and the count of its
@@ -80,7 +80,7 @@ namespace Weldetro.Tests
 		}
 
 		// The Heli's parts: its pinion, servo, governor, gyro and weight.
-		const string HeliParts = "51,WBpinion,5; 52,WBservo,7; 53,WBgovernor,5; 54,WBflybarless,13; 55,WBweight,3";
+		const string HeliParts = "3913,WBpinion,5; 3914,WBservo,7; 3915,WBgovernor,5; 3916,WBflybarless,13; 3917,WBweight,3";
 
 		// Job 21: the hangar's Heli picked from the start menu is copied into the user's models and the workbench
 		// loads the copy; My Models exports the copy, and its import opens the folder of the exports, where the file
@@ -90,15 +90,16 @@ namespace Weldetro.Tests
 		{
 			int copy = PickHangarHeli("My Heli");
 			Assert.Equal(copy, app.modelConfigId);
-			Assert.Equal(50, app.modelReferenceId);
+			Assert.Equal(Resources.Load<ModelSetupData>("data/Model/Heli").referenceId, app.modelReferenceId);
 			Assert.Equal(copy.ToString(), Value("SELECT value FROM sim_states WHERE param = 'model_id'"));
 			Assert.Equal(HeliParts, Parts(copy));
 
 			ModelHangerDialog hangar = Hangar(1);
 			MyModelsPanel myModels = Get<MyModelsPanel>(hangar, "m_MyModelsPanel");
 			Assert.True(myModels.gameObject.activeInHierarchy);
-			ModelIcon icon = Assert.Single(Icons(myModels));
-			Assert.Equal(copy, icon.configModelId);
+			// The copy, beside the first run's model.
+			Assert.Equal(2, Icons(myModels).Count);
+			ModelIcon icon = Icons(myModels).Find(i => i.configModelId == copy);
 			icon.ClickIcon();
 			myModels.ClickExport();
 
@@ -109,7 +110,7 @@ namespace Weldetro.Tests
 			Assert.True(File.Exists(browser.AddressPath + "My Heli.mxp"));
 			browser.FileName = "My Heli.mxp"; // the user's pick in the list
 			files.ClickSubmit();
-			Assert.Equal(2, Icons(myModels).Count);
+			Assert.Equal(3, Icons(myModels).Count);
 			int imported = int.Parse(Value("SELECT max(id) FROM configured_models WHERE parent_id = 217"));
 			Assert.NotEqual(copy, imported);
 			Assert.Equal("My Heli", Value("SELECT name FROM configured_models WHERE id = " + imported));
@@ -133,7 +134,8 @@ namespace Weldetro.Tests
 			Assert.True(delete.interactable);
 			myModels.ClickDelete();
 
-			Assert.Equal(added, Assert.Single(Icons(myModels)).configModelId);
+			Assert.Null(Icons(myModels).Find(i => i.configModelId == old));
+			Assert.NotNull(Icons(myModels).Find(i => i.configModelId == added));
 			Assert.Equal("0", Value("SELECT count(*) FROM configured_models WHERE parent_id = " + old));
 			Assert.Equal("0", Value("SELECT count(*) FROM attribs WHERE model_id = " + old));
 			Assert.Equal(HeliParts, Parts(added));

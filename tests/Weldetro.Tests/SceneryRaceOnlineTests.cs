@@ -61,10 +61,10 @@ namespace Weldetro.Tests
 				&& LoadingManager.instance.sceneLoadingState == LoadingManager.SceneLoadingState.None && app.isSceneReady;
 		}
 
-		// The start menu (in flight, over the scenery), with the hangar's shipped model chosen (reference id 50).
+		// The start menu (in flight, over the scenery), with the hangar's shipped Heli chosen.
 		static void Home(ApplicationManager app)
 		{
-			DatabaseManager.instance.SetStateValue("model_id", "50");
+			DatabaseManager.instance.SetStateValue("model_id", Resources.Load<ModelSetupData>("data/Model/Heli").referenceId.ToString());
 			if (app.applicationState != WeldetroTypes.ApplicationState.WELDETRO_STATE_START_MENU)
 				app.ClickGotoMainMenu();
 			Assert.True(Booted.RunUntil(() => UIManager.instance.startMenu.dialog.visible, 60));
@@ -103,6 +103,7 @@ namespace Weldetro.Tests
 			Assert.Equal("18", State("sim_states", "scenery_id"));
 			Assert.Equal(18, SceneryManager.instance.sceneId);
 			Assert.Equal("Circuit", UnityEngine.Object.FindObjectOfType<Scenery>().m_Data.label);
+			Assert.NotNull(LoadingManager.instance.shadersBundle); // the scenery's quality set-up reads its shaders there
 		}
 
 		// Job 30: the weather dialog, opened from the quick settings, stores wind, temperature and pressure and
@@ -600,6 +601,8 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			Assert.Equal(players.ToString(), control.m_NumPlayersText.text);
 
+			// The pilot has its model in the session (on a first run, the default one) when it spectates.
+			Assert.True(Booted.RunUntil(() => app.modelController && app.modelController.photonView && app.modelController.modelAvatar, 600));
 			PressButton(control, "Spectate");
 			Assert.True(app.enableSpectatorMode);
 			PressButton(control, "Fly");
@@ -698,7 +701,7 @@ namespace Weldetro.Tests
 		// Job 38: model set-up shared in a session, through the event handler. Asked for it (code 1), this player's own
 		// model posts its set-up (code 2) to the others, its parts stamped with its view; another player's copy here
 		// takes the parts that player posts, its whole set-up (code 2) or one part (code 4), those stamped with the
-		// copy's view only.
+		// copy's view only, and its rotor's speed (code 5).
 		[Fact]
 		public void ModelSetUpIsSharedWithTheOtherPlayers()
 		{
@@ -743,6 +746,12 @@ namespace Weldetro.Tests
 			PhotonNetwork.RaiseEventFrom(other, 4, JsonUtility.ToJson(Part(parts[1], copy.photonView.viewID, "Changed")));
 			FrameLoop.Run(4);
 			Assert.Equal("Changed", model.GetComponentData(parts[1]).prefab);
+			RotorComponent rotor = Assert.Single(model.rotors);
+			var state = new weldetro.json.model_network_data { viewId = copy.photonView.viewID };
+			state.rotors.Add(new weldetro.json.rotor_network_data { hashName = rotor.hashName, rpm = 1500f });
+			PhotonNetwork.RaiseEventFrom(other, 5, JsonUtility.ToJson(state));
+			FrameLoop.Run(4);
+			Assert.Equal(1500f, rotor.rpm);
 			Leave();
 		}
 	}

@@ -36,12 +36,17 @@ namespace Weldetro.Tests
 			SettingsDropDown quality = Control<SettingsDropDown>(graphics, "m_RenderQualityDropdown"), units = Control<SettingsDropDown>(regional, "m_SpeedUnitsDropdown");
 			SettingsSlider master = Control<SettingsSlider>(audio, "m_MasterVolumeSlider"), motor = Control<SettingsSlider>(audio, "m_MotorVolumeSlider");
 			SettingsSlider bladeSlap = Control<SettingsSlider>(simulation, "m_BladeSlapSlider");
+			SettingsSlider simSpeed = Control<SettingsSlider>(simulation, "m_SimulationSpeedSlider"), opacity = Control<SettingsSlider>(simulation, "m_BladeOpacitySlider");
+			SettingsSlider crashReset = Control<SettingsSlider>(simulation, "m_CrashResetTimeSlider");
 
 			UIStateManager.instance.QuickMenuClick6();
 			FrameLoop.Step();
 			Assert.True(ui.systemSettings.gameObject.activeInHierarchy);
 			Assert.Equal(QualitySettings.names, quality.dropdown.options.Select(o => o.text));
 			Assert.Equal(100f, bladeSlap.GetValueAsFloat());
+			// The simulation panel's first-run values.
+			Assert.Equal(new[] { 100f, 100f, 3f }, new[] { simSpeed.GetValueAsFloat(), opacity.GetValueAsFloat(), crashReset.GetValueAsFloat() });
+			Assert.Equal("Sport", Control<Dropdown>(simulation, "m_DefaultFlybarlessDropdown").captionText.text);
 			int level = QualitySettings.GetQualityLevel();
 			string target = level == 2 ? "Low" : "Medium";
 			quality.dropdown.value = Array.IndexOf(QualitySettings.names, target);

@@ -44,9 +44,12 @@ namespace Weldetro.Tests
 				&& LoadingManager.instance.sceneLoadingState == LoadingManager.SceneLoadingState.None && app.isSceneReady;
 		}
 
-		// From the start menu, with a shipped model picked in the hangar (its reference id: the Heli unless given), or
+		// The shipped Heli's reference id, from its set-up asset.
+		static int Heli { get { return Resources.Load<ModelSetupData>("data/Model/Heli").referenceId; } }
+
+		// From the start menu, with a shipped model picked in the hangar (by name: the Heli unless given), or
 		// from the other of the two, into the workbench or the current scenery (the default, Field), until loaded.
-		internal static void GoTo(ApplicationManager app, AppState state, int referenceId = 50)
+		internal static void GoTo(ApplicationManager app, AppState state, string model = "Heli")
 		{
 			bool workbench = state == AppState.WELDETRO_STATE_WORK_BENCH;
 			if (app.applicationState == AppState.WELDETRO_STATE_START_MENU)
@@ -57,7 +60,7 @@ namespace Weldetro.Tests
 				Assert.True(Booted.RunUntil(() => hangar.dialog.visible, 10));
 				FrameLoop.Step();
 				ModelHangerPanel models = Field<ModelHangerPanel>(hangar, "m_ModelSelectPanel");
-				Field<System.Collections.Generic.List<ModelIcon>>(models, "m_ModelIcons").Find(i => i.modelSetup.referenceId == referenceId).ClickIcon();
+				Field<System.Collections.Generic.List<ModelIcon>>(models, "m_ModelIcons").Find(i => i.modelSetup.modelName == model).ClickIcon();
 				if (workbench)
 					hangar.ClickSelectModelWB();
 				else
@@ -85,9 +88,12 @@ namespace Weldetro.Tests
 			Assert.NotNull(app.modelController);
 			Assert.Equal(UIStateManager.State.Home, UIStateManager.instance.state);
 			Assert.Equal(UIStateManager.HomeState.HomeMenu, UIStateManager.instance.homeState);
+			// A first run gives the pilot the default model: a copy of the Heli is the current model.
+			string current = DatabaseManager.instance.GetStateValue("model_id");
+			Assert.Equal(Heli, app.ExecuteQuery("SELECT ref_model_row_id FROM configured_models WHERE id = " + current).rows[0].GetFieldValueAsInt("ref_model_row_id"));
 		}
 
-		// Job 2: go to the workbench, fly the current scenery, back to the main menu.
+		// Job 2: go to the workbench, fly the current scenery, back to the main menu; on a first run, fly.
 		[Fact]
 		public void WorkbenchThenCurrentSceneryThenMainMenu()
 		{
@@ -106,8 +112,8 @@ namespace Weldetro.Tests
 			Assert.Equal("Workbench_Room", SceneManager.GetActiveScene().name);
 			Assert.Equal("Workbench_Room", readyScene);
 			Assert.Equal("Heli", app.modelController.modelPrefabName);
-			Assert.Equal(50, app.modelReferenceId);
-			Assert.Equal(50, app.modelController.modelAvatar.modelReferenceId);
+			Assert.Equal(Heli, app.modelReferenceId);
+			Assert.Equal(Heli, app.modelController.modelAvatar.modelReferenceId);
 			Assert.Equal((int)Model.ModelStates.MODEL_STATE_WORKBENCH, CoreWorld.model.modelState);
 
 			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
@@ -118,6 +124,15 @@ namespace Weldetro.Tests
 			app.ClickGotoMainMenu();
 			Assert.Equal(UIStateManager.FlightState.HomeMenu, UIStateManager.instance.flightState);
 			Assert.True(UIManager.instance.startMenu.dialog.visible);
+
+			// A new install: Fly from the start menu flies the default model; the core got its physics set-up (the
+			// Resources prefab's ModelPhysicsSetup).
+			FrameLoop.Reset();
+			app = Booted.app;
+			app.ClickStartMenuCurrentScene();
+			Assert.True(Booted.RunUntil(() => Loaded(app, AppState.WELDETRO_STATE_FLIGHT), 1200));
+			Assert.Equal(Heli, app.modelController.modelAvatar.modelReferenceId);
+			Assert.Equal((int)Model.ModelType.E_MODEL_TYPE_HELICOPTER, JsonUtility.FromJson<weldetro.json.model_physics_setup_data>(CoreWorld.modelSetupData).flightData.modelType);
 		}
 
 		// Job 3: reset the model (Space) and keyboard hotkeys.
@@ -248,7 +263,8 @@ namespace Weldetro.Tests
 			DefaultModelComponent servo = Assert.Single(Field<DefaultModelComponent[]>(model, "m_Servos"));
 			Assert.Same(model, servo.owner);
 			Assert.Equal(Util.hashInt("Servo"), servo.hashReference);
-			Assert.Equal(new[] { "Governor", "Gyro", "Pinion 13T", "Servo", "Weight" }, model.GetComponents().ConvertAll(c => c.name).OrderBy(n => n));
+			Assert.Equal(new[] { "Governor", "Gyro", "MainRotor", "Pinion 13T", "Servo", "Weight" }, model.GetComponents().ConvertAll(c => c.name).OrderBy(n => n));
+			Assert.Equal(RotorComponent.ERotorType.EROTOR_TYPE_MAIN, Assert.Single(model.rotors).rotorType);
 		}
 
 		// Job 7: scene objects as core physics bodies: the scenery's mesh colliders go to the core as its baked collision
@@ -298,9 +314,10 @@ namespace Weldetro.Tests
 		public void CarWheelsAndMufflerFollowTheCore()
 		{
 			ApplicationManager app = Booted.app;
-			GoTo(app, AppState.WELDETRO_STATE_FLIGHT, 60);
+			GoTo(app, AppState.WELDETRO_STATE_FLIGHT, "Car");
 			Model car = app.modelController.modelAvatar;
 			Assert.Equal(Model.ModelType.E_MODEL_TYPE_CAR, car.modelType);
+			Assert.True(JsonUtility.FromJson<weldetro.json.model_physics_setup_data>(CoreWorld.modelSetupData).flightData.isNitro);
 			Assert.Equal(4, car.wheels.Length);
 			Assert.Single(car.mufflers);
 			CorePart("FourWheeledVehicle", WeldetroVec.zero, 20000f);
@@ -352,7 +369,7 @@ namespace Weldetro.Tests
 			theirs.modelControllerView.WriteNetworkData(ref data);
 			PhotonNetwork.RaiseEventFrom(PhotonPlayer.Find(theirs.photonView.ownerId), (byte)WeldetroTypes.ENetworkEvents.E_NETWORK_EVENT_POST_MODEL_CTRL_DATA, JsonUtility.ToJson(data));
 			Assert.True(Booted.RunUntil(() => copy.modelAvatar, 600));
-			Assert.Equal(50, copy.modelAvatar.modelReferenceId);
+			Assert.Equal(Heli, copy.modelAvatar.modelReferenceId);
 		}
 
 		// Reset of a plane flown by Unity's own physics (not the core): it is put 5 m above its start, at rest; the core's

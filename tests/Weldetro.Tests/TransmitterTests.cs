@@ -371,7 +371,7 @@ namespace Weldetro.Tests
 			LoadingManager.instance.SelectReferenceModelAndGoToWB(app.selectedModelData.referenceId, name);
 			Assert.True(Booted.RunUntil(() => app.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH && app.isSceneReady
 				&& LoadingManager.instance.loadingState == LoadingManager.LoadingState.None && app.modelController.modelAvatar, 1200));
-			return int.Parse(Scalar("select id from configured_models where ref_model_row_id = 50 and name = '" + name + "'"));
+			return int.Parse(Scalar("select id from configured_models where ref_model_row_id = " + app.selectedModelData.referenceId + " and name = '" + name + "'"));
 		}
 
 		// The virtual transmitter, shown with its key (V); at the workbench its panels read the loaded model's rows.

@@ -153,7 +153,10 @@ namespace Weldetro.Tests
 			Items(change)[2].ClickComponentItem();
 			change.ClickApply();
 			Assert.Equal("14", Attrib(pinion, "FlEqPinionGearTeeth"));
-			Assert.Null(Attrib(pinion, "PinionSizes"));
+			// The part keeps its class, and the pinion panel lists the sizes.
+			Assert.Equal(("default", "12,--,13,14"), (Attrib(pinion, "class"), Attrib(pinion, "PinionSizes")));
+			Dropdown teeth = Get<Dropdown>(Select<ComponentConfigPinion>("Pinion"), "m_PinionTeethDropdown");
+			Assert.Equal(new[] { "12", "13", "14" }, teeth.options.Select(o => o.text));
 			Assert.Equal("Pinion 14T", Value("SELECT name FROM configured_models WHERE id = " + pinion));
 			Assert.Equal("7003", Value("SELECT ref_component_id FROM configured_models WHERE id = " + pinion));
 		}
@@ -372,7 +375,8 @@ namespace Weldetro.Tests
 			// The placeholder avatar has no meshes: the weight's mesh as the prefab holds it, selectable as its row.
 			Selectable weight = new GameObject("Weight").AddComponent<Selectable>();
 			weight.transform.SetParent(model.transform, false);
-			weight.componentConfigId = 55;
+			int weightId = model.GetComponents().Find(c => c.name == "Weight").configId;
+			weight.componentConfigId = weightId;
 			weight.objectReference = "Weight";
 			FrameLoop.Step();
 
@@ -383,7 +387,7 @@ namespace Weldetro.Tests
 			picked.GetComponent<Selectable>().HandleSelected();
 			int row = Part("WBweight");
 			Assert.Equal(row.ToString(), Value("SELECT value FROM sim_states WHERE param = 'selected_row'"));
-			Assert.Equal(55, Assert.Single(app.selectedComponents).configId);
+			Assert.Equal(weightId, Assert.Single(app.selectedComponents).configId);
 			Assert.True(ui.componentConfig.dialog.visible);
 			WeightPanel panel = ui.componentConfig.GetComponentInChildren<WeightPanel>();
 			SettingsSlider grams = Get<SettingsSlider>(panel, "m_WeightSlider");
@@ -414,20 +418,20 @@ namespace Weldetro.Tests
 			buffer.m_GameObjects.Clear();
 		}
 
-		// Job 28: model tools: Shift+M opens the model editor; new joint limits go to the reference part and the part
-		// is reloaded, only when they are three numbers.
+		// Job 28: model tools: Shift+M opens the model editor; new joint limits go to the reference part (the Heli's
+		// joint, by its object id) and the part is reloaded, only when they are three numbers.
 		[Fact]
 		public void ModelEditorWritesNumericJointLimitsOnly()
 		{
 			Workbench();
-			app.ExecuteQuery("DELETE FROM refdb.object_attributes WHERE object_id = 42");
-			app.ExecuteQuery("INSERT INTO refdb.object_attributes (object_id, name, value) VALUES (42, 'alimits', '0 0 0')");
+			string joint = Value("SELECT id FROM refdb.model_objects WHERE model_id = " + app.modelReferenceId + " AND class = 'constraint'");
+			Assert.Equal("0 0 0", Value("SELECT value FROM refdb.object_attributes WHERE object_id = " + joint + " AND name = 'alimits'"));
 			FrameLoop.PressKey(KeyCode.LeftShift);
 			FrameLoop.PressKey(KeyCode.M);
 			FrameLoop.Step();
 			ModelEditor editor = ui.modelEditor;
 			Assert.True(editor.dialog.visible);
-			Get<InputField>(editor, "m_SelectedObjectText").text = "42";
+			Get<InputField>(editor, "m_SelectedObjectText").text = joint;
 			editor.OnClickUpdate();
 
 			// A doubled space, a decimal comma or two values leave the limits as they were.
@@ -437,7 +441,7 @@ namespace Weldetro.Tests
 				limits.text = text;
 				editor.OnClickReload();
 			}
-			Assert.Equal("10 20.5 30", Value("SELECT value FROM refdb.object_attributes WHERE object_id = 42 AND name = 'alimits'"));
+			Assert.Equal("10 20.5 30", Value("SELECT value FROM refdb.object_attributes WHERE object_id = " + joint + " AND name = 'alimits'"));
 		}
 
 		static void Set(object target, string name, object value)

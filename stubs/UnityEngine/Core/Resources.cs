@@ -1,8 +1,8 @@
 // Stand-in for Unity's UnityEngine.Resources and AssetBundle (engine not in this repository). The build's Resources
-// hold data assets only: a ScriptableObject as its serialized fields in JSON, in Resources/<path>.json beside the
-// program, loaded once per path as Unity does; anything else is not found. A bundle file that exists loads, a
-// missing one gives null, as in Unity; a bundle's assets are art, which is not here: each asset is the blank
-// placeholder the start hands in for it (AssetBundle.placeholder), or null.
+// hold data assets only: a ScriptableObject as its serialized fields in JSON, or a prefab as its components' (by
+// full type name), in Resources/<path>.json beside the program, loaded once per path as Unity does; anything else is
+// not found. A bundle file that exists loads, a missing one gives null, as in Unity; a bundle's assets are art,
+// which is not here: each asset is the blank placeholder the start hands in for it (AssetBundle.placeholder), or null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,7 +21,7 @@ namespace UnityEngine
 
 		public static Object Load(string path, System.Type systemTypeInstance)
 		{
-			if (!typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
+			if (!typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance) && systemTypeInstance != typeof(GameObject))
 				return null;
 			string key = systemTypeInstance.FullName + ":" + path;
 			Object asset;
@@ -30,11 +30,34 @@ namespace UnityEngine
 			string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".json");
 			if (!File.Exists(file))
 				return null;
-			asset = ScriptableObject.CreateInstance(systemTypeInstance);
-			JsonConvert.PopulateObject(File.ReadAllText(file), asset, new JsonSerializerSettings { ContractResolver = new UnityContractResolver(), ObjectCreationHandling = ObjectCreationHandling.Replace });
+			var settings = new JsonSerializerSettings { ContractResolver = new UnityContractResolver(), ObjectCreationHandling = ObjectCreationHandling.Replace };
+			if (systemTypeInstance == typeof(GameObject))
+				asset = Prefab(File.ReadAllText(file), settings);
+			else
+			{
+				asset = ScriptableObject.CreateInstance(systemTypeInstance);
+				JsonConvert.PopulateObject(File.ReadAllText(file), asset, settings);
+			}
 			asset.name = Path.GetFileName(path);
 			s_Assets[key] = asset;
 			return asset;
+		}
+
+		// A prefab: its components by full type name, each with its serialized fields. As an asset it is in no scene: an
+		// inactive object that no scene load unloads.
+		static GameObject Prefab(string json, JsonSerializerSettings settings)
+		{
+			GameObject prefab = new GameObject();
+			prefab.SetActive(false);
+			Object.DontDestroyOnLoad(prefab);
+			foreach (var component in Newtonsoft.Json.Linq.JObject.Parse(json).Properties())
+			{
+				Type type = null;
+				foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+					type = type ?? assembly.GetType(component.Name);
+				JsonConvert.PopulateObject(component.Value.ToString(), prefab.AddComponent(type), settings);
+			}
+			return prefab;
 		}
 
 		public static T Load<T>(string path) where T : Object
