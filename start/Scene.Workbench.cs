@@ -273,11 +273,18 @@ public static partial class Boot
 
 		GameObject multi = Child(s_UI.modelSettings.gameObject, "MultiRotorSettings", typeof(RectTransform));
 		MultiRotorSettings settings = multi.AddComponent<MultiRotorSettings>();
-		foreach (string b in new[] { "Acro", "Horizon", "Angle" })
+		// Unity's serializer makes the settings an empty one; a multirotor's own replace them.
+		Set(settings, "m_Settings", new weldetro.json.drone_stab_settings());
+		// Each mode button picks the mode that Setup highlights it for (acro: rate mode, 4; horizon: 2; angle: 1).
+		UnityAction[] modes = { settings.MultiRotorModeRateClick, settings.MultiRotorModeRattitudeClick, settings.MultiRotorModeAttitudeClick };
+		string[] names = { "Acro", "Horizon", "Angle" };
+		for (int i = 0; i < names.Length; i++)
 		{
+			string b = names[i];
 			Button button = Child<Button>(multi, b);
 			ToggleButton toggle = button.gameObject.AddComponent<ToggleButton>();
 			button.onClick.AddListener(toggle.OnClick);
+			button.onClick.AddListener(modes[i]);
 			Set(settings, "m_" + b + "Btn", toggle);
 		}
 		Slider(multi, "RollP", 0, 100).settingName = "Pid/Roll/P";

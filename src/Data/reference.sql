@@ -168,6 +168,20 @@ INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, reso
 	(64, 60, 28, 29, 'Wheel Right Rear', 'WBwheel', NULL, 'WheelRightRear', 1);
 INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Car', 'Car', 'model');
 
+-- The hangar's shipped multirotor (Resources/data/Model/Drone.json, reference id 70): its configured_models row
+-- under a group that My Models lists (2666), enabled, the resource map row that names its prefab, and its
+-- stabilisation settings (StabSettings, which the multirotor settings panel edits): one entry per flight mode
+-- (by currentOptionId: 0 flybar, 1 angle, 2 horizon, 3 acro, 4 rate), each with the values the panel's sliders
+-- edit (the roll P gain and roll rate); it flies in angle mode.
+INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (70, 2666, 31, 32, 'Drone', 'Models/Drone', 1);
+INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Drone', 'Drone', 'model');
+INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES ('StabSettings', '{"currentOptionId":1,"settingsData":['
+	|| '{"settings":[{"name":"Pid/Roll/P","value":"0.015"},{"name":"Rates/Roll","value":"200"}]},'
+	|| '{"settings":[{"name":"Pid/Roll/P","value":"0.0375"},{"name":"Rates/Roll","value":"400"}]},'
+	|| '{"settings":[{"name":"Pid/Roll/P","value":"0.045"},{"name":"Rates/Roll","value":"500"}]},'
+	|| '{"settings":[{"name":"Pid/Roll/P","value":"0.06"},{"name":"Rates/Roll","value":"600"}]},'
+	|| '{"settings":[{"name":"Pid/Roll/P","value":"0.06"},{"name":"Rates/Roll","value":"800"}]}]}', '', 70, 70, 'true');
+
 -- The virtual transmitter settings of the hangar's Heli (reference 3912), copied with the model when it is
 -- picked: the boot scene's reverse switches (on is "1") and its dual rate and expo switches (on is "0"),
 -- all off.

@@ -58,25 +58,25 @@ namespace Weldetro.Tests
 		}
 
 		/// <summary>
-		/// The start menu's Models button opens the hangar; the Heli is picked, named and sent to the workbench,
-		/// which loads the new copy with its placeholder avatar.
+		/// The start menu's Models button opens the hangar; a shipped model (the Heli unless named) is picked, named
+		/// and sent to the workbench, which loads the new copy with its placeholder avatar.
 		/// </summary>
-		static Model Workbench(string name = "My Heli")
+		static Model Workbench(string name = "My Heli", string model = "Heli")
 		{
 			ApplicationManager a = app;
 			ui.startMenu.OnClickModels();
 			ModelHangerDialog hangar = ui.modelHanger;
 			Assert.True(Booted.RunUntil(() => hangar.dialog.visible, 10));
-			Icons(Get<ModelHangerPanel>(hangar, "m_ModelSelectPanel"))[0].ClickIcon();
+			Icons(Get<ModelHangerPanel>(hangar, "m_ModelSelectPanel")).Find(i => i.modelSetup.modelName == model).ClickIcon();
 			InputField field = Get<InputField>(hangar, "m_ModelNameText");
-			Assert.Equal("Heli", field.text);
+			Assert.Equal(model, field.text);
 			field.text = name;
 			int before = a.modelConfigId;
 			hangar.ClickSelectModelWB();
 			Assert.True(Booted.RunUntil(() => a.modelConfigId != before && a.modelController && a.modelController.modelAvatar && Loaded(), 3000));
 			s_Model = a.modelConfigId;
 			Assert.Equal(name, Value("SELECT name FROM configured_models WHERE id = " + s_Model));
-			Assert.Equal(s_Model.ToString(), Value("SELECT max(id) FROM configured_models WHERE parent_id = 217"));
+			Assert.Equal(s_Model.ToString(), Value("SELECT max(id) FROM configured_models WHERE parent_id = (SELECT parent_id FROM configured_models WHERE id = " + s_Model + ")"));
 			Assert.Equal(WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH, a.applicationState);
 			Assert.Equal(UIStateManager.WorkbenchState.Normal, UIStateManager.instance.workbenchState);
 			Assert.True(ui.componentSelector.dialog.visible);
@@ -235,6 +235,13 @@ namespace Weldetro.Tests
 			// The gyro picked (its response mode is the selected part's), then its quick dialog shown by name.
 			Select<ComponentConfigFlybarless>("Gyro");
 			ui.componentConfig.ClickCancel();
+			// The model settings of a heli: the multirotor panel's mode buttons change nothing.
+			ui.modelSettings.dialog.Show();
+			FrameLoop.Run(2);
+			ui.modelSettings.gameObject.GetComponentInChildren<MultiRotorSettings>().transform.Find("Angle").GetComponent<Button>().onClick.Invoke();
+			ui.modelSettings.dialog.Hide();
+			FrameLoop.Run(2);
+			Assert.Equal("", app.modelController.modelAvatar.GetAttribute("StabSettings"));
 			ui.ShowDialog("quick_flybarless");
 			Assert.True(Booted.RunUntil(() => !quick.isInitialising && mode.value == 1 && fbl[1].GetValueAsFloat() == 71f));
 			Assert.Equal(30f, fbl[0].GetValueAsFloat(), 3);
@@ -262,33 +269,32 @@ namespace Weldetro.Tests
 			Assert.Equal("100,30,30,71,0,100,0,50,0,0,0,2,20,50", Attrib(gyro, "VBarExpertMode"));
 		}
 
-		// A multirotor's PID sliders (under the model settings) show percent of the term's maximum (P: 0.075); each
-		// flight mode keeps its own settings, and leaving the panel stores them all on the model.
+		// The shipped multirotor's PID sliders (under the model settings) show percent of the term's maximum (P: 0.075);
+		// each flight mode, picked with its button, keeps its own settings, and leaving the panel stores them all on
+		// the model.
 		[Fact]
 		public void MultiRotorPidSlidersArePercentOfTheTermMaximumPerMode()
 		{
-			Model model = Workbench();
-			model.modelType = Model.ModelType.E_MODEL_TYPE_MULTI_ROTOR;
-			model.SetAttribute("StabSettings", "{\"currentOptionId\":1,\"settingsData\":[" +
-				"{\"settings\":[{\"name\":\"Pid/Roll/P\",\"value\":\"0.015\"},{\"name\":\"Rates/Roll\",\"value\":\"200\"}]}," +
-				"{\"settings\":[{\"name\":\"Pid/Roll/P\",\"value\":\"0.0375\"},{\"name\":\"Rates/Roll\",\"value\":\"400\"}]}]}");
+			Model model = Workbench("My Drone", "Drone");
+			Assert.Equal(Model.ModelType.E_MODEL_TYPE_MULTI_ROTOR, model.modelType);
 			MultiRotorSettings settings = ui.modelSettings.gameObject.GetComponentsInChildren<MultiRotorSettings>(true)[0];
 			SettingsSlider p = settings.transform.Find("RollP").GetComponent<SettingsSlider>();
 			SettingsSlider rate = settings.transform.Find("RollRate").GetComponent<SettingsSlider>();
 			ui.modelSettings.dialog.Show();
 			FrameLoop.Run(2);
-			Assert.Equal(50f, p.GetValueAsFloat(), 3);
+			Assert.Equal(50f, p.GetValueAsFloat(), 3); // angle mode's 0.0375
 			Assert.Equal(400f, rate.GetValueAsFloat());
 
 			p.slider.value = 80f;
-			settings.MultiRotorModeFlybarClick();
-			Assert.Equal(20f, p.GetValueAsFloat(), 3);
+			settings.transform.Find("Acro").GetComponent<Button>().onClick.Invoke();
+			Assert.Equal(80f, p.GetValueAsFloat(), 3); // rate mode's 0.06
+			Assert.Equal(800f, rate.GetValueAsFloat());
 			ui.modelSettings.dialog.Hide();
 			FrameLoop.Run(2);
 			var stored = JsonUtility.FromJson<weldetro.json.drone_stab_settings>(model.GetAttribute("StabSettings"));
-			Assert.Equal(0, stored.currentOptionId);
+			Assert.Equal(4, stored.currentOptionId);
 			Assert.Equal(0.06f, float.Parse(stored.settingsData[1].GetValue("Pid/Roll/P")), 4);
-			Assert.Equal("200", stored.settingsData[0].GetValue("Rates/Roll"));
+			Assert.Equal("400", stored.settingsData[1].GetValue("Rates/Roll"));
 		}
 
 		// Job 25: Shift+F3 opens the airfoil panel; a curve file chosen in the file dialog opens (bytes after its last
