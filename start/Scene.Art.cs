@@ -86,6 +86,13 @@ public static partial class Boot
 			model.SetupComponentsFromDB();
 			if (model.modelType == Model.ModelType.E_MODEL_TYPE_CAR)
 				CarParts(model);
+			// A rotor's spinning disc: the node its rotor finds by name.
+			foreach (RotorComponent rotor in model.rotors)
+			{
+				foreach (string node in rotor.m_DynamicObjectReferences)
+					Child(prefab, node);
+				rotor.Setup();
+			}
 			return prefab;
 		}
 		return null;

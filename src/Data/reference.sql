@@ -151,10 +151,11 @@ INSERT INTO component_groups (id, title, group_type) VALUES (1, 'Pinions', 'pini
 INSERT INTO component_groups_ref_components (ref_component_id, component_group_id) VALUES (7001, 1), (7002, 1), (7003, 1);
 INSERT INTO configured_models_component_groups (configured_model_id, component_group_id) VALUES (3912, 1);
 -- The Heli's objects (refdb.model_objects, each with its object_attributes): its main rotor (a rotor found by its
--- ident, Model.SetupComponentsFromDB; its speed goes to other players in a session) and a joint with its angular
+-- ident, Model.SetupComponentsFromDB, with the node of its spinning disc; its speed goes to other players in a
+-- session) and a joint with its angular
 -- limits (alimits, which the model editor edits under the object's id; its ident is the one the editor shows first).
 INSERT INTO model_objects (id, model_id, class, ident) VALUES (1, 3912, 'rotor', 'MainRotor'), (2, 3912, 'constraint', 'D6.028');
-INSERT INTO object_attributes (object_id, name, value) VALUES (2, 'alimits', '0 0 0');
+INSERT INTO object_attributes (object_id, name, value) VALUES (1, 'dynamicnode', 'MainRotorDisc'), (2, 'alimits', '0 0 0');
 
 -- The hangar's shipped car (Resources/data/Model/Car.json, reference id 60, a nitro car): its configured_models
 -- row under a group that My Models lists (220), enabled, with its four wheels, each under the scene node that
