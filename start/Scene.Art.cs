@@ -21,6 +21,8 @@ public static partial class Boot
 	static void Art()
 	{
 		List<string> bundles = new List<string>(s_PictureBundles);
+		// The shaders' bundle, opened at start (LoadingManager.LoadShadersBundle); its shaders are art.
+		bundles.Add("shaders");
 		foreach (string key in s_BundleAssets.Keys)
 			bundles.Add(key.Substring(0, key.IndexOf('/')));
 		foreach (string name in s_App.modelsSetupData)
@@ -92,6 +94,13 @@ public static partial class Boot
 				}
 			if (model.modelType == Model.ModelType.E_MODEL_TYPE_CAR)
 				CarParts(model);
+			// A rotor's spinning disc: the node its rotor finds by name.
+			foreach (RotorComponent rotor in model.rotors)
+			{
+				foreach (string node in rotor.m_DynamicObjectReferences)
+					Child(prefab, node);
+				rotor.Setup();
+			}
 			// A Selectable on each node, as the model editor's set-up adds them.
 			typeof(Model).GetMethod("AddSelectableComponentToChildren", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(model, new object[] { prefab });
 			// Each part's Selectable names the part and its row, as the prefab holds it (as a part put in is labelled).

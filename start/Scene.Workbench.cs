@@ -289,6 +289,8 @@ public static partial class Boot
 
 		GameObject multi = Child(s_UI.modelSettings.gameObject, "MultiRotorSettings", typeof(RectTransform));
 		MultiRotorSettings settings = multi.AddComponent<MultiRotorSettings>();
+		// Unity's serializer makes the settings an empty one; a multirotor's own replace them.
+		Set(settings, "m_Settings", new weldetro.json.drone_stab_settings());
 		// The flight mode buttons, each loading the mode that the settings highlight it for.
 		var modes = new Dictionary<string, UnityAction> { { "Acro", settings.MultiRotorModeRateClick },
 			{ "Horizon", settings.MultiRotorModeRattitudeClick }, { "Angle", settings.MultiRotorModeAttitudeClick } };

@@ -58,10 +58,10 @@ namespace Weldetro.Tests
 		}
 
 		/// <summary>
-		/// The start menu's Models button opens the hangar; the Heli is picked, named and sent to the workbench,
-		/// which loads the new copy with its placeholder avatar.
+		/// The start menu's Models button opens the hangar; a shipped model (the Heli unless named) is picked, named
+		/// and sent to the workbench, which loads the new copy with its placeholder avatar.
 		/// </summary>
-		static Model Workbench(string name = "My Heli")
+		static Model Workbench(string name = "My Heli", string model = "Heli")
 		{
 			ApplicationManager a = app;
 			ui.startMenu.OnClickModels();
@@ -70,17 +70,17 @@ namespace Weldetro.Tests
 			FrameLoop.Step(); // shown, before the user's click
 			Get<ToggleButtonGroup>(hangar, "m_PanelToggleGroup").toggleButtons[0].GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			ModelHangerPanel models = Get<ModelHangerPanel>(hangar, "m_ModelSelectPanel");
-			Icons(models)[0].ClickIcon();
+			Icons(models).Find(i => i.modelSetup.modelName == model).ClickIcon();
 			FrameLoop.Step(); // the buttons follow the pick
 			InputField field = Get<InputField>(hangar, "m_ModelNameText");
-			Assert.Equal("Heli", field.text);
+			Assert.Equal(model, field.text);
 			field.text = name;
 			int before = a.modelConfigId;
 			Get<Button>(models, "m_WorkbenchButton").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			Assert.True(Booted.RunUntil(() => a.modelConfigId != before && a.modelController && a.modelController.modelAvatar && Loaded(), 3000));
 			s_Model = a.modelConfigId;
 			Assert.Equal(name, Value("SELECT name FROM configured_models WHERE id = " + s_Model));
-			Assert.Equal(s_Model.ToString(), Value("SELECT max(id) FROM configured_models WHERE parent_id = 217"));
+			Assert.Equal(s_Model.ToString(), Value("SELECT max(id) FROM configured_models WHERE parent_id = (SELECT parent_id FROM configured_models WHERE id = " + s_Model + ")"));
 			Assert.Equal(WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH, a.applicationState);
 			Assert.Equal(UIStateManager.WorkbenchState.Normal, UIStateManager.instance.workbenchState);
 			Assert.True(ui.componentSelector.dialog.visible);
@@ -158,7 +158,10 @@ namespace Weldetro.Tests
 			Items(change)[2].ClickComponentItem();
 			change.ClickApply();
 			Assert.Equal("14", Attrib(pinion, "FlEqPinionGearTeeth"));
-			Assert.Null(Attrib(pinion, "PinionSizes"));
+			// The part keeps its class, and the pinion panel lists the sizes.
+			Assert.Equal(("default", "12,--,13,14"), (Attrib(pinion, "class"), Attrib(pinion, "PinionSizes")));
+			Dropdown teeth = Get<Dropdown>(Select<ComponentConfigPinion>("Pinion"), "m_PinionTeethDropdown");
+			Assert.Equal(new[] { "12", "13", "14" }, teeth.options.Select(o => o.text));
 			Assert.Equal("Pinion 14T", Value("SELECT name FROM configured_models WHERE id = " + pinion));
 			Assert.Equal("7003", Value("SELECT ref_component_id FROM configured_models WHERE id = " + pinion));
 		}
@@ -245,6 +248,13 @@ namespace Weldetro.Tests
 			// The gyro picked (its response mode is the selected part's), then its quick dialog shown by name.
 			Select<ComponentConfigFlybarless>("Gyro");
 			ui.componentConfig.ClickCancel();
+			// The model settings of a heli: the multirotor panel's mode buttons change nothing.
+			ui.modelSettings.dialog.Show();
+			FrameLoop.Run(2);
+			ui.modelSettings.gameObject.GetComponentInChildren<MultiRotorSettings>().transform.Find("Angle").GetComponent<Button>().onClick.Invoke();
+			ui.modelSettings.dialog.Hide();
+			FrameLoop.Run(2);
+			Assert.Equal("", app.modelController.modelAvatar.GetAttribute("StabSettings"));
 			ui.ShowDialog("quick_flybarless");
 			Assert.True(Booted.RunUntil(() => !quick.isInitialising && mode.value == 1 && fbl[1].GetValueAsFloat() == 71f));
 			Assert.Equal(30f, fbl[0].GetValueAsFloat(), 3);
@@ -272,33 +282,32 @@ namespace Weldetro.Tests
 			Assert.Equal("100,30,30,71,0,100,0,50,0,0,0,2,20,50", Attrib(gyro, "VBarExpertMode"));
 		}
 
-		// A multirotor's PID sliders (under the model settings) show percent of the term's maximum (P: 0.075); each
-		// flight mode (its button) keeps its own settings, and leaving the panel stores them all on the model.
+		// The shipped multirotor's PID sliders (under the model settings) show percent of the term's maximum (P: 0.075);
+		// each flight mode, picked with its button, keeps its own settings, and leaving the panel stores them all on
+		// the model.
 		[Fact]
 		public void MultiRotorPidSlidersArePercentOfTheTermMaximumPerMode()
 		{
-			Model model = Workbench();
-			model.modelType = Model.ModelType.E_MODEL_TYPE_MULTI_ROTOR;
-			string other = "{\"settings\":[{\"name\":\"Pid/Roll/P\",\"value\":\"0.015\"},{\"name\":\"Rates/Roll\",\"value\":\"200\"}]}";
-			model.SetAttribute("StabSettings", "{\"currentOptionId\":1,\"settingsData\":[" + other + "," +
-				"{\"settings\":[{\"name\":\"Pid/Roll/P\",\"value\":\"0.0375\"},{\"name\":\"Rates/Roll\",\"value\":\"400\"}]}," + other + "]}");
+			Model model = Workbench("My Drone", "Drone");
+			Assert.Equal(Model.ModelType.E_MODEL_TYPE_MULTI_ROTOR, model.modelType);
 			MultiRotorSettings settings = ui.modelSettings.gameObject.GetComponentsInChildren<MultiRotorSettings>(true)[0];
 			SettingsSlider p = settings.transform.Find("RollP").GetComponent<SettingsSlider>();
 			SettingsSlider rate = settings.transform.Find("RollRate").GetComponent<SettingsSlider>();
 			ui.modelSettings.dialog.Show();
 			FrameLoop.Run(2);
-			Assert.Equal(50f, p.GetValueAsFloat(), 3);
+			Assert.Equal(50f, p.GetValueAsFloat(), 3); // angle mode's 0.0375
 			Assert.Equal(400f, rate.GetValueAsFloat());
 
 			p.slider.value = 80f;
-			settings.transform.Find("Horizon").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-			Assert.Equal(20f, p.GetValueAsFloat(), 3);
+			settings.transform.Find("Acro").GetComponent<Button>().onClick.Invoke();
+			Assert.Equal(80f, p.GetValueAsFloat(), 3); // rate mode's 0.06
+			Assert.Equal(800f, rate.GetValueAsFloat());
 			ui.modelSettings.dialog.Hide();
 			FrameLoop.Run(2);
 			var stored = JsonUtility.FromJson<weldetro.json.drone_stab_settings>(model.GetAttribute("StabSettings"));
-			Assert.Equal(2, stored.currentOptionId);
+			Assert.Equal(4, stored.currentOptionId);
 			Assert.Equal(0.06f, float.Parse(stored.settingsData[1].GetValue("Pid/Roll/P")), 4);
-			Assert.Equal("200", stored.settingsData[2].GetValue("Rates/Roll"));
+			Assert.Equal("400", stored.settingsData[1].GetValue("Rates/Roll"));
 		}
 
 		// Job 25: Shift+F3 opens the airfoil panel; a curve file chosen in the file dialog opens (bytes after its last
@@ -428,20 +437,20 @@ namespace Weldetro.Tests
 			buffer.m_GameObjects.Clear();
 		}
 
-		// Job 28: model tools: Shift+M opens the model editor; new joint limits go to the reference part and the part
-		// is reloaded, only when they are three numbers.
+		// Job 28: model tools: Shift+M opens the model editor; new joint limits go to the reference part (the Heli's
+		// joint, by its object id) and the part is reloaded, only when they are three numbers.
 		[Fact]
 		public void ModelEditorWritesNumericJointLimitsOnly()
 		{
 			Workbench();
-			app.ExecuteQuery("DELETE FROM refdb.object_attributes WHERE object_id = 42");
-			app.ExecuteQuery("INSERT INTO refdb.object_attributes (object_id, name, value) VALUES (42, 'alimits', '0 0 0')");
+			string joint = Value("SELECT id FROM refdb.model_objects WHERE model_id = " + app.modelReferenceId + " AND class = 'constraint'");
+			Assert.Equal("0 0 0", Value("SELECT value FROM refdb.object_attributes WHERE object_id = " + joint + " AND name = 'alimits'"));
 			FrameLoop.PressKey(KeyCode.LeftShift);
 			FrameLoop.PressKey(KeyCode.M);
 			FrameLoop.Step();
 			ModelEditor editor = ui.modelEditor;
 			Assert.True(editor.dialog.visible);
-			Get<InputField>(editor, "m_SelectedObjectText").text = "42";
+			Get<InputField>(editor, "m_SelectedObjectText").text = joint;
 			editor.OnClickUpdate();
 
 			// A doubled space, a decimal comma or two values leave the limits as they were.
@@ -451,7 +460,7 @@ namespace Weldetro.Tests
 				limits.text = text;
 				editor.OnClickReload();
 			}
-			Assert.Equal("10 20.5 30", Value("SELECT value FROM refdb.object_attributes WHERE object_id = 42 AND name = 'alimits'"));
+			Assert.Equal("10 20.5 30", Value("SELECT value FROM refdb.object_attributes WHERE object_id = " + joint + " AND name = 'alimits'"));
 		}
 
 		static void Set(object target, string name, object value)
