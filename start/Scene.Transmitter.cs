@@ -1,6 +1,7 @@
 // The boot scene's part for the transmitter's panels and wizards (jobs 10-20).
 using System;
 using System.Collections.Generic;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.UI;
 using weldetro;
@@ -9,9 +10,7 @@ public static partial class Boot
 {
 	static void TransmitterScene()
 	{
-		Transmitter transmitter = null;
-		foreach (GameObject go in s_Scene)
-			transmitter = transmitter ?? go.GetComponent<Transmitter>();
+		Transmitter transmitter = BootManager<Transmitter>();
 		Set(transmitter, "m_TransmitterCalibration", Child<TransmitterCalibration>(transmitter.gameObject, "Calibration"));
 
 		SetupWizardDialog setupWizard = SetupWizard();
@@ -35,7 +34,8 @@ public static partial class Boot
 	}
 
 	// A row of tab buttons (highlighted toggle buttons in a group) over its panels, the first one chosen; a
-	// click on a button toggles it, then its group, and the tabs show its panel in the next frame.
+	// click on a button toggles it, then its group, and the tabs show its panel in the next frame. The panels are
+	// laid out shown: the first showing of the dialog sets them all up, then the tabs hide all but the chosen one.
 	static TabButtonsUI TxTabs(GameObject parent, GameObject[] panels)
 	{
 		TabButtonsUI tabs = Child<TabButtonsUI>(parent, "Tabs");
@@ -47,7 +47,6 @@ public static partial class Boot
 			buttons[i] = button.gameObject.AddComponent<ToggleButton>();
 			button.onClick.AddListener(buttons[i].OnClick);
 			button.onClick.AddListener(group.OnClick);
-			panels[i].SetActive(i == 0);
 		}
 		buttons[0].isActivated = true;
 		group.toggleButtons = buttons;
@@ -92,7 +91,6 @@ public static partial class Boot
 		}
 		TxSwitchWizardPanel gyro = pages[(int)TxWizardDialog.Pages.Gyro].AddComponent<TxSwitchWizardPanel>();
 		gyro.numPages = 3;
-		Set(gyro, "m_TxWizardDialog", wizard);
 		foreach (string text in new[] { "Gyro", "NormalButton", "IdleUp", "ThrottleHold", "ChannelNormal", "ChannelIdleUp", "ChannelThrottleHold" })
 			Set(gyro, "m_" + text + "Text", Child<Text>(gyro.gameObject, text));
 		Set(wizard, "m_Pages", pages);
@@ -146,111 +144,141 @@ public static partial class Boot
 		Set(device, "m_PresetsDropDown", make);
 		Set(device, "m_AdapterDropDown", adapter);
 		Set(device, "m_DevicesDropDown", devices);
-		Set(device, "m_BindButton", Child<Button>(device.gameObject, "Bind"));
+		Set(device, "m_BindButton", TxButton(device.gameObject, "Bind", device.ClickBind));
 
 		InputSettingsPanel deadbands = Child<InputSettingsPanel>(settings, "Deadbands");
-		Set(deadbands, "m_BindButton", Child<Button>(deadbands.gameObject, "Bind"));
-		Set(deadbands, "m_AdapterDropDown", TxDropDown(deadbands.gameObject, "Adapter"));
-		Set(deadbands, "m_DevicesDropDown", TxDropDown(deadbands.gameObject, "Devices"));
+		Set(deadbands, "m_BindButton", TxButton(deadbands.gameObject, "Bind", deadbands.ClickBind));
+		adapter = TxDropDown(deadbands.gameObject, "Adapter");
+		adapter.onValueChanged.AddListener(deadbands.OnAdapterDropDown);
+		adapter.onValueChanged.AddListener(deadbands.OnTxModeDropDown);
+		Set(deadbands, "m_AdapterDropDown", adapter);
+		devices = TxDropDown(deadbands.gameObject, "Devices");
+		devices.onValueChanged.AddListener(deadbands.OnDevicesDropDown);
+		Set(deadbands, "m_DevicesDropDown", devices);
 		foreach (string slider in new[] { "CyclicDeadband", "GyroDeadband" })
 		{
 			SettingsSlider item = Child<SettingsSlider>(deadbands.gameObject, slider);
 			item.slider = Child<Slider>(item.gameObject, "Slider");
+			UnityEventTools.AddVoidPersistentListener(item.slider.onValueChanged, slider == "CyclicDeadband" ? (UnityEngine.Events.UnityAction)deadbands.OnCyclicDeadbandSlider : deadbands.OnGyroDeadbandSlider);
 			Set(deadbands, "m_" + slider + "Slider", item);
 		}
 		return settings;
 	}
 
-	// The sticks tab: one tab per vehicle type, each with its rows of stick functions (as the panel's Setup
-	// lays them out in the editor: function, label, type; aileron and rudder drawn reversed).
+	// The sticks tab: one tab per vehicle type (heli, plane, drone, car, truck), each with its rows of stick functions,
+	// made from the row prefab by the panel's own editor set-up (InputAssignPanel.Setup).
 	static GameObject StickRows(GameObject config)
 	{
 		InputAssignPanel panel = Child<InputAssignPanel>(config, "Sticks");
-		string[][] rows =
-		{
-			new[] { "Throttle", "Aileron", "Elevator", "Rudder", "Collective Pitch" },
-			new[] { "Throttle", "Aileron", "Elevator", "Rudder" },
-			new[] { "Throttle", "Aileron", "Elevator", "Rudder" },
-			new[] { "Throttle", "Aileron" },
-		};
-		string[] types = { "Heli", "Plane", "Drone", "Car" };
-		Model.ModelType[] modelTypes = { Model.ModelType.E_MODEL_TYPE_HELICOPTER, Model.ModelType.E_MODEL_TYPE_PLANE, Model.ModelType.E_MODEL_TYPE_MULTI_ROTOR, Model.ModelType.E_MODEL_TYPE_CAR };
+		string[] types = { "Heli", "Plane", "Drone", "Car", "Truck" };
 		GameObject[] panels = new GameObject[types.Length];
 		for (int t = 0; t < types.Length; t++)
 		{
 			panels[t] = Child(panel.gameObject, types[t], typeof(RectTransform));
-			GameObject content = Child(panels[t], "Content", typeof(RectTransform));
 			Set(panel, "m_" + types[t] + "Panel", panels[t]);
-			Set(panel, "m_" + types[t] + "PanelContent", content);
-			foreach (string function in rows[t])
-			{
-				InputAssignItem item = Child<InputAssignItem>(content, function);
-				item.function = item.reference = function;
-				item.modelType = modelTypes[t];
-				Set(item, "m_Reverse", TxSwitch(item.gameObject, "Reverse"));
-				Set(item, "m_InputDropDown", TxDropDown(item.gameObject, "Input"));
-				Set(item, "m_InputButton", Child<Button>(item.gameObject, "Assign"));
-				Set(item, "m_InputText", Child<Text>(item.gameObject, "InputText"));
-				Set(item, "m_FunctionText", Child<Text>(item.gameObject, "Label"));
-				item.SetLabelText(function == "Aileron" && t == 3 ? "Steering" : function);
-				Set(item, "m_PositionSlider", Child<Slider>(item.gameObject, "Position"));
-				item.downImage = Child<Image>(item.gameObject, "Down");
-				item.upImage = Child<Image>(item.gameObject, "Up");
-				item.reverseSlider = function == "Aileron" || function == "Rudder";
-			}
+			Set(panel, "m_" + types[t] + "PanelContent", Child(panels[t], "Content", typeof(RectTransform)));
 		}
+		Set(panel, "m_InputAssignPrefab", StickRowPrefab());
+		FrameLoop.Edit(panel.Setup);
 		Set(panel, "m_Tab", TxTabs(panel.gameObject, panels));
 		return panel.gameObject;
 	}
 
-	// The functions tab: the ESC mode switch over the helicopter's switch functions, one panel for normal
-	// mode (normal and idle up) and one for rpm mode (three rpm switches), each row with its first control.
+	// A stick row: its reverse switch, input drop-down, assign and channel step buttons joined to the row's handlers;
+	// its label, input text, position and arrows.
+	static InputAssignItem StickRowPrefab()
+	{
+		InputAssignItem item = Child<InputAssignItem>(s_Prefabs, "InputAssignItem");
+		SettingsSwitch reverse = TxSwitch(item.gameObject, "Reverse");
+		UnityEventTools.AddPersistentListener(reverse.valueChangedEvent, item.OnReverseClick);
+		Set(item, "m_Reverse", reverse);
+		Dropdown input = TxDropDown(item.gameObject, "Input");
+		UnityEventTools.AddPersistentListener(input.onValueChanged, item.OnDropDown);
+		Set(item, "m_InputDropDown", input);
+		Set(item, "m_InputButton", TxButton(item.gameObject, "Assign", item.OnInputAssignClick));
+		TxButton(item.gameObject, "Prev", item.OnPrevChannel);
+		TxButton(item.gameObject, "Next", item.OnNextChannel);
+		Set(item, "m_InputText", Child<Text>(item.gameObject, "InputText"));
+		Set(item, "m_FunctionText", Child<Text>(item.gameObject, "Label"));
+		Set(item, "m_PositionSlider", Child<Slider>(item.gameObject, "Position"));
+		item.downImage = Child<Image>(item.gameObject, "Down");
+		item.upImage = Child<Image>(item.gameObject, "Up");
+		return item;
+	}
+
+	// The functions tab: the ESC mode switch over the helicopter's switch functions, one panel for normal mode (normal
+	// and idle up) and one for rpm mode (three rpm switches), their rows made from the row prefab by the panel's own
+	// editor set-up (FunctionsPanel.SetupFunctions), which finds the rows among the active ones: the panel is made
+	// shown, as the editor shows it then, and placed in the tab.
 	static GameObject FunctionRows(GameObject config)
 	{
 		FunctionsTab tab = Child<FunctionsTab>(config, "Functions");
 		SettingsSwitch normal = TxSwitch(tab.gameObject, "NormalMode");
 		normal.valueChangedEvent.AddListener(tab.OnNormalSwitch);
 		Set(tab, "m_NormalSwitch", normal);
-		GameObject control = Child(s_Prefabs, "ChannelAssignControl", typeof(RectTransform));
-		ChannelControl(control);
-		string[] common = { "ThrottleHold", "DualRates", "GroundLight", "BailOut", "Weapons" };
+		GameObject row = FunctionRowPrefab();
 		foreach (bool isNormal in new[] { true, false })
 		{
-			FunctionsPanel panel = Child<FunctionsPanel>(tab.gameObject, isNormal ? "Normal" : "Rpm");
-			Set(panel, "m_IsNormalMode", isNormal);
-			GameObject content = Child(panel.gameObject, "Content", typeof(RectTransform));
-			Set(panel, "m_Content", content);
-			List<string> functions = new List<string>(isNormal ? new[] { "Normal", "IdleUp" } : new[] { "RPM1", "RPM2", "RPM3" });
-			functions.AddRange(common);
-			List<ChannelAssignItem> items = new List<ChannelAssignItem>();
-			foreach (string function in functions)
+			FrameLoop.Edit(() =>
 			{
-				ChannelAssignItem item = Child<ChannelAssignItem>(content, function);
-				item.function = item.reference = function;
-				GameObject controls = Child(item.gameObject, "Controls", typeof(RectTransform));
-				ChannelControl(Child(controls, "Control", typeof(RectTransform)));
-				Set(item, "m_ChannelAssignControls", controls);
-				Set(item, "m_ChannelAssignControlPrefab", control);
-				Set(item, "m_Reverse", TxSwitch(item.gameObject, "Reverse"));
-				item.functionText = Child<Text>(item.gameObject, "Label");
-				item.functionText.text = function;
-				item.bgImage = item.gameObject.AddComponent<Image>();
-				items.Add(item);
-			}
-			Set(panel, "m_ChannelAssignItems", items);
-			Set(tab, isNormal ? "m_NormalPanel" : "m_RpmPanel", panel);
+				FunctionsPanel panel = new GameObject(isNormal ? "Normal" : "Rpm", typeof(RectTransform)).AddComponent<FunctionsPanel>();
+				Set(panel, "m_IsNormalMode", isNormal);
+				Set(panel, "m_Content", Child(panel.gameObject, "Content", typeof(RectTransform)));
+				Set(panel, "m_FunctionPrefab", row);
+				typeof(FunctionsPanel).GetMethod("SetupFunctions", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(panel, null);
+				panel.transform.SetParent(tab.transform, false);
+				Set(tab, isNormal ? "m_NormalPanel" : "m_RpmPanel", panel);
+			});
 		}
 		return tab.gameObject;
 	}
 
-	// A switch function's control: its channel, range, reverse and toggle mode.
+	// A switch function row: its controls (the first one in place, more made from the control prefab), the add button
+	// and reverse switch joined to the row's handlers, its label and background.
+	static GameObject FunctionRowPrefab()
+	{
+		ChannelAssignItem item = Child<ChannelAssignItem>(s_Prefabs, "ChannelAssignItem");
+		GameObject controls = Child(item.gameObject, "Controls", typeof(RectTransform));
+		ChannelControl(Child(controls, "Control", typeof(RectTransform)));
+		Set(item, "m_ChannelAssignControls", controls);
+		Set(item, "m_ChannelAssignControlPrefab", ChannelControl(Child(s_Prefabs, "ChannelAssignControl", typeof(RectTransform))).gameObject);
+		TxButton(item.gameObject, "Add", item.OnClickAddChannelControl);
+		SettingsSwitch reverse = TxSwitch(item.gameObject, "Reverse");
+		UnityEventTools.AddPersistentListener(reverse.valueChangedEvent, item.OnReverseClick);
+		Set(item, "m_Reverse", reverse);
+		item.functionText = Child<Text>(item.gameObject, "Label");
+		item.bgImage = item.gameObject.AddComponent<Image>();
+		return item.gameObject;
+	}
+
+	// A switch function's control: its channel (drop-down, step and assign buttons), range (0 to 1, the two handles'
+	// sliders), reverse and toggle mode, delete button and the background that lights while it is on.
 	static ChannelAssignControl ChannelControl(GameObject go)
 	{
 		ChannelAssignControl control = go.AddComponent<ChannelAssignControl>();
-		control.minMaxSlider = Child<RangeSlider>(go, "Range");
+		Set(control, "m_BgPanel", go.AddComponent<Image>());
+		Set(control, "m_MaxValue", 1f);
+		RangeSlider range = Child<RangeSlider>(go, "Range");
+		foreach (string handle in new[] { "Min", "Max" })
+		{
+			Slider slider = Child<Slider>(range.gameObject, handle);
+			UnityEventTools.AddVoidPersistentListener(slider.onValueChanged, handle == "Min" ? (UnityEngine.Events.UnityAction)range.OnMinValueChanged : range.OnMaxValueChanged);
+			Set(range, "m_" + handle + "Slider", slider.gameObject.AddComponent<MaterialUI.MaterialSlider>());
+			Set(range, "m_" + handle + "Handle", Child(slider.gameObject, "Handle", typeof(RectTransform)).GetComponent<RectTransform>());
+		}
+		Set(range, "m_FillArea", Child(range.gameObject, "Fill", typeof(RectTransform)).GetComponent<RectTransform>());
+		control.minMaxSlider = range;
 		control.reverse = TxSwitch(go, "Reverse");
-		Set(control, "m_ToggleMode", TxSwitch(go, "ToggleMode"));
-		Set(control, "m_DropDown", TxDropDown(go, "Channel"));
+		SettingsSwitch toggleMode = TxSwitch(go, "ToggleMode");
+		UnityEventTools.AddPersistentListener(toggleMode.valueChangedEvent, control.OnClickToggleMode);
+		Set(control, "m_ToggleMode", toggleMode);
+		Dropdown channel = TxDropDown(go, "Channel");
+		UnityEventTools.AddPersistentListener(channel.onValueChanged, control.OnDropDown);
+		Set(control, "m_DropDown", channel);
+		Set(control, "m_InputButton", TxButton(go, "Assign", control.OnInputAssignClick));
+		TxButton(go, "Prev", control.OnPrevChannel);
+		TxButton(go, "Next", control.OnNextChannel);
+		TxButton(go, "Delete", control.OnClickDelete);
 		return control;
 	}
 
@@ -334,6 +362,14 @@ public static partial class Boot
 		SettingsSwitch item = Child<SettingsSwitch>(parent, name);
 		Set(item, "m_Slider", Child<Slider>(item.gameObject, "Slider"));
 		return item;
+	}
+
+	// A button joined to its handler (on a prefab, its copies keep the call).
+	static Button TxButton(GameObject parent, string name, UnityEngine.Events.UnityAction handler)
+	{
+		Button button = Child<Button>(parent, name);
+		UnityEventTools.AddPersistentListener(button.onClick, handler);
+		return button;
 	}
 
 	// A drop-down with the text that shows its choice.

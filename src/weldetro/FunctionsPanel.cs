@@ -92,6 +92,7 @@ namespace weldetro {
 				base.Start();
 				
 				FileBrowserDialog.submitClicked += ClickFileDialogSubmit;
+				FileBrowserDialog.cancelClicked += ClickFileDialogCancel;
 
 				if ((bool)m_Tab) {
 					m_Tab.panelActivated += OnPanelActivated;
@@ -126,10 +127,12 @@ namespace weldetro {
 
 		public override void OnDestroy () {
 			FileBrowserDialog.submitClicked -= ClickFileDialogSubmit; 
+			FileBrowserDialog.cancelClicked -= ClickFileDialogCancel;
 		}
 		
 		public override void OnScriptsReloaded () {
 			FileBrowserDialog.submitClicked += ClickFileDialogSubmit; 
+			FileBrowserDialog.cancelClicked += ClickFileDialogCancel;
 		}
 
 		void RebuildJoystickData () {
@@ -237,6 +240,11 @@ namespace weldetro {
 			// Tells the plugin which model type's transmitter data to use after the mappings
 			// change.
 			SetupTx();
+		}
+		
+		// A cancelled file dialog leaves no submit to wait for.
+		public void ClickFileDialogCancel (string fileName) {
+			m_AskedForFile = false;
 		}
 		
 		public void ClickFileDialogSubmit (string filePath) {

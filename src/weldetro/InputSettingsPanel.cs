@@ -135,6 +135,7 @@ namespace weldetro
                 base.Start();
 
                 FileBrowserDialog.submitClicked += ClickFileDialogSubmit;
+                FileBrowserDialog.cancelClicked += ClickFileDialogCancel;
 
                 if (m_Tab)
                 {
@@ -178,6 +179,7 @@ namespace weldetro
         override public void OnDestroy()
         {
             FileBrowserDialog.submitClicked -= ClickFileDialogSubmit;
+            FileBrowserDialog.cancelClicked -= ClickFileDialogCancel;
         }
 
         /// <summary>
@@ -187,6 +189,7 @@ namespace weldetro
         override public void OnScriptsReloaded()
         {
             FileBrowserDialog.submitClicked += ClickFileDialogSubmit;
+            FileBrowserDialog.cancelClicked += ClickFileDialogCancel;
         }
 
         /// <summary>
@@ -342,6 +345,12 @@ namespace weldetro
         }
 
         // Config wizard version stuff
+        // A cancelled file dialog leaves no submit to wait for.
+        public void ClickFileDialogCancel(string fileName)
+        {
+            m_AskedForFile = false;
+        }
+
         public void ClickFileDialogSubmit(string filePath)
         {
             UIManager ui = UIManager.instance;

@@ -70,6 +70,7 @@ namespace weldetro
                 // Subscribes to a static event, so this handler stays attached for as long as the
                 // event lives and hears every file dialog submit; it acts only on its own.
                 FileBrowserDialog.submitClicked += new UnityEngine.Events.UnityAction<string>(ClickFileDialogSubmit);
+                FileBrowserDialog.cancelClicked += new UnityEngine.Events.UnityAction<string>(ClickFileDialogCancel);
                 m_SetupWizard.onClose += new UnityEngine.Events.UnityAction(OnSetupWizardClose);
 				m_SetupWizard.onFinish += new UnityEngine.Events.UnityAction(OnSetupWizardFinish);
 				m_Wizard.onClose += new UnityEngine.Events.UnityAction(OnWizardClose);
@@ -451,6 +452,12 @@ namespace weldetro
             {
                 Debug.LogException(ex);
             }
+        }
+
+        // A cancelled file dialog leaves no submit to wait for.
+        public void ClickFileDialogCancel(string fileName)
+        {
+            m_AskedForFile = false;
         }
 
         /// <summary>

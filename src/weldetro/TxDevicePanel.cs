@@ -134,6 +134,7 @@ namespace weldetro
                 // Removed in OnDestroy and added again in OnScriptsReloaded, so the file dialog
                 // handler stays attached after a script reload.
                 FileBrowserDialog.submitClicked += ClickFileDialogSubmit;
+                FileBrowserDialog.cancelClicked += ClickFileDialogCancel;
 
                 if(m_Tab)
                 {
@@ -175,11 +176,13 @@ namespace weldetro
         public override void OnDestroy()
         {
             FileBrowserDialog.submitClicked -= ClickFileDialogSubmit;
+            FileBrowserDialog.cancelClicked -= ClickFileDialogCancel;
         }
 
         public override void OnScriptsReloaded()
         {
             FileBrowserDialog.submitClicked += ClickFileDialogSubmit;
+            FileBrowserDialog.cancelClicked += ClickFileDialogCancel;
         }
 
         /// <summary>
@@ -320,6 +323,12 @@ namespace weldetro
             // Pushes the transmitter data for the current model type to the plugin after the
             // mappings change.
             SetupTx();
+        }
+
+        // A cancelled file dialog leaves no submit to wait for.
+        public void ClickFileDialogCancel(string fileName)
+        {
+            m_AskedForFile = false;
         }
 
         /// <summary>

@@ -145,13 +145,16 @@ namespace Weldetro.Tests
 		}
 
 		// Job 11: export the current profile to a file and import it as a new profile. The other tabs' panels hear the
-		// same file dialog (their tabs were shown before): none of them writes or reads a controller map.
+		// same file dialog (their tabs were shown before): none of them writes or reads a controller map, not even the
+		// device panel whose own export was cancelled.
 		[Fact]
 		public void ProfileIsExportedAndImportedAsNewProfile()
 		{
 			Open();
-			foreach (string tab in new[] { "Settings", "Functions" })
-				Tab(tab);
+			Tab("Settings");
+			config.GetComponentInChildren<TxDevicePanel>().ClickSave();
+			UIManager.instance.fileBrowser.ClickCancel();
+			Tab("Functions");
 			var panel = TransmittersTab();
 			TransmitterProfile exported = tx.currentProfile;
 			panel.ClickSave();
@@ -259,13 +262,26 @@ namespace Weldetro.Tests
 			Assert.Equal("gamepad", tx.currentProfile.adapterMode);
 			panel.OnResetClick();
 			Assert.Equal("Multiplex", Scalar("select emulation from rx_map where value='Throttle' and type='heli'"));
+			// The deadband panel: its slider stores the deadband, its devices drop-down the device; a DSMX adapter offers bind.
+			var deadbands = config.GetComponentInChildren<InputSettingsPanel>();
+			In<SettingsSlider>(deadbands, "CyclicDeadband").slider.value = 30;
+			Assert.Equal(30, db.GetSettingAsInt("cyclicDeadband"));
+			Dropdown otherDevices = In<Dropdown>(deadbands, "Devices");
+			otherDevices.value = otherDevices.options.Count - 1;
+			Assert.Equal(otherDevices.options.Last().text, db.GetSetting("selectedJoystick"));
+			Assert.False(In<Button>(deadbands, "Bind").interactable);
+			In<Dropdown>(deadbands, "Adapter").value = Array.FindIndex(Booted.app.adapterModeOptions, o => o.value.Contains("dsmx"));
+			FrameLoop.Step();
+			Assert.True(In<Button>(deadbands, "Bind").interactable);
+			Assert.Equal("usb_dsmx", Booted.app.inputMode);
 			Close();
 			ReInput.controllers.RemoveJoystick(stick);
 			Drop(profile);
 		}
 
 		// The sticks tab's row of a helicopter function.
-		static InputAssignItem StickRow(string function) => In<InputAssignItem>(In<InputAssignPanel>(config, "Sticks"), function);
+		static InputAssignItem StickRow(string function) => In<InputAssignPanel>(config, "Sticks").gameObject.GetComponentsInChildren<InputAssignItem>(true)
+			.First(i => i.function == function && i.modelType == Model.ModelType.E_MODEL_TYPE_HELICOPTER);
 
 		// Job 15: export the controller map from the device panel and import it over a changed mapping; the transmitters
 		// panel, which hears the same dialog, adds no profile.
@@ -283,19 +299,21 @@ namespace Weldetro.Tests
 			var saved = JsonUtility.FromJson<joystick_map_data>(File.ReadAllText(Directory.GetFiles(docs, "sticks.*map").Single()));
 			Assert.Equal(3, saved.functions.Single(f => f.function == "Rudder" && f.modelType == "heli").channel);
 			Assert.Empty(Directory.GetFiles(docs, "sticks*tx"));
-			item.OnNextChannel();
+			// The rows of the tabs not shown were set up when the dialog first showed: none is written unassigned.
+			Assert.DoesNotContain(saved.functions, f => f.channel == -1);
+			In<Button>(item, "Next").onClick.Invoke();
 			Assert.Equal(4, CmapAxis("Rudder"));
 			int profiles = tx.transmitterProfiles.Profiles.Count;
 			panel.ClickImport();
 			Submit(Directory.GetFiles(docs, "sticks.*map").Single());
-			Assert.Equal("3", Scalar("select cmap from rx_map where value='Rudder' and type='heli'"));
+			Assert.Equal(3, CmapAxis("Rudder"));
 			Assert.Equal(3, item.cmap);
 			Assert.Equal(profiles, tx.transmitterProfiles.Profiles.Count);
 			Close();
 			Drop(profile);
 		}
 
-		// Job 16: the sticks tab: assign a stick channel by moving the stick, and reverse it.
+		// Job 16: the sticks tab: assign a stick channel by moving the stick, reverse it, and choose one in the drop-down.
 		[Fact]
 		public void StickChannelIsAssignedByMovingItAndReversed()
 		{
@@ -305,19 +323,20 @@ namespace Weldetro.Tests
 			Tab("Sticks");
 			var item = StickRow("Elevator");
 			Assert.Equal(2, item.cmap);
-			item.OnInputAssignClick();
+			In<Button>(item, "Assign").onClick.Invoke();
 			stick.SetAxisRaw(6, 0.9f);
 			Assert.True(Booted.RunUntil(() => !item.isAssigning));
 			Assert.Equal(6, item.cmap);
 			Assert.Equal(6, CmapAxis("Elevator"));
-			Get<SettingsSwitch>(item, "m_Reverse").isOn = true;
-			item.OnReverseClick();
+			In<SettingsSwitch>(item, "Reverse").ClickToggle();
 			Assert.Equal("true", Scalar("select reverse from rx_map where channel=3 and type='heli'"));
 			Assert.True(tx.currentProfile.functions.First(c => c.value == "Elevator").reverse);
 			// The item told the core that the map changed (setAdapterMode): the core's state has channel 3 on axis 6, reversed.
 			FrameLoop.Step();
 			Assert.Equal(6, Booted.app.weldetroState.playerInputState.map[2]);
 			Assert.Equal(1, Booted.app.weldetroState.playerInputState.reversed[2]);
+			In<Dropdown>(item, "Input").value = 2 + 5;
+			Assert.Equal(5, CmapAxis("Elevator"));
 			Close();
 			Unplug(stick);
 			Drop(profile);
@@ -334,15 +353,18 @@ namespace Weldetro.Tests
 			var item = config.GetComponentsInChildren<ChannelAssignItem>().First(i => i.function == "ThrottleHold");
 			var controls = Get<GameObject>(item, "m_ChannelAssignControls");
 			var first = controls.GetComponentInChildren<ChannelAssignControl>();
-			first.OnNextChannel();
-			first.toggleMode.isOn = true;
-			first.OnClickToggleMode();
-			item.OnClickAddChannelControl();
+			Assert.Equal(1f, first.minMaxSlider.maxValue);
+			In<Button>(first, "Next").onClick.Invoke();
+			In<SettingsSwitch>(first, "ToggleMode").ClickToggle();
+			// In its range (no stick: centred), the toggled control lights its background.
+			FrameLoop.Step();
+			Assert.Equal((Color)first.highlightColour, first.GetComponent<Image>().color);
+			In<Button>(item, "Add").onClick.Invoke();
 			var second = controls.GetComponentsInChildren<ChannelAssignControl>()[1];
-			second.minMaxSlider.minValue = 0.4f;
-			second.minMaxSlider.maxValue = 0.6f;
-			second.OnNextChannel();
-			second.OnNextChannel();
+			In<Slider>(second, "Min").value = 0.4f;
+			In<Slider>(second, "Max").value = 0.6f;
+			In<Button>(second, "Next").onClick.Invoke();
+			In<Button>(second, "Next").onClick.Invoke();
 			Assert.NotEqual(first.cmap, second.cmap);
 			var saved = JsonUtility.FromJson<CMapData>(Scalar("select cmap from rx_map where value='ThrottleHold' and type='heli'"));
 			Assert.Equal(first.cmap, saved.axis);
@@ -357,6 +379,8 @@ namespace Weldetro.Tests
 			Assert.Equal(2, reread.Length);
 			Assert.True(reread[0].isToggleMode);
 			Assert.Equal(0.6f, reread[1].minMaxSlider.maxValue);
+			item.transform.Find("Reverse").GetComponent<SettingsSwitch>().ClickToggle();
+			Assert.Equal("true", Scalar("select reverse from rx_map where value='ThrottleHold' and type='heli'"));
 			UnityEngine.Object.DestroyImmediate(reread[1].gameObject);
 			Close();
 			Drop(profile);
@@ -371,7 +395,7 @@ namespace Weldetro.Tests
 			LoadingManager.instance.SelectReferenceModelAndGoToWB(app.selectedModelData.referenceId, name);
 			Assert.True(Booted.RunUntil(() => app.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH && app.isSceneReady
 				&& LoadingManager.instance.loadingState == LoadingManager.LoadingState.None && app.modelController.modelAvatar, 1200));
-			return int.Parse(Scalar("select id from configured_models where ref_model_row_id = 50 and name = '" + name + "'"));
+			return db.GetStateValueAsInt("model_id");
 		}
 
 		// The virtual transmitter, shown with its key (V); at the workbench its panels read the loaded model's rows.
@@ -385,7 +409,8 @@ namespace Weldetro.Tests
 			return vtx;
 		}
 
-		static string VtxRow(int model, string param) => Scalar("select value from virtual_tx where param = '" + param + "' and model_id = " + model);
+		static string VtxRow(int model, string param) => db.ExecuteQuery("select model_id, param, value from virtual_tx").rows
+			.Single(r => Util.GetFieldValue(r, "model_id") == model.ToString() && Util.GetFieldValue(r, "param") == param).fieldPairs[2].value;
 
 		// Job 18: virtual transmitter programming: the picked model comes with its virtual transmitter rows; a reverse
 		// switch writes them and tells the core, which keeps the value. Leaves the program to be started afresh.

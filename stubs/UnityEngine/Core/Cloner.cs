@@ -171,7 +171,17 @@ namespace UnityEngine
 			if (depth > 10)
 				return null;
 			if (v is UnityEventBase)
-				return Activator.CreateInstance(t, true);
+			{
+				// Runtime listeners are not copied; the calls set in the editor are, on the copies of their targets.
+				UnityEventBase copied = (UnityEventBase)Activator.CreateInstance(t, true);
+				foreach (Delegate call in ((UnityEventBase)v).m_PersistentCalls)
+				{
+					Object target = call.Target as Object, mapped;
+					copied.m_PersistentCalls.Add((object)target != null && map.TryGetValue(target, out mapped)
+						? Delegate.CreateDelegate(call.GetType(), mapped, call.Method) : call);
+				}
+				return copied;
+			}
 			Array a = v as Array;
 			if (a != null)
 			{

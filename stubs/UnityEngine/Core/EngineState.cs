@@ -112,10 +112,16 @@ namespace UnityEngine
 
 		// life cycle
 
+		// Set while an editor set-up runs (FrameLoop.Edit).
+		internal static bool s_Editing;
+
 		internal static void Activate(Component c)
 		{
 			MonoBehaviour b = c as MonoBehaviour;
 			if (b == null || b.m_Destroyed)
+				return;
+			// In the editor only scripts that run in edit mode hear of it; the rest wake when the scene plays.
+			if (s_Editing && !b.GetType().IsDefined(typeof(ExecuteInEditMode), true))
 				return;
 			if (!b.m_Awoken)
 			{

@@ -14,6 +14,10 @@ namespace UnityEngine.Events
 		[NonSerialized]
 		internal List<Delegate> m_Listeners = new List<Delegate>();
 
+		// The calls set in the editor (saved with the scene or prefab, so copies of it keep them), called first.
+		[NonSerialized]
+		internal List<Delegate> m_PersistentCalls = new List<Delegate>();
+
 		internal void Add(Delegate d)
 		{
 			m_Listeners.Add(d);
@@ -21,7 +25,9 @@ namespace UnityEngine.Events
 
 		internal Delegate[] Snapshot()
 		{
-			return m_Listeners.ToArray();
+			List<Delegate> calls = new List<Delegate>(m_PersistentCalls);
+			calls.AddRange(m_Listeners);
+			return calls.ToArray();
 		}
 	}
 
@@ -45,7 +51,10 @@ namespace UnityEngine.Events
 		public void Invoke(T0 arg0)
 		{
 			foreach (Delegate d in Snapshot())
-				((UnityAction<T0>)d)(arg0);
+				if (d is UnityAction<T0>)
+					((UnityAction<T0>)d)(arg0);
+				else
+					((UnityAction)d)();
 		}
 	}
 }

@@ -87,6 +87,21 @@ namespace UnityEngine
 			Input.s_Pending.Add(key);
 		}
 
+		// Runs an editor set-up (a script's inspector button) on a scene being made, as Unity's editor runs it: the
+		// objects it makes get no messages unless their scripts run in edit mode; they wake when the scene plays.
+		public static void Edit(System.Action setup)
+		{
+			EngineState.s_Editing = true;
+			try
+			{
+				setup();
+			}
+			finally
+			{
+				EngineState.s_Editing = false;
+			}
+		}
+
 		// Names a layer, as the project's tag manager settings would (LayerMask.NameToLayer/LayerToName).
 		public static void SetLayerName(int layer, string name)
 		{
