@@ -29,6 +29,7 @@ public static partial class Boot
 		Set(config, "m_TransmittersToggleButton", tabs.buttons[0]);
 		Set(config, "m_SettingsToggleButton", tabs.buttons[1]);
 		Set(config, "m_CalibrationWizard", CalibrationWizard(config.gameObject));
+		Set(config, "m_InputWizard", InputWizard(config, setupWizard, (TxWizardDialog)Field(s_UI.transmittersPanel, "m_Wizard").GetValue(s_UI.transmittersPanel)));
 		VirtualTxPanels(s_UI.virtualTransmitter);
 		IndicatorPanels(s_UI.switchIndicators);
 	}
@@ -314,6 +315,19 @@ public static partial class Boot
 			page.SetActive(false);
 		Set(wizard, "m_Pages", pages);
 		return go.AddComponent<InputCalibrationPanel>();
+	}
+
+	// The input wizard over the input configuration, shown by its button: the set-up wizard, then the custom transmitter
+	// wizard where the chosen make needs one.
+	static InputSetupWizard InputWizard(InputConfiguration config, SetupWizardDialog setupWizard, TxWizardDialog txWizard)
+	{
+		GameObject go = Child(config.gameObject, "InputWizard", typeof(RectTransform));
+		go.SetActive(false);
+		InputSetupWizard wizard = go.AddComponent<InputSetupWizard>();
+		Set(wizard, "m_SetupWizard", setupWizard);
+		Set(wizard, "m_Wizard", txWizard);
+		TxButton(config.gameObject, "SetupWizard", config.ClickShowInputWizard);
+		return wizard;
 	}
 
 	// The virtual transmitter: the tab groups per vehicle type, its reverse and its dual rate and expo

@@ -492,6 +492,18 @@ namespace Weldetro.Tests
 				Assert.Equal("Wizard Radio", db.GetSetting("selectedJoystick"));
 				Assert.Equal("gamepad", db.GetSetting("adapter_mode"));
 				Assert.Contains("Futaba", PlayerPrefs.GetString("setup_wizard_data"));
+				// The input configuration's wizard button shows the input wizard with the set-up wizard; its finish stores the
+				// make in the current profile and closes the input wizard.
+				Open();
+				In<Button>(config, "SetupWizard").onClick.Invoke();
+				var inputWizard = In<InputSetupWizard>(config, "InputWizard");
+				Assert.True(wizard.gameObject.activeInHierarchy);
+				FrameLoop.Step();
+				In<Dropdown>(wizard, "Make").value = app.GetTxMakes().IndexOf("Hitec");
+				wizard.ClickFinish();
+				Assert.False(inputWizard.gameObject.activeSelf);
+				Assert.Contains("\"preset\": \"Hitec\"", File.ReadAllText(profilesFile));
+				Close();
 			}
 			finally
 			{
