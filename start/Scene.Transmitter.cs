@@ -330,30 +330,129 @@ public static partial class Boot
 		return wizard;
 	}
 
-	// The virtual transmitter: the tab groups per vehicle type, its reverse and its dual rate and expo
-	// panels (the rows they read and write are the model's virtual_tx rows, by the controls' names).
+	// The virtual transmitter: the tab groups per vehicle type and its panels, one tab each: reverse, dual rate and
+	// expo, sub-trims, end points, throttle and pitch curves (their graphs), mixes and retracts. The rows they read and
+	// write are the model's virtual_tx rows, by the controls' names.
 	static void VirtualTxPanels(VirtualTransmitter vtx)
 	{
 		foreach (string tabs in new[] { "FixedWing", "Flybar", "Flybarless", "MultiRotor", "Car" })
 			Set(vtx, "m_" + tabs + "Tabs", Child(vtx.gameObject, tabs + "Tabs", typeof(RectTransform)));
+		string[] channels = { "thr", "ail", "ele", "rud", "pitch" };
 		VtxReversePanel reverse = Child<VtxReversePanel>(vtx.gameObject, "Reverse");
 		List<SettingsSwitch> switches = new List<SettingsSwitch>();
-		foreach (string channel in new[] { "thr", "ail", "ele", "rud", "pitch" })
-		{
-			SettingsSwitch item = TxSwitch(reverse.gameObject, channel + "_reverse");
-			item.data = item.name;
-			switches.Add(item);
-		}
+		foreach (string channel in channels)
+			switches.Add(VtxSwitch(reverse.gameObject, channel + "_reverse"));
 		Set(reverse, "m_SettingsSwitches", switches.ToArray());
 		VtxDRandEXPPanel rates = Child<VtxDRandEXPPanel>(vtx.gameObject, "DualRates");
-		SettingsSwitch dualRate = TxSwitch(rates.gameObject, "dr"), expo = TxSwitch(rates.gameObject, "expo");
-		dualRate.data = dualRate.name;
-		expo.data = expo.name;
-		Set(rates, "m_DualRatesSwitch", dualRate);
-		Set(rates, "m_ExponentialSwitch", expo);
-		GameObject[] panels = { reverse.gameObject, rates.gameObject };
+		Set(rates, "m_DualRatesSwitch", VtxSwitch(rates.gameObject, "dr"));
+		Set(rates, "m_ExponentialSwitch", VtxSwitch(rates.gameObject, "expo"));
+
+		// Sub-trims (-100 to 100), saved by the panel a second after a change.
+		VtxSubtrimPanel subtrims = Child<VtxSubtrimPanel>(vtx.gameObject, "SubTrims");
+		List<SettingsSlider> trims = new List<SettingsSlider>();
+		foreach (string channel in channels)
+		{
+			SettingsSlider trim = VtxSlider(subtrims.gameObject, channel + "_subtrim", -100f, 100f);
+			UnityEventTools.AddVoidPersistentListener(trim.slider.onValueChanged, subtrims.OnSettingsSliderValueChanged);
+			trims.Add(trim);
+		}
+		Set(subtrims, "m_SettingsSliders", trims.ToArray());
+		// End points: a low and a high slider per channel (0 to 150).
+		VtxEndpointsPanel endPoints = Child<VtxEndpointsPanel>(vtx.gameObject, "EndPoints");
+		List<EndPointSetting> settings = new List<EndPointSetting>();
+		foreach (string channel in channels)
+		{
+			EndPointSetting setting = Child<EndPointSetting>(endPoints.gameObject, channel);
+			Set(setting, "m_SettingsSlider", new[] { VtxSlider(setting.gameObject, channel + "_epl", 0f, 150f), VtxSlider(setting.gameObject, channel + "_eph", 0f, 150f) });
+			settings.Add(setting);
+		}
+		Set(endPoints, "m_EndPointSettings", settings.ToArray());
+		GameObject throttle = VtxCurvePanel(vtx.gameObject, "ThrottleCurve", "useThrCurves", VtxGraph.VtxGraphType.ThrottleNormalMode, VtxGraph.VtxGraphType.ThrottleRpmMode);
+		GameObject pitch = VtxCurvePanel(vtx.gameObject, "PitchCurve", "usePitCurves", VtxGraph.VtxGraphType.PitchNormalMode, VtxGraph.VtxGraphType.PitchRpmMode);
+		// Mixes: the aileron to rudder mix and its rate.
+		VtxMixesPanel mixes = Child<VtxMixesPanel>(vtx.gameObject, "Mixes");
+		Set(mixes, "m_SwitchesList", new List<SettingsSwitch> { VtxSwitch(mixes.gameObject, "mix_ail_rud") });
+		Set(mixes, "m_SlidersList", new List<SettingsSlider> { VtxSlider(mixes.gameObject, "mix_ail_rud_rate", 0f, 100f) });
+		// Retracts: the switch and the gear channel (channels 5 to 8, stored as the channel).
+		VtxRetractsPanel retracts = Child<VtxRetractsPanel>(vtx.gameObject, "Retracts");
+		Set(retracts, "m_SwitchesList", new List<SettingsSwitch> { VtxSwitch(retracts.gameObject, "retracts") });
+		SettingsDropDown gear = Child<SettingsDropDown>(retracts.gameObject, "gearChannel");
+		gear.data = gear.name;
+		gear.dropdown = TxDropDown(gear.gameObject, "DropDown");
+		for (int channel = 5; channel <= 8; channel++)
+			gear.dropdown.options.Add(new Dropdown.OptionData("Channel " + channel));
+		UnityEventTools.AddPersistentListener(gear.dropdown.onValueChanged, gear.OnDropdownChanged);
+		Set(retracts, "m_DropdownList", new List<SettingsDropDown> { gear });
+
+		GameObject[] panels = { reverse.gameObject, rates.gameObject, subtrims.gameObject, endPoints.gameObject, throttle, pitch, mixes.gameObject, retracts.gameObject };
 		Set(vtx, "m_Panels", new List<GameObject>(panels));
 		TxTabs(vtx.gameObject, panels);
+	}
+
+	// A throttle or pitch curve panel: its switch and curve type, and a graph for normal mode and one for rpm mode.
+	static GameObject VtxCurvePanel(GameObject vtx, string name, string useCurves, VtxGraph.VtxGraphType normalMode, VtxGraph.VtxGraphType rpmMode)
+	{
+		GameObject go = Child(vtx, name, typeof(RectTransform));
+		VtxPanel panel = (VtxPanel)go.AddComponent(name == "ThrottleCurve" ? typeof(VtxThrottleCurvePanel) : typeof(VtxPitchCurvePanel));
+		SettingsSwitch use = VtxSwitch(go, useCurves);
+		Dropdown type = TxDropDown(go, "CurveType");
+		foreach (string curve in new[] { "Normal", "Idle Up", "Hold" })
+			type.options.Add(new Dropdown.OptionData(curve));
+		if (panel is VtxThrottleCurvePanel)
+		{
+			UnityEventTools.AddPersistentListener(use.valueChangedEvent, ((VtxThrottleCurvePanel)panel).OnUseThrottleCurveChanged);
+			UnityEventTools.AddPersistentListener(type.onValueChanged, ((VtxThrottleCurvePanel)panel).OnCurveTypeChanged);
+		}
+		else
+		{
+			UnityEventTools.AddPersistentListener(use.valueChangedEvent, ((VtxPitchCurvePanel)panel).OnUsePitchCurveChanged);
+			UnityEventTools.AddPersistentListener(type.onValueChanged, ((VtxPitchCurvePanel)panel).OnCurveTypeChanged);
+		}
+		Set(panel, "m_UseCurveSwitch", use);
+		Set(panel, "m_CurveType", type);
+		Set(panel, "m_NormalGraph", CurveGraph(go, "NormalGraph", normalMode, new[] { "Normal", "IdleUp", "Hold" }));
+		Set(panel, "m_RpmGraph", CurveGraph(go, "RpmGraph", rpmMode, new[] { "Rpm1", "Rpm2", "Rpm3", "Hold" }));
+		return go;
+	}
+
+	// A curve graph: one chart per curve, shown one at a time by its tabs, and the slider (with its step buttons)
+	// that sets a chosen point (0 to 100).
+	static VtxGraph CurveGraph(GameObject panel, string name, VtxGraph.VtxGraphType graphType, string[] curves)
+	{
+		VtxGraph graph = Child<VtxGraph>(panel, name);
+		Set(graph, "m_GraphType", graphType);
+		List<CP.ProChart.LineChart> charts = new List<CP.ProChart.LineChart>();
+		foreach (string curve in curves)
+			charts.Add(Child<CP.ProChart.LineChart>(graph.gameObject, curve));
+		Set(graph, "m_LineCharts", charts);
+		Set(graph, "m_GraphTab", TxTabs(graph.gameObject, charts.ConvertAll(c => c.gameObject).ToArray()));
+		SettingsSlider value = Child<SettingsSlider>(graph.gameObject, "Value");
+		value.slider = Child<Slider>(value.gameObject, "Slider");
+		value.slider.onValueChanged.AddListener(v => graph.OnValueSliderChanged(value.eventData));
+		value.sliderButtonLeft = TxButton(value.gameObject, "Left", value.LeftButtonClick);
+		value.sliderButtonRight = TxButton(value.gameObject, "Right", value.RightButtonClick);
+		Set(graph, "m_ValueSlider", value);
+		return graph;
+	}
+
+	// A virtual transmitter switch, named as its row.
+	static SettingsSwitch VtxSwitch(GameObject parent, string param)
+	{
+		SettingsSwitch item = TxSwitch(parent, param);
+		item.data = param;
+		return item;
+	}
+
+	// A virtual transmitter slider, named as its row, with its range; its slider is joined to it (it tells its panel).
+	static SettingsSlider VtxSlider(GameObject parent, string param, float min, float max)
+	{
+		SettingsSlider item = Child<SettingsSlider>(parent, param);
+		item.data = param;
+		item.minValue = min;
+		item.maxValue = max;
+		item.slider = Child<Slider>(item.gameObject, "Slider");
+		UnityEventTools.AddVoidPersistentListener(item.slider.onValueChanged, item.OnSliderChanged);
+		return item;
 	}
 
 	// The switch lights in flight and at the workbench, one panel per vehicle type; the helicopter's has its

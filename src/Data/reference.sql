@@ -165,6 +165,31 @@ INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Car', 'Car', 'mode
 -- all off.
 INSERT INTO virtual_tx (model_id, param, value) VALUES (50, 'thr_reverse', '0'), (50, 'ail_reverse', '0'),
 	(50, 'ele_reverse', '0'), (50, 'rud_reverse', '0'), (50, 'pitch_reverse', '0'), (50, 'dr', '1'), (50, 'expo', '1');
+-- Its sub-trims (0) and end points (100), its throttle and pitch curves (off; the points of the normal mode's
+-- curves and of the three rpm switches' curves, as the database's own update lays the rpm curves out), its aileron
+-- to rudder mix (off, rate 0) and its retracts (off, gear on channel 5).
+INSERT INTO virtual_tx (model_id, param, value) VALUES (50, 'thr_subtrim', '0'), (50, 'ail_subtrim', '0'),
+	(50, 'ele_subtrim', '0'), (50, 'rud_subtrim', '0'), (50, 'pitch_subtrim', '0'), (50, 'thr_epl', '100'),
+	(50, 'thr_eph', '100'), (50, 'ail_epl', '100'), (50, 'ail_eph', '100'), (50, 'ele_epl', '100'),
+	(50, 'ele_eph', '100'), (50, 'rud_epl', '100'), (50, 'rud_eph', '100'), (50, 'pitch_epl', '100'),
+	(50, 'pitch_eph', '100'), (50, 'useThrCurves', '1'), (50, 'thrCurveType', '0'), (50, 'usePitCurves', '1'),
+	(50, 'pitCurveType', '0'), (50, 'thrPoint0', '0'), (50, 'thrPoint1', '25'), (50, 'thrPoint2', '50'),
+	(50, 'thrPoint3', '75'), (50, 'thrPoint4', '100'), (50, 'thrPointi0', '0'), (50, 'thrPointi1', '25'),
+	(50, 'thrPointi2', '50'), (50, 'thrPointi3', '75'), (50, 'thrPointi4', '100'), (50, 'thrPointh0', '0'),
+	(50, 'thrPointh1', '25'), (50, 'thrPointh2', '50'), (50, 'thrPointh3', '75'), (50, 'thrPointh4', '100'),
+	(50, 'thrPointRpm10', '100'), (50, 'thrPointRpm11', '82'), (50, 'thrPointRpm12', '73'), (50, 'thrPointRpm13', '82'),
+	(50, 'thrPointRpm14', '100'), (50, 'thrPointRpm20', '100'), (50, 'thrPointRpm21', '82'),
+	(50, 'thrPointRpm22', '73'), (50, 'thrPointRpm23', '82'), (50, 'thrPointRpm24', '100'),
+	(50, 'thrPointRpm30', '100'), (50, 'thrPointRpm31', '82'), (50, 'thrPointRpm32', '73'), (50, 'thrPointRpm33', '82'),
+	(50, 'thrPointRpm34', '100'), (50, 'pitPoint0', '0'), (50, 'pitPoint1', '25'), (50, 'pitPoint2', '50'),
+	(50, 'pitPoint3', '75'), (50, 'pitPoint4', '100'), (50, 'pitPointi0', '0'), (50, 'pitPointi1', '25'),
+	(50, 'pitPointi2', '50'), (50, 'pitPointi3', '75'), (50, 'pitPointi4', '100'), (50, 'pitPointh0', '0'),
+	(50, 'pitPointh1', '25'), (50, 'pitPointh2', '50'), (50, 'pitPointh3', '75'), (50, 'pitPointh4', '100'),
+	(50, 'pitPointRpm10', '0'), (50, 'pitPointRpm11', '25'), (50, 'pitPointRpm12', '50'), (50, 'pitPointRpm13', '75'),
+	(50, 'pitPointRpm14', '100'), (50, 'pitPointRpm20', '0'), (50, 'pitPointRpm21', '25'), (50, 'pitPointRpm22', '50'),
+	(50, 'pitPointRpm23', '75'), (50, 'pitPointRpm24', '100'), (50, 'pitPointRpm30', '0'), (50, 'pitPointRpm31', '25'),
+	(50, 'pitPointRpm32', '50'), (50, 'pitPointRpm33', '75'), (50, 'pitPointRpm34', '100'), (50, 'mix_ail_rud', '1'),
+	(50, 'mix_ail_rud_rate', '0'), (50, 'retracts', '1'), (50, 'gearChannel', '5');
 
 -- The shipped sceneries (SceneryManager.m_Sceneries of the boot scene lists them; the selector shows them):
 -- 17, the code's default scenery (DatabaseManager.GetCurrentSceneId), and 18, a race track. The resource

@@ -413,14 +413,17 @@ namespace Weldetro.Tests
 			.Single(r => Util.GetFieldValue(r, "model_id") == model.ToString() && Util.GetFieldValue(r, "param") == param).fieldPairs[2].value;
 
 		// Job 18: virtual transmitter programming: the picked model comes with its virtual transmitter rows; a reverse
-		// switch writes them and tells the core, which keeps the value. Leaves the program to be started afresh.
+		// switch writes them and tells the core, which keeps the value. So do the sub-trim, end point, curve, mix and
+		// retract panels' controls, and a point of a curve's graph (the sliders and the graph a moment later). Leaves
+		// the program to be started afresh.
 		[Fact]
 		public void VirtualTransmitterReverseSwitchWritesModelRowsAndTellsTheCore()
 		{
 			try
 			{
 				int model = PickHangarHeli("Vtx Heli");
-				var reverse = ShowVirtualTransmitter().GetComponentInChildren<VtxReversePanel>();
+				var vtx = ShowVirtualTransmitter();
+				var reverse = vtx.GetComponentInChildren<VtxReversePanel>();
 				SettingsSwitch aileron = In<SettingsSwitch>(reverse, "ail_reverse");
 				Assert.False(aileron.isOn);
 				aileron.ClickToggle();
@@ -428,6 +431,34 @@ namespace Weldetro.Tests
 				Assert.Equal("0", VtxRow(model, "ele_reverse"));
 				Assert.Equal("1", CoreWorld.virtualTx["ail_reverse"]);
 				Assert.Equal("0", CoreWorld.virtualTx["ele_reverse"]);
+				Tab("SubTrims", vtx);
+				In<SettingsSlider>(vtx, "ail_subtrim").slider.value = -20;
+				Assert.True(Booted.RunUntil(() => VtxRow(model, "ail_subtrim") == "-20"));
+				Tab("EndPoints", vtx);
+				In<SettingsSlider>(vtx, "ail_eph").slider.value = 120;
+				Assert.True(Booted.RunUntil(() => VtxRow(model, "ail_eph") == "120"));
+				Tab("PitchCurve", vtx);
+				In<SettingsSwitch>(vtx, "usePitCurves").ClickToggle();
+				Assert.Equal("0", VtxRow(model, "usePitCurves"));
+				Tab("ThrottleCurve", vtx);
+				var curve = In<VtxThrottleCurvePanel>(vtx, "ThrottleCurve");
+				In<SettingsSwitch>(curve, "useThrCurves").ClickToggle();
+				In<Dropdown>(curve, "CurveType").value = 1;
+				Assert.Equal("0", VtxRow(model, "useThrCurves"));
+				Assert.Equal("1", VtxRow(model, "thrCurveType"));
+				// In rpm mode the rpm switches' graph shows, its first curve chosen: its third point is set to 60.
+				var graph = curve.GetComponentInChildren<VtxGraph>();
+				Assert.Equal("RpmGraph", graph.name);
+				graph.GetComponentInChildren<CP.ProChart.LineChart>().onSelectDelegate(0, 2);
+				In<SettingsSlider>(graph, "Value").slider.value = 60;
+				Assert.True(Booted.RunUntil(() => VtxRow(model, "thrPointRpm12") == "60"));
+				Assert.Equal("60", CoreWorld.virtualTx["thrPointRpm12"]);
+				Tab("Mixes", vtx);
+				In<SettingsSwitch>(vtx, "mix_ail_rud").ClickToggle();
+				Assert.Equal("0", VtxRow(model, "mix_ail_rud"));
+				Tab("Retracts", vtx);
+				In<SettingsDropDown>(vtx, "gearChannel").dropdown.value = 2;
+				Assert.Equal("7", VtxRow(model, "gearChannel"));
 			}
 			finally
 			{
