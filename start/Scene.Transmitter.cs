@@ -317,13 +317,12 @@ public static partial class Boot
 		return go.AddComponent<InputCalibrationPanel>();
 	}
 
-	// The input wizard over the input configuration, shown by its button: the set-up wizard, then the custom transmitter
-	// wizard where the chosen make needs one.
+	// The input wizard, on the set-up wizard's own object (so it is there whenever the set-up wizard shows, on the first
+	// run too), shown also by the input configuration's button: the set-up wizard, then the custom transmitter wizard
+	// where the chosen make needs one.
 	static InputSetupWizard InputWizard(InputConfiguration config, SetupWizardDialog setupWizard, TxWizardDialog txWizard)
 	{
-		GameObject go = Child(config.gameObject, "InputWizard", typeof(RectTransform));
-		go.SetActive(false);
-		InputSetupWizard wizard = go.AddComponent<InputSetupWizard>();
+		InputSetupWizard wizard = setupWizard.gameObject.AddComponent<InputSetupWizard>();
 		Set(wizard, "m_SetupWizard", setupWizard);
 		Set(wizard, "m_Wizard", txWizard);
 		TxButton(config.gameObject, "SetupWizard", config.ClickShowInputWizard);

@@ -523,17 +523,17 @@ namespace Weldetro.Tests
 				Assert.Equal("Wizard Radio", db.GetSetting("selectedJoystick"));
 				Assert.Equal("gamepad", db.GetSetting("adapter_mode"));
 				Assert.Contains("Futaba", PlayerPrefs.GetString("setup_wizard_data"));
-				// The input configuration's wizard button shows the input wizard with the set-up wizard; its finish stores the
-				// make in the current profile and closes the input wizard.
+				// The input wizard took the finish: the make is the current profile's.
+				Assert.Equal("Futaba", tx.currentProfile.preset);
+				// The input configuration's wizard button shows the input wizard again.
 				Open();
 				In<Button>(config, "SetupWizard").onClick.Invoke();
-				var inputWizard = In<InputSetupWizard>(config, "InputWizard");
 				Assert.True(wizard.gameObject.activeInHierarchy);
 				FrameLoop.Step();
 				In<Dropdown>(wizard, "Make").value = app.GetTxMakes().IndexOf("Hitec");
 				wizard.ClickFinish();
-				Assert.False(inputWizard.gameObject.activeSelf);
-				Assert.Contains("\"preset\": \"Hitec\"", File.ReadAllText(profilesFile));
+				Assert.False(wizard.gameObject.activeSelf);
+				Assert.Equal("Hitec", tx.currentProfile.preset);
 				Close();
 			}
 			finally
