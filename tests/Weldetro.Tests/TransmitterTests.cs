@@ -245,7 +245,7 @@ namespace Weldetro.Tests
 		public void DevicePanelStoresMakeAdapterDeviceAndResetsToPreset()
 		{
 			var profile = UseProfile("Graupner");
-			Joystick stick = ReInput.controllers.AddJoystick("Panel Radio", 8, 8);
+			Joystick stick = ReInput.controllers.AddJoystick("Panel Radio", 8, 8), spare = ReInput.controllers.AddJoystick("Spare Radio", 8, 8);
 			Open();
 			Tab("Settings");
 			var panel = config.GetComponentInChildren<TxDevicePanel>();
@@ -267,8 +267,8 @@ namespace Weldetro.Tests
 			In<SettingsSlider>(deadbands, "CyclicDeadband").slider.value = 30;
 			Assert.Equal(30, db.GetSettingAsInt("cyclicDeadband"));
 			Dropdown otherDevices = In<Dropdown>(deadbands, "Devices");
-			otherDevices.value = otherDevices.options.Count - 1;
-			Assert.Equal(otherDevices.options.Last().text, db.GetSetting("selectedJoystick"));
+			otherDevices.value = otherDevices.options.FindIndex(o => o.text == "Spare Radio");
+			Assert.Equal("Spare Radio", db.GetSetting("selectedJoystick"));
 			Assert.False(In<Button>(deadbands, "Bind").interactable);
 			In<Dropdown>(deadbands, "Adapter").value = Array.FindIndex(Booted.app.adapterModeOptions, o => o.value.Contains("dsmx"));
 			FrameLoop.Step();
@@ -276,6 +276,7 @@ namespace Weldetro.Tests
 			Assert.Equal("usb_dsmx", Booted.app.inputMode);
 			Close();
 			ReInput.controllers.RemoveJoystick(stick);
+			ReInput.controllers.RemoveJoystick(spare);
 			Drop(profile);
 		}
 
