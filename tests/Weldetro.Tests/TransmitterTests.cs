@@ -240,7 +240,8 @@ namespace Weldetro.Tests
 			Drop(profile);
 		}
 
-		// Job 14: the settings tab's device panel: transmitter make, adapter and device, reset to the make's preset.
+		// Job 14: the settings tab's device panel: transmitter make, adapter and device, reset to the make's preset; its
+		// deadband panel: deadband, device, and bind offered for a DSMX adapter.
 		[Fact]
 		public void DevicePanelStoresMakeAdapterDeviceAndResetsToPreset()
 		{
@@ -343,8 +344,8 @@ namespace Weldetro.Tests
 			Drop(profile);
 		}
 
-		// Job 17: the functions tab: a switch function with two controls, a range and toggle mode, kept as cmap JSON,
-		// flown by the core as saved, and read back.
+		// Job 17: the functions tab (its rows labelled by the panel's set-up): a switch function with two controls, a range
+		// and toggle mode, kept as cmap JSON, flown by the core as saved, and read back; the row's reverse switch.
 		[Fact]
 		public void SwitchFunctionControlsAreSavedAsCmapAndReadBack()
 		{
@@ -352,6 +353,7 @@ namespace Weldetro.Tests
 			Open();
 			Tab("Functions");
 			var item = config.GetComponentsInChildren<ChannelAssignItem>().First(i => i.function == "ThrottleHold");
+			Assert.Equal("Rescue", config.GetComponentsInChildren<ChannelAssignItem>().First(i => i.function == "BailOut").functionText.text);
 			var controls = Get<GameObject>(item, "m_ChannelAssignControls");
 			var first = controls.GetComponentInChildren<ChannelAssignControl>();
 			Assert.Equal(1f, first.minMaxSlider.maxValue);
