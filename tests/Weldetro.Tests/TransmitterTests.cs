@@ -29,7 +29,8 @@ namespace Weldetro.Tests
 
 		// The first column of the first row.
 		static string Scalar(string sql) => db.ExecuteQuery(sql).rows.FirstOrDefault()?.fieldPairs[0].value;
-		static int CmapAxis(string function) => JsonUtility.FromJson<CMapData>(Scalar("select cmap from rx_map where value='" + function + "' and type='heli'")).axis;
+		static int CmapAxis(string function) => JsonUtility.FromJson<CMapData>(db.ExecuteQuery("select value, cmap from rx_map where type='heli'").rows
+			.Single(r => Util.GetFieldValue(r, "value") == function).fieldPairs[1].value).axis;
 
 		// A profile of a make, added and selected as the transmitters panel does; removed by Drop.
 		static TransmitterProfile UseProfile(string make)
