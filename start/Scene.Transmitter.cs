@@ -1,6 +1,7 @@
 // The boot scene's part for the transmitter's panels and wizards (jobs 10-20).
 using System;
 using System.Collections.Generic;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.UI;
 using weldetro;
@@ -9,9 +10,7 @@ public static partial class Boot
 {
 	static void TransmitterScene()
 	{
-		Transmitter transmitter = null;
-		foreach (GameObject go in s_Scene)
-			transmitter = transmitter ?? go.GetComponent<Transmitter>();
+		Transmitter transmitter = BootManager<Transmitter>();
 		Set(transmitter, "m_TransmitterCalibration", Child<TransmitterCalibration>(transmitter.gameObject, "Calibration"));
 
 		SetupWizardDialog setupWizard = SetupWizard();
@@ -30,12 +29,14 @@ public static partial class Boot
 		Set(config, "m_TransmittersToggleButton", tabs.buttons[0]);
 		Set(config, "m_SettingsToggleButton", tabs.buttons[1]);
 		Set(config, "m_CalibrationWizard", CalibrationWizard(config.gameObject));
+		Set(config, "m_InputWizard", InputWizard(config, setupWizard, (TxWizardDialog)Field(s_UI.transmittersPanel, "m_Wizard").GetValue(s_UI.transmittersPanel)));
 		VirtualTxPanels(s_UI.virtualTransmitter);
 		IndicatorPanels(s_UI.switchIndicators);
 	}
 
 	// A row of tab buttons (highlighted toggle buttons in a group) over its panels, the first one chosen; a
-	// click on a button toggles it, then its group, and the tabs show its panel in the next frame.
+	// click on a button toggles it, then its group, and the tabs show its panel in the next frame. The panels are
+	// laid out shown: the first showing of the dialog sets them all up, then the tabs hide all but the chosen one.
 	static TabButtonsUI TxTabs(GameObject parent, GameObject[] panels)
 	{
 		TabButtonsUI tabs = Child<TabButtonsUI>(parent, "Tabs");
@@ -47,7 +48,6 @@ public static partial class Boot
 			buttons[i] = button.gameObject.AddComponent<ToggleButton>();
 			button.onClick.AddListener(buttons[i].OnClick);
 			button.onClick.AddListener(group.OnClick);
-			panels[i].SetActive(i == 0);
 		}
 		buttons[0].isActivated = true;
 		group.toggleButtons = buttons;
@@ -92,7 +92,6 @@ public static partial class Boot
 		}
 		TxSwitchWizardPanel gyro = pages[(int)TxWizardDialog.Pages.Gyro].AddComponent<TxSwitchWizardPanel>();
 		gyro.numPages = 3;
-		Set(gyro, "m_TxWizardDialog", wizard);
 		foreach (string text in new[] { "Gyro", "NormalButton", "IdleUp", "ThrottleHold", "ChannelNormal", "ChannelIdleUp", "ChannelThrottleHold" })
 			Set(gyro, "m_" + text + "Text", Child<Text>(gyro.gameObject, text));
 		Set(wizard, "m_Pages", pages);
@@ -146,111 +145,141 @@ public static partial class Boot
 		Set(device, "m_PresetsDropDown", make);
 		Set(device, "m_AdapterDropDown", adapter);
 		Set(device, "m_DevicesDropDown", devices);
-		Set(device, "m_BindButton", Child<Button>(device.gameObject, "Bind"));
+		Set(device, "m_BindButton", TxButton(device.gameObject, "Bind", device.ClickBind));
 
 		InputSettingsPanel deadbands = Child<InputSettingsPanel>(settings, "Deadbands");
-		Set(deadbands, "m_BindButton", Child<Button>(deadbands.gameObject, "Bind"));
-		Set(deadbands, "m_AdapterDropDown", TxDropDown(deadbands.gameObject, "Adapter"));
-		Set(deadbands, "m_DevicesDropDown", TxDropDown(deadbands.gameObject, "Devices"));
+		Set(deadbands, "m_BindButton", TxButton(deadbands.gameObject, "Bind", deadbands.ClickBind));
+		adapter = TxDropDown(deadbands.gameObject, "Adapter");
+		adapter.onValueChanged.AddListener(deadbands.OnAdapterDropDown);
+		adapter.onValueChanged.AddListener(deadbands.OnTxModeDropDown);
+		Set(deadbands, "m_AdapterDropDown", adapter);
+		devices = TxDropDown(deadbands.gameObject, "Devices");
+		devices.onValueChanged.AddListener(deadbands.OnDevicesDropDown);
+		Set(deadbands, "m_DevicesDropDown", devices);
 		foreach (string slider in new[] { "CyclicDeadband", "GyroDeadband" })
 		{
 			SettingsSlider item = Child<SettingsSlider>(deadbands.gameObject, slider);
 			item.slider = Child<Slider>(item.gameObject, "Slider");
+			UnityEventTools.AddVoidPersistentListener(item.slider.onValueChanged, slider == "CyclicDeadband" ? (UnityEngine.Events.UnityAction)deadbands.OnCyclicDeadbandSlider : deadbands.OnGyroDeadbandSlider);
 			Set(deadbands, "m_" + slider + "Slider", item);
 		}
 		return settings;
 	}
 
-	// The sticks tab: one tab per vehicle type, each with its rows of stick functions (as the panel's Setup
-	// lays them out in the editor: function, label, type; aileron and rudder drawn reversed).
+	// The sticks tab: one tab per vehicle type (heli, plane, drone, car, truck), each with its rows of stick functions,
+	// made from the row prefab by the panel's own editor set-up (InputAssignPanel.Setup).
 	static GameObject StickRows(GameObject config)
 	{
 		InputAssignPanel panel = Child<InputAssignPanel>(config, "Sticks");
-		string[][] rows =
-		{
-			new[] { "Throttle", "Aileron", "Elevator", "Rudder", "Collective Pitch" },
-			new[] { "Throttle", "Aileron", "Elevator", "Rudder" },
-			new[] { "Throttle", "Aileron", "Elevator", "Rudder" },
-			new[] { "Throttle", "Aileron" },
-		};
-		string[] types = { "Heli", "Plane", "Drone", "Car" };
-		Model.ModelType[] modelTypes = { Model.ModelType.E_MODEL_TYPE_HELICOPTER, Model.ModelType.E_MODEL_TYPE_PLANE, Model.ModelType.E_MODEL_TYPE_MULTI_ROTOR, Model.ModelType.E_MODEL_TYPE_CAR };
+		string[] types = { "Heli", "Plane", "Drone", "Car", "Truck" };
 		GameObject[] panels = new GameObject[types.Length];
 		for (int t = 0; t < types.Length; t++)
 		{
 			panels[t] = Child(panel.gameObject, types[t], typeof(RectTransform));
-			GameObject content = Child(panels[t], "Content", typeof(RectTransform));
 			Set(panel, "m_" + types[t] + "Panel", panels[t]);
-			Set(panel, "m_" + types[t] + "PanelContent", content);
-			foreach (string function in rows[t])
-			{
-				InputAssignItem item = Child<InputAssignItem>(content, function);
-				item.function = item.reference = function;
-				item.modelType = modelTypes[t];
-				Set(item, "m_Reverse", TxSwitch(item.gameObject, "Reverse"));
-				Set(item, "m_InputDropDown", TxDropDown(item.gameObject, "Input"));
-				Set(item, "m_InputButton", Child<Button>(item.gameObject, "Assign"));
-				Set(item, "m_InputText", Child<Text>(item.gameObject, "InputText"));
-				Set(item, "m_FunctionText", Child<Text>(item.gameObject, "Label"));
-				item.SetLabelText(function == "Aileron" && t == 3 ? "Steering" : function);
-				Set(item, "m_PositionSlider", Child<Slider>(item.gameObject, "Position"));
-				item.downImage = Child<Image>(item.gameObject, "Down");
-				item.upImage = Child<Image>(item.gameObject, "Up");
-				item.reverseSlider = function == "Aileron" || function == "Rudder";
-			}
+			Set(panel, "m_" + types[t] + "PanelContent", Child(panels[t], "Content", typeof(RectTransform)));
 		}
+		Set(panel, "m_InputAssignPrefab", StickRowPrefab());
+		FrameLoop.Edit(panel.Setup);
 		Set(panel, "m_Tab", TxTabs(panel.gameObject, panels));
 		return panel.gameObject;
 	}
 
-	// The functions tab: the ESC mode switch over the helicopter's switch functions, one panel for normal
-	// mode (normal and idle up) and one for rpm mode (three rpm switches), each row with its first control.
+	// A stick row: its reverse switch, input drop-down, assign and channel step buttons joined to the row's handlers;
+	// its label, input text, position and arrows.
+	static InputAssignItem StickRowPrefab()
+	{
+		InputAssignItem item = Child<InputAssignItem>(s_Prefabs, "InputAssignItem");
+		SettingsSwitch reverse = TxSwitch(item.gameObject, "Reverse");
+		UnityEventTools.AddPersistentListener(reverse.valueChangedEvent, item.OnReverseClick);
+		Set(item, "m_Reverse", reverse);
+		Dropdown input = TxDropDown(item.gameObject, "Input");
+		UnityEventTools.AddPersistentListener(input.onValueChanged, item.OnDropDown);
+		Set(item, "m_InputDropDown", input);
+		Set(item, "m_InputButton", TxButton(item.gameObject, "Assign", item.OnInputAssignClick));
+		TxButton(item.gameObject, "Prev", item.OnPrevChannel);
+		TxButton(item.gameObject, "Next", item.OnNextChannel);
+		Set(item, "m_InputText", Child<Text>(item.gameObject, "InputText"));
+		Set(item, "m_FunctionText", Child<Text>(item.gameObject, "Label"));
+		Set(item, "m_PositionSlider", Child<Slider>(item.gameObject, "Position"));
+		item.downImage = Child<Image>(item.gameObject, "Down");
+		item.upImage = Child<Image>(item.gameObject, "Up");
+		return item;
+	}
+
+	// The functions tab: the ESC mode switch over the helicopter's switch functions, one panel for normal mode (normal
+	// and idle up) and one for rpm mode (three rpm switches), their rows made from the row prefab by the panel's own
+	// editor set-up (FunctionsPanel.SetupFunctions), which finds the rows among the active ones: the panel is made
+	// shown, as the editor shows it then, and placed in the tab.
 	static GameObject FunctionRows(GameObject config)
 	{
 		FunctionsTab tab = Child<FunctionsTab>(config, "Functions");
 		SettingsSwitch normal = TxSwitch(tab.gameObject, "NormalMode");
 		normal.valueChangedEvent.AddListener(tab.OnNormalSwitch);
 		Set(tab, "m_NormalSwitch", normal);
-		GameObject control = Child(s_Prefabs, "ChannelAssignControl", typeof(RectTransform));
-		ChannelControl(control);
-		string[] common = { "ThrottleHold", "DualRates", "GroundLight", "BailOut", "Weapons" };
+		GameObject row = FunctionRowPrefab();
 		foreach (bool isNormal in new[] { true, false })
 		{
-			FunctionsPanel panel = Child<FunctionsPanel>(tab.gameObject, isNormal ? "Normal" : "Rpm");
-			Set(panel, "m_IsNormalMode", isNormal);
-			GameObject content = Child(panel.gameObject, "Content", typeof(RectTransform));
-			Set(panel, "m_Content", content);
-			List<string> functions = new List<string>(isNormal ? new[] { "Normal", "IdleUp" } : new[] { "RPM1", "RPM2", "RPM3" });
-			functions.AddRange(common);
-			List<ChannelAssignItem> items = new List<ChannelAssignItem>();
-			foreach (string function in functions)
+			FrameLoop.Edit(() =>
 			{
-				ChannelAssignItem item = Child<ChannelAssignItem>(content, function);
-				item.function = item.reference = function;
-				GameObject controls = Child(item.gameObject, "Controls", typeof(RectTransform));
-				ChannelControl(Child(controls, "Control", typeof(RectTransform)));
-				Set(item, "m_ChannelAssignControls", controls);
-				Set(item, "m_ChannelAssignControlPrefab", control);
-				Set(item, "m_Reverse", TxSwitch(item.gameObject, "Reverse"));
-				item.functionText = Child<Text>(item.gameObject, "Label");
-				item.functionText.text = function;
-				item.bgImage = item.gameObject.AddComponent<Image>();
-				items.Add(item);
-			}
-			Set(panel, "m_ChannelAssignItems", items);
-			Set(tab, isNormal ? "m_NormalPanel" : "m_RpmPanel", panel);
+				FunctionsPanel panel = new GameObject(isNormal ? "Normal" : "Rpm", typeof(RectTransform)).AddComponent<FunctionsPanel>();
+				Set(panel, "m_IsNormalMode", isNormal);
+				Set(panel, "m_Content", Child(panel.gameObject, "Content", typeof(RectTransform)));
+				Set(panel, "m_FunctionPrefab", row);
+				typeof(FunctionsPanel).GetMethod("SetupFunctions", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(panel, null);
+				panel.transform.SetParent(tab.transform, false);
+				Set(tab, isNormal ? "m_NormalPanel" : "m_RpmPanel", panel);
+			});
 		}
 		return tab.gameObject;
 	}
 
-	// A switch function's control: its channel, range, reverse and toggle mode.
+	// A switch function row: its controls (the first one in place, more made from the control prefab), the add button
+	// and reverse switch joined to the row's handlers, its label and background.
+	static GameObject FunctionRowPrefab()
+	{
+		ChannelAssignItem item = Child<ChannelAssignItem>(s_Prefabs, "ChannelAssignItem");
+		GameObject controls = Child(item.gameObject, "Controls", typeof(RectTransform));
+		ChannelControl(Child(controls, "Control", typeof(RectTransform)));
+		Set(item, "m_ChannelAssignControls", controls);
+		Set(item, "m_ChannelAssignControlPrefab", ChannelControl(Child(s_Prefabs, "ChannelAssignControl", typeof(RectTransform))).gameObject);
+		TxButton(item.gameObject, "Add", item.OnClickAddChannelControl);
+		SettingsSwitch reverse = TxSwitch(item.gameObject, "Reverse");
+		UnityEventTools.AddPersistentListener(reverse.valueChangedEvent, item.OnReverseClick);
+		Set(item, "m_Reverse", reverse);
+		item.functionText = Child<Text>(item.gameObject, "Label");
+		item.bgImage = item.gameObject.AddComponent<Image>();
+		return item.gameObject;
+	}
+
+	// A switch function's control: its channel (drop-down, step and assign buttons), range (0 to 1, the two handles'
+	// sliders), reverse and toggle mode, delete button and the background that lights while it is on.
 	static ChannelAssignControl ChannelControl(GameObject go)
 	{
 		ChannelAssignControl control = go.AddComponent<ChannelAssignControl>();
-		control.minMaxSlider = Child<RangeSlider>(go, "Range");
+		Set(control, "m_BgPanel", go.AddComponent<Image>());
+		Set(control, "m_MaxValue", 1f);
+		RangeSlider range = Child<RangeSlider>(go, "Range");
+		foreach (string handle in new[] { "Min", "Max" })
+		{
+			Slider slider = Child<Slider>(range.gameObject, handle);
+			UnityEventTools.AddVoidPersistentListener(slider.onValueChanged, handle == "Min" ? (UnityEngine.Events.UnityAction)range.OnMinValueChanged : range.OnMaxValueChanged);
+			Set(range, "m_" + handle + "Slider", slider.gameObject.AddComponent<MaterialUI.MaterialSlider>());
+			Set(range, "m_" + handle + "Handle", Child(slider.gameObject, "Handle", typeof(RectTransform)).GetComponent<RectTransform>());
+		}
+		Set(range, "m_FillArea", Child(range.gameObject, "Fill", typeof(RectTransform)).GetComponent<RectTransform>());
+		control.minMaxSlider = range;
 		control.reverse = TxSwitch(go, "Reverse");
-		Set(control, "m_ToggleMode", TxSwitch(go, "ToggleMode"));
-		Set(control, "m_DropDown", TxDropDown(go, "Channel"));
+		SettingsSwitch toggleMode = TxSwitch(go, "ToggleMode");
+		UnityEventTools.AddPersistentListener(toggleMode.valueChangedEvent, control.OnClickToggleMode);
+		Set(control, "m_ToggleMode", toggleMode);
+		Dropdown channel = TxDropDown(go, "Channel");
+		UnityEventTools.AddPersistentListener(channel.onValueChanged, control.OnDropDown);
+		Set(control, "m_DropDown", channel);
+		Set(control, "m_InputButton", TxButton(go, "Assign", control.OnInputAssignClick));
+		TxButton(go, "Prev", control.OnPrevChannel);
+		TxButton(go, "Next", control.OnNextChannel);
+		TxButton(go, "Delete", control.OnClickDelete);
 		return control;
 	}
 
@@ -288,30 +317,141 @@ public static partial class Boot
 		return go.AddComponent<InputCalibrationPanel>();
 	}
 
-	// The virtual transmitter: the tab groups per vehicle type, its reverse and its dual rate and expo
-	// panels (the rows they read and write are the model's virtual_tx rows, by the controls' names).
+	// The input wizard, on the set-up wizard's own object (so it is there whenever the set-up wizard shows, on the first
+	// run too), shown also by the input configuration's button: the set-up wizard, then the custom transmitter wizard
+	// where the chosen make needs one.
+	static InputSetupWizard InputWizard(InputConfiguration config, SetupWizardDialog setupWizard, TxWizardDialog txWizard)
+	{
+		InputSetupWizard wizard = setupWizard.gameObject.AddComponent<InputSetupWizard>();
+		Set(wizard, "m_SetupWizard", setupWizard);
+		Set(wizard, "m_Wizard", txWizard);
+		TxButton(config.gameObject, "SetupWizard", config.ClickShowInputWizard);
+		return wizard;
+	}
+
+	// The virtual transmitter: the tab groups per vehicle type and its panels, one tab each: reverse, dual rate and
+	// expo, sub-trims, end points, throttle and pitch curves (their graphs), mixes and retracts. The rows they read and
+	// write are the model's virtual_tx rows, by the controls' names.
 	static void VirtualTxPanels(VirtualTransmitter vtx)
 	{
 		foreach (string tabs in new[] { "FixedWing", "Flybar", "Flybarless", "MultiRotor", "Car" })
 			Set(vtx, "m_" + tabs + "Tabs", Child(vtx.gameObject, tabs + "Tabs", typeof(RectTransform)));
+		string[] channels = { "thr", "ail", "ele", "rud", "pitch" };
 		VtxReversePanel reverse = Child<VtxReversePanel>(vtx.gameObject, "Reverse");
 		List<SettingsSwitch> switches = new List<SettingsSwitch>();
-		foreach (string channel in new[] { "thr", "ail", "ele", "rud", "pitch" })
-		{
-			SettingsSwitch item = TxSwitch(reverse.gameObject, channel + "_reverse");
-			item.data = item.name;
-			switches.Add(item);
-		}
+		foreach (string channel in channels)
+			switches.Add(VtxSwitch(reverse.gameObject, channel + "_reverse"));
 		Set(reverse, "m_SettingsSwitches", switches.ToArray());
 		VtxDRandEXPPanel rates = Child<VtxDRandEXPPanel>(vtx.gameObject, "DualRates");
-		SettingsSwitch dualRate = TxSwitch(rates.gameObject, "dr"), expo = TxSwitch(rates.gameObject, "expo");
-		dualRate.data = dualRate.name;
-		expo.data = expo.name;
-		Set(rates, "m_DualRatesSwitch", dualRate);
-		Set(rates, "m_ExponentialSwitch", expo);
-		GameObject[] panels = { reverse.gameObject, rates.gameObject };
+		Set(rates, "m_DualRatesSwitch", VtxSwitch(rates.gameObject, "dr"));
+		Set(rates, "m_ExponentialSwitch", VtxSwitch(rates.gameObject, "expo"));
+
+		// Sub-trims (-100 to 100), saved by the panel a second after a change.
+		VtxSubtrimPanel subtrims = Child<VtxSubtrimPanel>(vtx.gameObject, "SubTrims");
+		List<SettingsSlider> trims = new List<SettingsSlider>();
+		foreach (string channel in channels)
+		{
+			SettingsSlider trim = VtxSlider(subtrims.gameObject, channel + "_subtrim", -100f, 100f);
+			UnityEventTools.AddVoidPersistentListener(trim.slider.onValueChanged, subtrims.OnSettingsSliderValueChanged);
+			trims.Add(trim);
+		}
+		Set(subtrims, "m_SettingsSliders", trims.ToArray());
+		// End points: a low and a high slider per channel (0 to 150).
+		VtxEndpointsPanel endPoints = Child<VtxEndpointsPanel>(vtx.gameObject, "EndPoints");
+		List<EndPointSetting> settings = new List<EndPointSetting>();
+		foreach (string channel in channels)
+		{
+			EndPointSetting setting = Child<EndPointSetting>(endPoints.gameObject, channel);
+			Set(setting, "m_SettingsSlider", new[] { VtxSlider(setting.gameObject, channel + "_epl", 0f, 150f), VtxSlider(setting.gameObject, channel + "_eph", 0f, 150f) });
+			settings.Add(setting);
+		}
+		Set(endPoints, "m_EndPointSettings", settings.ToArray());
+		GameObject throttle = VtxCurvePanel(vtx.gameObject, "ThrottleCurve", "useThrCurves", VtxGraph.VtxGraphType.ThrottleNormalMode, VtxGraph.VtxGraphType.ThrottleRpmMode);
+		GameObject pitch = VtxCurvePanel(vtx.gameObject, "PitchCurve", "usePitCurves", VtxGraph.VtxGraphType.PitchNormalMode, VtxGraph.VtxGraphType.PitchRpmMode);
+		// Mixes: the aileron to rudder mix and its rate.
+		VtxMixesPanel mixes = Child<VtxMixesPanel>(vtx.gameObject, "Mixes");
+		Set(mixes, "m_SwitchesList", new List<SettingsSwitch> { VtxSwitch(mixes.gameObject, "mix_ail_rud") });
+		Set(mixes, "m_SlidersList", new List<SettingsSlider> { VtxSlider(mixes.gameObject, "mix_ail_rud_rate", 0f, 100f) });
+		// Retracts: the switch and the gear channel (channels 5 to 8, stored as the channel).
+		VtxRetractsPanel retracts = Child<VtxRetractsPanel>(vtx.gameObject, "Retracts");
+		Set(retracts, "m_SwitchesList", new List<SettingsSwitch> { VtxSwitch(retracts.gameObject, "retracts") });
+		SettingsDropDown gear = Child<SettingsDropDown>(retracts.gameObject, "gearChannel");
+		gear.data = gear.name;
+		gear.dropdown = TxDropDown(gear.gameObject, "DropDown");
+		for (int channel = 5; channel <= 8; channel++)
+			gear.dropdown.options.Add(new Dropdown.OptionData("Channel " + channel));
+		UnityEventTools.AddPersistentListener(gear.dropdown.onValueChanged, gear.OnDropdownChanged);
+		Set(retracts, "m_DropdownList", new List<SettingsDropDown> { gear });
+
+		GameObject[] panels = { reverse.gameObject, rates.gameObject, subtrims.gameObject, endPoints.gameObject, throttle, pitch, mixes.gameObject, retracts.gameObject };
 		Set(vtx, "m_Panels", new List<GameObject>(panels));
 		TxTabs(vtx.gameObject, panels);
+	}
+
+	// A throttle or pitch curve panel: its switch and curve type, and a graph for normal mode and one for rpm mode.
+	static GameObject VtxCurvePanel(GameObject vtx, string name, string useCurves, VtxGraph.VtxGraphType normalMode, VtxGraph.VtxGraphType rpmMode)
+	{
+		GameObject go = Child(vtx, name, typeof(RectTransform));
+		VtxPanel panel = (VtxPanel)go.AddComponent(name == "ThrottleCurve" ? typeof(VtxThrottleCurvePanel) : typeof(VtxPitchCurvePanel));
+		SettingsSwitch use = VtxSwitch(go, useCurves);
+		Dropdown type = TxDropDown(go, "CurveType");
+		foreach (string curve in new[] { "Normal", "Idle Up", "Hold" })
+			type.options.Add(new Dropdown.OptionData(curve));
+		if (panel is VtxThrottleCurvePanel)
+		{
+			UnityEventTools.AddPersistentListener(use.valueChangedEvent, ((VtxThrottleCurvePanel)panel).OnUseThrottleCurveChanged);
+			UnityEventTools.AddPersistentListener(type.onValueChanged, ((VtxThrottleCurvePanel)panel).OnCurveTypeChanged);
+		}
+		else
+		{
+			UnityEventTools.AddPersistentListener(use.valueChangedEvent, ((VtxPitchCurvePanel)panel).OnUsePitchCurveChanged);
+			UnityEventTools.AddPersistentListener(type.onValueChanged, ((VtxPitchCurvePanel)panel).OnCurveTypeChanged);
+		}
+		Set(panel, "m_UseCurveSwitch", use);
+		Set(panel, "m_CurveType", type);
+		Set(panel, "m_NormalGraph", CurveGraph(go, "NormalGraph", normalMode, new[] { "Normal", "IdleUp", "Hold" }));
+		Set(panel, "m_RpmGraph", CurveGraph(go, "RpmGraph", rpmMode, new[] { "Rpm1", "Rpm2", "Rpm3", "Hold" }));
+		return go;
+	}
+
+	// A curve graph: one chart per curve, shown one at a time by its tabs, and the slider (with its step buttons)
+	// that sets a chosen point (0 to 100).
+	static VtxGraph CurveGraph(GameObject panel, string name, VtxGraph.VtxGraphType graphType, string[] curves)
+	{
+		VtxGraph graph = Child<VtxGraph>(panel, name);
+		Set(graph, "m_GraphType", graphType);
+		List<CP.ProChart.LineChart> charts = new List<CP.ProChart.LineChart>();
+		foreach (string curve in curves)
+			charts.Add(Child<CP.ProChart.LineChart>(graph.gameObject, curve));
+		Set(graph, "m_LineCharts", charts);
+		Set(graph, "m_GraphTab", TxTabs(graph.gameObject, charts.ConvertAll(c => c.gameObject).ToArray()));
+		SettingsSlider value = Child<SettingsSlider>(graph.gameObject, "Value");
+		value.slider = Child<Slider>(value.gameObject, "Slider");
+		value.slider.onValueChanged.AddListener(v => graph.OnValueSliderChanged(value.eventData));
+		value.sliderButtonLeft = TxButton(value.gameObject, "Left", value.LeftButtonClick);
+		value.sliderButtonRight = TxButton(value.gameObject, "Right", value.RightButtonClick);
+		Set(graph, "m_ValueSlider", value);
+		return graph;
+	}
+
+	// A virtual transmitter switch, named as its row.
+	static SettingsSwitch VtxSwitch(GameObject parent, string param)
+	{
+		SettingsSwitch item = TxSwitch(parent, param);
+		item.data = param;
+		return item;
+	}
+
+	// A virtual transmitter slider, named as its row, with its range; its slider is joined to it (it tells its panel).
+	static SettingsSlider VtxSlider(GameObject parent, string param, float min, float max)
+	{
+		SettingsSlider item = Child<SettingsSlider>(parent, param);
+		item.data = param;
+		item.minValue = min;
+		item.maxValue = max;
+		item.slider = Child<Slider>(item.gameObject, "Slider");
+		UnityEventTools.AddVoidPersistentListener(item.slider.onValueChanged, item.OnSliderChanged);
+		return item;
 	}
 
 	// The switch lights in flight and at the workbench, one panel per vehicle type; the helicopter's has its
@@ -334,6 +474,14 @@ public static partial class Boot
 		SettingsSwitch item = Child<SettingsSwitch>(parent, name);
 		Set(item, "m_Slider", Child<Slider>(item.gameObject, "Slider"));
 		return item;
+	}
+
+	// A button joined to its handler (on a prefab, its copies keep the call).
+	static Button TxButton(GameObject parent, string name, UnityEngine.Events.UnityAction handler)
+	{
+		Button button = Child<Button>(parent, name);
+		UnityEventTools.AddPersistentListener(button.onClick, handler);
+		return button;
 	}
 
 	// A drop-down with the text that shows its choice.

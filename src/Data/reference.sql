@@ -188,6 +188,31 @@ INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_
 -- all off.
 INSERT INTO virtual_tx (model_id, param, value) VALUES (3912, 'thr_reverse', '0'), (3912, 'ail_reverse', '0'),
 	(3912, 'ele_reverse', '0'), (3912, 'rud_reverse', '0'), (3912, 'pitch_reverse', '0'), (3912, 'dr', '1'), (3912, 'expo', '1');
+-- Its sub-trims (0) and end points (100), its throttle and pitch curves (off; the points of the normal mode's
+-- curves and of the three rpm switches' curves, as the database's own update lays the rpm curves out), its aileron
+-- to rudder mix (off, rate 0) and its retracts (off, gear on channel 5).
+INSERT INTO virtual_tx (model_id, param, value) VALUES (3912, 'thr_subtrim', '0'), (3912, 'ail_subtrim', '0'),
+	(3912, 'ele_subtrim', '0'), (3912, 'rud_subtrim', '0'), (3912, 'pitch_subtrim', '0'), (3912, 'thr_epl', '100'),
+	(3912, 'thr_eph', '100'), (3912, 'ail_epl', '100'), (3912, 'ail_eph', '100'), (3912, 'ele_epl', '100'),
+	(3912, 'ele_eph', '100'), (3912, 'rud_epl', '100'), (3912, 'rud_eph', '100'), (3912, 'pitch_epl', '100'),
+	(3912, 'pitch_eph', '100'), (3912, 'useThrCurves', '1'), (3912, 'thrCurveType', '0'), (3912, 'usePitCurves', '1'),
+	(3912, 'pitCurveType', '0'), (3912, 'thrPoint0', '0'), (3912, 'thrPoint1', '25'), (3912, 'thrPoint2', '50'),
+	(3912, 'thrPoint3', '75'), (3912, 'thrPoint4', '100'), (3912, 'thrPointi0', '0'), (3912, 'thrPointi1', '25'),
+	(3912, 'thrPointi2', '50'), (3912, 'thrPointi3', '75'), (3912, 'thrPointi4', '100'), (3912, 'thrPointh0', '0'),
+	(3912, 'thrPointh1', '25'), (3912, 'thrPointh2', '50'), (3912, 'thrPointh3', '75'), (3912, 'thrPointh4', '100'),
+	(3912, 'thrPointRpm10', '100'), (3912, 'thrPointRpm11', '82'), (3912, 'thrPointRpm12', '73'), (3912, 'thrPointRpm13', '82'),
+	(3912, 'thrPointRpm14', '100'), (3912, 'thrPointRpm20', '100'), (3912, 'thrPointRpm21', '82'),
+	(3912, 'thrPointRpm22', '73'), (3912, 'thrPointRpm23', '82'), (3912, 'thrPointRpm24', '100'),
+	(3912, 'thrPointRpm30', '100'), (3912, 'thrPointRpm31', '82'), (3912, 'thrPointRpm32', '73'), (3912, 'thrPointRpm33', '82'),
+	(3912, 'thrPointRpm34', '100'), (3912, 'pitPoint0', '0'), (3912, 'pitPoint1', '25'), (3912, 'pitPoint2', '50'),
+	(3912, 'pitPoint3', '75'), (3912, 'pitPoint4', '100'), (3912, 'pitPointi0', '0'), (3912, 'pitPointi1', '25'),
+	(3912, 'pitPointi2', '50'), (3912, 'pitPointi3', '75'), (3912, 'pitPointi4', '100'), (3912, 'pitPointh0', '0'),
+	(3912, 'pitPointh1', '25'), (3912, 'pitPointh2', '50'), (3912, 'pitPointh3', '75'), (3912, 'pitPointh4', '100'),
+	(3912, 'pitPointRpm10', '0'), (3912, 'pitPointRpm11', '25'), (3912, 'pitPointRpm12', '50'), (3912, 'pitPointRpm13', '75'),
+	(3912, 'pitPointRpm14', '100'), (3912, 'pitPointRpm20', '0'), (3912, 'pitPointRpm21', '25'), (3912, 'pitPointRpm22', '50'),
+	(3912, 'pitPointRpm23', '75'), (3912, 'pitPointRpm24', '100'), (3912, 'pitPointRpm30', '0'), (3912, 'pitPointRpm31', '25'),
+	(3912, 'pitPointRpm32', '50'), (3912, 'pitPointRpm33', '75'), (3912, 'pitPointRpm34', '100'), (3912, 'mix_ail_rud', '1'),
+	(3912, 'mix_ail_rud_rate', '0'), (3912, 'retracts', '1'), (3912, 'gearChannel', '5');
 
 -- The shipped sceneries (SceneryManager.m_Sceneries of the boot scene lists them; the selector shows them):
 -- 17, the code's default scenery (DatabaseManager.GetCurrentSceneId), and 18, a race track. The resource

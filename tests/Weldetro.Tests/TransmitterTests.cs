@@ -29,7 +29,8 @@ namespace Weldetro.Tests
 
 		// The first column of the first row.
 		static string Scalar(string sql) => db.ExecuteQuery(sql).rows.FirstOrDefault()?.fieldPairs[0].value;
-		static int CmapAxis(string function) => JsonUtility.FromJson<CMapData>(Scalar("select cmap from rx_map where value='" + function + "' and type='heli'")).axis;
+		static int CmapAxis(string function) => JsonUtility.FromJson<CMapData>(db.ExecuteQuery("select value, cmap from rx_map where type='heli'").rows
+			.Single(r => Util.GetFieldValue(r, "value") == function).fieldPairs[1].value).axis;
 
 		// A profile of a make, added and selected as the transmitters panel does; removed by Drop.
 		static TransmitterProfile UseProfile(string make)
@@ -145,13 +146,16 @@ namespace Weldetro.Tests
 		}
 
 		// Job 11: export the current profile to a file and import it as a new profile. The other tabs' panels hear the
-		// same file dialog (their tabs were shown before): none of them writes or reads a controller map.
+		// same file dialog (their tabs were shown before): none of them writes or reads a controller map, not even the
+		// device panel whose own export was cancelled.
 		[Fact]
 		public void ProfileIsExportedAndImportedAsNewProfile()
 		{
 			Open();
-			foreach (string tab in new[] { "Settings", "Functions" })
-				Tab(tab);
+			Tab("Settings");
+			config.GetComponentInChildren<TxDevicePanel>().ClickSave();
+			UIManager.instance.fileBrowser.ClickCancel();
+			Tab("Functions");
 			var panel = TransmittersTab();
 			TransmitterProfile exported = tx.currentProfile;
 			panel.ClickSave();
@@ -237,12 +241,13 @@ namespace Weldetro.Tests
 			Drop(profile);
 		}
 
-		// Job 14: the settings tab's device panel: transmitter make, adapter and device, reset to the make's preset.
+		// Job 14: the settings tab's device panel: transmitter make, adapter and device, reset to the make's preset; its
+		// deadband panel: deadband, device, and bind offered for a DSMX adapter.
 		[Fact]
 		public void DevicePanelStoresMakeAdapterDeviceAndResetsToPreset()
 		{
 			var profile = UseProfile("Graupner");
-			Joystick stick = ReInput.controllers.AddJoystick("Panel Radio", 8, 8);
+			Joystick stick = ReInput.controllers.AddJoystick("Panel Radio", 8, 8), spare = ReInput.controllers.AddJoystick("Spare Radio", 8, 8);
 			Open();
 			Tab("Settings");
 			var panel = config.GetComponentInChildren<TxDevicePanel>();
@@ -259,13 +264,27 @@ namespace Weldetro.Tests
 			Assert.Equal("gamepad", tx.currentProfile.adapterMode);
 			panel.OnResetClick();
 			Assert.Equal("Multiplex", Scalar("select emulation from rx_map where value='Throttle' and type='heli'"));
+			// The deadband panel: its slider stores the deadband, its devices drop-down the device; a DSMX adapter offers bind.
+			var deadbands = config.GetComponentInChildren<InputSettingsPanel>();
+			In<SettingsSlider>(deadbands, "CyclicDeadband").slider.value = 30;
+			Assert.Equal(30, db.GetSettingAsInt("cyclicDeadband"));
+			Dropdown otherDevices = In<Dropdown>(deadbands, "Devices");
+			otherDevices.value = otherDevices.options.FindIndex(o => o.text == "Spare Radio");
+			Assert.Equal("Spare Radio", db.GetSetting("selectedJoystick"));
+			Assert.False(In<Button>(deadbands, "Bind").interactable);
+			In<Dropdown>(deadbands, "Adapter").value = Array.FindIndex(Booted.app.adapterModeOptions, o => o.value.Contains("dsmx"));
+			FrameLoop.Step();
+			Assert.True(In<Button>(deadbands, "Bind").interactable);
+			Assert.Equal("usb_dsmx", Booted.app.inputMode);
 			Close();
 			ReInput.controllers.RemoveJoystick(stick);
+			ReInput.controllers.RemoveJoystick(spare);
 			Drop(profile);
 		}
 
 		// The sticks tab's row of a helicopter function.
-		static InputAssignItem StickRow(string function) => In<InputAssignItem>(In<InputAssignPanel>(config, "Sticks"), function);
+		static InputAssignItem StickRow(string function) => In<InputAssignPanel>(config, "Sticks").gameObject.GetComponentsInChildren<InputAssignItem>(true)
+			.First(i => i.function == function && i.modelType == Model.ModelType.E_MODEL_TYPE_HELICOPTER);
 
 		// Job 15: export the controller map from the device panel and import it over a changed mapping; the transmitters
 		// panel, which hears the same dialog, adds no profile.
@@ -283,19 +302,21 @@ namespace Weldetro.Tests
 			var saved = JsonUtility.FromJson<joystick_map_data>(File.ReadAllText(Directory.GetFiles(docs, "sticks.*map").Single()));
 			Assert.Equal(3, saved.functions.Single(f => f.function == "Rudder" && f.modelType == "heli").channel);
 			Assert.Empty(Directory.GetFiles(docs, "sticks*tx"));
-			item.OnNextChannel();
+			// The rows of the tabs not shown were set up when the dialog first showed: none is written unassigned.
+			Assert.DoesNotContain(saved.functions, f => f.channel == -1);
+			In<Button>(item, "Next").onClick.Invoke();
 			Assert.Equal(4, CmapAxis("Rudder"));
 			int profiles = tx.transmitterProfiles.Profiles.Count;
 			panel.ClickImport();
 			Submit(Directory.GetFiles(docs, "sticks.*map").Single());
-			Assert.Equal("3", Scalar("select cmap from rx_map where value='Rudder' and type='heli'"));
+			Assert.Equal(3, CmapAxis("Rudder"));
 			Assert.Equal(3, item.cmap);
 			Assert.Equal(profiles, tx.transmitterProfiles.Profiles.Count);
 			Close();
 			Drop(profile);
 		}
 
-		// Job 16: the sticks tab: assign a stick channel by moving the stick, and reverse it.
+		// Job 16: the sticks tab: assign a stick channel by moving the stick, reverse it, and choose one in the drop-down.
 		[Fact]
 		public void StickChannelIsAssignedByMovingItAndReversed()
 		{
@@ -305,26 +326,27 @@ namespace Weldetro.Tests
 			Tab("Sticks");
 			var item = StickRow("Elevator");
 			Assert.Equal(2, item.cmap);
-			item.OnInputAssignClick();
+			In<Button>(item, "Assign").onClick.Invoke();
 			stick.SetAxisRaw(6, 0.9f);
 			Assert.True(Booted.RunUntil(() => !item.isAssigning));
 			Assert.Equal(6, item.cmap);
 			Assert.Equal(6, CmapAxis("Elevator"));
-			Get<SettingsSwitch>(item, "m_Reverse").isOn = true;
-			item.OnReverseClick();
+			In<SettingsSwitch>(item, "Reverse").ClickToggle();
 			Assert.Equal("true", Scalar("select reverse from rx_map where channel=3 and type='heli'"));
 			Assert.True(tx.currentProfile.functions.First(c => c.value == "Elevator").reverse);
 			// The item told the core that the map changed (setAdapterMode): the core's state has channel 3 on axis 6, reversed.
 			FrameLoop.Step();
 			Assert.Equal(6, Booted.app.weldetroState.playerInputState.map[2]);
 			Assert.Equal(1, Booted.app.weldetroState.playerInputState.reversed[2]);
+			In<Dropdown>(item, "Input").value = 2 + 5;
+			Assert.Equal(5, CmapAxis("Elevator"));
 			Close();
 			Unplug(stick);
 			Drop(profile);
 		}
 
-		// Job 17: the functions tab: a switch function with two controls, a range and toggle mode, kept as cmap JSON,
-		// flown by the core as saved, and read back.
+		// Job 17: the functions tab (its rows labelled by the panel's set-up): a switch function with two controls, a range
+		// and toggle mode, kept as cmap JSON, flown by the core as saved, and read back; the row's reverse switch.
 		[Fact]
 		public void SwitchFunctionControlsAreSavedAsCmapAndReadBack()
 		{
@@ -332,17 +354,21 @@ namespace Weldetro.Tests
 			Open();
 			Tab("Functions");
 			var item = config.GetComponentsInChildren<ChannelAssignItem>().First(i => i.function == "ThrottleHold");
+			Assert.Equal("Rescue", config.GetComponentsInChildren<ChannelAssignItem>().First(i => i.function == "BailOut").functionText.text);
 			var controls = Get<GameObject>(item, "m_ChannelAssignControls");
 			var first = controls.GetComponentInChildren<ChannelAssignControl>();
-			first.OnNextChannel();
-			first.toggleMode.isOn = true;
-			first.OnClickToggleMode();
-			item.OnClickAddChannelControl();
+			Assert.Equal(1f, first.minMaxSlider.maxValue);
+			In<Button>(first, "Next").onClick.Invoke();
+			In<SettingsSwitch>(first, "ToggleMode").ClickToggle();
+			// In its range (no stick: centred), the toggled control lights its background.
+			FrameLoop.Step();
+			Assert.Equal((Color)first.highlightColour, first.GetComponent<Image>().color);
+			In<Button>(item, "Add").onClick.Invoke();
 			var second = controls.GetComponentsInChildren<ChannelAssignControl>()[1];
-			second.minMaxSlider.minValue = 0.4f;
-			second.minMaxSlider.maxValue = 0.6f;
-			second.OnNextChannel();
-			second.OnNextChannel();
+			In<Slider>(second, "Min").value = 0.4f;
+			In<Slider>(second, "Max").value = 0.6f;
+			In<Button>(second, "Next").onClick.Invoke();
+			In<Button>(second, "Next").onClick.Invoke();
 			Assert.NotEqual(first.cmap, second.cmap);
 			var saved = JsonUtility.FromJson<CMapData>(Scalar("select cmap from rx_map where value='ThrottleHold' and type='heli'"));
 			Assert.Equal(first.cmap, saved.axis);
@@ -357,6 +383,8 @@ namespace Weldetro.Tests
 			Assert.Equal(2, reread.Length);
 			Assert.True(reread[0].isToggleMode);
 			Assert.Equal(0.6f, reread[1].minMaxSlider.maxValue);
+			item.transform.Find("Reverse").GetComponent<SettingsSwitch>().ClickToggle();
+			Assert.Equal("true", Scalar("select reverse from rx_map where value='ThrottleHold' and type='heli'"));
 			UnityEngine.Object.DestroyImmediate(reread[1].gameObject);
 			Close();
 			Drop(profile);
@@ -371,7 +399,7 @@ namespace Weldetro.Tests
 			LoadingManager.instance.SelectReferenceModelAndGoToWB(app.selectedModelData.referenceId, name);
 			Assert.True(Booted.RunUntil(() => app.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH && app.isSceneReady
 				&& LoadingManager.instance.loadingState == LoadingManager.LoadingState.None && app.modelController.modelAvatar, 1200));
-			return int.Parse(Scalar("select id from configured_models where ref_model_row_id = " + app.selectedModelData.referenceId + " and name = '" + name + "'"));
+			return db.GetStateValueAsInt("model_id");
 		}
 
 		// The virtual transmitter, shown with its key (V); at the workbench its panels read the loaded model's rows.
@@ -385,17 +413,21 @@ namespace Weldetro.Tests
 			return vtx;
 		}
 
-		static string VtxRow(int model, string param) => Scalar("select value from virtual_tx where param = '" + param + "' and model_id = " + model);
+		static string VtxRow(int model, string param) => db.ExecuteQuery("select model_id, param, value from virtual_tx").rows
+			.Single(r => Util.GetFieldValue(r, "model_id") == model.ToString() && Util.GetFieldValue(r, "param") == param).fieldPairs[2].value;
 
 		// Job 18: virtual transmitter programming: the picked model comes with its virtual transmitter rows; a reverse
-		// switch writes them and tells the core, which keeps the value. Leaves the program to be started afresh.
+		// switch writes them and tells the core, which keeps the value. So do the sub-trim, end point, curve, mix and
+		// retract panels' controls, and a point of a curve's graph (the sliders and the graph a moment later). Leaves
+		// the program to be started afresh.
 		[Fact]
 		public void VirtualTransmitterReverseSwitchWritesModelRowsAndTellsTheCore()
 		{
 			try
 			{
 				int model = PickHangarHeli("Vtx Heli");
-				var reverse = ShowVirtualTransmitter().GetComponentInChildren<VtxReversePanel>();
+				var vtx = ShowVirtualTransmitter();
+				var reverse = vtx.GetComponentInChildren<VtxReversePanel>();
 				SettingsSwitch aileron = In<SettingsSwitch>(reverse, "ail_reverse");
 				Assert.False(aileron.isOn);
 				aileron.ClickToggle();
@@ -403,6 +435,34 @@ namespace Weldetro.Tests
 				Assert.Equal("0", VtxRow(model, "ele_reverse"));
 				Assert.Equal("1", CoreWorld.virtualTx["ail_reverse"]);
 				Assert.Equal("0", CoreWorld.virtualTx["ele_reverse"]);
+				Tab("SubTrims", vtx);
+				In<SettingsSlider>(vtx, "ail_subtrim").slider.value = -20;
+				Assert.True(Booted.RunUntil(() => VtxRow(model, "ail_subtrim") == "-20"));
+				Tab("EndPoints", vtx);
+				In<SettingsSlider>(vtx, "ail_eph").slider.value = 120;
+				Assert.True(Booted.RunUntil(() => VtxRow(model, "ail_eph") == "120"));
+				Tab("PitchCurve", vtx);
+				In<SettingsSwitch>(vtx, "usePitCurves").ClickToggle();
+				Assert.Equal("0", VtxRow(model, "usePitCurves"));
+				Tab("ThrottleCurve", vtx);
+				var curve = In<VtxThrottleCurvePanel>(vtx, "ThrottleCurve");
+				In<SettingsSwitch>(curve, "useThrCurves").ClickToggle();
+				In<Dropdown>(curve, "CurveType").value = 1;
+				Assert.Equal("0", VtxRow(model, "useThrCurves"));
+				Assert.Equal("1", VtxRow(model, "thrCurveType"));
+				// In rpm mode the rpm switches' graph shows, its first curve chosen: its third point is set to 60.
+				var graph = curve.GetComponentInChildren<VtxGraph>();
+				Assert.Equal("RpmGraph", graph.name);
+				graph.GetComponentInChildren<CP.ProChart.LineChart>().onSelectDelegate(0, 2);
+				In<SettingsSlider>(graph, "Value").slider.value = 60;
+				Assert.True(Booted.RunUntil(() => VtxRow(model, "thrPointRpm12") == "60"));
+				Assert.Equal("60", CoreWorld.virtualTx["thrPointRpm12"]);
+				Tab("Mixes", vtx);
+				In<SettingsSwitch>(vtx, "mix_ail_rud").ClickToggle();
+				Assert.Equal("0", VtxRow(model, "mix_ail_rud"));
+				Tab("Retracts", vtx);
+				In<SettingsDropDown>(vtx, "gearChannel").dropdown.value = 2;
+				Assert.Equal("7", VtxRow(model, "gearChannel"));
 			}
 			finally
 			{
@@ -467,6 +527,18 @@ namespace Weldetro.Tests
 				Assert.Equal("Wizard Radio", db.GetSetting("selectedJoystick"));
 				Assert.Equal("gamepad", db.GetSetting("adapter_mode"));
 				Assert.Contains("Futaba", PlayerPrefs.GetString("setup_wizard_data"));
+				// The input wizard took the finish: the make is the current profile's.
+				Assert.Equal("Futaba", tx.currentProfile.preset);
+				// The input configuration's wizard button shows the input wizard again.
+				Open();
+				In<Button>(config, "SetupWizard").onClick.Invoke();
+				Assert.True(wizard.gameObject.activeInHierarchy);
+				FrameLoop.Step();
+				In<Dropdown>(wizard, "Make").value = app.GetTxMakes().IndexOf("Hitec");
+				wizard.ClickFinish();
+				Assert.False(wizard.gameObject.activeSelf);
+				Assert.Equal("Hitec", tx.currentProfile.preset);
+				Close();
 			}
 			finally
 			{
