@@ -50,6 +50,8 @@ public static partial class Boot
 		Button delete = Child<Button>(myModels.gameObject, "Delete");
 		delete.onClick.AddListener(myModels.ClickDelete);
 		Set(myModels, "m_DeleteButton", delete);
+		Child<Button>(myModels.gameObject, "Import").onClick.AddListener(myModels.ClickImport);
+		Child<Button>(myModels.gameObject, "Export").onClick.AddListener(myModels.ClickExport);
 		myModels.gameObject.SetActive(false);
 		ModelHangerPanel online = Child<OnlineModelsPanel>(d, "OnlineModelsPanel");
 		online.gameObject.SetActive(false);
@@ -109,23 +111,31 @@ public static partial class Boot
 		return info;
 	}
 
-	// The part change: the parts that can take the selected part's place, and the chosen one's properties.
+	// The part change: the parts that can take the selected part's place, the chosen one's properties, apply and cancel.
 	static void ComponentChange(ComponentChange change, GameObject item)
 	{
 		Set(change, "m_ScrollContent", Child(change.gameObject, "Content", typeof(RectTransform)));
 		Set(change, "m_ComponentItemPrefab", item);
 		Set(change, "m_ComponentInfo", ComponentInfo(change.gameObject));
+		Child<Button>(change.gameObject, "Apply").onClick.AddListener(change.ClickApply);
+		Child<Button>(change.gameObject, "Cancel").onClick.AddListener(change.ClickCancel);
 	}
 
 	// The part set-up: one panel per part type (hidden until its part is selected), the part's properties, the
-	// apply and cancel or close buttons.
+	// button that changes the part, the apply and cancel or close buttons.
 	static void ComponentConfig(ComponentConfig config)
 	{
 		GameObject d = config.gameObject;
 		Set(config, "m_ComponentInfo", ComponentInfo(d));
+		Child<Button>(d, "Change").onClick.AddListener(s_UI.ClickChangeComponent);
 		ComponentConfigButtons buttons = Child<ComponentConfigButtons>(d, "Buttons");
-		Set(buttons, "m_ApplyAndCancelPanel", Child(buttons.gameObject, "ApplyAndCancel", typeof(RectTransform)));
-		Set(buttons, "m_ClosePanel", Child(buttons.gameObject, "Close", typeof(RectTransform)));
+		GameObject applyAndCancel = Child(buttons.gameObject, "ApplyAndCancel", typeof(RectTransform));
+		Child<Button>(applyAndCancel, "Apply").onClick.AddListener(config.ClickApply);
+		Child<Button>(applyAndCancel, "Cancel").onClick.AddListener(config.ClickCancel);
+		Set(buttons, "m_ApplyAndCancelPanel", applyAndCancel);
+		GameObject close = Child(buttons.gameObject, "Close", typeof(RectTransform));
+		Child<Button>(close, "Close").onClick.AddListener(config.ClickConfigClose);
+		Set(buttons, "m_ClosePanel", close);
 		config.componentConfigButtons = buttons;
 
 		var battery = ConfigPanel<ComponentConfigBattery>(d, "wbbattery");
@@ -281,11 +291,13 @@ public static partial class Boot
 		mode.captionText = Child<Text>(mode.gameObject, "Caption");
 		mode.onValueChanged.AddListener(flybarless.OnFlybarlessModeValueChanged);
 		Set(flybarless, "m_FlybarlessMode", mode);
+		Child<Button>(quick, "Apply").onClick.AddListener(flybarless.ClickApply);
 
 		GameObject tail = s_UI.quickTail.gameObject;
 		QuickTail quickTail = tail.AddComponent<QuickTail>();
 		tail.AddComponent<FlEqHelperService>();
 		Set(quickTail, "m_Sliders", TuningSliders(tail, quickTail.OnSliderChanged, "FlEqGyroHLGain", "FlEqGyroServoOffset"));
+		Child<Button>(tail, "Apply").onClick.AddListener(quickTail.ClickApply);
 
 		GameObject multi = Child(s_UI.modelSettings.gameObject, "MultiRotorSettings", typeof(RectTransform));
 		MultiRotorSettings settings = multi.AddComponent<MultiRotorSettings>();
@@ -343,14 +355,20 @@ public static partial class Boot
 		Set(curve, "m_TranslateSlider", Slider(curve.gameObject, "TranslateBy", 0, 10));
 		Set(curve, "m_ScaleSlider", Slider(curve.gameObject, "ScaleBy", 0, 1));
 		Set(panel, "m_Curve", curve);
+		Child<Button>(panel.gameObject, "Open").onClick.AddListener(panel.ClickOpen);
+		Child<Button>(panel.gameObject, "Save").onClick.AddListener(panel.ClickSave);
+		Child<Button>(panel.gameObject, "Reset").onClick.AddListener(panel.ClickReset);
 	}
 
-	// The model editor: the object's name or id, its joint limits and its properties.
+	// The model editor: the object's name or id, its joint limits and its properties; Update shows the object's
+	// limits and properties, Reload writes its limits and reloads it.
 	static void ModelEditor(ModelEditor editor)
 	{
 		Set(editor, "m_SelectedObjectText", Child<InputField>(editor.gameObject, "Object"));
 		Set(editor, "m_AngularLimitsText", Child<Text>(editor.gameObject, "AngularLimits"));
 		Set(editor, "m_PropertiesText", Child<Text>(editor.gameObject, "Properties"));
+		Child<Button>(editor.gameObject, "Update").onClick.AddListener(editor.OnClickUpdate);
+		Child<Button>(editor.gameObject, "Reload").onClick.AddListener(editor.OnClickReload);
 	}
 
 	// The workbench camera, with the selection buffer that picks a part under the mouse through a camera of its

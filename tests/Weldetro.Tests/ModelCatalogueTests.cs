@@ -102,9 +102,9 @@ namespace Weldetro.Tests
 			ModelIcon icon = Assert.Single(Icons(myModels));
 			Assert.Equal(copy, icon.configModelId);
 			icon.ClickIcon();
-			myModels.ClickExport();
+			myModels.transform.Find("Export").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 
-			myModels.ClickImport();
+			myModels.transform.Find("Import").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			FileBrowserDialog files = UIManager.instance.fileBrowser;
 			Assert.True(files.dialog.visible);
 			uFileBrowser.FileBrowser browser = files.GetComponent<uFileBrowser.FileBrowser>();

@@ -45,6 +45,12 @@ namespace Weldetro.Tests
 			return Booted.Value("SELECT value FROM attribs WHERE configured_model_id = $0 AND title = $1 AND applied = $2", row, title, applied);
 		}
 
+		// A user's click on a button of the boot's dialog, found by its path under the dialog.
+		static void Click(Component dialog, string path)
+		{
+			dialog.transform.Find(path).GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+		}
+
 		static List<ModelIcon> Icons(ModelHangerPanel panel)
 		{
 			return Get<List<ModelIcon>>(panel, "m_ModelIcons");
@@ -138,7 +144,7 @@ namespace Weldetro.Tests
 			Workbench();
 			int pinion = Part("WBpinion");
 			Select<ComponentConfigPinion>("Pinion");
-			ui.ClickChangeComponent();
+			Click(ui.componentConfig, "Change");
 			ComponentChange change = ui.componentChange;
 			Assert.True(change.dialog.visible);
 			Assert.True(Booted.RunUntil(() => Items(change).Count == 3));
@@ -148,15 +154,15 @@ namespace Weldetro.Tests
 			Assert.Equal("14", Attrib(pinion, "FlEqPinionGearTeeth", "false"));
 			ComponentInfo info = Get<ComponentInfo>(change, "m_ComponentInfo");
 			Assert.Equal("14", Get<GameObject>(info, "m_ScrollContent").GetComponentInChildren<ComponentInfoItem>().GetComponentsInChildren<Text>()[1].text);
-			change.ClickCancel();
+			Click(change, "Cancel");
 			Assert.Null(Attrib(pinion, "FlEqPinionGearTeeth", "false"));
 			Assert.True(ui.componentSelector.dialog.visible);
 
 			Select<ComponentConfigPinion>("Pinion");
-			ui.ClickChangeComponent();
+			Click(ui.componentConfig, "Change");
 			Assert.True(Booted.RunUntil(() => Items(change).Count == 3));
 			Items(change)[2].ClickComponentItem();
-			change.ClickApply();
+			Click(change, "Apply");
 			Assert.Equal("14", Attrib(pinion, "FlEqPinionGearTeeth"));
 			Assert.Null(Attrib(pinion, "PinionSizes"));
 			Assert.Equal("Pinion 14T", Value("SELECT name FROM configured_models WHERE id = " + pinion));
@@ -176,7 +182,7 @@ namespace Weldetro.Tests
 			Assert.Equal(new[] { "4.8V", "6V" }, voltage.options.Select(o => o.text));
 			voltage.value = 1;
 			Assert.Equal("6.0V", Attrib(Part("WBservo"), "Voltage"));
-			config.ClickApply();
+			Click(config, "Buttons/ApplyAndCancel/Apply");
 
 			var governor = Select<ComponentConfigGovernor>("Governor");
 			SettingsSlider rpm = Get<SettingsSlider>(governor, "m_GovernorRpmSlider");
@@ -185,24 +191,25 @@ namespace Weldetro.Tests
 			Assert.Equal(1500f, rpm.GetValueAsFloat());
 			int row = Part("WBgovernor");
 			rpm.slider.value = 1800f;
-			config.ClickApply();
+			Click(config, "Buttons/ApplyAndCancel/Apply");
 			Assert.Equal("1800", Attrib(row, "FlEqGovReqHeadRPM"));
 			Select<ComponentConfigGovernor>("Governor");
 			governor.transform.Find("Normal/Button").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-			config.ClickApply();
+			Click(config, "Buttons/ApplyAndCancel/Apply");
 			Assert.Equal("true", DatabaseManager.instance.GetSetting("normalMode"));
 			Select<ComponentConfigGovernor>("Governor");
 			Get<Dropdown>(governor, "m_GovernorModeDropdown").value = 0;
 			Assert.True(Booted.RunUntil(() => Attrib(row, "FlEqGovReqHeadRPM") == "0" && Attrib(row, "FlEqGovMode") == "0"));
-			config.ClickApply();
+			Click(config, "Buttons/ApplyAndCancel/Apply");
 
-			// The gyro's sliders show dialog units: a decay time of 3 s is 71; 81 is stored as 2 s.
+			// The gyro's sliders show dialog units: a decay time of 3 s is 71; 81 is stored as 2 s (the panel writes its
+			// edits every 3 s and shows Close alone).
 			var gyro = Select<ComponentConfigFlybarless>("Gyro");
 			SettingsSlider decay = Get<SettingsSlider[]>(gyro, "m_SlidersM1")[0];
 			Assert.Equal(71f, decay.GetValueAsFloat(), 3);
 			decay.slider.value = 81f;
-			config.ClickApply();
 			Assert.True(Booted.RunUntil(() => Attrib(Part("WBflybarless"), "FlEqVBarDecayTime") == "2"));
+			Click(config, "Buttons/Close/Close");
 			Assert.True(ui.componentSelector.dialog.visible);
 		}
 
@@ -218,7 +225,7 @@ namespace Weldetro.Tests
 			Assert.Equal("13", teeth.options[teeth.value].text);
 
 			teeth.value = 2;
-			ui.componentConfig.ClickApply();
+			Click(ui.componentConfig, "Buttons/ApplyAndCancel/Apply");
 			int row = Part("WBpinion");
 			Assert.Equal("14", Attrib(row, "FlEqPinionGearTeeth"));
 			Assert.Equal("14T", Attrib(row, "Label"));
@@ -244,7 +251,7 @@ namespace Weldetro.Tests
 			Dropdown mode = Get<Dropdown>(quick, "m_FlybarlessMode");
 			// The gyro picked (its response mode is the selected part's), then its quick dialog shown by name.
 			Select<ComponentConfigFlybarless>("Gyro");
-			ui.componentConfig.ClickCancel();
+			Click(ui.componentConfig, "Buttons/Close/Close");
 			ui.ShowDialog("quick_flybarless");
 			Assert.True(Booted.RunUntil(() => !quick.isInitialising && mode.value == 1 && fbl[1].GetValueAsFloat() == 71f));
 			Assert.Equal(30f, fbl[0].GetValueAsFloat(), 3);
@@ -252,7 +259,7 @@ namespace Weldetro.Tests
 			Assert.Equal(45f, fbl[0].GetValueAsFloat());
 			Assert.Equal("0.45", Attrib(gyro, "FlEqVBarAilGain"));
 			fbl[0].slider.value = 50f;
-			quick.ClickApply();
+			Click(quick, "Apply");
 			Assert.True(Booted.RunUntil(() => !ui.quickSettings.visible));
 			Assert.Equal("0.5", Attrib(gyro, "FlEqVBarAilGain"));
 
@@ -264,7 +271,7 @@ namespace Weldetro.Tests
 			Assert.Equal(20f, tail[1].GetValueAsFloat(), 3);
 			tail[0].slider.value = 0.8f;
 			tail[1].slider.value = 30f;
-			quickTail.ClickApply();
+			Click(quickTail, "Apply");
 			Assert.Equal("0.8", Attrib(gyro, "FlEqGyroHLGain"));
 			Assert.Equal("0.6", Attrib(gyro, "FlEqGyroServoOffset"));
 			// The servo offset is also a VBar mode value: it goes in its place (13th) in the draft of the stored mode's row.
@@ -319,7 +326,7 @@ namespace Weldetro.Tests
 			string file = Path.Combine(folder, "wing.dat");
 			float[] points = { 0f, 0.2f, 0.01f, -0.05f, 0.1f, 0.6f, 0.02f, -0.04f };
 			WriteFloats(file, points, 3);
-			panel.ClickOpen();
+			Click(panel, "Open");
 			FileBrowserDialog files = ui.fileBrowser;
 			Assert.True(files.dialog.visible);
 			files.GetComponent<uFileBrowser.FileBrowser>().FileName = "wing.dat"; // the user's pick in the list
@@ -340,10 +347,10 @@ namespace Weldetro.Tests
 			SettingsSlider value = Get<SettingsSlider>(curve, "m_ValueSlider");
 			Assert.Equal(30f, value.GetValueAsFloat(), 3);
 			value.slider.value = 40f;
-			panel.ClickSave();
+			Click(panel, "Save");
 			Assert.Equal(new[] { 0f, 0.2f, 0.01f, -0.05f, 0.1f, 0.8f, 0.02f, -0.04f }, Floats(file));
 
-			panel.ClickReset();
+			Click(panel, "Reset");
 			Assert.Equal(Floats(file), Floats(Path.Combine(Booted.folder, "Data", "MainFoil.dat")));
 		}
 
@@ -442,14 +449,14 @@ namespace Weldetro.Tests
 			ModelEditor editor = ui.modelEditor;
 			Assert.True(editor.dialog.visible);
 			Get<InputField>(editor, "m_SelectedObjectText").text = "42";
-			editor.OnClickUpdate();
+			Click(editor, "Update");
 
 			// A doubled space, a decimal comma or two values leave the limits as they were.
 			Text limits = Get<Text>(editor, "m_AngularLimitsText");
 			foreach (string text in new[] { "10 20.5 30", "10  20 30", "1,5 2 3", "10 20" })
 			{
 				limits.text = text;
-				editor.OnClickReload();
+				Click(editor, "Reload");
 			}
 			Assert.Equal("10 20.5 30", Value("SELECT value FROM refdb.object_attributes WHERE object_id = 42 AND name = 'alimits'"));
 		}
