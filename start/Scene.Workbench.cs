@@ -122,7 +122,7 @@ public static partial class Boot
 	}
 
 	// The part set-up: one panel per part type (hidden until its part is selected), the part's properties, the
-	// button that changes the part, the apply and cancel or close buttons.
+	// button that changes the part, the apply and cancel panel (its Apply) or the close panel (its Close).
 	static void ComponentConfig(ComponentConfig config)
 	{
 		GameObject d = config.gameObject;
@@ -131,7 +131,6 @@ public static partial class Boot
 		ComponentConfigButtons buttons = Child<ComponentConfigButtons>(d, "Buttons");
 		GameObject applyAndCancel = Child(buttons.gameObject, "ApplyAndCancel", typeof(RectTransform));
 		Child<Button>(applyAndCancel, "Apply").onClick.AddListener(config.ClickApply);
-		Child<Button>(applyAndCancel, "Cancel").onClick.AddListener(config.ClickCancel);
 		Set(buttons, "m_ApplyAndCancelPanel", applyAndCancel);
 		GameObject close = Child(buttons.gameObject, "Close", typeof(RectTransform));
 		Child<Button>(close, "Close").onClick.AddListener(config.ClickConfigClose);
