@@ -103,9 +103,9 @@ namespace Weldetro.Tests
 			Assert.Equal(2, Icons(myModels).Count);
 			ModelIcon icon = Icons(myModels).Find(i => i.configModelId == copy);
 			icon.ClickIcon();
-			myModels.ClickExport();
+			myModels.transform.Find("Export").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 
-			myModels.ClickImport();
+			myModels.transform.Find("Import").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			FileBrowserDialog files = UIManager.instance.fileBrowser;
 			Assert.True(files.dialog.visible);
 			uFileBrowser.FileBrowser browser = files.GetComponent<uFileBrowser.FileBrowser>();
