@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using CP.ProChart;
 using LapinerTools.Steam.Data;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -42,6 +43,8 @@ public static partial class Boot
 		Set(modelIcon, "m_Thumb", Child<Image>(icon, "Thumb"));
 		Set(modelIcon, "m_HighlightImage", icon.AddComponent<Image>());
 		Set(modelIcon, "m_SceneNameText", Child<Text>(icon, "Name"));
+		// The icon is a button: a click picks its model.
+		UnityEventTools.AddPersistentListener(icon.AddComponent<Button>().onClick, modelIcon.ClickIcon);
 		ModelHangerPanel models = HangerPanel<ModelSelectPanel>(hangar, "ModelSelectPanel", icon, name);
 		MyModelsPanel myModels = HangerPanel<MyModelsPanel>(hangar, "MyModelsPanel", icon, name);
 		// Workbench and Fly: a shipped model's pick is taken on by the dialog, one of My Models' by its panel.
@@ -86,11 +89,13 @@ public static partial class Boot
 		panel.transform.Find("Fly").GetComponent<Button>().onClick.AddListener(fly);
 	}
 
-	// A part in the component selector's and the part change's lists: its thumbnail and its name.
+	// A part in the component selector's and the part change's lists: its thumbnail and its name; the item is a
+	// button that picks its part.
 	static GameObject ComponentItemPrefab()
 	{
 		GameObject item = Child(s_Prefabs, "ComponentItem", typeof(RectTransform));
 		ModelComponentItem component = item.AddComponent<ModelComponentItem>();
+		UnityEventTools.AddPersistentListener(item.AddComponent<Button>().onClick, component.ClickComponentItem);
 		component.thumb = Child<Image>(item, "Thumb");
 		component.text = Child<Text>(item, "Text");
 		return item;

@@ -32,6 +32,21 @@ namespace Weldetro.Tests
 			return q.rows.Count == 0 ? null : q.rows[0].fieldPairs[0].value;
 		}
 
+		// A user's click on a button, found by its path under the dialog (or the row that is the button).
+		static void Click(Component dialog, string path = null)
+		{
+			(path == null ? dialog.transform : dialog.transform.Find(path)).GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+		}
+
+		// A click on a button of the start menu, which at the workbench or in flight is the pause menu that Escape shows.
+		static void StartMenu(string button)
+		{
+			if (!UIManager.instance.startMenu.dialog.visible)
+				FrameLoop.PressKey(KeyCode.Escape);
+			Assert.True(Booted.RunUntil(() => UIManager.instance.startMenu.dialog.visible, 10));
+			Click(UIManager.instance.startMenu, button);
+		}
+
 		static List<ModelIcon> Icons(ModelHangerPanel panel)
 		{
 			return Get<List<ModelIcon>>(panel, "m_ModelIcons");
@@ -41,7 +56,7 @@ namespace Weldetro.Tests
 		// user clicks (its toggle buttons: models, My Models, workshop).
 		static ModelHangerDialog Hangar(int tab = 0)
 		{
-			UIManager.instance.startMenu.OnClickModels();
+			StartMenu("Models");
 			ModelHangerDialog hangar = UIManager.instance.modelHanger;
 			Assert.True(Booted.RunUntil(() => hangar.dialog.visible, 10));
 			FrameLoop.Step(); // shown, before the user's click
@@ -62,7 +77,7 @@ namespace Weldetro.Tests
 			ApplicationManager a = app;
 			ModelHangerDialog hangar = Hangar();
 			ModelHangerPanel models = Get<ModelHangerPanel>(hangar, "m_ModelSelectPanel");
-			Icons(models)[0].ClickIcon();
+			Click(Icons(models)[0]);
 			FrameLoop.Step(); // the buttons follow the pick
 			Get<InputField>(hangar, "m_ModelNameText").text = name;
 			int before = a.modelConfigId;
@@ -102,7 +117,7 @@ namespace Weldetro.Tests
 			// The copy, beside the first run's model.
 			Assert.Equal(2, Icons(myModels).Count);
 			ModelIcon icon = Icons(myModels).Find(i => i.configModelId == copy);
-			icon.ClickIcon();
+			Click(icon);
 			myModels.transform.Find("Export").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 
 			myModels.transform.Find("Import").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
@@ -111,7 +126,7 @@ namespace Weldetro.Tests
 			uFileBrowser.FileBrowser browser = files.GetComponent<uFileBrowser.FileBrowser>();
 			Assert.True(File.Exists(browser.AddressPath + "My Heli.mxp"));
 			browser.FileName = "My Heli.mxp"; // the user's pick in the list
-			files.ClickSubmit();
+			Click(files, "OpenButtons/Open");
 			Assert.Equal(3, Icons(myModels).Count);
 			int imported = int.Parse(Value("SELECT max(id) FROM configured_models WHERE parent_id = 217"));
 			Assert.NotEqual(copy, imported);
@@ -130,9 +145,9 @@ namespace Weldetro.Tests
 
 			MyModelsPanel myModels = Get<MyModelsPanel>(Hangar(1), "m_MyModelsPanel");
 			Button delete = Get<Button>(myModels, "m_DeleteButton");
-			Icons(myModels).Find(i => i.configModelId == added).ClickIcon();
+			Click(Icons(myModels).Find(i => i.configModelId == added));
 			Assert.False(delete.interactable);
-			Icons(myModels).Find(i => i.configModelId == old).ClickIcon();
+			Click(Icons(myModels).Find(i => i.configModelId == old));
 			Assert.True(delete.interactable);
 			delete.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 

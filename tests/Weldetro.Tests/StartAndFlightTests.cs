@@ -44,30 +44,44 @@ namespace Weldetro.Tests
 				&& LoadingManager.instance.sceneLoadingState == LoadingManager.SceneLoadingState.None && app.isSceneReady;
 		}
 
+		// A user's click on a button, found by its path under the dialog (or the row that is the button).
+		static void Click(Component dialog, string path = null)
+		{
+			(path == null ? dialog.transform : dialog.transform.Find(path)).GetComponent<UnityEngine.UI.Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+		}
+
+		// A click on a button of the start menu, which at the workbench or in flight is the pause menu that Escape shows.
+		static void StartMenu(string button)
+		{
+			if (!UIManager.instance.startMenu.dialog.visible)
+				FrameLoop.PressKey(KeyCode.Escape);
+			Assert.True(Booted.RunUntil(() => UIManager.instance.startMenu.dialog.visible, 10));
+			Click(UIManager.instance.startMenu, button);
+		}
+
 		// The shipped Heli's reference id, from its set-up asset.
 		static int Heli { get { return Resources.Load<ModelSetupData>("data/Model/Heli").referenceId; } }
 
 		// From the start menu, with a shipped model picked in the hangar (by name: the Heli unless given), or
-		// from the other of the two, into the workbench or the current scenery (the default, Field), until loaded.
+		// from the other of the two (its pause menu, Escape), into the workbench or the current scenery (the default,
+		// Field), until loaded.
 		internal static void GoTo(ApplicationManager app, AppState state, string model = "Heli")
 		{
 			bool workbench = state == AppState.WELDETRO_STATE_WORK_BENCH;
 			if (app.applicationState == AppState.WELDETRO_STATE_START_MENU)
 			{
 				// The start menu's Models button opens the hangar; the model's icon is clicked, then Workbench or Fly.
-				UIManager.instance.startMenu.OnClickModels();
+				StartMenu("Models");
 				ModelHangerDialog hangar = UIManager.instance.modelHanger;
 				Assert.True(Booted.RunUntil(() => hangar.dialog.visible, 10));
 				FrameLoop.Step();
 				ModelHangerPanel models = Field<ModelHangerPanel>(hangar, "m_ModelSelectPanel");
-				Field<System.Collections.Generic.List<ModelIcon>>(models, "m_ModelIcons").Find(i => i.modelSetup.modelName == model).ClickIcon();
+				Click(Field<System.Collections.Generic.List<ModelIcon>>(models, "m_ModelIcons").Find(i => i.modelSetup.modelName == model));
 				FrameLoop.Step(); // the buttons follow the pick
 				Field<UnityEngine.UI.Button>(models, workbench ? "m_WorkbenchButton" : "m_FlyButton").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			}
-			else if (workbench)
-				app.ClickStartMenuWorkshop();
 			else
-				app.ClickStartMenuCurrentScene();
+				StartMenu(workbench ? "Workshop" : "CurrentScene");
 			Assert.True(Booted.RunUntil(() => Loaded(app, state), 1200));
 		}
 
@@ -127,7 +141,7 @@ namespace Weldetro.Tests
 			// Resources prefab's ModelPhysicsSetup).
 			FrameLoop.Reset();
 			app = Booted.app;
-			app.ClickStartMenuCurrentScene();
+			StartMenu("CurrentScene");
 			Assert.True(Booted.RunUntil(() => Loaded(app, AppState.WELDETRO_STATE_FLIGHT), 1200));
 			Assert.Equal(Heli, app.modelController.modelAvatar.modelReferenceId);
 			Assert.Equal((int)Model.ModelType.E_MODEL_TYPE_HELICOPTER, JsonUtility.FromJson<weldetro.json.model_physics_setup_data>(CoreWorld.modelSetupData).flightData.modelType);
@@ -192,7 +206,7 @@ namespace Weldetro.Tests
 		public void ExitTearsDownTheCoreAndManagersAndLetsTheQuitThrough()
 		{
 			ApplicationManager app = Booted.app;
-			app.ClickStartMenuExit();
+			StartMenu("Exit");
 			FrameLoop.Step();
 			Assert.True(app.isQuitting);
 			Assert.False(Core.isCreated);

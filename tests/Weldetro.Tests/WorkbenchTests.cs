@@ -45,10 +45,19 @@ namespace Weldetro.Tests
 			return Booted.Value("SELECT value FROM attribs WHERE configured_model_id = $0 AND title = $1 AND applied = $2", row, title, applied);
 		}
 
-		// A user's click on a button of the boot's dialog, found by its path under the dialog.
-		static void Click(Component dialog, string path)
+		// A user's click on a button of the boot's dialog, found by its path under the dialog (or the row that is the button).
+		static void Click(Component dialog, string path = null)
 		{
-			dialog.transform.Find(path).GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			(path == null ? dialog.transform : dialog.transform.Find(path)).GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+		}
+
+		// A click on a button of the start menu, which at the workbench or in flight is the pause menu that Escape shows.
+		static void StartMenu(string button)
+		{
+			if (!UIManager.instance.startMenu.dialog.visible)
+				FrameLoop.PressKey(KeyCode.Escape);
+			Assert.True(Booted.RunUntil(() => UIManager.instance.startMenu.dialog.visible, 10));
+			Click(UIManager.instance.startMenu, button);
 		}
 
 		static List<ModelIcon> Icons(ModelHangerPanel panel)
@@ -70,13 +79,13 @@ namespace Weldetro.Tests
 		static Model Workbench(string name = "My Heli", string model = "Heli")
 		{
 			ApplicationManager a = app;
-			ui.startMenu.OnClickModels();
+			StartMenu("Models");
 			ModelHangerDialog hangar = ui.modelHanger;
 			Assert.True(Booted.RunUntil(() => hangar.dialog.visible, 10));
 			FrameLoop.Step(); // shown, before the user's click
 			Get<ToggleButtonGroup>(hangar, "m_PanelToggleGroup").toggleButtons[0].GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			ModelHangerPanel models = Get<ModelHangerPanel>(hangar, "m_ModelSelectPanel");
-			Icons(models).Find(i => i.modelSetup.modelName == model).ClickIcon();
+			Click(Icons(models).Find(i => i.modelSetup.modelName == model));
 			FrameLoop.Step(); // the buttons follow the pick
 			InputField field = Get<InputField>(hangar, "m_ModelNameText");
 			Assert.Equal(model, field.text);
@@ -102,7 +111,7 @@ namespace Weldetro.Tests
 		// and 0.1 s after it is shown.
 		static T Select<T>(string part) where T : ComponentConfigPanel
 		{
-			Items(ui.componentSelector).First(i => i.objectName == part).ClickComponentItem();
+			Click(Items(ui.componentSelector).First(i => i.objectName == part));
 			Assert.True(ui.componentConfig.dialog.visible);
 			T panel = ui.componentConfig.GetComponentInChildren<T>();
 			Assert.NotNull(panel);
@@ -118,7 +127,7 @@ namespace Weldetro.Tests
 			Workbench("First");
 			int first = s_Model;
 			Workbench("Second");
-			ui.startMenu.OnClickModels();
+			StartMenu("Models");
 			ModelHangerDialog hangar = ui.modelHanger;
 			Assert.True(Booted.RunUntil(() => hangar.dialog.visible, 10));
 			FrameLoop.Step(); // shown, before the user's click
@@ -128,7 +137,7 @@ namespace Weldetro.Tests
 			Assert.True(myModels.gameObject.activeInHierarchy);
 			Assert.Contains(first, Icons(myModels).Select(i => i.configModelId));
 
-			Icons(myModels).First(i => i.configModelId == first).ClickIcon();
+			Click(Icons(myModels).First(i => i.configModelId == first));
 			FrameLoop.Step();
 			Get<Button>(myModels, "m_WorkbenchButton").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			Assert.True(Booted.RunUntil(() => app.modelConfigId == first && Loaded(), 3000));
@@ -150,7 +159,7 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => Items(change).Count == 3));
 			Assert.Equal(new[] { "12T", "13T", "14T" }, Items(change).Select(i => i.text.text));
 
-			Items(change)[2].ClickComponentItem();
+			Click(Items(change)[2]);
 			Assert.Equal("14", Attrib(pinion, "FlEqPinionGearTeeth", "false"));
 			ComponentInfo info = Get<ComponentInfo>(change, "m_ComponentInfo");
 			Assert.Equal("14", Get<GameObject>(info, "m_ScrollContent").GetComponentInChildren<ComponentInfoItem>().GetComponentsInChildren<Text>()[1].text);
@@ -161,7 +170,7 @@ namespace Weldetro.Tests
 			Select<ComponentConfigPinion>("Pinion");
 			Click(ui.componentConfig, "Change");
 			Assert.True(Booted.RunUntil(() => Items(change).Count == 3));
-			Items(change)[2].ClickComponentItem();
+			Click(Items(change)[2]);
 			Click(change, "Apply");
 			Assert.Equal("14", Attrib(pinion, "FlEqPinionGearTeeth"));
 			// The part keeps its class, and the pinion panel lists the sizes.
@@ -339,7 +348,7 @@ namespace Weldetro.Tests
 			FileBrowserDialog files = ui.fileBrowser;
 			Assert.True(files.dialog.visible);
 			files.GetComponent<uFileBrowser.FileBrowser>().FileName = "wing.dat"; // the user's pick in the list
-			files.ClickSubmit();
+			Click(files, "OpenButtons/Open");
 			AirFoilCurve curve = Get<AirFoilCurve>(panel, "m_Curve");
 			Assert.Equal(points, curve.GetData().ToArray());
 
