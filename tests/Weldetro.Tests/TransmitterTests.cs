@@ -32,17 +32,18 @@ namespace Weldetro.Tests
 		static int CmapAxis(string function) => JsonUtility.FromJson<CMapData>(db.ExecuteQuery("select value, cmap from rx_map where type='heli'").rows
 			.Single(r => Util.GetFieldValue(r, "value") == function).fieldPairs[1].value).axis;
 
-		// A profile of a make, added and selected as the transmitters panel does; removed by Drop.
-		static TransmitterProfile UseProfile(string make)
+		// A profile of a make, added and selected as the transmitters panel does; removed by Drop. Its place in the list is
+		// kept, since saving the current profile puts a new snapshot of it in that place.
+		static int UseProfile(string make)
 		{
 			db.SetSetting("txmake", make);
 			tx.AddProfile(tx.CreateDefaultProfile());
 			tx.SaveAll();
 			tx.SelectProfile(tx.transmitterProfiles.Profiles.Count - 1, false);
-			return tx.currentProfile;
+			return tx.transmitterProfiles.SelectedProfile;
 		}
 
-		static void Drop(TransmitterProfile profile) { tx.DeleteProfile(tx.transmitterProfiles.Profiles.IndexOf(profile)); tx.SaveAll(); }
+		static void Drop(int profile) { tx.DeleteProfile(profile); tx.SaveAll(); }
 
 		// A joystick plugged in and chosen as the device of a game controller adapter; Unplug undoes it.
 		static Joystick Plug(string name)
@@ -193,8 +194,12 @@ namespace Weldetro.Tests
 			stick.SetAxisRaw(2, -0.9f);
 			FrameLoop.Step();
 			wizard.ClickNextPage();
+			// One click a frame, as the user clicks: the gyro page takes its function in the frame after it shows.
 			while (wizard.currentPage != TxWizardDialog.Pages.Finish)
+			{
 				wizard.ClickSkipPage();
+				FrameLoop.Step();
+			}
 			wizard.ClickFinish();
 			Assert.False(wizard.gameObject.activeSelf);
 			Assert.Equal(before + 1, tx.transmitterProfiles.Profiles.Count);
@@ -205,7 +210,7 @@ namespace Weldetro.Tests
 			Assert.Equal(2, Booted.app.weldetroState.playerInputState.map[5]);
 			Close();
 			Unplug(stick);
-			Drop(tx.currentProfile);
+			Drop(tx.transmitterProfiles.SelectedProfile);
 		}
 
 		// Job 13: calibrate stick centres and end points with the input configuration's calibration wizard.
@@ -248,6 +253,8 @@ namespace Weldetro.Tests
 		{
 			var profile = UseProfile("Graupner");
 			Joystick stick = ReInput.controllers.AddJoystick("Panel Radio", 8, 8), spare = ReInput.controllers.AddJoystick("Spare Radio", 8, 8);
+			// The spare is the stored device, so the panels show it chosen (picking the shown device changes nothing).
+			db.SetSetting("selectedJoystick", "Spare Radio");
 			Open();
 			Tab("Settings");
 			var panel = config.GetComponentInChildren<TxDevicePanel>();
@@ -264,7 +271,10 @@ namespace Weldetro.Tests
 			Assert.Equal("gamepad", tx.currentProfile.adapterMode);
 			panel.OnResetClick();
 			Assert.Equal("Multiplex", Scalar("select emulation from rx_map where value='Throttle' and type='heli'"));
-			// The deadband panel: its slider stores the deadband, its devices drop-down the device; a DSMX adapter offers bind.
+			// The deadband panel, shown again (it shows the stored device): its slider stores the deadband, its devices
+			// drop-down the device; a DSMX adapter offers bind.
+			Tab("Sticks");
+			Tab("Settings");
 			var deadbands = config.GetComponentInChildren<InputSettingsPanel>();
 			In<SettingsSlider>(deadbands, "CyclicDeadband").slider.value = 30;
 			Assert.Equal(30, db.GetSettingAsInt("cyclicDeadband"));
@@ -620,7 +630,7 @@ namespace Weldetro.Tests
 			Assert.Contains("\"cyclicDeadband\": 30", File.ReadAllText(profilesFile));
 			var second = UseProfile("JR");
 			Assert.Equal(15, db.GetSettingAsInt("cyclicDeadband"));
-			tx.SelectProfile(tx.transmitterProfiles.Profiles.IndexOf(first), false);
+			tx.SelectProfile(first, false);
 			Assert.Equal(30, db.GetSettingAsInt("cyclicDeadband"));
 			Assert.Equal("Deadband Radio", db.GetSetting("selectedJoystick"));
 			Drop(second);
