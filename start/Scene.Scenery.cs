@@ -1,5 +1,6 @@
 // The boot scene's part for scenery, weather, scene editor, training, race, replay (jobs 29-35).
 using System.Collections.Generic;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -84,7 +85,7 @@ public static partial class Boot
 		return coneGroup;
 	}
 
-	// The scenery selector: its icon prefab (label and thumbnail), the built-in grid, the custom and online
+	// The scenery selector: its icon prefab (label, thumbnail, its button joined to it), the built-in grid, the custom and online
 	// panels, the scenery and race panels and the select button.
 	static void ScenerySelectorDialog(ScenerySelector selector)
 	{
@@ -93,6 +94,7 @@ public static partial class Boot
 		SceneIcon sceneIcon = icon.AddComponent<SceneIcon>();
 		sceneIcon.m_SceneNameText = Child<Text>(icon, "Label");
 		sceneIcon.m_Thumb = Child<Image>(icon, "Thumb");
+		UnityEventTools.AddPersistentListener(icon.AddComponent<Button>().onClick, sceneIcon.ClickScenery);
 		selector.m_ItemPrefab = icon;
 		// The filter buttons of the sceneries, or in race mode of the race tracks, over the lists.
 		selector.m_ScenerySelectPanel = Child(d, "ScenerySelect", typeof(RectTransform));

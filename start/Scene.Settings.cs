@@ -1,4 +1,6 @@
 // The boot scene's part for online, settings, language, quality, cameras, music, stats (jobs 36-45).
+using System.Reflection;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -186,8 +188,37 @@ public static partial class Boot
 		}
 	}
 
+	// A camera view's settings panel (pilot eye, smart view, ground in view): its zoom and tracking sliders and its zoom
+	// switches, each control joined to its own handler, which tells the panel; the other views' panels hold none.
+	static GameObject CameraViewPanel(GameObject panel, string view)
+	{
+		System.Type type = view == "piloteye" ? typeof(PilotEyePanel) : view == "smartview" ? typeof(SmartViewPanel) : view == "groundinview" ? typeof(GroundInViewPanel) : null;
+		if (type == null)
+			return panel;
+		Component settings = panel.AddComponent(type);
+		foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+		{
+			string name = f.Name.Substring(2);
+			if (f.FieldType == typeof(SettingsSlider))
+			{
+				SettingsSlider slider = Child<SettingsSlider>(panel, name);
+				slider.slider = Child<Slider>(slider.gameObject, "Slider");
+				UnityEventTools.AddVoidPersistentListener(slider.slider.onValueChanged, slider.OnSliderChanged);
+				f.SetValue(settings, slider);
+			}
+			else if (f.FieldType == typeof(SettingsSwitch))
+			{
+				SettingsSwitch toggle = Child<SettingsSwitch>(panel, name);
+				Set(toggle, "m_Slider", Child<Slider>(toggle.gameObject, "Slider"));
+				UnityEventTools.AddPersistentListener(Child<Button>(toggle.gameObject, "Button").onClick, toggle.ClickToggle);
+				f.SetValue(settings, toggle);
+			}
+		}
+		return panel;
+	}
+
 	// The music player: the player and its track list data, the dialog's timer (with its played and left times), volume,
-	// play and pause buttons, and its list of folders and tracks with the row prefab.
+	// play and pause buttons, and its list of folders and tracks with the row prefab (its button joined to it).
 	static void MusicPlayer(Mp3PlayerDialog dialog)
 	{
 		Add<MP3Player>(s_Scene);
@@ -207,6 +238,7 @@ public static partial class Boot
 		pause.gameObject.SetActive(false);
 		Mp3Item item = Child<Mp3Item>(s_Prefabs, "Mp3Item");
 		Set(item, "m_FilenameText", Child<Text>(item.gameObject, "Filename"));
+		UnityEventTools.AddPersistentListener(item.gameObject.AddComponent<Button>().onClick, item.OnClick);
 		Mp3PlayerList list = Child<Mp3PlayerList>(d, "List");
 		Set(list, "m_Content", Child(list.gameObject, "Tracks", typeof(RectTransform)));
 		Set(list, "m_PathsContent", Child(list.gameObject, "Folders", typeof(RectTransform)));

@@ -74,7 +74,7 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
 			FrameLoop.Step();
 			SceneIcon icon = selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>().First(i => i.sceneNameText.text == label);
-			icon.ClickScenery();
+			icon.GetComponent<Button>().onClick.Invoke();
 			Click(selector, "Select");
 			Assert.True(Booted.RunUntil(() => Loaded(app) && SceneManager.GetActiveScene().name == label, 1200));
 			return selector;

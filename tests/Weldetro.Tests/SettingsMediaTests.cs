@@ -171,7 +171,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 43: in flight, camera views chosen with the camera settings dialog's buttons (photo scenery) switch
-		// the camera manager's controller, one of those the boot holds on the camera manager.
+		// the camera manager's controller, one of those the boot holds on the camera manager; a view's setting
+		// changed on its panel reaches its controller.
 		[Fact]
 		public void CameraButtonsSwitchTheInGameCameraView()
 		{
@@ -195,6 +196,10 @@ namespace Weldetro.Tests
 			Assert.Equal((WeldetroTypes.CameraControllerType.CM_SMART_VIEW, controllers[1]), (cameras.cameraControllerType, cameras.GetCameraController()));
 			Assert.Equal(new[] { false, true, false, false, false, false }, controllers.Select(c => c.enabled));
 			Assert.Same(cameras.currentCamera, controllers[1].targetCamera);
+			// Its panel's tracking speed, moved, is stored within a second and read by the smart view camera.
+			dialog.m_CameraPhotoPanels[1].transform.Find("TrackingSpeedSlider").GetComponent<SettingsSlider>().slider.value = 80;
+			Assert.True(Booted.RunUntil(() => Setting("smartview_trackingspeed") == "80", 120));
+			Assert.Equal(1 + 59 * 0.8f, ((SmartViewCamera)controllers[1]).followSpeed, 3);
 			Click(buttons[4].GetComponent<Button>());
 			Assert.Equal(WeldetroTypes.CameraControllerType.CM_FPS, cameras.inGameCameraType);
 			Assert.Same(dialog.m_CameraPhotoPanels[4], dialog.m_ActivePanel);
@@ -266,7 +271,7 @@ namespace Weldetro.Tests
 			Assert.Equal("song.mp3", item.GetComponentInChildren<Text>().text);
 			Assert.Contains("song.mp3", PlayerPrefs.GetString("mp3player_list_data"));
 
-			item.OnClick();
+			Click(item.GetComponent<Button>());
 			Assert.Equal(new[] { 0, 2000 }, new[] { player.selectedMp3, player.getTrackLength() });
 			Click(play);
 			Assert.Equal((false, true), (play.gameObject.activeSelf, pause.gameObject.activeSelf));
