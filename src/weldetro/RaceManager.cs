@@ -203,6 +203,13 @@ namespace weldetro
 			countDownStarted = false;
 			raceStartTime = 0;
 			raceEndTime = 0;
+
+			// Every racer's statistics and progress start over, so a new race does not begin where the last ended.
+			foreach (RaceView view in m_RaceViews.ToArray())
+			{
+				if (view)
+					view.RestartRace();
+			}
 		}
 
 		Statistics PlayerStatistics()
@@ -277,12 +284,6 @@ namespace weldetro
 			try
 			{
 				ResetRace();
-
-				foreach (RaceView view in m_RaceViews.ToArray())
-				{
-					if (view)
-						view.RestartRace();
-				}
 
 				RaceManagerView managerView = raceManagerView;
 				if (managerView)
