@@ -363,6 +363,11 @@ public static partial class Boot
 		Child<Button>(d, "LessLaps").onClick.AddListener(() => settings.AddLaps(-1));
 		Child<Button>(d, "MoreLaps").onClick.AddListener(() => settings.AddLaps(1));
 		Child<Button>(d, "RaceType").onClick.AddListener(() => settings.AddRaceType(1));
+		Child<Button>(d, "LessOpponents").onClick.AddListener(() => settings.AddOpponent(-1));
+		Child<Button>(d, "MoreOpponents").onClick.AddListener(() => settings.AddOpponent(1));
+		Child<Button>(d, "NextAiDifficulty").onClick.AddListener(() => settings.AddAiDifficulty(1));
+		// Opened from the online menu, its back button returns there.
+		Child<Button>(settings.m_OnlineButtonPanel, "Back").onClick.AddListener(settings.ClickBack);
 		Child<Button>(settings.m_OfflineButtonPanel, "Start").onClick.AddListener(s_App.ClickRaceSettingsStart);
 	}
 }

@@ -381,8 +381,8 @@ namespace Weldetro.Tests
 			}, 1000);
 		}
 
-		// Race settings from the start menu's race button, then the race track chosen in the selector; in race mode,
-		// the player on the start and a rival beside it.
+		// Race settings from the start menu's race button (the opponents asked for are shown, though the code races
+		// none), then the race track chosen in the selector; in race mode, the player on the start and a rival beside it.
 		static (RaceManager race, Statistics player, Statistics rival) RaceOnTheCircuit(ApplicationManager app, int laps)
 		{
 			Home(app);
@@ -393,9 +393,11 @@ namespace Weldetro.Tests
 			settings.m_Laps = 1;
 			for (int i = 1; i < laps; i++)
 				Click(settings, "MoreLaps");
+			Click(settings, "LessOpponents");
+			Click(settings, "MoreOpponents");
 			FrameLoop.Step();
 			Assert.Equal(laps, race.totalLaps);
-			Assert.Equal(laps.ToString(), settings.m_LapsText.text);
+			Assert.Equal((laps.ToString(), "1"), (settings.m_LapsText.text, settings.m_OpponentsText.text));
 			Click(settings, "Offline/Start");
 			ChooseScenery(app, "Circuit");
 			Assert.True(app.isRaceMode);
