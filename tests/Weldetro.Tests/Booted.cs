@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Microsoft.Data.Sqlite;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using weldetro;
 using Xunit;
 
@@ -84,6 +87,44 @@ namespace Weldetro.Tests
 				Assert.True(RunUntil(() => copy.modelAvatar, 600));
 			}
 			return (theirs, copy);
+		}
+
+		/// <summary>
+		/// The start menu's Models button opens the hangar on its first tab; the shipped model of that name is picked (and named, if a
+		/// name is given), then the hangar's Workbench or Fly is pressed, and frames run until the program is there with
+		/// the new copy loaded. Returns the copy's id.
+		/// </summary>
+		public static int PickModel(string model = "Heli", string name = null, bool workbench = true)
+		{
+			ApplicationManager a = app;
+			UIManager.instance.startMenu.OnClickModels();
+			ModelHangerDialog hangar = UIManager.instance.modelHanger;
+			Assert.True(RunUntil(() => hangar.dialog.visible, 10));
+			FrameLoop.Step(); // shown, before the user's click
+			((ToggleButtonGroup)Boot.Field(hangar, "m_PanelToggleGroup").GetValue(hangar)).toggleButtons[0].GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
+			ModelHangerPanel models = (ModelHangerPanel)Boot.Field(hangar, "m_ModelSelectPanel").GetValue(hangar);
+			((List<ModelIcon>)Boot.Field(models, "m_ModelIcons").GetValue(models)).Find(i => i.modelSetup.modelName == model).ClickIcon();
+			FrameLoop.Step(); // the buttons follow the pick
+			InputField field = (InputField)Boot.Field(hangar, "m_ModelNameText").GetValue(hangar);
+			Assert.Equal(model, field.text);
+			if (name != null)
+				field.text = name;
+			int before = a.modelConfigId;
+			Click(models, workbench ? "Workbench" : "Fly");
+			WeldetroTypes.ApplicationState state = workbench ? WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH : WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT;
+			LoadingManager loading = LoadingManager.instance;
+			Assert.True(RunUntil(() => a.applicationState == state && a.modelConfigId != before && a.isSceneReady && a.modelController && a.modelController.modelAvatar
+				&& loading.loadingState == LoadingManager.LoadingState.None && loading.sceneLoadingState == LoadingManager.SceneLoadingState.None
+				&& loading.modelLoadingState == LoadingManager.ModelLoadingState.None, 3000));
+			return a.modelConfigId;
+		}
+
+		/// <summary>A user's click on a button of the boot's UI, found by its path under the object or else by its name among its children.</summary>
+		public static void Click(Component parent, string path)
+		{
+			Transform found = parent.transform.Find(path);
+			Button button = found ? found.GetComponent<Button>() : Array.Find(parent.gameObject.GetComponentsInChildren<Button>(true), b => b.name == path);
+			button.OnPointerClick(new PointerEventData(EventSystem.current));
 		}
 
 		/// <summary>Runs frames until the condition holds; false if it never does within maxFrames.</summary>

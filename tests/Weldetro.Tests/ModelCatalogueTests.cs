@@ -53,25 +53,6 @@ namespace Weldetro.Tests
 			return hangar;
 		}
 
-		/// <summary>
-		/// From the start menu (or at the workbench), the hangar's Heli is picked under the given name and the
-		/// workbench is opened with it. Returns the id of the user's copy.
-		/// </summary>
-		static int PickHangarHeli(string name)
-		{
-			ApplicationManager a = app;
-			ModelHangerDialog hangar = Hangar();
-			ModelHangerPanel models = Get<ModelHangerPanel>(hangar, "m_ModelSelectPanel");
-			Icons(models)[0].ClickIcon();
-			FrameLoop.Step(); // the buttons follow the pick
-			Get<InputField>(hangar, "m_ModelNameText").text = name;
-			int before = a.modelConfigId;
-			Get<Button>(models, "m_WorkbenchButton").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-			Assert.True(Booted.RunUntil(() => a.applicationState == AppState.WELDETRO_STATE_WORK_BENCH && a.modelConfigId != before && a.isSceneReady
-				&& LoadingManager.instance.loadingState == LoadingManager.LoadingState.None && LoadingManager.instance.modelLoadingState == LoadingManager.ModelLoadingState.None, 3000));
-			return int.Parse(Booted.Value("SELECT id FROM configured_models WHERE name = $0", name));
-		}
-
 		// A model's parts as the user's tables hold them: each part's reference row and type, and the count of its
 		// applied attribs.
 		static string Parts(int modelId)
@@ -90,7 +71,7 @@ namespace Weldetro.Tests
 		[Fact]
 		public void HangarModelIsCopiedAndLoadedAndMyModelsExportImportCopiesItsParts()
 		{
-			int copy = PickHangarHeli("My Heli");
+			int copy = Booted.PickModel("Heli", "My Heli");
 			Assert.Equal(copy, app.modelConfigId);
 			Assert.Equal(Resources.Load<ModelSetupData>("data/Model/Heli").referenceId, app.modelReferenceId);
 			Assert.Equal(copy.ToString(), Value("SELECT value FROM sim_states WHERE param = 'model_id'"));
@@ -124,8 +105,8 @@ namespace Weldetro.Tests
 		[Fact]
 		public void WorkbenchHangarLoadsNewCopyAndMyModelsDeletesOnlyTheModelNotInUse()
 		{
-			int old = PickHangarHeli("Old Heli");
-			int added = PickHangarHeli("New Heli");
+			int old = Booted.PickModel("Heli", "Old Heli");
+			int added = Booted.PickModel("Heli", "New Heli");
 			Assert.Equal(added, app.modelConfigId);
 
 			MyModelsPanel myModels = Get<MyModelsPanel>(Hangar(1), "m_MyModelsPanel");

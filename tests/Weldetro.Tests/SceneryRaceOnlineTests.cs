@@ -34,12 +34,6 @@ namespace Weldetro.Tests
 
 		static DatabaseManager db => DatabaseManager.instance;
 
-		// Clicks a button of the boot's UI, found by its path under the object.
-		static void Click(Component parent, string path)
-		{
-			parent.transform.Find(path).GetComponent<Button>().onClick.Invoke();
-		}
-
 		// The slider of a dialog's settings slider.
 		static Slider SliderOf(Component dialog, string name)
 		{
@@ -75,7 +69,7 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			SceneIcon icon = selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>().First(i => i.sceneNameText.text == label);
 			icon.ClickScenery();
-			Click(selector, "Select");
+			Booted.Click(selector, "Select");
 			Assert.True(Booted.RunUntil(() => Loaded(app) && SceneManager.GetActiveScene().name == label, 1200));
 			return selector;
 		}
@@ -109,7 +103,7 @@ namespace Weldetro.Tests
 		{
 			_ = Booted.app;
 			Component quickSettings = (Component)Boot.Field(UIManager.instance, "m_QuickSettings").GetValue(UIManager.instance);
-			Click(quickSettings, "Weather");
+			Booted.Click(quickSettings, "Weather");
 			WeatherDialog weather = CanvasDialog<WeatherDialog>("Weather");
 			Assert.True(weather.dialog.visible);
 			SliderOf(weather, "WindDirection").value = 90;
@@ -117,18 +111,18 @@ namespace Weldetro.Tests
 			SliderOf(weather, "WindTurbulence").value = 5;
 			SliderOf(weather, "Temperature").value = 25;
 			SliderOf(weather, "AtmosphericPressure").value = 1000;
-			Click(weather, "Apply");
+			Booted.Click(weather, "Apply");
 			Assert.Equal("90", db.GetStateValue("wind_direction"));
 			Assert.Equal(4.4704f, float.Parse(db.GetStateValue("wind_strength")), 3);
 			Assert.Equal("0.5", db.GetStateValue("wind_turbulence"));
 			Assert.Equal("25", db.GetStateValue("temperature"));
 			Assert.Equal("1000", db.GetStateValue("pressure"));
 
-			Click(weather, "Close");
+			Booted.Click(weather, "Close");
 			SliderOf(weather, "WindStrength").value = 0;
-			Click(quickSettings, "Weather");
+			Booted.Click(quickSettings, "Weather");
 			Assert.Equal(10f, SliderOf(weather, "WindStrength").value, 3);
-			Click(weather, "Close");
+			Booted.Click(weather, "Close");
 		}
 
 		// Job 31: the selector's new custom scene opens the editor's scene and window; the terrain is generated and a
@@ -144,20 +138,20 @@ namespace Weldetro.Tests
 			UIManager.instance.startMenu.OnClickSceneries();
 			ScenerySelector selector = UIManager.instance.scenerySelector;
 			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
-			Click(selector, "Custom/New");
+			Booted.Click(selector, "Custom/New");
 			Assert.True(Booted.RunUntil(() => Loaded(app) && SceneManager.GetActiveScene().name == "SceneEditor", 1200));
 			SceneEditorManagerGUI gui = UIManager.instance.sceneEditorManagerGUI;
 			Assert.True(Booted.RunUntil(() => gui.dialog.visible, 60));
 			Assert.True(editor.isEditor);
 
-			Click(gui, "GenerateTerrain");
+			Booted.Click(gui, "GenerateTerrain");
 			Terrain terrain = SceneEditorTerrainManager.instance.terrain;
 			TerrainData data = terrain.terrainData;
 			Assert.Contains(data.GetHeights(0, 0, data.heightmapWidth, data.heightmapHeight).Cast<float>(), h => h > 0);
 			Assert.Equal(new Vector3(-50, 0, -50), terrain.transform.position);
 
-			Click(gui, "EditPanel/EditorButtons/Track");
-			Click(gui, "PanelsGo/Track/Select");
+			Booted.Click(gui, "EditPanel/EditorButtons/Track");
+			Booted.Click(gui, "PanelsGo/Track/Select");
 			SceneEditorIcon gate = gui.transform.Find("SelectorPanel/Content").GetComponentInChildren<SceneEditorIcon>();
 			Assert.Equal("Gate", gate.sceneNameText.text);
 			gate.ClickIcon();
@@ -171,14 +165,14 @@ namespace Weldetro.Tests
 
 			string file = Path.Combine(Booted.folder, "placed.scene");
 			FileBrowserDialog browser = UIManager.instance.fileBrowser;
-			Click(gui, "Save");
+			Booted.Click(gui, "Save");
 			Assert.True(browser.dialog.visible);
 			Assert.Equal(FileBrowserDialog.Mode.Save, browser.mode);
 			uFileBrowser.FileBrowser files = browser.GetComponent<uFileBrowser.FileBrowser>();
 			// A submit with no file name saves nowhere, and the next Save asks for a file again.
 			files.FileName = "";
 			browser.ClickSubmit();
-			Click(gui, "Save");
+			Booted.Click(gui, "Save");
 			Assert.Equal((true, FileBrowserDialog.Mode.Save), (browser.dialog.visible, browser.mode));
 			files.Goto(Booted.folder);
 			files.FileName = "placed.scene";
@@ -187,7 +181,7 @@ namespace Weldetro.Tests
 			Assert.Equal("Terrain", Assert.Single(scene.terrain).resourceName);
 			Assert.Equal(new Vector3(3, 0, 4), Assert.Single(scene.misc, o => o.resourceName == "Gate").worldTransform.position);
 
-			Click(gui, "Load");
+			Booted.Click(gui, "Load");
 			Assert.Equal(FileBrowserDialog.Mode.Open, browser.mode);
 			files.Goto(file);
 			browser.ClickSubmit();
@@ -204,7 +198,7 @@ namespace Weldetro.Tests
 			FrameLoop.PressKey(KeyCode.Mouse0);
 			FrameLoop.Step();
 			FrameLoop.Step();
-			Click(gui, "Save");
+			Booted.Click(gui, "Save");
 			scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(file));
 			Assert.Single(scene.terrain);
 			Assert.Equal(new[] { new Vector3(3, 0, 4), new Vector3(5, 0, 6) }, scene.misc.Where(o => o.resourceName == "Gate").Select(o => o.worldTransform.position));
@@ -231,7 +225,7 @@ namespace Weldetro.Tests
 			ApplicationManager app = Booted.app;
 			Fly(app, "Field");
 			Component quickSettings = (Component)Boot.Field(UIManager.instance, "m_QuickSettings").GetValue(UIManager.instance);
-			Click(quickSettings, "SceneryColour");
+			Booted.Click(quickSettings, "SceneryColour");
 			SceneryColour colour = CanvasDialog<SceneryColour>("SceneryColour");
 			Assert.True(colour.dialog.visible);
 			SliderOf(colour, "Saturation").value = 150;
@@ -240,7 +234,7 @@ namespace Weldetro.Tests
 			ContrastSaturationBrightness effect = CameraManager.instance.currentCamera.GetComponent<ContrastSaturationBrightness>();
 			Assert.Equal(new[] { 1 + (1.5f + app.saturationBoost) * 0.6f, 0.8f, 1.2f }, new[] { effect.saturationAmount, effect.brightnessAmount, effect.contrastAmount });
 			Assert.Equal(new[] { "150", "80" }, new[] { db.GetSetting("scenerysaturation"), db.GetSetting("sceneryGamma") });
-			Click(colour, "Close");
+			Booted.Click(colour, "Close");
 		}
 
 		// The player's model put where the core flies it (in the core's frame, z mirrored), and its transform at once.
@@ -272,9 +266,9 @@ namespace Weldetro.Tests
 			TrainingMenu menu = UIManager.instance.trainingMenu;
 			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
 			FrameLoop.Step();
-			Click(menu, "Hover/Modes/NoseIn");
+			Booted.Click(menu, "Hover/Modes/NoseIn");
 			Assert.Equal(TrainingGame.ETrainingGame.HoverNoseIn, training.trainingGameType);
-			Click(menu, "Hover/Start");
+			Booted.Click(menu, "Hover/Start");
 			Assert.True(training.isTrainingMode);
 			HoverTrainingGame game = Assert.IsType<HoverNoseInGame>(training.trainingGame);
 			ModelController pilot = app.modelController;
@@ -339,7 +333,7 @@ namespace Weldetro.Tests
 			TrainingMenu menu = UIManager.instance.trainingMenu;
 			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
 			FrameLoop.Step();
-			Click(menu, "ConeLayout");
+			Booted.Click(menu, "ConeLayout");
 			Dropdown cones = menu.transform.root.GetComponentsInChildren<ConeModes>().Single().transform.Find("Cones").GetComponent<Dropdown>();
 			cones.value = 1;
 			FrameLoop.Step();
@@ -392,11 +386,11 @@ namespace Weldetro.Tests
 			RaceManager race = RaceManager.instance;
 			settings.m_Laps = 1;
 			for (int i = 1; i < laps; i++)
-				Click(settings, "MoreLaps");
+				Booted.Click(settings, "MoreLaps");
 			FrameLoop.Step();
 			Assert.Equal(laps, race.totalLaps);
 			Assert.Equal(laps.ToString(), settings.m_LapsText.text);
-			Click(settings, "Offline/Start");
+			Booted.Click(settings, "Offline/Start");
 			ChooseScenery(app, "Circuit");
 			Assert.True(app.isRaceMode);
 			Statistics player = app.modelController.GetComponent<Statistics>();
@@ -421,7 +415,7 @@ namespace Weldetro.Tests
 			RaceUI ui = RaceUI.instance;
 			string[] Column(Func<RaceUI.RaceStandings, Text> text) => ui.raceStandings.Select(r => text(r).text).ToArray();
 
-			Click(ui, "SessionStart/Start");
+			Booted.Click(ui, "SessionStart/Start");
 			Assert.True(race.raceStartTime > 0);
 			Assert.True(Booted.RunUntil(() => race.raceStarted, 400));
 			Assert.Equal(2, RankManager.instance.currentRacers);
@@ -524,7 +518,7 @@ namespace Weldetro.Tests
 			int recorded = first.racerPosition.Count;
 			Assert.True(recorded > 50);
 
-			Click(RaceUI.instance, "RaceCompleted/Host/Replay");
+			Booted.Click(RaceUI.instance, "RaceCompleted/Host/Replay");
 			Assert.True(race.viewingReplay);
 			Image fade = (Image)Boot.Field(UIManager.instance, "screenFade").GetValue(UIManager.instance);
 			Assert.True(fade.gameObject.activeSelf);
@@ -540,9 +534,6 @@ namespace Weldetro.Tests
 			replay.play = false;
 			EndRace(app, player, rival);
 		}
-
-		// Clicks the button of that name among the boot's object's children.
-		static void PressButton(Component parent, string name) => parent.gameObject.GetComponentsInChildren<Button>(true).First(b => b.name == name).onClick.Invoke();
 
 		// The UI state manager's state follows the program's (it does so a frame later).
 		static bool UISettled()
@@ -567,7 +558,7 @@ namespace Weldetro.Tests
 		static OnlineMenu Host()
 		{
 			OnlineMenu menu = Online();
-			PressButton(menu, "CreateSession");
+			Booted.Click(menu, "CreateSession");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			return menu;
 		}
@@ -579,7 +570,7 @@ namespace Weldetro.Tests
 		// test made.
 		static void Leave(params UnityEngine.Object[] made)
 		{
-			PressButton(Controls(), "Leave");
+			Booted.Click(Controls(), "Leave");
 			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.inRoom && !MultiplayerConnector.isConnected && UISettled(), 1200));
 			Destroy(made);
 		}
@@ -596,7 +587,7 @@ namespace Weldetro.Tests
 
 			menu.m_SessionNameText.m_InputField.text = "Evening hover";
 			menu.m_NumberOfPlayersSlider.slider.value = 8;
-			PressButton(menu, "CreateSession");
+			Booted.Click(menu, "CreateSession");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			Assert.False(menu.gameObject.activeSelf);
 			Assert.True(MultiplayerConnector.isHost);
@@ -620,9 +611,9 @@ namespace Weldetro.Tests
 
 			// The pilot has its model in the session (on a first run, the default one) when it spectates.
 			Assert.True(Booted.RunUntil(() => app.modelController && app.modelController.photonView && app.modelController.modelAvatar, 600));
-			PressButton(control, "Spectate");
+			Booted.Click(control, "Spectate");
 			Assert.True(app.enableSpectatorMode);
-			PressButton(control, "Fly");
+			Booted.Click(control, "Fly");
 			Assert.False(app.enableSpectatorMode);
 			Leave();
 			Assert.False(app.isOnline);
@@ -647,7 +638,7 @@ namespace Weldetro.Tests
 			OnlineMenuSessionItem row = menu.m_Content.GetComponentInChildren<OnlineMenuSessionItem>();
 			Assert.Equal(("Host's field", "Field", "1"), (row.m_NameText.text, row.m_SceneryText.text, row.m_PlayersText.text));
 			row.ClickSession();
-			PressButton(menu, "JoinSession");
+			Booted.Click(menu, "JoinSession");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			Assert.Equal("host-room", PhotonNetwork.room.Name);
 			Assert.False(MultiplayerConnector.isHost);

@@ -53,17 +53,7 @@ namespace Weldetro.Tests
 		{
 			bool workbench = state == AppState.WELDETRO_STATE_WORK_BENCH;
 			if (app.applicationState == AppState.WELDETRO_STATE_START_MENU)
-			{
-				// The start menu's Models button opens the hangar; the model's icon is clicked, then Workbench or Fly.
-				UIManager.instance.startMenu.OnClickModels();
-				ModelHangerDialog hangar = UIManager.instance.modelHanger;
-				Assert.True(Booted.RunUntil(() => hangar.dialog.visible, 10));
-				FrameLoop.Step();
-				ModelHangerPanel models = Field<ModelHangerPanel>(hangar, "m_ModelSelectPanel");
-				Field<System.Collections.Generic.List<ModelIcon>>(models, "m_ModelIcons").Find(i => i.modelSetup.modelName == model).ClickIcon();
-				FrameLoop.Step(); // the buttons follow the pick
-				Field<UnityEngine.UI.Button>(models, workbench ? "m_WorkbenchButton" : "m_FlyButton").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-			}
+				Booted.PickModel(model, null, workbench);
 			else if (workbench)
 				app.ClickStartMenuWorkshop();
 			else

@@ -390,18 +390,6 @@ namespace Weldetro.Tests
 			Drop(profile);
 		}
 
-		// From the start menu, the hangar's Heli is picked under a name and the workbench is opened with it, as the
-		// hangar's icon and workbench button do. Returns the id of the user's copy.
-		static int PickHangarHeli(string name)
-		{
-			var app = Booted.app;
-			app.selectedModelData = Resources.Load<ModelSetupData>("data/Model/Heli");
-			LoadingManager.instance.SelectReferenceModelAndGoToWB(app.selectedModelData.referenceId, name);
-			Assert.True(Booted.RunUntil(() => app.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH && app.isSceneReady
-				&& LoadingManager.instance.loadingState == LoadingManager.LoadingState.None && app.modelController.modelAvatar, 1200));
-			return db.GetStateValueAsInt("model_id");
-		}
-
 		// The virtual transmitter, shown with its key (V); at the workbench its panels read the loaded model's rows.
 		static VirtualTransmitter ShowVirtualTransmitter()
 		{
@@ -425,7 +413,7 @@ namespace Weldetro.Tests
 		{
 			try
 			{
-				int model = PickHangarHeli("Vtx Heli");
+				int model = Booted.PickModel("Heli", "Vtx Heli");
 				var vtx = ShowVirtualTransmitter();
 				var reverse = vtx.GetComponentInChildren<VtxReversePanel>();
 				SettingsSwitch aileron = In<SettingsSwitch>(reverse, "ail_reverse");
@@ -477,7 +465,7 @@ namespace Weldetro.Tests
 		{
 			try
 			{
-				int model = PickHangarHeli("Rates Heli");
+				int model = Booted.PickModel("Heli", "Rates Heli");
 				var vtx = ShowVirtualTransmitter();
 				Tab("DualRates", vtx);
 				var panel = vtx.GetComponentInChildren<VtxDRandEXPPanel>();
@@ -589,7 +577,7 @@ namespace Weldetro.Tests
 		{
 			try
 			{
-				PickHangarHeli("Lights Heli");
+				Booted.PickModel("Heli", "Lights Heli");
 				var lights = UIManager.instance.switchIndicators.m_HeliPanel;
 				foreach (bool on in new[] { true, false })
 				{

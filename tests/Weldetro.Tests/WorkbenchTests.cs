@@ -45,12 +45,6 @@ namespace Weldetro.Tests
 			return Booted.Value("SELECT value FROM attribs WHERE configured_model_id = $0 AND title = $1 AND applied = $2", row, title, applied);
 		}
 
-		// A user's click on a button of the boot's dialog, found by its path under the dialog.
-		static void Click(Component dialog, string path)
-		{
-			dialog.transform.Find(path).GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-		}
-
 		static List<ModelIcon> Icons(ModelHangerPanel panel)
 		{
 			return Get<List<ModelIcon>>(panel, "m_ModelIcons");
@@ -70,21 +64,7 @@ namespace Weldetro.Tests
 		static Model Workbench(string name = "My Heli", string model = "Heli")
 		{
 			ApplicationManager a = app;
-			ui.startMenu.OnClickModels();
-			ModelHangerDialog hangar = ui.modelHanger;
-			Assert.True(Booted.RunUntil(() => hangar.dialog.visible, 10));
-			FrameLoop.Step(); // shown, before the user's click
-			Get<ToggleButtonGroup>(hangar, "m_PanelToggleGroup").toggleButtons[0].GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-			ModelHangerPanel models = Get<ModelHangerPanel>(hangar, "m_ModelSelectPanel");
-			Icons(models).Find(i => i.modelSetup.modelName == model).ClickIcon();
-			FrameLoop.Step(); // the buttons follow the pick
-			InputField field = Get<InputField>(hangar, "m_ModelNameText");
-			Assert.Equal(model, field.text);
-			field.text = name;
-			int before = a.modelConfigId;
-			Get<Button>(models, "m_WorkbenchButton").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-			Assert.True(Booted.RunUntil(() => a.modelConfigId != before && a.modelController && a.modelController.modelAvatar && Loaded(), 3000));
-			s_Model = a.modelConfigId;
+			s_Model = Booted.PickModel(model, name);
 			Assert.Equal(name, Value("SELECT name FROM configured_models WHERE id = " + s_Model));
 			Assert.Equal(s_Model.ToString(), Value("SELECT max(id) FROM configured_models WHERE parent_id = (SELECT parent_id FROM configured_models WHERE id = " + s_Model + ")"));
 			Assert.Equal(WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH, a.applicationState);
@@ -144,7 +124,7 @@ namespace Weldetro.Tests
 			Workbench();
 			int pinion = Part("WBpinion");
 			Select<ComponentConfigPinion>("Pinion");
-			Click(ui.componentConfig, "Change");
+			Booted.Click(ui.componentConfig, "Change");
 			ComponentChange change = ui.componentChange;
 			Assert.True(change.dialog.visible);
 			Assert.True(Booted.RunUntil(() => Items(change).Count == 3));
@@ -154,15 +134,15 @@ namespace Weldetro.Tests
 			Assert.Equal("14", Attrib(pinion, "FlEqPinionGearTeeth", "false"));
 			ComponentInfo info = Get<ComponentInfo>(change, "m_ComponentInfo");
 			Assert.Equal("14", Get<GameObject>(info, "m_ScrollContent").GetComponentInChildren<ComponentInfoItem>().GetComponentsInChildren<Text>()[1].text);
-			Click(change, "Cancel");
+			Booted.Click(change, "Cancel");
 			Assert.Null(Attrib(pinion, "FlEqPinionGearTeeth", "false"));
 			Assert.True(ui.componentSelector.dialog.visible);
 
 			Select<ComponentConfigPinion>("Pinion");
-			Click(ui.componentConfig, "Change");
+			Booted.Click(ui.componentConfig, "Change");
 			Assert.True(Booted.RunUntil(() => Items(change).Count == 3));
 			Items(change)[2].ClickComponentItem();
-			Click(change, "Apply");
+			Booted.Click(change, "Apply");
 			Assert.Equal("14", Attrib(pinion, "FlEqPinionGearTeeth"));
 			// The part keeps its class, and the pinion panel lists the sizes.
 			Assert.Equal(("default", "12,--,13,14"), (Attrib(pinion, "class"), Attrib(pinion, "PinionSizes")));
@@ -185,7 +165,7 @@ namespace Weldetro.Tests
 			Assert.Equal(new[] { "4.8V", "6V" }, voltage.options.Select(o => o.text));
 			voltage.value = 1;
 			Assert.Equal("6.0V", Attrib(Part("WBservo"), "Voltage"));
-			Click(config, "Buttons/ApplyAndCancel/Apply");
+			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 
 			var governor = Select<ComponentConfigGovernor>("Governor");
 			SettingsSlider rpm = Get<SettingsSlider>(governor, "m_GovernorRpmSlider");
@@ -194,16 +174,16 @@ namespace Weldetro.Tests
 			Assert.Equal(1500f, rpm.GetValueAsFloat());
 			int row = Part("WBgovernor");
 			rpm.slider.value = 1800f;
-			Click(config, "Buttons/ApplyAndCancel/Apply");
+			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 			Assert.Equal("1800", Attrib(row, "FlEqGovReqHeadRPM"));
 			Select<ComponentConfigGovernor>("Governor");
 			governor.transform.Find("Normal/Button").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-			Click(config, "Buttons/ApplyAndCancel/Apply");
+			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 			Assert.Equal("true", DatabaseManager.instance.GetSetting("normalMode"));
 			Select<ComponentConfigGovernor>("Governor");
 			Get<Dropdown>(governor, "m_GovernorModeDropdown").value = 0;
 			Assert.True(Booted.RunUntil(() => Attrib(row, "FlEqGovReqHeadRPM") == "0" && Attrib(row, "FlEqGovMode") == "0"));
-			Click(config, "Buttons/ApplyAndCancel/Apply");
+			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 
 			// The gyro's sliders show dialog units: a decay time of 3 s is 71; 81 is stored as 2 s (the panel writes its
 			// edits every 3 s and shows Close alone).
@@ -212,7 +192,7 @@ namespace Weldetro.Tests
 			Assert.Equal(71f, decay.GetValueAsFloat(), 3);
 			decay.slider.value = 81f;
 			Assert.True(Booted.RunUntil(() => Attrib(Part("WBflybarless"), "FlEqVBarDecayTime") == "2"));
-			Click(config, "Buttons/Close/Close");
+			Booted.Click(config, "Buttons/Close/Close");
 			Assert.True(ui.componentSelector.dialog.visible);
 		}
 
@@ -228,7 +208,7 @@ namespace Weldetro.Tests
 			Assert.Equal("13", teeth.options[teeth.value].text);
 
 			teeth.value = 2;
-			Click(ui.componentConfig, "Buttons/ApplyAndCancel/Apply");
+			Booted.Click(ui.componentConfig, "Buttons/ApplyAndCancel/Apply");
 			int row = Part("WBpinion");
 			Assert.Equal("14", Attrib(row, "FlEqPinionGearTeeth"));
 			Assert.Equal("14T", Attrib(row, "Label"));
@@ -254,7 +234,7 @@ namespace Weldetro.Tests
 			Dropdown mode = Get<Dropdown>(quick, "m_FlybarlessMode");
 			// The gyro picked (its response mode is the selected part's), then its quick dialog shown by name.
 			Select<ComponentConfigFlybarless>("Gyro");
-			Click(ui.componentConfig, "Buttons/Close/Close");
+			Booted.Click(ui.componentConfig, "Buttons/Close/Close");
 			// The model settings of a heli: the multirotor panel's mode buttons change nothing.
 			ui.modelSettings.dialog.Show();
 			FrameLoop.Run(2);
@@ -269,7 +249,7 @@ namespace Weldetro.Tests
 			Assert.Equal(45f, fbl[0].GetValueAsFloat());
 			Assert.Equal("0.45", Attrib(gyro, "FlEqVBarAilGain"));
 			fbl[0].slider.value = 50f;
-			Click(quick, "Apply");
+			Booted.Click(quick, "Apply");
 			Assert.True(Booted.RunUntil(() => !ui.quickSettings.visible));
 			Assert.Equal("0.5", Attrib(gyro, "FlEqVBarAilGain"));
 
@@ -281,7 +261,7 @@ namespace Weldetro.Tests
 			Assert.Equal(20f, tail[1].GetValueAsFloat(), 3);
 			tail[0].slider.value = 0.8f;
 			tail[1].slider.value = 30f;
-			Click(quickTail, "Apply");
+			Booted.Click(quickTail, "Apply");
 			Assert.Equal("0.8", Attrib(gyro, "FlEqGyroHLGain"));
 			Assert.Equal("0.6", Attrib(gyro, "FlEqGyroServoOffset"));
 			// The servo offset is also a VBar mode value: it goes in its place (13th) in the draft of the stored mode's row.
@@ -335,7 +315,7 @@ namespace Weldetro.Tests
 			string file = Path.Combine(folder, "wing.dat");
 			float[] points = { 0f, 0.2f, 0.01f, -0.05f, 0.1f, 0.6f, 0.02f, -0.04f };
 			WriteFloats(file, points, 3);
-			Click(panel, "Open");
+			Booted.Click(panel, "Open");
 			FileBrowserDialog files = ui.fileBrowser;
 			Assert.True(files.dialog.visible);
 			files.GetComponent<uFileBrowser.FileBrowser>().FileName = "wing.dat"; // the user's pick in the list
@@ -356,10 +336,10 @@ namespace Weldetro.Tests
 			SettingsSlider value = Get<SettingsSlider>(curve, "m_ValueSlider");
 			Assert.Equal(30f, value.GetValueAsFloat(), 3);
 			value.slider.value = 40f;
-			Click(panel, "Save");
+			Booted.Click(panel, "Save");
 			Assert.Equal(new[] { 0f, 0.2f, 0.01f, -0.05f, 0.1f, 0.8f, 0.02f, -0.04f }, Floats(file));
 
-			Click(panel, "Reset");
+			Booted.Click(panel, "Reset");
 			Assert.Equal(Floats(file), Floats(Path.Combine(Booted.folder, "Data", "MainFoil.dat")));
 		}
 
@@ -458,14 +438,14 @@ namespace Weldetro.Tests
 			ModelEditor editor = ui.modelEditor;
 			Assert.True(editor.dialog.visible);
 			Get<InputField>(editor, "m_SelectedObjectText").text = joint;
-			Click(editor, "Update");
+			Booted.Click(editor, "Update");
 
 			// A doubled space, a decimal comma or two values leave the limits as they were.
 			Text limits = Get<Text>(editor, "m_AngularLimitsText");
 			foreach (string text in new[] { "10 20.5 30", "10  20 30", "1,5 2 3", "10 20" })
 			{
 				limits.text = text;
-				Click(editor, "Reload");
+				Booted.Click(editor, "Reload");
 			}
 			Assert.Equal("10 20.5 30", Value("SELECT value FROM refdb.object_attributes WHERE object_id = " + joint + " AND name = 'alimits'"));
 		}
