@@ -104,6 +104,7 @@ public static partial class Boot
 		Set(selector, "m_CustomSelectPanel", custom);
 		selector.m_CustomScrollContent = Child(custom, "Content", typeof(RectTransform));
 		Set(selector, "m_OnlineScenesPanel", Child(d, "Online", typeof(RectTransform)));
+		Child<Button>(selector.m_ScenerySelectPanel, "Custom").onClick.AddListener(selector.ClickCustomScenery);
 		Child<Button>(custom, "New").onClick.AddListener(selector.ClickNewCustomScene);
 		Button select = Child<Button>(d, "Select");
 		select.onClick.AddListener(selector.ClickSelectScenery);

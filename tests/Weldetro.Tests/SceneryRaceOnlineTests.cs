@@ -69,6 +69,7 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			SceneIcon icon = selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>().First(i => i.sceneNameText.text == label);
 			icon.ClickScenery();
+			FrameLoop.Step(); // the select button follows the pick
 			Booted.Click(selector, "Select");
 			Assert.True(Booted.RunUntil(() => Loaded(app) && SceneManager.GetActiveScene().name == label, 1200));
 			return selector;
@@ -96,13 +97,23 @@ namespace Weldetro.Tests
 			Assert.NotNull(LoadingManager.instance.shadersBundle); // the scenery's quality set-up reads its shaders there
 		}
 
-		// Job 30: the weather dialog, opened from the quick settings, stores wind, temperature and pressure and
-		// shows them when opened again.
+		// In flight with the Heli, the quick menu's model settings button shows the quick settings, which hold the
+		// weather and scenery colour buttons.
+		static Component QuickSettings()
+		{
+			UIStateManager.instance.QuickMenuClick3();
+			UnityDialog quickSettings = UIManager.instance.quickSettings;
+			Assert.True(Booted.RunUntil(() => quickSettings.visible, 60));
+			return quickSettings;
+		}
+
+		// Job 30: the weather dialog, opened from the quick settings in flight, stores wind, temperature and pressure
+		// and shows them when opened again.
 		[Fact]
 		public void WeatherApplyWritesSimStates()
 		{
-			_ = Booted.app;
-			Component quickSettings = (Component)Boot.Field(UIManager.instance, "m_QuickSettings").GetValue(UIManager.instance);
+			Fly(Booted.app, "Field");
+			Component quickSettings = QuickSettings();
 			Booted.Click(quickSettings, "Weather");
 			WeatherDialog weather = CanvasDialog<WeatherDialog>("Weather");
 			Assert.True(weather.dialog.visible);
@@ -125,7 +136,7 @@ namespace Weldetro.Tests
 			Booted.Click(weather, "Close");
 		}
 
-		// Job 31: the selector's new custom scene opens the editor's scene and window; the terrain is generated and a
+		// Job 31: the selector's custom filter shows its new custom scene button, which opens the editor's scene and window; the terrain is generated and a
 		// track object chosen in the selector is placed with the mouse; the Save button asks for a file and writes
 		// both; the Load button's file rebuilds them at their places.
 		[Fact]
@@ -138,6 +149,8 @@ namespace Weldetro.Tests
 			UIManager.instance.startMenu.OnClickSceneries();
 			ScenerySelector selector = UIManager.instance.scenerySelector;
 			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
+			FrameLoop.Step();
+			Booted.Click(selector, "ScenerySelect/Custom");
 			Booted.Click(selector, "Custom/New");
 			Assert.True(Booted.RunUntil(() => Loaded(app) && SceneManager.GetActiveScene().name == "SceneEditor", 1200));
 			SceneEditorManagerGUI gui = UIManager.instance.sceneEditorManagerGUI;
@@ -224,7 +237,7 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			Fly(app, "Field");
-			Component quickSettings = (Component)Boot.Field(UIManager.instance, "m_QuickSettings").GetValue(UIManager.instance);
+			Component quickSettings = QuickSettings();
 			Booted.Click(quickSettings, "SceneryColour");
 			SceneryColour colour = CanvasDialog<SceneryColour>("SceneryColour");
 			Assert.True(colour.dialog.visible);
