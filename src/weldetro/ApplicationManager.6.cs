@@ -18,6 +18,7 @@ namespace weldetro
             if (isQuitting)
                 return;
 
+            UpdateMousePosition();
             UpdateMouseButtonInput();
 
             WeldetroInputManager weldetroInputManager = WeldetroInputManager.instance;

@@ -576,14 +576,21 @@ namespace Weldetro.Tests
 			return menu;
 		}
 
-		// The in-flight multiplayer controls of the boot.
-		static MultiplayControl Controls() => UIStateManager.instance.m_MultiplayControlsMenu.GetComponent<MultiplayControl>();
+		// The in-flight multiplayer controls of the boot, shown as the mouse moves (they hide when it rests).
+		static MultiplayControl Controls()
+		{
+			GameObject controls = UIStateManager.instance.m_MultiplayControlsMenu;
+			FrameLoop.MoveMouse(Input.mousePosition + Vector3.right);
+			Assert.True(Booted.RunUntil(() => controls.activeSelf, 10));
+			return controls.GetComponent<MultiplayControl>();
+		}
 
-		// Leaves the session with the in-flight controls' button until the connection is closed, then destroys what the
-		// test made.
+		// Leaves the session with the in-flight controls' button (the host's or the client's) until the connection is
+		// closed, then destroys what the test made.
 		static void Leave(params UnityEngine.Object[] made)
 		{
-			Booted.Click(Controls(), "Leave");
+			MultiplayControl controls = Controls();
+			Booted.Click(controls, (controls.m_HostSessionPanel.activeSelf ? "HostSession" : "ClientSession") + "/Leave");
 			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.inRoom && !MultiplayerConnector.isConnected && UISettled(), 1200));
 			Destroy(made);
 		}
@@ -624,7 +631,7 @@ namespace Weldetro.Tests
 
 			// The pilot has its model in the session (on a first run, the default one) when it spectates.
 			Assert.True(Booted.RunUntil(() => app.modelController && app.modelController.photonView && app.modelController.modelAvatar, 600));
-			Booted.Click(control, "Spectate");
+			Booted.Click(Controls(), "Spectate");
 			Assert.True(app.enableSpectatorMode);
 			Booted.Click(control, "Fly");
 			Assert.False(app.enableSpectatorMode);

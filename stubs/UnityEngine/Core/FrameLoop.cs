@@ -87,6 +87,12 @@ namespace UnityEngine
 			Input.s_Pending.Add(key);
 		}
 
+		// Moves the mouse to a screen position (pixels from the bottom left), where it stays.
+		public static void MoveMouse(Vector3 position)
+		{
+			Input.s_MousePosition = position;
+		}
+
 		// Runs an editor set-up (a script's inspector button) on a scene being made, as Unity's editor runs it: the
 		// objects it makes get no messages unless their scripts run in edit mode; they wake when the scene plays.
 		public static void Edit(System.Action setup)

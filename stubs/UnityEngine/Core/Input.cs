@@ -19,10 +19,12 @@ namespace UnityEngine
 		public TouchPhase phase { get; set; }
 	}
 
-	// Nothing is pressed unless FrameLoop.PressKey held a key for the frame.
+	// Nothing is pressed unless FrameLoop.PressKey held a key for the frame; the mouse rests at the screen's corner
+	// until FrameLoop.MoveMouse moves it.
 	public static class Input
 	{
 		internal static HashSet<KeyCode> s_Pending = new HashSet<KeyCode>();
+		internal static Vector3 s_MousePosition;
 		static HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
 		static HashSet<KeyCode> s_Previous = new HashSet<KeyCode>();
 
@@ -59,6 +61,7 @@ namespace UnityEngine
 			s_Pending.Clear();
 			s_Held.Clear();
 			s_Previous.Clear();
+			s_MousePosition = Vector3.zero;
 		}
 
 		public static bool GetKey(KeyCode key)
@@ -94,7 +97,7 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition
 		{
-			get { return Vector3.zero; }
+			get { return s_MousePosition; }
 		}
 
 		public static Vector2 mouseScrollDelta
