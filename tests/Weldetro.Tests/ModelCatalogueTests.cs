@@ -32,21 +32,6 @@ namespace Weldetro.Tests
 			return q.rows.Count == 0 ? null : q.rows[0].fieldPairs[0].value;
 		}
 
-		// A user's click on a button, found by its path under the dialog (or the row that is the button).
-		static void Click(Component dialog, string path = null)
-		{
-			(path == null ? dialog.transform : dialog.transform.Find(path)).GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-		}
-
-		// A click on a button of the start menu, which at the workbench or in flight is the pause menu that Escape shows.
-		static void StartMenu(string button)
-		{
-			if (!UIManager.instance.startMenu.dialog.visible)
-				FrameLoop.PressKey(KeyCode.Escape);
-			Assert.True(Booted.RunUntil(() => UIManager.instance.startMenu.dialog.visible, 10));
-			Click(UIManager.instance.startMenu, button);
-		}
-
 		static List<ModelIcon> Icons(ModelHangerPanel panel)
 		{
 			return Get<List<ModelIcon>>(panel, "m_ModelIcons");
@@ -56,7 +41,7 @@ namespace Weldetro.Tests
 		// user clicks (its toggle buttons: models, My Models, workshop).
 		static ModelHangerDialog Hangar(int tab = 0)
 		{
-			StartMenu("Models");
+			Booted.StartMenu("Models");
 			ModelHangerDialog hangar = UIManager.instance.modelHanger;
 			Assert.True(Booted.RunUntil(() => hangar.dialog.visible, 10));
 			FrameLoop.Step(); // shown, before the user's click
@@ -66,25 +51,6 @@ namespace Weldetro.Tests
 				FrameLoop.Step();
 			}
 			return hangar;
-		}
-
-		/// <summary>
-		/// From the start menu (or at the workbench), the hangar's Heli is picked under the given name and the
-		/// workbench is opened with it. Returns the id of the user's copy.
-		/// </summary>
-		static int PickHangarHeli(string name)
-		{
-			ApplicationManager a = app;
-			ModelHangerDialog hangar = Hangar();
-			ModelHangerPanel models = Get<ModelHangerPanel>(hangar, "m_ModelSelectPanel");
-			Click(Icons(models)[0]);
-			FrameLoop.Step(); // the buttons follow the pick
-			Get<InputField>(hangar, "m_ModelNameText").text = name;
-			int before = a.modelConfigId;
-			Get<Button>(models, "m_WorkbenchButton").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-			Assert.True(Booted.RunUntil(() => a.applicationState == AppState.WELDETRO_STATE_WORK_BENCH && a.modelConfigId != before && a.isSceneReady
-				&& LoadingManager.instance.loadingState == LoadingManager.LoadingState.None && LoadingManager.instance.modelLoadingState == LoadingManager.ModelLoadingState.None, 3000));
-			return int.Parse(Booted.Value("SELECT id FROM configured_models WHERE name = $0", name));
 		}
 
 		// A model's parts as the user's tables hold them: each part's reference row and type, and the count of its
@@ -105,7 +71,7 @@ namespace Weldetro.Tests
 		[Fact]
 		public void HangarModelIsCopiedAndLoadedAndMyModelsExportImportCopiesItsParts()
 		{
-			int copy = PickHangarHeli("My Heli");
+			int copy = Booted.PickModel("Heli", "My Heli");
 			Assert.Equal(copy, app.modelConfigId);
 			Assert.Equal(Resources.Load<ModelSetupData>("data/Model/Heli").referenceId, app.modelReferenceId);
 			Assert.Equal(copy.ToString(), Value("SELECT value FROM sim_states WHERE param = 'model_id'"));
@@ -117,7 +83,7 @@ namespace Weldetro.Tests
 			// The copy, beside the first run's model.
 			Assert.Equal(2, Icons(myModels).Count);
 			ModelIcon icon = Icons(myModels).Find(i => i.configModelId == copy);
-			Click(icon);
+			Booted.Click(icon);
 			myModels.transform.Find("Export").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 
 			myModels.transform.Find("Import").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
@@ -126,7 +92,7 @@ namespace Weldetro.Tests
 			uFileBrowser.FileBrowser browser = files.GetComponent<uFileBrowser.FileBrowser>();
 			Assert.True(File.Exists(browser.AddressPath + "My Heli.mxp"));
 			browser.FileName = "My Heli.mxp"; // the user's pick in the list
-			Click(files, "OpenButtons/Open");
+			Booted.Click(files, "OpenButtons/Open");
 			Assert.Equal(3, Icons(myModels).Count);
 			int imported = int.Parse(Value("SELECT max(id) FROM configured_models WHERE parent_id = 217"));
 			Assert.NotEqual(copy, imported);
@@ -139,15 +105,15 @@ namespace Weldetro.Tests
 		[Fact]
 		public void WorkbenchHangarLoadsNewCopyAndMyModelsDeletesOnlyTheModelNotInUse()
 		{
-			int old = PickHangarHeli("Old Heli");
-			int added = PickHangarHeli("New Heli");
+			int old = Booted.PickModel("Heli", "Old Heli");
+			int added = Booted.PickModel("Heli", "New Heli");
 			Assert.Equal(added, app.modelConfigId);
 
 			MyModelsPanel myModels = Get<MyModelsPanel>(Hangar(1), "m_MyModelsPanel");
 			Button delete = Get<Button>(myModels, "m_DeleteButton");
-			Click(Icons(myModels).Find(i => i.configModelId == added));
+			Booted.Click(Icons(myModels).Find(i => i.configModelId == added));
 			Assert.False(delete.interactable);
-			Click(Icons(myModels).Find(i => i.configModelId == old));
+			Booted.Click(Icons(myModels).Find(i => i.configModelId == old));
 			Assert.True(delete.interactable);
 			delete.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 

@@ -34,12 +34,6 @@ namespace Weldetro.Tests
 
 		static DatabaseManager db => DatabaseManager.instance;
 
-		// Clicks a button of the boot's UI, found by its path under the object.
-		static void Click(Component parent, string path)
-		{
-			parent.transform.Find(path).GetComponent<Button>().onClick.Invoke();
-		}
-
 		// The slider of a dialog's settings slider.
 		static Slider SliderOf(Component dialog, string name)
 		{
@@ -74,8 +68,9 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
 			FrameLoop.Step();
 			SceneIcon icon = selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>().First(i => i.sceneNameText.text == label);
-			icon.GetComponent<Button>().onClick.Invoke();
-			Click(selector, "Select");
+			Booted.Click(icon);
+			FrameLoop.Step(); // the select button follows the pick
+			Booted.Click(selector, "Select");
 			Assert.True(Booted.RunUntil(() => Loaded(app) && SceneManager.GetActiveScene().name == label, 1200));
 			return selector;
 		}
@@ -102,14 +97,24 @@ namespace Weldetro.Tests
 			Assert.NotNull(LoadingManager.instance.shadersBundle); // the scenery's quality set-up reads its shaders there
 		}
 
-		// Job 30: the weather dialog, opened from the quick settings, stores wind, temperature and pressure and
-		// shows them when opened again.
+		// In flight with the Heli, the quick menu's model settings button shows the quick settings, which hold the
+		// weather and scenery colour buttons.
+		static Component QuickSettings()
+		{
+			UIStateManager.instance.QuickMenuClick3();
+			UnityDialog quickSettings = UIManager.instance.quickSettings;
+			Assert.True(Booted.RunUntil(() => quickSettings.visible, 60));
+			return quickSettings;
+		}
+
+		// Job 30: the weather dialog, opened from the quick settings in flight, stores wind, temperature and pressure
+		// and shows them when opened again.
 		[Fact]
 		public void WeatherApplyWritesSimStates()
 		{
-			_ = Booted.app;
-			Component quickSettings = (Component)Boot.Field(UIManager.instance, "m_QuickSettings").GetValue(UIManager.instance);
-			Click(quickSettings, "Weather");
+			Fly(Booted.app, "Field");
+			Component quickSettings = QuickSettings();
+			Booted.Click(quickSettings, "Weather");
 			WeatherDialog weather = CanvasDialog<WeatherDialog>("Weather");
 			Assert.True(weather.dialog.visible);
 			SliderOf(weather, "WindDirection").value = 90;
@@ -117,21 +122,21 @@ namespace Weldetro.Tests
 			SliderOf(weather, "WindTurbulence").value = 5;
 			SliderOf(weather, "Temperature").value = 25;
 			SliderOf(weather, "AtmosphericPressure").value = 1000;
-			Click(weather, "Apply");
+			Booted.Click(weather, "Apply");
 			Assert.Equal("90", db.GetStateValue("wind_direction"));
 			Assert.Equal(4.4704f, float.Parse(db.GetStateValue("wind_strength")), 3);
 			Assert.Equal("0.5", db.GetStateValue("wind_turbulence"));
 			Assert.Equal("25", db.GetStateValue("temperature"));
 			Assert.Equal("1000", db.GetStateValue("pressure"));
 
-			Click(weather, "Close");
+			Booted.Click(weather, "Close");
 			SliderOf(weather, "WindStrength").value = 0;
-			Click(quickSettings, "Weather");
+			Booted.Click(quickSettings, "Weather");
 			Assert.Equal(10f, SliderOf(weather, "WindStrength").value, 3);
-			Click(weather, "Close");
+			Booted.Click(weather, "Close");
 		}
 
-		// Job 31: the selector's new custom scene opens the editor's scene and window; the terrain is generated and a
+		// Job 31: the selector's custom filter shows its new custom scene button, which opens the editor's scene and window; the terrain is generated and a
 		// track object chosen in the selector is placed with the mouse; the Save button asks for a file and writes
 		// both; the Load button's file rebuilds them at their places.
 		[Fact]
@@ -144,20 +149,22 @@ namespace Weldetro.Tests
 			UIManager.instance.startMenu.OnClickSceneries();
 			ScenerySelector selector = UIManager.instance.scenerySelector;
 			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
-			Click(selector, "Custom/New");
+			FrameLoop.Step();
+			Booted.Click(selector, "ScenerySelect/Custom");
+			Booted.Click(selector, "Custom/New");
 			Assert.True(Booted.RunUntil(() => Loaded(app) && SceneManager.GetActiveScene().name == "SceneEditor", 1200));
 			SceneEditorManagerGUI gui = UIManager.instance.sceneEditorManagerGUI;
 			Assert.True(Booted.RunUntil(() => gui.dialog.visible, 60));
 			Assert.True(editor.isEditor);
 
-			Click(gui, "GenerateTerrain");
+			Booted.Click(gui, "GenerateTerrain");
 			Terrain terrain = SceneEditorTerrainManager.instance.terrain;
 			TerrainData data = terrain.terrainData;
 			Assert.Contains(data.GetHeights(0, 0, data.heightmapWidth, data.heightmapHeight).Cast<float>(), h => h > 0);
 			Assert.Equal(new Vector3(-50, 0, -50), terrain.transform.position);
 
-			Click(gui, "EditPanel/EditorButtons/Track");
-			Click(gui, "PanelsGo/Track/Select");
+			Booted.Click(gui, "EditPanel/EditorButtons/Track");
+			Booted.Click(gui, "PanelsGo/Track/Select");
 			SceneEditorIcon gate = gui.transform.Find("SelectorPanel/Content").GetComponentInChildren<SceneEditorIcon>();
 			Assert.Equal("Gate", gate.sceneNameText.text);
 			gate.ClickIcon();
@@ -171,14 +178,14 @@ namespace Weldetro.Tests
 
 			string file = Path.Combine(Booted.folder, "placed.scene");
 			FileBrowserDialog browser = UIManager.instance.fileBrowser;
-			Click(gui, "Save");
+			Booted.Click(gui, "Save");
 			Assert.True(browser.dialog.visible);
 			Assert.Equal(FileBrowserDialog.Mode.Save, browser.mode);
 			uFileBrowser.FileBrowser files = browser.GetComponent<uFileBrowser.FileBrowser>();
 			// A submit with no file name saves nowhere, and the next Save asks for a file again.
 			files.FileName = "";
 			browser.ClickSubmit();
-			Click(gui, "Save");
+			Booted.Click(gui, "Save");
 			Assert.Equal((true, FileBrowserDialog.Mode.Save), (browser.dialog.visible, browser.mode));
 			files.Goto(Booted.folder);
 			files.FileName = "placed.scene";
@@ -187,7 +194,7 @@ namespace Weldetro.Tests
 			Assert.Equal("Terrain", Assert.Single(scene.terrain).resourceName);
 			Assert.Equal(new Vector3(3, 0, 4), Assert.Single(scene.misc, o => o.resourceName == "Gate").worldTransform.position);
 
-			Click(gui, "Load");
+			Booted.Click(gui, "Load");
 			Assert.Equal(FileBrowserDialog.Mode.Open, browser.mode);
 			files.Goto(file);
 			browser.ClickSubmit();
@@ -204,7 +211,7 @@ namespace Weldetro.Tests
 			FrameLoop.PressKey(KeyCode.Mouse0);
 			FrameLoop.Step();
 			FrameLoop.Step();
-			Click(gui, "Save");
+			Booted.Click(gui, "Save");
 			scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(file));
 			Assert.Single(scene.terrain);
 			Assert.Equal(new[] { new Vector3(3, 0, 4), new Vector3(5, 0, 6) }, scene.misc.Where(o => o.resourceName == "Gate").Select(o => o.worldTransform.position));
@@ -230,8 +237,8 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			Fly(app, "Field");
-			Component quickSettings = (Component)Boot.Field(UIManager.instance, "m_QuickSettings").GetValue(UIManager.instance);
-			Click(quickSettings, "SceneryColour");
+			Component quickSettings = QuickSettings();
+			Booted.Click(quickSettings, "SceneryColour");
 			SceneryColour colour = CanvasDialog<SceneryColour>("SceneryColour");
 			Assert.True(colour.dialog.visible);
 			SliderOf(colour, "Saturation").value = 150;
@@ -240,7 +247,7 @@ namespace Weldetro.Tests
 			ContrastSaturationBrightness effect = CameraManager.instance.currentCamera.GetComponent<ContrastSaturationBrightness>();
 			Assert.Equal(new[] { 1 + (1.5f + app.saturationBoost) * 0.6f, 0.8f, 1.2f }, new[] { effect.saturationAmount, effect.brightnessAmount, effect.contrastAmount });
 			Assert.Equal(new[] { "150", "80" }, new[] { db.GetSetting("scenerysaturation"), db.GetSetting("sceneryGamma") });
-			Click(colour, "Close");
+			Booted.Click(colour, "Close");
 		}
 
 		// The player's model put where the core flies it (in the core's frame, z mirrored), and its transform at once.
@@ -272,9 +279,9 @@ namespace Weldetro.Tests
 			TrainingMenu menu = UIManager.instance.trainingMenu;
 			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
 			FrameLoop.Step();
-			Click(menu, "Hover/Modes/NoseIn");
+			Booted.Click(menu, "Hover/Modes/NoseIn");
 			Assert.Equal(TrainingGame.ETrainingGame.HoverNoseIn, training.trainingGameType);
-			Click(menu, "Hover/Start");
+			Booted.Click(menu, "Hover/Start");
 			Assert.True(training.isTrainingMode);
 			HoverTrainingGame game = Assert.IsType<HoverNoseInGame>(training.trainingGame);
 			ModelController pilot = app.modelController;
@@ -339,7 +346,7 @@ namespace Weldetro.Tests
 			TrainingMenu menu = UIManager.instance.trainingMenu;
 			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
 			FrameLoop.Step();
-			Click(menu, "ConeLayout");
+			Booted.Click(menu, "ConeLayout");
 			Dropdown cones = menu.transform.root.GetComponentsInChildren<ConeModes>().Single().transform.Find("Cones").GetComponent<Dropdown>();
 			cones.value = 1;
 			FrameLoop.Step();
@@ -392,13 +399,13 @@ namespace Weldetro.Tests
 			RaceManager race = RaceManager.instance;
 			settings.m_Laps = 1;
 			for (int i = 1; i < laps; i++)
-				Click(settings, "MoreLaps");
-			Click(settings, "LessOpponents");
-			Click(settings, "MoreOpponents");
+				Booted.Click(settings, "MoreLaps");
+			Booted.Click(settings, "LessOpponents");
+			Booted.Click(settings, "MoreOpponents");
 			FrameLoop.Step();
 			Assert.Equal(laps, race.totalLaps);
 			Assert.Equal((laps.ToString(), "1"), (settings.m_LapsText.text, settings.m_OpponentsText.text));
-			Click(settings, "Offline/Start");
+			Booted.Click(settings, "Offline/Start");
 			ChooseScenery(app, "Circuit");
 			Assert.True(app.isRaceMode);
 			Statistics player = app.modelController.GetComponent<Statistics>();
@@ -423,7 +430,7 @@ namespace Weldetro.Tests
 			RaceUI ui = RaceUI.instance;
 			string[] Column(Func<RaceUI.RaceStandings, Text> text) => ui.raceStandings.Select(r => text(r).text).ToArray();
 
-			Click(ui, "SessionStart/Start");
+			Booted.Click(ui, "SessionStart/Start");
 			Assert.True(race.raceStartTime > 0);
 			Assert.True(Booted.RunUntil(() => race.raceStarted, 400));
 			Assert.Equal(2, RankManager.instance.currentRacers);
@@ -526,7 +533,7 @@ namespace Weldetro.Tests
 			int recorded = first.racerPosition.Count;
 			Assert.True(recorded > 50);
 
-			Click(RaceUI.instance, "RaceCompleted/Host/Replay");
+			Booted.Click(RaceUI.instance, "RaceCompleted/Host/Replay");
 			Assert.True(race.viewingReplay);
 			Image fade = (Image)Boot.Field(UIManager.instance, "screenFade").GetValue(UIManager.instance);
 			Assert.True(fade.gameObject.activeSelf);
@@ -542,9 +549,6 @@ namespace Weldetro.Tests
 			replay.play = false;
 			EndRace(app, player, rival);
 		}
-
-		// Clicks the button of that name among the boot's object's children.
-		static void PressButton(Component parent, string name) => parent.gameObject.GetComponentsInChildren<Button>(true).First(b => b.name == name).onClick.Invoke();
 
 		// The UI state manager's state follows the program's (it does so a frame later).
 		static bool UISettled()
@@ -569,19 +573,26 @@ namespace Weldetro.Tests
 		static OnlineMenu Host()
 		{
 			OnlineMenu menu = Online();
-			PressButton(menu, "CreateSession");
+			Booted.Click(menu, "CreateSession");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			return menu;
 		}
 
-		// The in-flight multiplayer controls of the boot.
-		static MultiplayControl Controls() => UIStateManager.instance.m_MultiplayControlsMenu.GetComponent<MultiplayControl>();
+		// The in-flight multiplayer controls of the boot, shown as the mouse moves (they hide when it rests).
+		static MultiplayControl Controls()
+		{
+			GameObject controls = UIStateManager.instance.m_MultiplayControlsMenu;
+			FrameLoop.MoveMouse(Input.mousePosition + Vector3.right);
+			Assert.True(Booted.RunUntil(() => controls.activeSelf, 10));
+			return controls.GetComponent<MultiplayControl>();
+		}
 
-		// Leaves the session with the in-flight controls' button until the connection is closed, then destroys what the
-		// test made.
+		// Leaves the session with the in-flight controls' button (the host's or the client's) until the connection is
+		// closed, then destroys what the test made.
 		static void Leave(params UnityEngine.Object[] made)
 		{
-			PressButton(Controls(), "Leave");
+			MultiplayControl controls = Controls();
+			Booted.Click(controls, (controls.m_HostSessionPanel.activeSelf ? "HostSession" : "ClientSession") + "/Leave");
 			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.inRoom && !MultiplayerConnector.isConnected && UISettled(), 1200));
 			Destroy(made);
 		}
@@ -598,7 +609,7 @@ namespace Weldetro.Tests
 
 			menu.m_SessionNameText.m_InputField.text = "Evening hover";
 			menu.m_NumberOfPlayersSlider.slider.value = 8;
-			PressButton(menu, "CreateSession");
+			Booted.Click(menu, "CreateSession");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			Assert.False(menu.gameObject.activeSelf);
 			Assert.True(MultiplayerConnector.isHost);
@@ -622,9 +633,9 @@ namespace Weldetro.Tests
 
 			// The pilot has its model in the session (on a first run, the default one) when it spectates.
 			Assert.True(Booted.RunUntil(() => app.modelController && app.modelController.photonView && app.modelController.modelAvatar, 600));
-			PressButton(control, "Spectate");
+			Booted.Click(Controls(), "Spectate");
 			Assert.True(app.enableSpectatorMode);
-			PressButton(control, "Fly");
+			Booted.Click(control, "Fly");
 			Assert.False(app.enableSpectatorMode);
 			Leave();
 			Assert.False(app.isOnline);
@@ -649,7 +660,7 @@ namespace Weldetro.Tests
 			OnlineMenuSessionItem row = menu.m_Content.GetComponentInChildren<OnlineMenuSessionItem>();
 			Assert.Equal(("Host's field", "Field", "1"), (row.m_NameText.text, row.m_SceneryText.text, row.m_PlayersText.text));
 			row.ClickSession();
-			PressButton(menu, "JoinSession");
+			Booted.Click(menu, "JoinSession");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			Assert.Equal("host-room", PhotonNetwork.room.Name);
 			Assert.False(MultiplayerConnector.isHost);
