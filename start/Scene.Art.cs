@@ -15,6 +15,12 @@ public static partial class Boot
 	// The picture bundles the code opens (LoadingManager, the scene editor).
 	static readonly string[] s_PictureBundles = { "thumbs_scenery", "thumbs_models", "thumbs_components", "wallpapers", "editor_thumbs" };
 
+	// The parts' bundles, one per kind of part, that the workbench opens (LoadingManager.LoadAllComponentBundles, as
+	// components_<kind>.<platform>); the parts' meshes are art.
+	static readonly string[] s_ComponentBundles = { "Batteries", "Blades", "Bodyshells", "Boom", "Canopies", "Engines", "ESC", "Fuselages",
+		"Glowschemes", "Governor", "Gyros", "Horns", "Lipos", "Motors", "Mufflers", "Nimh", "Paddles", "Props", "rx", "Servos", "Skids",
+		"Spinners", "TailBlades", "TailFin", "Weights" };
+
 	// The placeholders that the scene's parts hand in, by bundle and asset name ("editor_data/Gate").
 	static Dictionary<string, UnityEngine.Object> s_BundleAssets;
 
@@ -23,6 +29,8 @@ public static partial class Boot
 		List<string> bundles = new List<string>(s_PictureBundles);
 		// The shaders' bundle, opened at start (LoadingManager.LoadShadersBundle); its shaders are art.
 		bundles.Add("shaders");
+		foreach (string kind in s_ComponentBundles)
+			bundles.Add("components_" + kind.ToLower() + "." + Util.GetBundleExtension());
 		foreach (string key in s_BundleAssets.Keys)
 			bundles.Add(key.Substring(0, key.IndexOf('/')));
 		foreach (string name in s_App.modelsSetupData)

@@ -98,8 +98,10 @@ FROM (VALUES
 -- The hangar's shipped model (Resources/data/Model/Heli.json, reference id 3912, the model a first run gives the
 -- pilot: DatabaseManager.UpdateDatabaseLevel, SetupWizardDialog): its configured_models row, under the
 -- helicopters' group (217, the parent that My Models lists), with the resource its bundle and prefab are found
--- by, enabled (crud not 0: DatabaseManager.SetupEnabledModels). Picking it copies this row into the user's models.
+-- by, enabled (crud not 0: DatabaseManager.SetupEnabledModels), and the resource map row that names its prefab.
+-- Picking it copies this row into the user's models.
 INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (3912, 217, 1, 2, 'Heli', 'Models/Heli', 1);
+INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Heli', 'Heli', 'model');
 
 -- The Heli's parts (the workbench's part list, part swap and part set-up read them): its pinion, a servo,
 -- a governor, a flybarless gyro and a weight (its grams as the 'default' the weight panel edits), each a row of the Heli's nested set with its reference part

@@ -84,6 +84,8 @@ namespace Weldetro.Tests
 			Assert.Equal("true", DatabaseManager.instance.GetSetting("directinput", ""));
 			Assert.Equal("Default", Transmitter.instance.currentProfile.name);
 			Assert.NotNull(app.modelController);
+			// The player's controller is made with the default model's prefab.
+			Assert.Equal(Heli, app.modelController.modelAvatar.modelReferenceId);
 			Assert.Equal(UIStateManager.State.Home, UIStateManager.instance.state);
 			Assert.Equal(UIStateManager.HomeState.HomeMenu, UIStateManager.instance.homeState);
 			// A first run gives the pilot the default model: a copy of the Heli is the current model.
