@@ -109,6 +109,18 @@ public static partial class Boot
 					Child(prefab, node);
 				rotor.Setup();
 			}
+			// A helicopter's tail rig: a blank node for each actor and anchor of its joints, as the model tools' rig reads
+			// them (ModelRig.BuildJointReferences).
+			if (model.modelType == Model.ModelType.E_MODEL_TYPE_HELICOPTER)
+			{
+				ModelRig rig = prefab.AddComponent<ModelRig>();
+				rig.BuildJointReferences();
+				foreach (ModelRig.JointData joint in ((Dictionary<string, ModelRig.JointData>)Field(rig, "m_JointData").GetValue(rig)).Values)
+					foreach (string node in new[] { joint.actor0, joint.actor1, joint.anchor0, joint.anchor1 })
+						if (!string.IsNullOrEmpty(node) && node != "null" && !prefab.transform.Find(node))
+							Child(prefab, node);
+				UnityEngine.Object.DestroyImmediate(rig);
+			}
 			// A Selectable on each node, as the model editor's set-up adds them.
 			typeof(Model).GetMethod("AddSelectableComponentToChildren", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(model, new object[] { prefab });
 			// Each part's Selectable names the part and its row, as the prefab holds it (as a part put in is labelled).

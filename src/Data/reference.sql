@@ -158,6 +158,21 @@ INSERT INTO configured_models_component_groups (configured_model_id, component_g
 -- limits (alimits, which the model editor edits under the object's id; its ident is the one the editor shows first).
 INSERT INTO model_objects (id, model_id, class, ident) VALUES (1, 3912, 'rotor', 'MainRotor'), (2, 3912, 'constraint', 'D6.028');
 INSERT INTO object_attributes (object_id, name, value) VALUES (1, 'dynamicnode', 'MainRotorDisc'), (2, 'alimits', '0 0 0');
+-- Its tail rig's joints, whose anchors the model tools' rig places (ModelRig): the tail servo's link (D6.059, its anchor
+-- on the servo horn), a tail grip's joint to the holder (one actor 'null'), the tail fork's joint to the slider (the rig
+-- makes it a locked joint) and the four tail links that the rig finds by their idents (D6.044 to D6.047), each with its
+-- two anchors.
+INSERT INTO model_objects (id, model_id, class, ident) VALUES (3, 3912, 'constraint', 'D6.059'), (4, 3912, 'constraint', 'D6.101'),
+	(5, 3912, 'constraint', 'D6.102'), (6, 3912, 'constraint', 'D6.044'), (7, 3912, 'constraint', 'D6.045'),
+	(8, 3912, 'constraint', 'D6.046'), (9, 3912, 'constraint', 'D6.047');
+INSERT INTO object_attributes (object_id, name, value) VALUES
+	(3, 'scenenode', 'TailServo'), (3, 'actor0', 'Servo'), (3, 'actor1', 'TailLink'), (3, 'anchor0', 'ServoHornAnchor'), (3, 'anchor1', 'TailLinkAnchor'),
+	(4, 'scenenode', 'TailGrip1'), (4, 'actor0', 'null'), (4, 'actor1', 'TailGrip'), (4, 'anchor0', 'GripAnchor0'), (4, 'anchor1', 'GripAnchor1'),
+	(5, 'scenenode', 'TailFork'), (5, 'actor0', 'TailSlider'), (5, 'actor1', 'TailFork'), (5, 'ctype', 'FFFFFF'),
+	(6, 'scenenode', 'TailForkLink0'), (6, 'anchor0', 'ForkLink0Anchor0'), (6, 'anchor1', 'ForkLink0Anchor1'),
+	(7, 'scenenode', 'TailForkLink1'), (7, 'anchor0', 'ForkLink1Anchor0'), (7, 'anchor1', 'ForkLink1Anchor1'),
+	(8, 'scenenode', 'TailHolderLink1'), (8, 'anchor0', 'HolderLink1Anchor0'), (8, 'anchor1', 'HolderLink1Anchor1'),
+	(9, 'scenenode', 'TailHolderLink0'), (9, 'anchor0', 'HolderLink0Anchor0'), (9, 'anchor1', 'HolderLink0Anchor1');
 
 -- The hangar's shipped car (Resources/data/Model/Car.json, reference id 60, a nitro car): its configured_models
 -- row under a group that My Models lists (220), enabled, with its four wheels, each under the scene node that

@@ -517,33 +517,27 @@ namespace Weldetro.Tests
 			UnityEngine.Object.Destroy(truck.gameObject);
 		}
 
-		// A heli's tail rig from its reference joints: the servo link's anchor snaps onto the horn's, a tail grip's
-		// anchors go to the tail holder point, the fork-to-slider joint is made a locked joint, and the node tree
-		// is written to the model's data file.
+		// A heli's tail rig from its reference joints (the Heli at the workbench): the servo link's anchor snaps onto the
+		// horn's, a tail grip's anchors go to the tail holder point, a tail link's to its link point, the fork-to-slider
+		// joint is made a locked joint, and the node tree is written to the model's data file.
 		[Fact]
 		public void HeliTailRigPlacesAnchorsFromTheReferenceJoints()
 		{
-			Assert.NotNull(app);
-			app.ExecuteQuery("DELETE FROM refdb.model_objects WHERE model_id = 78; DELETE FROM refdb.object_attributes WHERE object_id BETWEEN 501 AND 503");
-			app.ExecuteQuery("INSERT INTO refdb.model_objects (id, model_id, class, ident) VALUES (501, 78, 'constraint', 'D6.059'), (502, 78, 'constraint', 'D6.101'), (503, 78, 'constraint', 'D6.102')");
-			app.ExecuteQuery("INSERT INTO refdb.object_attributes (object_id, name, value) VALUES " +
-				"(501, 'scenenode', 'TailServo'), (501, 'actor0', 'Servo'), (501, 'actor1', 'Link'), (501, 'anchor0', 'ServoHornAnchor'), (501, 'anchor1', 'LinkAnchor'), " +
-				"(502, 'scenenode', 'TailGrip1'), (502, 'actor0', 'null'), (502, 'actor1', 'TailGrip'), (502, 'anchor0', 'GripAnchor0'), (502, 'anchor1', 'GripAnchor1'), " +
-				"(503, 'scenenode', 'TailFork'), (503, 'actor0', 'TailSlider'), (503, 'actor1', 'TailFork'), (503, 'ctype', 'FFFFFF')");
+			Model heli = Workbench();
 			string dataFiles = Path.Combine(Application.dataPath, "..", "media", "datafiles", "models");
 			Directory.CreateDirectory(dataFiles);
-			Model heli = RigModel("Heli", Model.ModelType.E_MODEL_TYPE_HELICOPTER, 78, "ServoHornAnchor", "LinkAnchor", "GripAnchor0", "GripAnchor1");
-			heli.transform.Find("Model/ServoHornAnchor").localPosition = new Vector3(0.2f, 0, 0.5f);
+			heli.transform.Find("ServoHornAnchor").position = new Vector3(0.2f, 0, 0.5f);
 
 			heli.CreateModelRig();
 			FrameLoop.Step(); // the rig's points are worked out each frame
 			heli.CreateModelRig();
-			Assert.Equal(new Vector3(0.2f, 0, 0.5f), heli.transform.Find("Model/LinkAnchor").position);
-			Assert.Equal(new Vector3(-0.1f, -0.01f, 1f), heli.transform.Find("Model/GripAnchor0").position);
-			Assert.Equal(new Vector3(-0.1f, -0.01f, 1f), heli.transform.Find("Model/GripAnchor1").position);
-			Assert.Equal("LLLLLL", Value("SELECT value FROM refdb.object_attributes WHERE object_id = 503 AND name = 'ctype'"));
+			Assert.Equal(new Vector3(0.2f, 0, 0.5f), heli.transform.Find("TailLinkAnchor").position);
+			Assert.Equal(new Vector3(-0.1f, -0.01f, 1f), heli.transform.Find("GripAnchor0").position);
+			Assert.Equal(new Vector3(-0.1f, -0.01f, 1f), heli.transform.Find("GripAnchor1").position);
+			Assert.Equal(new Vector3(-0.05f, 0, 1.01f), heli.transform.Find("ForkLink0Anchor1").position);
+			Assert.Equal("LLLLLL", Value("SELECT value FROM refdb.object_attributes WHERE name = 'ctype' AND object_id ="
+				+ " (SELECT object_id FROM refdb.object_attributes WHERE name = 'scenenode' AND value = 'TailFork')"));
 			Assert.Contains("GripAnchor1", File.ReadAllText(Path.Combine(dataFiles, "Heli.json")));
-			UnityEngine.Object.Destroy(heli.gameObject);
 		}
 
 		// A plane's rig is written from its wing, engine (spinner) and wheel parts.
