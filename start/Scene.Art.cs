@@ -15,6 +15,12 @@ public static partial class Boot
 	// The picture bundles the code opens (LoadingManager, the scene editor).
 	static readonly string[] s_PictureBundles = { "thumbs_scenery", "thumbs_models", "thumbs_components", "wallpapers", "editor_thumbs" };
 
+	// The parts' bundles, one per kind of part, that the workbench opens (LoadingManager.LoadAllComponentBundles, as
+	// components_<kind>.<platform>); the parts' meshes are art.
+	static readonly string[] s_ComponentBundles = { "Batteries", "Blades", "Bodyshells", "Boom", "Canopies", "Engines", "ESC", "Fuselages",
+		"Glowschemes", "Governor", "Gyros", "Horns", "Lipos", "Motors", "Mufflers", "Nimh", "Paddles", "Props", "rx", "Servos", "Skids",
+		"Spinners", "TailBlades", "TailFin", "Weights" };
+
 	// The placeholders that the scene's parts hand in, by bundle and asset name ("editor_data/Gate").
 	static Dictionary<string, UnityEngine.Object> s_BundleAssets;
 
@@ -23,6 +29,8 @@ public static partial class Boot
 		List<string> bundles = new List<string>(s_PictureBundles);
 		// The shaders' bundle, opened at start (LoadingManager.LoadShadersBundle); its shaders are art.
 		bundles.Add("shaders");
+		foreach (string kind in s_ComponentBundles)
+			bundles.Add("components_" + kind.ToLower() + "." + Util.GetBundleExtension());
 		foreach (string key in s_BundleAssets.Keys)
 			bundles.Add(key.Substring(0, key.IndexOf('/')));
 		foreach (string name in s_App.modelsSetupData)
@@ -100,6 +108,18 @@ public static partial class Boot
 				foreach (string node in rotor.m_DynamicObjectReferences)
 					Child(prefab, node);
 				rotor.Setup();
+			}
+			// A helicopter's tail rig: a blank node for each actor and anchor of its joints, as the model tools' rig reads
+			// them (ModelRig.BuildJointReferences).
+			if (model.modelType == Model.ModelType.E_MODEL_TYPE_HELICOPTER)
+			{
+				ModelRig rig = prefab.AddComponent<ModelRig>();
+				rig.BuildJointReferences();
+				foreach (ModelRig.JointData joint in ((Dictionary<string, ModelRig.JointData>)Field(rig, "m_JointData").GetValue(rig)).Values)
+					foreach (string node in new[] { joint.actor0, joint.actor1, joint.anchor0, joint.anchor1 })
+						if (!string.IsNullOrEmpty(node) && node != "null" && !prefab.transform.Find(node))
+							Child(prefab, node);
+				UnityEngine.Object.DestroyImmediate(rig);
 			}
 			// A Selectable on each node, as the model editor's set-up adds them.
 			typeof(Model).GetMethod("AddSelectableComponentToChildren", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(model, new object[] { prefab });
