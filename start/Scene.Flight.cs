@@ -1,5 +1,6 @@
-// The boot scene's part for flight: functions, debug view, a car model's parts, the networked player (jobs 1-9).
+// The boot scene's part for flight: functions, debug view, a car model's parts, the networked player, the quick menus (jobs 1-9).
 using UnityEngine;
+using UnityEngine.UI;
 using weldetro;
 
 public static partial class Boot
@@ -9,6 +10,32 @@ public static partial class Boot
 		TransmitterFunctions();
 		DebugView();
 		NetworkedPlayer();
+		QuickMenus();
+	}
+
+	// The quick menus that the UI state manager shows while the mouse moves, the flight's (in flight and playback) and the
+	// workbench's: its buttons online, workbench or scenery, model settings (at the workbench the virtual transmitter),
+	// sceneries, models, settings and home (the pause menu).
+	static void QuickMenus()
+	{
+		UIStateManager states = BootManager<UIStateManager>();
+		states.m_QuickMenu = QuickMenuButtons("QuickMenu", states);
+		states.m_QuickMenu.AddComponent<QuickMenu>();
+		states.m_QuickMenuWorkbench = QuickMenuButtons("QuickMenuWorkbench", states);
+	}
+
+	static GameObject QuickMenuButtons(string name, UIStateManager states)
+	{
+		GameObject menu = Child(s_Canvas, name, typeof(RectTransform));
+		Child<Button>(menu, "Online").onClick.AddListener(states.QuickMenuClick1);
+		Child<Button>(menu, "WorkbenchOrScenery").onClick.AddListener(states.QuickMenuClick2);
+		Child<Button>(menu, "ModelSettings").onClick.AddListener(states.QuickMenuClick3);
+		Child<Button>(menu, "Sceneries").onClick.AddListener(states.QuickMenuClick4);
+		Child<Button>(menu, "Models").onClick.AddListener(states.QuickMenuClick5);
+		Child<Button>(menu, "Settings").onClick.AddListener(states.QuickMenuClick6);
+		Child<Button>(menu, "Home").onClick.AddListener(states.QuickMenuHome);
+		menu.SetActive(false);
+		return menu;
 	}
 
 	// The transmitter's function rows (RPM 1 ... Arm), made from the function prefab by Transmitter.SetupFunctions as

@@ -200,12 +200,13 @@ public static partial class Boot
 		Child<Button>(d, "Save").onClick.AddListener(gui.SaveScene);
 		Child<Button>(d, "GenerateTerrain").onClick.AddListener(gui.GenerateTerrain);
 
-		// The icon prefab (thumbnail, name, highlight) of the editor buttons and the selector.
+		// The icon prefab (thumbnail, name, highlight, its button joined to it) of the editor buttons and the selector.
 		GameObject iconPrefab = Child(s_Prefabs, "SceneEditorIcon", typeof(RectTransform));
 		SceneEditorIcon icon = iconPrefab.AddComponent<SceneEditorIcon>();
 		icon.thumb = Child<Image>(iconPrefab, "Thumb");
 		icon.sceneNameText = Child<Text>(iconPrefab, "Name");
 		Set(icon, "m_HighlightObject", Child(iconPrefab, "Highlight", typeof(RectTransform)));
+		UnityEventTools.AddPersistentListener(iconPrefab.AddComponent<Button>().onClick, icon.ClickIcon);
 		Set(gui, "m_SceneEditorIconPrefab", iconPrefab);
 
 		// The track objects' panel, opened by its edit button, whose select button opens the selector.
@@ -221,7 +222,6 @@ public static partial class Boot
 		trackButton.SetIconName("Track");
 		trackButton.userData = "Track";
 		trackButton.isEditPanel = true;
-		trackButton.gameObject.AddComponent<Button>().onClick.AddListener(trackButton.ClickIcon);
 	}
 
 	// What the editor places, from its bundles (editor_data: each object's data; scene_data_<type>: its prefab):

@@ -24,7 +24,7 @@ public static partial class Boot
 	}
 
 	// The online menu: the name fields, the players and racers sliders, the free-flight and race buttons, the
-	// region lists, the session list with its row prefab, the create and join buttons.
+	// region lists, the session list with its row prefab (its button joined to it), the create and join buttons.
 	static void OnlineMenuContents(OnlineMenu menu)
 	{
 		GameObject d = menu.gameObject;
@@ -47,6 +47,7 @@ public static partial class Boot
 		OnlineMenuSessionItem row = Child<OnlineMenuSessionItem>(s_Prefabs, "SessionItem");
 		foreach (string text in new[] { "m_NameText", "m_SceneryText", "m_PlayersText", "m_LatencyText" })
 			Set(row, text, Child<Text>(row.gameObject, text));
+		UnityEventTools.AddPersistentListener(row.gameObject.AddComponent<Button>().onClick, row.ClickSession);
 		menu.m_SessionPrefab = row.gameObject;
 	}
 
@@ -253,11 +254,12 @@ public static partial class Boot
 		Set(dialog, "m_PauseButton", pause);
 	}
 
-	// The pilot's stats: name, crashes, current model.
+	// The pilot's stats: name, crashes, current model, and the close button.
 	static void StatsTexts(StatsMenu stats)
 	{
 		foreach (string text in new[] { "m_PlayerNameText", "m_NumCrashesText", "m_CurrentModelText" })
 			Set(stats, text, Child<Text>(stats.gameObject, text));
+		Child<Button>(stats.gameObject, "Close").onClick.AddListener(stats.OnClickClose);
 	}
 
 	// The switch indicators' battery: its charge text and bar.

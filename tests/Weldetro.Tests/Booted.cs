@@ -140,6 +140,18 @@ namespace Weldetro.Tests
 			Click(UIManager.instance.startMenu, button);
 		}
 
+		/// <summary>
+		/// A click on a button of the quick menu (the flight's, at the workbench the workbench's), shown as the mouse moves.
+		/// </summary>
+		public static void QuickMenu(string button)
+		{
+			UIStateManager states = UIStateManager.instance;
+			GameObject menu = app.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH ? states.m_QuickMenuWorkbench : states.m_QuickMenu;
+			FrameLoop.MoveMouse(Input.mousePosition + Vector3.right);
+			Assert.True(RunUntil(() => menu.activeSelf, 10));
+			Click(menu.transform, button);
+		}
+
 		/// <summary>Runs frames until the condition holds; false if it never does within maxFrames.</summary>
 		public static bool RunUntil(Func<bool> condition, int maxFrames = 600)
 		{

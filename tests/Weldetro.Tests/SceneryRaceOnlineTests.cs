@@ -51,12 +51,12 @@ namespace Weldetro.Tests
 				&& LoadingManager.instance.sceneLoadingState == LoadingManager.SceneLoadingState.None && app.isSceneReady;
 		}
 
-		// The start menu (in flight, over the scenery), with the hangar's shipped Heli chosen.
+		// The start menu (in flight, over the scenery, shown by the quick menu's home button), with the hangar's shipped Heli chosen.
 		static void Home(ApplicationManager app)
 		{
 			DatabaseManager.instance.SetStateValue("model_id", Resources.Load<ModelSetupData>("data/Model/Heli").referenceId.ToString());
-			if (app.applicationState != WeldetroTypes.ApplicationState.WELDETRO_STATE_START_MENU)
-				app.ClickGotoMainMenu();
+			if (app.applicationState != WeldetroTypes.ApplicationState.WELDETRO_STATE_START_MENU && !UIManager.instance.startMenu.dialog.visible)
+				Booted.QuickMenu("Home");
 			Assert.True(Booted.RunUntil(() => UIManager.instance.startMenu.dialog.visible, 60));
 		}
 
@@ -82,7 +82,7 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			Home(app);
-			UIManager.instance.startMenu.OnClickSceneries();
+			Booted.StartMenu("Sceneries");
 			ScenerySelector selector = UIManager.instance.scenerySelector;
 			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
 			FrameLoop.Step();
@@ -101,7 +101,7 @@ namespace Weldetro.Tests
 		// weather and scenery colour buttons.
 		static Component QuickSettings()
 		{
-			UIStateManager.instance.QuickMenuClick3();
+			Booted.QuickMenu("ModelSettings");
 			UnityDialog quickSettings = UIManager.instance.quickSettings;
 			Assert.True(Booted.RunUntil(() => quickSettings.visible, 60));
 			return quickSettings;
@@ -146,7 +146,7 @@ namespace Weldetro.Tests
 			SceneEditorManager editor = SceneEditorManager.instance;
 			editor.sceneFilePath = string.Empty;
 			Home(app);
-			UIManager.instance.startMenu.OnClickSceneries();
+			Booted.StartMenu("Sceneries");
 			ScenerySelector selector = UIManager.instance.scenerySelector;
 			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
 			FrameLoop.Step();
@@ -167,7 +167,7 @@ namespace Weldetro.Tests
 			Booted.Click(gui, "PanelsGo/Track/Select");
 			SceneEditorIcon gate = gui.transform.Find("SelectorPanel/Content").GetComponentInChildren<SceneEditorIcon>();
 			Assert.Equal("Gate", gate.sceneNameText.text);
-			gate.ClickIcon();
+			Booted.Click(gate);
 			// The cursor is where the mouse points on the ground (the stand-in's physics world is empty).
 			GameObject.Find("Cursor(Clone)").transform.position = new Vector3(3, 0, 4);
 			FrameLoop.PressKey(KeyCode.Mouse0);
@@ -184,12 +184,12 @@ namespace Weldetro.Tests
 			uFileBrowser.FileBrowser files = browser.GetComponent<uFileBrowser.FileBrowser>();
 			// A submit with no file name saves nowhere, and the next Save asks for a file again.
 			files.FileName = "";
-			browser.ClickSubmit();
+			Booted.Click(browser, "SaveButtons/Save");
 			Booted.Click(gui, "Save");
 			Assert.Equal((true, FileBrowserDialog.Mode.Save), (browser.dialog.visible, browser.mode));
 			files.Goto(Booted.folder);
 			files.FileName = "placed.scene";
-			browser.ClickSubmit();
+			Booted.Click(browser, "SaveButtons/Save");
 			var scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(file));
 			Assert.Equal("Terrain", Assert.Single(scene.terrain).resourceName);
 			Assert.Equal(new Vector3(3, 0, 4), Assert.Single(scene.misc, o => o.resourceName == "Gate").worldTransform.position);
@@ -197,7 +197,7 @@ namespace Weldetro.Tests
 			Booted.Click(gui, "Load");
 			Assert.Equal(FileBrowserDialog.Mode.Open, browser.mode);
 			files.Goto(file);
-			browser.ClickSubmit();
+			Booted.Click(browser, "OpenButtons/Open");
 			FrameLoop.Step();
 			Assert.False(placed);
 			Assert.Equal(new Vector3(3, 0, 4), Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Gate(Clone)")).position);
@@ -263,7 +263,7 @@ namespace Weldetro.Tests
 		static void Fly(ApplicationManager app, string scenery)
 		{
 			Home(app);
-			UIManager.instance.startMenu.OnClickSceneries();
+			Booted.StartMenu("Sceneries");
 			ChooseScenery(app, scenery);
 		}
 
@@ -275,7 +275,7 @@ namespace Weldetro.Tests
 			ApplicationManager app = Booted.app;
 			TrainingManager training = TrainingManager.instance;
 			Fly(app, "Field");
-			UIStateManager.instance.ShowTraining();
+			Booted.StartMenu("Training");
 			TrainingMenu menu = UIManager.instance.trainingMenu;
 			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
 			FrameLoop.Step();
@@ -342,7 +342,7 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			Fly(app, "Field");
-			UIStateManager.instance.ShowTraining();
+			Booted.StartMenu("Training");
 			TrainingMenu menu = UIManager.instance.trainingMenu;
 			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
 			FrameLoop.Step();
@@ -393,7 +393,7 @@ namespace Weldetro.Tests
 		static (RaceManager race, Statistics player, Statistics rival) RaceOnTheCircuit(ApplicationManager app, int laps)
 		{
 			Home(app);
-			app.ClickStartMenuRace();
+			Booted.StartMenu("Race");
 			RaceSettings settings = UIManager.instance.raceSettingsMenu;
 			Assert.True(Booted.RunUntil(() => settings.dialog.visible, 60));
 			RaceManager race = RaceManager.instance;
@@ -559,11 +559,15 @@ namespace Weldetro.Tests
 				&& (state == WeldetroTypes.ApplicationState.WELDETRO_STATE_START_MENU) == (ui == UIStateManager.State.Home);
 		}
 
-		// The boot's online menu, opened from the quick menu; shown, it connects to the lobby.
+		// The boot's online menu, opened from the quick menu in flight (from the start menu where that is shown); shown, it
+		// connects to the lobby.
 		static OnlineMenu Online()
 		{
 			Assert.True(Booted.RunUntil(UISettled, 1200));
-			UIStateManager.instance.QuickMenuClick1();
+			if (ApplicationManager.instance.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT && !UIManager.instance.startMenu.dialog.visible)
+				Booted.QuickMenu("Online");
+			else
+				Booted.StartMenu("Online");
 			OnlineMenu menu = UIManager.instance.onlineMenu;
 			Assert.True(Booted.RunUntil(() => menu.gameObject.activeSelf && MultiplayerConnector.isLobbyReady && MultiplayerConnector.insideLobby, 60));
 			return menu;
@@ -659,7 +663,7 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => menu.m_Content.GetComponentsInChildren<OnlineMenuSessionItem>().Length == 1, 400));
 			OnlineMenuSessionItem row = menu.m_Content.GetComponentInChildren<OnlineMenuSessionItem>();
 			Assert.Equal(("Host's field", "Field", "1"), (row.m_NameText.text, row.m_SceneryText.text, row.m_PlayersText.text));
-			row.ClickSession();
+			Booted.Click(row);
 			Booted.Click(menu, "JoinSession");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			Assert.Equal("host-room", PhotonNetwork.room.Name);

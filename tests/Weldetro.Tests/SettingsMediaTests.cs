@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using weldetro;
 using Xunit;
@@ -18,8 +17,6 @@ namespace Weldetro.Tests
 		static UIManager ui { get { return UIManager.instance; } }
 
 		static string Setting(string param) => db.GetSetting(param);
-
-		static void Click(Button button) => button.OnPointerClick(new PointerEventData(EventSystem.current));
 
 		// A panel of the boot's system settings dialog, and a control of it by its field.
 		static T Panel<T>() where T : Component => ui.systemSettings.gameObject.GetComponentsInChildren<T>(true)[0];
@@ -39,7 +36,7 @@ namespace Weldetro.Tests
 			SettingsSlider simSpeed = Control<SettingsSlider>(simulation, "m_SimulationSpeedSlider"), opacity = Control<SettingsSlider>(simulation, "m_BladeOpacitySlider");
 			SettingsSlider crashReset = Control<SettingsSlider>(simulation, "m_CrashResetTimeSlider");
 
-			UIStateManager.instance.QuickMenuClick6();
+			Booted.StartMenu("Settings");
 			FrameLoop.Step();
 			Assert.True(ui.systemSettings.gameObject.activeInHierarchy);
 			Assert.Equal(QualitySettings.names, quality.dropdown.options.Select(o => o.text));
@@ -80,7 +77,7 @@ namespace Weldetro.Tests
 			Assert.NotNull(Booted.app);
 			SystemSettingsRegional regional = Panel<SystemSettingsRegional>();
 			SettingsDropDown language = Control<SettingsDropDown>(regional, "m_LanguageDropdown");
-			UIStateManager.instance.QuickMenuClick6();
+			Booted.StartMenu("Settings");
 			FrameLoop.Step();
 
 			Assert.Equal(new[] { "English", "German" }, language.dropdown.options.Select(o => o.text));
@@ -103,19 +100,19 @@ namespace Weldetro.Tests
 			Assert.Equal(("true", true), (Setting("enableAutoConfig"), auto.autoQuality.gameObject.activeSelf));
 			SystemSettingsGeneral general = Panel<SystemSettingsGeneral>();
 			SettingsSwitch toggle = Control<SettingsSwitch>(general, "m_AutoConfigSwitch");
-			UIStateManager.instance.QuickMenuClick6();
+			Booted.StartMenu("Settings");
 			FrameLoop.Step();
 
 			Assert.True(toggle.isOn);
 			Assert.StartsWith("Processors: ", Control<Text>(general, "m_Text").text);
-			Click(toggle.GetComponentInChildren<Button>());
+			Booted.Click(toggle.GetComponentInChildren<Button>());
 			Assert.Equal(("false", false), (Setting("enableAutoConfig"), auto.autoQuality.gameObject.activeSelf));
 
 			int vsync = QualitySettings.vSyncCount;
 			QualitySettings.vSyncCount = 1;
-			Click(general.GetComponentsInChildren<Button>().First(b => b.name == "SetupSettings"));
+			Booted.Click(general.GetComponentsInChildren<Button>().First(b => b.name == "SetupSettings"));
 			Assert.Equal(("false", 0, 0), (Setting("vsync"), PlayerPrefs.GetInt("vsync", 1), QualitySettings.vSyncCount));
-			Click(toggle.GetComponentInChildren<Button>());
+			Booted.Click(toggle.GetComponentInChildren<Button>());
 			Assert.Equal(("true", true), (Setting("enableAutoConfig"), auto.autoQuality.gameObject.activeSelf));
 			UIStateManager.instance.HideSystemSettings();
 			QualitySettings.vSyncCount = vsync;
@@ -132,24 +129,24 @@ namespace Weldetro.Tests
 			Button reset = Control<Button>(data, "m_ResetUserData");
 			Button verify = data.gameObject.GetComponentsInChildren<Button>(true).First(b => b.name == "VerifyData");
 			Button confirm = Control<Button>(box, "m_ConfirmButton"), cancel = Control<Button>(box, "m_CancelButton");
-			UIStateManager.instance.QuickMenuClick6();
+			Booted.StartMenu("Settings");
 			FrameLoop.Step();
 			PlayerPrefs.SetString("playerName", "Ann");
 			db.SetSetting("mastervolume", "40");
 			string profiles = Path.Combine(Booted.folder, "Docs", "TransmitterProfiles.accutx");
 			Transmitter.instance.SaveAll();
 			Assert.Contains("guid", File.ReadAllText(profiles));
-			Click(reset);
+			Booted.Click(reset);
 			Assert.StartsWith("Are you sure", Control<Text>(box, "m_MessageText").text);
-			Click(cancel);
+			Booted.Click(cancel);
 			Assert.Equal((false, true, "40"), (box.gameObject.activeSelf, reset.interactable, Setting("mastervolume")));
 
 			string user = Path.Combine(Booted.folder, "User", "user.db");
 			NativeCore.CoreDatabase.Close();
 			File.Copy(user, user + ".kept", true);
-			Click(reset);
+			Booted.Click(reset);
 			Assert.Equal((true, false), (box.gameObject.activeSelf, reset.interactable));
-			Click(confirm);
+			Booted.Click(confirm);
 			Assert.Equal((false, true, false), (box.gameObject.activeSelf, reset.interactable, PlayerPrefs.HasKey("playerName")));
 			Assert.Equal(new[] { "", "false" }, new[] { Setting("mastervolume"), Setting("firstrun") });
 			Assert.Equal("19", db.GetStateValue("dblevel"));
@@ -161,11 +158,11 @@ namespace Weldetro.Tests
 			string media = Path.Combine(Booted.folder, "Media");
 			Directory.Move(media, media + ".away");
 			ui.HideMessageBox();
-			Click(verify);
+			Booted.Click(verify);
 			Directory.Move(media + ".away", media);
 			Assert.StartsWith("Verification fail.", info.text);
 			ui.HideMessageBox();
-			Click(verify);
+			Booted.Click(verify);
 			Assert.StartsWith("Files verified.", info.text);
 			UIStateManager.instance.HideSystemSettings();
 		}
@@ -189,7 +186,7 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			Assert.Equal((true, false), (dialog.m_CameraPanelPhoto.activeSelf, dialog.m_CameraPanel3d.activeSelf));
 
-			Click(buttons[1].GetComponent<Button>());
+			Booted.Click(buttons[1].GetComponent<Button>());
 			Assert.Equal(WeldetroTypes.CameraControllerType.CM_SMART_VIEW, cameras.inGameCameraType);
 			Assert.Equal(new[] { false, true, false, false, false }, dialog.m_CameraPhotoPanels.Select(p => p.activeSelf));
 			FrameLoop.Step();
@@ -200,7 +197,7 @@ namespace Weldetro.Tests
 			dialog.m_CameraPhotoPanels[1].transform.Find("TrackingSpeedSlider").GetComponent<SettingsSlider>().slider.value = 80;
 			Assert.True(Booted.RunUntil(() => Setting("smartview_trackingspeed") == "80", 120));
 			Assert.Equal(1 + 59 * 0.8f, ((SmartViewCamera)controllers[1]).followSpeed, 3);
-			Click(buttons[4].GetComponent<Button>());
+			Booted.Click(buttons[4].GetComponent<Button>());
 			Assert.Equal(WeldetroTypes.CameraControllerType.CM_FPS, cameras.inGameCameraType);
 			Assert.Same(dialog.m_CameraPhotoPanels[4], dialog.m_ActivePanel);
 			Assert.Equal(new[] { false, false, false, false, true }, buttons.Select(b => b.isActivated));
@@ -208,7 +205,7 @@ namespace Weldetro.Tests
 			Assert.Equal(new[] { false, false, false, false, true, false }, controllers.Select(c => c.enabled));
 			dialog.dialog.Hide();
 
-			app.ClickStartMenuWorkshop();
+			Booted.StartMenu("Workshop");
 			Assert.True(Booted.RunUntil(() => app.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH && cameras.GetCameraController() == controllers[5], 1200));
 			Assert.Equal(new[] { false, false, false, false, false, true }, controllers.Select(c => c.enabled));
 
@@ -219,12 +216,12 @@ namespace Weldetro.Tests
 			dialog.dialog.Show();
 			FrameLoop.Step();
 			Assert.True(dialog.m_CameraPanel3d.activeSelf);
-			Click(dialog.m_CameraButtons[1].GetComponent<Button>());
+			Booted.Click(dialog.m_CameraButtons[1].GetComponent<Button>());
 			Assert.Equal(WeldetroTypes.CameraControllerType.CM_SMART_VIEW, cameras.inGameCameraType);
 			Assert.Equal(new[] { false, true, false, false, false }, dialog.m_CameraButtons.Select(b => b.isActivated));
 			dialog.dialog.Hide();
 			db.SetStateValue("scenery_id", "17");
-			app.ClickGotoMainMenu();
+			Booted.QuickMenu("Home");
 		}
 
 		// A short MPEG-1 layer III file at 128 kbit/s: 32000 bytes play for 2 s.
@@ -257,13 +254,13 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			Assert.True(dialog.gameObject.activeSelf);
 			Assert.False(list.gameObject.activeSelf);
-			Click(dialog.transform.Find("Options").GetComponent<Button>());
+			Booted.Click(dialog.transform.Find("Options").GetComponent<Button>());
 			FrameLoop.Step();
 			Assert.True(list.gameObject.activeInHierarchy);
 			FileBrowserDialog files = ui.fileBrowser;
 			files.dialog.Show();
 			files.GetComponent<uFileBrowser.FileBrowser>().Goto(folder);
-			files.ClickSubmit();
+			Booted.Click(files, "OpenButtons/Open");
 			Assert.True(Booted.RunUntil(() => content.transform.childCount == 1, 10));
 			FrameLoop.Step();
 			Assert.Equal((1, false), (paths.transform.childCount, files.gameObject.activeSelf));
@@ -271,19 +268,19 @@ namespace Weldetro.Tests
 			Assert.Equal("song.mp3", item.GetComponentInChildren<Text>().text);
 			Assert.Contains("song.mp3", PlayerPrefs.GetString("mp3player_list_data"));
 
-			Click(item.GetComponent<Button>());
+			Booted.Click(item.GetComponent<Button>());
 			Assert.Equal(new[] { 0, 2000 }, new[] { player.selectedMp3, player.getTrackLength() });
-			Click(play);
+			Booted.Click(play);
 			Assert.Equal((false, true), (play.gameObject.activeSelf, pause.gameObject.activeSelf));
 			FrameLoop.Run(30);
 			Assert.InRange(player.getPlaybackTime(), 450, 550);
 			Assert.InRange(timer.value, 0.2f, 0.3f);
 			Assert.Equal(("0:00", "-0:01"), (timer.transform.Find("StartTime").GetComponent<Text>().text, timer.transform.Find("EndTime").GetComponent<Text>().text));
-			Click(pause);
+			Booted.Click(pause);
 			int at = player.getPlaybackTime();
 			FrameLoop.Run(10);
 			Assert.Equal(at, player.getPlaybackTime());
-			Click(play);
+			Booted.Click(play);
 			Assert.True(Booted.RunUntil(() => play.gameObject.activeSelf, 200));
 			Assert.Equal((false, 0f), (pause.gameObject.activeSelf, timer.value));
 
@@ -325,13 +322,12 @@ namespace Weldetro.Tests
 			NativeCore.CoreWorld.switchIndicators.batteryState = 1f;
 			app.speedUnits = ApplicationManager.ESpeedUnits.Mph;
 
-			app.ClickGotoMainMenu();
 			StatsMenu stats = ui.statsMenu;
-			UIStateManager.instance.ShowStats();
+			Booted.StartMenu("Stats");
 			Assert.True(stats.gameObject.activeSelf);
 			string model = DatabaseManager.GetQueryValue(db.ExecuteQuery("select name as value from configured_models where id=" + db.GetCurrentModelId()));
 			Assert.Equal(new[] { "Ann", (crashes + 1).ToString(), model }, new[] { "m_PlayerNameText", "m_NumCrashesText", "m_CurrentModelText" }.Select(t => Control<Text>(stats, t).text));
-			stats.OnClickClose();
+			Booted.Click(stats, "Close");
 			Assert.False(stats.gameObject.activeSelf);
 			PlayerPrefs.SetString("playerName", pilot);
 		}

@@ -108,7 +108,7 @@ namespace Weldetro.Tests
 			Assert.Equal("Field", app.currentLevel);
 			Assert.Equal(Model.ModelStates.MODEL_STATE_FLIGHT, app.modelController.modelState);
 
-			app.ClickGotoMainMenu();
+			Booted.QuickMenu("Home");
 			Assert.Equal(UIStateManager.FlightState.HomeMenu, UIStateManager.instance.flightState);
 			Assert.True(UIManager.instance.startMenu.dialog.visible);
 
