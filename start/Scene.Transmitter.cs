@@ -28,10 +28,15 @@ public static partial class Boot
 		TabButtonsUI tabs = TxTabs(config.gameObject, panels);
 		Set(config, "m_TransmittersToggleButton", tabs.buttons[0]);
 		Set(config, "m_SettingsToggleButton", tabs.buttons[1]);
-		Set(config, "m_CalibrationWizard", CalibrationWizard(config.gameObject));
+		Set(config, "m_CalibrationWizard", CalibrationWizard(config));
+		TxButton(config.gameObject, "Close", config.ClickClose);
 		Set(config, "m_InputWizard", InputWizard(config, setupWizard, (TxWizardDialog)Field(s_UI.transmittersPanel, "m_Wizard").GetValue(s_UI.transmittersPanel)));
 		VirtualTxPanels(s_UI.virtualTransmitter);
 		IndicatorPanels(s_UI.switchIndicators);
+		// The start menu's buttons for the input configuration and the set-up wizard (the UI state manager's handlers).
+		UIStateManager states = BootManager<UIStateManager>();
+		TxButton(s_UI.startMenu.gameObject, "Transmitter", states.ClickTransmitter);
+		TxButton(s_UI.startMenu.gameObject, "SetupWizard", states.ClickSetupWizard);
 	}
 
 	// A row of tab buttons (highlighted toggle buttons in a group) over its panels, the first one chosen; a
@@ -57,8 +62,9 @@ public static partial class Boot
 		return tabs;
 	}
 
-	// The transmitters tab: the profile icons in a scrolled list (one TxIcon per profile, from its prefab),
-	// the custom transmitter wizard and the set-up wizard that adding a transmitter opens.
+	// The transmitters tab: the profile icons in a scrolled list (one TxIcon per profile, from its prefab: a button
+	// that selects it, with its delete button), the add button, the custom transmitter wizard and the set-up wizard that adding a transmitter
+	// opens, the export and import buttons.
 	static GameObject TxProfiles(GameObject config, SetupWizardDialog setupWizard)
 	{
 		TransmittersPanel panel = Child<TransmittersPanel>(config, "Transmitters");
@@ -67,6 +73,11 @@ public static partial class Boot
 		TxIcon icon = Child<TxIcon>(s_Prefabs, "TxIcon");
 		icon.inputField = Child<InputField>(icon.gameObject, "Name");
 		icon.highlight = Child<Image>(icon.gameObject, "Highlight");
+		UnityEventTools.AddPersistentListener(icon.gameObject.AddComponent<Button>().onClick, icon.OnClick);
+		TxButton(icon.gameObject, "Delete", icon.OnClickDelete);
+		TxButton(panel.gameObject, "AddTransmitter", panel.OnClickAddTransmitter);
+		TxButton(panel.gameObject, "Save", panel.ClickSave);
+		TxButton(panel.gameObject, "Import", panel.ClickImport);
 		Set(panel, "m_Content", content);
 		Set(panel, "m_TxIconPrefab", icon.gameObject);
 		Set(panel, "m_TransmittersPanel", list);
@@ -77,7 +88,8 @@ public static partial class Boot
 	}
 
 	// The custom transmitter wizard: one page per step (the gyro page steps through the switch's three
-	// positions), the transmitter drawn with its arrows and the detected channel's text.
+	// positions), its next, skip and finish buttons, the transmitter drawn with its arrows and the detected
+	// channel's text.
 	static TxWizardDialog TxWizard(GameObject parent)
 	{
 		GameObject go = Child(parent, "TxWizard", typeof(RectTransform));
@@ -96,6 +108,10 @@ public static partial class Boot
 			Set(gyro, "m_" + text + "Text", Child<Text>(gyro.gameObject, text));
 		Set(wizard, "m_Pages", pages);
 		Set(wizard, "m_CurrentPages", steps);
+		GameObject buttons = Child(go, "Buttons", typeof(RectTransform));
+		TxButton(buttons, "Next", wizard.ClickNextPage);
+		TxButton(buttons, "Skip", wizard.ClickSkipPage);
+		TxButton(buttons, "Finish", wizard.ClickFinish);
 		Transmitter2d transmitter = VisualTransmitter(go);
 		foreach (TransmitterStick stick in new[] { transmitter.leftStick, transmitter.rightStick })
 		{
@@ -110,7 +126,8 @@ public static partial class Boot
 	}
 
 	// The set-up wizard (UIManager's, shown on the first run and from the transmitters tab): language and
-	// flybarless response on its first page, transmitter make, adapter and device on its second.
+	// flybarless response on its first page, transmitter make, adapter and device on its second; its close and
+	// finish buttons.
 	static SetupWizardDialog SetupWizard()
 	{
 		GameObject go = Child(s_Canvas, "SetupWizard", typeof(RectTransform));
@@ -127,11 +144,15 @@ public static partial class Boot
 		Dropdown devices = TxDropDown(second, "Devices");
 		devices.onValueChanged.AddListener(wizard.OnDeviceDropDown);
 		Set(wizard, "m_DevicesDropDown", devices);
+		GameObject buttons = Child(go, "Buttons", typeof(RectTransform));
+		TxButton(buttons, "Close", wizard.ClickClose);
+		TxButton(buttons, "Finish", wizard.ClickFinish);
 		Set(s_UI, "m_SetupWizard", wizard);
 		return wizard;
 	}
 
-	// The settings tab: the device panel (make, adapter, device, bind) and the deadband panel.
+	// The settings tab: the device panel (make, adapter, device, bind, reset to the make's preset, the controller
+	// map's export and import) and the deadband panel.
 	static GameObject TxSettings(GameObject config)
 	{
 		GameObject settings = Child(config, "Settings", typeof(RectTransform));
@@ -146,6 +167,9 @@ public static partial class Boot
 		Set(device, "m_AdapterDropDown", adapter);
 		Set(device, "m_DevicesDropDown", devices);
 		Set(device, "m_BindButton", TxButton(device.gameObject, "Bind", device.ClickBind));
+		TxButton(device.gameObject, "Reset", device.OnResetClick);
+		TxButton(device.gameObject, "Save", device.ClickSave);
+		TxButton(device.gameObject, "Import", device.ClickImport);
 
 		InputSettingsPanel deadbands = Child<InputSettingsPanel>(settings, "Deadbands");
 		Set(deadbands, "m_BindButton", TxButton(deadbands.gameObject, "Bind", deadbands.ClickBind));
@@ -302,11 +326,12 @@ public static partial class Boot
 		return axes;
 	}
 
-	// The calibration wizard over the input configuration: the device's own calibration (Windows), the
-	// stick centres, the end points, done.
-	static InputCalibrationPanel CalibrationWizard(GameObject config)
+	// The calibration wizard over the input configuration, shown by its button: the device's own calibration
+	// (Windows), the stick centres, the end points, done; its next and finish buttons, and close, which hides it.
+	static InputCalibrationPanel CalibrationWizard(InputConfiguration config)
 	{
-		GameObject go = Child(config, "CalibrationWizard", typeof(RectTransform));
+		TxButton(config.gameObject, "Calibration", config.ClickShowCalibrationWizard);
+		GameObject go = Child(config.gameObject, "CalibrationWizard", typeof(RectTransform));
 		go.SetActive(false);
 		TxCalibrateWizard wizard = go.AddComponent<TxCalibrateWizard>();
 		GameObject device = Child(go, "Device", typeof(RectTransform)), finish = Child(go, "Finish", typeof(RectTransform));
@@ -314,6 +339,10 @@ public static partial class Boot
 		foreach (GameObject page in pages)
 			page.SetActive(false);
 		Set(wizard, "m_Pages", pages);
+		GameObject buttons = Child(go, "Buttons", typeof(RectTransform));
+		TxButton(buttons, "Next", wizard.ClickNextPage);
+		TxButton(buttons, "Finish", wizard.ClickFinish);
+		TxButton(buttons, "Close", config.ClickHideCalibrationWizard);
 		return go.AddComponent<InputCalibrationPanel>();
 	}
 
@@ -468,11 +497,12 @@ public static partial class Boot
 		indicators.m_CarPanel = Child<SwitchIndicatorsPanel>(indicators.gameObject, "Car");
 	}
 
-	// A settings switch: its slider (0 off, 1 on).
+	// A settings switch: its slider (0 off, 1 on) and the button that toggles it.
 	static SettingsSwitch TxSwitch(GameObject parent, string name)
 	{
 		SettingsSwitch item = Child<SettingsSwitch>(parent, name);
 		Set(item, "m_Slider", Child<Slider>(item.gameObject, "Slider"));
+		TxButton(item.gameObject, "Button", item.ClickToggle);
 		return item;
 	}
 

@@ -64,7 +64,7 @@ namespace Weldetro.Tests
 		static InputConfiguration Open()
 		{
 			Assert.NotNull(Booted.app);
-			UIStateManager.instance.ClickTransmitter();
+			Booted.StartMenu("Transmitter");
 			FrameLoop.Step();
 			Assert.True(config.dialog.visible);
 			return config;
@@ -72,7 +72,7 @@ namespace Weldetro.Tests
 
 		static void Close()
 		{
-			config.ClickClose();
+			Booted.Click(config, "Close");
 			FrameLoop.Step();
 		}
 
@@ -100,14 +100,15 @@ namespace Weldetro.Tests
 		// Adds a transmitter as the user does: the add button opens the set-up wizard, the make is chosen, finish.
 		static void AddTransmitter(TransmittersPanel panel, string make)
 		{
-			panel.OnClickAddTransmitter();
+			Booted.Click(panel, "AddTransmitter");
 			SetupWizardDialog wizard = UIManager.instance.setupWizard;
 			Assert.True(wizard.gameObject.activeInHierarchy);
 			In<Dropdown>(wizard, "Make").value = Booted.app.GetTxMakes().IndexOf(make);
-			wizard.ClickFinish();
+			Booted.Click(wizard, "Buttons/Finish");
 		}
 
-		// The file dialog that the panels open, and the user picking a file (or a folder and a name) in it and submitting.
+		// The file dialog that the panels open, and the user picking a file (or a folder and a name) in it and submitting
+		// (the open or save button, whichever the dialog shows).
 		static uFileBrowser.FileBrowser files => UIManager.instance.fileBrowser.GetComponent<uFileBrowser.FileBrowser>();
 
 		static void Submit(string path, string name = null)
@@ -115,7 +116,8 @@ namespace Weldetro.Tests
 			Assert.True(UIManager.instance.fileBrowser.dialog.visible);
 			files.Goto(path);
 			files.FileName = name ?? files.FileName;
-			UIManager.instance.fileBrowser.ClickSubmit();
+			FileBrowserDialog browser = UIManager.instance.fileBrowser;
+			Booted.Click(browser, browser.transform.Find("OpenButtons").gameObject.activeSelf ? "OpenButtons/Open" : "SaveButtons/Save");
 		}
 
 		// Job 10: transmitter profiles: added through the set-up wizard, renamed, selected and deleted on their icons.
@@ -135,11 +137,11 @@ namespace Weldetro.Tests
 			panel.transmitterIcons[before + 1].inputField.text = "Club radio";
 			panel.transmitterIcons[before + 1].OnEndEdit("Club radio");
 			Assert.Contains("Club radio", File.ReadAllText(profilesFile));
-			panel.transmitterIcons[before].OnClick();
+			Booted.Click(panel.transmitterIcons[before]);
 			Assert.Equal(tx.transmitterProfiles.Profiles[before].guid, db.GetSetting("selectedTxProfile"));
 			Assert.Equal("Spektrum", Scalar("select emulation from rx_map where value='Throttle'"));
-			panel.transmitterIcons[before + 1].OnClickDelete();
-			panel.transmitterIcons[before].OnClickDelete();
+			Booted.Click(panel.transmitterIcons[before + 1], "Delete");
+			Booted.Click(panel.transmitterIcons[before], "Delete");
 			Assert.Equal(before, tx.transmitterProfiles.Profiles.Count);
 			Assert.Equal(before, panel.transmitterIcons.Count);
 			Assert.DoesNotContain("Club radio", File.ReadAllText(profilesFile));
@@ -154,17 +156,18 @@ namespace Weldetro.Tests
 		{
 			Open();
 			Tab("Settings");
-			config.GetComponentInChildren<TxDevicePanel>().ClickSave();
-			UIManager.instance.fileBrowser.ClickCancel();
+			Booted.Click(config.GetComponentInChildren<TxDevicePanel>(), "Save");
+			Booted.Click(UIManager.instance.fileBrowser, "SaveButtons/Cancel");
 			Tab("Functions");
-			var panel = TransmittersTab();
+			Tab("Transmitters");
+			var panel = UIManager.instance.transmittersPanel;
 			TransmitterProfile exported = tx.currentProfile;
-			panel.ClickSave();
+			Booted.Click(panel, "Save");
 			Submit(docs, "club");
 			Assert.Contains(exported.guid, File.ReadAllText(Directory.GetFiles(docs, "club.*tx").Single()));
 			Assert.Empty(Directory.GetFiles(docs, "club*map"));
 			int before = tx.transmitterProfiles.Profiles.Count;
-			panel.ClickImport();
+			Booted.Click(panel, "Import");
 			Submit(Directory.GetFiles(docs, "club.*tx").Single());
 			Assert.Equal(before + 1, tx.transmitterProfiles.Profiles.Count);
 			TransmitterProfile imported = tx.transmitterProfiles.Profiles.Last();
@@ -187,20 +190,20 @@ namespace Weldetro.Tests
 			AddTransmitter(panel, "Custom");
 			Assert.True(wizard.gameObject.activeInHierarchy);
 			FrameLoop.Step();
-			wizard.ClickNextPage();
+			Booted.Click(wizard, "Buttons/Next");
 			stick.SetAxisRaw(2, 0.9f);
 			Assert.True(Booted.RunUntil(() => wizard.channelIndex == 2));
-			wizard.ClickNextPage();
+			Booted.Click(wizard, "Buttons/Next");
 			stick.SetAxisRaw(2, -0.9f);
 			FrameLoop.Step();
-			wizard.ClickNextPage();
+			Booted.Click(wizard, "Buttons/Next");
 			// One click a frame, as the user clicks: the gyro page takes its function in the frame after it shows.
 			while (wizard.currentPage != TxWizardDialog.Pages.Finish)
 			{
-				wizard.ClickSkipPage();
+				Booted.Click(wizard, "Buttons/Skip");
 				FrameLoop.Step();
 			}
-			wizard.ClickFinish();
+			Booted.Click(wizard, "Buttons/Finish");
 			Assert.False(wizard.gameObject.activeSelf);
 			Assert.Equal(before + 1, tx.transmitterProfiles.Profiles.Count);
 			Assert.Equal(2, CmapAxis("Collective Pitch"));
@@ -222,21 +225,21 @@ namespace Weldetro.Tests
 			db.ExecuteQuery("update rx_map set offset = '0.3', low_multiplier = '3'");
 			stick.SetAxisRaw(0, 0.1f);
 			Assert.True(Booted.RunUntil(() => Math.Abs(Booted.app.weldetroState.playerInputState.rawAxes[0] - 0.1f) < 1e-4f));
-			Open().ClickShowCalibrationWizard();
+			Booted.Click(Open(), "Calibration");
 			var wizard = config.GetComponentInChildren<TxCalibrateWizard>();
 			// Off Windows the wizard opens on the stick centres, which starts from no offset.
 			Assert.Equal(1, wizard.pageIdx);
 			Assert.Equal(0f, float.Parse(Scalar("select offset from rx_map where value='Throttle' and type='heli'")));
 			FrameLoop.Step();
-			wizard.ClickNextPage();
+			Booted.Click(wizard, "Buttons/Next");
 			foreach (float position in new[] { 0.5f, -0.9f, 0.2f })
 			{
 				stick.SetAxisRaw(0, position);
 				FrameLoop.Step();
 			}
-			wizard.ClickNextPage();
-			wizard.ClickFinish();
-			config.ClickHideCalibrationWizard();
+			Booted.Click(wizard, "Buttons/Next");
+			Booted.Click(wizard, "Buttons/Finish");
+			Booted.Click(wizard, "Buttons/Close");
 			// offset = -centre; end point multiplier = |0.8 / (extreme + offset)|
 			Assert.Equal(-0.1f, float.Parse(Scalar("select offset from rx_map where value='Throttle' and type='heli'")), 4);
 			Assert.Equal(2f, float.Parse(Scalar("select high_multiplier from rx_map where value='Throttle' and type='heli'")), 4);
@@ -269,7 +272,7 @@ namespace Weldetro.Tests
 			Assert.Equal("Multiplex", db.GetSetting("txmake"));
 			Assert.Equal("Panel Radio", db.GetSetting("selectedJoystick"));
 			Assert.Equal("gamepad", tx.currentProfile.adapterMode);
-			panel.OnResetClick();
+			Booted.Click(panel, "Reset");
 			Assert.Equal("Multiplex", Scalar("select emulation from rx_map where value='Throttle' and type='heli'"));
 			// The deadband panel, shown again (it shows the stored device): its slider stores the deadband, its devices
 			// drop-down the device; a DSMX adapter offers bind.
@@ -307,7 +310,7 @@ namespace Weldetro.Tests
 			var item = StickRow("Rudder");
 			Tab("Settings");
 			var panel = config.GetComponentInChildren<TxDevicePanel>();
-			panel.ClickSave();
+			Booted.Click(panel, "Save");
 			Submit(docs, "sticks");
 			var saved = JsonUtility.FromJson<joystick_map_data>(File.ReadAllText(Directory.GetFiles(docs, "sticks.*map").Single()));
 			Assert.Equal(3, saved.functions.Single(f => f.function == "Rudder" && f.modelType == "heli").channel);
@@ -317,7 +320,7 @@ namespace Weldetro.Tests
 			In<Button>(item, "Next").onClick.Invoke();
 			Assert.Equal(4, CmapAxis("Rudder"));
 			int profiles = tx.transmitterProfiles.Profiles.Count;
-			panel.ClickImport();
+			Booted.Click(panel, "Import");
 			Submit(Directory.GetFiles(docs, "sticks.*map").Single());
 			Assert.Equal(3, CmapAxis("Rudder"));
 			Assert.Equal(3, item.cmap);
@@ -341,7 +344,7 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => !item.isAssigning));
 			Assert.Equal(6, item.cmap);
 			Assert.Equal(6, CmapAxis("Elevator"));
-			In<SettingsSwitch>(item, "Reverse").ClickToggle();
+			Booted.Click(In<SettingsSwitch>(item, "Reverse"), "Button");
 			Assert.Equal("true", Scalar("select reverse from rx_map where channel=3 and type='heli'"));
 			Assert.True(tx.currentProfile.functions.First(c => c.value == "Elevator").reverse);
 			// The item told the core that the map changed (setAdapterMode): the core's state has channel 3 on axis 6, reversed.
@@ -369,7 +372,7 @@ namespace Weldetro.Tests
 			var first = controls.GetComponentInChildren<ChannelAssignControl>();
 			Assert.Equal(1f, first.minMaxSlider.maxValue);
 			In<Button>(first, "Next").onClick.Invoke();
-			In<SettingsSwitch>(first, "ToggleMode").ClickToggle();
+			Booted.Click(In<SettingsSwitch>(first, "ToggleMode"), "Button");
 			// In its range (no stick: centred), the toggled control lights its background.
 			FrameLoop.Step();
 			Assert.Equal((Color)first.highlightColour, first.GetComponent<Image>().color);
@@ -393,7 +396,7 @@ namespace Weldetro.Tests
 			Assert.Equal(2, reread.Length);
 			Assert.True(reread[0].isToggleMode);
 			Assert.Equal(0.6f, reread[1].minMaxSlider.maxValue);
-			item.transform.Find("Reverse").GetComponent<SettingsSwitch>().ClickToggle();
+			Booted.Click(item, "Reverse/Button");
 			Assert.Equal("true", Scalar("select reverse from rx_map where value='ThrottleHold' and type='heli'"));
 			UnityEngine.Object.DestroyImmediate(reread[1].gameObject);
 			Close();
@@ -428,7 +431,7 @@ namespace Weldetro.Tests
 				var reverse = vtx.GetComponentInChildren<VtxReversePanel>();
 				SettingsSwitch aileron = In<SettingsSwitch>(reverse, "ail_reverse");
 				Assert.False(aileron.isOn);
-				aileron.ClickToggle();
+				Booted.Click(aileron, "Button");
 				Assert.Equal("1", VtxRow(model, "ail_reverse"));
 				Assert.Equal("0", VtxRow(model, "ele_reverse"));
 				Assert.Equal("1", CoreWorld.virtualTx["ail_reverse"]);
@@ -440,11 +443,11 @@ namespace Weldetro.Tests
 				In<SettingsSlider>(vtx, "ail_eph").slider.value = 120;
 				Assert.True(Booted.RunUntil(() => VtxRow(model, "ail_eph") == "120"));
 				Tab("PitchCurve", vtx);
-				In<SettingsSwitch>(vtx, "usePitCurves").ClickToggle();
+				Booted.Click(In<SettingsSwitch>(vtx, "usePitCurves"), "Button");
 				Assert.Equal("0", VtxRow(model, "usePitCurves"));
 				Tab("ThrottleCurve", vtx);
 				var curve = In<VtxThrottleCurvePanel>(vtx, "ThrottleCurve");
-				In<SettingsSwitch>(curve, "useThrCurves").ClickToggle();
+				Booted.Click(In<SettingsSwitch>(curve, "useThrCurves"), "Button");
 				In<Dropdown>(curve, "CurveType").value = 1;
 				Assert.Equal("0", VtxRow(model, "useThrCurves"));
 				Assert.Equal("1", VtxRow(model, "thrCurveType"));
@@ -456,7 +459,7 @@ namespace Weldetro.Tests
 				Assert.True(Booted.RunUntil(() => VtxRow(model, "thrPointRpm12") == "60"));
 				Assert.Equal("60", CoreWorld.virtualTx["thrPointRpm12"]);
 				Tab("Mixes", vtx);
-				In<SettingsSwitch>(vtx, "mix_ail_rud").ClickToggle();
+				Booted.Click(In<SettingsSwitch>(vtx, "mix_ail_rud"), "Button");
 				Assert.Equal("0", VtxRow(model, "mix_ail_rud"));
 				Tab("Retracts", vtx);
 				In<SettingsDropDown>(vtx, "gearChannel").dropdown.value = 2;
@@ -482,11 +485,11 @@ namespace Weldetro.Tests
 				SettingsSwitch dualRate = In<SettingsSwitch>(panel, "dr"), expo = In<SettingsSwitch>(panel, "expo");
 				Assert.False(dualRate.isOn);
 				Assert.False(expo.isOn);
-				expo.ClickToggle();
+				Booted.Click(expo, "Button");
 				Assert.Equal("1", VtxRow(model, "dr"));
 				Assert.Equal("0", VtxRow(model, "expo"));
-				dualRate.ClickToggle();
-				expo.ClickToggle();
+				Booted.Click(dualRate, "Button");
+				Booted.Click(expo, "Button");
 				Assert.Equal("0", VtxRow(model, "dr"));
 				Assert.Equal("1", VtxRow(model, "expo"));
 			}
@@ -507,17 +510,17 @@ namespace Weldetro.Tests
 				var app = Booted.app;
 				var wizard = UIManager.instance.setupWizard;
 				Assert.True(wizard.gameObject.activeInHierarchy);
-				wizard.ClickClose();
+				Booted.Click(wizard, "Buttons/Close");
 				Assert.False(wizard.gameObject.activeSelf);
 				Joystick stick = ReInput.controllers.AddJoystick("Wizard Radio", 8, 8);
-				UIStateManager.instance.ClickSetupWizard();
+				Booted.StartMenu("SetupWizard");
 				Assert.True(wizard.gameObject.activeSelf);
 				In<Dropdown>(wizard, "Language").value = 1;
 				In<Dropdown>(wizard, "Flybarless").value = 2;
 				In<Dropdown>(wizard, "Make").value = app.GetTxMakes().IndexOf("Futaba");
 				Dropdown devices = In<Dropdown>(wizard, "Devices");
 				devices.value = devices.options.FindIndex(o => o.text == "Wizard Radio");
-				wizard.ClickFinish();
+				Booted.Click(wizard, "Buttons/Finish");
 				Assert.False(wizard.gameObject.activeSelf);
 				Assert.Equal("de", db.GetSetting("language"));
 				Assert.Equal("Futaba", db.GetSetting("txmake"));
@@ -533,7 +536,7 @@ namespace Weldetro.Tests
 				Assert.True(wizard.gameObject.activeInHierarchy);
 				FrameLoop.Step();
 				In<Dropdown>(wizard, "Make").value = app.GetTxMakes().IndexOf("Hitec");
-				wizard.ClickFinish();
+				Booted.Click(wizard, "Buttons/Finish");
 				Assert.False(wizard.gameObject.activeSelf);
 				Assert.Equal("Hitec", tx.currentProfile.preset);
 				Close();
@@ -595,7 +598,7 @@ namespace Weldetro.Tests
 					Tab("Functions");
 					SettingsSwitch normal = In<SettingsSwitch>(config, "NormalMode");
 					Assert.NotEqual(on, normal.isOn);
-					normal.ClickToggle();
+					Booted.Click(normal, "Button");
 					Assert.Equal(on, In<FunctionsPanel>(config, "Normal").gameObject.activeSelf);
 					Close();
 					Assert.True(Booted.RunUntil(() => lights.isActiveAndEnabled && lights.normalMode == on));
