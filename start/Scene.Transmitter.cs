@@ -63,8 +63,8 @@ public static partial class Boot
 	}
 
 	// The transmitters tab: the profile icons in a scrolled list (one TxIcon per profile, from its prefab: a button
-	// that selects it, with its delete button), the add button, the custom transmitter wizard and the set-up wizard that adding a transmitter
-	// opens, the export and import buttons.
+	// that selects it, with its name's field and delete button), the add button, the custom transmitter wizard and
+	// the set-up wizard that adding a transmitter opens, the export and import buttons.
 	static GameObject TxProfiles(GameObject config, SetupWizardDialog setupWizard)
 	{
 		TransmittersPanel panel = Child<TransmittersPanel>(config, "Transmitters");
@@ -72,6 +72,7 @@ public static partial class Boot
 		GameObject content = Child(Child(list, "Viewport", typeof(RectTransform)), "Content", typeof(RectTransform));
 		TxIcon icon = Child<TxIcon>(s_Prefabs, "TxIcon");
 		icon.inputField = Child<InputField>(icon.gameObject, "Name");
+		UnityEventTools.AddPersistentListener(icon.inputField.onEndEdit, icon.OnEndEdit);
 		icon.highlight = Child<Image>(icon.gameObject, "Highlight");
 		UnityEventTools.AddPersistentListener(icon.gameObject.AddComponent<Button>().onClick, icon.OnClick);
 		TxButton(icon.gameObject, "Delete", icon.OnClickDelete);

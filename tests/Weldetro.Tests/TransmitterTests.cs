@@ -81,7 +81,7 @@ namespace Weldetro.Tests
 		static void Tab(string name, Component tabs = null)
 		{
 			Button button = (tabs ?? config).gameObject.GetComponentsInChildren<Button>(true).First(b => b.name == name && b.transform.parent.name == "Tabs");
-			button.onClick.Invoke();
+			Booted.Click(button);
 			FrameLoop.Step();
 			FrameLoop.Step();
 		}
@@ -134,8 +134,10 @@ namespace Weldetro.Tests
 				Assert.Equal(tx.currentProfile.guid, db.GetSetting("selectedTxProfile"));
 				Assert.Equal(make, Scalar("select emulation from rx_map where value='Throttle'"));
 			}
-			panel.transmitterIcons[before + 1].inputField.text = "Club radio";
-			panel.transmitterIcons[before + 1].OnEndEdit("Club radio");
+			InputField field = panel.transmitterIcons[before + 1].inputField;
+			field.ActivateInputField();
+			field.text = "Club radio";
+			field.DeactivateInputField();
 			Assert.Contains("Club radio", File.ReadAllText(profilesFile));
 			Booted.Click(panel.transmitterIcons[before]);
 			Assert.Equal(tx.transmitterProfiles.Profiles[before].guid, db.GetSetting("selectedTxProfile"));
@@ -317,9 +319,11 @@ namespace Weldetro.Tests
 			Assert.Empty(Directory.GetFiles(docs, "sticks*tx"));
 			// The rows of the tabs not shown were set up when the dialog first showed: none is written unassigned.
 			Assert.DoesNotContain(saved.functions, f => f.channel == -1);
-			In<Button>(item, "Next").onClick.Invoke();
+			Tab("Sticks");
+			Booted.Click(item, "Next");
 			Assert.Equal(4, CmapAxis("Rudder"));
 			int profiles = tx.transmitterProfiles.Profiles.Count;
+			Tab("Settings");
 			Booted.Click(panel, "Import");
 			Submit(Directory.GetFiles(docs, "sticks.*map").Single());
 			Assert.Equal(3, CmapAxis("Rudder"));
@@ -339,7 +343,7 @@ namespace Weldetro.Tests
 			Tab("Sticks");
 			var item = StickRow("Elevator");
 			Assert.Equal(2, item.cmap);
-			In<Button>(item, "Assign").onClick.Invoke();
+			Booted.Click(item, "Assign");
 			stick.SetAxisRaw(6, 0.9f);
 			Assert.True(Booted.RunUntil(() => !item.isAssigning));
 			Assert.Equal(6, item.cmap);
@@ -371,17 +375,17 @@ namespace Weldetro.Tests
 			var controls = Get<GameObject>(item, "m_ChannelAssignControls");
 			var first = controls.GetComponentInChildren<ChannelAssignControl>();
 			Assert.Equal(1f, first.minMaxSlider.maxValue);
-			In<Button>(first, "Next").onClick.Invoke();
+			Booted.Click(first, "Next");
 			Booted.Click(In<SettingsSwitch>(first, "ToggleMode"), "Button");
 			// In its range (no stick: centred), the toggled control lights its background.
 			FrameLoop.Step();
 			Assert.Equal((Color)first.highlightColour, first.GetComponent<Image>().color);
-			In<Button>(item, "Add").onClick.Invoke();
+			Booted.Click(item, "Add");
 			var second = controls.GetComponentsInChildren<ChannelAssignControl>()[1];
 			In<Slider>(second, "Min").value = 0.4f;
 			In<Slider>(second, "Max").value = 0.6f;
-			In<Button>(second, "Next").onClick.Invoke();
-			In<Button>(second, "Next").onClick.Invoke();
+			Booted.Click(second, "Next");
+			Booted.Click(second, "Next");
 			Assert.NotEqual(first.cmap, second.cmap);
 			var saved = JsonUtility.FromJson<CMapData>(Scalar("select cmap from rx_map where value='ThrottleHold' and type='heli'"));
 			Assert.Equal(first.cmap, saved.axis);
@@ -532,7 +536,7 @@ namespace Weldetro.Tests
 				Assert.Equal("Futaba", tx.currentProfile.preset);
 				// The input configuration's wizard button shows the input wizard again.
 				Open();
-				In<Button>(config, "SetupWizard").onClick.Invoke();
+				Booted.Click(config, "SetupWizard");
 				Assert.True(wizard.gameObject.activeInHierarchy);
 				FrameLoop.Step();
 				In<Dropdown>(wizard, "Make").value = app.GetTxMakes().IndexOf("Hitec");
