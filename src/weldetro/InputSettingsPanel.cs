@@ -344,13 +344,13 @@ namespace weldetro
             SetupTx();
         }
 
-        // Config wizard version stuff
         // A cancelled file dialog leaves no submit to wait for.
         public void ClickFileDialogCancel(string fileName)
         {
             m_AskedForFile = false;
         }
 
+        // Config wizard version stuff
         public void ClickFileDialogSubmit(string filePath)
         {
             UIManager ui = UIManager.instance;
