@@ -15,7 +15,7 @@ public static partial class Boot
 
 	// The quick menus that the UI state manager shows while the mouse moves, the flight's (in flight and playback) and the
 	// workbench's: its buttons online, workbench or scenery, model settings (at the workbench the virtual transmitter),
-	// sceneries, models, settings and home (the pause menu).
+	// sceneries, models, settings, the music player (shown or hidden) and home (the pause menu).
 	static void QuickMenus()
 	{
 		UIStateManager states = BootManager<UIStateManager>();
@@ -33,6 +33,7 @@ public static partial class Boot
 		Child<Button>(menu, "Sceneries").onClick.AddListener(states.QuickMenuClick4);
 		Child<Button>(menu, "Models").onClick.AddListener(states.QuickMenuClick5);
 		Child<Button>(menu, "Settings").onClick.AddListener(states.QuickMenuClick6);
+		Child<Button>(menu, "Mp3Player").onClick.AddListener(states.ClickToggleMp3Player);
 		Child<Button>(menu, "Home").onClick.AddListener(states.QuickMenuHome);
 		menu.SetActive(false);
 		return menu;

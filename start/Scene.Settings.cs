@@ -70,7 +70,7 @@ public static partial class Boot
 		states.m_MultiplayControlsMenu = control.gameObject;
 	}
 
-	// The system settings dialog's panels, each with its controls wired to its handlers; all shown with the dialog.
+	// The system settings dialog's panels, each with its controls wired to its handlers; all shown with the dialog, and its close button.
 	static void SystemSettingsPanels(SystemSettings dialog)
 	{
 		GameObject d = dialog.gameObject;
@@ -130,6 +130,7 @@ public static partial class Boot
 		Set(data, "m_ResetUserData", reset);
 		Button verify = Child<Button>(data.gameObject, "VerifyData");
 		verify.onClick.AddListener(data.VerifyData);
+		Child<Button>(d, "Close").onClick.AddListener(dialog.ClickClose);
 	}
 
 	// The translator of the UI manager's tagged texts and the setter the regional settings call.
@@ -250,6 +251,8 @@ public static partial class Boot
 		// The options: the folders and their tracks.
 		Set(dialog, "m_OptionsPanel", list.gameObject);
 		Child<Button>(d, "Options").onClick.AddListener(dialog.ClickLoadOptionsPanel);
+		// Its folder button opens the file dialog for a folder, whose choice the list adds.
+		Child<Button>(list.gameObject, "AddFolder").onClick.AddListener(BootManager<UIStateManager>().ShowFolderOpenDialog);
 		Set(dialog, "m_PlayButton", play);
 		Set(dialog, "m_PauseButton", pause);
 	}

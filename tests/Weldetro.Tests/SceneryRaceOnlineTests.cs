@@ -544,7 +544,7 @@ namespace Weldetro.Tests
 			// The replay camera joined the flight camera, whose player camera it switched off, and looks at the player.
 			ReplayCamera replayCamera = CameraManager.instance.currentCamera.GetComponent<ReplayCamera>();
 			Assert.Equal((false, player.transform), (replayCamera.GetComponent<PlayerCamera>().enabled, replayCamera.target));
-			replay.ExitReplay();
+			Booted.Click(RaceUI.instance, "RaceCompleted/Host/ExitReplay");
 			Assert.False(race.viewingReplay);
 			replay.play = false;
 			EndRace(app, player, rival);

@@ -51,7 +51,7 @@ namespace Weldetro.Tests
 			motor.slider.value = 30;
 			bladeSlap.slider.value = 80;
 			units.dropdown.value = 1;
-			UIStateManager.instance.HideSystemSettings();
+			Booted.Click(ui.systemSettings, "Close");
 
 			Assert.False(ui.systemSettings.gameObject.activeSelf);
 			Assert.Equal(target.ToLower(), Setting("renderquality"));
@@ -86,7 +86,7 @@ namespace Weldetro.Tests
 			Assert.Equal(new[] { "Sprache", "Deutsch", "de", "de" }, new[] { language.label.text, language.dropdown.captionText.text, Setting("language"), PlayerPrefs.GetString("languageCode") });
 			language.dropdown.value = 0;
 			Assert.Equal(new[] { "Language", "en" }, new[] { language.label.text, Setting("language") });
-			UIStateManager.instance.HideSystemSettings();
+			Booted.Click(ui.systemSettings, "Close");
 			PlayerPrefs.SetString("languageCode", "");
 		}
 
@@ -114,7 +114,7 @@ namespace Weldetro.Tests
 			Assert.Equal(("false", 0, 0), (Setting("vsync"), PlayerPrefs.GetInt("vsync", 1), QualitySettings.vSyncCount));
 			Booted.Click(toggle.GetComponentInChildren<Button>());
 			Assert.Equal(("true", true), (Setting("enableAutoConfig"), auto.autoQuality.gameObject.activeSelf));
-			UIStateManager.instance.HideSystemSettings();
+			Booted.Click(ui.systemSettings, "Close");
 			QualitySettings.vSyncCount = vsync;
 		}
 
@@ -164,7 +164,7 @@ namespace Weldetro.Tests
 			ui.HideMessageBox();
 			Booted.Click(verify);
 			Assert.StartsWith("Files verified.", info.text);
-			UIStateManager.instance.HideSystemSettings();
+			Booted.Click(ui.systemSettings, "Close");
 		}
 
 		// Job 43: in flight, camera views chosen with the camera settings dialog's buttons (photo scenery) switch
@@ -250,7 +250,9 @@ namespace Weldetro.Tests
 			Slider timer = Control<Slider>(dialog, "m_Timer");
 			Button play = Control<Button>(dialog, "m_PlayButton"), pause = Control<Button>(dialog, "m_PauseButton");
 
-			UIStateManager.instance.ClickToggleMp3Player();
+			// In flight its quick menu shows it.
+			StartAndFlightTests.GoTo(Booted.app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
+			Booted.QuickMenu("Mp3Player");
 			FrameLoop.Step();
 			Assert.True(dialog.gameObject.activeSelf);
 			Assert.False(list.gameObject.activeSelf);
@@ -258,7 +260,7 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			Assert.True(list.gameObject.activeInHierarchy);
 			FileBrowserDialog files = ui.fileBrowser;
-			files.dialog.Show();
+			Booted.Click(list, "AddFolder");
 			files.GetComponent<uFileBrowser.FileBrowser>().Goto(folder);
 			Booted.Click(files, "OpenButtons/Open");
 			Assert.True(Booted.RunUntil(() => content.transform.childCount == 1, 10));
@@ -284,7 +286,7 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => play.gameObject.activeSelf, 200));
 			Assert.Equal((false, 0f), (pause.gameObject.activeSelf, timer.value));
 
-			UIStateManager.instance.ClickToggleMp3Player();
+			Booted.QuickMenu("Mp3Player");
 			Assert.False(dialog.gameObject.activeSelf);
 			PlayerPrefs.SetString("mp3player_list_data", "{\"data\":[],\"paths\":[]}");
 		}
