@@ -232,7 +232,7 @@ namespace Weldetro.Tests
 			QuickFlybarless quick = ui.quickSettings.GetComponent<QuickFlybarless>();
 			SettingsSlider[] fbl = Get<SettingsSlider[]>(quick, "m_Sliders");
 			Dropdown mode = Get<Dropdown>(quick, "m_FlybarlessMode");
-			// The gyro picked (its response mode is the selected part's), then its quick dialog shown by name.
+			// The gyro picked (its response mode is the selected part's), then its quick dialog shown from the quick menu.
 			Select<ComponentConfigFlybarless>("Gyro");
 			Booted.Click(ui.componentConfig, "Buttons/Close/Close");
 			// The model settings of a heli: the multirotor panel's mode buttons change nothing.
@@ -242,7 +242,9 @@ namespace Weldetro.Tests
 			ui.modelSettings.dialog.Hide();
 			FrameLoop.Run(2);
 			Assert.Equal("", app.modelController.modelAvatar.GetAttribute("StabSettings"));
-			ui.ShowDialog("quick_flybarless");
+			// Flown, the quick menu's model settings button shows a heli's quick flybarless dialog.
+			StartAndFlightTests.GoTo(app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
+			Booted.QuickMenu("ModelSettings");
 			Assert.True(Booted.RunUntil(() => !quick.isInitialising && mode.value == 1 && fbl[1].GetValueAsFloat() == 71f));
 			Assert.Equal(30f, fbl[0].GetValueAsFloat(), 3);
 			mode.value = 2;
@@ -280,7 +282,9 @@ namespace Weldetro.Tests
 			MultiRotorSettings settings = ui.modelSettings.gameObject.GetComponentsInChildren<MultiRotorSettings>(true)[0];
 			SettingsSlider p = settings.transform.Find("RollP").GetComponent<SettingsSlider>();
 			SettingsSlider rate = settings.transform.Find("RollRate").GetComponent<SettingsSlider>();
-			ui.modelSettings.dialog.Show();
+			// Flown, the quick menu's model settings button shows a multirotor's model settings.
+			StartAndFlightTests.GoTo(app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
+			Booted.QuickMenu("ModelSettings");
 			FrameLoop.Run(2);
 			Assert.Equal(50f, p.GetValueAsFloat(), 3); // angle mode's 0.0375
 			Assert.Equal(400f, rate.GetValueAsFloat());
