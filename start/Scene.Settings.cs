@@ -139,7 +139,6 @@ public static partial class Boot
 		i18n translator = s_UI.gameObject.AddComponent<i18n>();
 		languageSetters setter = s_UI.gameObject.AddComponent<languageSetters>();
 		Set(setter, "i18nObject", translator);
-		s_UI.translator = translator;
 		s_UI.languageTextSetter = setter;
 	}
 

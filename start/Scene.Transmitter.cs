@@ -27,7 +27,6 @@ public static partial class Boot
 		};
 		TabButtonsUI tabs = TxTabs(config.gameObject, panels);
 		Set(config, "m_TransmittersToggleButton", tabs.buttons[0]);
-		Set(config, "m_SettingsToggleButton", tabs.buttons[1]);
 		Set(config, "m_CalibrationWizard", CalibrationWizard(config));
 		TxButton(config.gameObject, "Close", config.ClickClose);
 		Set(config, "m_InputWizard", InputWizard(config, setupWizard, (TxWizardDialog)Field(s_UI.transmittersPanel, "m_Wizard").GetValue(s_UI.transmittersPanel)));

@@ -201,7 +201,6 @@ public static partial class Boot
 		custom.SetActive(false);
 		Set(canopy, "m_CustomPanel", custom);
 		Set(canopy, "m_ScrollContent", Child(custom, "Content", typeof(RectTransform)));
-		config.canopyPanel = canopy;
 
 		// The main blades' panel shows the pitch gauge.
 		var blades = ConfigPanel<ComponentConfigMainBlades>(d, "wbmainblades");
