@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Microsoft.Data.Sqlite;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -52,20 +51,16 @@ namespace Weldetro.Tests
 		}
 
 		/// <summary>
-		/// The first value that a query of the user's database answers (null if none), its values given as parameters
-		/// ($0, $1, ...).
+		/// The first value that a query of the user's database (the reference database attached as refdb) answers, null if
+		/// none; its values are given as parameters ($0, $1, ...).
 		/// </summary>
 		public static string Value(string query, params object[] values)
 		{
-			using (var db = new SqliteConnection("Data Source=" + Path.Combine(folder, "User", "user.db") + ";Pooling=False"))
-			{
-				db.Open();
-				SqliteCommand command = db.CreateCommand();
-				command.CommandText = query;
-				for (int i = 0; i < values.Length; i++)
-					command.Parameters.AddWithValue("$" + i, values[i]);
-				return command.ExecuteScalar()?.ToString();
-			}
+			Dictionary<string, object> parameters = new Dictionary<string, object>();
+			for (int i = 0; i < values.Length; i++)
+				parameters["$" + i] = values[i];
+			weldetro.json.query q = NativeCore.CoreDatabase.Execute(query, parameters);
+			return q.rows.Count == 0 ? null : q.rows[0].fieldPairs[0].value;
 		}
 
 		/// <summary>

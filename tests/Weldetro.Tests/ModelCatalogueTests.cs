@@ -26,12 +26,6 @@ namespace Weldetro.Tests
 			return (T)Boot.Field(target, name).GetValue(target);
 		}
 
-		static string Value(string query)
-		{
-			weldetro.json.query q = app.ExecuteQuery(query);
-			return q.rows.Count == 0 ? null : q.rows[0].fieldPairs[0].value;
-		}
-
 		static List<ModelIcon> Icons(ModelHangerPanel panel)
 		{
 			return Get<List<ModelIcon>>(panel, "m_ModelIcons");
@@ -57,9 +51,11 @@ namespace Weldetro.Tests
 		// applied attribs.
 		static string Parts(int modelId)
 		{
-			return string.Join("; ", app.ExecuteQuery("SELECT cm.ref_model_row_id, cm.config_type, (SELECT count(*) FROM attribs a WHERE a.configured_model_id = cm.id AND a.model_id = "
-				+ modelId + " AND a.applied = 'true') FROM configured_models cm WHERE cm.lft BETWEEN (SELECT lft FROM configured_models WHERE id = " + modelId
-				+ ") + 1 AND (SELECT rght FROM configured_models WHERE id = " + modelId + ") ORDER BY cm.lft").rows.ConvertAll(r => string.Join(",", r.fieldPairs.ConvertAll(f => f.value))));
+			string query = "SELECT cm.ref_model_row_id, cm.config_type, (SELECT count(*) FROM attribs a WHERE a.configured_model_id = cm.id AND a.model_id = $id"
+				+ " AND a.applied = 'true') FROM configured_models cm WHERE cm.lft BETWEEN (SELECT lft FROM configured_models WHERE id = $id) + 1"
+				+ " AND (SELECT rght FROM configured_models WHERE id = $id) ORDER BY cm.lft";
+			weldetro.json.query parts = NativeCore.CoreDatabase.Execute(query, new Dictionary<string, object> { { "$id", modelId } });
+			return string.Join("; ", parts.rows.ConvertAll(r => string.Join(",", r.fieldPairs.ConvertAll(f => f.value))));
 		}
 
 		// The Heli's parts: its pinion, servo, governor, gyro and weight.
@@ -74,7 +70,7 @@ namespace Weldetro.Tests
 			int copy = Booted.PickModel("Heli", "My Heli");
 			Assert.Equal(copy, app.modelConfigId);
 			Assert.Equal(Resources.Load<ModelSetupData>("data/Model/Heli").referenceId, app.modelReferenceId);
-			Assert.Equal(copy.ToString(), Value("SELECT value FROM sim_states WHERE param = 'model_id'"));
+			Assert.Equal(copy.ToString(), Booted.Value("SELECT value FROM sim_states WHERE param = 'model_id'"));
 			Assert.Equal(HeliParts, Parts(copy));
 
 			ModelHangerDialog hangar = Hangar(1);
@@ -94,9 +90,9 @@ namespace Weldetro.Tests
 			browser.FileName = "My Heli.mxp"; // the user's pick in the list
 			Booted.Click(files, "OpenButtons/Open");
 			Assert.Equal(3, Icons(myModels).Count);
-			int imported = int.Parse(Value("SELECT max(id) FROM configured_models WHERE parent_id = 217"));
+			int imported = int.Parse(Booted.Value("SELECT max(id) FROM configured_models WHERE parent_id = 217"));
 			Assert.NotEqual(copy, imported);
-			Assert.Equal("My Heli", Value("SELECT name FROM configured_models WHERE id = " + imported));
+			Assert.Equal("My Heli", Booted.Value("SELECT name FROM configured_models WHERE id = $0", imported));
 			Assert.Equal(Parts(copy), Parts(imported));
 		}
 
@@ -119,8 +115,8 @@ namespace Weldetro.Tests
 
 			Assert.Null(Icons(myModels).Find(i => i.configModelId == old));
 			Assert.NotNull(Icons(myModels).Find(i => i.configModelId == added));
-			Assert.Equal("0", Value("SELECT count(*) FROM configured_models WHERE parent_id = " + old));
-			Assert.Equal("0", Value("SELECT count(*) FROM attribs WHERE model_id = " + old));
+			Assert.Equal("0", Booted.Value("SELECT count(*) FROM configured_models WHERE parent_id = $0", old));
+			Assert.Equal("0", Booted.Value("SELECT count(*) FROM attribs WHERE model_id = $0", old));
 			Assert.Equal(HeliParts, Parts(added));
 		}
 	}

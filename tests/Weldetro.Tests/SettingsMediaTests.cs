@@ -327,7 +327,7 @@ namespace Weldetro.Tests
 			StatsMenu stats = ui.statsMenu;
 			Booted.StartMenu("Stats");
 			Assert.True(stats.gameObject.activeSelf);
-			string model = DatabaseManager.GetQueryValue(db.ExecuteQuery("select name as value from configured_models where id=" + db.GetCurrentModelId()));
+			string model = Booted.Value("SELECT name FROM configured_models WHERE id = $0", db.GetCurrentModelId());
 			Assert.Equal(new[] { "Ann", (crashes + 1).ToString(), model }, new[] { "m_PlayerNameText", "m_NumCrashesText", "m_CurrentModelText" }.Select(t => Control<Text>(stats, t).text));
 			Booted.Click(stats, "Close");
 			Assert.False(stats.gameObject.activeSelf);

@@ -79,7 +79,7 @@ namespace Weldetro.Tests
 			Assert.Equal(UIStateManager.HomeState.HomeMenu, UIStateManager.instance.homeState);
 			// A first run gives the pilot the default model: a copy of the Heli is the current model.
 			string current = DatabaseManager.instance.GetStateValue("model_id");
-			Assert.Equal(Heli, app.ExecuteQuery("SELECT ref_model_row_id FROM configured_models WHERE id = " + current).rows[0].GetFieldValueAsInt("ref_model_row_id"));
+			Assert.Equal(Heli, int.Parse(Booted.Value("SELECT ref_model_row_id FROM configured_models WHERE id = $0", current)));
 		}
 
 		// Job 2: go to the workbench, fly the current scenery, back to the main menu; on a first run, fly.

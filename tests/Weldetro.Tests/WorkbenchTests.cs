@@ -28,12 +28,6 @@ namespace Weldetro.Tests
 			return (T)Boot.Field(target, name).GetValue(target);
 		}
 
-		static string Value(string query)
-		{
-			weldetro.json.query q = app.ExecuteQuery(query);
-			return q.rows.Count == 0 ? null : q.rows[0].fieldPairs[0].value;
-		}
-
 		// The copy's part of a type (the Heli's parts in the shipped rows: pinion, servo, governor, gyro).
 		static int Part(string configType)
 		{
@@ -65,8 +59,8 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager a = app;
 			s_Model = Booted.PickModel(model, name);
-			Assert.Equal(name, Value("SELECT name FROM configured_models WHERE id = " + s_Model));
-			Assert.Equal(s_Model.ToString(), Value("SELECT max(id) FROM configured_models WHERE parent_id = (SELECT parent_id FROM configured_models WHERE id = " + s_Model + ")"));
+			Assert.Equal(name, Booted.Value("SELECT name FROM configured_models WHERE id = $0", s_Model));
+			Assert.Equal(s_Model.ToString(), Booted.Value("SELECT max(id) FROM configured_models WHERE parent_id = (SELECT parent_id FROM configured_models WHERE id = $0)", s_Model));
 			Assert.Equal(WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH, a.applicationState);
 			Assert.Equal(UIStateManager.WorkbenchState.Normal, UIStateManager.instance.workbenchState);
 			Assert.True(ui.componentSelector.dialog.visible);
@@ -113,7 +107,7 @@ namespace Weldetro.Tests
 			Get<Button>(myModels, "m_WorkbenchButton").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			Assert.True(Booted.RunUntil(() => app.modelConfigId == first && Loaded(), 3000));
 			Assert.Equal("First", app.modelData.name);
-			Assert.Equal(first.ToString(), Value("SELECT value FROM sim_states WHERE param = 'model_id'"));
+			Assert.Equal(first.ToString(), Booted.Value("SELECT value FROM sim_states WHERE param = 'model_id'"));
 		}
 
 		// Job 22: the pinion's Change opens the part change with the pinions of its group; a pick previews the swap
@@ -148,8 +142,8 @@ namespace Weldetro.Tests
 			Assert.Equal(("default", "12,--,13,14"), (Attrib(pinion, "class"), Attrib(pinion, "PinionSizes")));
 			Dropdown teeth = Get<Dropdown>(Select<ComponentConfigPinion>("Pinion"), "m_PinionTeethDropdown");
 			Assert.Equal(new[] { "12", "13", "14" }, teeth.options.Select(o => o.text));
-			Assert.Equal("Pinion 14T", Value("SELECT name FROM configured_models WHERE id = " + pinion));
-			Assert.Equal("7003", Value("SELECT ref_component_id FROM configured_models WHERE id = " + pinion));
+			Assert.Equal("Pinion 14T", Booted.Value("SELECT name FROM configured_models WHERE id = $0", pinion));
+			Assert.Equal("7003", Booted.Value("SELECT ref_component_id FROM configured_models WHERE id = $0", pinion));
 		}
 
 		// Job 23: a click on a part in the selector shows its set-up panel loaded from the part's attribs, and the
@@ -214,7 +208,7 @@ namespace Weldetro.Tests
 			Assert.Equal("14T", Attrib(row, "Label"));
 			Assert.Equal("598", Attrib(s_Model, "FlEqGovMaxHeadRPM")); // 11.1 V x 500 KV = 5550 over 130/14
 
-			app.ExecuteQuery("UPDATE attribs SET value = 'true' WHERE model_id = " + s_Model + " AND title = 'FlEqNitro'");
+			Booted.Value("UPDATE attribs SET value = 'true' WHERE model_id = $0 AND title = 'FlEqNitro'", s_Model);
 			Select<ComponentConfigPinion>("Pinion");
 			teeth.value = 0;
 			Assert.Equal("12", Attrib(row, "FlEqPinionGearTeeth"));
@@ -366,7 +360,7 @@ namespace Weldetro.Tests
 			Model model = Workbench();
 			ToggleButtonGroup hues = Get<ToggleButtonGroup>(ui.componentSelector, "m_HelicopterToggleGroup");
 			hues.toggleButtons[2].GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-			Assert.Equal("2", Value("SELECT value FROM attribs WHERE title = 'hue_selected_preset' AND configured_model_id = " + s_Model));
+			Assert.Equal("2", Booted.Value("SELECT value FROM attribs WHERE title = 'hue_selected_preset' AND configured_model_id = $0", s_Model));
 			hues.toggleButtons[0].GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			Assert.Equal("0", model.GetAttribute("hue_selected_preset"));
 		}
@@ -397,7 +391,7 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			buffer.m_GameObjects.Values.Single(g => g == weight).GetComponent<Selectable>().HandleSelected();
 			int row = Part("WBweight");
-			Assert.Equal(row.ToString(), Value("SELECT value FROM sim_states WHERE param = 'selected_row'"));
+			Assert.Equal(row.ToString(), Booted.Value("SELECT value FROM sim_states WHERE param = 'selected_row'"));
 			Assert.Same(model.GetComponentByName("Weight"), Assert.Single(app.selectedComponents));
 			Assert.True(ui.componentConfig.dialog.visible);
 			WeightPanel panel = ui.componentConfig.GetComponentInChildren<WeightPanel>();
@@ -434,8 +428,8 @@ namespace Weldetro.Tests
 		public void ModelEditorWritesNumericJointLimitsOnly()
 		{
 			Workbench();
-			string joint = Value("SELECT id FROM refdb.model_objects WHERE model_id = " + app.modelReferenceId + " AND class = 'constraint'");
-			Assert.Equal("0 0 0", Value("SELECT value FROM refdb.object_attributes WHERE object_id = " + joint + " AND name = 'alimits'"));
+			string joint = Booted.Value("SELECT id FROM refdb.model_objects WHERE model_id = $0 AND class = 'constraint'", app.modelReferenceId);
+			Assert.Equal("0 0 0", Booted.Value("SELECT value FROM refdb.object_attributes WHERE object_id = $0 AND name = 'alimits'", joint));
 			FrameLoop.PressKey(KeyCode.LeftShift);
 			FrameLoop.PressKey(KeyCode.M);
 			FrameLoop.Step();
@@ -451,7 +445,7 @@ namespace Weldetro.Tests
 				limits.text = text;
 				Booted.Click(editor, "Reload");
 			}
-			Assert.Equal("10 20.5 30", Value("SELECT value FROM refdb.object_attributes WHERE object_id = " + joint + " AND name = 'alimits'"));
+			Assert.Equal("10 20.5 30", Booted.Value("SELECT value FROM refdb.object_attributes WHERE object_id = $0 AND name = 'alimits'", joint));
 		}
 
 		static void Set(object target, string name, object value)
@@ -519,7 +513,7 @@ namespace Weldetro.Tests
 			Assert.Equal(new Vector3(-0.1f, -0.01f, 1f), heli.transform.Find("GripAnchor0").position);
 			Assert.Equal(new Vector3(-0.1f, -0.01f, 1f), heli.transform.Find("GripAnchor1").position);
 			Assert.Equal(new Vector3(-0.05f, 0, 1.01f), heli.transform.Find("ForkLink0Anchor1").position);
-			Assert.Equal("LLLLLL", Value("SELECT value FROM refdb.object_attributes WHERE name = 'ctype' AND object_id ="
+			Assert.Equal("LLLLLL", Booted.Value("SELECT value FROM refdb.object_attributes WHERE name = 'ctype' AND object_id ="
 				+ " (SELECT object_id FROM refdb.object_attributes WHERE name = 'scenenode' AND value = 'TailFork')"));
 			Assert.Contains("GripAnchor1", File.ReadAllText(Path.Combine(dataFiles, "Heli.json")));
 		}
