@@ -200,7 +200,8 @@ public static partial class Boot
 		for (int t = 0; t < types.Length; t++)
 		{
 			panels[t] = Child(panel.gameObject, types[t], typeof(RectTransform));
-			Set(panel, "m_" + types[t] + "Panel", panels[t]);
+			if (types[t] != "Truck") // (m_TruckPanel is not read)
+				Set(panel, "m_" + types[t] + "Panel", panels[t]);
 			Set(panel, "m_" + types[t] + "PanelContent", Child(panels[t], "Content", typeof(RectTransform)));
 		}
 		Set(panel, "m_InputAssignPrefab", StickRowPrefab());
@@ -289,7 +290,8 @@ public static partial class Boot
 			Slider slider = Child<Slider>(range.gameObject, handle);
 			UnityEventTools.AddVoidPersistentListener(slider.onValueChanged, handle == "Min" ? (UnityEngine.Events.UnityAction)range.OnMinValueChanged : range.OnMaxValueChanged);
 			Set(range, "m_" + handle + "Slider", slider.gameObject.AddComponent<MaterialUI.MaterialSlider>());
-			Set(range, "m_" + handle + "Handle", Child(slider.gameObject, "Handle", typeof(RectTransform)).GetComponent<RectTransform>());
+			if (handle == "Min") // (m_MaxHandle is not read)
+				Set(range, "m_MinHandle", Child(slider.gameObject, "Handle", typeof(RectTransform)).GetComponent<RectTransform>());
 		}
 		Set(range, "m_FillArea", Child(range.gameObject, "Fill", typeof(RectTransform)).GetComponent<RectTransform>());
 		control.minMaxSlider = range;
