@@ -96,7 +96,7 @@ namespace Weldetro.Tests
 			ModelHangerDialog hangar = UIManager.instance.modelHanger;
 			Assert.True(RunUntil(() => hangar.dialog.visible, 10));
 			FrameLoop.Step(); // shown, before the user's click
-			((ToggleButtonGroup)Boot.Field(hangar, "m_PanelToggleGroup").GetValue(hangar)).toggleButtons[0].GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
+			Click(((ToggleButtonGroup)Boot.Field(hangar, "m_PanelToggleGroup").GetValue(hangar)).toggleButtons[0]);
 			ModelHangerPanel models = (ModelHangerPanel)Boot.Field(hangar, "m_ModelSelectPanel").GetValue(hangar);
 			Click(((List<ModelIcon>)Boot.Field(models, "m_ModelIcons").GetValue(models)).Find(i => i.modelSetup.modelName == model));
 			FrameLoop.Step(); // the buttons follow the pick

@@ -80,9 +80,9 @@ namespace Weldetro.Tests
 			Assert.Equal(2, Icons(myModels).Count);
 			ModelIcon icon = Icons(myModels).Find(i => i.configModelId == copy);
 			Booted.Click(icon);
-			myModels.transform.Find("Export").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			Booted.Click(myModels, "Export");
 
-			myModels.transform.Find("Import").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			Booted.Click(myModels, "Import");
 			FileBrowserDialog files = UIManager.instance.fileBrowser;
 			Assert.True(files.dialog.visible);
 			uFileBrowser.FileBrowser browser = files.GetComponent<uFileBrowser.FileBrowser>();
@@ -111,7 +111,7 @@ namespace Weldetro.Tests
 			Assert.False(delete.interactable);
 			Booted.Click(Icons(myModels).Find(i => i.configModelId == old));
 			Assert.True(delete.interactable);
-			delete.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			Booted.Click(delete);
 
 			Assert.Null(Icons(myModels).Find(i => i.configModelId == old));
 			Assert.NotNull(Icons(myModels).Find(i => i.configModelId == added));

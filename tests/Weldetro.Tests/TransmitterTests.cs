@@ -29,8 +29,7 @@ namespace Weldetro.Tests
 
 		// The first column of the first row.
 		static string Scalar(string sql) => db.ExecuteQuery(sql).rows.FirstOrDefault()?.fieldPairs[0].value;
-		static int CmapAxis(string function) => JsonUtility.FromJson<CMapData>(db.ExecuteQuery("select value, cmap from rx_map where type='heli'").rows
-			.Single(r => Util.GetFieldValue(r, "value") == function).fieldPairs[1].value).axis;
+		static int CmapAxis(string function) => JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value = $0 and type = 'heli'", function)).axis;
 
 		// A profile of a make, added and selected as the transmitters panel does; removed by Drop. Its place in the list is
 		// kept, since saving the current profile puts a new snapshot of it in that place.
@@ -418,8 +417,7 @@ namespace Weldetro.Tests
 			return vtx;
 		}
 
-		static string VtxRow(int model, string param) => db.ExecuteQuery("select model_id, param, value from virtual_tx").rows
-			.Single(r => Util.GetFieldValue(r, "model_id") == model.ToString() && Util.GetFieldValue(r, "param") == param).fieldPairs[2].value;
+		static string VtxRow(int model, string param) => Booted.Value("select value from virtual_tx where param = $0 and model_id = $1", param, model);
 
 		// Job 18: virtual transmitter programming: the picked model comes with its virtual transmitter rows; a reverse
 		// switch writes them and tells the core, which keeps the value. So do the sub-trim, end point, curve, mix and

@@ -104,7 +104,7 @@ namespace Weldetro.Tests
 
 			Booted.Click(Icons(myModels).First(i => i.configModelId == first));
 			FrameLoop.Step();
-			Get<Button>(myModels, "m_WorkbenchButton").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			Booted.Click(Get<Button>(myModels, "m_WorkbenchButton"));
 			Assert.True(Booted.RunUntil(() => app.modelConfigId == first && Loaded(), 3000));
 			Assert.Equal("First", app.modelData.name);
 			Assert.Equal(first.ToString(), Booted.Value("SELECT value FROM sim_states WHERE param = 'model_id'"));
@@ -171,7 +171,7 @@ namespace Weldetro.Tests
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 			Assert.Equal("1800", Attrib(row, "FlEqGovReqHeadRPM"));
 			Select<ComponentConfigGovernor>("Governor");
-			governor.transform.Find("Normal/Button").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			Booted.Click(governor, "Normal/Button");
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 			Assert.Equal("true", DatabaseManager.instance.GetSetting("normalMode"));
 			Select<ComponentConfigGovernor>("Governor");
@@ -232,7 +232,7 @@ namespace Weldetro.Tests
 			// The model settings of a heli: the multirotor panel's mode buttons change nothing.
 			ui.modelSettings.dialog.Show();
 			FrameLoop.Run(2);
-			ui.modelSettings.gameObject.GetComponentInChildren<MultiRotorSettings>().transform.Find("Angle").GetComponent<Button>().onClick.Invoke();
+			Booted.Click(ui.modelSettings.gameObject.GetComponentInChildren<MultiRotorSettings>(), "Angle");
 			ui.modelSettings.dialog.Hide();
 			FrameLoop.Run(2);
 			Assert.Equal("", app.modelController.modelAvatar.GetAttribute("StabSettings"));
@@ -284,7 +284,7 @@ namespace Weldetro.Tests
 			Assert.Equal(400f, rate.GetValueAsFloat());
 
 			p.slider.value = 80f;
-			settings.transform.Find("Acro").GetComponent<Button>().onClick.Invoke();
+			Booted.Click(settings, "Acro");
 			Assert.Equal(80f, p.GetValueAsFloat(), 3); // rate mode's 0.06
 			Assert.Equal(800f, rate.GetValueAsFloat());
 			ui.modelSettings.dialog.Hide();
@@ -324,11 +324,11 @@ namespace Weldetro.Tests
 			// The Drag tab shows the drag chart alone, which alone takes clicks; the Lift tab brings the lift back.
 			List<CP.ProChart.LineChart> charts = Get<List<CP.ProChart.LineChart>>(curve, "m_Charts");
 			ToggleButton[] tabs = Get<TabButtonsUI>(curve, "m_GraphTab").buttons;
-			tabs[1].GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			Booted.Click(tabs[1]);
 			FrameLoop.Step();
 			Assert.True(charts[1].gameObject.activeSelf && charts[1].Interactable);
 			Assert.False(charts[0].gameObject.activeSelf || charts[0].Interactable);
-			tabs[0].GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			Booted.Click(tabs[0]);
 			FrameLoop.Step();
 			charts[0].onSelectDelegate(0, 1);
 			SettingsSlider value = Get<SettingsSlider>(curve, "m_ValueSlider");
