@@ -524,7 +524,8 @@ namespace Weldetro.Tests
 			var (race, player, rival) = RaceOnTheCircuit(app, 1);
 			ReplayManager replay = ReplayManager.instance;
 
-			race.StartRace();
+			Booted.Click(RaceUI.instance, "SessionStart/Start");
+			Assert.True(Booted.RunUntil(() => race.raceStarted, 400));
 			Assert.True(replay.record);
 			Assert.True(Drive(() => race.raceCompleted, (player, 40), (rival, 20)));
 			FrameLoop.Step();
