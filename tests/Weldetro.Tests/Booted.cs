@@ -85,6 +85,21 @@ namespace Weldetro.Tests
 		}
 
 		/// <summary>
+		/// The start menu's Models button opens the hangar; the tab of that index (shipped models, My Models, workshop) is
+		/// clicked, as the user does.
+		/// </summary>
+		public static ModelHangerDialog Hangar(int tab)
+		{
+			StartMenu("Models");
+			ModelHangerDialog hangar = UIManager.instance.modelHanger;
+			Assert.True(RunUntil(() => hangar.dialog.visible, 10));
+			FrameLoop.Step(); // shown, before the user's click
+			Click(((ToggleButtonGroup)Boot.Field(hangar, "m_PanelToggleGroup").GetValue(hangar)).toggleButtons[tab]);
+			FrameLoop.Step();
+			return hangar;
+		}
+
+		/// <summary>
 		/// The start menu's Models button opens the hangar on its first tab; the shipped model of that name is picked (and named, if a
 		/// name is given), then the hangar's Workbench or Fly is pressed, and frames run until the program is there with
 		/// the new copy loaded. Returns the copy's id.
@@ -92,11 +107,7 @@ namespace Weldetro.Tests
 		public static int PickModel(string model = "Heli", string name = null, bool workbench = true)
 		{
 			ApplicationManager a = app;
-			StartMenu("Models");
-			ModelHangerDialog hangar = UIManager.instance.modelHanger;
-			Assert.True(RunUntil(() => hangar.dialog.visible, 10));
-			FrameLoop.Step(); // shown, before the user's click
-			Click(((ToggleButtonGroup)Boot.Field(hangar, "m_PanelToggleGroup").GetValue(hangar)).toggleButtons[0]);
+			ModelHangerDialog hangar = Hangar(0);
 			ModelHangerPanel models = (ModelHangerPanel)Boot.Field(hangar, "m_ModelSelectPanel").GetValue(hangar);
 			Click(((List<ModelIcon>)Boot.Field(models, "m_ModelIcons").GetValue(models)).Find(i => i.modelSetup.modelName == model));
 			FrameLoop.Step(); // the buttons follow the pick

@@ -31,22 +31,6 @@ namespace Weldetro.Tests
 			return Get<List<ModelIcon>>(panel, "m_ModelIcons");
 		}
 
-		// The start menu's Models button opens the hangar, on its first tab (the shipped models) or on the tab the
-		// user clicks (its toggle buttons: models, My Models, workshop).
-		static ModelHangerDialog Hangar(int tab = 0)
-		{
-			Booted.StartMenu("Models");
-			ModelHangerDialog hangar = UIManager.instance.modelHanger;
-			Assert.True(Booted.RunUntil(() => hangar.dialog.visible, 10));
-			FrameLoop.Step(); // shown, before the user's click
-			if (tab != 0)
-			{
-				Get<ToggleButtonGroup>(hangar, "m_PanelToggleGroup").toggleButtons[tab].GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-				FrameLoop.Step();
-			}
-			return hangar;
-		}
-
 		// A model's parts as the user's tables hold them: each part's reference row and type, and the count of its
 		// applied attribs.
 		static string Parts(int modelId)
@@ -73,7 +57,7 @@ namespace Weldetro.Tests
 			Assert.Equal(copy.ToString(), Booted.Value("SELECT value FROM sim_states WHERE param = 'model_id'"));
 			Assert.Equal(HeliParts, Parts(copy));
 
-			ModelHangerDialog hangar = Hangar(1);
+			ModelHangerDialog hangar = Booted.Hangar(1);
 			MyModelsPanel myModels = Get<MyModelsPanel>(hangar, "m_MyModelsPanel");
 			Assert.True(myModels.gameObject.activeInHierarchy);
 			// The copy, beside the first run's model.
@@ -105,7 +89,7 @@ namespace Weldetro.Tests
 			int added = Booted.PickModel("Heli", "New Heli");
 			Assert.Equal(added, app.modelConfigId);
 
-			MyModelsPanel myModels = Get<MyModelsPanel>(Hangar(1), "m_MyModelsPanel");
+			MyModelsPanel myModels = Get<MyModelsPanel>(Booted.Hangar(1), "m_MyModelsPanel");
 			Button delete = Get<Button>(myModels, "m_DeleteButton");
 			Booted.Click(Icons(myModels).Find(i => i.configModelId == added));
 			Assert.False(delete.interactable);

@@ -92,12 +92,7 @@ namespace Weldetro.Tests
 			Workbench("First");
 			int first = s_Model;
 			Workbench("Second");
-			Booted.StartMenu("Models");
-			ModelHangerDialog hangar = ui.modelHanger;
-			Assert.True(Booted.RunUntil(() => hangar.dialog.visible, 10));
-			FrameLoop.Step(); // shown, before the user's click
-			ToggleButtonGroup tabs = Get<ToggleButtonGroup>(hangar, "m_PanelToggleGroup");
-			tabs.toggleButtons[1].GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			ModelHangerDialog hangar = Booted.Hangar(1);
 			MyModelsPanel myModels = Get<MyModelsPanel>(hangar, "m_MyModelsPanel");
 			Assert.True(myModels.gameObject.activeInHierarchy);
 			Assert.Contains(first, Icons(myModels).Select(i => i.configModelId));
@@ -359,9 +354,9 @@ namespace Weldetro.Tests
 		{
 			Model model = Workbench();
 			ToggleButtonGroup hues = Get<ToggleButtonGroup>(ui.componentSelector, "m_HelicopterToggleGroup");
-			hues.toggleButtons[2].GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			Booted.Click(hues.toggleButtons[2]);
 			Assert.Equal("2", Booted.Value("SELECT value FROM attribs WHERE title = 'hue_selected_preset' AND configured_model_id = $0", s_Model));
-			hues.toggleButtons[0].GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			Booted.Click(hues.toggleButtons[0]);
 			Assert.Equal("0", model.GetAttribute("hue_selected_preset"));
 		}
 
