@@ -84,6 +84,18 @@ namespace Weldetro.Tests
 			return (theirs, copy);
 		}
 
+		/// <summary>A serialized field of a boot object, as the scene loader finds it (Boot.Field).</summary>
+		public static T Get<T>(object target, string name)
+		{
+			return (T)Boot.Field(target, name).GetValue(target);
+		}
+
+		/// <summary>The model icons a hangar panel lists.</summary>
+		public static List<ModelIcon> Icons(ModelHangerPanel panel)
+		{
+			return Get<List<ModelIcon>>(panel, "m_ModelIcons");
+		}
+
 		/// <summary>
 		/// The start menu's Models button opens the hangar; the tab of that index (shipped models, My Models, workshop) is
 		/// clicked, as the user does.
@@ -94,7 +106,7 @@ namespace Weldetro.Tests
 			ModelHangerDialog hangar = UIManager.instance.modelHanger;
 			Assert.True(RunUntil(() => hangar.dialog.visible, 10));
 			FrameLoop.Step(); // shown, before the user's click
-			Click(((ToggleButtonGroup)Boot.Field(hangar, "m_PanelToggleGroup").GetValue(hangar)).toggleButtons[tab]);
+			Click(Get<ToggleButtonGroup>(hangar, "m_PanelToggleGroup").toggleButtons[tab]);
 			FrameLoop.Step();
 			return hangar;
 		}
@@ -108,10 +120,10 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager a = app;
 			ModelHangerDialog hangar = Hangar(0);
-			ModelHangerPanel models = (ModelHangerPanel)Boot.Field(hangar, "m_ModelSelectPanel").GetValue(hangar);
-			Click(((List<ModelIcon>)Boot.Field(models, "m_ModelIcons").GetValue(models)).Find(i => i.modelSetup.modelName == model));
+			ModelHangerPanel models = Get<ModelHangerPanel>(hangar, "m_ModelSelectPanel");
+			Click(Icons(models).Find(i => i.modelSetup.modelName == model));
 			FrameLoop.Step(); // the buttons follow the pick
-			InputField field = (InputField)Boot.Field(hangar, "m_ModelNameText").GetValue(hangar);
+			InputField field = Get<InputField>(hangar, "m_ModelNameText");
 			Assert.Equal(model, field.text);
 			if (name != null)
 				field.text = name;

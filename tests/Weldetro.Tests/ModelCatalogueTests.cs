@@ -21,16 +21,6 @@ namespace Weldetro.Tests
 
 		static ApplicationManager app { get { return Booted.app; } }
 
-		static T Get<T>(object target, string name)
-		{
-			return (T)Boot.Field(target, name).GetValue(target);
-		}
-
-		static List<ModelIcon> Icons(ModelHangerPanel panel)
-		{
-			return Get<List<ModelIcon>>(panel, "m_ModelIcons");
-		}
-
 		// A model's parts as the user's tables hold them: each part's reference row and type, and the count of its
 		// applied attribs.
 		static string Parts(int modelId)
@@ -58,11 +48,11 @@ namespace Weldetro.Tests
 			Assert.Equal(HeliParts, Parts(copy));
 
 			ModelHangerDialog hangar = Booted.Hangar(1);
-			MyModelsPanel myModels = Get<MyModelsPanel>(hangar, "m_MyModelsPanel");
+			MyModelsPanel myModels = Booted.Get<MyModelsPanel>(hangar, "m_MyModelsPanel");
 			Assert.True(myModels.gameObject.activeInHierarchy);
 			// The copy, beside the first run's model.
-			Assert.Equal(2, Icons(myModels).Count);
-			ModelIcon icon = Icons(myModels).Find(i => i.configModelId == copy);
+			Assert.Equal(2, Booted.Icons(myModels).Count);
+			ModelIcon icon = Booted.Icons(myModels).Find(i => i.configModelId == copy);
 			Booted.Click(icon);
 			Booted.Click(myModels, "Export");
 
@@ -73,7 +63,7 @@ namespace Weldetro.Tests
 			Assert.True(File.Exists(browser.AddressPath + "My Heli.mxp"));
 			browser.FileName = "My Heli.mxp"; // the user's pick in the list
 			Booted.Click(files, "OpenButtons/Open");
-			Assert.Equal(3, Icons(myModels).Count);
+			Assert.Equal(3, Booted.Icons(myModels).Count);
 			int imported = int.Parse(Booted.Value("SELECT max(id) FROM configured_models WHERE parent_id = 217"));
 			Assert.NotEqual(copy, imported);
 			Assert.Equal("My Heli", Booted.Value("SELECT name FROM configured_models WHERE id = $0", imported));
@@ -89,16 +79,16 @@ namespace Weldetro.Tests
 			int added = Booted.PickModel("Heli", "New Heli");
 			Assert.Equal(added, app.modelConfigId);
 
-			MyModelsPanel myModels = Get<MyModelsPanel>(Booted.Hangar(1), "m_MyModelsPanel");
-			Button delete = Get<Button>(myModels, "m_DeleteButton");
-			Booted.Click(Icons(myModels).Find(i => i.configModelId == added));
+			MyModelsPanel myModels = Booted.Get<MyModelsPanel>(Booted.Hangar(1), "m_MyModelsPanel");
+			Button delete = Booted.Get<Button>(myModels, "m_DeleteButton");
+			Booted.Click(Booted.Icons(myModels).Find(i => i.configModelId == added));
 			Assert.False(delete.interactable);
-			Booted.Click(Icons(myModels).Find(i => i.configModelId == old));
+			Booted.Click(Booted.Icons(myModels).Find(i => i.configModelId == old));
 			Assert.True(delete.interactable);
 			Booted.Click(delete);
 
-			Assert.Null(Icons(myModels).Find(i => i.configModelId == old));
-			Assert.NotNull(Icons(myModels).Find(i => i.configModelId == added));
+			Assert.Null(Booted.Icons(myModels).Find(i => i.configModelId == old));
+			Assert.NotNull(Booted.Icons(myModels).Find(i => i.configModelId == added));
 			Assert.Equal("0", Booted.Value("SELECT count(*) FROM configured_models WHERE parent_id = $0", old));
 			Assert.Equal("0", Booted.Value("SELECT count(*) FROM attribs WHERE model_id = $0", old));
 			Assert.Equal(HeliParts, Parts(added));

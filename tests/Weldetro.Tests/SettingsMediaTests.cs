@@ -18,10 +18,8 @@ namespace Weldetro.Tests
 
 		static string Setting(string param) => db.GetSetting(param);
 
-		// A panel of the boot's system settings dialog, and a control of it by its field.
+		// A panel of the boot's system settings dialog.
 		static T Panel<T>() where T : Component => ui.systemSettings.gameObject.GetComponentsInChildren<T>(true)[0];
-
-		static T Control<T>(object panel, string field) => (T)Boot.Field(panel, field).GetValue(panel);
 
 		// Job 39: graphics, audio, simulation and regional settings, chosen in the system settings
 		// dialog and applied when it closes.
@@ -30,11 +28,11 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			var (graphics, audio, simulation, regional) = (Panel<SystemSettingsGraphics>(), Panel<SystemSettingsAudio>(), Panel<SystemSettingsSimulation>(), Panel<SystemSettingsRegional>());
-			SettingsDropDown quality = Control<SettingsDropDown>(graphics, "m_RenderQualityDropdown"), units = Control<SettingsDropDown>(regional, "m_SpeedUnitsDropdown");
-			SettingsSlider master = Control<SettingsSlider>(audio, "m_MasterVolumeSlider"), motor = Control<SettingsSlider>(audio, "m_MotorVolumeSlider");
-			SettingsSlider bladeSlap = Control<SettingsSlider>(simulation, "m_BladeSlapSlider");
-			SettingsSlider simSpeed = Control<SettingsSlider>(simulation, "m_SimulationSpeedSlider"), opacity = Control<SettingsSlider>(simulation, "m_BladeOpacitySlider");
-			SettingsSlider crashReset = Control<SettingsSlider>(simulation, "m_CrashResetTimeSlider");
+			SettingsDropDown quality = Booted.Get<SettingsDropDown>(graphics, "m_RenderQualityDropdown"), units = Booted.Get<SettingsDropDown>(regional, "m_SpeedUnitsDropdown");
+			SettingsSlider master = Booted.Get<SettingsSlider>(audio, "m_MasterVolumeSlider"), motor = Booted.Get<SettingsSlider>(audio, "m_MotorVolumeSlider");
+			SettingsSlider bladeSlap = Booted.Get<SettingsSlider>(simulation, "m_BladeSlapSlider");
+			SettingsSlider simSpeed = Booted.Get<SettingsSlider>(simulation, "m_SimulationSpeedSlider"), opacity = Booted.Get<SettingsSlider>(simulation, "m_BladeOpacitySlider");
+			SettingsSlider crashReset = Booted.Get<SettingsSlider>(simulation, "m_CrashResetTimeSlider");
 
 			Booted.StartMenu("Settings");
 			FrameLoop.Step();
@@ -43,7 +41,7 @@ namespace Weldetro.Tests
 			Assert.Equal(100f, bladeSlap.GetValueAsFloat());
 			// The simulation panel's first-run values.
 			Assert.Equal(new[] { 100f, 100f, 3f }, new[] { simSpeed.GetValueAsFloat(), opacity.GetValueAsFloat(), crashReset.GetValueAsFloat() });
-			Assert.Equal("Sport", Control<Dropdown>(simulation, "m_DefaultFlybarlessDropdown").captionText.text);
+			Assert.Equal("Sport", Booted.Get<Dropdown>(simulation, "m_DefaultFlybarlessDropdown").captionText.text);
 			int level = QualitySettings.GetQualityLevel();
 			string target = level == 2 ? "Low" : "Medium";
 			quality.dropdown.value = Array.IndexOf(QualitySettings.names, target);
@@ -76,7 +74,7 @@ namespace Weldetro.Tests
 		{
 			Assert.NotNull(Booted.app);
 			SystemSettingsRegional regional = Panel<SystemSettingsRegional>();
-			SettingsDropDown language = Control<SettingsDropDown>(regional, "m_LanguageDropdown");
+			SettingsDropDown language = Booted.Get<SettingsDropDown>(regional, "m_LanguageDropdown");
 			Booted.StartMenu("Settings");
 			FrameLoop.Step();
 
@@ -99,12 +97,12 @@ namespace Weldetro.Tests
 			AutoConfiguration auto = AutoConfiguration.instance;
 			Assert.Equal(("true", true), (Setting("enableAutoConfig"), auto.autoQuality.gameObject.activeSelf));
 			SystemSettingsGeneral general = Panel<SystemSettingsGeneral>();
-			SettingsSwitch toggle = Control<SettingsSwitch>(general, "m_AutoConfigSwitch");
+			SettingsSwitch toggle = Booted.Get<SettingsSwitch>(general, "m_AutoConfigSwitch");
 			Booted.StartMenu("Settings");
 			FrameLoop.Step();
 
 			Assert.True(toggle.isOn);
-			Assert.StartsWith("Processors: ", Control<Text>(general, "m_Text").text);
+			Assert.StartsWith("Processors: ", Booted.Get<Text>(general, "m_Text").text);
 			Booted.Click(toggle.GetComponentInChildren<Button>());
 			Assert.Equal(("false", false), (Setting("enableAutoConfig"), auto.autoQuality.gameObject.activeSelf));
 
@@ -126,9 +124,9 @@ namespace Weldetro.Tests
 			Assert.NotNull(Booted.app);
 			MessageBoxConfirm box = ui.messageBoxConfirm;
 			SystemSettingsData data = Panel<SystemSettingsData>();
-			Button reset = Control<Button>(data, "m_ResetUserData");
+			Button reset = Booted.Get<Button>(data, "m_ResetUserData");
 			Button verify = data.gameObject.GetComponentsInChildren<Button>(true).First(b => b.name == "VerifyData");
-			Button confirm = Control<Button>(box, "m_ConfirmButton"), cancel = Control<Button>(box, "m_CancelButton");
+			Button confirm = Booted.Get<Button>(box, "m_ConfirmButton"), cancel = Booted.Get<Button>(box, "m_CancelButton");
 			Booted.StartMenu("Settings");
 			FrameLoop.Step();
 			PlayerPrefs.SetString("playerName", "Ann");
@@ -137,7 +135,7 @@ namespace Weldetro.Tests
 			Transmitter.instance.SaveAll();
 			Assert.Contains("guid", File.ReadAllText(profiles));
 			Booted.Click(reset);
-			Assert.StartsWith("Are you sure", Control<Text>(box, "m_MessageText").text);
+			Assert.StartsWith("Are you sure", Booted.Get<Text>(box, "m_MessageText").text);
 			Booted.Click(cancel);
 			Assert.Equal((false, true, "40"), (box.gameObject.activeSelf, reset.interactable, Setting("mastervolume")));
 
@@ -245,10 +243,10 @@ namespace Weldetro.Tests
 			File.WriteAllText(Path.Combine(folder, "cover.txt"), "not music");
 			MP3Player player = MP3Player.instance;
 			Mp3PlayerDialog dialog = ui.mp3PlayerDialog;
-			Mp3PlayerList list = Control<Mp3PlayerList>(dialog, "m_Mp3PlayerList");
-			GameObject content = Control<GameObject>(list, "m_Content"), paths = Control<GameObject>(list, "m_PathsContent");
-			Slider timer = Control<Slider>(dialog, "m_Timer");
-			Button play = Control<Button>(dialog, "m_PlayButton"), pause = Control<Button>(dialog, "m_PauseButton");
+			Mp3PlayerList list = Booted.Get<Mp3PlayerList>(dialog, "m_Mp3PlayerList");
+			GameObject content = Booted.Get<GameObject>(list, "m_Content"), paths = Booted.Get<GameObject>(list, "m_PathsContent");
+			Slider timer = Booted.Get<Slider>(dialog, "m_Timer");
+			Button play = Booted.Get<Button>(dialog, "m_PlayButton"), pause = Booted.Get<Button>(dialog, "m_PauseButton");
 
 			// In flight its quick menu shows it.
 			StartAndFlightTests.GoTo(Booted.app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
@@ -328,7 +326,7 @@ namespace Weldetro.Tests
 			Booted.StartMenu("Stats");
 			Assert.True(stats.gameObject.activeSelf);
 			string model = Booted.Value("SELECT name FROM configured_models WHERE id = $0", db.GetCurrentModelId());
-			Assert.Equal(new[] { "Ann", (crashes + 1).ToString(), model }, new[] { "m_PlayerNameText", "m_NumCrashesText", "m_CurrentModelText" }.Select(t => Control<Text>(stats, t).text));
+			Assert.Equal(new[] { "Ann", (crashes + 1).ToString(), model }, new[] { "m_PlayerNameText", "m_NumCrashesText", "m_CurrentModelText" }.Select(t => Booted.Get<Text>(stats, t).text));
 			Booted.Click(stats, "Close");
 			Assert.False(stats.gameObject.activeSelf);
 			PlayerPrefs.SetString("playerName", pilot);

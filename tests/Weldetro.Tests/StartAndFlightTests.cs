@@ -33,11 +33,6 @@ namespace Weldetro.Tests
 			CoreWorld.components[part.hashName] = part;
 		}
 
-		static T Field<T>(object target, string name)
-		{
-			return (T)Boot.Field(target, name).GetValue(target);
-		}
-
 		static bool Loaded(ApplicationManager app, AppState state)
 		{
 			return app.applicationState == state && LoadingManager.instance.loadingState == LoadingManager.LoadingState.None
@@ -190,7 +185,7 @@ namespace Weldetro.Tests
 			Assert.True(app.modelController == null);
 			Assert.True(Transmitter.instance == null);
 			Assert.True(UIManager.instance == null);
-			Assert.True(Field<bool>(app, "allowQuitting"));
+			Assert.True(Booted.Get<bool>(app, "allowQuitting"));
 		}
 
 		// Job 5: fly a model, every frame: the stick goes to the core; the core's state poses the loaded model, and the
@@ -227,7 +222,7 @@ namespace Weldetro.Tests
 				Assert.Same(app.pilotObject.GetComponent<ModelController>().modelAvatar.transform.parent, app.modelController.modelGameObject.transform);
 				Assert.True(hud.dialog.visible);
 				Assert.InRange(int.Parse(hud.m_PhysicsFpsText.text), 59, 60);
-				Assert.InRange(int.Parse(Field<UnityEngine.UI.Text>(hud, "m_ControlsFpsText").text), 59, 60);
+				Assert.InRange(int.Parse(Booted.Get<UnityEngine.UI.Text>(hud, "m_ControlsFpsText").text), 59, 60);
 				Assert.Equal("1500", hud.m_RotorRPMText.text);
 
 				// A runaway pose from the core is not taken: the pilot stays where it was.
@@ -249,7 +244,7 @@ namespace Weldetro.Tests
 			ApplicationManager app = Booted.app;
 			GoTo(app, AppState.WELDETRO_STATE_WORK_BENCH);
 			Model model = app.modelController.modelAvatar;
-			DefaultModelComponent servo = Assert.Single(Field<DefaultModelComponent[]>(model, "m_Servos"));
+			DefaultModelComponent servo = Assert.Single(Booted.Get<DefaultModelComponent[]>(model, "m_Servos"));
 			Assert.Same(model, servo.owner);
 			Assert.Equal(Util.hashInt("Servo"), servo.hashReference);
 			Assert.Equal(new[] { "Governor", "Gyro", "MainRotor", "Pinion 13T", "Servo", "Weight" }, model.GetComponents().ConvertAll(c => c.name).OrderBy(n => n));

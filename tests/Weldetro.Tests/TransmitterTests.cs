@@ -23,12 +23,9 @@ namespace Weldetro.Tests
 		static string docs => Path.Combine(Booted.folder, "Docs");
 		static string profilesFile => Path.Combine(docs, "TransmitterProfiles.accutx");
 
-		// Sets or reads a serialized field as the scene would.
+		// Sets a serialized field as the scene would.
 		static FieldInfo Field(object target, string name) => Boot.Field(target, name);
-		static T Get<T>(object target, string name) => (T)Field(target, name).GetValue(target);
 
-		// The first column of the first row.
-		static string Scalar(string sql) => db.ExecuteQuery(sql).rows.FirstOrDefault()?.fieldPairs[0].value;
 		static int CmapAxis(string function) => JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value = $0 and type = 'heli'", function)).axis;
 
 		// A profile of a make, added and selected as the transmitters panel does; removed by Drop. Its place in the list is
@@ -131,7 +128,7 @@ namespace Weldetro.Tests
 				Assert.True(panel.transmitterIcons.Last().isSelected);
 				Assert.Equal(make, tx.currentProfile.name);
 				Assert.Equal(tx.currentProfile.guid, db.GetSetting("selectedTxProfile"));
-				Assert.Equal(make, Scalar("select emulation from rx_map where value='Throttle'"));
+				Assert.Equal(make, Booted.Value("select emulation from rx_map where value='Throttle'"));
 			}
 			InputField field = panel.transmitterIcons[before + 1].inputField;
 			field.ActivateInputField();
@@ -140,7 +137,7 @@ namespace Weldetro.Tests
 			Assert.Contains("Club radio", File.ReadAllText(profilesFile));
 			Booted.Click(panel.transmitterIcons[before]);
 			Assert.Equal(tx.transmitterProfiles.Profiles[before].guid, db.GetSetting("selectedTxProfile"));
-			Assert.Equal("Spektrum", Scalar("select emulation from rx_map where value='Throttle'"));
+			Assert.Equal("Spektrum", Booted.Value("select emulation from rx_map where value='Throttle'"));
 			Booted.Click(panel.transmitterIcons[before + 1], "Delete");
 			Booted.Click(panel.transmitterIcons[before], "Delete");
 			Assert.Equal(before, tx.transmitterProfiles.Profiles.Count);
@@ -186,7 +183,7 @@ namespace Weldetro.Tests
 		{
 			Joystick stick = Plug("Custom Radio");
 			var panel = TransmittersTab();
-			var wizard = Get<TxWizardDialog>(panel, "m_Wizard");
+			var wizard = Booted.Get<TxWizardDialog>(panel, "m_Wizard");
 			int before = tx.transmitterProfiles.Profiles.Count;
 			AddTransmitter(panel, "Custom");
 			Assert.True(wizard.gameObject.activeInHierarchy);
@@ -230,7 +227,7 @@ namespace Weldetro.Tests
 			var wizard = config.GetComponentInChildren<TxCalibrateWizard>();
 			// Off Windows the wizard opens on the stick centres, which starts from no offset.
 			Assert.Equal(1, wizard.pageIdx);
-			Assert.Equal(0f, float.Parse(Scalar("select offset from rx_map where value='Throttle' and type='heli'")));
+			Assert.Equal(0f, float.Parse(Booted.Value("select offset from rx_map where value='Throttle' and type='heli'")));
 			FrameLoop.Step();
 			Booted.Click(wizard, "Buttons/Next");
 			foreach (float position in new[] { 0.5f, -0.9f, 0.2f })
@@ -242,9 +239,9 @@ namespace Weldetro.Tests
 			Booted.Click(wizard, "Buttons/Finish");
 			Booted.Click(wizard, "Buttons/Close");
 			// offset = -centre; end point multiplier = |0.8 / (extreme + offset)|
-			Assert.Equal(-0.1f, float.Parse(Scalar("select offset from rx_map where value='Throttle' and type='heli'")), 4);
-			Assert.Equal(2f, float.Parse(Scalar("select high_multiplier from rx_map where value='Throttle' and type='heli'")), 4);
-			Assert.Equal(0.8f, float.Parse(Scalar("select low_multiplier from rx_map where value='Throttle' and type='heli'")), 4);
+			Assert.Equal(-0.1f, float.Parse(Booted.Value("select offset from rx_map where value='Throttle' and type='heli'")), 4);
+			Assert.Equal(2f, float.Parse(Booted.Value("select high_multiplier from rx_map where value='Throttle' and type='heli'")), 4);
+			Assert.Equal(0.8f, float.Parse(Booted.Value("select low_multiplier from rx_map where value='Throttle' and type='heli'")), 4);
 			Close();
 			Unplug(stick);
 			Drop(profile);
@@ -274,7 +271,7 @@ namespace Weldetro.Tests
 			Assert.Equal("Panel Radio", db.GetSetting("selectedJoystick"));
 			Assert.Equal("gamepad", tx.currentProfile.adapterMode);
 			Booted.Click(panel, "Reset");
-			Assert.Equal("Multiplex", Scalar("select emulation from rx_map where value='Throttle' and type='heli'"));
+			Assert.Equal("Multiplex", Booted.Value("select emulation from rx_map where value='Throttle' and type='heli'"));
 			// The deadband panel, shown again (it shows the stored device): its slider stores the deadband, its devices
 			// drop-down the device; a DSMX adapter offers bind.
 			Tab("Sticks");
@@ -348,7 +345,7 @@ namespace Weldetro.Tests
 			Assert.Equal(6, item.cmap);
 			Assert.Equal(6, CmapAxis("Elevator"));
 			Booted.Click(In<SettingsSwitch>(item, "Reverse"), "Button");
-			Assert.Equal("true", Scalar("select reverse from rx_map where channel=3 and type='heli'"));
+			Assert.Equal("true", Booted.Value("select reverse from rx_map where channel=3 and type='heli'"));
 			Assert.True(tx.currentProfile.functions.First(c => c.value == "Elevator").reverse);
 			// The item told the core that the map changed (setAdapterMode): the core's state has channel 3 on axis 6, reversed.
 			FrameLoop.Step();
@@ -371,7 +368,7 @@ namespace Weldetro.Tests
 			Tab("Functions");
 			var item = config.GetComponentsInChildren<ChannelAssignItem>().First(i => i.function == "ThrottleHold");
 			Assert.Equal("Rescue", config.GetComponentsInChildren<ChannelAssignItem>().First(i => i.function == "BailOut").functionText.text);
-			var controls = Get<GameObject>(item, "m_ChannelAssignControls");
+			var controls = Booted.Get<GameObject>(item, "m_ChannelAssignControls");
 			var first = controls.GetComponentInChildren<ChannelAssignControl>();
 			Assert.Equal(1f, first.minMaxSlider.maxValue);
 			Booted.Click(first, "Next");
@@ -386,7 +383,7 @@ namespace Weldetro.Tests
 			Booted.Click(second, "Next");
 			Booted.Click(second, "Next");
 			Assert.NotEqual(first.cmap, second.cmap);
-			var saved = JsonUtility.FromJson<CMapData>(Scalar("select cmap from rx_map where value='ThrottleHold' and type='heli'"));
+			var saved = JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value='ThrottleHold' and type='heli'"));
 			Assert.Equal(first.cmap, saved.axis);
 			Assert.True(saved.isToggleMode);
 			Assert.Equal(0.4f, saved.controlData.Single().minRange);
@@ -400,7 +397,7 @@ namespace Weldetro.Tests
 			Assert.True(reread[0].isToggleMode);
 			Assert.Equal(0.6f, reread[1].minMaxSlider.maxValue);
 			Booted.Click(item, "Reverse/Button");
-			Assert.Equal("true", Scalar("select reverse from rx_map where value='ThrottleHold' and type='heli'"));
+			Assert.Equal("true", Booted.Value("select reverse from rx_map where value='ThrottleHold' and type='heli'"));
 			UnityEngine.Object.DestroyImmediate(reread[1].gameObject);
 			Close();
 			Drop(profile);
@@ -577,7 +574,7 @@ namespace Weldetro.Tests
 			for (int i = 0; i < axes.Length; i++)
 				stick.SetAxisRaw(i, axes[i]);
 			UIManager.instance.HandleFlightPanelAction("visual_tx", true);
-			var visualTx = Get<Transmitter2d>(UIManager.instance.visualTransmitterDialog, "m_Transmitter");
+			var visualTx = Booted.Get<Transmitter2d>(UIManager.instance.visualTransmitterDialog, "m_Transmitter");
 			RectTransform left = visualTx.leftStick.GetComponent<RectTransform>(), right = visualTx.rightStick.GetComponent<RectTransform>();
 			Assert.True(Booted.RunUntil(() => left.anchoredPosition == new Vector2(-0.4f, 0.5f) && right.anchoredPosition == new Vector2(0.25f, 0.75f)));
 			UIManager.instance.HandleFlightPanelAction("visual_tx", false);

@@ -23,11 +23,6 @@ namespace Weldetro.Tests
 		// The user's copy of the Heli that the test opened.
 		static int s_Model;
 
-		static T Get<T>(object target, string name)
-		{
-			return (T)Boot.Field(target, name).GetValue(target);
-		}
-
 		// The copy's part of a type (the Heli's parts in the shipped rows: pinion, servo, governor, gyro).
 		static int Part(string configType)
 		{
@@ -37,11 +32,6 @@ namespace Weldetro.Tests
 		static string Attrib(int row, string title, string applied = "true")
 		{
 			return Booted.Value("SELECT value FROM attribs WHERE configured_model_id = $0 AND title = $1 AND applied = $2", row, title, applied);
-		}
-
-		static List<ModelIcon> Icons(ModelHangerPanel panel)
-		{
-			return Get<List<ModelIcon>>(panel, "m_ModelIcons");
 		}
 
 		// The model sequence and the scene's load sequence are over.
@@ -69,7 +59,7 @@ namespace Weldetro.Tests
 
 		static List<ModelComponentItem> Items(Component dialog)
 		{
-			return Get<GameObject>(dialog, "m_ScrollContent").GetComponentsInChildren<ModelComponentItem>().ToList();
+			return Booted.Get<GameObject>(dialog, "m_ScrollContent").GetComponentsInChildren<ModelComponentItem>().ToList();
 		}
 
 		// A click on the part in the component selector's list opens its set-up panel, which sets itself up a frame
@@ -93,13 +83,13 @@ namespace Weldetro.Tests
 			int first = s_Model;
 			Workbench("Second");
 			ModelHangerDialog hangar = Booted.Hangar(1);
-			MyModelsPanel myModels = Get<MyModelsPanel>(hangar, "m_MyModelsPanel");
+			MyModelsPanel myModels = Booted.Get<MyModelsPanel>(hangar, "m_MyModelsPanel");
 			Assert.True(myModels.gameObject.activeInHierarchy);
-			Assert.Contains(first, Icons(myModels).Select(i => i.configModelId));
+			Assert.Contains(first, Booted.Icons(myModels).Select(i => i.configModelId));
 
-			Booted.Click(Icons(myModels).First(i => i.configModelId == first));
+			Booted.Click(Booted.Icons(myModels).First(i => i.configModelId == first));
 			FrameLoop.Step();
-			Booted.Click(Get<Button>(myModels, "m_WorkbenchButton"));
+			Booted.Click(Booted.Get<Button>(myModels, "m_WorkbenchButton"));
 			Assert.True(Booted.RunUntil(() => app.modelConfigId == first && Loaded(), 3000));
 			Assert.Equal("First", app.modelData.name);
 			Assert.Equal(first.ToString(), Booted.Value("SELECT value FROM sim_states WHERE param = 'model_id'"));
@@ -121,8 +111,8 @@ namespace Weldetro.Tests
 
 			Booted.Click(Items(change)[2]);
 			Assert.Equal("14", Attrib(pinion, "FlEqPinionGearTeeth", "false"));
-			ComponentInfo info = Get<ComponentInfo>(change, "m_ComponentInfo");
-			Assert.Equal("14", Get<GameObject>(info, "m_ScrollContent").GetComponentInChildren<ComponentInfoItem>().GetComponentsInChildren<Text>()[1].text);
+			ComponentInfo info = Booted.Get<ComponentInfo>(change, "m_ComponentInfo");
+			Assert.Equal("14", Booted.Get<GameObject>(info, "m_ScrollContent").GetComponentInChildren<ComponentInfoItem>().GetComponentsInChildren<Text>()[1].text);
 			Booted.Click(change, "Cancel");
 			Assert.Null(Attrib(pinion, "FlEqPinionGearTeeth", "false"));
 			Assert.True(ui.componentSelector.dialog.visible);
@@ -135,7 +125,7 @@ namespace Weldetro.Tests
 			Assert.Equal("14", Attrib(pinion, "FlEqPinionGearTeeth"));
 			// The part keeps its class, and the pinion panel lists the sizes.
 			Assert.Equal(("default", "12,--,13,14"), (Attrib(pinion, "class"), Attrib(pinion, "PinionSizes")));
-			Dropdown teeth = Get<Dropdown>(Select<ComponentConfigPinion>("Pinion"), "m_PinionTeethDropdown");
+			Dropdown teeth = Booted.Get<Dropdown>(Select<ComponentConfigPinion>("Pinion"), "m_PinionTeethDropdown");
 			Assert.Equal(new[] { "12", "13", "14" }, teeth.options.Select(o => o.text));
 			Assert.Equal("Pinion 14T", Booted.Value("SELECT name FROM configured_models WHERE id = $0", pinion));
 			Assert.Equal("7003", Booted.Value("SELECT ref_component_id FROM configured_models WHERE id = $0", pinion));
@@ -150,15 +140,15 @@ namespace Weldetro.Tests
 			Workbench();
 			ComponentConfig config = ui.componentConfig;
 			var servo = Select<ComponentConfigServo>("Servo");
-			Dropdown voltage = Get<Dropdown>(servo, "m_VoltageDropdown");
+			Dropdown voltage = Booted.Get<Dropdown>(servo, "m_VoltageDropdown");
 			Assert.Equal(new[] { "4.8V", "6V" }, voltage.options.Select(o => o.text));
 			voltage.value = 1;
 			Assert.Equal("6.0V", Attrib(Part("WBservo"), "Voltage"));
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 
 			var governor = Select<ComponentConfigGovernor>("Governor");
-			SettingsSlider rpm = Get<SettingsSlider>(governor, "m_GovernorRpmSlider");
-			Assert.Equal(1, Get<Dropdown>(governor, "m_GovernorModeDropdown").value);
+			SettingsSlider rpm = Booted.Get<SettingsSlider>(governor, "m_GovernorRpmSlider");
+			Assert.Equal(1, Booted.Get<Dropdown>(governor, "m_GovernorModeDropdown").value);
 			Assert.Equal(3200f, rpm.maxValue); // twice 16000 rpm over 130/13
 			Assert.Equal(1500f, rpm.GetValueAsFloat());
 			int row = Part("WBgovernor");
@@ -170,14 +160,14 @@ namespace Weldetro.Tests
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 			Assert.Equal("true", DatabaseManager.instance.GetSetting("normalMode"));
 			Select<ComponentConfigGovernor>("Governor");
-			Get<Dropdown>(governor, "m_GovernorModeDropdown").value = 0;
+			Booted.Get<Dropdown>(governor, "m_GovernorModeDropdown").value = 0;
 			Assert.True(Booted.RunUntil(() => Attrib(row, "FlEqGovReqHeadRPM") == "0" && Attrib(row, "FlEqGovMode") == "0"));
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 
 			// The gyro's sliders show dialog units: a decay time of 3 s is 71; 81 is stored as 2 s (the panel writes its
 			// edits every 3 s and shows Close alone).
 			var gyro = Select<ComponentConfigFlybarless>("Gyro");
-			SettingsSlider decay = Get<SettingsSlider[]>(gyro, "m_SlidersM1")[0];
+			SettingsSlider decay = Booted.Get<SettingsSlider[]>(gyro, "m_SlidersM1")[0];
 			Assert.Equal(71f, decay.GetValueAsFloat(), 3);
 			decay.slider.value = 81f;
 			Assert.True(Booted.RunUntil(() => Attrib(Part("WBflybarless"), "FlEqVBarDecayTime") == "2"));
@@ -192,7 +182,7 @@ namespace Weldetro.Tests
 		{
 			Workbench();
 			var pinion = Select<ComponentConfigPinion>("Pinion");
-			Dropdown teeth = Get<Dropdown>(pinion, "m_PinionTeethDropdown");
+			Dropdown teeth = Booted.Get<Dropdown>(pinion, "m_PinionTeethDropdown");
 			Assert.Equal(new[] { "12", "13", "14" }, teeth.options.Select(o => o.text));
 			Assert.Equal("13", teeth.options[teeth.value].text);
 
@@ -219,8 +209,8 @@ namespace Weldetro.Tests
 			Workbench();
 			int gyro = Part("WBflybarless");
 			QuickFlybarless quick = ui.quickSettings.GetComponent<QuickFlybarless>();
-			SettingsSlider[] fbl = Get<SettingsSlider[]>(quick, "m_Sliders");
-			Dropdown mode = Get<Dropdown>(quick, "m_FlybarlessMode");
+			SettingsSlider[] fbl = Booted.Get<SettingsSlider[]>(quick, "m_Sliders");
+			Dropdown mode = Booted.Get<Dropdown>(quick, "m_FlybarlessMode");
 			// The gyro picked (its response mode is the selected part's), then its quick dialog shown from the quick menu.
 			Select<ComponentConfigFlybarless>("Gyro");
 			Booted.Click(ui.componentConfig, "Buttons/Close/Close");
@@ -245,7 +235,7 @@ namespace Weldetro.Tests
 			Assert.Equal("0.5", Attrib(gyro, "FlEqVBarAilGain"));
 
 			QuickTail quickTail = ui.quickTail.GetComponent<QuickTail>();
-			SettingsSlider[] tail = Get<SettingsSlider[]>(quickTail, "m_Sliders");
+			SettingsSlider[] tail = Booted.Get<SettingsSlider[]>(quickTail, "m_Sliders");
 			ui.quickTail.Show();
 			FrameLoop.Run(2);
 			Assert.Equal(0.6f, tail[0].GetValueAsFloat(), 3);
@@ -313,12 +303,12 @@ namespace Weldetro.Tests
 			Assert.True(files.dialog.visible);
 			files.GetComponent<uFileBrowser.FileBrowser>().FileName = "wing.dat"; // the user's pick in the list
 			Booted.Click(files, "OpenButtons/Open");
-			AirFoilCurve curve = Get<AirFoilCurve>(panel, "m_Curve");
+			AirFoilCurve curve = Booted.Get<AirFoilCurve>(panel, "m_Curve");
 			Assert.Equal(points, curve.GetData().ToArray());
 
 			// The Drag tab shows the drag chart alone, which alone takes clicks; the Lift tab brings the lift back.
-			List<CP.ProChart.LineChart> charts = Get<List<CP.ProChart.LineChart>>(curve, "m_Charts");
-			ToggleButton[] tabs = Get<TabButtonsUI>(curve, "m_GraphTab").buttons;
+			List<CP.ProChart.LineChart> charts = Booted.Get<List<CP.ProChart.LineChart>>(curve, "m_Charts");
+			ToggleButton[] tabs = Booted.Get<TabButtonsUI>(curve, "m_GraphTab").buttons;
 			Booted.Click(tabs[1]);
 			FrameLoop.Step();
 			Assert.True(charts[1].gameObject.activeSelf && charts[1].Interactable);
@@ -326,7 +316,7 @@ namespace Weldetro.Tests
 			Booted.Click(tabs[0]);
 			FrameLoop.Step();
 			charts[0].onSelectDelegate(0, 1);
-			SettingsSlider value = Get<SettingsSlider>(curve, "m_ValueSlider");
+			SettingsSlider value = Booted.Get<SettingsSlider>(curve, "m_ValueSlider");
 			Assert.Equal(30f, value.GetValueAsFloat(), 3);
 			value.slider.value = 40f;
 			Booted.Click(panel, "Save");
@@ -353,7 +343,7 @@ namespace Weldetro.Tests
 		public void ComponentSelectorHueButtonStoresThePreset()
 		{
 			Model model = Workbench();
-			ToggleButtonGroup hues = Get<ToggleButtonGroup>(ui.componentSelector, "m_HelicopterToggleGroup");
+			ToggleButtonGroup hues = Booted.Get<ToggleButtonGroup>(ui.componentSelector, "m_HelicopterToggleGroup");
 			Booted.Click(hues.toggleButtons[2]);
 			Assert.Equal("2", Booted.Value("SELECT value FROM attribs WHERE title = 'hue_selected_preset' AND configured_model_id = $0", s_Model));
 			Booted.Click(hues.toggleButtons[0]);
@@ -366,7 +356,7 @@ namespace Weldetro.Tests
 		public void ComponentSelectorListsTheModelsParts()
 		{
 			Workbench("Listed");
-			Assert.Equal("Listed", Get<Text>(ui.componentSelector, "m_ModelText").text);
+			Assert.Equal("Listed", Booted.Get<Text>(ui.componentSelector, "m_ModelText").text);
 			Assert.Equal(new[] { "Gyro", "Governor", "13T", "Ch 2: Servo" }, Items(ui.componentSelector).Select(i => i.text.text));
 		}
 
@@ -390,7 +380,7 @@ namespace Weldetro.Tests
 			Assert.Same(model.GetComponentByName("Weight"), Assert.Single(app.selectedComponents));
 			Assert.True(ui.componentConfig.dialog.visible);
 			WeightPanel panel = ui.componentConfig.GetComponentInChildren<WeightPanel>();
-			SettingsSlider grams = Get<SettingsSlider>(panel, "m_WeightSlider");
+			SettingsSlider grams = Booted.Get<SettingsSlider>(panel, "m_WeightSlider");
 			Assert.True(Booted.RunUntil(() => grams.GetValueAsFloat() == 40f));
 			grams.slider.value = 55f;
 			Assert.True(Booted.RunUntil(() => Attrib(row, "default") == "55"));
@@ -430,11 +420,11 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			ModelEditor editor = ui.modelEditor;
 			Assert.True(editor.dialog.visible);
-			Get<InputField>(editor, "m_SelectedObjectText").text = joint;
+			Booted.Get<InputField>(editor, "m_SelectedObjectText").text = joint;
 			Booted.Click(editor, "Update");
 
 			// A doubled space, a decimal comma or two values leave the limits as they were.
-			Text limits = Get<Text>(editor, "m_AngularLimitsText");
+			Text limits = Booted.Get<Text>(editor, "m_AngularLimitsText");
 			foreach (string text in new[] { "10 20.5 30", "10  20 30", "1,5 2 3", "10 20" })
 			{
 				limits.text = text;
