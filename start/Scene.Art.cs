@@ -98,7 +98,7 @@ public static partial class Boot
 				if (part != null && !string.IsNullOrEmpty(part.gameObjectName) && !prefab.transform.Find(part.gameObjectName))
 				{
 					Child(prefab, part.gameObjectName);
-					try { part.Setup(); } catch (Exception e) { Debug.LogException(e); }
+					part.Setup();
 				}
 			if (model.modelType == Model.ModelType.E_MODEL_TYPE_CAR)
 				CarParts(model);
