@@ -96,6 +96,13 @@ namespace Weldetro.Tests
 			return Get<List<ModelIcon>>(panel, "m_ModelIcons");
 		}
 
+		/// <summary>The program is in that state with its load sequence and its scene's load over.</summary>
+		public static bool Loaded(WeldetroTypes.ApplicationState state)
+		{
+			return app.applicationState == state && LoadingManager.instance.loadingState == LoadingManager.LoadingState.None
+				&& LoadingManager.instance.sceneLoadingState == LoadingManager.SceneLoadingState.None && app.isSceneReady;
+		}
+
 		/// <summary>
 		/// The start menu's Models button opens the hangar; the tab of that index (shipped models, My Models, workshop) is
 		/// clicked, as the user does.
@@ -130,10 +137,8 @@ namespace Weldetro.Tests
 			int before = a.modelConfigId;
 			Click(models, workbench ? "Workbench" : "Fly");
 			WeldetroTypes.ApplicationState state = workbench ? WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH : WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT;
-			LoadingManager loading = LoadingManager.instance;
-			Assert.True(RunUntil(() => a.applicationState == state && a.modelConfigId != before && a.isSceneReady && a.modelController && a.modelController.modelAvatar
-				&& loading.loadingState == LoadingManager.LoadingState.None && loading.sceneLoadingState == LoadingManager.SceneLoadingState.None
-				&& loading.modelLoadingState == LoadingManager.ModelLoadingState.None, 3000));
+			Assert.True(RunUntil(() => Loaded(state) && a.modelConfigId != before && a.modelController && a.modelController.modelAvatar
+				&& LoadingManager.instance.modelLoadingState == LoadingManager.ModelLoadingState.None, 3000));
 			return a.modelConfigId;
 		}
 

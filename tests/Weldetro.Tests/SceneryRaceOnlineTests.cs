@@ -45,12 +45,6 @@ namespace Weldetro.Tests
 			return UIManager.instance.canvas.transform.Find(name).GetComponent<T>();
 		}
 
-		static bool Loaded(ApplicationManager app)
-		{
-			return app.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT && LoadingManager.instance.loadingState == LoadingManager.LoadingState.None
-				&& LoadingManager.instance.sceneLoadingState == LoadingManager.SceneLoadingState.None && app.isSceneReady;
-		}
-
 		// The start menu (in flight, over the scenery, shown by the quick menu's home button), with the hangar's shipped Heli chosen.
 		static void Home(ApplicationManager app)
 		{
@@ -71,7 +65,7 @@ namespace Weldetro.Tests
 			Booted.Click(icon);
 			FrameLoop.Step(); // the select button follows the pick
 			Booted.Click(selector, "Select");
-			Assert.True(Booted.RunUntil(() => Loaded(app) && SceneManager.GetActiveScene().name == label, 1200));
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == label, 1200));
 			return selector;
 		}
 
@@ -152,7 +146,7 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			Booted.Click(selector, "ScenerySelect/Custom");
 			Booted.Click(selector, "Custom/New");
-			Assert.True(Booted.RunUntil(() => Loaded(app) && SceneManager.GetActiveScene().name == "SceneEditor", 1200));
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "SceneEditor", 1200));
 			SceneEditorManagerGUI gui = UIManager.instance.sceneEditorManagerGUI;
 			Assert.True(Booted.RunUntil(() => gui.dialog.visible, 60));
 			Assert.True(editor.isEditor);

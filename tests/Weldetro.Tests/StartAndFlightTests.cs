@@ -33,12 +33,6 @@ namespace Weldetro.Tests
 			CoreWorld.components[part.hashName] = part;
 		}
 
-		static bool Loaded(ApplicationManager app, AppState state)
-		{
-			return app.applicationState == state && LoadingManager.instance.loadingState == LoadingManager.LoadingState.None
-				&& LoadingManager.instance.sceneLoadingState == LoadingManager.SceneLoadingState.None && app.isSceneReady;
-		}
-
 		// The shipped Heli's reference id, from its set-up asset.
 		static int Heli { get { return Resources.Load<ModelSetupData>("data/Model/Heli").referenceId; } }
 
@@ -52,7 +46,7 @@ namespace Weldetro.Tests
 				Booted.PickModel(model, null, workbench);
 			else
 				Booted.StartMenu(workbench ? "Workshop" : "CurrentScene");
-			Assert.True(Booted.RunUntil(() => Loaded(app, state), 1200));
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(state), 1200));
 		}
 
 		// Job 1: start the simulator.
@@ -114,7 +108,7 @@ namespace Weldetro.Tests
 			FrameLoop.Reset();
 			app = Booted.app;
 			Booted.StartMenu("CurrentScene");
-			Assert.True(Booted.RunUntil(() => Loaded(app, AppState.WELDETRO_STATE_FLIGHT), 1200));
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(AppState.WELDETRO_STATE_FLIGHT), 1200));
 			Assert.Equal(Heli, app.modelController.modelAvatar.modelReferenceId);
 			Assert.Equal((int)Model.ModelType.E_MODEL_TYPE_HELICOPTER, JsonUtility.FromJson<weldetro.json.model_physics_setup_data>(CoreWorld.modelSetupData).flightData.modelType);
 		}
@@ -153,7 +147,7 @@ namespace Weldetro.Tests
 
 			DatabaseManager.instance.SetSetting("keyboard", "qwerty");
 			FrameLoop.PressKey(KeyCode.W);
-			Assert.True(Booted.RunUntil(() => Loaded(app, AppState.WELDETRO_STATE_WORK_BENCH), 1200));
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(AppState.WELDETRO_STATE_WORK_BENCH), 1200));
 			Assert.Equal("Workbench_Room", SceneManager.GetActiveScene().name);
 		}
 
@@ -397,7 +391,7 @@ namespace Weldetro.Tests
 
 			app.keyboardLockInputRefCount = 0;
 			FrameLoop.PressKey(KeyCode.Z);
-			Assert.True(Booted.RunUntil(() => Loaded(app, AppState.WELDETRO_STATE_WORK_BENCH), 1200));
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(AppState.WELDETRO_STATE_WORK_BENCH), 1200));
 			Assert.Equal("Workbench_Room", SceneManager.GetActiveScene().name);
 		}
 
