@@ -31,6 +31,8 @@ public static partial class Boot
 		bundles.Add("shaders");
 		foreach (string kind in s_ComponentBundles)
 			bundles.Add("components_" + kind.ToLower() + "." + Util.GetBundleExtension());
+		// A fuel part's bundle, which a part change opens by its kind (Model.GetBundleType) and the workbench does not.
+		bundles.Add("components_fueltank." + Util.GetBundleExtension());
 		foreach (string key in s_BundleAssets.Keys)
 			bundles.Add(key.Substring(0, key.IndexOf('/')));
 		foreach (string name in s_App.modelsSetupData)

@@ -299,7 +299,10 @@ public static partial class Boot
 		GameObject tail = s_UI.quickTail.gameObject;
 		QuickTail quickTail = tail.AddComponent<QuickTail>();
 		tail.AddComponent<FlEqHelperService>();
-		Set(quickTail, "m_Sliders", TuningSliders(tail, quickTail.OnSliderChanged, "FlEqGyroHLGain", "FlEqGyroServoOffset"));
+		SettingsSlider[] tailSliders = TuningSliders(tail, quickTail.OnSliderChanged, "FlEqGyroHLGain", "FlEqGyroServoOffset");
+		// The heading lock gain is shown as stored (FlEqHelperService leaves it unconverted): its slider runs over the gain, 0 to 1.
+		tailSliders[0].maxValue = 1;
+		Set(quickTail, "m_Sliders", tailSliders);
 		Child<Button>(tail, "Apply").onClick.AddListener(quickTail.ClickApply);
 
 		GameObject multi = Child(s_UI.modelSettings.gameObject, "MultiRotorSettings", typeof(RectTransform));

@@ -112,13 +112,13 @@ INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Heli', 'Heli', 'mo
 -- pinions: the three share a component group with the Heli (ComponentChange lists a group's parts by
 -- their Image and Label); a swap gives the part its new pinion's reference attribs (ComponentChange), so each
 -- pinion's reference attribs hold its class and the sizes the pinion panel lists.
-UPDATE configured_models SET rght = 12 WHERE id = 3912;
+UPDATE configured_models SET rght = 24 WHERE id = 3912;
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode, channel) VALUES
 	(3913, 3912, 2, 3, 'Pinion 13T', 'WBpinion', '7001', 'Pinion', NULL),
-	(3914, 3912, 4, 5, 'Servo', 'WBservo', '7010', 'Servo', 2),
-	(3915, 3912, 6, 7, 'Governor', 'WBgovernor', '7020', 'Governor', NULL),
-	(3916, 3912, 8, 9, 'Gyro', 'WBflybarless', '7030', 'Gyro', NULL),
-	(3917, 3912, 10, 11, 'Weight', 'WBweight', '7040', 'Weight', NULL);
+	(3914, 3912, 4, 7, 'Servo', 'WBservo', '7010', 'Servo', 2),
+	(3915, 3912, 8, 9, 'Governor', 'WBgovernor', '7020', 'Governor', NULL),
+	(3916, 3912, 10, 11, 'Gyro', 'WBflybarless', '7030', 'Gyro', NULL),
+	(3917, 3912, 12, 13, 'Weight', 'WBweight', '7040', 'Weight', NULL);
 INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES
 	('FlEqMainGearTeeth', '130', '', 3912, 3912, 'true'), ('KV', '500', '', 3912, 3912, 'true'),
 	('FlightVoltage', '11.1', '', 3912, 3912, 'true'), ('EngineMaxRPM', '16000', '', 3912, 3912, 'true'),
@@ -152,6 +152,38 @@ INSERT INTO ref_attribs (title, value, ref_component_id) VALUES
 INSERT INTO component_groups (id, title, group_type) VALUES (1, 'Pinions', 'pinion');
 INSERT INTO component_groups_ref_components (ref_component_id, component_group_id) VALUES (7001, 1), (7002, 1), (7003, 1);
 INSERT INTO configured_models_component_groups (configured_model_id, component_group_id) VALUES (3912, 1);
+-- The Heli's other parts, each with the attribs that its set-up panel reads and writes (the workbench shows a part's
+-- panel by its config type): a battery (emulated or not, 'yes' or 'no'), a motor mount (side and down thrust), a servo
+-- horn (its ball position; its row comes right after its servo's in the nested set, where the horn's panel finds the
+-- servo; the selector lists no horn, a click on it picks it), main blades (whose panel shows the pitch gauge), a
+-- canopy (not a custom one) and a boom (the node that the hue presets colour with the canopy is BoomMesh). The kinds of
+-- the blades, canopy and boom go to other players with the model's set-up. Also the rows that the panels only update:
+-- the governor's ESC rpm switch speeds (escdata) and the gyro's sense switch (FlEqGyroReverse).
+INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode) VALUES
+	(3918, 3914, 5, 6, 'Servo Horn', 'WBservohorn', '7052', 'ServoHorn'),
+	(3919, 3912, 14, 15, 'Battery', 'WBbattery', '7050', 'Battery'),
+	(3920, 3912, 16, 17, 'Motor Mount', 'WBMotorMount', '7051', 'MotorMount'),
+	(3921, 3912, 18, 19, 'Main Blades', 'WBmainblades', '7053', 'MainBlades'),
+	(3922, 3912, 20, 21, 'Canopy', 'WBcanopy', '7054', 'Canopy'),
+	(3923, 3912, 22, 23, 'Boom', 'WBboom', '7055', 'BoomMesh');
+INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES
+	('escdata', '{"mode":0,"rpm1":1500,"rpm2":1500,"rpm3":1500}', '7020', 3912, 3915, 'true'),
+	('FlEqGyroReverse', 'false', '7030', 3912, 3916, 'true'),
+	('class', 'servohorn', '7052', 3912, 3918, 'true'), ('Ball Position', 'Middle', '7052', 3912, 3918, 'true'),
+	('Label', 'Battery', '7050', 3912, 3919, 'true'), ('Image', 'battery.png', '7050', 3912, 3919, 'true'),
+	('class', 'default', '7050', 3912, 3919, 'true'), ('FlEqEmulateBattery', 'no', '7050', 3912, 3919, 'true'),
+	('class', 'default', '7051', 3912, 3920, 'true'), ('FlEqPropSideThrust', '0', '7051', 3912, 3920, 'true'),
+	('FlEqPropDownThrust', '0', '7051', 3912, 3920, 'true'),
+	('Label', 'Main Blades', '7053', 3912, 3921, 'true'), ('Image', 'mainblades.png', '7053', 3912, 3921, 'true'),
+	('class', 'mainblades', '7053', 3912, 3921, 'true'),
+	('Label', 'Canopy', '7054', 3912, 3922, 'true'), ('Image', 'canopy.png', '7054', 3912, 3922, 'true'),
+	('class', 'default', '7054', 3912, 3922, 'true'), ('customcanopy', 'false', '7054', 3912, 3922, 'true'),
+	('Label', 'Boom', '7055', 3912, 3923, 'true'), ('Image', 'boom.png', '7055', 3912, 3923, 'true'),
+	('class', 'default', '7055', 3912, 3923, 'true');
+INSERT INTO ref_components (id, type, title, ref_component, enabled) VALUES
+	(7050, 'battery', 'Battery', 'battery', 'true'), (7051, 'motormount', 'Motor Mount', 'motormount', 'true'),
+	(7052, 'servohorn', 'Servo Horn', 'servohorn', 'true'), (7053, 'mainblades', 'Main Blades', 'mainblades', 'true'),
+	(7054, 'canopy', 'Canopy', 'canopy', 'true'), (7055, 'boom', 'Boom', 'boom', 'true');
 -- The Heli's objects (refdb.model_objects, each with its object_attributes): its main rotor (a rotor found by its
 -- ident, Model.SetupComponentsFromDB, with the node of its spinning disc; its speed goes to other players in a
 -- session) and a joint with its angular
@@ -173,17 +205,26 @@ INSERT INTO object_attributes (object_id, name, value) VALUES
 	(7, 'scenenode', 'TailForkLink1'), (7, 'anchor0', 'ForkLink1Anchor0'), (7, 'anchor1', 'ForkLink1Anchor1'),
 	(8, 'scenenode', 'TailHolderLink1'), (8, 'anchor0', 'HolderLink1Anchor0'), (8, 'anchor1', 'HolderLink1Anchor1'),
 	(9, 'scenenode', 'TailHolderLink0'), (9, 'anchor0', 'HolderLink0Anchor0'), (9, 'anchor1', 'HolderLink0Anchor1');
+-- Each of those joints, as the first, has its angular limits, which the model editor edits under its object id.
+INSERT INTO object_attributes (object_id, name, value) VALUES (3, 'alimits', '0 0 0'), (4, 'alimits', '0 0 0'),
+	(5, 'alimits', '0 0 0'), (6, 'alimits', '0 0 0'), (7, 'alimits', '0 0 0'), (8, 'alimits', '0 0 0'), (9, 'alimits', '0 0 0');
 
 -- The hangar's shipped car (Resources/data/Model/Car.json, reference id 60, a nitro car): its configured_models
 -- row under a group that My Models lists (220), enabled, with its four wheels, each under the scene node that
--- FourWheeledVehicle finds it by (the core keeps their state under those names), and the resource map row that
--- names its prefab.
+-- FourWheeledVehicle finds it by (the core keeps their state under those names), its fuel (the nitro share and
+-- the smoke that its set-up panel edits) and the resource map row that names its prefab.
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, resource_name, scenenode, crud) VALUES
-	(60, 220, 21, 30, 'Car', NULL, 'Models/Car', NULL, 1),
-	(61, 60, 22, 23, 'Wheel Left Front', 'WBwheel', NULL, 'WheelLeftFront', 1),
-	(62, 60, 24, 25, 'Wheel Left Rear', 'WBwheel', NULL, 'WheelLeftRear', 1),
-	(63, 60, 26, 27, 'Wheel Right Front', 'WBwheel', NULL, 'WheelRightFront', 1),
-	(64, 60, 28, 29, 'Wheel Right Rear', 'WBwheel', NULL, 'WheelRightRear', 1);
+	(60, 220, 25, 36, 'Car', NULL, 'Models/Car', NULL, 1),
+	(61, 60, 26, 27, 'Wheel Left Front', 'WBwheel', NULL, 'WheelLeftFront', 1),
+	(62, 60, 28, 29, 'Wheel Left Rear', 'WBwheel', NULL, 'WheelLeftRear', 1),
+	(63, 60, 30, 31, 'Wheel Right Front', 'WBwheel', NULL, 'WheelRightFront', 1),
+	(64, 60, 32, 33, 'Wheel Right Rear', 'WBwheel', NULL, 'WheelRightRear', 1);
+INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode, crud) VALUES
+	(65, 60, 34, 35, 'Fuel', 'WBfuel', '7060', 'Fuel', 1);
+INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES
+	('Label', 'Fuel', '7060', 60, 65, 'true'), ('Image', 'fuel.png', '7060', 60, 65, 'true'), ('class', 'default', '7060', 60, 65, 'true'),
+	('FlEqNitroBoost', '15', '7060', 60, 65, 'true'), ('template', 'WhiteSmoke', '7060', 60, 65, 'true');
+INSERT INTO ref_components (id, type, title, ref_component, enabled) VALUES (7060, 'fuel', 'Fuel', 'fuel', 'true');
 INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Car', 'Car', 'model');
 
 -- The hangar's shipped multirotor (Resources/data/Model/Drone.json, reference id 70): its configured_models row
@@ -191,7 +232,7 @@ INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Car', 'Car', 'mode
 -- stabilisation settings (StabSettings, which the multirotor settings panel edits): one entry per flight mode
 -- (by currentOptionId: 0 flybar, 1 angle, 2 horizon, 3 acro, 4 rate), each with the values the panel's sliders
 -- edit (the roll P gain and roll rate); it flies in angle mode.
-INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (70, 2666, 31, 32, 'Drone', 'Models/Drone', 1);
+INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (70, 2666, 37, 38, 'Drone', 'Models/Drone', 1);
 INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Drone', 'Drone', 'model');
 INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES ('StabSettings', '{"currentOptionId":1,"settingsData":['
 	|| '{"settings":[{"name":"Pid/Roll/P","value":"0.015"},{"name":"Rates/Roll","value":"200"}]},'
@@ -199,6 +240,19 @@ INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_
 	|| '{"settings":[{"name":"Pid/Roll/P","value":"0.045"},{"name":"Rates/Roll","value":"500"}]},'
 	|| '{"settings":[{"name":"Pid/Roll/P","value":"0.06"},{"name":"Rates/Roll","value":"600"}]},'
 	|| '{"settings":[{"name":"Pid/Roll/P","value":"0.06"},{"name":"Rates/Roll","value":"800"}]}]}', '', 70, 70, 'true');
+
+-- The hangar's shipped plane (Resources/data/Model/Plane.json, reference id 80), the plainest model that holds a
+-- fixed-wing gyro (its set-up panel edits the prop stabilisation switch and the rudder rate gain): its
+-- configured_models row under a group that My Models lists (220), enabled, its gyro, and the resource map row that
+-- names its prefab.
+INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (80, 220, 39, 42, 'Plane', 'Models/Plane', 1);
+INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode, crud) VALUES
+	(81, 80, 40, 41, 'Gyro', 'WBplanegyro', '7070', 'Gyro', 1);
+INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES
+	('Label', 'Gyro', '7070', 80, 81, 'true'), ('Image', 'gyro.png', '7070', 80, 81, 'true'), ('class', 'default', '7070', 80, 81, 'true'),
+	('FlEqPlaneGyroPropStab', 'false', '7070', 80, 81, 'true'), ('FlEqPlaneGyroRudderRateGain', '0.5', '7070', 80, 81, 'true');
+INSERT INTO ref_components (id, type, title, ref_component, enabled) VALUES (7070, 'planegyro', 'Gyro', 'planegyro', 'true');
+INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Plane', 'Plane', 'model');
 
 -- The virtual transmitter settings of the hangar's Heli (reference 3912), copied with the model when it is
 -- picked: the boot scene's reverse switches (on is "1") and its dual rate and expo switches (on is "0"),

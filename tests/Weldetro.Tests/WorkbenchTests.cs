@@ -23,10 +23,11 @@ namespace Weldetro.Tests
 		// The user's copy of the Heli that the test opened.
 		static int s_Model;
 
-		// The copy's part of a type (the Heli's parts in the shipped rows: pinion, servo, governor, gyro).
+		// The copy's part of a type (a row of its nested set).
 		static int Part(string configType)
 		{
-			return int.Parse(Booted.Value("SELECT id FROM configured_models WHERE parent_id = $0 AND config_type = $1", s_Model, configType));
+			return int.Parse(Booted.Value("SELECT id FROM configured_models WHERE config_type = $1 AND lft BETWEEN (SELECT lft FROM configured_models"
+				+ " WHERE id = $0) AND (SELECT rght FROM configured_models WHERE id = $0)", s_Model, configType));
 		}
 
 		static string Attrib(int row, string title, string applied = "true")
@@ -133,7 +134,9 @@ namespace Weldetro.Tests
 
 		// Job 23: a click on a part in the selector shows its set-up panel loaded from the part's attribs, and the
 		// user's change is stored on the part: the servo's voltage, the governor's rpm (the stored one shown above the
-		// slider's old maximum), Normal switch and mode, the gyro's decay time in dialog units.
+		// slider's old maximum) and rpm switch speeds, Normal switch and mode, the gyro's decay time in dialog units and
+		// its sense switch, the battery's emulation, the motor mount's thrust, the servo horn's ball; the main blades' and
+		// the canopy's panels open.
 		[Fact]
 		public void ComponentConfigPanelsLoadAndStoreTheSelectedPartsSettings()
 		{
@@ -153,8 +156,10 @@ namespace Weldetro.Tests
 			Assert.Equal(1500f, rpm.GetValueAsFloat());
 			int row = Part("WBgovernor");
 			rpm.slider.value = 1800f;
+			Booted.Get<SettingsSlider>(governor, "m_GovernorRpmSlider0").slider.value = 1700f;
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 			Assert.Equal("1800", Attrib(row, "FlEqGovReqHeadRPM"));
+			Assert.Equal(1700f, JsonUtility.FromJson<ESCData>(Attrib(row, "escdata")).rpm1);
 			Select<ComponentConfigGovernor>("Governor");
 			Booted.Click(governor, "Normal/Button");
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
@@ -171,8 +176,53 @@ namespace Weldetro.Tests
 			Assert.Equal(71f, decay.GetValueAsFloat(), 3);
 			decay.slider.value = 81f;
 			Assert.True(Booted.RunUntil(() => Attrib(Part("WBflybarless"), "FlEqVBarDecayTime") == "2"));
+			Booted.Click(gyro, "GyroSense/Button");
+			Assert.Equal("true", Attrib(Part("WBflybarless"), "FlEqGyroReverse"));
 			Booted.Click(config, "Buttons/Close/Close");
 			Assert.True(ui.componentSelector.dialog.visible);
+
+			Booted.Click(Select<ComponentConfigBattery>("Battery"), "Emulate/Button");
+			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
+			Assert.Equal("yes", Attrib(Part("WBbattery"), "FlEqEmulateBattery"));
+			Booted.Get<SettingsSlider>(Select<ComponentConfigMotorMount>("MotorMount"), "m_SideThrustSlider").slider.value = 5f;
+			Assert.Equal("5", Attrib(Part("WBMotorMount"), "FlEqPropSideThrust"));
+			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
+			Select<ComponentConfigMainBlades>("MainBlades");
+			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
+			Assert.False(Booted.Get<GameObject>(Select<ComponentConfigCanopy>("Canopy"), "m_CustomPanel").activeSelf);
+			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
+
+			// The selector lists no servo horn: a click on it picks it (the selection buffer's pick followed by hand).
+			GameObject horn = app.modelController.modelAvatar.transform.Find("ServoHorn").gameObject;
+			FrameLoop.PressKey(KeyCode.Mouse0);
+			FrameLoop.Step();
+			SelectionBuffer.instance.m_GameObjects.Values.Single(g => g == horn).GetComponent<Selectable>().HandleSelected();
+			Dropdown ball = Booted.Get<Dropdown>(config.GetComponentInChildren<ComponentConfigServoHorn>(), "m_ServoHornBallDropdown");
+			Assert.True(Booted.RunUntil(() => ball.captionText.text == "Middle Hole"));
+			ball.value = 2;
+			Assert.Equal("Outer", Attrib(Part("WBservohorn"), "Ball Position"));
+		}
+
+		// The nitro car's fuel panel shows and stores its nitro share, the plane's fixed-wing gyro panel its rudder gain
+		// and prop stabilisation (on apply).
+		[Fact]
+		public void FuelAndFixedWingGyroPanelsLoadAndStoreTheirSettings()
+		{
+			Workbench("My Car", "Car");
+			Dropdown nitro = Booted.Get<Dropdown>(Select<ComponentConfigFuel>("Fuel"), "m_FuelNitroDropdown");
+			Assert.Equal("15%", nitro.options[nitro.value].text);
+			nitro.value = 3;
+			Assert.Equal("20", Attrib(Part("WBfuel"), "FlEqNitroBoost"));
+			Booted.Click(ui.componentConfig, "Buttons/ApplyAndCancel/Apply");
+
+			Workbench("My Plane", "Plane");
+			var gyro = Select<FixedWingGyroPanel>("Gyro");
+			SettingsSlider rudder = Booted.Get<List<SettingsSlider>>(gyro, "m_Sliders")[0];
+			Assert.Equal(0.5f, rudder.GetValueAsFloat());
+			rudder.slider.value = 0.75f;
+			Booted.Click(gyro, "PropStab/Button");
+			Booted.Click(ui.componentConfig, "Buttons/ApplyAndCancel/Apply");
+			Assert.Equal(("0.75", "true"), (Attrib(Part("WBplanegyro"), "FlEqPlaneGyroRudderRateGain"), Attrib(Part("WBplanegyro"), "FlEqPlaneGyroPropStab")));
 		}
 
 		// A new pinion sets the max head rpm over the gear ratio: electric from 2 x volts x KV at the motor, nitro
@@ -240,10 +290,11 @@ namespace Weldetro.Tests
 			FrameLoop.Run(2);
 			Assert.Equal(0.6f, tail[0].GetValueAsFloat(), 3);
 			Assert.Equal(20f, tail[1].GetValueAsFloat(), 3);
-			tail[0].slider.value = 0.8f;
+			// The heading lock gain is stored as shown, at most 1: a step up from 0.6 stops there.
+			Booted.Click(tail[0], "SliderButtonRight");
 			tail[1].slider.value = 30f;
 			Booted.Click(quickTail, "Apply");
-			Assert.Equal("0.8", Attrib(gyro, "FlEqGyroHLGain"));
+			Assert.Equal("1", Attrib(gyro, "FlEqGyroHLGain"));
 			Assert.Equal("0.6", Attrib(gyro, "FlEqGyroServoOffset"));
 			// The servo offset is also a VBar mode value: it goes in its place (13th) in the draft of the stored mode's row.
 			Assert.Equal("100,30,30,71,0,100,0,50,0,0,0,2,30,50", Attrib(gyro, "VBarExpertMode", "false"));
@@ -338,7 +389,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 26: a hue preset button of the component selector's heli group is stored on the model (the controller
-		// prefab holds the ModelHue); the first button is the original colours.
+		// prefab holds the ModelHue), with the hue data of the parts it colours, the canopy and the boom; the first
+		// button is the original colours.
 		[Fact]
 		public void ComponentSelectorHueButtonStoresThePreset()
 		{
@@ -346,6 +398,7 @@ namespace Weldetro.Tests
 			ToggleButtonGroup hues = Booted.Get<ToggleButtonGroup>(ui.componentSelector, "m_HelicopterToggleGroup");
 			Booted.Click(hues.toggleButtons[2]);
 			Assert.Equal("2", Booted.Value("SELECT value FROM attribs WHERE title = 'hue_selected_preset' AND configured_model_id = $0", s_Model));
+			Assert.Equal(new[] { "Canopy", "BoomMesh" }, JsonUtility.FromJson<weldetro.json.hue_data>(model.GetAttribute("hue_data")).hueObjectData.Select(o => o.objectName));
 			Booted.Click(hues.toggleButtons[0]);
 			Assert.Equal("0", model.GetAttribute("hue_selected_preset"));
 		}
@@ -357,7 +410,8 @@ namespace Weldetro.Tests
 		{
 			Workbench("Listed");
 			Assert.Equal("Listed", Booted.Get<Text>(ui.componentSelector, "m_ModelText").text);
-			Assert.Equal(new[] { "Gyro", "Governor", "13T", "Ch 2: Servo" }, Items(ui.componentSelector).Select(i => i.text.text));
+			Assert.Equal(new[] { "Battery", "Boom", "Canopy", "Gyro", "Governor", "Main Blades", "Motor Mount", "13T", "Ch 2: Servo" },
+				Items(ui.componentSelector).Select(i => i.text.text));
 		}
 
 		// Job 27: a click on the workbench renders the parts (the prefab's part nodes) into the camera's selection
@@ -407,8 +461,8 @@ namespace Weldetro.Tests
 			buffer.m_GameObjects.Clear();
 		}
 
-		// Job 28: model tools: Shift+M opens the model editor; new joint limits go to the reference part (the Heli's
-		// joint, by its object id) and the part is reloaded, only when they are three numbers.
+		// Job 28: model tools: Shift+M opens the model editor; new joint limits go to the reference part (a Heli's
+		// joint, by its object id; each joint has its limits) and the part is reloaded, only when they are three numbers.
 		[Fact]
 		public void ModelEditorWritesNumericJointLimitsOnly()
 		{
@@ -431,6 +485,15 @@ namespace Weldetro.Tests
 				Booted.Click(editor, "Reload");
 			}
 			Assert.Equal("10 20.5 30", Booted.Value("SELECT value FROM refdb.object_attributes WHERE object_id = $0 AND name = 'alimits'", joint));
+			foreach (string other in Booted.Value("SELECT group_concat(id, ' ') FROM refdb.model_objects WHERE model_id = $0 AND class = 'constraint' AND id != $1",
+				app.modelReferenceId, joint).Split(' '))
+			{
+				Booted.Get<InputField>(editor, "m_SelectedObjectText").text = other;
+				Booted.Click(editor, "Update");
+				limits.text = "1 2 3";
+				Booted.Click(editor, "Reload");
+				Assert.Equal("1 2 3", Booted.Value("SELECT value FROM refdb.object_attributes WHERE object_id = $0 AND name = 'alimits'", other));
+			}
 		}
 
 		static void Set(object target, string name, object value)
