@@ -32,8 +32,10 @@ namespace Weldetro.Tests
 			return string.Join("; ", parts.rows.ConvertAll(r => string.Join(",", r.fieldPairs.ConvertAll(f => f.value))));
 		}
 
-		// The Heli's parts: its pinion, servo, governor, gyro and weight.
-		const string HeliParts = "3913,WBpinion,5; 3914,WBservo,7; 3915,WBgovernor,5; 3916,WBflybarless,13; 3917,WBweight,3";
+		// The Heli's parts: its pinion, servo (with its horn), governor, gyro, weight, battery, motor mount, main blades,
+		// canopy and boom.
+		const string HeliParts = "3913,WBpinion,5; 3914,WBservo,7; 3918,WBservohorn,2; 3915,WBgovernor,6; 3916,WBflybarless,14; 3917,WBweight,3; "
+			+ "3919,WBbattery,4; 3920,WBMotorMount,3; 3921,WBmainblades,3; 3922,WBcanopy,4; 3923,WBboom,3";
 
 		// Job 21: the hangar's Heli picked from the start menu is copied into the user's models and the workbench
 		// loads the copy; My Models exports the copy, and its import opens the folder of the exports, where the file
