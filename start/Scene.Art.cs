@@ -21,6 +21,12 @@ public static partial class Boot
 		"Glowschemes", "Governor", "Gyros", "Horns", "Lipos", "Motors", "Mufflers", "Nimh", "Paddles", "Props", "rx", "Servos", "Skids",
 		"Spinners", "TailBlades", "TailFin", "Weights" };
 
+	// The Heli's tail rig: a blank node for each actor and anchor of its joints (its shipped object_attributes; the
+	// servo is its part's node), which the model tools' rig finds by name (ModelRig).
+	static readonly string[] s_HeliTailRig = { "TailLink", "ServoHornAnchor", "TailLinkAnchor", "TailGrip", "GripAnchor0", "GripAnchor1",
+		"TailSlider", "TailFork", "ForkLink0Anchor0", "ForkLink0Anchor1", "ForkLink1Anchor0", "ForkLink1Anchor1", "HolderLink1Anchor0",
+		"HolderLink1Anchor1", "HolderLink0Anchor0", "HolderLink0Anchor1" };
+
 	// The placeholders that the scene's parts hand in, by bundle and asset name ("editor_data/Gate").
 	static Dictionary<string, UnityEngine.Object> s_BundleAssets;
 
@@ -89,6 +95,7 @@ public static partial class Boot
 				return made.gameObject;
 			GameObject prefab = Child(s_Prefabs, prefabName);
 			Model model = Serialized(prefab.AddComponent<Model>());
+			prefab.AddComponent<Selectable>();
 			model.modelId = setup.referenceId;
 			model.referenceModelSetupData = setup;
 			model.modelType = setup.modelType;
@@ -97,7 +104,7 @@ public static partial class Boot
 			foreach (ModelComponent part in model.GetComponents())
 				if (part != null && !string.IsNullOrEmpty(part.gameObjectName) && !prefab.transform.Find(part.gameObjectName))
 				{
-					Child(prefab, part.gameObjectName);
+					Child(prefab, part.gameObjectName, typeof(Selectable));
 					part.Setup();
 				}
 			if (model.modelType == Model.ModelType.E_MODEL_TYPE_CAR)
@@ -106,23 +113,12 @@ public static partial class Boot
 			foreach (RotorComponent rotor in model.rotors)
 			{
 				foreach (string node in rotor.m_DynamicObjectReferences)
-					Child(prefab, node);
+					Child(prefab, node, typeof(Selectable));
 				rotor.Setup();
 			}
-			// A helicopter's tail rig: a blank node for each actor and anchor of its joints, as the model tools' rig reads
-			// them (ModelRig.BuildJointReferences).
-			if (model.modelType == Model.ModelType.E_MODEL_TYPE_HELICOPTER)
-			{
-				ModelRig rig = prefab.AddComponent<ModelRig>();
-				rig.BuildJointReferences();
-				foreach (ModelRig.JointData joint in ((Dictionary<string, ModelRig.JointData>)Field(rig, "m_JointData").GetValue(rig)).Values)
-					foreach (string node in new[] { joint.actor0, joint.actor1, joint.anchor0, joint.anchor1 })
-						if (!string.IsNullOrEmpty(node) && node != "null" && !prefab.transform.Find(node))
-							Child(prefab, node);
-				UnityEngine.Object.DestroyImmediate(rig);
-			}
-			// A Selectable on each node, as the model editor's set-up adds them.
-			typeof(Model).GetMethod("AddSelectableComponentToChildren", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(model, new object[] { prefab });
+			if (prefabName == "Heli")
+				foreach (string node in s_HeliTailRig)
+					Child(prefab, node, typeof(Selectable));
 			// Each part's Selectable names the part and its row, as the prefab holds it (as a part put in is labelled).
 			foreach (ModelComponent part in model.GetComponents())
 			{
@@ -130,8 +126,8 @@ public static partial class Boot
 				Selectable selectable = node ? node.GetComponent<Selectable>() : null;
 				if (selectable)
 				{
-					selectable.objectReference = node.name;
-					selectable.componentConfigId = part.configId;
+					Set(selectable, "m_ObjectReference", node.name);
+					Set(selectable, "m_ComponentConfigId", part.configId);
 				}
 			}
 			return prefab;

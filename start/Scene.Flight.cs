@@ -70,7 +70,7 @@ public static partial class Boot
 	static void CarParts(Model car)
 	{
 		foreach (string wheel in new[] { "WheelLeftFront", "WheelLeftRear", "WheelRightFront", "WheelRightRear" })
-			Child(car.gameObject, wheel);
+			Child(car.gameObject, wheel, typeof(weldetro.Selectable));
 		car.fourWheeledVehicle = new FourWheeledVehicle();
 		car.fourWheeledVehicle.owner = car;
 		car.fourWheeledVehicle.Setup();
