@@ -132,28 +132,16 @@ public static partial class Boot
 		return button;
 	}
 
-	// A settings slider with its child "Slider" and its range; changed calls the dialog's handler.
-	static SettingsSlider ScenerySlider(GameObject parent, string name, float min, float max, UnityAction changed)
-	{
-		SettingsSlider s = Child<SettingsSlider>(parent, name);
-		s.slider = Child<Slider>(s.gameObject, "Slider");
-		s.minValue = s.slider.minValue = min;
-		s.maxValue = s.slider.maxValue = max;
-		if (changed != null)
-			s.slider.onValueChanged.AddListener(v => changed());
-		return s;
-	}
-
 	// The weather dialog: wind direction (degrees), strength (mph), turbulence, temperature (C), pressure (mbar).
 	static void Weather(GameObject opener)
 	{
 		WeatherDialog weather = CanvasDialog<WeatherDialog>("Weather", "weather");
 		GameObject d = weather.gameObject;
-		Set(weather, "m_WindDirectionSlider", ScenerySlider(d, "WindDirection", 0, 360, weather.OnWeatherSliderChanged));
-		Set(weather, "m_WindStrengthSlider", ScenerySlider(d, "WindStrength", 0, 50, weather.OnWeatherSliderChanged));
-		Set(weather, "m_WindTurbulenceSlider", ScenerySlider(d, "WindTurbulence", 0, 10, weather.OnWeatherSliderChanged));
-		Set(weather, "m_TemperatureSlider", ScenerySlider(d, "Temperature", -20, 50, weather.OnWeatherSliderChanged));
-		Set(weather, "m_AtmosphericPressureSlider", ScenerySlider(d, "AtmosphericPressure", 900, 1100, weather.OnWeatherSliderChanged));
+		Set(weather, "m_WindDirectionSlider", Slider(d, "WindDirection", 0, 360, _ => weather.OnWeatherSliderChanged));
+		Set(weather, "m_WindStrengthSlider", Slider(d, "WindStrength", 0, 50, _ => weather.OnWeatherSliderChanged));
+		Set(weather, "m_WindTurbulenceSlider", Slider(d, "WindTurbulence", 0, 10, _ => weather.OnWeatherSliderChanged));
+		Set(weather, "m_TemperatureSlider", Slider(d, "Temperature", -20, 50, _ => weather.OnWeatherSliderChanged));
+		Set(weather, "m_AtmosphericPressureSlider", Slider(d, "AtmosphericPressure", 900, 1100, _ => weather.OnWeatherSliderChanged));
 		Child<Button>(d, "Apply").onClick.AddListener(weather.OnClickApply);
 		Child<Button>(d, "Close").onClick.AddListener(weather.ClickClose);
 		OpenButton(opener, "Weather", weather);
@@ -164,9 +152,9 @@ public static partial class Boot
 	{
 		SceneryColour colour = CanvasDialog<SceneryColour>("SceneryColour", "scenery_colour");
 		GameObject d = colour.gameObject;
-		colour.m_SaturationSlider = ScenerySlider(d, "Saturation", 0, 200, colour.OnSaturationSliderChanged);
-		colour.m_BrightnessSlider = ScenerySlider(d, "Brightness", 0, 200, colour.OnBrightnessSliderChanged);
-		colour.m_ContrastSlider = ScenerySlider(d, "Contrast", 0, 200, colour.OnContrastSliderChanged);
+		colour.m_SaturationSlider = Slider(d, "Saturation", 0, 200, _ => colour.OnSaturationSliderChanged);
+		colour.m_BrightnessSlider = Slider(d, "Brightness", 0, 200, _ => colour.OnBrightnessSliderChanged);
+		colour.m_ContrastSlider = Slider(d, "Contrast", 0, 200, _ => colour.OnContrastSliderChanged);
 		Child<Button>(d, "Close").onClick.AddListener(colour.ClickClose);
 		OpenButton(opener, "SceneryColour", colour);
 	}
@@ -273,9 +261,9 @@ public static partial class Boot
 		TrainingModes(Child<TrainingHoverPanel>(menu, "Hover"), "TailIn", "NoseIn", "SideIn", "Inverted");
 		TrainingModes(Child<TrainingFollowPanel>(menu, "Follow"), "FigureEight", "SideToSide", "ForwardAndBack");
 		TrainingSettings settings = Child<TrainingSettings>(menu, "Settings");
-		Set(settings, "m_TargetSizeSlider", ScenerySlider(settings.gameObject, "TargetSize", 0, 100, settings.OnTargetSizeSlider));
-		Set(settings, "m_TargetDistanceSlider", ScenerySlider(settings.gameObject, "TargetDistance", 0, 100, settings.OnTargetDistanceSlider));
-		Set(settings, "m_TargetSpeedSlider", ScenerySlider(settings.gameObject, "TargetSpeed", 0, 100, settings.OnTargetSpeedSlider));
+		Set(settings, "m_TargetSizeSlider", Slider(settings.gameObject, "TargetSize", 0, 100, _ => settings.OnTargetSizeSlider));
+		Set(settings, "m_TargetDistanceSlider", Slider(settings.gameObject, "TargetDistance", 0, 100, _ => settings.OnTargetDistanceSlider));
+		Set(settings, "m_TargetSpeedSlider", Slider(settings.gameObject, "TargetSpeed", 0, 100, _ => settings.OnTargetSpeedSlider));
 
 		ConeModes cones = (ConeModes)Field(s_UI, "m_ConeModes").GetValue(s_UI);
 		OpenButton(menu, "ConeLayout", cones);

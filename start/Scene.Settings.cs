@@ -35,8 +35,8 @@ public static partial class Boot
 			input.m_InputField = Child<InputField>(input.gameObject, "Input");
 			Set(menu, pair, input);
 		}
-		menu.m_NumberOfPlayersSlider = SettingsControls.Slider(d, "NumberOfPlayers", 2, 16, null);
-		menu.m_NumberOfRacersSlider = SettingsControls.Slider(d, "NumberOfRacers", 2, 16, null);
+		menu.m_NumberOfPlayersSlider = Slider(d, "NumberOfPlayers", 2, 16, null, labelled: true);
+		menu.m_NumberOfRacersSlider = Slider(d, "NumberOfRacers", 2, 16, null, labelled: true);
 		menu.m_FreeFlyButton = Child<Button>(d, "FreeFly");
 		menu.m_RaceButton = Child<Button>(d, "Race");
 		foreach (string region in new[] { "m_RegionDropDown", "m_SessionRegionDropDown", "m_RaceSessionRegionDropDown" })
@@ -81,30 +81,30 @@ public static partial class Boot
 		Set(graphics, "m_AntiAliasingDropdown", SettingsControls.Drop(g, "AntiAliasing", graphics.OnAntiAliasingChanged));
 		Set(graphics, "m_TargetFrameRateDropdown", SettingsControls.Drop(g, "TargetFrameRate", graphics.OnTargetFrameRateChanged));
 		Set(graphics, "m_WorkbenchDropdown", SettingsControls.Drop(g, "Workbench", graphics.OnWorkbenchChanged, "Room", "Hangar", "Heliween"));
-		Set(graphics, "m_FullscreenSwitch", SettingsControls.Switch(g, "Fullscreen", graphics.OnFullscreenToggled));
-		Set(graphics, "m_VsyncSwitch", SettingsControls.Switch(g, "Vsync", graphics.OnVsyncToggled));
-		Set(graphics, "m_AaSwitch", SettingsControls.Switch(g, "Aa", graphics.OnAaSwitch));
-		Set(graphics, "m_SimpleLightingSwitch", SettingsControls.Switch(g, "SimpleLighting", graphics.OnSimpleLightingSwitch));
-		Set(graphics, "m_ShadowsSwitch", SettingsControls.Switch(g, "Shadows", graphics.OnShadowsSwitch));
-		Set(graphics, "m_GpuOptimisationsSwitch", SettingsControls.Switch(g, "GpuOptimisations", graphics.OnGpuOptimisationsSwitch));
-		Set(graphics, "m_RotorDiscBlurSwitch", SettingsControls.Switch(g, "RotorDiscBlur", graphics.OnRotorDiscBlur));
-		Set(graphics, "m_EnableVRSwitch", SettingsControls.Switch(g, "EnableVR", graphics.OnEnableVR));
-		Set(graphics, "m_AutoSelectWBSwitch", SettingsControls.Switch(g, "AutoSelectWB", graphics.OnAutoWorkbench));
-		Set(graphics, "m_ResolitionScale", SettingsControls.Slider(g, "ResolutionScale", 50, 100, null));
+		Set(graphics, "m_FullscreenSwitch", Switch(g, "Fullscreen", graphics.OnFullscreenToggled, labelled: true));
+		Set(graphics, "m_VsyncSwitch", Switch(g, "Vsync", graphics.OnVsyncToggled, labelled: true));
+		Set(graphics, "m_AaSwitch", Switch(g, "Aa", graphics.OnAaSwitch, labelled: true));
+		Set(graphics, "m_SimpleLightingSwitch", Switch(g, "SimpleLighting", graphics.OnSimpleLightingSwitch, labelled: true));
+		Set(graphics, "m_ShadowsSwitch", Switch(g, "Shadows", graphics.OnShadowsSwitch, labelled: true));
+		Set(graphics, "m_GpuOptimisationsSwitch", Switch(g, "GpuOptimisations", graphics.OnGpuOptimisationsSwitch, labelled: true));
+		Set(graphics, "m_RotorDiscBlurSwitch", Switch(g, "RotorDiscBlur", graphics.OnRotorDiscBlur, labelled: true));
+		Set(graphics, "m_EnableVRSwitch", Switch(g, "EnableVR", graphics.OnEnableVR, labelled: true));
+		Set(graphics, "m_AutoSelectWBSwitch", Switch(g, "AutoSelectWB", graphics.OnAutoWorkbench, labelled: true));
+		Set(graphics, "m_ResolitionScale", Slider(g, "ResolutionScale", 50, 100, null, labelled: true));
 
 		SystemSettingsAudio audio = Child<SystemSettingsAudio>(d, "Audio");
 		foreach (string volume in new[] { "Master", "Ambient", "MainBlades", "TailBlades", "Motor" })
-			Set(audio, "m_" + volume + "VolumeSlider", SettingsControls.Slider(audio.gameObject, volume + "Volume", 0, 100, v => audio.VolumeSliderChanged()));
+			Set(audio, "m_" + volume + "VolumeSlider", Slider(audio.gameObject, volume + "Volume", 0, 100, _ => audio.VolumeSliderChanged, labelled: true));
 
 		SystemSettingsSimulation simulation = Child<SystemSettingsSimulation>(d, "Simulation");
 		GameObject s = simulation.gameObject;
-		Set(simulation, "m_FullControlModeSwitch", SettingsControls.Switch(s, "FullControlMode", simulation.OnControlSystemSwitch));
-		Set(simulation, "m_AggressiveCpuUtilisationSwitch", SettingsControls.Switch(s, "AggressiveCpuUtilisation", simulation.OnAggressiveCpuUtilisationSwitch));
-		Set(simulation, "m_SimulationSpeedSlider", SettingsControls.Slider(s, "SimulationSpeed", 10, 100, v => simulation.OnSimspeed()));
-		Set(simulation, "m_BladeOpacitySlider", SettingsControls.Slider(s, "BladeOpacity", 0, 100, v => simulation.OnBladediskopacity()));
-		Set(simulation, "m_BladeSlapSlider", SettingsControls.Slider(s, "BladeSlap", 0, 100, v => simulation.OnBladeslapfrequency()));
-		Set(simulation, "m_CrashResetTimeSlider", SettingsControls.Slider(s, "CrashResetTime", 0, 10, v => simulation.OnCrashresettime()));
-		Set(simulation, "m_CrashToleranceSlider", SettingsControls.Slider(s, "CrashTolerance", 0, 100, null));
+		Set(simulation, "m_FullControlModeSwitch", Switch(s, "FullControlMode", simulation.OnControlSystemSwitch, labelled: true));
+		Set(simulation, "m_AggressiveCpuUtilisationSwitch", Switch(s, "AggressiveCpuUtilisation", simulation.OnAggressiveCpuUtilisationSwitch, labelled: true));
+		Set(simulation, "m_SimulationSpeedSlider", Slider(s, "SimulationSpeed", 10, 100, _ => simulation.OnSimspeed, labelled: true));
+		Set(simulation, "m_BladeOpacitySlider", Slider(s, "BladeOpacity", 0, 100, _ => simulation.OnBladediskopacity, labelled: true));
+		Set(simulation, "m_BladeSlapSlider", Slider(s, "BladeSlap", 0, 100, _ => simulation.OnBladeslapfrequency, labelled: true));
+		Set(simulation, "m_CrashResetTimeSlider", Slider(s, "CrashResetTime", 0, 10, _ => simulation.OnCrashresettime, labelled: true));
+		Set(simulation, "m_CrashToleranceSlider", Slider(s, "CrashTolerance", 0, 100, null, labelled: true));
 		Dropdown responseMode = Child<Dropdown>(s, "DefaultFlybarless");
 		responseMode.captionText = Child<Text>(responseMode.gameObject, "Caption");
 		foreach (string mode in s_App.m_FlybarlessOptions)
@@ -120,7 +120,7 @@ public static partial class Boot
 
 		SystemSettingsGeneral general = Child<SystemSettingsGeneral>(d, "General");
 		Set(general, "m_Text", Child<Text>(general.gameObject, "DeviceRating"));
-		Set(general, "m_AutoConfigSwitch", SettingsControls.Switch(general.gameObject, "AutoConfig", general.ToggleAutoConfigSwitch));
+		Set(general, "m_AutoConfigSwitch", Switch(general.gameObject, "AutoConfig", general.ToggleAutoConfigSwitch, labelled: true));
 		Button setup = Child<Button>(general.gameObject, "SetupSettings");
 		setup.onClick.AddListener(general.OnClickSetupSettings);
 
@@ -201,19 +201,9 @@ public static partial class Boot
 		{
 			string name = f.Name.Substring(2);
 			if (f.FieldType == typeof(SettingsSlider))
-			{
-				SettingsSlider slider = Child<SettingsSlider>(panel, name);
-				slider.slider = Child<Slider>(slider.gameObject, "Slider");
-				UnityEventTools.AddVoidPersistentListener(slider.slider.onValueChanged, slider.OnSliderChanged);
-				f.SetValue(settings, slider);
-			}
+				f.SetValue(settings, Slider(panel, name, 0, 100, s => s.OnSliderChanged));
 			else if (f.FieldType == typeof(SettingsSwitch))
-			{
-				SettingsSwitch toggle = Child<SettingsSwitch>(panel, name);
-				Set(toggle, "m_Slider", Child<Slider>(toggle.gameObject, "Slider"));
-				UnityEventTools.AddPersistentListener(Child<Button>(toggle.gameObject, "Button").onClick, toggle.ClickToggle);
-				f.SetValue(settings, toggle);
-			}
+				f.SetValue(settings, Switch(panel, name, null));
 		}
 		return panel;
 	}
@@ -274,8 +264,7 @@ public static partial class Boot
 		indicators.m_BatteryPanel = battery;
 	}
 
-	// The settings controls as the panels' prefabs hold them: a labelled drop-down, a slider with its child
-	// "Slider", a switch (a 0/1 slider toggled by its button). The label is translated (tag i18n).
+	// A labelled drop-down as the settings panels' prefabs hold it. The label is translated (tag i18n).
 	static class SettingsControls
 	{
 		public static SettingsDropDown Drop(GameObject panel, string name, UnityAction<int> changed, params string[] options)
@@ -290,37 +279,50 @@ public static partial class Boot
 				drop.dropdown.onValueChanged.AddListener(changed);
 			return drop;
 		}
+	}
 
-		public static SettingsSlider Slider(GameObject panel, string name, float min, float max, UnityAction<float> changed)
-		{
-			SettingsSlider slider = Child<SettingsSlider>(panel, name);
+	// A settings slider as the panels' prefabs hold it: its child "Slider" over its range, joined to the handler that
+	// changed gives for it (none where null; the slider's own OnSliderChanged tells its panel); where asked, its data,
+	// its translated label and its step buttons (which it finds by their names).
+	static SettingsSlider Slider(GameObject parent, string name, float min, float max, System.Func<SettingsSlider, UnityAction> changed, string data = "", bool labelled = false, bool stepped = false)
+	{
+		SettingsSlider slider = Child<SettingsSlider>(parent, name);
+		if (labelled)
 			Label(slider.gameObject, name);
-			slider.slider = Child<UnityEngine.UI.Slider>(slider.gameObject, "Slider");
-			slider.minValue = slider.slider.minValue = min;
-			slider.maxValue = slider.slider.maxValue = max;
-			if (changed != null)
-				slider.slider.onValueChanged.AddListener(changed);
-			return slider;
-		}
-
-		public static SettingsSwitch Switch(GameObject panel, string name, UnityAction changed)
+		slider.slider = Child<Slider>(slider.gameObject, "Slider");
+		slider.minValue = slider.slider.minValue = min;
+		slider.maxValue = slider.slider.maxValue = max;
+		slider.data = data;
+		if (changed != null)
+			UnityEventTools.AddVoidPersistentListener(slider.slider.onValueChanged, changed(slider));
+		if (stepped)
 		{
-			SettingsSwitch toggle = Child<SettingsSwitch>(panel, name);
+			slider.sliderButtonLeft = TxButton(slider.gameObject, "SliderButtonLeft", slider.LeftButtonClick);
+			slider.sliderButtonRight = TxButton(slider.gameObject, "SliderButtonRight", slider.RightButtonClick);
+		}
+		return slider;
+	}
+
+	// A settings switch as the panels' prefabs hold it: its slider (0 off, 1 on) and the button that toggles it, its
+	// change joined to changed (none where null); its data and, where asked, its translated label.
+	static SettingsSwitch Switch(GameObject parent, string name, UnityAction changed, string data = "", bool labelled = false)
+	{
+		SettingsSwitch toggle = Child<SettingsSwitch>(parent, name);
+		if (labelled)
 			Set(toggle, "m_Label", Label(toggle.gameObject, name));
-			Set(toggle, "m_Slider", Child<UnityEngine.UI.Slider>(toggle.gameObject, "Slider"));
-			Button button = Child<Button>(toggle.gameObject, "Button");
-			button.onClick.AddListener(toggle.ClickToggle);
-			Set(toggle, "m_Button", button);
-			toggle.valueChangedEvent.AddListener(changed);
-			return toggle;
-		}
+		Set(toggle, "m_Slider", Child<Slider>(toggle.gameObject, "Slider"));
+		Set(toggle, "m_Button", TxButton(toggle.gameObject, "Button", toggle.ClickToggle));
+		toggle.data = data;
+		if (changed != null)
+			UnityEventTools.AddPersistentListener(toggle.valueChangedEvent, changed);
+		return toggle;
+	}
 
-		static Text Label(GameObject control, string text)
-		{
-			Text label = Child<Text>(control, "Label");
-			label.text = text;
-			label.gameObject.tag = "i18n";
-			return label;
-		}
+	static Text Label(GameObject control, string text)
+	{
+		Text label = Child<Text>(control, "Label");
+		label.text = text;
+		label.gameObject.tag = "i18n";
+		return label;
 	}
 }

@@ -181,12 +181,7 @@ public static partial class Boot
 		devices.onValueChanged.AddListener(deadbands.OnDevicesDropDown);
 		Set(deadbands, "m_DevicesDropDown", devices);
 		foreach (string slider in new[] { "CyclicDeadband", "GyroDeadband" })
-		{
-			SettingsSlider item = Child<SettingsSlider>(deadbands.gameObject, slider);
-			item.slider = Child<Slider>(item.gameObject, "Slider");
-			UnityEventTools.AddVoidPersistentListener(item.slider.onValueChanged, slider == "CyclicDeadband" ? (UnityEngine.Events.UnityAction)deadbands.OnCyclicDeadbandSlider : deadbands.OnGyroDeadbandSlider);
-			Set(deadbands, "m_" + slider + "Slider", item);
-		}
+			Set(deadbands, "m_" + slider + "Slider", Slider(deadbands.gameObject, slider, 0, 100, _ => slider == "CyclicDeadband" ? deadbands.OnCyclicDeadbandSlider : deadbands.OnGyroDeadbandSlider));
 		return settings;
 	}
 
@@ -215,9 +210,7 @@ public static partial class Boot
 	static InputAssignItem StickRowPrefab()
 	{
 		InputAssignItem item = Child<InputAssignItem>(s_Prefabs, "InputAssignItem");
-		SettingsSwitch reverse = TxSwitch(item.gameObject, "Reverse");
-		UnityEventTools.AddPersistentListener(reverse.valueChangedEvent, item.OnReverseClick);
-		Set(item, "m_Reverse", reverse);
+		Set(item, "m_Reverse", Switch(item.gameObject, "Reverse", item.OnReverseClick));
 		Dropdown input = TxDropDown(item.gameObject, "Input");
 		UnityEventTools.AddPersistentListener(input.onValueChanged, item.OnDropDown);
 		Set(item, "m_InputDropDown", input);
@@ -239,9 +232,7 @@ public static partial class Boot
 	static GameObject FunctionRows(GameObject config)
 	{
 		FunctionsTab tab = Child<FunctionsTab>(config, "Functions");
-		SettingsSwitch normal = TxSwitch(tab.gameObject, "NormalMode");
-		normal.valueChangedEvent.AddListener(tab.OnNormalSwitch);
-		Set(tab, "m_NormalSwitch", normal);
+		Set(tab, "m_NormalSwitch", Switch(tab.gameObject, "NormalMode", tab.OnNormalSwitch));
 		GameObject row = FunctionRowPrefab();
 		foreach (bool isNormal in new[] { true, false })
 		{
@@ -269,9 +260,7 @@ public static partial class Boot
 		Set(item, "m_ChannelAssignControls", controls);
 		Set(item, "m_ChannelAssignControlPrefab", ChannelControl(Child(s_Prefabs, "ChannelAssignControl", typeof(RectTransform))).gameObject);
 		TxButton(item.gameObject, "Add", item.OnClickAddChannelControl);
-		SettingsSwitch reverse = TxSwitch(item.gameObject, "Reverse");
-		UnityEventTools.AddPersistentListener(reverse.valueChangedEvent, item.OnReverseClick);
-		Set(item, "m_Reverse", reverse);
+		Set(item, "m_Reverse", Switch(item.gameObject, "Reverse", item.OnReverseClick));
 		item.functionText = Child<Text>(item.gameObject, "Label");
 		item.bgImage = item.gameObject.AddComponent<Image>();
 		return item.gameObject;
@@ -295,10 +284,8 @@ public static partial class Boot
 		}
 		Set(range, "m_FillArea", Child(range.gameObject, "Fill", typeof(RectTransform)).GetComponent<RectTransform>());
 		control.minMaxSlider = range;
-		control.reverse = TxSwitch(go, "Reverse");
-		SettingsSwitch toggleMode = TxSwitch(go, "ToggleMode");
-		UnityEventTools.AddPersistentListener(toggleMode.valueChangedEvent, control.OnClickToggleMode);
-		Set(control, "m_ToggleMode", toggleMode);
+		control.reverse = Switch(go, "Reverse", null);
+		Set(control, "m_ToggleMode", Switch(go, "ToggleMode", control.OnClickToggleMode));
 		Dropdown channel = TxDropDown(go, "Channel");
 		UnityEventTools.AddPersistentListener(channel.onValueChanged, control.OnDropDown);
 		Set(control, "m_DropDown", channel);
@@ -371,18 +358,18 @@ public static partial class Boot
 		VtxReversePanel reverse = Child<VtxReversePanel>(vtx.gameObject, "Reverse");
 		List<SettingsSwitch> switches = new List<SettingsSwitch>();
 		foreach (string channel in channels)
-			switches.Add(VtxSwitch(reverse.gameObject, channel + "_reverse"));
+			switches.Add(Switch(reverse.gameObject, channel + "_reverse", null, channel + "_reverse"));
 		Set(reverse, "m_SettingsSwitches", switches.ToArray());
 		VtxDRandEXPPanel rates = Child<VtxDRandEXPPanel>(vtx.gameObject, "DualRates");
-		Set(rates, "m_DualRatesSwitch", VtxSwitch(rates.gameObject, "dr"));
-		Set(rates, "m_ExponentialSwitch", VtxSwitch(rates.gameObject, "expo"));
+		Set(rates, "m_DualRatesSwitch", Switch(rates.gameObject, "dr", null, "dr"));
+		Set(rates, "m_ExponentialSwitch", Switch(rates.gameObject, "expo", null, "expo"));
 
 		// Sub-trims (-100 to 100), saved by the panel a second after a change.
 		VtxSubtrimPanel subtrims = Child<VtxSubtrimPanel>(vtx.gameObject, "SubTrims");
 		List<SettingsSlider> trims = new List<SettingsSlider>();
 		foreach (string channel in channels)
 		{
-			SettingsSlider trim = VtxSlider(subtrims.gameObject, channel + "_subtrim", -100f, 100f);
+			SettingsSlider trim = Slider(subtrims.gameObject, channel + "_subtrim", -100f, 100f, s => s.OnSliderChanged, channel + "_subtrim");
 			UnityEventTools.AddVoidPersistentListener(trim.slider.onValueChanged, subtrims.OnSettingsSliderValueChanged);
 			trims.Add(trim);
 		}
@@ -393,7 +380,7 @@ public static partial class Boot
 		foreach (string channel in channels)
 		{
 			EndPointSetting setting = Child<EndPointSetting>(endPoints.gameObject, channel);
-			Set(setting, "m_SettingsSlider", new[] { VtxSlider(setting.gameObject, channel + "_epl", 0f, 150f), VtxSlider(setting.gameObject, channel + "_eph", 0f, 150f) });
+			Set(setting, "m_SettingsSlider", new[] { Slider(setting.gameObject, channel + "_epl", 0f, 150f, s => s.OnSliderChanged, channel + "_epl"), Slider(setting.gameObject, channel + "_eph", 0f, 150f, s => s.OnSliderChanged, channel + "_eph") });
 			settings.Add(setting);
 		}
 		Set(endPoints, "m_EndPointSettings", settings.ToArray());
@@ -401,11 +388,11 @@ public static partial class Boot
 		GameObject pitch = VtxCurvePanel(vtx.gameObject, "PitchCurve", "usePitCurves", VtxGraph.VtxGraphType.PitchNormalMode, VtxGraph.VtxGraphType.PitchRpmMode);
 		// Mixes: the aileron to rudder mix and its rate.
 		VtxMixesPanel mixes = Child<VtxMixesPanel>(vtx.gameObject, "Mixes");
-		Set(mixes, "m_SwitchesList", new List<SettingsSwitch> { VtxSwitch(mixes.gameObject, "mix_ail_rud") });
-		Set(mixes, "m_SlidersList", new List<SettingsSlider> { VtxSlider(mixes.gameObject, "mix_ail_rud_rate", 0f, 100f) });
+		Set(mixes, "m_SwitchesList", new List<SettingsSwitch> { Switch(mixes.gameObject, "mix_ail_rud", null, "mix_ail_rud") });
+		Set(mixes, "m_SlidersList", new List<SettingsSlider> { Slider(mixes.gameObject, "mix_ail_rud_rate", 0f, 100f, s => s.OnSliderChanged, "mix_ail_rud_rate") });
 		// Retracts: the switch and the gear channel (channels 5 to 8, stored as the channel).
 		VtxRetractsPanel retracts = Child<VtxRetractsPanel>(vtx.gameObject, "Retracts");
-		Set(retracts, "m_SwitchesList", new List<SettingsSwitch> { VtxSwitch(retracts.gameObject, "retracts") });
+		Set(retracts, "m_SwitchesList", new List<SettingsSwitch> { Switch(retracts.gameObject, "retracts", null, "retracts") });
 		SettingsDropDown gear = Child<SettingsDropDown>(retracts.gameObject, "gearChannel");
 		gear.data = gear.name;
 		gear.dropdown = TxDropDown(gear.gameObject, "DropDown");
@@ -424,7 +411,7 @@ public static partial class Boot
 	{
 		GameObject go = Child(vtx, name, typeof(RectTransform));
 		VtxPanel panel = (VtxPanel)go.AddComponent(name == "ThrottleCurve" ? typeof(VtxThrottleCurvePanel) : typeof(VtxPitchCurvePanel));
-		SettingsSwitch use = VtxSwitch(go, useCurves);
+		SettingsSwitch use = Switch(go, useCurves, null, useCurves);
 		Dropdown type = TxDropDown(go, "CurveType");
 		foreach (string curve in new[] { "Normal", "Idle Up", "Hold" })
 			type.options.Add(new Dropdown.OptionData(curve));
@@ -456,33 +443,11 @@ public static partial class Boot
 			charts.Add(Child<CP.ProChart.LineChart>(graph.gameObject, curve));
 		Set(graph, "m_LineCharts", charts);
 		Set(graph, "m_GraphTab", TxTabs(graph.gameObject, charts.ConvertAll(c => c.gameObject).ToArray()));
-		SettingsSlider value = Child<SettingsSlider>(graph.gameObject, "Value");
-		value.slider = Child<Slider>(value.gameObject, "Slider");
-		value.slider.onValueChanged.AddListener(v => graph.OnValueSliderChanged(value.eventData));
+		SettingsSlider value = Slider(graph.gameObject, "Value", 0, 100, v => () => graph.OnValueSliderChanged(v.eventData));
 		value.sliderButtonLeft = TxButton(value.gameObject, "Left", value.LeftButtonClick);
 		value.sliderButtonRight = TxButton(value.gameObject, "Right", value.RightButtonClick);
 		Set(graph, "m_ValueSlider", value);
 		return graph;
-	}
-
-	// A virtual transmitter switch, named as its row.
-	static SettingsSwitch VtxSwitch(GameObject parent, string param)
-	{
-		SettingsSwitch item = TxSwitch(parent, param);
-		item.data = param;
-		return item;
-	}
-
-	// A virtual transmitter slider, named as its row, with its range; its slider is joined to it (it tells its panel).
-	static SettingsSlider VtxSlider(GameObject parent, string param, float min, float max)
-	{
-		SettingsSlider item = Child<SettingsSlider>(parent, param);
-		item.data = param;
-		item.minValue = min;
-		item.maxValue = max;
-		item.slider = Child<Slider>(item.gameObject, "Slider");
-		UnityEventTools.AddVoidPersistentListener(item.slider.onValueChanged, item.OnSliderChanged);
-		return item;
 	}
 
 	// The switch lights in flight and at the workbench, one panel per vehicle type; the helicopter's has its
@@ -497,15 +462,6 @@ public static partial class Boot
 		indicators.m_PlanePanel = Child<SwitchIndicatorsPanel>(indicators.gameObject, "Plane");
 		indicators.m_DronePanel = Child<SwitchIndicatorsPanel>(indicators.gameObject, "Drone");
 		indicators.m_CarPanel = Child<SwitchIndicatorsPanel>(indicators.gameObject, "Car");
-	}
-
-	// A settings switch: its slider (0 off, 1 on) and the button that toggles it.
-	static SettingsSwitch TxSwitch(GameObject parent, string name)
-	{
-		SettingsSwitch item = Child<SettingsSwitch>(parent, name);
-		Set(item, "m_Slider", Child<Slider>(item.gameObject, "Slider"));
-		TxButton(item.gameObject, "Button", item.ClickToggle);
-		return item;
 	}
 
 	// A button joined to its handler (on a prefab, its copies keep the call).

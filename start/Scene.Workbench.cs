@@ -143,9 +143,7 @@ public static partial class Boot
 		config.componentConfigButtons = buttons;
 
 		var battery = ConfigPanel<ComponentConfigBattery>(d, "wbbattery");
-		SettingsSwitch emulate = Switch(battery.gameObject, "Emulate");
-		emulate.valueChangedEvent.AddListener(battery.OnEmulationEnabledValueChanged);
-		Set(battery, "m_EmulationEnabledSwitch", emulate);
+		Set(battery, "m_EmulationEnabledSwitch", Switch(battery.gameObject, "Emulate", battery.OnEmulationEnabledValueChanged));
 
 		var fuel = ConfigPanel<ComponentConfigFuel>(d, "wbfuel");
 		Drop(fuel, "FuelNitro", fuel.OnFuelNitroDropdownChanged, "5%", "10%", "15%", "20%", "25%", "30%");
@@ -157,19 +155,17 @@ public static partial class Boot
 		Drop(horn, "ServoHornBall", horn.OnServoHornBallDropdownChange, "Inner Hole", "Middle Hole", "Outer Hole");
 
 		var mount = ConfigPanel<ComponentConfigMotorMount>(d, "wbmotormount");
-		Set(mount, "m_SideThrustSlider", Slider(mount.gameObject, "SideThrust", -10, 10));
-		Set(mount, "m_DownThrustSlider", Slider(mount.gameObject, "DownThrust", -10, 10));
+		Set(mount, "m_SideThrustSlider", Slider(mount.gameObject, "SideThrust", -10, 10, s => s.OnSliderChanged, stepped: true));
+		Set(mount, "m_DownThrustSlider", Slider(mount.gameObject, "DownThrust", -10, 10, s => s.OnSliderChanged, stepped: true));
 
 		var governor = ConfigPanel<ComponentConfigGovernor>(d, "wbgovernor");
 		Drop(governor, "GovernorMode", governor.OnGovernorModeChanged, "Off", "On", "Sensitivity");
-		SettingsSwitch normal = Switch(governor.gameObject, "Normal");
-		normal.valueChangedEvent.AddListener(governor.OnNormalSwitchChanged);
-		Set(governor, "m_NormalSwitch", normal);
+		Set(governor, "m_NormalSwitch", Switch(governor.gameObject, "Normal", governor.OnNormalSwitchChanged));
 		Set(governor, "m_RpmPanel", Child(governor.gameObject, "RpmPanel", typeof(RectTransform)));
 		Set(governor, "m_NormalPanel", Child(governor.gameObject, "NormalPanel", typeof(RectTransform)));
 		foreach (string n in new[] { "", "0", "1", "2" })
 		{
-			SettingsSlider rpm = Slider(governor.gameObject, "Rpm" + n, 0, 1000);
+			SettingsSlider rpm = Slider(governor.gameObject, "Rpm" + n, 0, 1000, s => s.OnSliderChanged, stepped: true);
 			rpm.slider.onValueChanged.AddListener(v => governor.OnGovernorRpmChanged());
 			Set(governor, "m_GovernorRpmSlider" + n, rpm);
 		}
@@ -181,18 +177,18 @@ public static partial class Boot
 		// the code is there, the decay time (first of the main group) and the gyro sense switch hold controls.
 		var flybarless = ConfigPanel<ComponentConfigFlybarless>(d, "wbflybarless");
 		flybarless.gameObject.AddComponent<FlEqHelperService>();
-		SettingsSlider decay = Slider(flybarless.gameObject, "Decay", 0, 100);
+		SettingsSlider decay = Slider(flybarless.gameObject, "Decay", 0, 100, s => s.OnSliderChanged, stepped: true);
 		decay.data = "FlEqVBarDecayTime";
 		foreach (string group in new[] { "M2", "M3", "M4", "M5", "M6", "T1", "T2", "T3", "T4" })
 			Set(flybarless, "m_Sliders" + group, new SettingsSlider[0]);
 		Set(flybarless, "m_SlidersM1", new[] { decay });
-		Set(flybarless, "m_ReverseGyroSenseSwitch", Switch(flybarless.gameObject, "GyroSense", "FlEqGyroReverse"));
+		Set(flybarless, "m_ReverseGyroSenseSwitch", Switch(flybarless.gameObject, "GyroSense", null, "FlEqGyroReverse"));
 		foreach (string side in new[] { "Left", "Right", "Centre" })
 			Set(flybarless, "m_" + side + "ServoReverse", new SettingsSwitch[0]);
 
 		var planeGyro = ConfigPanel<FixedWingGyroPanel>(d, "wbplanegyro");
-		Set(planeGyro, "m_PropStabSwitch", Switch(planeGyro.gameObject, "PropStab", "FlEqPlaneGyroPropStab"));
-		SettingsSlider rudder = Slider(planeGyro.gameObject, "Rudder", 0, 1);
+		Set(planeGyro, "m_PropStabSwitch", Switch(planeGyro.gameObject, "PropStab", null, "FlEqPlaneGyroPropStab"));
+		SettingsSlider rudder = Slider(planeGyro.gameObject, "Rudder", 0, 1, s => s.OnSliderChanged, stepped: true);
 		rudder.data = "FlEqPlaneGyroRudderRateGain";
 		Set(planeGyro, "m_Sliders", new List<SettingsSlider> { rudder });
 
@@ -207,7 +203,7 @@ public static partial class Boot
 		Set(blades, "m_EditPanel", Child(blades.gameObject, "Edit", typeof(RectTransform)));
 
 		var weight = ConfigPanel<WeightPanel>(d, "wbweight");
-		Set(weight, "m_WeightSlider", Slider(weight.gameObject, "Weight", 0, 200));
+		Set(weight, "m_WeightSlider", Slider(weight.gameObject, "Weight", 0, 200, s => s.OnSliderChanged, stepped: true));
 
 		config.panels = d.GetComponentsInChildren<ComponentConfigPanel>(true);
 		config.defaultPanel = Child<ComponentConfigPanel>(d, "Default");
@@ -232,33 +228,6 @@ public static partial class Boot
 		drop.onValueChanged.AddListener(changed);
 		Set(panel, "m_" + name + "Dropdown", drop);
 		return drop;
-	}
-
-	// A settings slider: its slider and its step buttons, found by their names.
-	static SettingsSlider Slider(GameObject parent, string name, float min, float max)
-	{
-		SettingsSlider slider = Child<SettingsSlider>(parent, name);
-		slider.minValue = min;
-		slider.maxValue = max;
-		slider.slider = Child<Slider>(slider.gameObject, "Slider");
-		slider.slider.onValueChanged.AddListener(v => slider.OnSliderChanged());
-		slider.sliderButtonLeft = Child<Button>(slider.gameObject, "SliderButtonLeft");
-		slider.sliderButtonLeft.onClick.AddListener(slider.LeftButtonClick);
-		slider.sliderButtonRight = Child<Button>(slider.gameObject, "SliderButtonRight");
-		slider.sliderButtonRight.onClick.AddListener(slider.RightButtonClick);
-		return slider;
-	}
-
-	// An on/off switch: its slider and the button that toggles it.
-	static SettingsSwitch Switch(GameObject parent, string name, string data = "")
-	{
-		SettingsSwitch s = Child<SettingsSwitch>(parent, name);
-		Set(s, "m_Slider", Child<Slider>(s.gameObject, "Slider"));
-		Button button = Child<Button>(s.gameObject, "Button");
-		button.onClick.AddListener(s.ClickToggle);
-		Set(s, "m_Button", button);
-		s.data = data;
-		return s;
 	}
 
 	// The component selector: the model's parts, its name, and the hue presets of a helicopter (original colours
@@ -317,8 +286,8 @@ public static partial class Boot
 			button.onClick.AddListener(m.Value);
 			Set(settings, "m_" + m.Key + "Btn", toggle);
 		}
-		Slider(multi, "RollP", 0, 100).settingName = "Pid/Roll/P";
-		Slider(multi, "RollRate", 0, 1000).settingName = "Rates/Roll";
+		Slider(multi, "RollP", 0, 100, s => s.OnSliderChanged, stepped: true).settingName = "Pid/Roll/P";
+		Slider(multi, "RollRate", 0, 1000, s => s.OnSliderChanged, stepped: true).settingName = "Rates/Roll";
 	}
 
 	static SettingsSlider[] TuningSliders(GameObject dialog, UnityAction changed, params string[] data)
@@ -326,7 +295,7 @@ public static partial class Boot
 		SettingsSlider[] sliders = new SettingsSlider[data.Length];
 		for (int i = 0; i < data.Length; i++)
 		{
-			sliders[i] = Slider(dialog, data[i], 0, 100);
+			sliders[i] = Slider(dialog, data[i], 0, 100, s => s.OnSliderChanged, stepped: true);
 			sliders[i].slider.onValueChanged.AddListener(v => changed());
 			sliders[i].data = data[i];
 		}
@@ -343,22 +312,15 @@ public static partial class Boot
 			charts.Add(Child<LineChart>(curve.gameObject, c));
 		Set(curve, "m_Charts", charts);
 		// The tabs: a toggle button per chart (the first one on), each showing its chart.
-		TabButtonsUI tabs = Child<TabButtonsUI>(curve.gameObject, "Tabs");
-		ToggleButtonGroup group = tabs.gameObject.AddComponent<ToggleButtonGroup>();
-		group.toggleButtons = new[] { CameraButton(group, "LiftTab"), CameraButton(group, "DragTab"), CameraButton(group, "MomentTab") };
-		group.toggleMode = ToggleButtonGroup.ToggleMode.ToggleModeHighlight;
-		group.toggleButtons[0].isActivated = true;
-		tabs.buttons = group.toggleButtons;
-		tabs.panels = charts.ConvertAll(c => c.gameObject).ToArray();
-		Set(curve, "m_GraphTab", tabs);
+		Set(curve, "m_GraphTab", TxTabs(curve.gameObject, charts.ConvertAll(c => c.gameObject).ToArray()));
 		Set(curve, "m_TranslateButtons", Child<ArrowButtons>(curve.gameObject, "Translate"));
 		Set(curve, "m_ScaleButtons", Child<ArrowButtons>(curve.gameObject, "Scale"));
 		// The value slider's change writes the chosen point (the handler reads the slider itself).
-		SettingsSlider value = Slider(curve.gameObject, "Value", -100, 100);
+		SettingsSlider value = Slider(curve.gameObject, "Value", -100, 100, s => s.OnSliderChanged, stepped: true);
 		value.slider.onValueChanged.AddListener(v => curve.OnValueSliderChanged(0));
 		Set(curve, "m_ValueSlider", value);
-		Set(curve, "m_TranslateSlider", Slider(curve.gameObject, "TranslateBy", 0, 10));
-		Set(curve, "m_ScaleSlider", Slider(curve.gameObject, "ScaleBy", 0, 1));
+		Set(curve, "m_TranslateSlider", Slider(curve.gameObject, "TranslateBy", 0, 10, s => s.OnSliderChanged, stepped: true));
+		Set(curve, "m_ScaleSlider", Slider(curve.gameObject, "ScaleBy", 0, 1, s => s.OnSliderChanged, stepped: true));
 		Set(panel, "m_Curve", curve);
 		Child<Button>(panel.gameObject, "Open").onClick.AddListener(panel.ClickOpen);
 		Child<Button>(panel.gameObject, "Save").onClick.AddListener(panel.ClickSave);
