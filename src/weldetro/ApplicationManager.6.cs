@@ -18,7 +18,6 @@ namespace weldetro
             if (isQuitting)
                 return;
 
-            UpdateMousePosition();
             UpdateMouseButtonInput();
 
             WeldetroInputManager weldetroInputManager = WeldetroInputManager.instance;
@@ -46,6 +45,7 @@ namespace weldetro
                 return;
             }
 
+            UpdateMousePosition();
             WeldetroInputManager weldetroInputManager = WeldetroInputManager.instance;
             weldetroInputManager.UpdateWeldetroInputState(ref m_InputState);
 

@@ -165,6 +165,18 @@ namespace Weldetro.Tests
 			Assert.True(UIStateManager.instance.m_DebugMenu.activeInHierarchy);
 		}
 
+		// The mouse's move is read in the frame it is made (the cameras' orbits read it each frame), also in a frame with no
+		// physics step.
+		[Fact]
+		public void MouseMoveIsReadInTheFrameItIsMade()
+		{
+			ApplicationManager app = Booted.app;
+			Time.fixedDeltaTime = 1f;
+			FrameLoop.MoveMouse(Input.mousePosition + new Vector3(96f, 0f, 0f));
+			FrameLoop.Step();
+			Assert.Equal(96f / Screen.width, app.mouseDelta.x);
+		}
+
 		// Job 4: quit: the core and the managers are torn down and the quit is let through (ApplicationManager's
 		// OnApplicationQuit no longer cancels it). The frame loop is not run into the quit itself: the program's own
 		// MultiplayerConnector.OnApplicationQuit kills the process, which would end the test host.
