@@ -13,7 +13,8 @@ public static partial class Boot
 		Transmitter transmitter = BootManager<Transmitter>();
 		Set(transmitter, "m_TransmitterCalibration", Child<TransmitterCalibration>(transmitter.gameObject, "Calibration"));
 
-		SetupWizardDialog setupWizard = SetupWizard();
+		SetupWizardDialog setupWizard = SetupWizard(s_Canvas);
+		Set(s_UI, "m_SetupWizard", setupWizard);
 		// The input configuration's tabs, in their order: profiles, device and deadband settings, stick channels,
 		// switch functions, live axes and buttons.
 		InputConfiguration config = s_UI.inputConfiguration;
@@ -29,7 +30,7 @@ public static partial class Boot
 		Set(config, "m_TransmittersToggleButton", tabs.buttons[0]);
 		Set(config, "m_CalibrationWizard", CalibrationWizard(config));
 		TxButton(config.gameObject, "Close", config.ClickClose);
-		Set(config, "m_InputWizard", InputWizard(config, setupWizard, (TxWizardDialog)Field(s_UI.transmittersPanel, "m_Wizard").GetValue(s_UI.transmittersPanel)));
+		Set(config, "m_InputWizard", InputWizard(config));
 		VirtualTxPanels(s_UI.virtualTransmitter);
 		IndicatorPanels(s_UI.switchIndicators);
 		// The start menu's buttons for the input configuration and the set-up wizard (the UI state manager's handlers).
@@ -125,12 +126,13 @@ public static partial class Boot
 		return wizard;
 	}
 
-	// The set-up wizard (UIManager's, shown on the first run and from the transmitters tab): language and
-	// flybarless response on its first page, transmitter make, adapter and device on its second; its close and
-	// finish buttons.
-	static SetupWizardDialog SetupWizard()
+	// A set-up wizard (UIManager's, shown on the first run and from the transmitters tab, and the input wizard's own):
+	// language and flybarless response on its first page, transmitter make, adapter and device on its second; its close
+	// button, and the button sets that its pages show: next on the first, previous and next on one between, previous
+	// and finish on the last.
+	static SetupWizardDialog SetupWizard(GameObject parent)
 	{
-		GameObject go = Child(s_Canvas, "SetupWizard", typeof(RectTransform));
+		GameObject go = Child(parent, "SetupWizard", typeof(RectTransform));
 		go.SetActive(false);
 		SetupWizardDialog wizard = go.AddComponent<SetupWizardDialog>();
 		GameObject first = Child(go, "Preferences", typeof(RectTransform)), second = Child(go, "Transmitter", typeof(RectTransform));
@@ -146,8 +148,15 @@ public static partial class Boot
 		Set(wizard, "m_DevicesDropDown", devices);
 		GameObject buttons = Child(go, "Buttons", typeof(RectTransform));
 		TxButton(buttons, "Close", wizard.ClickClose);
-		TxButton(buttons, "Finish", wizard.ClickFinish);
-		Set(s_UI, "m_SetupWizard", wizard);
+		GameObject firstButtons = Child(buttons, "First", typeof(RectTransform)), normalButtons = Child(buttons, "Normal", typeof(RectTransform)), lastButtons = Child(buttons, "Last", typeof(RectTransform));
+		TxButton(firstButtons, "Next", wizard.ClickNextPage);
+		TxButton(normalButtons, "Previous", wizard.ClickPreviousPage);
+		TxButton(normalButtons, "Next", wizard.ClickNextPage);
+		TxButton(lastButtons, "Previous", wizard.ClickPreviousPage);
+		TxButton(lastButtons, "Finish", wizard.ClickFinish);
+		wizard.firstPageButtons = firstButtons;
+		wizard.normalPageButtons = normalButtons;
+		wizard.lastPageButtons = lastButtons;
 		return wizard;
 	}
 
@@ -173,6 +182,9 @@ public static partial class Boot
 
 		InputSettingsPanel deadbands = Child<InputSettingsPanel>(settings, "Deadbands");
 		Set(deadbands, "m_BindButton", TxButton(deadbands.gameObject, "Bind", deadbands.ClickBind));
+		TxButton(deadbands.gameObject, "Reset", deadbands.OnResetClick);
+		TxButton(deadbands.gameObject, "Save", deadbands.ClickSave);
+		TxButton(deadbands.gameObject, "Import", deadbands.ClickImport);
 		adapter = TxDropDown(deadbands.gameObject, "Adapter");
 		adapter.onValueChanged.AddListener(deadbands.OnAdapterDropDown);
 		adapter.onValueChanged.AddListener(deadbands.OnTxModeDropDown);
@@ -190,18 +202,19 @@ public static partial class Boot
 		return settings;
 	}
 
-	// The sticks tab: one tab per vehicle type (heli, plane, drone, car, truck), each with its rows of stick functions,
-	// made from the row prefab by the panel's own editor set-up (InputAssignPanel.Setup).
+	// The sticks tab: one tab per vehicle type (heli, plane, drone, car), each with its rows of stick functions, made
+	// from the row prefab by the panel's own editor set-up (InputAssignPanel.Setup). It has no truck tab: the code
+	// reads no m_TruckPanel and makes no rows without a content, and a truck's rows would write into the heli map
+	// (Transmitter.GetModelTypeAsString has no truck).
 	static GameObject StickRows(GameObject config)
 	{
 		InputAssignPanel panel = Child<InputAssignPanel>(config, "Sticks");
-		string[] types = { "Heli", "Plane", "Drone", "Car", "Truck" };
+		string[] types = { "Heli", "Plane", "Drone", "Car" };
 		GameObject[] panels = new GameObject[types.Length];
 		for (int t = 0; t < types.Length; t++)
 		{
 			panels[t] = Child(panel.gameObject, types[t], typeof(RectTransform));
-			if (types[t] != "Truck") // (m_TruckPanel is not read)
-				Set(panel, "m_" + types[t] + "Panel", panels[t]);
+			Set(panel, "m_" + types[t] + "Panel", panels[t]);
 			Set(panel, "m_" + types[t] + "PanelContent", Child(panels[t], "Content", typeof(RectTransform)));
 		}
 		Set(panel, "m_InputAssignPrefab", StickRowPrefab());
@@ -348,15 +361,16 @@ public static partial class Boot
 		return go.AddComponent<InputCalibrationPanel>();
 	}
 
-	// The input wizard, on the set-up wizard's own object (so it is there whenever the set-up wizard shows, on the first
-	// run too), shown also by the input configuration's button: the set-up wizard, then the custom transmitter wizard
-	// where the chosen make needs one.
-	static InputSetupWizard InputWizard(InputConfiguration config, SetupWizardDialog setupWizard, TxWizardDialog txWizard)
+	// The input wizard over the input configuration, shown by its button and hidden when done: its own set-up wizard,
+	// then its own custom transmitter wizard where the chosen make needs one; both save the selected profile.
+	static InputSetupWizard InputWizard(InputConfiguration config)
 	{
-		InputSetupWizard wizard = setupWizard.gameObject.AddComponent<InputSetupWizard>();
-		Set(wizard, "m_SetupWizard", setupWizard);
-		Set(wizard, "m_Wizard", txWizard);
 		TxButton(config.gameObject, "SetupWizard", config.ClickShowInputWizard);
+		GameObject go = Child(config.gameObject, "InputWizard", typeof(RectTransform));
+		go.SetActive(false);
+		InputSetupWizard wizard = go.AddComponent<InputSetupWizard>();
+		Set(wizard, "m_SetupWizard", SetupWizard(go));
+		Set(wizard, "m_Wizard", TxWizard(go));
 		return wizard;
 	}
 

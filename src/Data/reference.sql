@@ -80,13 +80,16 @@ CREATE TABLE options (
 -- not reversed. Function names per type are the code's channel lists (Transmitter
 -- spektrumChannelNames, spektrumChannelPlaneNames); drones fly on the four sticks and cars on
 -- throttle and steering (ApplicationManager.UpdateRxmapData keeps only those two mapped).
--- The switch functions (type misc) are added by the code itself (WeldetroInputManager).
+-- The switch functions (type misc) are added by the code itself (WeldetroInputManager); a helicopter's rpm
+-- switches, which the functions tab reads and writes by name, follow its eleven channels (12 to 14, as the
+-- code numbers them among the switch functions).
 INSERT INTO rx_map (channel, value, type, cmap, reverse, emulation)
 SELECT f.column1, f.column2, f.column3, f.column1 - 1, 'false', m.column1
 FROM (VALUES
 	(1, 'Throttle', 'heli'), (2, 'Aileron', 'heli'), (3, 'Elevator', 'heli'), (4, 'Rudder', 'heli'),
 	(5, 'Gyro', 'heli'), (6, 'Collective Pitch', 'heli'), (7, 'Aux2', 'heli'), (8, 'Aux3', 'heli'),
 	(9, 'Normal', 'heli'), (10, 'IdleUp', 'heli'), (11, 'ThrottleHold', 'heli'),
+	(12, 'RPM1', 'heli'), (13, 'RPM2', 'heli'), (14, 'RPM3', 'heli'),
 	(1, 'Throttle', 'plane'), (2, 'Aileron', 'plane'), (3, 'Elevator', 'plane'), (4, 'Rudder', 'plane'),
 	(5, 'Gear', 'plane'), (6, 'Flaps', 'plane'), (7, 'Aux2', 'plane'), (8, 'Aux3', 'plane'),
 	(9, 'Normal', 'plane'), (10, 'IdleUp', 'plane'), (11, 'ThrottleHold', 'plane'),

@@ -60,3 +60,17 @@ INSERT INTO settings (param, value) VALUES ('firstrun', 'true');
 -- The HUD and visual transmitter visibility (UIStateManager.RestoreDialogState parses it on entering the
 -- workbench or flight; SaveDialogState updates it): both hidden until the user shows them (the HUD with Q).
 INSERT INTO settings (param, value) VALUES ('ui_visibility_state', '{"bHudVisible":false,"bVisualTxVisible":false}');
+
+-- The transmitter map of the default make (Spektrum, ApplicationManager.UpdateRxmapData) that a new install flies with:
+-- its helicopter and plane rows as refdb.rx_map has them (reference.sql); the program adds the drone, car and switch
+-- rows itself when they are missing (UpdateRxmapData), but not these.
+INSERT INTO rx_map (channel, value, type, cmap, reverse, emulation)
+SELECT column1, column2, column3, column1 - 1, 'false', 'Spektrum'
+FROM (VALUES
+	(1, 'Throttle', 'heli'), (2, 'Aileron', 'heli'), (3, 'Elevator', 'heli'), (4, 'Rudder', 'heli'),
+	(5, 'Gyro', 'heli'), (6, 'Collective Pitch', 'heli'), (7, 'Aux2', 'heli'), (8, 'Aux3', 'heli'),
+	(9, 'Normal', 'heli'), (10, 'IdleUp', 'heli'), (11, 'ThrottleHold', 'heli'),
+	(12, 'RPM1', 'heli'), (13, 'RPM2', 'heli'), (14, 'RPM3', 'heli'),
+	(1, 'Throttle', 'plane'), (2, 'Aileron', 'plane'), (3, 'Elevator', 'plane'), (4, 'Rudder', 'plane'),
+	(5, 'Gear', 'plane'), (6, 'Flaps', 'plane'), (7, 'Aux2', 'plane'), (8, 'Aux3', 'plane'),
+	(9, 'Normal', 'plane'), (10, 'IdleUp', 'plane'), (11, 'ThrottleHold', 'plane'));

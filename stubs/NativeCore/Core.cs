@@ -49,7 +49,7 @@ namespace NativeCore
 		internal static string systemSettingsJson = string.Empty;
 
 		// The transmitter data the core flies with: each receiver channel's axis (cmap) and reverse,
-		// from the rx_map rows of one model type, read again when the game says the map changed.
+		// from the rx_map rows of one model type (the created model's), read again when the game says the map changed.
 		static string s_TxDataType = "heli";
 		static readonly Dictionary<int, KeyValuePair<int, bool>> s_TxChannels = new Dictionary<int, KeyValuePair<int, bool>>();
 
@@ -197,8 +197,10 @@ namespace NativeCore
 			case "addModelFromRefDB":
 			case "setDefaultModel":
 				// From the start menu, or a first run's default model: the copy is chosen, and the workbench or
-				// scenery that follows loads it.
+				// scenery that follows loads it. Once the default model is given, the first run is over.
 				AddModel(data.arg1, data.arg2);
+				if (eventName == "setDefaultModel")
+					CoreDatabase.Execute("UPDATE settings SET value = 'false' WHERE param = 'firstrun'", null);
 				break;
 			case "addModel":
 				if (AddModel(data.arg1, data.arg2) > 0)
@@ -344,6 +346,9 @@ namespace NativeCore
 			var setup = new PluginEvent();
 			setup.arg1 = model.prefab;
 			CoreWorld.modelSetupData = Ask("getModelSetupData", setup);
+			// The model flies with the map of its type.
+			if (!string.IsNullOrEmpty(CoreWorld.modelSetupData))
+				LoadTxData(TxDataType((int)JObject.Parse(CoreWorld.modelSetupData)["flightData"]["modelType"]));
 
 			var data = new PluginEvent();
 			data.type = EventLoadModel;
@@ -542,6 +547,27 @@ namespace NativeCore
 				if (!int.TryParse(cmap, out axis))
 					axis = cmap.StartsWith("{") ? (int)(JObject.Parse(cmap)["axis"] ?? -1) : -1;
 				s_TxChannels[Util.GetFieldValueAsInt(row, "channel")] = new KeyValuePair<int, bool>(axis, Util.GetFieldValue(row, "reverse") == "true");
+			}
+		}
+
+		/// <summary>
+		/// The rx_map type of a Model.ModelType, as the game names them (Transmitter.GetModelTypeAsString): any other
+		/// type flies the heli map.
+		/// </summary>
+		static string TxDataType(int modelType)
+		{
+			switch ((weldetro.Model.ModelType)modelType)
+			{
+			case weldetro.Model.ModelType.E_MODEL_TYPE_PLANE:
+				return "plane";
+			case weldetro.Model.ModelType.E_MODEL_TYPE_CAR:
+				return "car";
+			case weldetro.Model.ModelType.E_MODEL_TYPE_MULTI_ROTOR:
+				return "drone";
+			case weldetro.Model.ModelType.E_MODEL_TYPE_MISC:
+				return "misc";
+			default:
+				return "heli";
 			}
 		}
 

@@ -182,26 +182,29 @@ namespace Weldetro.Tests
 			Assert.True(Booted.Get<bool>(app, "allowQuitting"));
 		}
 
-		// Job 5: fly a model, every frame: the stick goes to the core; the core's state poses the loaded model, and the
-		// HUD (shown with Q) shows the core's speed, step and input rates and head speed.
+		// Job 5: fly a model, every frame: on a new install's first run, the set-up wizard finished with the transmitter plugged
+		// in, the stick goes to the core; the core's state poses the loaded model, and the HUD (shown with Q) shows the
+		// core's speed, step and input rates and head speed.
 		[Fact]
 		public void StickReachesTheCoreAndTheCoreStatePosesTheModelAndFillsTheHud()
 		{
 			ApplicationManager app = Booted.app;
-			// The channel map stored by an earlier session: the elevator channel (3) on axis 2.
-			DatabaseManager db = DatabaseManager.instance;
-			db.ExecuteQuery("INSERT INTO rx_map (channel, value, type, cmap, reverse) VALUES (3, 'Elevator', 'heli', 2, 'false')");
-			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
-			db.SetSetting("adapter_mode", "usb");
-			db.SetSetting("selectedJoystick", "Test Tx");
 			Rewired.Joystick stick = Rewired.ReInput.controllers.AddJoystick("Test Tx", 8, 4);
 			Hud hud = UIManager.instance.hud;
 			try
 			{
+				SetupWizardDialog wizard = UIManager.instance.setupWizard;
+				FrameLoop.Step();
+				Booted.Click(wizard, "Buttons/First/Next");
+				FrameLoop.Step();
+				UnityEngine.UI.Dropdown devices = wizard.transform.Find("Transmitter/Devices").GetComponent<UnityEngine.UI.Dropdown>();
+				devices.value = devices.options.FindIndex(o => o.text == "Test Tx");
+				Booted.Click(wizard, "Buttons/Last/Finish");
+				GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
 				stick.SetAxisRaw(2, 0.5f);
 				Assert.True(Booted.RunUntil(() => app.weldetroState.playerInputState.rawAxes[2] > 0.49f, 120));
 				Assert.Equal(0.5f, CoreWorld.inputState.playerInputState.axes[2], 4);
-				// The stored map is the core's from the start.
+				// The map a new install ships is the core's: the elevator channel (3) on axis 2.
 				Assert.Equal(2, app.weldetroState.playerInputState.map[2]);
 				Assert.Equal(0.5f, app.weldetroState.playerInputState.functions[2], 4);
 
@@ -287,12 +290,15 @@ namespace Weldetro.Tests
 		}
 
 		// Job 8: drive a car: the shipped car, picked in the hangar, is loaded with its wheels, which the core poses; the
-		// core's engine rpm drives its nitro muffler in flight.
+		// core flies it with the car's map (its steering, channel 2, stored on axis 5), and its engine rpm drives its nitro
+		// muffler in flight.
 		[Fact]
 		public void CarWheelsAndMufflerFollowTheCore()
 		{
 			ApplicationManager app = Booted.app;
+			DatabaseManager.instance.ExecuteQuery("UPDATE rx_map SET cmap = 5 WHERE type = 'car' AND value = 'Aileron'");
 			GoTo(app, AppState.WELDETRO_STATE_FLIGHT, "Car");
+			Assert.True(Booted.RunUntil(() => app.weldetroState.playerInputState.map[1] == 5, 10));
 			Model car = app.modelController.modelAvatar;
 			Assert.Equal(Model.ModelType.E_MODEL_TYPE_CAR, car.modelType);
 			Assert.True(JsonUtility.FromJson<weldetro.json.model_physics_setup_data>(CoreWorld.modelSetupData).flightData.isNitro);

@@ -93,14 +93,24 @@ namespace Weldetro.Tests
 			return UIManager.instance.transmittersPanel;
 		}
 
-		// Adds a transmitter as the user does: the add button opens the set-up wizard, the make is chosen, finish.
+		// A set-up wizard's second page (make, adapter, device) shown by its Next button; its buttons follow in the next frame.
+		static void NextPage(SetupWizardDialog wizard)
+		{
+			FrameLoop.Step();
+			Booted.Click(wizard, "Buttons/First/Next");
+			FrameLoop.Step();
+		}
+
+		// Adds a transmitter as the user does: the add button opens the set-up wizard, the make is chosen on its second page,
+		// finish.
 		static void AddTransmitter(TransmittersPanel panel, string make)
 		{
 			Booted.Click(panel, "AddTransmitter");
 			SetupWizardDialog wizard = UIManager.instance.setupWizard;
 			Assert.True(wizard.gameObject.activeInHierarchy);
+			NextPage(wizard);
 			In<Dropdown>(wizard, "Make").value = Booted.app.GetTxMakes().IndexOf(make);
-			Booted.Click(wizard, "Buttons/Finish");
+			Booted.Click(wizard, "Buttons/Last/Finish");
 		}
 
 		// The file dialog that the panels open, and the user picking a file (or a folder and a name) in it and submitting
@@ -116,7 +126,8 @@ namespace Weldetro.Tests
 			Booted.Click(browser, browser.transform.Find("OpenButtons").gameObject.activeSelf ? "OpenButtons/Open" : "SaveButtons/Save");
 		}
 
-		// Job 10: transmitter profiles: added through the set-up wizard, renamed, selected and deleted on their icons.
+		// Job 10: transmitter profiles: added through the set-up wizard (the profiles there are left as they were),
+		// renamed, selected and deleted on their icons.
 		[Fact]
 		public void ProfilesAreAddedRenamedSelectedAndDeleted()
 		{
@@ -124,7 +135,9 @@ namespace Weldetro.Tests
 			int before = panel.transmitterIcons.Count;
 			foreach (string make in new[] { "Spektrum", "JR" })
 			{
+				string[] profiles = tx.transmitterProfiles.Profiles.Select(p => JsonUtility.ToJson(p)).ToArray();
 				AddTransmitter(panel, make);
+				Assert.Equal(profiles, tx.transmitterProfiles.Profiles.Take(profiles.Length).Select(p => JsonUtility.ToJson(p)));
 				Assert.True(panel.transmitterIcons.Last().isSelected);
 				Assert.Equal(make, tx.currentProfile.name);
 				Assert.Equal(tx.currentProfile.guid, db.GetSetting("selectedTxProfile"));
@@ -185,6 +198,8 @@ namespace Weldetro.Tests
 			var panel = TransmittersTab();
 			var wizard = Booted.Get<TxWizardDialog>(panel, "m_Wizard");
 			int before = tx.transmitterProfiles.Profiles.Count;
+			int selected = tx.transmitterProfiles.SelectedProfile;
+			string kept = JsonUtility.ToJson(tx.currentProfile);
 			AddTransmitter(panel, "Custom");
 			Assert.True(wizard.gameObject.activeInHierarchy);
 			FrameLoop.Step();
@@ -204,6 +219,8 @@ namespace Weldetro.Tests
 			Booted.Click(wizard, "Buttons/Finish");
 			Assert.False(wizard.gameObject.activeSelf);
 			Assert.Equal(before + 1, tx.transmitterProfiles.Profiles.Count);
+			// The new profile holds the map; the one selected before keeps its own.
+			Assert.Equal(kept, JsonUtility.ToJson(tx.transmitterProfiles.Profiles[selected]));
 			Assert.Equal(2, CmapAxis("Collective Pitch"));
 			Assert.Contains("\"axis\":2", tx.currentProfile.functions.First(c => c.value == "Collective Pitch").cmap);
 			// The wizard told the core that the map changed: channel 6 (Collective Pitch) on axis 2.
@@ -297,36 +314,62 @@ namespace Weldetro.Tests
 		static InputAssignItem StickRow(string function) => In<InputAssignPanel>(config, "Sticks").gameObject.GetComponentsInChildren<InputAssignItem>(true)
 			.First(i => i.function == function && i.modelType == Model.ModelType.E_MODEL_TYPE_HELICOPTER);
 
-		// Job 15: export the controller map from the device panel and import it over a changed mapping; the transmitters
-		// panel, which hears the same dialog, adds no profile.
+		// A settings tab panel's export of the controller map (its Save) to a file of that name, which holds the live map: each
+		// stick function's axis and reverse as the rx_map row of its function and type has them.
+		static joystick_map_data Export(Component panel, string name)
+		{
+			Booted.Click(panel, "Save");
+			Submit(docs, name);
+			var saved = JsonUtility.FromJson<joystick_map_data>(File.ReadAllText(Directory.GetFiles(docs, name + ".*map").Single()));
+			foreach (var f in saved.functions)
+			{
+				string cmap = Booted.Value("select cmap from rx_map where value = $0 and type = $1", f.function, f.modelType);
+				Assert.Equal(int.TryParse(cmap, out int axis) ? axis : JsonUtility.FromJson<CMapData>(cmap).axis, f.channel);
+				Assert.Equal(f.reverse ? "true" : "false", Booted.Value("select reverse from rx_map where value = $0 and type = $1", f.function, f.modelType));
+			}
+			return saved;
+		}
+
+		// Job 15: export the controller map from the device panel after a first run, and from the deadband panel after a reset
+		// to the make's preset: the file holds the live map; import it over a changed mapping. The transmitters panel,
+		// which hears the same dialog, adds no profile. Starts the program afresh and leaves it to be started afresh.
 		[Fact]
 		public void ControllerMapIsExportedAndImported()
 		{
-			var profile = UseProfile("Jeti");
-			Open();
-			Tab("Sticks");
-			var item = StickRow("Rudder");
-			Tab("Settings");
-			var panel = config.GetComponentInChildren<TxDevicePanel>();
-			Booted.Click(panel, "Save");
-			Submit(docs, "sticks");
-			var saved = JsonUtility.FromJson<joystick_map_data>(File.ReadAllText(Directory.GetFiles(docs, "sticks.*map").Single()));
-			Assert.Equal(3, saved.functions.Single(f => f.function == "Rudder" && f.modelType == "heli").channel);
-			Assert.Empty(Directory.GetFiles(docs, "sticks*tx"));
-			// The rows of the tabs not shown were set up when the dialog first showed: none is written unassigned.
-			Assert.DoesNotContain(saved.functions, f => f.channel == -1);
-			Tab("Sticks");
-			Booted.Click(item, "Next");
-			Assert.Equal(4, CmapAxis("Rudder"));
-			int profiles = tx.transmitterProfiles.Profiles.Count;
-			Tab("Settings");
-			Booted.Click(panel, "Import");
-			Submit(Directory.GetFiles(docs, "sticks.*map").Single());
-			Assert.Equal(3, CmapAxis("Rudder"));
-			Assert.Equal(3, item.cmap);
-			Assert.Equal(profiles, tx.transmitterProfiles.Profiles.Count);
-			Close();
-			Drop(profile);
+			try
+			{
+				FrameLoop.Reset();
+				Open();
+				Tab("Sticks");
+				var item = StickRow("Aileron");
+				Tab("Settings");
+				var panel = config.GetComponentInChildren<TxDevicePanel>();
+				var deadbands = config.GetComponentInChildren<InputSettingsPanel>();
+				// The rows of the tabs not shown were set up when the dialog first showed: none is written unassigned.
+				Assert.DoesNotContain(Export(panel, "first").functions, f => f.channel == -1);
+				Booted.Click(deadbands, "Reset");
+				Tab("Sticks");
+				Booted.Click(item, "Next");
+				Tab("Settings");
+				var saved = Export(deadbands, "sticks");
+				Assert.Equal(2, saved.functions.Single(f => f.function == "Aileron" && f.modelType == "heli").channel);
+				Assert.Empty(Directory.GetFiles(docs, "sticks*tx"));
+				Tab("Sticks");
+				Booted.Click(item, "Next");
+				Assert.Equal(3, CmapAxis("Aileron"));
+				int profiles = tx.transmitterProfiles.Profiles.Count;
+				Tab("Settings");
+				Booted.Click(deadbands, "Import");
+				Submit(Directory.GetFiles(docs, "sticks.*map").Single());
+				Assert.Equal(2, CmapAxis("Aileron"));
+				Assert.Equal(2, item.cmap);
+				Assert.Equal(profiles, tx.transmitterProfiles.Profiles.Count);
+				Close();
+			}
+			finally
+			{
+				FrameLoop.Reset();
+			}
 		}
 
 		// Job 16: the sticks tab: assign a stick channel by moving the stick, reverse it, and choose one in the drop-down.
@@ -399,6 +442,10 @@ namespace Weldetro.Tests
 			Booted.Click(item, "Reverse/Button");
 			Assert.Equal("true", Booted.Value("select reverse from rx_map where value='ThrottleHold' and type='heli'"));
 			UnityEngine.Object.DestroyImmediate(reread[1].gameObject);
+			// The rpm switches (rpm mode, the ESC switch off) have their rows too.
+			var rpm = config.GetComponentsInChildren<ChannelAssignItem>().First(i => i.function == "RPM2").GetComponentInChildren<ChannelAssignControl>();
+			Booted.Click(rpm, "Next");
+			Assert.Equal(rpm.cmap, JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value='RPM2' and type='heli'")).axis);
 			Close();
 			Drop(profile);
 		}
@@ -499,7 +546,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 19: the first-run set-up wizard shows on the start menu of a new install; opened again from the start menu's
-		// button it stores the choices. Starts the program afresh and leaves it to be started afresh.
+		// button, its Next shows the transmitter page (Previous goes back), and finish stores the choices. The first run
+		// gave the one default model: the finish gives none. Starts the program afresh and leaves it to be started afresh.
 		[Fact]
 		public void SetupWizardShowsOnFirstRunAndStoresChoices()
 		{
@@ -516,10 +564,16 @@ namespace Weldetro.Tests
 				Assert.True(wizard.gameObject.activeSelf);
 				In<Dropdown>(wizard, "Language").value = 1;
 				In<Dropdown>(wizard, "Flybarless").value = 2;
+				NextPage(wizard);
+				Booted.Click(wizard, "Buttons/Last/Previous");
+				FrameLoop.Step();
+				Assert.True(In<Dropdown>(wizard, "Language").gameObject.activeInHierarchy);
+				Assert.False(In<Dropdown>(wizard, "Make").gameObject.activeInHierarchy);
+				NextPage(wizard);
 				In<Dropdown>(wizard, "Make").value = app.GetTxMakes().IndexOf("Futaba");
 				Dropdown devices = In<Dropdown>(wizard, "Devices");
 				devices.value = devices.options.FindIndex(o => o.text == "Wizard Radio");
-				Booted.Click(wizard, "Buttons/Finish");
+				Booted.Click(wizard, "Buttons/Last/Finish");
 				Assert.False(wizard.gameObject.activeSelf);
 				Assert.Equal("de", db.GetSetting("language"));
 				Assert.Equal("Futaba", db.GetSetting("txmake"));
@@ -527,17 +581,21 @@ namespace Weldetro.Tests
 				Assert.Equal("Wizard Radio", db.GetSetting("selectedJoystick"));
 				Assert.Equal("gamepad", db.GetSetting("adapter_mode"));
 				Assert.Contains("Futaba", PlayerPrefs.GetString("setup_wizard_data"));
-				// The input wizard took the finish: the make is the current profile's.
-				Assert.Equal("Futaba", tx.currentProfile.preset);
-				// The input configuration's wizard button shows the input wizard again.
+				Assert.Equal("1", Booted.Value("select count(*) from configured_models where ref_model_row_id = 3912"));
+				// The input configuration's wizard button shows the input wizard: its own set-up wizard, whose finish saves
+				// the selected profile with the make chosen, and hides it.
 				Open();
+				int profiles = tx.transmitterProfiles.Profiles.Count;
 				Booted.Click(config, "SetupWizard");
-				Assert.True(wizard.gameObject.activeInHierarchy);
-				FrameLoop.Step();
-				In<Dropdown>(wizard, "Make").value = app.GetTxMakes().IndexOf("Hitec");
-				Booted.Click(wizard, "Buttons/Finish");
-				Assert.False(wizard.gameObject.activeSelf);
+				var input = config.GetComponentInChildren<InputSetupWizard>();
+				var inputSetup = input.GetComponentInChildren<SetupWizardDialog>();
+				Assert.True(inputSetup.gameObject.activeInHierarchy);
+				NextPage(inputSetup);
+				In<Dropdown>(inputSetup, "Make").value = app.GetTxMakes().IndexOf("Hitec");
+				Booted.Click(inputSetup, "Buttons/Last/Finish");
+				Assert.False(input.gameObject.activeSelf);
 				Assert.Equal("Hitec", tx.currentProfile.preset);
+				Assert.Equal(profiles, tx.transmitterProfiles.Profiles.Count);
 				Close();
 			}
 			finally
