@@ -270,7 +270,7 @@ public static partial class Boot
 		tail.AddComponent<FlEqHelperService>();
 		SettingsSlider[] tailSliders = TuningSliders(tail, quickTail.OnSliderChanged, "FlEqGyroHLGain", "FlEqGyroServoOffset");
 		// The heading lock gain is shown as stored (FlEqHelperService leaves it unconverted): its slider runs over the gain, 0 to 1.
-		tailSliders[0].maxValue = 1;
+		tailSliders[0].maxValue = tailSliders[0].slider.maxValue = 1;
 		Set(quickTail, "m_Sliders", tailSliders);
 		Child<Button>(tail, "Apply").onClick.AddListener(quickTail.ClickApply);
 
