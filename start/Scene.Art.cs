@@ -109,6 +109,10 @@ public static partial class Boot
 					Child(prefab, node);
 				rotor.Setup();
 			}
+			// A helicopter's turning bodies, which its model finds by name and poses from the core.
+			if (model.modelType == Model.ModelType.E_MODEL_TYPE_HELICOPTER)
+				foreach (string node in new[] { "RotatingGraphics", "TailRotor" })
+					Child(prefab, node);
 			// A helicopter's tail rig: a blank node for each actor and anchor of its joints, as the model tools' rig reads
 			// them (ModelRig.BuildJointReferences).
 			if (model.modelType == Model.ModelType.E_MODEL_TYPE_HELICOPTER)

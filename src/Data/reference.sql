@@ -111,7 +111,8 @@ INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Heli', 'Heli', 'mo
 -- 'flybarctrl' that the flybarless dialogs find its row by. The pinion can be swapped for the two spare
 -- pinions: the three share a component group with the Heli (ComponentChange lists a group's parts by
 -- their Image and Label); a swap gives the part its new pinion's reference attribs (ComponentChange), so each
--- pinion's reference attribs hold its class and the sizes the pinion panel lists.
+-- pinion's reference attribs hold its class and the sizes the pinion panel lists, and the prefab the part change puts on
+-- its node (Resource: a blank Resources prefab, as Model.DefaultComponentChange loads a part that has no bundle).
 UPDATE configured_models SET rght = 12 WHERE id = 3912;
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode, channel) VALUES
 	(3913, 3912, 2, 3, 'Pinion 13T', 'WBpinion', '7001', 'Pinion', NULL),
@@ -148,13 +149,14 @@ INSERT INTO ref_attribs (title, value, ref_component_id) VALUES
 	('Label', '12T', 7002), ('Image', 'pinion12.png', 7002), ('FlEqPinionGearTeeth', '12', 7002),
 	('Label', '14T', 7003), ('Image', 'pinion14.png', 7003), ('FlEqPinionGearTeeth', '14', 7003),
 	('class', 'default', 7001), ('PinionSizes', '12,--,13,14', 7001), ('class', 'default', 7002), ('PinionSizes', '12,--,13,14', 7002),
-	('class', 'default', 7003), ('PinionSizes', '12,--,13,14', 7003);
+	('class', 'default', 7003), ('PinionSizes', '12,--,13,14', 7003),
+	('Resource', 'prefabs/Components/Pinion13', 7001), ('Resource', 'prefabs/Components/Pinion12', 7002), ('Resource', 'prefabs/Components/Pinion14', 7003);
 INSERT INTO component_groups (id, title, group_type) VALUES (1, 'Pinions', 'pinion');
 INSERT INTO component_groups_ref_components (ref_component_id, component_group_id) VALUES (7001, 1), (7002, 1), (7003, 1);
 INSERT INTO configured_models_component_groups (configured_model_id, component_group_id) VALUES (3912, 1);
 -- The Heli's objects (refdb.model_objects, each with its object_attributes): its main rotor (a rotor found by its
--- ident, Model.SetupComponentsFromDB, with the node of its spinning disc; its speed goes to other players in a
--- session) and a joint with its angular
+-- ident, Model.SetupComponentsFromDB, with the node of its spinning disc; the core keeps its head speed, which the HUD shows
+-- and other players get in a session) and a joint with its angular
 -- limits (alimits, which the model editor edits under the object's id; its ident is the one the editor shows first).
 INSERT INTO model_objects (id, model_id, class, ident) VALUES (1, 3912, 'rotor', 'MainRotor'), (2, 3912, 'constraint', 'D6.028');
 INSERT INTO object_attributes (object_id, name, value) VALUES (1, 'dynamicnode', 'MainRotorDisc'), (2, 'alimits', '0 0 0');
@@ -173,6 +175,11 @@ INSERT INTO object_attributes (object_id, name, value) VALUES
 	(7, 'scenenode', 'TailForkLink1'), (7, 'anchor0', 'ForkLink1Anchor0'), (7, 'anchor1', 'ForkLink1Anchor1'),
 	(8, 'scenenode', 'TailHolderLink1'), (8, 'anchor0', 'HolderLink1Anchor0'), (8, 'anchor1', 'HolderLink1Anchor1'),
 	(9, 'scenenode', 'TailHolderLink0'), (9, 'anchor0', 'HolderLink0Anchor0'), (9, 'anchor1', 'HolderLink0Anchor1');
+-- Its bodies that the core turns in flight, the main rotor's head and the tail rotor (rigid bodies, each by its scene node,
+-- which the model poses from the core's part of that name: Model.BuildTransformationData; a helicopter's model also
+-- finds these two by name).
+INSERT INTO model_objects (model_id, class, ident) VALUES (3912, 'rigidbody', 'RotatingGraphics'), (3912, 'rigidbody', 'TailRotor');
+INSERT INTO object_attributes (object_id, name, value) SELECT id, 'scenenode', ident FROM model_objects WHERE model_id = 3912 AND class = 'rigidbody';
 
 -- The hangar's shipped car (Resources/data/Model/Car.json, reference id 60, a nitro car): its configured_models
 -- row under a group that My Models lists (220), enabled, with its four wheels, each under the scene node that

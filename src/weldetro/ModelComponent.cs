@@ -1182,10 +1182,10 @@ namespace weldetro
                     parentstring = properties.GetPropertyValue("Parent");
                 }
 
-                // The parent is stored as a hash of the parent's name, not as its id. PostSetup,
-                // SelectComponent and DeselectComponent look it up by that value first, then fall
-                // back to the plain name.
-                parentId = Util.hashInt(parentstring);
+                // The parent is stored as a hash of the parent's name, not as its id; no parent is
+                // 0. PostSetup, SelectComponent and DeselectComponent look it up by that value
+                // first, then fall back to the plain name.
+                parentId = string.IsNullOrEmpty(parentstring) ? 0 : Util.hashInt(parentstring);
                 parentName = parentstring;
 
                 // These hashes are taken after name and reference have their final values. Moving

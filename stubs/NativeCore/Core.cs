@@ -14,7 +14,8 @@ namespace NativeCore
 	/// here: going to the workbench, to a scenery or to the menu changes the state and sends the
 	/// state-change event; createModel (and selectModel at the workbench or in flight) is answered
 	/// with the load-model event built from the model's rows in the database; addModel (and a first
-	/// run's setDefaultModel) copies a reference model into the user's models.
+	/// run's setDefaultModel) copies a reference model into the user's models; a part change is answered
+	/// with the part's component data (componentSwap), and an applied response mode is kept on the model.
 	/// </summary>
 	internal static class Core
 	{
@@ -231,7 +232,54 @@ namespace NativeCore
 			case "ResetUserData":
 				CoreDatabase.ResetUser();
 				break;
+			case "changeComponent":
+				// A part picked to preview (arg1, its reference part), or the pick undone (arg2 "true").
+				ChangeComponent(data.arg1, data.arg2 == "true");
+				break;
+			case "updateResponseMode":
+				// The flybarless gyro's response mode applied (arg2, from 1; a pick alone sends only its name) is
+				// kept on the current model, where the quick dialog reads it back.
+				if (!string.IsNullOrEmpty(data.arg2))
+				{
+					var parameters = new Dictionary<string, object>();
+					parameters["$mode"] = data.arg2;
+					CoreDatabase.Execute("UPDATE attribs SET value = $mode WHERE title = 'ResponseMode' AND model_id = (SELECT value FROM sim_states WHERE param = 'model_id')", parameters);
+				}
+				break;
 			}
+		}
+
+		/// <summary>
+		/// The selected part (sim_states.selected_row) shown as the reference part given, or, when the change is
+		/// undone, as its row holds it: the answer is the part's component data (its scene node, its config type,
+		/// the reference part's attribs and the prefab they name as its Resource), which the game puts on the
+		/// part's node (componentSwap).
+		/// </summary>
+		static void ChangeComponent(string referenceId, bool undo)
+		{
+			var parts = CoreDatabase.Execute("SELECT * FROM configured_models WHERE id = (SELECT value FROM sim_states WHERE param = 'selected_row')", null);
+			if (parts.rows.Count == 0)
+				return;
+			var row = parts.rows[0];
+			var component = new weldetro.json.component_data();
+			component.ident = component.objectReference = Util.GetFieldValue(row, "scenenode");
+			component.hashName = Util.hashInt(component.ident);
+			component.rowId = Util.GetFieldValueAsInt(row, "id");
+			component.configType = Util.GetFieldValue(row, "config_type");
+			var parameters = new Dictionary<string, object>();
+			parameters["$id"] = undo ? Util.GetFieldValue(row, "ref_component_id") : referenceId;
+			foreach (var attrib in CoreDatabase.Execute("SELECT title, value FROM refdb.ref_attribs WHERE ref_component_id = $id", parameters).rows)
+			{
+				var property = new weldetro.json.Property();
+				property.name = Util.GetFieldValue(attrib, "title");
+				property.value = Util.GetFieldValue(attrib, "value");
+				component.properties.properties.Add(property);
+				if (property.name == "Resource")
+					component.prefab = property.value;
+			}
+			var data = new PluginEvent();
+			data.arg1 = JsonConvert.SerializeObject(component);
+			Send("componentSwap", data);
 		}
 
 		/// <summary>
@@ -338,7 +386,7 @@ namespace NativeCore
 			model.modelId = modelId;
 			model.prefab = prefabs.rows.Count > 0 ? Util.GetFieldValue(prefabs.rows[0], "prefab") : resourceName;
 
-			CoreWorld.LoadModel(table, modelId);
+			CoreWorld.LoadModel(table, modelId, referenceId);
 
 			// The core asks the game for the model's physics set-up (its prefab data) and keeps it; it flies no model.
 			var setup = new PluginEvent();

@@ -70,9 +70,11 @@ namespace NativeCore
 		/// <summary>
 		/// The model stands at its start pose, at rest; its parts are the configured parts of the
 		/// model (the rows of its nested set in the given table, keyed by the hash of their scene
-		/// node).
+		/// node) and the bodies and rotors of its reference model (refdb.model_objects: a rigid body
+		/// by its scene node, a rotor by its ident), which it flies: each is kept with its pose, at
+		/// rest where the model's node is (the origin of its parent), and its speed.
 		/// </summary>
-		internal static void LoadModel(string table, int id)
+		internal static void LoadModel(string table, int id, int referenceId)
 		{
 			components.Clear();
 			var parameters = new Dictionary<string, object>();
@@ -83,6 +85,18 @@ namespace NativeCore
 				var data = new WeldetroComponentData();
 				data.hashName = Util.hashInt(Util.GetFieldValue(row, "scenenode"));
 				data.isVisible = 1;
+				components[data.hashName] = data;
+			}
+			parameters["$reference"] = referenceId;
+			var bodies = CoreDatabase.Execute("SELECT ifnull((SELECT value FROM refdb.object_attributes WHERE object_id = o.id AND name = 'scenenode'), o.ident) AS node"
+				+ " FROM refdb.model_objects AS o WHERE o.model_id = $reference AND o.class IN ('rigidbody', 'rotor')", parameters);
+			foreach (var row in bodies.rows)
+			{
+				var data = new WeldetroComponentData();
+				data.hashName = Util.hashInt(Util.GetFieldValue(row, "node"));
+				data.isVisible = 1;
+				data.hasTransform = 1;
+				data.localTransform.orientation = data.worldTransform.orientation = new WeldetroVec(0f, 0f, 0f, 1f);
 				components[data.hashName] = data;
 			}
 			ResetModel();

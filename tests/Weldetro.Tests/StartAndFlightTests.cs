@@ -33,6 +33,15 @@ namespace Weldetro.Tests
 			CoreWorld.components[part.hashName] = part;
 		}
 
+		// A part that the core keeps for the loaded model, flown to a local position (in the core's axes) at a speed.
+		static void CoreFlies(string name, WeldetroVec localPosition, float rpm)
+		{
+			WeldetroComponentData part = CoreWorld.components[Util.hashInt(name)];
+			part.localTransform.position = localPosition;
+			part.rpm = rpm;
+			CoreWorld.components[part.hashName] = part;
+		}
+
 		// The shipped Heli's reference id, from its set-up asset.
 		static int Heli { get { return Resources.Load<ModelSetupData>("data/Model/Heli").referenceId; } }
 
@@ -182,8 +191,8 @@ namespace Weldetro.Tests
 			Assert.True(Booted.Get<bool>(app, "allowQuitting"));
 		}
 
-		// Job 5: fly a model, every frame: the stick goes to the core; the core's state poses the loaded model, and the
-		// HUD (shown with Q) shows the core's speed, step and input rates and head speed.
+		// Job 5: fly a model, every frame: the stick goes to the core; the core's state poses the loaded model and its
+		// turning parts, and the HUD (shown with Q) shows the core's speed, step and input rates and head speed.
 		[Fact]
 		public void StickReachesTheCoreAndTheCoreStatePosesTheModelAndFillsTheHud()
 		{
@@ -205,10 +214,13 @@ namespace Weldetro.Tests
 				Assert.Equal(2, app.weldetroState.playerInputState.map[2]);
 				Assert.Equal(0.5f, app.weldetroState.playerInputState.functions[2], 4);
 
-				// The core flies the model to (1, 2, 3) at 10 m/s with its head at 1500 rpm (its axes: z mirrored).
+				// The core flies the model to (1, 2, 3) at 10 m/s with its head at 1500 rpm and its head and tail rotor
+				// moved (its axes: z mirrored).
 				CoreWorld.model.position = new WeldetroVec(1f, 2f, 3f);
 				CoreWorld.model.linearVelocity = new WeldetroVec(10f, 0f, 0f);
-				CorePart("MainRotor", WeldetroVec.zero, 1500f);
+				CoreFlies("MainRotor", WeldetroVec.zero, 1500f);
+				CoreFlies("RotatingGraphics", new WeldetroVec(0f, 0.2f, 0f), 0f);
+				CoreFlies("TailRotor", new WeldetroVec(0f, 0.1f, 0.9f), 0f);
 				app.speedUnits = ApplicationManager.ESpeedUnits.Mph;
 				FrameLoop.PressKey(KeyCode.Q);
 				Assert.True(Booted.RunUntil(() => hud.m_VelocityText.text == "22 mph", 30));
@@ -218,6 +230,8 @@ namespace Weldetro.Tests
 				Assert.InRange(int.Parse(hud.m_PhysicsFpsText.text), 59, 60);
 				Assert.InRange(int.Parse(Booted.Get<UnityEngine.UI.Text>(hud, "m_ControlsFpsText").text), 59, 60);
 				Assert.Equal("1500", hud.m_RotorRPMText.text);
+				Transform heli = app.modelController.modelAvatar.transform;
+				Assert.Equal((new Vector3(0f, 0.2f, 0f), new Vector3(0f, 0.1f, -0.9f)), (heli.Find("RotatingGraphics").localPosition, heli.Find("TailRotor").localPosition));
 
 				// A runaway pose from the core is not taken: the pilot stays where it was.
 				CoreWorld.model.position = new WeldetroVec(1f, 200000f, 3f);

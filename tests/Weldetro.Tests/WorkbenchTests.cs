@@ -95,13 +95,23 @@ namespace Weldetro.Tests
 			Assert.Equal(first.ToString(), Booted.Value("SELECT value FROM sim_states WHERE param = 'model_id'"));
 		}
 
+		// The part the core put on a node of the model (its prefab's copy, the core's answer taken at the next frame), and
+		// the row its Selectable names.
+		static (string, int) Shown(Model model, string node)
+		{
+			FrameLoop.Run(2);
+			Transform part = model.transform.Find(node).GetChild(0);
+			return (part.name, part.GetComponent<Selectable>().componentConfigId);
+		}
+
 		// Job 22: the pinion's Change opens the part change with the pinions of its group; a pick previews the swap
-		// (the part's properties shown), a cancel drops it, an apply keeps it.
+		// (the part's properties shown, the core's part put on its node), a cancel drops it, an apply keeps it.
 		[Fact]
 		public void ComponentChangePreviewsAppliesAndCancelsASwap()
 		{
-			Workbench();
+			Model model = Workbench();
 			int pinion = Part("WBpinion");
+			int label = model.transform.Find("Pinion").GetComponent<Selectable>().componentConfigId;
 			Select<ComponentConfigPinion>("Pinion");
 			Booted.Click(ui.componentConfig, "Change");
 			ComponentChange change = ui.componentChange;
@@ -113,8 +123,10 @@ namespace Weldetro.Tests
 			Assert.Equal("14", Attrib(pinion, "FlEqPinionGearTeeth", "false"));
 			ComponentInfo info = Booted.Get<ComponentInfo>(change, "m_ComponentInfo");
 			Assert.Equal("14", Booted.Get<GameObject>(info, "m_ScrollContent").GetComponentInChildren<ComponentInfoItem>().GetComponentsInChildren<Text>()[1].text);
+			Assert.Equal(("Pinion14(Clone)", label), Shown(model, "Pinion"));
 			Booted.Click(change, "Cancel");
 			Assert.Null(Attrib(pinion, "FlEqPinionGearTeeth", "false"));
+			Assert.Equal("Pinion13(Clone)", Shown(model, "Pinion").Item1);
 			Assert.True(ui.componentSelector.dialog.visible);
 
 			Select<ComponentConfigPinion>("Pinion");
@@ -123,6 +135,7 @@ namespace Weldetro.Tests
 			Booted.Click(Items(change)[2]);
 			Booted.Click(change, "Apply");
 			Assert.Equal("14", Attrib(pinion, "FlEqPinionGearTeeth"));
+			Assert.Equal(("Pinion14(Clone)", label), Shown(model, "Pinion"));
 			// The part keeps its class, and the pinion panel lists the sizes.
 			Assert.Equal(("default", "12,--,13,14"), (Attrib(pinion, "class"), Attrib(pinion, "PinionSizes")));
 			Dropdown teeth = Booted.Get<Dropdown>(Select<ComponentConfigPinion>("Pinion"), "m_PinionTeethDropdown");
@@ -201,8 +214,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 24: quick tuning: the flybarless and tail dialogs load the gyro's settings in dialog units and store
-		// them on apply (a response mode loads its preset; a tail value that is a VBar mode value also goes into the
-		// mode's draft row).
+		// them on apply (a response mode loads its preset and stays chosen; a tail value that is a VBar mode value also
+		// goes into the mode's draft row).
 		[Fact]
 		public void QuickTuningStoresGyroSettings()
 		{
@@ -233,6 +246,10 @@ namespace Weldetro.Tests
 			Booted.Click(quick, "Apply");
 			Assert.True(Booted.RunUntil(() => !ui.quickSettings.visible));
 			Assert.Equal("0.5", Attrib(gyro, "FlEqVBarAilGain"));
+			// Shown again, it shows the mode applied (Pro), which the core keeps on the model.
+			Booted.QuickMenu("ModelSettings");
+			Assert.True(Booted.RunUntil(() => !quick.isInitialising && fbl[1].GetValueAsFloat() == 71f));
+			Assert.Equal(2, mode.value);
 
 			QuickTail quickTail = ui.quickTail.GetComponent<QuickTail>();
 			SettingsSlider[] tail = Booted.Get<SettingsSlider[]>(quickTail, "m_Sliders");
@@ -245,9 +262,10 @@ namespace Weldetro.Tests
 			Booted.Click(quickTail, "Apply");
 			Assert.Equal("0.8", Attrib(gyro, "FlEqGyroHLGain"));
 			Assert.Equal("0.6", Attrib(gyro, "FlEqGyroServoOffset"));
-			// The servo offset is also a VBar mode value: it goes in its place (13th) in the draft of the stored mode's row.
-			Assert.Equal("100,30,30,71,0,100,0,50,0,0,0,2,30,50", Attrib(gyro, "VBarExpertMode", "false"));
-			Assert.Equal("100,30,30,71,0,100,0,50,0,0,0,2,20,50", Attrib(gyro, "VBarExpertMode"));
+			// The servo offset is also a VBar mode value: it goes into the draft of the stored mode's row (Pro's, which
+			// has no place for it yet).
+			Assert.Equal("100,45,30", Attrib(gyro, "VBarProMode", "false"));
+			Assert.Equal("100,45", Attrib(gyro, "VBarProMode"));
 		}
 
 		// The shipped multirotor's PID sliders (under the model settings) show percent of the term's maximum (P: 0.075);
