@@ -203,6 +203,13 @@ namespace weldetro
 			countDownStarted = false;
 			raceStartTime = 0;
 			raceEndTime = 0;
+			// A replay under way ends with the race, and the next one plays from its start.
+			ReplayManager replay = ReplayManager.instance;
+			if (replay)
+			{
+				replay.play = false;
+				replay.progress = 0;
+			}
 
 			// Every racer's statistics and progress start over, so a new race does not begin where the last ended.
 			foreach (RaceView view in m_RaceViews.ToArray())

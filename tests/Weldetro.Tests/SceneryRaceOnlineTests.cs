@@ -510,7 +510,8 @@ namespace Weldetro.Tests
 			EndRace(app, fast, slow);
 		}
 
-		// Job 35: the race is recorded while it runs and played back from the results panel's replay button.
+		// Job 35: the race is recorded while it runs and played back from the results panel's replay button; a restart
+		// after it is a new race, recorded anew.
 		[Fact]
 		public void FinishedRaceIsRecordedAndReplayed()
 		{
@@ -541,7 +542,15 @@ namespace Weldetro.Tests
 			Assert.Equal((false, player.transform), (replayCamera.GetComponent<PlayerCamera>().enabled, replayCamera.target));
 			Booted.Click(RaceUI.instance, "RaceCompleted/Host/ExitReplay");
 			Assert.False(race.viewingReplay);
-			replay.play = false;
+
+			// Restarted, a new race: the replay stops, the player's lap is tracked again and recorded anew.
+			Booted.Click(RaceUI.instance, "RaceCompleted/Host/Restart");
+			Assert.Equal((false, 0), (replay.play, replay.progress));
+			FrameLoop.Step(); // the start panel shows again
+			Booted.Click(RaceUI.instance, "SessionStart/Start");
+			Assert.True(Booted.RunUntil(() => race.raceStarted, 400));
+			Assert.True(Drive(() => race.raceCompleted, (player, 40)));
+			Assert.InRange(replay.racers.Single(r => r.racer == player.transform).racerPosition.Count, 50, recorded + 10);
 			EndRace(app, player, rival);
 		}
 
