@@ -86,7 +86,8 @@ public static partial class Boot
 	}
 
 	// The scenery selector: its icon prefab (label, thumbnail, its button joined to it), the built-in grid, the custom and online
-	// panels, the scenery and race panels and the select button.
+	// panels, the scenery and race panels, the scenery panel's filter buttons, the custom panel's new and edit buttons, the
+	// select and close buttons.
 	static void ScenerySelectorDialog(ScenerySelector selector)
 	{
 		GameObject d = selector.gameObject;
@@ -106,8 +107,15 @@ public static partial class Boot
 		Set(selector, "m_CustomSelectPanel", custom);
 		selector.m_CustomScrollContent = Child(custom, "Content", typeof(RectTransform));
 		Set(selector, "m_OnlineScenesPanel", Child(d, "Online", typeof(RectTransform)));
+		Child<Button>(selector.m_ScenerySelectPanel, "All").onClick.AddListener(selector.ClickAllScenery);
+		Child<Button>(selector.m_ScenerySelectPanel, "Photo").onClick.AddListener(selector.ClickPhotoScenery);
+		Child<Button>(selector.m_ScenerySelectPanel, "3D").onClick.AddListener(selector.Click3dScenery);
+		Child<Button>(selector.m_ScenerySelectPanel, "Race").onClick.AddListener(selector.ClickRaceTrackScenery);
 		Child<Button>(selector.m_ScenerySelectPanel, "Custom").onClick.AddListener(selector.ClickCustomScenery);
+		Child<Button>(selector.m_ScenerySelectPanel, "Online").onClick.AddListener(selector.ClickOnlineScenes);
 		Child<Button>(custom, "New").onClick.AddListener(selector.ClickNewCustomScene);
+		Child<Button>(custom, "Edit").onClick.AddListener(selector.ClickEditCustomScene);
+		Child<Button>(d, "Close").onClick.AddListener(selector.ClickClose);
 		Button select = Child<Button>(d, "Select");
 		select.onClick.AddListener(selector.ClickSelectScenery);
 		Set(selector, "m_SelectButton", select);

@@ -69,8 +69,8 @@ namespace Weldetro.Tests
 			return selector;
 		}
 
-		// Job 29: the selector lists the shipped sceneries with their thumbnails; the one chosen is stored and its
-		// scene loaded with its content.
+		// Job 29: the selector lists the shipped sceneries with their thumbnails, by its filters; the one chosen is stored
+		// and its scene loaded with its content; a scenery edited opens the scene editor on it.
 		[Fact]
 		public void ShippedSceneryChosenInTheSelectorIsStoredAndLoaded()
 		{
@@ -83,12 +83,39 @@ namespace Weldetro.Tests
 			SceneIcon[] listed = selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>();
 			Assert.Equal(new[] { "Field", "Circuit" }, listed.Select(i => i.sceneNameText.text));
 			Assert.All(listed, i => Assert.Equal(i.sceneNameText.text, i.thumb.sprite.name));
+			// The filter buttons: photo sceneries, 3-D sceneries, race tracks, online scenes (their own panel), all again.
+			string[] Listed(string filter)
+			{
+				Booted.Click(selector, "ScenerySelect/" + filter);
+				FrameLoop.Step();
+				return selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>().Select(i => i.sceneNameText.text).ToArray();
+			}
+			Assert.Equal(new[] { "Field" }, Listed("Photo"));
+			Assert.Equal(new[] { "Circuit" }, Listed("3D"));
+			Assert.Equal(new[] { "Circuit" }, Listed("Race"));
+			Assert.Empty(Listed("Online"));
+			Assert.True(selector.transform.Find("Online").gameObject.activeSelf);
+			Assert.Equal(new[] { "Field", "Circuit" }, Listed("All"));
+			Booted.Click(selector, "Close");
+			Assert.True(Booted.RunUntil(() => !selector.dialog.visible, 60));
 
+			Booted.StartMenu("Sceneries");
 			ChooseScenery(app, "Circuit");
 			Assert.Equal("18", db.GetStateValue("scenery_id"));
 			Assert.Equal(18, SceneryManager.instance.sceneId);
 			Assert.Equal("Circuit", UnityEngine.Object.FindObjectOfType<Scenery>().m_Data.label);
 			Assert.NotNull(LoadingManager.instance.shadersBundle); // the scenery's quality set-up reads its shaders there
+
+			// A scenery picked, then the custom panel's edit button: the scene editor opens on that scenery.
+			Home(app);
+			Booted.StartMenu("Sceneries");
+			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
+			FrameLoop.Step();
+			Booted.Click(selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>().First(i => i.sceneNameText.text == "Field"));
+			Booted.Click(selector, "ScenerySelect/Custom");
+			Booted.Click(selector, "Custom/Edit");
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "SceneEditor", 1200));
+			Assert.Equal(("17", true), (db.GetStateValue("scenery_id"), SceneEditorManager.instance.isEditor));
 		}
 
 		// In flight with the Heli, the quick menu's model settings button shows the quick settings, which hold the
