@@ -289,7 +289,7 @@ namespace Weldetro.Tests
 		}
 
 		// Job 33: nose-in hover training, chosen with the training menu's mode buttons and started in flight,
-		// completes after time over the spot; the HUD's pie shows it.
+		// completes after time over the spot; the HUD's pie shows it; the pause menu leaves it.
 		[Fact]
 		public void HoverTrainingCompletesAfterTimeOverTheSpot()
 		{
@@ -315,9 +315,15 @@ namespace Weldetro.Tests
 			Assert.Equal(100, pie.progress);
 			Assert.True(game.hoverSpot.isHovering);
 
-			training.isTrainingMode = false;
-			training.DestroyGame();
-			FrameLoop.Step();
+			// The pause menu leaves the training, then resumes the flight.
+			FrameLoop.PressKey(KeyCode.Escape);
+			Transform leave = UIManager.instance.startMenu.transform.Find("LeaveTraining");
+			Assert.True(Booted.RunUntil(() => leave.gameObject.activeInHierarchy, 10));
+			Booted.Click(leave);
+			Assert.False(training.isTrainingMode);
+			Assert.Null(training.trainingGame);
+			Booted.Click(UIManager.instance.startMenu, "Resume");
+			Assert.True(Booted.RunUntil(() => !UIManager.instance.startMenu.dialog.visible, 60));
 		}
 
 		// Hover time grows by the frame time weighted by the closeness to the spot's centre; off the spot
