@@ -9,18 +9,31 @@ namespace eageramoeba.DeviceRating
 		// The facts the rating is made from, one per line; there is no graphics device here to list.
 		public string GetDataText()
 		{
-			long memoryMB = System.GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024);
 			return "Processors: " + System.Environment.ProcessorCount + "\n"
-				+ "Memory: " + memoryMB + " MB\n"
+				+ "Memory: " + MemoryMB() + " MB\n"
 				+ "Operating system: " + System.Runtime.InteropServices.RuntimeInformation.OSDescription;
+		}
+
+		// The device's rating from those facts: a point for every two processors, as far as the memory gives a point
+		// for every 4 GB.
+		public int GetRating()
+		{
+			return (int)System.Math.Min(System.Environment.ProcessorCount / 2, MemoryMB() / 4096);
+		}
+
+		static long MemoryMB()
+		{
+			return System.GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024);
 		}
 	}
 
-	// Picks quality settings from the device's rating; there is no GPU here to rate, so it changes nothing.
+	// Picks the quality level from the device's rating, a level for each point up to the highest, and sets it.
 	public class AutoQuality : MonoBehaviour
 	{
 		public void runAll()
 		{
+			int rating = FindObjectOfType<DeviceRating>().GetRating();
+			QualitySettings.SetQualityLevel(Mathf.Min(rating, QualitySettings.names.Length - 1), true);
 		}
 	}
 }

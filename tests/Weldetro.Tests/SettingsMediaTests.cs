@@ -89,7 +89,7 @@ namespace Weldetro.Tests
 		}
 
 		// Job 41: auto-configured quality: on by default, switched from the general settings, and
-		// set up for this PC on request.
+		// set up for this PC on request (the quality level the device's rating gives).
 		[Fact]
 		public void AutoConfigurationFollowsItsSwitchAndSetsUpForThisPc()
 		{
@@ -106,14 +106,17 @@ namespace Weldetro.Tests
 			Booted.Click(toggle.GetComponentInChildren<Button>());
 			Assert.Equal(("false", false), (Setting("enableAutoConfig"), auto.autoQuality.gameObject.activeSelf));
 
-			int vsync = QualitySettings.vSyncCount;
+			int vsync = QualitySettings.vSyncCount, level = QualitySettings.GetQualityLevel();
+			int rated = Math.Min(auto.deviceRating.GetRating(), QualitySettings.names.Length - 1);
 			QualitySettings.vSyncCount = 1;
+			QualitySettings.SetQualityLevel(rated == 0 ? 1 : 0);
 			Booted.Click(general.GetComponentsInChildren<Button>().First(b => b.name == "SetupSettings"));
-			Assert.Equal(("false", 0, 0), (Setting("vsync"), PlayerPrefs.GetInt("vsync", 1), QualitySettings.vSyncCount));
+			Assert.Equal(("false", 0, 0, rated), (Setting("vsync"), PlayerPrefs.GetInt("vsync", 1), QualitySettings.vSyncCount, QualitySettings.GetQualityLevel()));
 			Booted.Click(toggle.GetComponentInChildren<Button>());
 			Assert.Equal(("true", true), (Setting("enableAutoConfig"), auto.autoQuality.gameObject.activeSelf));
 			Booted.Click(ui.systemSettings, "Close");
 			QualitySettings.vSyncCount = vsync;
+			QualitySettings.SetQualityLevel(level);
 		}
 
 		// Job 42: reset all user data after the confirm box (a cancel wipes nothing), and verify the
