@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityStandardAssets.Utility;
+using colorpicker;
 using weldetro;
 
 public static partial class Boot
@@ -214,14 +215,74 @@ public static partial class Boot
 		track.panelName = "Track";
 		track.type = SceneEditorObject.SceneEditorObjectType.Track;
 		Child<Button>(track.gameObject, "Select").onClick.AddListener(gui.OnCLickSelectorButton);
-		Set(gui, "m_Panels", new List<SceneEditorPanel> { track });
+		// The lighting and water panels: each colour button shows the colour picker dialog, whose picker the panel
+		// opens for the colour (SceneEditorPanelLighting.Start), shown in the button's swatch.
+		GameObject picker = ColourPicker(s_UI.colourPicker.gameObject);
+		SceneEditorPanelLighting lighting = Child<SceneEditorPanelLighting>(panels, "Lighting");
+		lighting.m_Button = ColourButton(lighting, SceneEditorObject.SceneEditorObjectType.Lighting, lighting.OnClickColorPicker);
+		lighting.m_ColourImage = lighting.m_Button.GetComponent<Image>();
+		lighting.PickerGameObject = picker;
+		SceneEditorPanelWater water = Child<SceneEditorPanelWater>(panels, "Water");
+		water.m_Button = ColourButton(water, SceneEditorObject.SceneEditorObjectType.Water, water.OnClickColorPicker);
+		water.m_ColourImage = water.m_Button.GetComponent<Image>();
+		water.PickerGameObject = picker;
+		Set(gui, "m_Panels", new List<SceneEditorPanel> { track, lighting, water });
+		foreach (SceneEditorPanel panel in new SceneEditorPanel[] { track, lighting, water })
+			UnityEventTools.AddPersistentListener(Child<Button>(panel.gameObject, "Close").onClick, gui.OnCloseEditorPanel);
 		GameObject editorButtons = Child((GameObject)Field(gui, "m_EditPanel").GetValue(gui), "EditorButtons", typeof(RectTransform));
 		Set(gui, "m_EditorButtons", editorButtons);
-		SceneEditorIcon trackButton = Object.Instantiate(iconPrefab, editorButtons.transform, false).GetComponent<SceneEditorIcon>();
-		trackButton.name = "Track";
-		trackButton.SetIconName("Track");
-		trackButton.userData = "Track";
-		trackButton.isEditPanel = true;
+		foreach (string panel in new[] { "Track", "Lighting", "Water" })
+		{
+			SceneEditorIcon button = Object.Instantiate(iconPrefab, editorButtons.transform, false).GetComponent<SceneEditorIcon>();
+			button.name = panel;
+			button.SetIconName(panel);
+			button.userData = panel;
+			button.isEditPanel = true;
+		}
+	}
+
+	// A scene editor panel of that type named as its object, with its colour button (its image the swatch) that opens the picker.
+	static Button ColourButton(SceneEditorPanel panel, SceneEditorObject.SceneEditorObjectType type, UnityAction open)
+	{
+		panel.panelName = panel.name;
+		panel.type = type;
+		Button button = Child<Button>(panel.gameObject, "Colour");
+		button.gameObject.AddComponent<Image>();
+		UnityEventTools.AddPersistentListener(button.onClick, open);
+		return button;
+	}
+
+	// The colour picker dialog's picker, shown with it: its slider, field and alpha slider with their knobs (the alpha slider and
+	// the alpha and hex values in their boxes, hidden as the picker shows no alpha, hex or range), the colour shown, the typed
+	// values, the scale mode button and its text, OK and Cancel. A colour is picked by its typed values.
+	static GameObject ColourPicker(GameObject dialog)
+	{
+		vc3ColorPicker picker = Child<vc3ColorPicker>(dialog, "Picker");
+		GameObject p = picker.gameObject;
+		picker.StartVisible = true;
+		picker.DefaultColor = Color.white;
+		picker.ExtendedPanel = Child(p, "Extended", typeof(RectTransform));
+		picker.Axis3Container = Child(p, "Axis3Box", typeof(RectTransform));
+		picker.InputAlphaContainer = Child(picker.ExtendedPanel, "AlphaBox", typeof(RectTransform));
+		picker.InputHexContainer = Child(picker.ExtendedPanel, "HexBox", typeof(RectTransform));
+		foreach (string axis in new[] { "Axis1", "Axis2", "Axis3" })
+		{
+			GameObject a = Child<Image>(axis == "Axis3" ? picker.Axis3Container : p, axis).gameObject;
+			Set(picker, axis, a);
+			Set(picker, axis + "Knob", Child(a, "Knob", typeof(RectTransform)));
+		}
+		picker.CurrentColour = Child<Image>(p, "CurrentColour").gameObject;
+		foreach (string input in new[] { "Red", "Green", "Blue", "Hue", "Saturation", "Value" })
+			Set(picker, "Input" + input, Child<InputField>(p, input).gameObject);
+		picker.InputAlpha = Child<InputField>(picker.InputAlphaContainer, "Alpha").gameObject;
+		picker.InputHex = Child<InputField>(picker.InputHexContainer, "Hex").gameObject;
+		Button mode = Child<Button>(p, "Mode");
+		UnityEventTools.AddPersistentListener(mode.onClick, picker.SwitchMode);
+		picker.ModeButton = mode.gameObject;
+		picker.ModeText = Child<Text>(mode.gameObject, "Text").gameObject;
+		picker.OkButton = Child<Button>(p, "Ok").gameObject;
+		picker.CancelButton = Child<Button>(p, "Cancel").gameObject;
+		return p;
 	}
 
 	// What the editor places, from its bundles (editor_data: each object's data; scene_data_<type>: its prefab):
@@ -257,6 +318,10 @@ public static partial class Boot
 		{
 			T game = Child(s_Prefabs, type.ToString()).AddComponent<T>();
 			Set(game, "m_TrainingGame", type);
+			// The ground plane that the follow spots are cast onto (TrainingGame.GetHitPosition), until the game finds the ground
+			// below the start (SetupCollisionPlane; the stand-in's physics world has none): a metre below the model start, which a
+			// scenery places above its ground (a cast down from a point on the plane finds nothing).
+			Set(game, "m_CollisionPlane", new Plane(Vector3.up, Vector3.down));
 			game.hoverSpotPrefab = hoverSpot;
 			game.modelSpotPrefab = modelSpot;
 			games.Add(game);

@@ -1106,6 +1106,15 @@ namespace weldetro
 
         public void SetLightColour(Color col)
         {
+            try
+            {
+                SceneEditorObject light = m_SceneObjectData.GetObjectByType(SceneEditorObject.SceneEditorObjectType.DirectionalLight);
+                light.sceneObject.GetComponent<Light>().color = col;
+            }
+            catch(Exception ex)
+            {
+                Debug.LogException(ex);
+            }
         }
     }
 }

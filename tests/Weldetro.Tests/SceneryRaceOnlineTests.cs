@@ -130,9 +130,10 @@ namespace Weldetro.Tests
 			Booted.Click(weather, "Close");
 		}
 
-		// Job 31: the selector's custom filter shows its new custom scene button, which opens the editor's scene and window; the terrain is generated and a
-		// track object chosen in the selector is placed with the mouse; the Save button asks for a file and writes
-		// both; the Load button's file rebuilds them at their places.
+		// Job 31: the selector's custom filter shows its new custom scene button, which opens the editor's scene and window; the terrain is generated;
+		// the lighting panel's colour button opens the colour picker, and the colour picked is the editor light's; a track object chosen in the
+		// selector is placed with the mouse; the Save button asks for a file in the exports folder it offers and writes both; the Load button's
+		// file rebuilds them at their places.
 		[Fact]
 		public void SceneEditorSavesPlacedObjectsAndLoadsThemBack()
 		{
@@ -157,6 +158,24 @@ namespace Weldetro.Tests
 			Assert.Contains(data.GetHeights(0, 0, data.heightmapWidth, data.heightmapHeight).Cast<float>(), h => h > 0);
 			Assert.Equal(new Vector3(-50, 0, -50), terrain.transform.position);
 
+			Booted.Click(gui, "EditPanel/EditorButtons/Lighting");
+			FrameLoop.Step();
+			Booted.Click(gui, "PanelsGo/Lighting/Colour");
+			UIDialog pickerDialog = UIManager.instance.colourPicker;
+			Assert.True(Booted.RunUntil(() => pickerDialog.dialog.visible, 60));
+			FrameLoop.Step(); // shown, before the user types
+			foreach (var (field, value) in new[] { ("Red", "1"), ("Green", "0.5"), ("Blue", "0") })
+			{
+				InputField input = pickerDialog.transform.Find("Picker/" + field).GetComponent<InputField>();
+				input.ActivateInputField();
+				input.text = value;
+				input.DeactivateInputField();
+			}
+			Booted.Click(pickerDialog, "Picker/Ok");
+			Assert.Equal(new Color(1, 0.5f, 0), GameObject.Find("DirectionalLight(Clone)").GetComponent<Light>().color);
+			Assert.False(pickerDialog.dialog.visible);
+			Booted.Click(gui, "PanelsGo/Lighting/Close");
+
 			Booted.Click(gui, "EditPanel/EditorButtons/Track");
 			Booted.Click(gui, "PanelsGo/Track/Select");
 			SceneEditorIcon gate = gui.transform.Find("SelectorPanel/Content").GetComponentInChildren<SceneEditorIcon>();
@@ -170,7 +189,7 @@ namespace Weldetro.Tests
 			GameObject placed = Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Gate(Clone)")).gameObject;
 			Assert.Equal(new Vector3(3, 0, 4), placed.transform.position);
 
-			string file = Path.Combine(Booted.folder, "placed.scene");
+			string file = Path.Combine(Booted.folder, "Docs", "Exports", "placed.scene");
 			FileBrowserDialog browser = UIManager.instance.fileBrowser;
 			Booted.Click(gui, "Save");
 			Assert.True(browser.dialog.visible);
@@ -181,7 +200,6 @@ namespace Weldetro.Tests
 			Booted.Click(browser, "SaveButtons/Save");
 			Booted.Click(gui, "Save");
 			Assert.Equal((true, FileBrowserDialog.Mode.Save), (browser.dialog.visible, browser.mode));
-			files.Goto(Booted.folder);
 			files.FileName = "placed.scene";
 			Booted.Click(browser, "SaveButtons/Save");
 			var scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(file));
@@ -324,6 +342,27 @@ namespace Weldetro.Tests
 			noseIn.hoverTime = 5;
 			FrameLoop.Step();
 			Assert.Equal(4.5f, noseIn.hoverTime, 4);
+
+			training.DestroyGame();
+			FrameLoop.Step();
+		}
+
+		// Side-to-side follow training moves its spot along the ground across the line behind the start.
+		[Fact]
+		public void FollowTrainingMovesItsSpotAlongTheGround()
+		{
+			ApplicationManager app = Booted.app;
+			TrainingManager training = TrainingManager.instance;
+			Fly(app, "Field");
+			training.trainingGameType = TrainingGame.ETrainingGame.FollowSideToSide;
+			training.CreateGame();
+			FollowSideToSide game = (FollowSideToSide)training.trainingGame;
+			FrameLoop.Step();
+			Vector3 start = game.transform.position;
+			Booted.RunUntil(() => false, 30);
+			Vector3 now = game.transform.position;
+			Assert.NotEqual(start, now);
+			Assert.Equal(0f, game.collisionPlane.GetDistanceToPoint(now), 3);
 
 			training.DestroyGame();
 			FrameLoop.Step();

@@ -98,6 +98,8 @@ namespace Weldetro.Tests
 			Assert.Equal("Field", SceneManager.GetActiveScene().name);
 			Assert.Equal("Field", app.currentLevel);
 			Assert.Equal(Model.ModelStates.MODEL_STATE_FLIGHT, app.modelController.modelState);
+			// The scenery manager's scene-loaded handler, run after the application's, went through to the flight's scenery.
+			Assert.Equal(17, SceneryManager.instance.gameStateSceneId);
 
 			Booted.QuickMenu("Home");
 			Assert.Equal(UIStateManager.FlightState.HomeMenu, UIStateManager.instance.flightState);

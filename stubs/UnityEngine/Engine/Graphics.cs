@@ -18,6 +18,7 @@ namespace UnityEngine
 	{
 		public LightType type { get; set; } = LightType.Point;
 		public float intensity { get; set; } = 1f;
+		public Color color { get; set; } = Color.white;
 	}
 
 	public sealed class ReflectionProbe : Behaviour
