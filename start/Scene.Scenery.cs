@@ -301,7 +301,7 @@ public static partial class Boot
 	}
 
 	// Training: the exercises (each with its hover and model spot prefabs) that the manager instantiates, the
-	// training menu's hover and follow panels with their mode buttons and start buttons, its settings, the
+	// training menu's hover and follow panels (on tabs) with their mode buttons and start buttons, its settings, the
 	// cone layout dropdown and the HUD's progress pie chart.
 	static void Training(TrainingManager training)
 	{
@@ -331,8 +331,12 @@ public static partial class Boot
 		Set(training, "m_TrainingGames", games);
 
 		GameObject menu = s_UI.trainingMenu.gameObject;
-		TrainingModes(Child<TrainingHoverPanel>(menu, "Hover"), "TailIn", "NoseIn", "SideIn", "Inverted");
-		TrainingModes(Child<TrainingFollowPanel>(menu, "Follow"), "FigureEight", "SideToSide", "ForwardAndBack");
+		TrainingHoverPanel hover = Child<TrainingHoverPanel>(menu, "Hover");
+		TrainingFollowPanel follow = Child<TrainingFollowPanel>(menu, "Follow");
+		TrainingModes(hover, "TailIn", "NoseIn", "SideIn", "Inverted");
+		TrainingModes(follow, "FigureEight", "SideToSide", "ForwardAndBack");
+		// One panel shown at a time: each applies its own choice while shown and as it hides.
+		TxTabs(menu, new[] { hover.gameObject, follow.gameObject });
 		TrainingSettings settings = Child<TrainingSettings>(menu, "Settings");
 		Set(settings, "m_TargetSizeSlider", Slider(settings.gameObject, "TargetSize", 0, 100, _ => settings.OnTargetSizeSlider));
 		Set(settings, "m_TargetDistanceSlider", Slider(settings.gameObject, "TargetDistance", 0, 100, _ => settings.OnTargetDistanceSlider));

@@ -318,6 +318,8 @@ namespace Weldetro.Tests
 			TrainingMenu menu = UIManager.instance.trainingMenu;
 			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
 			FrameLoop.Step();
+			Booted.Click(menu, "Tabs/Hover");
+			FrameLoop.Step();
 			Booted.Click(menu, "Hover/Modes/NoseIn");
 			Assert.Equal(TrainingGame.ETrainingGame.HoverNoseIn, training.trainingGameType);
 			Booted.Click(menu, "Hover/Start");
@@ -387,9 +389,14 @@ namespace Weldetro.Tests
 			ApplicationManager app = Booted.app;
 			TrainingManager training = TrainingManager.instance;
 			Fly(app, "Field");
-			training.trainingGameType = TrainingGame.ETrainingGame.FollowSideToSide;
-			training.CreateGame();
-			FollowSideToSide game = (FollowSideToSide)training.trainingGame;
+			Booted.StartMenu("Training");
+			TrainingMenu menu = UIManager.instance.trainingMenu;
+			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
+			Booted.Click(menu, "Tabs/Follow");
+			FrameLoop.Step();
+			Booted.Click(menu, "Follow/Modes/SideToSide");
+			Booted.Click(menu, "Follow/Start");
+			FollowSideToSide game = Assert.IsType<FollowSideToSide>(training.trainingGame);
 			FrameLoop.Step();
 			Vector3 start = game.transform.position;
 			Booted.RunUntil(() => false, 30);
