@@ -118,6 +118,10 @@ public static partial class Boot
 					Child(prefab, node, typeof(Selectable));
 				rotor.Setup();
 			}
+			// A helicopter's turning bodies, which its model finds by name and poses from the core.
+			if (model.modelType == Model.ModelType.E_MODEL_TYPE_HELICOPTER)
+				foreach (string node in new[] { "RotatingGraphics", "TailRotor" })
+					Child(prefab, node, typeof(Selectable));
 			if (prefabName == "Heli")
 				foreach (string node in s_HeliTailRig)
 					Child(prefab, node, typeof(Selectable));

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityStandardAssets.Utility;
+using colorpicker;
 using weldetro;
 
 public static partial class Boot
@@ -86,7 +87,8 @@ public static partial class Boot
 	}
 
 	// The scenery selector: its icon prefab (label, thumbnail, its button joined to it), the built-in grid, the custom and online
-	// panels, the scenery and race panels and the select button.
+	// panels, the scenery and race panels, the scenery panel's filter buttons, the custom panel's new and edit buttons, the
+	// select and close buttons.
 	static void ScenerySelectorDialog(ScenerySelector selector)
 	{
 		GameObject d = selector.gameObject;
@@ -106,8 +108,15 @@ public static partial class Boot
 		Set(selector, "m_CustomSelectPanel", custom);
 		selector.m_CustomScrollContent = Child(custom, "Content", typeof(RectTransform));
 		Set(selector, "m_OnlineScenesPanel", Child(d, "Online", typeof(RectTransform)));
+		Child<Button>(selector.m_ScenerySelectPanel, "All").onClick.AddListener(selector.ClickAllScenery);
+		Child<Button>(selector.m_ScenerySelectPanel, "Photo").onClick.AddListener(selector.ClickPhotoScenery);
+		Child<Button>(selector.m_ScenerySelectPanel, "3D").onClick.AddListener(selector.Click3dScenery);
+		Child<Button>(selector.m_ScenerySelectPanel, "Race").onClick.AddListener(selector.ClickRaceTrackScenery);
 		Child<Button>(selector.m_ScenerySelectPanel, "Custom").onClick.AddListener(selector.ClickCustomScenery);
+		Child<Button>(selector.m_ScenerySelectPanel, "Online").onClick.AddListener(selector.ClickOnlineScenes);
 		Child<Button>(custom, "New").onClick.AddListener(selector.ClickNewCustomScene);
+		Child<Button>(custom, "Edit").onClick.AddListener(selector.ClickEditCustomScene);
+		Child<Button>(d, "Close").onClick.AddListener(selector.ClickClose);
 		Button select = Child<Button>(d, "Select");
 		select.onClick.AddListener(selector.ClickSelectScenery);
 		Set(selector, "m_SelectButton", select);
@@ -202,14 +211,74 @@ public static partial class Boot
 		track.panelName = "Track";
 		track.type = SceneEditorObject.SceneEditorObjectType.Track;
 		Child<Button>(track.gameObject, "Select").onClick.AddListener(gui.OnCLickSelectorButton);
-		Set(gui, "m_Panels", new List<SceneEditorPanel> { track });
+		// The lighting and water panels: each colour button shows the colour picker dialog, whose picker the panel
+		// opens for the colour (SceneEditorPanelLighting.Start), shown in the button's swatch.
+		GameObject picker = ColourPicker(s_UI.colourPicker.gameObject);
+		SceneEditorPanelLighting lighting = Child<SceneEditorPanelLighting>(panels, "Lighting");
+		lighting.m_Button = ColourButton(lighting, SceneEditorObject.SceneEditorObjectType.Lighting, lighting.OnClickColorPicker);
+		lighting.m_ColourImage = lighting.m_Button.GetComponent<Image>();
+		lighting.PickerGameObject = picker;
+		SceneEditorPanelWater water = Child<SceneEditorPanelWater>(panels, "Water");
+		water.m_Button = ColourButton(water, SceneEditorObject.SceneEditorObjectType.Water, water.OnClickColorPicker);
+		water.m_ColourImage = water.m_Button.GetComponent<Image>();
+		water.PickerGameObject = picker;
+		Set(gui, "m_Panels", new List<SceneEditorPanel> { track, lighting, water });
+		foreach (SceneEditorPanel panel in new SceneEditorPanel[] { track, lighting, water })
+			UnityEventTools.AddPersistentListener(Child<Button>(panel.gameObject, "Close").onClick, gui.OnCloseEditorPanel);
 		GameObject editorButtons = Child((GameObject)Field(gui, "m_EditPanel").GetValue(gui), "EditorButtons", typeof(RectTransform));
 		Set(gui, "m_EditorButtons", editorButtons);
-		SceneEditorIcon trackButton = Object.Instantiate(iconPrefab, editorButtons.transform, false).GetComponent<SceneEditorIcon>();
-		trackButton.name = "Track";
-		trackButton.SetIconName("Track");
-		trackButton.userData = "Track";
-		trackButton.isEditPanel = true;
+		foreach (string panel in new[] { "Track", "Lighting", "Water" })
+		{
+			SceneEditorIcon button = Object.Instantiate(iconPrefab, editorButtons.transform, false).GetComponent<SceneEditorIcon>();
+			button.name = panel;
+			button.SetIconName(panel);
+			button.userData = panel;
+			button.isEditPanel = true;
+		}
+	}
+
+	// A scene editor panel of that type named as its object, with its colour button (its image the swatch) that opens the picker.
+	static Button ColourButton(SceneEditorPanel panel, SceneEditorObject.SceneEditorObjectType type, UnityAction open)
+	{
+		panel.panelName = panel.name;
+		panel.type = type;
+		Button button = Child<Button>(panel.gameObject, "Colour");
+		button.gameObject.AddComponent<Image>();
+		UnityEventTools.AddPersistentListener(button.onClick, open);
+		return button;
+	}
+
+	// The colour picker dialog's picker, shown with it: its slider, field and alpha slider with their knobs (the alpha slider and
+	// the alpha and hex values in their boxes, hidden as the picker shows no alpha, hex or range), the colour shown, the typed
+	// values, the scale mode button and its text, OK and Cancel. A colour is picked by its typed values.
+	static GameObject ColourPicker(GameObject dialog)
+	{
+		vc3ColorPicker picker = Child<vc3ColorPicker>(dialog, "Picker");
+		GameObject p = picker.gameObject;
+		picker.StartVisible = true;
+		picker.DefaultColor = Color.white;
+		picker.ExtendedPanel = Child(p, "Extended", typeof(RectTransform));
+		picker.Axis3Container = Child(p, "Axis3Box", typeof(RectTransform));
+		picker.InputAlphaContainer = Child(picker.ExtendedPanel, "AlphaBox", typeof(RectTransform));
+		picker.InputHexContainer = Child(picker.ExtendedPanel, "HexBox", typeof(RectTransform));
+		foreach (string axis in new[] { "Axis1", "Axis2", "Axis3" })
+		{
+			GameObject a = Child<Image>(axis == "Axis3" ? picker.Axis3Container : p, axis).gameObject;
+			Set(picker, axis, a);
+			Set(picker, axis + "Knob", Child(a, "Knob", typeof(RectTransform)));
+		}
+		picker.CurrentColour = Child<Image>(p, "CurrentColour").gameObject;
+		foreach (string input in new[] { "Red", "Green", "Blue", "Hue", "Saturation", "Value" })
+			Set(picker, "Input" + input, Child<InputField>(p, input).gameObject);
+		picker.InputAlpha = Child<InputField>(picker.InputAlphaContainer, "Alpha").gameObject;
+		picker.InputHex = Child<InputField>(picker.InputHexContainer, "Hex").gameObject;
+		Button mode = Child<Button>(p, "Mode");
+		UnityEventTools.AddPersistentListener(mode.onClick, picker.SwitchMode);
+		picker.ModeButton = mode.gameObject;
+		picker.ModeText = Child<Text>(mode.gameObject, "Text").gameObject;
+		picker.OkButton = Child<Button>(p, "Ok").gameObject;
+		picker.CancelButton = Child<Button>(p, "Cancel").gameObject;
+		return p;
 	}
 
 	// What the editor places, from its bundles (editor_data: each object's data; scene_data_<type>: its prefab):
@@ -232,7 +301,7 @@ public static partial class Boot
 	}
 
 	// Training: the exercises (each with its hover and model spot prefabs) that the manager instantiates, the
-	// training menu's hover and follow panels with their mode buttons and start buttons, its settings, the
+	// training menu's hover and follow panels (on tabs) with their mode buttons and start buttons, its settings, the
 	// cone layout dropdown and the HUD's progress pie chart.
 	static void Training(TrainingManager training)
 	{
@@ -245,6 +314,10 @@ public static partial class Boot
 		{
 			T game = Child(s_Prefabs, type.ToString()).AddComponent<T>();
 			Set(game, "m_TrainingGame", type);
+			// The ground plane that the follow spots are cast onto (TrainingGame.GetHitPosition), until the game finds the ground
+			// below the start (SetupCollisionPlane; the stand-in's physics world has none): a metre below the model start, which a
+			// scenery places above its ground (a cast down from a point on the plane finds nothing).
+			Set(game, "m_CollisionPlane", new Plane(Vector3.up, Vector3.down));
 			game.hoverSpotPrefab = hoverSpot;
 			game.modelSpotPrefab = modelSpot;
 			games.Add(game);
@@ -258,8 +331,12 @@ public static partial class Boot
 		Set(training, "m_TrainingGames", games);
 
 		GameObject menu = s_UI.trainingMenu.gameObject;
-		TrainingModes(Child<TrainingHoverPanel>(menu, "Hover"), "TailIn", "NoseIn", "SideIn", "Inverted");
-		TrainingModes(Child<TrainingFollowPanel>(menu, "Follow"), "FigureEight", "SideToSide", "ForwardAndBack");
+		TrainingHoverPanel hover = Child<TrainingHoverPanel>(menu, "Hover");
+		TrainingFollowPanel follow = Child<TrainingFollowPanel>(menu, "Follow");
+		TrainingModes(hover, "TailIn", "NoseIn", "SideIn", "Inverted");
+		TrainingModes(follow, "FigureEight", "SideToSide", "ForwardAndBack");
+		// One panel shown at a time: each applies its own choice while shown and as it hides.
+		TxTabs(menu, new[] { hover.gameObject, follow.gameObject });
 		TrainingSettings settings = Child<TrainingSettings>(menu, "Settings");
 		Set(settings, "m_TargetSizeSlider", Slider(settings.gameObject, "TargetSize", 0, 100, _ => settings.OnTargetSizeSlider));
 		Set(settings, "m_TargetDistanceSlider", Slider(settings.gameObject, "TargetDistance", 0, 100, _ => settings.OnTargetDistanceSlider));

@@ -69,8 +69,8 @@ namespace Weldetro.Tests
 			return selector;
 		}
 
-		// Job 29: the selector lists the shipped sceneries with their thumbnails; the one chosen is stored and its
-		// scene loaded with its content.
+		// Job 29: the selector lists the shipped sceneries with their thumbnails, by its filters; the one chosen is stored
+		// and its scene loaded with its content; a scenery edited opens the scene editor on it.
 		[Fact]
 		public void ShippedSceneryChosenInTheSelectorIsStoredAndLoaded()
 		{
@@ -83,12 +83,39 @@ namespace Weldetro.Tests
 			SceneIcon[] listed = selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>();
 			Assert.Equal(new[] { "Field", "Circuit" }, listed.Select(i => i.sceneNameText.text));
 			Assert.All(listed, i => Assert.Equal(i.sceneNameText.text, i.thumb.sprite.name));
+			// The filter buttons: photo sceneries, 3-D sceneries, race tracks, online scenes (their own panel), all again.
+			string[] Listed(string filter)
+			{
+				Booted.Click(selector, "ScenerySelect/" + filter);
+				FrameLoop.Step();
+				return selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>().Select(i => i.sceneNameText.text).ToArray();
+			}
+			Assert.Equal(new[] { "Field" }, Listed("Photo"));
+			Assert.Equal(new[] { "Circuit" }, Listed("3D"));
+			Assert.Equal(new[] { "Circuit" }, Listed("Race"));
+			Assert.Empty(Listed("Online"));
+			Assert.True(selector.transform.Find("Online").gameObject.activeSelf);
+			Assert.Equal(new[] { "Field", "Circuit" }, Listed("All"));
+			Booted.Click(selector, "Close");
+			Assert.True(Booted.RunUntil(() => !selector.dialog.visible, 60));
 
+			Booted.StartMenu("Sceneries");
 			ChooseScenery(app, "Circuit");
 			Assert.Equal("18", db.GetStateValue("scenery_id"));
 			Assert.Equal(18, SceneryManager.instance.sceneId);
 			Assert.Equal("Circuit", UnityEngine.Object.FindObjectOfType<Scenery>().m_Data.label);
 			Assert.NotNull(LoadingManager.instance.shadersBundle); // the scenery's quality set-up reads its shaders there
+
+			// A scenery picked, then the custom panel's edit button: the scene editor opens on that scenery.
+			Home(app);
+			Booted.StartMenu("Sceneries");
+			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
+			FrameLoop.Step();
+			Booted.Click(selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>().First(i => i.sceneNameText.text == "Field"));
+			Booted.Click(selector, "ScenerySelect/Custom");
+			Booted.Click(selector, "Custom/Edit");
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "SceneEditor", 1200));
+			Assert.Equal(("17", true), (db.GetStateValue("scenery_id"), SceneEditorManager.instance.isEditor));
 		}
 
 		// In flight with the Heli, the quick menu's model settings button shows the quick settings, which hold the
@@ -130,9 +157,10 @@ namespace Weldetro.Tests
 			Booted.Click(weather, "Close");
 		}
 
-		// Job 31: the selector's custom filter shows its new custom scene button, which opens the editor's scene and window; the terrain is generated and a
-		// track object chosen in the selector is placed with the mouse; the Save button asks for a file and writes
-		// both; the Load button's file rebuilds them at their places.
+		// Job 31: the selector's custom filter shows its new custom scene button, which opens the editor's scene and window; the terrain is generated;
+		// the lighting panel's colour button opens the colour picker, and the colour picked is the editor light's; a track object chosen in the
+		// selector is placed with the mouse; the Save button asks for a file in the exports folder it offers and writes both; the Load button's
+		// file rebuilds them at their places.
 		[Fact]
 		public void SceneEditorSavesPlacedObjectsAndLoadsThemBack()
 		{
@@ -157,6 +185,24 @@ namespace Weldetro.Tests
 			Assert.Contains(data.GetHeights(0, 0, data.heightmapWidth, data.heightmapHeight).Cast<float>(), h => h > 0);
 			Assert.Equal(new Vector3(-50, 0, -50), terrain.transform.position);
 
+			Booted.Click(gui, "EditPanel/EditorButtons/Lighting");
+			FrameLoop.Step();
+			Booted.Click(gui, "PanelsGo/Lighting/Colour");
+			UIDialog pickerDialog = UIManager.instance.colourPicker;
+			Assert.True(Booted.RunUntil(() => pickerDialog.dialog.visible, 60));
+			FrameLoop.Step(); // shown, before the user types
+			foreach (var (field, value) in new[] { ("Red", "1"), ("Green", "0.5"), ("Blue", "0") })
+			{
+				InputField input = pickerDialog.transform.Find("Picker/" + field).GetComponent<InputField>();
+				input.ActivateInputField();
+				input.text = value;
+				input.DeactivateInputField();
+			}
+			Booted.Click(pickerDialog, "Picker/Ok");
+			Assert.Equal(new Color(1, 0.5f, 0), GameObject.Find("DirectionalLight(Clone)").GetComponent<Light>().color);
+			Assert.False(pickerDialog.dialog.visible);
+			Booted.Click(gui, "PanelsGo/Lighting/Close");
+
 			Booted.Click(gui, "EditPanel/EditorButtons/Track");
 			Booted.Click(gui, "PanelsGo/Track/Select");
 			SceneEditorIcon gate = gui.transform.Find("SelectorPanel/Content").GetComponentInChildren<SceneEditorIcon>();
@@ -170,7 +216,7 @@ namespace Weldetro.Tests
 			GameObject placed = Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Gate(Clone)")).gameObject;
 			Assert.Equal(new Vector3(3, 0, 4), placed.transform.position);
 
-			string file = Path.Combine(Booted.folder, "placed.scene");
+			string file = Path.Combine(Booted.folder, "Docs", "Exports", "placed.scene");
 			FileBrowserDialog browser = UIManager.instance.fileBrowser;
 			Booted.Click(gui, "Save");
 			Assert.True(browser.dialog.visible);
@@ -181,7 +227,6 @@ namespace Weldetro.Tests
 			Booted.Click(browser, "SaveButtons/Save");
 			Booted.Click(gui, "Save");
 			Assert.Equal((true, FileBrowserDialog.Mode.Save), (browser.dialog.visible, browser.mode));
-			files.Goto(Booted.folder);
 			files.FileName = "placed.scene";
 			Booted.Click(browser, "SaveButtons/Save");
 			var scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(file));
@@ -262,7 +307,7 @@ namespace Weldetro.Tests
 		}
 
 		// Job 33: nose-in hover training, chosen with the training menu's mode buttons and started in flight,
-		// completes after time over the spot; the HUD's pie shows it.
+		// completes after time over the spot; the HUD's pie shows it; the pause menu leaves it.
 		[Fact]
 		public void HoverTrainingCompletesAfterTimeOverTheSpot()
 		{
@@ -272,6 +317,8 @@ namespace Weldetro.Tests
 			Booted.StartMenu("Training");
 			TrainingMenu menu = UIManager.instance.trainingMenu;
 			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
+			FrameLoop.Step();
+			Booted.Click(menu, "Tabs/Hover");
 			FrameLoop.Step();
 			Booted.Click(menu, "Hover/Modes/NoseIn");
 			Assert.Equal(TrainingGame.ETrainingGame.HoverNoseIn, training.trainingGameType);
@@ -288,9 +335,15 @@ namespace Weldetro.Tests
 			Assert.Equal(100, pie.progress);
 			Assert.True(game.hoverSpot.isHovering);
 
-			training.isTrainingMode = false;
-			training.DestroyGame();
-			FrameLoop.Step();
+			// The pause menu leaves the training, then resumes the flight.
+			FrameLoop.PressKey(KeyCode.Escape);
+			Transform leave = UIManager.instance.startMenu.transform.Find("LeaveTraining");
+			Assert.True(Booted.RunUntil(() => leave.gameObject.activeInHierarchy, 10));
+			Booted.Click(leave);
+			Assert.False(training.isTrainingMode);
+			Assert.Null(training.trainingGame);
+			Booted.Click(UIManager.instance.startMenu, "Resume");
+			Assert.True(Booted.RunUntil(() => !UIManager.instance.startMenu.dialog.visible, 60));
 		}
 
 		// Hover time grows by the frame time weighted by the closeness to the spot's centre; off the spot
@@ -324,6 +377,32 @@ namespace Weldetro.Tests
 			noseIn.hoverTime = 5;
 			FrameLoop.Step();
 			Assert.Equal(4.5f, noseIn.hoverTime, 4);
+
+			training.DestroyGame();
+			FrameLoop.Step();
+		}
+
+		// Side-to-side follow training moves its spot along the ground across the line behind the start.
+		[Fact]
+		public void FollowTrainingMovesItsSpotAlongTheGround()
+		{
+			ApplicationManager app = Booted.app;
+			TrainingManager training = TrainingManager.instance;
+			Fly(app, "Field");
+			Booted.StartMenu("Training");
+			TrainingMenu menu = UIManager.instance.trainingMenu;
+			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
+			Booted.Click(menu, "Tabs/Follow");
+			FrameLoop.Step();
+			Booted.Click(menu, "Follow/Modes/SideToSide");
+			Booted.Click(menu, "Follow/Start");
+			FollowSideToSide game = Assert.IsType<FollowSideToSide>(training.trainingGame);
+			FrameLoop.Step();
+			Vector3 start = game.transform.position;
+			Booted.RunUntil(() => false, 30);
+			Vector3 now = game.transform.position;
+			Assert.NotEqual(start, now);
+			Assert.Equal(0f, game.collisionPlane.GetDistanceToPoint(now), 3);
 
 			training.DestroyGame();
 			FrameLoop.Step();
@@ -510,7 +589,8 @@ namespace Weldetro.Tests
 			EndRace(app, fast, slow);
 		}
 
-		// Job 35: the race is recorded while it runs and played back from the results panel's replay button.
+		// Job 35: the race is recorded while it runs and played back from the results panel's replay button; a restart
+		// after it is a new race, recorded anew.
 		[Fact]
 		public void FinishedRaceIsRecordedAndReplayed()
 		{
@@ -541,7 +621,15 @@ namespace Weldetro.Tests
 			Assert.Equal((false, player.transform), (replayCamera.GetComponent<PlayerCamera>().enabled, replayCamera.target));
 			Booted.Click(RaceUI.instance, "RaceCompleted/Host/ExitReplay");
 			Assert.False(race.viewingReplay);
-			replay.play = false;
+
+			// Restarted, a new race: the replay stops, the player's lap is tracked again and recorded anew.
+			Booted.Click(RaceUI.instance, "RaceCompleted/Host/Restart");
+			Assert.Equal((false, 0), (replay.play, replay.progress));
+			FrameLoop.Step(); // the start panel shows again
+			Booted.Click(RaceUI.instance, "SessionStart/Start");
+			Assert.True(Booted.RunUntil(() => race.raceStarted, 400));
+			Assert.True(Drive(() => race.raceCompleted, (player, 40)));
+			Assert.InRange(replay.racers.Single(r => r.racer == player.transform).racerPosition.Count, 50, recorded + 10);
 			EndRace(app, player, rival);
 		}
 

@@ -33,6 +33,15 @@ namespace Weldetro.Tests
 			CoreWorld.components[part.hashName] = part;
 		}
 
+		// A part that the core keeps for the loaded model, flown to a local position (in the core's axes) at a speed.
+		static void CoreFlies(string name, WeldetroVec localPosition, float rpm)
+		{
+			WeldetroComponentData part = CoreWorld.components[Util.hashInt(name)];
+			part.localTransform.position = localPosition;
+			part.rpm = rpm;
+			CoreWorld.components[part.hashName] = part;
+		}
+
 		// The shipped Heli's reference id, from its set-up asset.
 		static int Heli { get { return Resources.Load<ModelSetupData>("data/Model/Heli").referenceId; } }
 
@@ -98,6 +107,8 @@ namespace Weldetro.Tests
 			Assert.Equal("Field", SceneManager.GetActiveScene().name);
 			Assert.Equal("Field", app.currentLevel);
 			Assert.Equal(Model.ModelStates.MODEL_STATE_FLIGHT, app.modelController.modelState);
+			// The scenery manager's scene-loaded handler, run after the application's, went through to the flight's scenery.
+			Assert.Equal(17, SceneryManager.instance.gameStateSceneId);
 
 			Booted.QuickMenu("Home");
 			Assert.Equal(UIStateManager.FlightState.HomeMenu, UIStateManager.instance.flightState);
@@ -195,8 +206,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 5: fly a model, every frame: on a new install's first run, the set-up wizard finished with the transmitter plugged
-		// in, the stick goes to the core; the core's state poses the loaded model, and the HUD (shown with Q) shows the
-		// core's speed, step and input rates and head speed.
+		// in, the stick goes to the core; the core's state poses the loaded model and its turning parts, and the HUD (shown
+		// with Q) shows the core's speed, step and input rates and head speed.
 		[Fact]
 		public void StickReachesTheCoreAndTheCoreStatePosesTheModelAndFillsTheHud()
 		{
@@ -220,10 +231,13 @@ namespace Weldetro.Tests
 				Assert.Equal(2, app.weldetroState.playerInputState.map[2]);
 				Assert.Equal(0.5f, app.weldetroState.playerInputState.functions[2], 4);
 
-				// The core flies the model to (1, 2, 3) at 10 m/s with its head at 1500 rpm (its axes: z mirrored).
+				// The core flies the model to (1, 2, 3) at 10 m/s with its head at 1500 rpm and its head and tail rotor
+				// moved (its axes: z mirrored).
 				CoreWorld.model.position = new WeldetroVec(1f, 2f, 3f);
 				CoreWorld.model.linearVelocity = new WeldetroVec(10f, 0f, 0f);
-				CorePart("MainRotor", WeldetroVec.zero, 1500f);
+				CoreFlies("MainRotor", WeldetroVec.zero, 1500f);
+				CoreFlies("RotatingGraphics", new WeldetroVec(0f, 0.2f, 0f), 0f);
+				CoreFlies("TailRotor", new WeldetroVec(0f, 0.1f, 0.9f), 0f);
 				app.speedUnits = ApplicationManager.ESpeedUnits.Mph;
 				FrameLoop.PressKey(KeyCode.Q);
 				Assert.True(Booted.RunUntil(() => hud.m_VelocityText.text == "22 mph", 30));
@@ -233,6 +247,8 @@ namespace Weldetro.Tests
 				Assert.InRange(int.Parse(hud.m_PhysicsFpsText.text), 59, 60);
 				Assert.InRange(int.Parse(Booted.Get<UnityEngine.UI.Text>(hud, "m_ControlsFpsText").text), 59, 60);
 				Assert.Equal("1500", hud.m_RotorRPMText.text);
+				Transform heli = app.modelController.modelAvatar.transform;
+				Assert.Equal((new Vector3(0f, 0.2f, 0f), new Vector3(0f, 0.1f, -0.9f)), (heli.Find("RotatingGraphics").localPosition, heli.Find("TailRotor").localPosition));
 
 				// A runaway pose from the core is not taken: the pilot stays where it was.
 				CoreWorld.model.position = new WeldetroVec(1f, 200000f, 3f);
