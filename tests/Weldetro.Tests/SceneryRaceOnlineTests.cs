@@ -306,6 +306,17 @@ namespace Weldetro.Tests
 			ChooseScenery(app, scenery);
 		}
 
+		// In flight over the Field, the training menu opened from the pause menu.
+		static TrainingMenu TrainingMenuInFlight(ApplicationManager app)
+		{
+			Fly(app, "Field");
+			Booted.StartMenu("Training");
+			TrainingMenu menu = UIManager.instance.trainingMenu;
+			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
+			FrameLoop.Step();
+			return menu;
+		}
+
 		// Job 33: nose-in hover training, chosen with the training menu's mode buttons and started in flight,
 		// completes after time over the spot; the HUD's pie shows it; the pause menu leaves it.
 		[Fact]
@@ -313,11 +324,7 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			TrainingManager training = TrainingManager.instance;
-			Fly(app, "Field");
-			Booted.StartMenu("Training");
-			TrainingMenu menu = UIManager.instance.trainingMenu;
-			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
-			FrameLoop.Step();
+			TrainingMenu menu = TrainingMenuInFlight(app);
 			Booted.Click(menu, "Tabs/Hover");
 			FrameLoop.Step();
 			Booted.Click(menu, "Hover/Modes/NoseIn");
@@ -388,10 +395,7 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			TrainingManager training = TrainingManager.instance;
-			Fly(app, "Field");
-			Booted.StartMenu("Training");
-			TrainingMenu menu = UIManager.instance.trainingMenu;
-			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
+			TrainingMenu menu = TrainingMenuInFlight(app);
 			Booted.Click(menu, "Tabs/Follow");
 			FrameLoop.Step();
 			Booted.Click(menu, "Follow/Modes/SideToSide");
@@ -414,11 +418,7 @@ namespace Weldetro.Tests
 		public void ChosenConeLayoutIsPlacedInFrontOfTheStart()
 		{
 			ApplicationManager app = Booted.app;
-			Fly(app, "Field");
-			Booted.StartMenu("Training");
-			TrainingMenu menu = UIManager.instance.trainingMenu;
-			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
-			FrameLoop.Step();
+			TrainingMenu menu = TrainingMenuInFlight(app);
 			Booted.Click(menu, "ConeLayout");
 			Dropdown cones = menu.transform.root.GetComponentsInChildren<ConeModes>().Single().transform.Find("Cones").GetComponent<Dropdown>();
 			cones.value = 1;
