@@ -269,8 +269,11 @@ public static partial class Boot
 		QuickTail quickTail = tail.AddComponent<QuickTail>();
 		tail.AddComponent<FlEqHelperService>();
 		SettingsSlider[] tailSliders = TuningSliders(tail, quickTail.OnSliderChanged, "FlEqGyroHLGain", "FlEqGyroServoOffset");
-		// The heading lock gain is shown as stored (FlEqHelperService leaves it unconverted): its slider runs over the gain, 0 to 1.
+		// The heading lock gain is shown as stored (FlEqHelperService leaves it unconverted): its slider runs over the gain, 0 to 1,
+		// in steps of a tenth.
 		tailSliders[0].maxValue = tailSliders[0].slider.maxValue = 1;
+		Set(tailSliders[0], "m_IncreamentValue", 0.1f);
+		Set(tailSliders[0], "m_DecreamentValue", 0.1f);
 		Set(quickTail, "m_Sliders", tailSliders);
 		Child<Button>(tail, "Apply").onClick.AddListener(quickTail.ClickApply);
 

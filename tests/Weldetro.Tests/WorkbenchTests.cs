@@ -307,11 +307,11 @@ namespace Weldetro.Tests
 			FrameLoop.Run(2);
 			Assert.Equal(0.6f, tail[0].GetValueAsFloat(), 3);
 			Assert.Equal(20f, tail[1].GetValueAsFloat(), 3);
-			// The heading lock gain is stored as shown, at most 1: a step up from 0.6 stops there.
+			// The heading lock gain is stored as shown: a step up from 0.6 is a tenth.
 			Booted.Click(tail[0], "SliderButtonRight");
 			tail[1].slider.value = 30f;
 			Booted.Click(quickTail, "Apply");
-			Assert.Equal("1", Attrib(gyro, "FlEqGyroHLGain"));
+			Assert.Equal(0.7f, float.Parse(Attrib(gyro, "FlEqGyroHLGain"), System.Globalization.CultureInfo.InvariantCulture), 3);
 			Assert.Equal("0.6", Attrib(gyro, "FlEqGyroServoOffset"));
 			// The servo offset is also a VBar mode value: it goes into the draft of the stored mode's row (Pro's, which
 			// has no place for it yet).
