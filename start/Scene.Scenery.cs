@@ -169,7 +169,7 @@ public static partial class Boot
 	}
 
 	// The scene editor's prefabs (cursor, directional light, physics plane, terrain), its terrain
-	// manager and the objects it places; its window's top bar, edit button, object panel and selector.
+	// manager and the objects it places; its window's top bar, play and edit buttons, object panel and selector (with its close).
 	static void SceneEditor(SceneEditorManager editor)
 	{
 		Set(editor, "m_DefaultCursorPrefab", Child(s_Prefabs, "Cursor"));
@@ -192,7 +192,12 @@ public static partial class Boot
 		Set(gui, "m_ObjectTransformPanel", Child(panels, "ObjectTransform", typeof(RectTransform)));
 		Set(gui, "m_SelectObjectRow", Child(panels, "SelectObject", typeof(RectTransform)));
 		Set(gui, "m_SelectorContent", Child((GameObject)Field(gui, "m_SelectorPanel").GetValue(gui), "Content", typeof(RectTransform)));
-		Set(gui, "m_EditButton", Child<Button>(d, "Edit"));
+		Child<Button>((GameObject)Field(gui, "m_SelectorPanel").GetValue(gui), "Close").onClick.AddListener(gui.OnCloseSelector);
+		// Play leaves only the Edit button, which brings the editor back.
+		Button edit = Child<Button>(d, "Edit");
+		edit.onClick.AddListener(gui.OnClickEdit);
+		Set(gui, "m_EditButton", edit);
+		Child<Button>(d, "Play").onClick.AddListener(gui.OnClickPlay);
 		Child<Button>(d, "Load").onClick.AddListener(gui.LoadScene);
 		Child<Button>(d, "Save").onClick.AddListener(gui.SaveScene);
 		Child<Button>(d, "GenerateTerrain").onClick.AddListener(gui.GenerateTerrain);

@@ -33,7 +33,7 @@ public static partial class Boot
 	}
 
 	// The model hangar: the shipped models, My Models and the workshop, one panel each, picked by a group of three
-	// toggle buttons (in that order); the model name field that the pick hands on.
+	// toggle buttons (in that order); the model name field that the pick hands on; the type filters and close.
 	static void ModelHanger(ModelHangerDialog hangar)
 	{
 		GameObject d = hangar.gameObject;
@@ -67,6 +67,13 @@ public static partial class Boot
 		Set(hangar, "m_SteamWorkshopBrowser", Child<SteamWorkshopBrowser>(online.gameObject, "Workshop"));
 		Set(hangar, "m_PanelToggleGroup", group);
 		Set(hangar, "m_ModelNameText", name);
+		// The filters of both lists (all models, or one type) and the close button.
+		Child<Button>(d, "All").onClick.AddListener(hangar.ClickAllModels);
+		Child<Button>(d, "Helicopters").onClick.AddListener(hangar.ClickHelicopters);
+		Child<Button>(d, "Planes").onClick.AddListener(hangar.ClickPlanes);
+		Child<Button>(d, "Drones").onClick.AddListener(hangar.ClickDrones);
+		Child<Button>(d, "Cars").onClick.AddListener(hangar.ClickCars);
+		Child<Button>(d, "Close").onClick.AddListener(hangar.ClickClose);
 	}
 
 	static T HangerPanel<T>(ModelHangerDialog hangar, string name, GameObject icon, InputField modelName) where T : ModelHangerPanel
@@ -127,7 +134,7 @@ public static partial class Boot
 	}
 
 	// The part set-up: one panel per part type (hidden until its part is selected), the part's properties, the
-	// button that changes the part, the apply and cancel panel (its Apply) or the close panel (its Close).
+	// button that changes the part, the apply and cancel panel (its Apply and Cancel) or the close panel (its Close).
 	static void ComponentConfig(ComponentConfig config)
 	{
 		GameObject d = config.gameObject;
@@ -136,6 +143,7 @@ public static partial class Boot
 		ComponentConfigButtons buttons = Child<ComponentConfigButtons>(d, "Buttons");
 		GameObject applyAndCancel = Child(buttons.gameObject, "ApplyAndCancel", typeof(RectTransform));
 		Child<Button>(applyAndCancel, "Apply").onClick.AddListener(config.ClickApply);
+		Child<Button>(applyAndCancel, "Cancel").onClick.AddListener(config.ClickCancel);
 		Set(buttons, "m_ApplyAndCancelPanel", applyAndCancel);
 		GameObject close = Child(buttons.gameObject, "Close", typeof(RectTransform));
 		Child<Button>(close, "Close").onClick.AddListener(config.ClickConfigClose);
@@ -231,20 +239,27 @@ public static partial class Boot
 	}
 
 	// The component selector: the model's parts, its name, and the hue presets of a helicopter (original colours
-	// first) in a group of toggle buttons.
+	// first) in a group of toggle buttons; its hide and show buttons and the virtual transmitter's toggle.
 	static void ComponentSelector(ComponentSelector selector, GameObject item)
 	{
 		GameObject d = selector.gameObject;
 		GameObject main = Child(d, "MainPanel", typeof(RectTransform));
 		Set(selector, "m_MainPanel", main);
-		Set(selector, "m_ShowButton", Child(d, "Show", typeof(RectTransform)));
+		// Hide folds the main panel away to the show button, which unfolds it.
+		Child<Button>(main, "Hide").onClick.AddListener(selector.OnHidePanel);
+		Button show = Child<Button>(d, "Show");
+		show.onClick.AddListener(selector.OnShowPanel);
+		Set(selector, "m_ShowButton", show.gameObject);
 		Set(selector, "m_UploadPanel", Child(d, "Upload", typeof(RectTransform)));
 		selector.transform.Find("Upload").gameObject.SetActive(false);
 		selector.transform.Find("Show").gameObject.SetActive(false);
 		Set(selector, "m_ScrollContent", Child(main, "Content", typeof(RectTransform)));
 		Set(selector, "m_ComponentItemPrefab", item);
 		Set(selector, "m_ModelText", Child<Text>(main, "ModelName"));
-		Set(selector, "m_VirtualTxToggles", new Toggle[0]);
+		// The toggle that shows and hides the virtual transmitter.
+		Toggle virtualTx = Child<Toggle>(main, "VirtualTx");
+		UnityEventTools.AddVoidPersistentListener(virtualTx.onValueChanged, selector.ToggleShowVirtualTx);
+		Set(selector, "m_VirtualTxToggles", new[] { virtualTx });
 		ToggleButtonGroup hues = Child<ToggleButtonGroup>(main, "HeliHues");
 		hues.toggleButtons = new[] { CameraButton(hues, "Original"), CameraButton(hues, "Hue1"), CameraButton(hues, "Hue2") };
 		hues.toggleMode = ToggleButtonGroup.ToggleMode.ToggleModeHighlight;
@@ -309,7 +324,7 @@ public static partial class Boot
 	}
 
 	// The airfoil panel's curve: a chart per curve (lift, drag, moment) picked by tabs, the value slider of the
-	// chosen point, and the translate and scale buttons with their step sliders.
+	// chosen point, and the translate and scale arrow buttons with their step sliders.
 	static void AirFoil(AirFoilPanel panel)
 	{
 		AirFoilCurve curve = Child<AirFoilCurve>(panel.gameObject, "Curve");
@@ -319,8 +334,8 @@ public static partial class Boot
 		Set(curve, "m_Charts", charts);
 		// The tabs: a toggle button per chart (the first one on), each showing its chart.
 		Set(curve, "m_GraphTab", TxTabs(curve.gameObject, charts.ConvertAll(c => c.gameObject).ToArray()));
-		Set(curve, "m_TranslateButtons", Child<ArrowButtons>(curve.gameObject, "Translate"));
-		Set(curve, "m_ScaleButtons", Child<ArrowButtons>(curve.gameObject, "Scale"));
+		Set(curve, "m_TranslateButtons", Arrows(curve.gameObject, "Translate"));
+		Set(curve, "m_ScaleButtons", Arrows(curve.gameObject, "Scale"));
 		// The value slider's change writes the chosen point (the handler reads the slider itself).
 		SettingsSlider value = Slider(curve.gameObject, "Value", -100, 100, s => s.OnSliderChanged, stepped: true);
 		value.slider.onValueChanged.AddListener(v => curve.OnValueSliderChanged(0));
@@ -331,6 +346,17 @@ public static partial class Boot
 		Child<Button>(panel.gameObject, "Open").onClick.AddListener(panel.ClickOpen);
 		Child<Button>(panel.gameObject, "Save").onClick.AddListener(panel.ClickSave);
 		Child<Button>(panel.gameObject, "Reset").onClick.AddListener(panel.ClickReset);
+	}
+
+	// Arrow buttons: up, down, left and right, each joined to its click.
+	static ArrowButtons Arrows(GameObject parent, string name)
+	{
+		ArrowButtons arrows = Child<ArrowButtons>(parent, name);
+		Set(arrows, "m_UpButton", TxButton(arrows.gameObject, "Up", arrows.ClickUp));
+		Set(arrows, "m_DownButton", TxButton(arrows.gameObject, "Down", arrows.ClickDown));
+		Set(arrows, "m_LeftButton", TxButton(arrows.gameObject, "Left", arrows.ClickLeft));
+		Set(arrows, "m_RightButton", TxButton(arrows.gameObject, "Right", arrows.ClickRight));
+		return arrows;
 	}
 
 	// The model editor: the object's name or id, its joint limits and its properties; Update shows the object's

@@ -54,6 +54,11 @@ namespace Weldetro.Tests
 			Assert.True(myModels.gameObject.activeInHierarchy);
 			// The copy, beside the first run's model.
 			Assert.Equal(2, Booted.Icons(myModels).Count);
+			// The type filters list only that type's models; All lists them again.
+			Booted.Click(hangar, "Planes");
+			Assert.Empty(Booted.Icons(myModels));
+			Booted.Click(hangar, "All");
+			Assert.Equal(2, Booted.Icons(myModels).Count);
 			ModelIcon icon = Booted.Icons(myModels).Find(i => i.configModelId == copy);
 			Booted.Click(icon);
 			Booted.Click(myModels, "Export");
@@ -70,6 +75,8 @@ namespace Weldetro.Tests
 			Assert.NotEqual(copy, imported);
 			Assert.Equal("My Heli", Booted.Value("SELECT name FROM configured_models WHERE id = $0", imported));
 			Assert.Equal(Parts(copy), Parts(imported));
+			Booted.Click(hangar, "Close");
+			Assert.True(Booted.RunUntil(() => !hangar.dialog.visible, 10));
 		}
 
 		// At the workbench the hangar's pick adds a copy that the core loads; My Models then won't delete the model

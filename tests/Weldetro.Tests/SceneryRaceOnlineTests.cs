@@ -159,8 +159,8 @@ namespace Weldetro.Tests
 
 		// Job 31: the selector's custom filter shows its new custom scene button, which opens the editor's scene and window; the terrain is generated;
 		// the lighting panel's colour button opens the colour picker, and the colour picked is the editor light's; a track object chosen in the
-		// selector is placed with the mouse; the Save button asks for a file in the exports folder it offers and writes both; the Load button's
-		// file rebuilds them at their places.
+		// selector is placed with the mouse; Play hides the editor's buttons and Edit shows them; the Save button asks for a file in the
+		// exports folder it offers and writes both; the Load button's file rebuilds them at their places.
 		[Fact]
 		public void SceneEditorSavesPlacedObjectsAndLoadsThemBack()
 		{
@@ -215,6 +215,11 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			GameObject placed = Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Gate(Clone)")).gameObject;
 			Assert.Equal(new Vector3(3, 0, 4), placed.transform.position);
+			// Play leaves only the Edit button, which brings the editor's buttons back.
+			Booted.Click(gui, "Play");
+			Assert.False(gui.transform.Find("EditPanel").gameObject.activeSelf);
+			Booted.Click(gui, "Edit");
+			Assert.True(gui.transform.Find("EditPanel").gameObject.activeSelf);
 
 			string file = Path.Combine(Booted.folder, "Docs", "Exports", "placed.scene");
 			FileBrowserDialog browser = UIManager.instance.fileBrowser;

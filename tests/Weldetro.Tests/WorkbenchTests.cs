@@ -149,7 +149,7 @@ namespace Weldetro.Tests
 		// user's change is stored on the part: the servo's voltage, the governor's rpm (the stored one shown above the
 		// slider's old maximum) and rpm switch speeds, Normal switch and mode, the gyro's decay time in dialog units and
 		// its sense switch, the battery's emulation, the motor mount's thrust, the servo horn's ball; the main blades' and
-		// the canopy's panels open.
+		// the canopy's panels open (Cancel closes the canopy's).
 		[Fact]
 		public void ComponentConfigPanelsLoadAndStoreTheSelectedPartsSettings()
 		{
@@ -203,7 +203,8 @@ namespace Weldetro.Tests
 			Select<ComponentConfigMainBlades>("MainBlades");
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 			Assert.False(Booted.Get<GameObject>(Select<ComponentConfigCanopy>("Canopy"), "m_CustomPanel").activeSelf);
-			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
+			Booted.Click(config, "Buttons/ApplyAndCancel/Cancel");
+			Assert.True(Booted.RunUntil(() => !config.dialog.visible && ui.componentSelector.dialog.visible, 10));
 
 			// The selector lists no servo horn: a click on it picks it (the selection buffer's pick followed by hand).
 			GameObject horn = app.modelController.modelAvatar.transform.Find("ServoHorn").gameObject;
@@ -422,7 +423,7 @@ namespace Weldetro.Tests
 		}
 
 		// The component selector lists the model's parts under its name, a pinion by its teeth and a servo by its
-		// channel.
+		// channel; Hide folds it to its Show button, which unfolds it; its toggle shows the virtual transmitter.
 		[Fact]
 		public void ComponentSelectorListsTheModelsParts()
 		{
@@ -430,6 +431,13 @@ namespace Weldetro.Tests
 			Assert.Equal("Listed", Booted.Get<Text>(ui.componentSelector, "m_ModelText").text);
 			Assert.Equal(new[] { "Battery", "Boom", "Canopy", "Gyro", "Governor", "Main Blades", "Motor Mount", "13T", "Ch 2: Servo" },
 				Items(ui.componentSelector).Select(i => i.text.text));
+			GameObject main = Booted.Get<GameObject>(ui.componentSelector, "m_MainPanel");
+			Booted.Click(main.transform, "Hide");
+			Assert.False(main.activeSelf);
+			Booted.Click(ui.componentSelector, "Show");
+			Assert.True(main.activeSelf);
+			Booted.Get<Toggle[]>(ui.componentSelector, "m_VirtualTxToggles")[0].isOn = true;
+			Assert.True(Booted.RunUntil(() => ui.virtualTransmitter.dialog.visible, 10));
 		}
 
 		// Job 27: a click on the workbench renders the parts (the prefab's part nodes) into the camera's selection
