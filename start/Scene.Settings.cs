@@ -24,26 +24,34 @@ public static partial class Boot
 	}
 
 	// The online menu: the name fields, the players and racers sliders, the free-flight and race buttons, the
-	// region lists, the session list with its row prefab (its button joined to it), the create and join buttons.
+	// region lists, the session list with its row prefab (its button joined to it), the create (session and race), join
+	// and close buttons.
 	static void OnlineMenuContents(OnlineMenu menu)
 	{
 		GameObject d = menu.gameObject;
-		foreach (string pair in new[] { "m_SessionNameText", "m_PlayerNameText", "m_RaceSessionNameText", "m_RacePlayerNameText", "m_JoinPlayerNameText" })
+		// The session and player name fields; an edit of a player's name is taken as the player's name.
+		foreach (var (pair, changed) in new (string, UnityAction<string>)[] { ("m_SessionNameText", null), ("m_PlayerNameText", menu.OnPlayerNameTextChanged),
+			("m_RaceSessionNameText", null), ("m_RacePlayerNameText", menu.OnRacePlayerNameTextChanged), ("m_JoinPlayerNameText", menu.OnJoinPlayerNameTextChanged) })
 		{
 			NameInputPair input = Child<NameInputPair>(d, pair);
 			input.m_Label = Child<Text>(input.gameObject, "Label");
 			input.m_InputField = Child<InputField>(input.gameObject, "Input");
+			if (changed != null)
+				UnityEventTools.AddPersistentListener(input.m_InputField.onEndEdit, changed);
 			Set(menu, pair, input);
 		}
 		menu.m_NumberOfPlayersSlider = Slider(d, "NumberOfPlayers", 2, 16, null, labelled: true);
 		menu.m_NumberOfRacersSlider = Slider(d, "NumberOfRacers", 2, 16, null, labelled: true);
 		menu.m_FreeFlyButton = Child<Button>(d, "FreeFly");
 		menu.m_RaceButton = Child<Button>(d, "Race");
-		foreach (string region in new[] { "m_RegionDropDown", "m_SessionRegionDropDown", "m_RaceSessionRegionDropDown" })
-			Set(menu, region, SettingsControls.Drop(d, region, null));
+		Set(menu, "m_RegionDropDown", SettingsControls.Drop(d, "m_RegionDropDown", menu.OnRegionDropDown));
+		Set(menu, "m_SessionRegionDropDown", SettingsControls.Drop(d, "m_SessionRegionDropDown", menu.OnSessionRegionDropDown));
+		Set(menu, "m_RaceSessionRegionDropDown", SettingsControls.Drop(d, "m_RaceSessionRegionDropDown", menu.OnRaceSessionRegionDropDown));
 		menu.m_Content = Child(d, "Content", typeof(RectTransform));
 		Child<Button>(d, "CreateSession").onClick.AddListener(menu.ClickCreateSession);
+		Child<Button>(d, "CreateRace").onClick.AddListener(menu.ClickCreateRace);
 		Child<Button>(d, "JoinSession").onClick.AddListener(menu.ClickJoinSession);
+		Child<Button>(d, "Close").onClick.AddListener(menu.ClickClose);
 		OnlineMenuSessionItem row = Child<OnlineMenuSessionItem>(s_Prefabs, "SessionItem");
 		foreach (string text in new[] { "m_NameText", "m_SceneryText", "m_PlayersText", "m_LatencyText" })
 			Set(row, text, Child<Text>(row.gameObject, text));

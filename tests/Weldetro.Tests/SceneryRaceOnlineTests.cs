@@ -689,15 +689,26 @@ namespace Weldetro.Tests
 			Destroy(made);
 		}
 
-		// Job 36: the online menu connects; a hosted session opens its room once its scenery is loaded; the in-flight
-		// controls show the host's panel and count the players; another player joins and is kicked; spectate and fly
-		// again; leave.
+		// Job 36: the online menu connects, takes the player's name and closes; a hosted session opens its room once its
+		// scenery is loaded; the in-flight controls show the host's panel and count the players; another player joins and
+		// is kicked; spectate and fly again; leave; the region chosen is kept.
 		[Fact]
 		public void OnlineSessionIsHostedSpectatedAndLeft()
 		{
 			ApplicationManager app = Booted.app;
 			OnlineMenu menu = Online();
 			Assert.Equal("My Session", menu.m_SessionNameText.valueText);
+			// A name typed in the player's field is the player's; Close hides the menu.
+			string name = app.playerName;
+			InputField player = menu.m_PlayerNameText.m_InputField;
+			player.ActivateInputField();
+			player.text = "Evening pilot";
+			player.DeactivateInputField();
+			Assert.Equal("Evening pilot", app.playerName);
+			player.text = name;
+			Booted.Click(menu, "Close");
+			Assert.True(Booted.RunUntil(() => !menu.gameObject.activeSelf, 60));
+			menu = Online();
 
 			menu.m_SessionNameText.m_InputField.text = "Evening hover";
 			menu.m_NumberOfPlayersSlider.slider.value = 8;
@@ -733,6 +744,11 @@ namespace Weldetro.Tests
 			Assert.False(app.isOnline);
 			FrameLoop.Step();
 			Assert.False(control.gameObject.activeSelf);
+			// The region chosen is the connector's, kept for the next start.
+			Dropdown region = Booted.Get<SettingsDropDown>(menu, "m_RegionDropDown").dropdown;
+			region.value = 1;
+			Assert.Equal((1, 1), (MultiplayerConnector.region, PlayerPrefs.GetInt("MultiplayerRegion")));
+			region.value = 0;
 		}
 
 		// Job 36: a session another player opened is listed in the online menu and joined from it in flight over another
