@@ -217,7 +217,8 @@ public static partial class Boot
 	}
 
 	// The music player: the player and its track list data, the dialog's timer (with its played and left times), volume,
-	// play and pause buttons, and its list of folders and tracks with the row prefab (its button joined to it).
+	// play, pause, stop, back and forward buttons, and its list of folders and tracks with the row prefab (its button
+	// joined to it) and its close button.
 	static void MusicPlayer(Mp3PlayerDialog dialog)
 	{
 		Add<MP3Player>(s_Scene);
@@ -235,6 +236,9 @@ public static partial class Boot
 		Button pause = Child<Button>(d, "Pause");
 		pause.onClick.AddListener(dialog.OnClickPause);
 		pause.gameObject.SetActive(false);
+		Child<Button>(d, "Stop").onClick.AddListener(dialog.OnClickStop);
+		Child<Button>(d, "Backward").onClick.AddListener(dialog.OnShuttleBackward);
+		Child<Button>(d, "Forward").onClick.AddListener(dialog.OnShuttleForward);
 		Mp3Item item = Child<Mp3Item>(s_Prefabs, "Mp3Item");
 		Set(item, "m_FilenameText", Child<Text>(item.gameObject, "Filename"));
 		UnityEventTools.AddPersistentListener(item.gameObject.AddComponent<Button>().onClick, item.OnClick);
@@ -248,6 +252,7 @@ public static partial class Boot
 		// The options: the folders and their tracks.
 		Set(dialog, "m_OptionsPanel", list.gameObject);
 		Child<Button>(d, "Options").onClick.AddListener(dialog.ClickLoadOptionsPanel);
+		Child<Button>(list.gameObject, "Close").onClick.AddListener(dialog.ClickOptionsPanelClose);
 		// Its folder button opens the file dialog for a folder, whose choice the list adds.
 		Child<Button>(list.gameObject, "AddFolder").onClick.AddListener(BootManager<UIStateManager>().ShowFolderOpenDialog);
 		Set(dialog, "m_PlayButton", play);

@@ -236,7 +236,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 44: the music player: its options list a folder added through the file dialog, one of its
-		// tracks is played, paused, played on to its end, where the dialog shows it stopped.
+		// tracks is played, paused, sent back, stopped, played to its end, where the dialog shows it stopped; the
+		// options close.
 		[Fact]
 		public void MusicPlayerListsAFoldersTracksAndPlaysOne()
 		{
@@ -283,10 +284,17 @@ namespace Weldetro.Tests
 			int at = player.getPlaybackTime();
 			FrameLoop.Run(10);
 			Assert.Equal(at, player.getPlaybackTime());
+			// Back goes 5 s back, here to the start; Stop shows Play again.
+			Booted.Click(dialog, "Backward");
+			Assert.Equal(0, player.getPlaybackTime());
+			Booted.Click(dialog, "Stop");
+			Assert.Equal((true, false), (play.gameObject.activeSelf, pause.gameObject.activeSelf));
 			Booted.Click(play);
 			Assert.True(Booted.RunUntil(() => play.gameObject.activeSelf, 200));
 			Assert.Equal((false, 0f), (pause.gameObject.activeSelf, timer.value));
 
+			Booted.Click(list, "Close");
+			Assert.False(list.gameObject.activeSelf);
 			Booted.QuickMenu("Mp3Player");
 			Assert.False(dialog.gameObject.activeSelf);
 			PlayerPrefs.SetString("mp3player_list_data", "{\"data\":[],\"paths\":[]}");
