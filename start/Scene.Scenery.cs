@@ -306,8 +306,8 @@ public static partial class Boot
 	}
 
 	// Training: the exercises (each with its hover and model spot prefabs) that the manager instantiates, the
-	// training menu's hover and follow panels (on tabs) with their mode buttons and start buttons, its settings, the
-	// cone layout dropdown and the HUD's progress pie chart.
+	// training menu's hover and follow panels (on tabs) with their mode buttons and start buttons, its close button, its
+	// settings, the cone layout dropdown and the HUD's progress pie chart.
 	static void Training(TrainingManager training)
 	{
 		HoverSpot hoverSpot = Child(s_Prefabs, "HoverSpot").AddComponent<HoverSpot>();
@@ -342,6 +342,7 @@ public static partial class Boot
 		TrainingModes(follow, "FigureEight", "SideToSide", "ForwardAndBack");
 		// One panel shown at a time: each applies its own choice while shown and as it hides.
 		TxTabs(menu, new[] { hover.gameObject, follow.gameObject });
+		Child<Button>(menu, "Close").onClick.AddListener(s_UI.trainingMenu.OnClickClose);
 		TrainingSettings settings = Child<TrainingSettings>(menu, "Settings");
 		Set(settings, "m_TargetSizeSlider", Slider(settings.gameObject, "TargetSize", 0, 100, _ => settings.OnTargetSizeSlider));
 		Set(settings, "m_TargetDistanceSlider", Slider(settings.gameObject, "TargetDistance", 0, 100, _ => settings.OnTargetDistanceSlider));

@@ -418,7 +418,7 @@ namespace Weldetro.Tests
 		}
 
 		// Job 33: a cone layout chosen in the training menu's dropdown is stored and, with the model's reset, placed
-		// 8 m in front of the model start; choosing off clears it.
+		// 8 m in front of the model start; choosing off clears it; the menu closes to the pause menu.
 		[Fact]
 		public void ChosenConeLayoutIsPlacedInFrontOfTheStart()
 		{
@@ -435,6 +435,9 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			FrameLoop.Step();
 			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Cone>());
+			// The menu's Close goes back to the pause menu.
+			Booted.Click(menu, "Close");
+			Assert.True(Booted.RunUntil(() => !menu.dialog.visible && UIManager.instance.startMenu.dialog.visible, 60));
 		}
 
 		// A racer the code has no AI for: its statistics and progress tracker, raced offline as the race's other racer.
