@@ -161,7 +161,7 @@ public static partial class Boot
 	}
 
 	// The settings tab: the device panel (make, adapter, device, bind, reset to the make's preset, the controller
-	// map's export and import) and the deadband panel.
+	// map's export and import, raw input) and the deadband panel (also with its direct input switch).
 	static GameObject TxSettings(GameObject config)
 	{
 		GameObject settings = Child(config, "Settings", typeof(RectTransform));
@@ -179,12 +179,14 @@ public static partial class Boot
 		TxButton(device.gameObject, "Reset", device.OnResetClick);
 		TxButton(device.gameObject, "Save", device.ClickSave);
 		TxButton(device.gameObject, "Import", device.ClickImport);
+		Set(device, "m_DirectInputSwitch", Switch(device.gameObject, "DirectInput", device.OnDirectInputSwitch));
 
 		InputSettingsPanel deadbands = Child<InputSettingsPanel>(settings, "Deadbands");
 		Set(deadbands, "m_BindButton", TxButton(deadbands.gameObject, "Bind", deadbands.ClickBind));
 		TxButton(deadbands.gameObject, "Reset", deadbands.OnResetClick);
 		TxButton(deadbands.gameObject, "Save", deadbands.ClickSave);
 		TxButton(deadbands.gameObject, "Import", deadbands.ClickImport);
+		Set(deadbands, "m_DirectInputSwitch", Switch(deadbands.gameObject, "DirectInput", deadbands.OnDirectInputSwitch));
 		adapter = TxDropDown(deadbands.gameObject, "Adapter");
 		adapter.onValueChanged.AddListener(deadbands.OnAdapterDropDown);
 		adapter.onValueChanged.AddListener(deadbands.OnTxModeDropDown);
@@ -279,7 +281,7 @@ public static partial class Boot
 		return item.gameObject;
 	}
 
-	// A switch function's control: its channel (drop-down, step and assign buttons), range (0 to 1, the two handles'
+	// A switch function's control: its channel (drop-down, step, assign and unassign buttons), range (0 to 1, the two handles'
 	// sliders), reverse and toggle mode, delete button and the background that lights while it is on.
 	static ChannelAssignControl ChannelControl(GameObject go)
 	{
@@ -303,6 +305,7 @@ public static partial class Boot
 		UnityEventTools.AddPersistentListener(channel.onValueChanged, control.OnDropDown);
 		Set(control, "m_DropDown", channel);
 		Set(control, "m_InputButton", TxButton(go, "Assign", control.OnInputAssignClick));
+		TxButton(go, "Unassign", control.OnInputUnassignClick);
 		TxButton(go, "Prev", control.OnPrevChannel);
 		TxButton(go, "Next", control.OnNextChannel);
 		TxButton(go, "Delete", control.OnClickDelete);

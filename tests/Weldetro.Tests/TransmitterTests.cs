@@ -264,8 +264,8 @@ namespace Weldetro.Tests
 			Drop(profile);
 		}
 
-		// Job 14: the settings tab's device panel: transmitter make, adapter and device, reset to the make's preset; its
-		// deadband panel: deadband, device, and bind offered for a DSMX adapter.
+		// Job 14: the settings tab's device panel: transmitter make, adapter and device, reset to the make's preset, raw
+		// input; its deadband panel: deadband, direct input, device, and bind offered for a DSMX adapter.
 		[Fact]
 		public void DevicePanelStoresMakeAdapterDeviceAndResetsToPreset()
 		{
@@ -289,6 +289,10 @@ namespace Weldetro.Tests
 			Assert.Equal("gamepad", tx.currentProfile.adapterMode);
 			Booted.Click(panel, "Reset");
 			Assert.Equal("Multiplex", Booted.Value("select emulation from rx_map where value='Throttle' and type='heli'"));
+			// Its raw input switch is stored (and switched back).
+			Booted.Click(panel, "DirectInput/Button");
+			Assert.Equal("true", db.GetSetting("rawinput"));
+			Booted.Click(panel, "DirectInput/Button");
 			// The deadband panel, shown again (it shows the stored device): its slider stores the deadband, its devices
 			// drop-down the device; a DSMX adapter offers bind.
 			Tab("Sticks");
@@ -296,6 +300,9 @@ namespace Weldetro.Tests
 			var deadbands = config.GetComponentInChildren<InputSettingsPanel>();
 			In<SettingsSlider>(deadbands, "CyclicDeadband").slider.value = 30;
 			Assert.Equal(30, db.GetSettingAsInt("cyclicDeadband"));
+			Booted.Click(deadbands, "DirectInput/Button");
+			Assert.Equal("false", db.GetSetting("directinput"));
+			Booted.Click(deadbands, "DirectInput/Button");
 			Dropdown otherDevices = In<Dropdown>(deadbands, "Devices");
 			otherDevices.value = otherDevices.options.FindIndex(o => o.text == "Spare Radio");
 			Assert.Equal("Spare Radio", db.GetSetting("selectedJoystick"));
@@ -402,7 +409,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 17: the functions tab (its rows labelled by the panel's set-up): a switch function with two controls, a range
-		// and toggle mode, kept as cmap JSON, flown by the core as saved, and read back; the row's reverse switch.
+		// and toggle mode, kept as cmap JSON, flown by the core as saved, and read back; the row's reverse switch; an rpm
+		// switch assigned and unassigned.
 		[Fact]
 		public void SwitchFunctionControlsAreSavedAsCmapAndReadBack()
 		{
@@ -446,6 +454,9 @@ namespace Weldetro.Tests
 			var rpm = config.GetComponentsInChildren<ChannelAssignItem>().First(i => i.function == "RPM2").GetComponentInChildren<ChannelAssignControl>();
 			Booted.Click(rpm, "Next");
 			Assert.Equal(rpm.cmap, JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value='RPM2' and type='heli'")).axis);
+			// Unassign leaves it on no channel.
+			Booted.Click(rpm, "Unassign");
+			Assert.Equal(-1, JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value='RPM2' and type='heli'")).axis);
 			Close();
 			Drop(profile);
 		}
