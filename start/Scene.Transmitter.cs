@@ -241,7 +241,8 @@ public static partial class Boot
 	}
 
 	// The functions tab: the ESC mode switch over the helicopter's switch functions, one panel for normal mode (normal
-	// and idle up) and one for rpm mode (three rpm switches), their rows made from the row prefab by the panel's own
+	// and idle up) and one for rpm mode (three rpm switches), each with the controller map's export, import and reset to
+	// the make's preset, their rows made from the row prefab by the panel's own
 	// editor set-up (FunctionsPanel.SetupFunctions), which finds the rows among the active ones: the panel is made
 	// shown, as the editor shows it then, and placed in the tab.
 	static GameObject FunctionRows(GameObject config)
@@ -257,6 +258,9 @@ public static partial class Boot
 				Set(panel, "m_IsNormalMode", isNormal);
 				Set(panel, "m_Content", Child(panel.gameObject, "Content", typeof(RectTransform)));
 				Set(panel, "m_FunctionPrefab", row);
+				TxButton(panel.gameObject, "Save", panel.ClickSave);
+				TxButton(panel.gameObject, "Import", panel.ClickImport);
+				TxButton(panel.gameObject, "Reset", panel.OnResetClick);
 				typeof(FunctionsPanel).GetMethod("SetupFunctions", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(panel, null);
 				panel.transform.SetParent(tab.transform, false);
 				Set(tab, isNormal ? "m_NormalPanel" : "m_RpmPanel", panel);

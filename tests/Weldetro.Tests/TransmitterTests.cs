@@ -337,8 +337,8 @@ namespace Weldetro.Tests
 			return saved;
 		}
 
-		// Job 15: export the controller map from the device panel after a first run, and from the deadband panel after a reset
-		// to the make's preset: the file holds the live map; import it over a changed mapping. The transmitters panel,
+		// Job 15: export the controller map from the device panel after a first run, and from the deadband panel (and the
+		// functions tab) after a reset to the make's preset: the file holds the live map; import it over a changed mapping. The transmitters panel,
 		// which hears the same dialog, adds no profile. Starts the program afresh and leaves it to be started afresh.
 		[Fact]
 		public void ControllerMapIsExportedAndImported()
@@ -360,6 +360,11 @@ namespace Weldetro.Tests
 				Tab("Settings");
 				var saved = Export(deadbands, "sticks");
 				Assert.Equal(2, saved.functions.Single(f => f.function == "Aileron" && f.modelType == "heli").channel);
+				// The functions tab (its panel shown) exports the same map.
+				Tab("Functions");
+				saved = Export(config.GetComponentInChildren<FunctionsPanel>(), "switches");
+				Assert.Equal(2, saved.functions.Single(f => f.function == "Aileron" && f.modelType == "heli").channel);
+				Tab("Settings");
 				Assert.Empty(Directory.GetFiles(docs, "sticks*tx"));
 				Tab("Sticks");
 				Booted.Click(item, "Next");
