@@ -191,6 +191,17 @@ public static partial class Boot
 			Set(flybarless, "m_Sliders" + group, new SettingsSlider[0]);
 		Set(flybarless, "m_SlidersM1", new[] { decay });
 		Set(flybarless, "m_ReverseGyroSenseSwitch", Switch(flybarless.gameObject, "GyroSense", null, "FlEqGyroReverse"));
+		// Its response mode (the panel lists the application's options) and its gyro mode (off or on, as the panel labels them).
+		Dropdown responseMode = Child<Dropdown>(flybarless.gameObject, "FlybarlessMode");
+		responseMode.captionText = Child<Text>(responseMode.gameObject, "Caption");
+		responseMode.onValueChanged.AddListener(flybarless.OnFlybarlessModeValueChanged);
+		Set(flybarless, "m_FlybarlessMode", responseMode);
+		Dropdown gyroMode = Child<Dropdown>(flybarless.gameObject, "GyroMode");
+		gyroMode.captionText = Child<Text>(gyroMode.gameObject, "Caption");
+		gyroMode.options.Add(new Dropdown.OptionData("Normal"));
+		gyroMode.options.Add(new Dropdown.OptionData("Active Stability"));
+		gyroMode.onValueChanged.AddListener(flybarless.OnGyroModeValueChanged);
+		Set(flybarless, "m_GyroMode", gyroMode);
 		foreach (string side in new[] { "Left", "Right", "Centre" })
 			Set(flybarless, "m_" + side + "ServoReverse", new SettingsSwitch[0]);
 

@@ -147,8 +147,8 @@ namespace Weldetro.Tests
 
 		// Job 23: a click on a part in the selector shows its set-up panel loaded from the part's attribs, and the
 		// user's change is stored on the part: the servo's voltage, the governor's rpm (the stored one shown above the
-		// slider's old maximum) and rpm switch speeds, Normal switch and mode, the gyro's decay time in dialog units and
-		// its sense switch, the battery's emulation, the motor mount's thrust, the servo horn's ball; the main blades' and
+		// slider's old maximum) and rpm switch speeds, Normal switch and mode, the gyro's decay time in dialog units,
+		// its sense switch and response mode, the battery's emulation, the motor mount's thrust, the servo horn's ball; the main blades' and
 		// the canopy's panels open (Cancel closes the canopy's).
 		[Fact]
 		public void ComponentConfigPanelsLoadAndStoreTheSelectedPartsSettings()
@@ -191,6 +191,11 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => Attrib(Part("WBflybarless"), "FlEqVBarDecayTime") == "2"));
 			Booted.Click(gyro, "GyroSense/Button");
 			Assert.Equal("true", Attrib(Part("WBflybarless"), "FlEqGyroReverse"));
+			// Its response mode drop-down shows the stored mode (Expert); Pro is kept.
+			Dropdown mode = Booted.Get<Dropdown>(gyro, "m_FlybarlessMode");
+			Assert.Equal(1, mode.value);
+			mode.value = 2;
+			Assert.Equal("3", Attrib(Part("WBflybarless"), "ResponseMode"));
 			Booted.Click(config, "Buttons/Close/Close");
 			Assert.True(ui.componentSelector.dialog.visible);
 
