@@ -148,8 +148,8 @@ namespace Weldetro.Tests
 		// Job 23: a click on a part in the selector shows its set-up panel loaded from the part's attribs, and the
 		// user's change is stored on the part: the servo's voltage, the governor's rpm (the stored one shown above the
 		// slider's old maximum) and rpm switch speeds, Normal switch and mode, the gyro's decay time in dialog units,
-		// its sense switch and response mode, the battery's emulation, the motor mount's thrust, the servo horn's ball; the main blades' and
-		// the canopy's panels open (Cancel closes the canopy's).
+		// its sense switch and response mode, the battery's emulation, the motor mount's thrust, the servo horn's ball;
+		// the main blades' and the canopy's panels open (Cancel closes the canopy's).
 		[Fact]
 		public void ComponentConfigPanelsLoadAndStoreTheSelectedPartsSettings()
 		{
