@@ -216,6 +216,9 @@ public static partial class Boot
 		custom.SetActive(false);
 		Set(canopy, "m_CustomPanel", custom);
 		Set(canopy, "m_ScrollContent", Child(custom, "Content", typeof(RectTransform)));
+		// The canopy's own change and show/hide buttons.
+		Child<Button>(canopy.gameObject, "Change").onClick.AddListener(config.ClickCanopyChange);
+		Child<Button>(canopy.gameObject, "Visibility").onClick.AddListener(config.ClickCanopyToggleVisibility);
 
 		// The main blades' panel shows the pitch gauge.
 		var blades = ConfigPanel<ComponentConfigMainBlades>(d, "wbmainblades");

@@ -149,7 +149,7 @@ namespace Weldetro.Tests
 		// user's change is stored on the part: the servo's voltage, the governor's rpm (the stored one shown above the
 		// slider's old maximum) and rpm switch speeds, Normal switch and mode, the gyro's decay time in dialog units,
 		// its sense switch and response mode, the battery's emulation, the motor mount's thrust, the servo horn's ball;
-		// the main blades' and the canopy's panels open (Cancel closes the canopy's).
+		// the main blades' and the canopy's panels open, the canopy's Change opens the part change, Cancel closes it.
 		[Fact]
 		public void ComponentConfigPanelsLoadAndStoreTheSelectedPartsSettings()
 		{
@@ -207,7 +207,12 @@ namespace Weldetro.Tests
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 			Select<ComponentConfigMainBlades>("MainBlades");
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
-			Assert.False(Booted.Get<GameObject>(Select<ComponentConfigCanopy>("Canopy"), "m_CustomPanel").activeSelf);
+			var canopy = Select<ComponentConfigCanopy>("Canopy");
+			Assert.False(Booted.Get<GameObject>(canopy, "m_CustomPanel").activeSelf);
+			Booted.Click(canopy, "Change");
+			Assert.True(Booted.RunUntil(() => ui.componentChange.dialog.visible && !config.dialog.visible, 10));
+			Booted.Click(ui.componentChange, "Cancel");
+			Select<ComponentConfigCanopy>("Canopy");
 			Booted.Click(config, "Buttons/ApplyAndCancel/Cancel");
 			Assert.True(Booted.RunUntil(() => !config.dialog.visible && ui.componentSelector.dialog.visible, 10));
 
