@@ -13,14 +13,13 @@ public static partial class Boot
 		Transmitter transmitter = BootManager<Transmitter>();
 		Set(transmitter, "m_TransmitterCalibration", Child<TransmitterCalibration>(transmitter.gameObject, "Calibration"));
 
-		SetupWizardDialog setupWizard = SetupWizard(s_Canvas);
-		Set(s_UI, "m_SetupWizard", setupWizard);
+		Set(s_UI, "m_SetupWizard", SetupWizard(s_Canvas));
 		// The input configuration's tabs, in their order: profiles, device and deadband settings, stick channels,
 		// switch functions, live axes and buttons.
 		InputConfiguration config = s_UI.inputConfiguration;
 		GameObject[] panels =
 		{
-			TxProfiles(config.gameObject, setupWizard),
+			TxProfiles(config.gameObject),
 			TxSettings(config.gameObject),
 			StickRows(config.gameObject),
 			FunctionRows(config.gameObject),
@@ -64,8 +63,8 @@ public static partial class Boot
 
 	// The transmitters tab: the profile icons in a scrolled list (one TxIcon per profile, from its prefab: a button
 	// that selects it, with its name's field and delete button), the add button, the custom transmitter wizard and
-	// the set-up wizard that adding a transmitter opens, the export and import buttons.
-	static GameObject TxProfiles(GameObject config, SetupWizardDialog setupWizard)
+	// its own set-up wizard that adding a transmitter opens (in place of the list), the export and import buttons.
+	static GameObject TxProfiles(GameObject config)
 	{
 		TransmittersPanel panel = Child<TransmittersPanel>(config, "Transmitters");
 		GameObject list = Child(panel.gameObject, "List", typeof(RectTransform));
@@ -83,14 +82,14 @@ public static partial class Boot
 		Set(panel, "m_TxIconPrefab", icon.gameObject);
 		Set(panel, "m_TransmittersPanel", list);
 		Set(panel, "m_Wizard", TxWizard(panel.gameObject));
-		Set(panel, "m_SetupWizard", setupWizard);
+		Set(panel, "m_SetupWizard", SetupWizard(panel.gameObject));
 		Set(s_UI, "m_TransmittersPanel", panel);
 		return panel.gameObject;
 	}
 
 	// The custom transmitter wizard: one page per step (the gyro page steps through the switch's three
-	// positions), its next, skip and finish buttons, the transmitter drawn with its arrows and the detected
-	// channel's text.
+	// positions), the button sets that its pages show (next on the stick centres, previous, skip and next on a step,
+	// previous and finish on the last), the transmitter drawn with its arrows and the detected channel's text.
 	static TxWizardDialog TxWizard(GameObject parent)
 	{
 		GameObject go = Child(parent, "TxWizard", typeof(RectTransform));
@@ -110,9 +109,16 @@ public static partial class Boot
 		Set(wizard, "m_Pages", pages);
 		Set(wizard, "m_CurrentPages", steps);
 		GameObject buttons = Child(go, "Buttons", typeof(RectTransform));
-		TxButton(buttons, "Next", wizard.ClickNextPage);
-		TxButton(buttons, "Skip", wizard.ClickSkipPage);
-		TxButton(buttons, "Finish", wizard.ClickFinish);
+		GameObject firstButtons = Child(buttons, "First", typeof(RectTransform)), normalButtons = Child(buttons, "Normal", typeof(RectTransform)), lastButtons = Child(buttons, "Last", typeof(RectTransform));
+		TxButton(firstButtons, "Next", wizard.ClickNextPage);
+		TxButton(normalButtons, "Previous", wizard.ClickPreviousPage);
+		TxButton(normalButtons, "Skip", wizard.ClickSkipPage);
+		TxButton(normalButtons, "Next", wizard.ClickNextPage);
+		TxButton(lastButtons, "Previous", wizard.ClickPreviousPage);
+		TxButton(lastButtons, "Finish", wizard.ClickFinish);
+		wizard.firstPageButtons = firstButtons;
+		wizard.normalPageButtons = normalButtons;
+		wizard.lastPageButtons = lastButtons;
 		Transmitter2d transmitter = VisualTransmitter(go);
 		foreach (TransmitterStick stick in new[] { transmitter.leftStick, transmitter.rightStick })
 		{
@@ -126,7 +132,8 @@ public static partial class Boot
 		return wizard;
 	}
 
-	// A set-up wizard (UIManager's, shown on the first run and from the transmitters tab, and the input wizard's own):
+	// A set-up wizard (UIManager's, shown on the first run and from the start menu; the transmitters tab's and the input
+	// wizard's own):
 	// language and flybarless response on its first page, transmitter make, adapter and device on its second; its close
 	// button, and the button sets that its pages show: next on the first, previous and next on one between, previous
 	// and finish on the last.
@@ -139,7 +146,9 @@ public static partial class Boot
 		first.SetActive(false);
 		second.SetActive(false);
 		Set(wizard, "m_Pages", new[] { first, second });
-		Set(wizard, "m_LanguageDropDown", TxDropDown(first, "Language"));
+		Dropdown language = TxDropDown(first, "Language");
+		UnityEventTools.AddPersistentListener(language.onValueChanged, wizard.OnLanguageDropDown);
+		Set(wizard, "m_LanguageDropDown", language);
 		Set(wizard, "m_FlybarlessSettingDropDown", TxDropDown(first, "Flybarless"));
 		Set(wizard, "m_TxMakeDropDown", TxDropDown(second, "Make"));
 		Set(wizard, "m_AdapterDropDown", TxDropDown(second, "Adapter"));

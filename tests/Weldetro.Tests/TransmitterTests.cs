@@ -85,7 +85,7 @@ namespace Weldetro.Tests
 		// A part of a dialog, found by its name.
 		static T In<T>(Component dialog, string name) where T : Component => dialog.gameObject.GetComponentsInChildren<T>(true).First(c => c.name == name);
 
-		// The transmitters tab shown: the profiles panel, with the set-up wizard that its add button opens.
+		// The transmitters tab shown: the profiles panel, with its own set-up wizard that its add button opens.
 		static TransmittersPanel TransmittersTab()
 		{
 			Open();
@@ -106,7 +106,7 @@ namespace Weldetro.Tests
 		static void AddTransmitter(TransmittersPanel panel, string make)
 		{
 			Booted.Click(panel, "AddTransmitter");
-			SetupWizardDialog wizard = UIManager.instance.setupWizard;
+			SetupWizardDialog wizard = Booted.Get<SetupWizardDialog>(panel, "m_SetupWizard");
 			Assert.True(wizard.gameObject.activeInHierarchy);
 			NextPage(wizard);
 			In<Dropdown>(wizard, "Make").value = Booted.app.GetTxMakes().IndexOf(make);
@@ -190,7 +190,8 @@ namespace Weldetro.Tests
 			Close();
 		}
 
-		// Job 12: the custom transmitter wizard (the set-up wizard's Custom make) finds the throttle axis by its movement and maps it.
+		// Job 12: the custom transmitter wizard (the set-up wizard's Custom make), stepped by its page's button set, finds the
+		// throttle axis by its movement and maps it.
 		[Fact]
 		public void CustomWizardDetectsMovedAxisAndMapsIt()
 		{
@@ -203,20 +204,20 @@ namespace Weldetro.Tests
 			AddTransmitter(panel, "Custom");
 			Assert.True(wizard.gameObject.activeInHierarchy);
 			FrameLoop.Step();
-			Booted.Click(wizard, "Buttons/Next");
+			Booted.Click(wizard, "Buttons/First/Next");
 			stick.SetAxisRaw(2, 0.9f);
 			Assert.True(Booted.RunUntil(() => wizard.channelIndex == 2));
-			Booted.Click(wizard, "Buttons/Next");
+			Booted.Click(wizard, "Buttons/Normal/Next");
 			stick.SetAxisRaw(2, -0.9f);
 			FrameLoop.Step();
-			Booted.Click(wizard, "Buttons/Next");
+			Booted.Click(wizard, "Buttons/Normal/Next");
 			// One click a frame, as the user clicks: the gyro page takes its function in the frame after it shows.
 			while (wizard.currentPage != TxWizardDialog.Pages.Finish)
 			{
-				Booted.Click(wizard, "Buttons/Skip");
+				Booted.Click(wizard, "Buttons/Normal/Skip");
 				FrameLoop.Step();
 			}
-			Booted.Click(wizard, "Buttons/Finish");
+			Booted.Click(wizard, "Buttons/Last/Finish");
 			Assert.False(wizard.gameObject.activeSelf);
 			Assert.Equal(before + 1, tx.transmitterProfiles.Profiles.Count);
 			// The new profile holds the map; the one selected before keeps its own.
@@ -546,8 +547,10 @@ namespace Weldetro.Tests
 		}
 
 		// Job 19: the first-run set-up wizard shows on the start menu of a new install; opened again from the start menu's
-		// button, its Next shows the transmitter page (Previous goes back), and finish stores the choices. The first run
-		// gave the one default model: the finish gives none. Starts the program afresh and leaves it to be started afresh.
+		// button, a language picked translates the UI, its Next shows the transmitter page (Previous goes back), and finish
+		// stores the choices. The first run gave the one default model: the finish gives none, nor a profile (the
+		// transmitters tab, shown before, has its own set-up wizard). Starts the program afresh and leaves it to be started
+		// afresh.
 		[Fact]
 		public void SetupWizardShowsOnFirstRunAndStoresChoices()
 		{
@@ -560,9 +563,13 @@ namespace Weldetro.Tests
 				Booted.Click(wizard, "Buttons/Close");
 				Assert.False(wizard.gameObject.activeSelf);
 				Joystick stick = ReInput.controllers.AddJoystick("Wizard Radio", 8, 8);
+				TransmittersTab();
+				Close();
+				int profiles = tx.transmitterProfiles.Profiles.Count;
 				Booted.StartMenu("SetupWizard");
 				Assert.True(wizard.gameObject.activeSelf);
 				In<Dropdown>(wizard, "Language").value = 1;
+				Assert.Contains(UIManager.instance.gameObject.GetComponentsInChildren<Text>(true), t => t.text == "Sprache");
 				In<Dropdown>(wizard, "Flybarless").value = 2;
 				NextPage(wizard);
 				Booted.Click(wizard, "Buttons/Last/Previous");
@@ -582,10 +589,10 @@ namespace Weldetro.Tests
 				Assert.Equal("gamepad", db.GetSetting("adapter_mode"));
 				Assert.Contains("Futaba", PlayerPrefs.GetString("setup_wizard_data"));
 				Assert.Equal("1", Booted.Value("select count(*) from configured_models where ref_model_row_id = 3912"));
+				Assert.Equal(profiles, tx.transmitterProfiles.Profiles.Count);
 				// The input configuration's wizard button shows the input wizard: its own set-up wizard, whose finish saves
 				// the selected profile with the make chosen, and hides it.
 				Open();
-				int profiles = tx.transmitterProfiles.Profiles.Count;
 				Booted.Click(config, "SetupWizard");
 				var input = config.GetComponentInChildren<InputSetupWizard>();
 				var inputSetup = input.GetComponentInChildren<SetupWizardDialog>();
