@@ -133,10 +133,9 @@ public static partial class Boot
 	}
 
 	// A set-up wizard (UIManager's, shown on the first run and from the start menu; the transmitters tab's and the input
-	// wizard's own):
-	// language and flybarless response on its first page, transmitter make, adapter and device on its second; its close
-	// button, and the button sets that its pages show: next on the first, previous and next on one between, previous
-	// and finish on the last.
+	// wizard's own): language (which it shows the UI in at once) and flybarless response on its first page, transmitter
+	// make, adapter and device on its second; its close button, and the button sets that its pages show: next on the
+	// first, previous and next on one between, previous and finish on the last.
 	static SetupWizardDialog SetupWizard(GameObject parent)
 	{
 		GameObject go = Child(parent, "SetupWizard", typeof(RectTransform));
