@@ -198,9 +198,11 @@ public static partial class Boot
 		Set(canopy, "m_CustomPanel", custom);
 		Set(canopy, "m_ScrollContent", Child(custom, "Content", typeof(RectTransform)));
 
-		// The main blades' panel shows the pitch gauge.
+		// The main blades' panel shows the pitch gauge, on the model or as text, each by its button.
 		var blades = ConfigPanel<ComponentConfigMainBlades>(d, "wbmainblades");
 		Set(blades, "m_EditPanel", Child(blades.gameObject, "Edit", typeof(RectTransform)));
+		UnityEventTools.AddPersistentListener(Child<Button>(blades.gameObject, "PitchGauge").onClick, blades.OnClickShowPitchGauge);
+		UnityEventTools.AddPersistentListener(Child<Button>(blades.gameObject, "TextPitchGauge").onClick, blades.OnClickShowTextPitchGauge);
 
 		var weight = ConfigPanel<WeightPanel>(d, "wbweight");
 		Set(weight, "m_WeightSlider", Slider(weight.gameObject, "Weight", 0, 200, s => s.OnSliderChanged, stepped: true));

@@ -218,6 +218,10 @@ INSERT INTO object_attributes (object_id, name, value) VALUES (3, 'alimits', '0 
 -- finds these two by name).
 INSERT INTO model_objects (model_id, class, ident) VALUES (3912, 'rigidbody', 'RotatingGraphics'), (3912, 'rigidbody', 'TailRotor');
 INSERT INTO object_attributes (object_id, name, value) SELECT id, 'scenenode', ident FROM model_objects WHERE model_id = 3912 AND class = 'rigidbody';
+-- Its pitch gauge, on the main blades (a pitchgauge object by its scene node): the main blades' panel asks the core to
+-- show it (showPitchGauge), and the model shows it and its reading as the core's part of that name gives them.
+INSERT INTO model_objects (model_id, class, ident) VALUES (3912, 'pitchgauge', 'PitchGauge');
+INSERT INTO object_attributes (object_id, name, value) SELECT id, 'scenenode', ident FROM model_objects WHERE model_id = 3912 AND class = 'pitchgauge';
 
 -- The hangar's shipped car (Resources/data/Model/Car.json, reference id 60, a nitro car): its configured_models
 -- row under a group that My Models lists (220), enabled, with its four wheels, each under the scene node that

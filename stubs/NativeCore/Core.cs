@@ -15,7 +15,8 @@ namespace NativeCore
 	/// state-change event; createModel (and selectModel at the workbench or in flight) is answered
 	/// with the load-model event built from the model's rows in the database; addModel (and a first
 	/// run's setDefaultModel) copies a reference model into the user's models; a part change is answered
-	/// with the part's component data (componentSwap), and an applied response mode is kept on the model.
+	/// with the part's component data (componentSwap), an applied response mode is kept on the model, and the model's pitch
+	/// gauges are shown or hidden as asked.
 	/// </summary>
 	internal static class Core
 	{
@@ -237,6 +238,10 @@ namespace NativeCore
 			case "changeComponent":
 				// A part picked to preview (arg1, its reference part), or the pick undone (arg2 "true").
 				ChangeComponent(data.arg1, data.arg2 == "true");
+				break;
+			case "showPitchGauge":
+				// The pitch gauges on the model shown ("true") or hidden, as the model reads them back.
+				CoreWorld.ShowPitchGauges(data.arg1 == "true");
 				break;
 			case "updateResponseMode":
 				// The flybarless gyro's response mode applied (arg2, from 1; a pick alone sends only its name) is

@@ -45,6 +45,9 @@ namespace NativeCore
 		internal static int nextCollisionMeshId = 1;
 		internal static readonly Dictionary<int, RigidBody> rigidBodies = new Dictionary<int, RigidBody>();
 		internal static readonly Dictionary<int, WeldetroComponentData> components = new Dictionary<int, WeldetroComponentData>();
+		// Whether the game asked for the pitch gauges to be shown (showPitchGauge), and the model's gauges (by scene node).
+		static bool s_PitchGaugeShown;
+		static readonly List<int> s_PitchGauges = new List<int>();
 
 		internal static WeldetroVec ToCore(Vector3 v)
 		{
@@ -99,9 +102,36 @@ namespace NativeCore
 				data.localTransform.orientation = data.worldTransform.orientation = new WeldetroVec(0f, 0f, 0f, 1f);
 				components[data.hashName] = data;
 			}
+			// Its pitch gauges (refdb.model_objects of class pitchgauge, by scene node): shown as the game asked, reading no
+			// pitch at rest.
+			s_PitchGauges.Clear();
+			var gauges = CoreDatabase.Execute("SELECT ifnull((SELECT value FROM refdb.object_attributes WHERE object_id = o.id AND name = 'scenenode'), o.ident) AS node"
+				+ " FROM refdb.model_objects AS o WHERE o.model_id = $reference AND o.class = 'pitchgauge'", parameters);
+			foreach (var row in gauges.rows)
+			{
+				var data = new WeldetroComponentData();
+				data.hashName = Util.hashInt(Util.GetFieldValue(row, "node"));
+				components[data.hashName] = data;
+				s_PitchGauges.Add(data.hashName);
+			}
+			ShowPitchGauges(s_PitchGaugeShown);
 			ResetModel();
 			model.isReady = 1;
 			model.modelState = Core.ModelStateReady;
+		}
+
+		/// <summary>
+		/// The model's pitch gauges shown or hidden, as the game asked.
+		/// </summary>
+		internal static void ShowPitchGauges(bool shown)
+		{
+			s_PitchGaugeShown = shown;
+			foreach (int id in s_PitchGauges)
+			{
+				WeldetroComponentData data = components[id];
+				data.isVisible = shown ? 1 : 0;
+				components[id] = data;
+			}
 		}
 
 		/// <summary>
@@ -125,6 +155,7 @@ namespace NativeCore
 			collisionMeshes.Clear();
 			nextCollisionMeshId = 1;
 			rigidBodies.Clear();
+			s_PitchGaugeShown = false;
 		}
 
 		internal static void ClearModel()
@@ -132,6 +163,7 @@ namespace NativeCore
 			model = new WeldetroModelData();
 			modelSetupData = string.Empty;
 			components.Clear();
+			s_PitchGauges.Clear();
 		}
 
 		// The switch indicators that show a transmitter function on, by the hash of the function's name (SetFMode).

@@ -148,8 +148,8 @@ namespace Weldetro.Tests
 		// Job 23: a click on a part in the selector shows its set-up panel loaded from the part's attribs, and the
 		// user's change is stored on the part: the servo's voltage, the governor's rpm (the stored one shown above the
 		// slider's old maximum) and rpm switch speeds, Normal switch and mode, the gyro's decay time in dialog units and
-		// its sense switch, the battery's emulation, the motor mount's thrust, the servo horn's ball; the main blades' and
-		// the canopy's panels open.
+		// its sense switch, the battery's emulation, the motor mount's thrust, the servo horn's ball; the main blades' panel
+		// shows the pitch gauge; the canopy's panel opens.
 		[Fact]
 		public void ComponentConfigPanelsLoadAndStoreTheSelectedPartsSettings()
 		{
@@ -200,7 +200,11 @@ namespace Weldetro.Tests
 			Booted.Get<SettingsSlider>(Select<ComponentConfigMotorMount>("MotorMount"), "m_SideThrustSlider").slider.value = 5f;
 			Assert.Equal("5", Attrib(Part("WBMotorMount"), "FlEqPropSideThrust"));
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
-			Select<ComponentConfigMainBlades>("MainBlades");
+			// The main blades' pitch gauge button shows the gauge on the model, hidden until then.
+			GameObject gauge = app.modelController.modelAvatar.transform.Find("PitchGauge").gameObject;
+			Assert.False(gauge.activeSelf);
+			Booted.Click(Select<ComponentConfigMainBlades>("MainBlades"), "PitchGauge");
+			Assert.True(Booted.RunUntil(() => gauge.activeSelf, 10));
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 			Assert.False(Booted.Get<GameObject>(Select<ComponentConfigCanopy>("Canopy"), "m_CustomPanel").activeSelf);
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
