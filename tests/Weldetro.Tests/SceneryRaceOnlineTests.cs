@@ -864,5 +864,31 @@ namespace Weldetro.Tests
 			Assert.Equal(1500f, rotor.rpm);
 			Leave();
 		}
+
+		// Job 38 from the user's side: in a session, the part swapped at the workbench (the quick menu's; the canopy's Change
+		// lists the parts of the Heli's groups, its pinions) goes to the other players once back in flight, with its kind
+		// (the owner shares its blades, canopy, boom...), stamped with this player's view.
+		[Fact]
+		public void APartSwappedInASessionGoesToTheOtherPlayersWithItsKind()
+		{
+			ApplicationManager app = Booted.app;
+			StartAndFlightTests.GoTo(app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
+			Host();
+			PhotonPlayer other = PhotonPlayer.Find(Booted.AnotherPilot().copy.photonView.ownerId);
+			Booted.QuickMenu("WorkbenchOrScenery");
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH), 3000));
+			UIManager ui = UIManager.instance;
+			List<ModelComponentItem> Items(Component dialog) => Booted.Get<GameObject>(dialog, "m_ScrollContent").GetComponentsInChildren<ModelComponentItem>().ToList();
+			Booted.Click(Items(ui.componentSelector).First(i => i.objectName == "Canopy"));
+			Booted.Click(ui.componentConfig, "Change");
+			Assert.True(Booted.RunUntil(() => Items(ui.componentChange).Count > 0));
+			Booted.Click(Items(ui.componentChange)[0]);
+			Booted.Click(ui.componentChange, "Apply");
+			Booted.QuickMenu("WorkbenchOrScenery");
+			int view = app.modelController.photonView.viewID;
+			Assert.True(Booted.RunUntil(() => PhotonNetwork.rpcsToOthers.Exists(r => r.receiver == other && r.method == "OnPostModelSetupRPC"
+				&& JsonUtility.FromJson<weldetro.json.component_data>((string)r.parameters[0]) is var part && (part.configType, part.viewId) == ("WBcanopy", view)), 3000));
+			Leave();
+		}
 	}
 }
