@@ -824,7 +824,7 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			// Flying the shipped Heli, picked in the hangar, then hosting.
-			StartAndFlightTests.GoTo(app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
+			Booted.PickModel("Heli", null, false);
 			Host();
 			Assert.True(Booted.RunUntil(() => app.modelController && app.modelController.photonView && app.modelController.modelAvatar, 600));
 			Model mine = app.modelController.modelAvatar;
@@ -872,7 +872,7 @@ namespace Weldetro.Tests
 		public void APartSwappedInASessionGoesToTheOtherPlayersWithItsKind()
 		{
 			ApplicationManager app = Booted.app;
-			StartAndFlightTests.GoTo(app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
+			Booted.PickModel("Heli", null, false);
 			Host();
 			PhotonPlayer other = PhotonPlayer.Find(Booted.AnotherPilot().copy.photonView.ownerId);
 			Booted.QuickMenu("WorkbenchOrScenery");

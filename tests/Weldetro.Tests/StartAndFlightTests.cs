@@ -272,8 +272,8 @@ namespace Weldetro.Tests
 			DefaultModelComponent servo = Assert.Single(Booted.Get<DefaultModelComponent[]>(model, "m_Servos"));
 			Assert.Same(model, servo.owner);
 			Assert.Equal(Util.hashInt("Servo"), servo.hashReference);
-			Assert.Equal(new[] { "Battery", "Boom", "Canopy", "Governor", "Gyro", "Main Blades", "MainRotor", "Motor Mount", "Pinion 13T", "Servo",
-				"Servo Horn", "Weight" }, model.GetComponents().ConvertAll(c => c.name).OrderBy(n => n));
+			Assert.Equal(new[] { "Battery", "Boom", "Canopy", "Governor", "Gyro", "Main Blades", "MainRotor", "Motor Mount", "Pinion 13T", "PitchGauge",
+				"Servo", "Servo Horn", "Weight" }, model.GetComponents().ConvertAll(c => c.name).OrderBy(n => n));
 			Assert.Equal(RotorComponent.ERotorType.EROTOR_TYPE_MAIN, Assert.Single(model.rotors).rotorType);
 		}
 
