@@ -220,9 +220,11 @@ public static partial class Boot
 		Child<Button>(canopy.gameObject, "Change").onClick.AddListener(config.ClickCanopyChange);
 		Child<Button>(canopy.gameObject, "Visibility").onClick.AddListener(config.ClickCanopyToggleVisibility);
 
-		// The main blades' panel shows the pitch gauge.
+		// The main blades' panel shows the pitch gauge, on the model or as text, each by its button.
 		var blades = ConfigPanel<ComponentConfigMainBlades>(d, "wbmainblades");
 		Set(blades, "m_EditPanel", Child(blades.gameObject, "Edit", typeof(RectTransform)));
+		UnityEventTools.AddPersistentListener(Child<Button>(blades.gameObject, "PitchGauge").onClick, blades.OnClickShowPitchGauge);
+		UnityEventTools.AddPersistentListener(Child<Button>(blades.gameObject, "TextPitchGauge").onClick, blades.OnClickShowTextPitchGauge);
 
 		var weight = ConfigPanel<WeightPanel>(d, "wbweight");
 		Set(weight, "m_WeightSlider", Slider(weight.gameObject, "Weight", 0, 200, s => s.OnSliderChanged, stepped: true));

@@ -149,7 +149,8 @@ namespace Weldetro.Tests
 		// user's change is stored on the part: the servo's voltage, the governor's rpm (the stored one shown above the
 		// slider's old maximum) and rpm switch speeds, Normal switch and mode, the gyro's decay time in dialog units,
 		// its sense switch and response mode, the battery's emulation, the motor mount's thrust, the servo horn's ball;
-		// the main blades' and the canopy's panels open, the canopy's Change opens the part change, Cancel closes it.
+		// the main blades' panel shows the pitch gauge; the canopy's panel opens, its Change opens the part change,
+		// Cancel closes it.
 		[Fact]
 		public void ComponentConfigPanelsLoadAndStoreTheSelectedPartsSettings()
 		{
@@ -205,7 +206,11 @@ namespace Weldetro.Tests
 			Booted.Get<SettingsSlider>(Select<ComponentConfigMotorMount>("MotorMount"), "m_SideThrustSlider").slider.value = 5f;
 			Assert.Equal("5", Attrib(Part("WBMotorMount"), "FlEqPropSideThrust"));
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
-			Select<ComponentConfigMainBlades>("MainBlades");
+			// The main blades' pitch gauge button shows the gauge on the model, hidden until then.
+			GameObject gauge = app.modelController.modelAvatar.transform.Find("PitchGauge").gameObject;
+			Assert.False(gauge.activeSelf);
+			Booted.Click(Select<ComponentConfigMainBlades>("MainBlades"), "PitchGauge");
+			Assert.True(Booted.RunUntil(() => gauge.activeSelf, 10));
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 			var canopy = Select<ComponentConfigCanopy>("Canopy");
 			Assert.False(Booted.Get<GameObject>(canopy, "m_CustomPanel").activeSelf);
