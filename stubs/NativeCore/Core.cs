@@ -168,6 +168,11 @@ namespace NativeCore
 				SetSceneryId(scenery.id);
 				LoadScenery(scenery);
 				break;
+			case "fullscreenMenuButton":
+				// A full-screen menu's button: "gototoscene" goes to the current scenery.
+				if (data.arg1 == "gototoscene")
+					ChangeState(StateFlight);
+				break;
 			case "setModelState":
 				int modelState;
 				if (int.TryParse(data.arg1, out modelState))

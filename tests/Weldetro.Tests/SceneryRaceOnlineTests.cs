@@ -784,6 +784,19 @@ namespace Weldetro.Tests
 			Leave();
 		}
 
+		// Job 36 from the workbench: the online menu's Create goes to the current scenery, where the room opens.
+		[Fact]
+		public void SessionHostedFromTheWorkbenchOpensAtTheScenery()
+		{
+			ApplicationManager app = Booted.app;
+			Booted.StartMenu("Workshop");
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH), 3000));
+			Booted.Click(Online(), "CreateSession");
+			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom && Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT), 3000));
+			Assert.True(MultiplayerConnector.isHost);
+			Leave();
+		}
+
 		// Job 37: in a hosted session the boot's chat dialog opens and connects under the player's name; a line typed in
 		// it reaches another player's chat window through the chat server; the core's chat data and chat message
 		// (sendChatData, sendChatMessage) go out through the network manager in the room's channel; the chat handler,
