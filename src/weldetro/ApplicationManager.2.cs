@@ -1124,11 +1124,8 @@ namespace weldetro {
                             var model = controller.modelAvatar;
                             var photonView = controller.photonView;
 
-                            if (photonView != null) {
-                                // Only remote copies receive the posted setup. Unlike the other
-                                // branches, modelAvatar is not null checked here, so a controller
-                                // without an avatar throws and ends the loop. The exception is
-                                // then caught below.
+                            if (photonView != null && model != null) {
+                                // Only remote copies that have their model receive the posted setup.
                                 if (photonView.isMine == false) {
                                     model.OnEvent(eventcode, content, senderid);
                                 }

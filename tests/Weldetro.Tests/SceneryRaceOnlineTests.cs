@@ -855,7 +855,7 @@ namespace Weldetro.Tests
 		// Job 38: model set-up shared in a session, through the event handler. Asked for it (code 1), this player's own
 		// model posts its set-up (code 2) to the others, its parts stamped with its view; another player's copy here
 		// takes the parts that player posts, its whole set-up (code 2) or one part (code 4), those stamped with the
-		// copy's view only, and its rotor's speed (code 5).
+		// copy's view only (also while another player's copy has no model yet), and its rotor's speed (code 5).
 		[Fact]
 		public void ModelSetUpIsSharedWithTheOtherPlayers()
 		{
@@ -865,7 +865,8 @@ namespace Weldetro.Tests
 			Host();
 			Assert.True(Booted.RunUntil(() => app.modelController && app.modelController.photonView && app.modelController.modelAvatar, 600));
 			Model mine = app.modelController.modelAvatar;
-			// Another player flies the Heli; its copy here.
+			// A player whose model has not come yet, and another who flies the Heli; its copy here.
+			Booted.AnotherPilot();
 			ModelController copy = Booted.AnotherPilot("Heli").copy;
 			PhotonPlayer other = PhotonPlayer.Find(copy.photonView.ownerId);
 			Model model = copy.modelAvatar;
