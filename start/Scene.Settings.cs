@@ -23,35 +23,44 @@ public static partial class Boot
 		SwitchIndicatorsBattery(s_UI.switchIndicators);
 	}
 
-	// The online menu: the name fields, the players and racers sliders, the free-flight and race buttons, the
-	// region lists, the session list with its row prefab (its button joined to it), the create (session and race), join
-	// and close buttons.
+	// The online menu: its create (free flight and race) and join panels, one shown at a time by its FreeFly and Race
+	// buttons (shown in the lobby) and its Join button, the join panel first; in them the name fields, the players and
+	// racers sliders, the region lists, the session list with its row prefab (its button joined to it), the create
+	// (session and race) and join buttons; and the close button.
 	static void OnlineMenuContents(OnlineMenu menu)
 	{
 		GameObject d = menu.gameObject;
+		GameObject free = menu.m_CreateFreePanel = Child(d, "CreateFreePanel", typeof(RectTransform));
+		GameObject race = menu.m_CreateRacePanel = Child(d, "CreateRacePanel", typeof(RectTransform));
+		GameObject join = menu.m_JoinPanel = Child(d, "JoinPanel", typeof(RectTransform));
 		// The session and player name fields; an edit of a player's name is taken as the player's name.
-		foreach (var (pair, changed) in new (string, UnityAction<string>)[] { ("m_SessionNameText", null), ("m_PlayerNameText", menu.OnPlayerNameTextChanged),
-			("m_RaceSessionNameText", null), ("m_RacePlayerNameText", menu.OnRacePlayerNameTextChanged), ("m_JoinPlayerNameText", menu.OnJoinPlayerNameTextChanged) })
+		foreach (var (pair, panel, changed) in new (string, GameObject, UnityAction<string>)[] { ("m_SessionNameText", free, null), ("m_PlayerNameText", free, menu.OnPlayerNameTextChanged),
+			("m_RaceSessionNameText", race, null), ("m_RacePlayerNameText", race, menu.OnRacePlayerNameTextChanged), ("m_JoinPlayerNameText", join, menu.OnJoinPlayerNameTextChanged) })
 		{
-			NameInputPair input = Child<NameInputPair>(d, pair);
+			NameInputPair input = Child<NameInputPair>(panel, pair);
 			input.m_Label = Child<Text>(input.gameObject, "Label");
 			input.m_InputField = Child<InputField>(input.gameObject, "Input");
 			if (changed != null)
 				UnityEventTools.AddPersistentListener(input.m_InputField.onEndEdit, changed);
 			Set(menu, pair, input);
 		}
-		menu.m_NumberOfPlayersSlider = Slider(d, "NumberOfPlayers", 2, 16, null, labelled: true);
-		menu.m_NumberOfRacersSlider = Slider(d, "NumberOfRacers", 2, 16, null, labelled: true);
+		menu.m_NumberOfPlayersSlider = Slider(free, "NumberOfPlayers", 2, 16, null, labelled: true);
+		menu.m_NumberOfRacersSlider = Slider(race, "NumberOfRacers", 2, 16, null, labelled: true);
 		menu.m_FreeFlyButton = Child<Button>(d, "FreeFly");
+		menu.m_FreeFlyButton.onClick.AddListener(menu.ClickCreateFreePanel);
 		menu.m_RaceButton = Child<Button>(d, "Race");
-		Set(menu, "m_RegionDropDown", SettingsControls.Drop(d, "m_RegionDropDown", menu.OnRegionDropDown));
-		Set(menu, "m_SessionRegionDropDown", SettingsControls.Drop(d, "m_SessionRegionDropDown", menu.OnSessionRegionDropDown));
-		Set(menu, "m_RaceSessionRegionDropDown", SettingsControls.Drop(d, "m_RaceSessionRegionDropDown", menu.OnRaceSessionRegionDropDown));
-		menu.m_Content = Child(d, "Content", typeof(RectTransform));
-		Child<Button>(d, "CreateSession").onClick.AddListener(menu.ClickCreateSession);
-		Child<Button>(d, "CreateRace").onClick.AddListener(menu.ClickCreateRace);
-		Child<Button>(d, "JoinSession").onClick.AddListener(menu.ClickJoinSession);
+		menu.m_RaceButton.onClick.AddListener(menu.ClickCreateRacePanel);
+		Child<Button>(d, "Join").onClick.AddListener(menu.ClickJoinPanel);
+		Set(menu, "m_RegionDropDown", SettingsControls.Drop(join, "m_RegionDropDown", menu.OnRegionDropDown));
+		Set(menu, "m_SessionRegionDropDown", SettingsControls.Drop(free, "m_SessionRegionDropDown", menu.OnSessionRegionDropDown));
+		Set(menu, "m_RaceSessionRegionDropDown", SettingsControls.Drop(race, "m_RaceSessionRegionDropDown", menu.OnRaceSessionRegionDropDown));
+		menu.m_Content = Child(join, "Content", typeof(RectTransform));
+		Child<Button>(free, "CreateSession").onClick.AddListener(menu.ClickCreateSession);
+		Child<Button>(race, "CreateRace").onClick.AddListener(menu.ClickCreateRace);
+		Child<Button>(join, "JoinSession").onClick.AddListener(menu.ClickJoinSession);
 		Child<Button>(d, "Close").onClick.AddListener(menu.ClickClose);
+		free.SetActive(false);
+		race.SetActive(false);
 		OnlineMenuSessionItem row = Child<OnlineMenuSessionItem>(s_Prefabs, "SessionItem");
 		foreach (string text in new[] { "m_NameText", "m_SceneryText", "m_PlayersText", "m_LatencyText" })
 			Set(row, text, Child<Text>(row.gameObject, text));

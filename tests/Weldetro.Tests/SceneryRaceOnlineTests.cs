@@ -651,7 +651,7 @@ namespace Weldetro.Tests
 		}
 
 		// The boot's online menu, opened from the quick menu in flight (from the start menu where that is shown); shown, it
-		// connects to the lobby.
+		// connects to the lobby, where its create buttons show.
 		static OnlineMenu Online()
 		{
 			Assert.True(Booted.RunUntil(UISettled, 1200));
@@ -660,14 +660,15 @@ namespace Weldetro.Tests
 			else
 				Booted.StartMenu("Online");
 			OnlineMenu menu = UIManager.instance.onlineMenu;
-			Assert.True(Booted.RunUntil(() => menu.gameObject.activeSelf && MultiplayerConnector.isLobbyReady && MultiplayerConnector.insideLobby, 60));
+			Assert.True(Booted.RunUntil(() => menu.gameObject.activeSelf && MultiplayerConnector.isLobbyReady && MultiplayerConnector.insideLobby && menu.m_FreeFlyButton.gameObject.activeSelf, 60));
 			return menu;
 		}
 
-		// A session hosted from the online menu, once its room is open.
+		// A session hosted from the online menu's free flight panel, once its room is open.
 		static OnlineMenu Host()
 		{
 			OnlineMenu menu = Online();
+			Booted.Click(menu, "FreeFly");
 			Booted.Click(menu, "CreateSession");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			return menu;
@@ -692,14 +693,19 @@ namespace Weldetro.Tests
 			Destroy(made);
 		}
 
-		// Job 36: the online menu connects, takes the player's name and closes; a hosted session opens its room once its
-		// scenery is loaded; the in-flight controls show the host's panel and count the players; another player joins and
-		// is kicked; spectate and fly again; leave; the region chosen is kept.
+		// Job 36: the online menu connects, shows its create panels, takes the player's name and closes; a hosted session
+		// opens its room once its scenery is loaded; the in-flight controls show the host's panel and count the players;
+		// another player joins and is kicked; spectate and fly again; leave; the region chosen is kept.
 		[Fact]
 		public void OnlineSessionIsHostedSpectatedAndLeft()
 		{
 			ApplicationManager app = Booted.app;
 			OnlineMenu menu = Online();
+			// Race and FreeFly show the panel that creates a race or a free flight session in place of the session list.
+			Booted.Click(menu, "Race");
+			Assert.Equal((false, true, false), (menu.m_CreateFreePanel.activeSelf, menu.m_CreateRacePanel.activeSelf, menu.m_JoinPanel.activeSelf));
+			Booted.Click(menu, "FreeFly");
+			Assert.Equal((true, false, false), (menu.m_CreateFreePanel.activeSelf, menu.m_CreateRacePanel.activeSelf, menu.m_JoinPanel.activeSelf));
 			Assert.Equal("My Session", menu.m_SessionNameText.valueText);
 			// A name typed in the player's field is the player's; Close hides the menu.
 			string name = app.playerName;
@@ -754,7 +760,7 @@ namespace Weldetro.Tests
 			region.value = 0;
 		}
 
-		// Job 36: a session another player opened is listed in the online menu and joined from it in flight over another
+		// Job 36: a session another player opened is listed in the online menu's join panel and joined from it in flight over another
 		// scenery; in the room the scenery manager view loads the session's scenery; the in-flight controls show the
 		// client's panel; the guest can leave.
 		[Fact]
@@ -763,6 +769,7 @@ namespace Weldetro.Tests
 			ApplicationManager app = Booted.app;
 			Fly(app, "Circuit");
 			OnlineMenu menu = Online();
+			Booted.Click(menu, "Join");
 			var props = new ExitGames.Client.Photon.Hashtable { { "id", "host-room" }, { "type", "free" }, { "name", "Host's field" }, { "scenery", "Field" }, { "sceneryId", 17 }, { "canJoin", true } };
 			PhotonPlayer host = PhotonNetwork.ConnectRemotePlayer("Host", "host-room",
 				new RoomOptions { MaxPlayers = 4, CustomRoomProperties = props, CustomRoomPropertiesForLobby = new[] { "id", "type", "name", "scenery", "sceneryId", "canJoin" } });
@@ -791,7 +798,7 @@ namespace Weldetro.Tests
 			ApplicationManager app = Booted.app;
 			Booted.StartMenu("Workshop");
 			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH), 3000));
-			Booted.Click(Online(), "CreateSession");
+			Host();
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom && Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT), 3000));
 			Assert.True(MultiplayerConnector.isHost);
 			Leave();

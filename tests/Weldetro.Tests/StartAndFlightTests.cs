@@ -339,14 +339,16 @@ namespace Weldetro.Tests
 			Assert.Equal(new Vector3(0.3f, 0f, -0.5f), car.wheels[0].wheelGameObject.transform.localPosition);
 		}
 
-		// In flight, a session hosted from the online menu (shown by the quick menu, it connects; its Create button in flight opens the
-		// room at once), which another player joins and where that player makes its pilot (flying the model named).
+		// In flight, a session hosted from the online menu (shown by the quick menu, it connects; its free flight panel's Create button in
+		// flight opens the room at once), which another player joins and where that player makes its pilot (flying the model named).
 		static (ModelController theirs, ModelController copy) HostWithAnotherPilot(ApplicationManager app, string model = null)
 		{
 			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
 			Booted.QuickMenu("Online");
-			Assert.True(Booted.RunUntil(() => MultiplayerConnector.isLobbyReady && MultiplayerConnector.insideLobby, 60));
-			Booted.Click(UIManager.instance.onlineMenu, "CreateSession");
+			OnlineMenu menu = UIManager.instance.onlineMenu;
+			Assert.True(Booted.RunUntil(() => MultiplayerConnector.isLobbyReady && MultiplayerConnector.insideLobby && menu.m_FreeFlyButton.gameObject.activeSelf, 60));
+			Booted.Click(menu, "FreeFly");
+			Booted.Click(menu, "CreateSession");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 60));
 			return Booted.AnotherPilot(model);
 		}
