@@ -85,7 +85,8 @@ namespace weldetro
         { 
             if (MultiplayerConnector.isHost)
             {
-
+                // The host's scenery is the room's, which its guests follow.
+                ApplicationManager.instance.UpdateCurrentRoomState();
             }
         }
     }

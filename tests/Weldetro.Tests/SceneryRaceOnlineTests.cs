@@ -791,6 +791,19 @@ namespace Weldetro.Tests
 			Leave();
 		}
 
+		// Job 36: the scenery the host chooses in a session (the selector from the quick menu) is the room's.
+		[Fact]
+		public void HostsSceneryChosenInASessionIsTheRooms()
+		{
+			ApplicationManager app = Booted.app;
+			Fly(app, "Field");
+			Host();
+			Booted.QuickMenu("Sceneries");
+			ChooseScenery(app, "Circuit");
+			Assert.Equal((18, "Circuit"), ((int)PhotonNetwork.room.CustomProperties["sceneryId"], (string)PhotonNetwork.room.CustomProperties["scenery"]));
+			Leave();
+		}
+
 		// Job 36 from the workbench: the online menu's Create goes to the current scenery, where the room opens.
 		[Fact]
 		public void SessionHostedFromTheWorkbenchOpensAtTheScenery()
