@@ -43,6 +43,8 @@ namespace weldetro
                         ApplicationManager appl = ApplicationManager.instance;
                         SceneryManager sceneManager = SceneryManager.instance;
 
+                        // A guest's session is read again from the room, whose scenery the host sets.
+                        appl.UpdateCurrentRoomState();
                         session sessionJson = appl.currentSession;
                         if (sessionJson != null)
                         {

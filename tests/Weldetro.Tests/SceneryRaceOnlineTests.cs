@@ -761,8 +761,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 36: a session another player opened is listed in the online menu's join panel and joined from it in flight over another
-		// scenery; in the room the scenery manager view loads the session's scenery; the in-flight controls show the
-		// client's panel; the guest can leave.
+		// scenery; in the room the scenery manager view loads the session's scenery, and the one the host chooses next; the
+		// in-flight controls show the client's panel; the guest can leave.
 		[Fact]
 		public void AnotherPlayersSessionIsListedAndJoined()
 		{
@@ -788,6 +788,9 @@ namespace Weldetro.Tests
 			Assert.Equal(17, SceneryManager.instance.gameStateSceneId);
 			FrameLoop.Step();
 			Assert.Equal((false, true), (Controls().m_HostSessionPanel.activeSelf, Controls().m_ClientSessionPanel.activeSelf));
+			// The host chooses another scenery for the room: the guest follows.
+			PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "scenery", "Circuit" }, { "sceneryId", 18 } });
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "Circuit", 3000));
 			Leave();
 		}
 
