@@ -69,7 +69,7 @@ public static partial class Boot
 	}
 
 	// The in-flight multiplayer controls, shown while online: the host's and the client's panels (fly, spectate,
-	// leave) and the count of players.
+	// leave) and the count of players; and the spectator's panel.
 	static void MultiplayControls()
 	{
 		UIStateManager states = BootManager<UIStateManager>();
@@ -85,6 +85,11 @@ public static partial class Boot
 		}
 		control.gameObject.SetActive(false);
 		states.m_MultiplayControlsMenu = control.gameObject;
+		// The spectator's panel, which spectating in a session shows.
+		GameObject spectator = Child(s_Canvas, "SpectatorUI", typeof(RectTransform));
+		spectator.SetActive(false);
+		Set(s_UI, "m_SpectatorUI", spectator);
+		states.m_SpectatorUI = spectator;
 	}
 
 	// The system settings dialog's panels, each with its controls wired to its handlers; all shown with the dialog, and its close button.
@@ -192,12 +197,14 @@ public static partial class Boot
 		CameraController[] controllers =
 		{
 			cameras.gameObject.AddComponent<PilotEye>(), cameras.gameObject.AddComponent<SmartViewCamera>(), cameras.gameObject.AddComponent<GroundInView>(),
-			cameras.gameObject.AddComponent<CameraControllerFPV>(), cameras.gameObject.AddComponent<CameraControllerFPS>(), cameras.gameObject.AddComponent<WorkbenchCameraController>()
+			cameras.gameObject.AddComponent<CameraControllerFPV>(), cameras.gameObject.AddComponent<CameraControllerFPS>(), cameras.gameObject.AddComponent<WorkbenchCameraController>(),
+			cameras.gameObject.AddComponent<SpectatorCamera>()
 		};
 		WeldetroTypes.CameraControllerType[] types =
 		{
 			WeldetroTypes.CameraControllerType.CM_PILOT_EYE, WeldetroTypes.CameraControllerType.CM_SMART_VIEW, WeldetroTypes.CameraControllerType.CM_GROUND_IN_VIEW,
-			WeldetroTypes.CameraControllerType.CM_FPV, WeldetroTypes.CameraControllerType.CM_FPS, WeldetroTypes.CameraControllerType.CM_WORK_BENCH
+			WeldetroTypes.CameraControllerType.CM_FPV, WeldetroTypes.CameraControllerType.CM_FPS, WeldetroTypes.CameraControllerType.CM_WORK_BENCH,
+			WeldetroTypes.CameraControllerType.CM_SPECTATOR
 		};
 		for (int i = 0; i < controllers.Length; i++)
 		{

@@ -747,7 +747,10 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => app.modelController && app.modelController.photonView && app.modelController.modelAvatar, 600));
 			Booted.Click(Controls(), "Spectate");
 			Assert.True(app.enableSpectatorMode);
-			Booted.Click(control, "Fly");
+			// The spectator camera takes the view and shows the spectator's panel.
+			Assert.True(Booted.RunUntil(() => UIManager.instance.spectatorUI.activeSelf, 10));
+			Assert.IsType<SpectatorCamera>(CameraManager.instance.GetCameraController());
+			Booted.Click(Controls(), "Fly");
 			Assert.False(app.enableSpectatorMode);
 			Leave();
 			Assert.False(app.isOnline);
