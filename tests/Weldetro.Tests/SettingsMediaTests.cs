@@ -43,7 +43,7 @@ namespace Weldetro.Tests
 			Assert.Equal(new[] { 100f, 100f, 3f }, new[] { simSpeed.GetValueAsFloat(), opacity.GetValueAsFloat(), crashReset.GetValueAsFloat() });
 			Assert.Equal("Sport", Booted.Get<Dropdown>(simulation, "m_DefaultFlybarlessDropdown").captionText.text);
 			int level = QualitySettings.GetQualityLevel();
-			string target = level == 2 ? "Low" : "Medium";
+			string target = level == 4 ? "Low" : "Ultra High";
 			quality.dropdown.value = Array.IndexOf(QualitySettings.names, target);
 			master.slider.value = 40;
 			motor.slider.value = 30;
@@ -52,7 +52,7 @@ namespace Weldetro.Tests
 			Booted.Click(ui.systemSettings, "Close");
 
 			Assert.False(ui.systemSettings.gameObject.activeSelf);
-			Assert.Equal(target.ToLower(), Setting("renderquality"));
+			Assert.Equal(target.Replace(" ", "").ToLower(), Setting("renderquality"));
 			Assert.Equal(target, QualitySettings.names[QualitySettings.GetQualityLevel()]);
 			Assert.Equal((WeldetroTypes.ERenderQuality)QualitySettings.GetQualityLevel(), app.renderQuality);
 			float bus;

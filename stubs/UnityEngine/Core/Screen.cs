@@ -78,7 +78,9 @@ namespace UnityEngine
 
 	public static class QualitySettings
 	{
-		static readonly string[] s_Names = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
+		// The project's quality levels, in the order of the code's render qualities (WeldetroTypes.ERenderQuality), named as
+		// the graphics settings match them.
+		static readonly string[] s_Names = { "Ultra Low", "Low", "Medium", "High", "Ultra High" };
 		static int s_Level = 3;
 
 		public static string[] names
