@@ -217,7 +217,13 @@ namespace NativeCore
 				sinceInput = 0f;
 			}
 			WeldetroPlayerInputState kept = inputState.playerInputState;
+			int previousButtons = kept.buttonValues;
 			CopyPlayerInput(ref state.playerInputState, ref kept);
+			// The game sends each button's state; the core hands back the pressed ones a bit each, with the input before's.
+			kept.prevButtonValues = previousButtons;
+			kept.buttonValues = 0;
+			for (int i = 0; kept.buttons != null && i < kept.buttons.Length && i < 32; i++)
+				kept.buttonValues |= kept.buttons[i] == 1 ? 1 << i : 0;
 			inputState = state;
 			inputState.playerInputState = kept;
 		}

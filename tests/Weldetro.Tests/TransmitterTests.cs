@@ -416,11 +416,12 @@ namespace Weldetro.Tests
 
 		// Job 17: the functions tab (its rows labelled by the panel's set-up): a switch function with two controls, a range
 		// and toggle mode, kept as cmap JSON, flown by the core as saved, and read back; the row's reverse switch; an rpm
-		// switch assigned and unassigned.
+		// switch assigned and unassigned, then assigned by pressing the device's button.
 		[Fact]
 		public void SwitchFunctionControlsAreSavedAsCmapAndReadBack()
 		{
 			var profile = UseProfile("FrSky");
+			Joystick stick = Plug("Switch Radio");
 			Open();
 			Tab("Functions");
 			var item = config.GetComponentsInChildren<ChannelAssignItem>().First(i => i.function == "ThrottleHold");
@@ -430,7 +431,7 @@ namespace Weldetro.Tests
 			Assert.Equal(1f, first.minMaxSlider.maxValue);
 			Booted.Click(first, "Next");
 			Booted.Click(In<SettingsSwitch>(first, "ToggleMode"), "Button");
-			// In its range (no stick: centred), the toggled control lights its background.
+			// In its range (the axes centred), the toggled control lights its background.
 			FrameLoop.Step();
 			Assert.Equal((Color)first.highlightColour, first.GetComponent<Image>().color);
 			Booted.Click(item, "Add");
@@ -463,7 +464,14 @@ namespace Weldetro.Tests
 			// Unassign leaves it on no channel.
 			Booted.Click(rpm, "Unassign");
 			Assert.Equal(-1, JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value='RPM2' and type='heli'")).axis);
+			// Assign takes the button pressed next (the core hands back the pressed buttons a bit each).
+			Booted.Click(rpm, "Assign");
+			FrameLoop.Step();
+			stick.SetButton(3, true);
+			Assert.True(Booted.RunUntil(() => !rpm.isAssigning));
+			Assert.Equal(3, JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value='RPM2' and type='heli'")).button);
 			Close();
+			Unplug(stick);
 			Drop(profile);
 		}
 
