@@ -542,14 +542,14 @@ namespace Weldetro.Tests
 			}
 		}
 
-		// Dual rate and expo switches (the virtual transmitter's second tab): on is stored as "0"; either switch writes
-		// both. Leaves the program to be started afresh.
+		// Dual rate and expo switches (the virtual transmitter's second tab), of a plane: on is stored as "0"; either switch
+		// writes both. Leaves the program to be started afresh.
 		[Fact]
 		public void DualRateAndExpoSwitchesStoreOnAsZero()
 		{
 			try
 			{
-				int model = Booted.PickModel("Heli", "Rates Heli");
+				int model = Booted.PickModel("Plane", "Rates Plane");
 				var vtx = ShowVirtualTransmitter();
 				Tab("DualRates", vtx);
 				var panel = vtx.GetComponentInChildren<VtxDRandEXPPanel>();
