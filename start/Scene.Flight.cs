@@ -82,7 +82,8 @@ public static partial class Boot
 	}
 
 	// The networked pilot that joining a room makes (PhotonNetwork.Instantiate("prefabs/ModelControllerPlayer")): the
-	// model controller with its PhotonView observing the controller's view and its pose interpolation.
+	// model controller with its PhotonView observing the controller's view and its pose interpolation, and the label
+	// that shows its player's name.
 	static void NetworkedPlayer()
 	{
 		GameObject controllerPrefab = (GameObject)Field(s_App, "m_ModelControllerPrefab").GetValue(s_App);
@@ -90,6 +91,8 @@ public static partial class Boot
 		player.name = "ModelControllerPlayer";
 		PhotonView view = player.AddComponent<PhotonView>();
 		ModelController controller = player.GetComponent<ModelController>();
+		controller.playerNameObject = Child(player, "PlayerName", typeof(RacerName));
+		Child(controller.playerNameObject, "Label", typeof(TextMesh));
 		controller.photonView = view;
 		controller.modelControllerView = player.AddComponent<ModelControllerView>();
 		controller.modelControllerView.modelController = controller;

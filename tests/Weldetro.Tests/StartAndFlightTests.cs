@@ -354,9 +354,9 @@ namespace Weldetro.Tests
 		}
 
 		// Job 9: remote players' models: joining the session makes the local networked pilot, which takes the model;
-		// another player's pilot appears here, the model its controller data names is loaded onto it, and what that
-		// player's side writes (its controller's state and pose) reaches this copy through the views' serialization and
-		// is played back.
+		// another player's pilot appears here, the model its controller data names is loaded onto it, with the name it
+		// gives on the copy's label, and what that player's side writes (its controller's state and pose) reaches this
+		// copy through the views' serialization and is played back.
 		[Fact]
 		public void RemotePlayersModelAppearsAndTakesTheStateItsSideWrites()
 		{
@@ -368,6 +368,14 @@ namespace Weldetro.Tests
 			Assert.Equal(app.modelController.modelAvatar.modelReferenceId, copy.modelAvatar.modelReferenceId);
 			Assert.False(copy.photonView.isMine);
 
+			// The name its controller data gives is shown on the copy's label.
+			PhotonPlayer other = PhotonPlayer.Find(theirs.photonView.ownerId);
+			weldetro.json.model_ctrl_network_data data = new weldetro.json.model_ctrl_network_data();
+			theirs.modelControllerView.WriteNetworkData(ref data);
+			data.multiplayerName = "Other pilot";
+			PhotonNetwork.RaiseEventFrom(other, (byte)WeldetroTypes.ENetworkEvents.E_NETWORK_EVENT_POST_MODEL_CTRL_DATA, JsonUtility.ToJson(data));
+			Assert.True(Booted.RunUntil(() => copy.playerNameObject.GetComponentInChildren<TextMesh>().text == "Other pilot", 30));
+
 			theirs.transform.localPosition = new Vector3(4f, 5f, 6f);
 			theirs.linearVelocity = new Vector3(1f, 2f, 3f);
 			theirs.playerId = theirs.photonView.ownerId;
@@ -377,7 +385,6 @@ namespace Weldetro.Tests
 
 			// Our controller data (an RPC to the others every 3 s) names our model on the other player's copy of our
 			// pilot; our copy of theirs, with its model, asks that player for its set-up the same way.
-			PhotonPlayer other = PhotonPlayer.Find(theirs.photonView.ownerId);
 			ModelController ours = app.modelController;
 			PhotonView OtherGot(PhotonView view, string method) => PhotonNetwork.rpcsToOthers.LastOrDefault(r => r.receiver == other && r.method == method && r.view && r.view.viewID == view.viewID).view;
 			Assert.True(Booted.RunUntil(() => OtherGot(ours.photonView, "OnPostModelDataRPC") && OtherGot(theirs.photonView, "RequestModelSetupRPC"), 1200));
