@@ -855,6 +855,11 @@ namespace Weldetro.Tests
 
 			lines.text = "";
 			input.ActivateInputField();
+			// While the line is typed, its keys are the field's: none reaches the core or acts as a hotkey.
+			FrameLoop.Step();
+			FrameLoop.PressKey(KeyCode.H);
+			FrameLoop.Step();
+			Assert.DoesNotContain((int)KeyCode.H, CoreWorld.keysDown);
 			input.text = "Hello";
 			input.DeactivateInputField();
 			FrameLoop.Step();
