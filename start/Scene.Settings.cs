@@ -33,13 +33,15 @@ public static partial class Boot
 		GameObject free = menu.m_CreateFreePanel = Child(d, "CreateFreePanel", typeof(RectTransform));
 		GameObject race = menu.m_CreateRacePanel = Child(d, "CreateRacePanel", typeof(RectTransform));
 		GameObject join = menu.m_JoinPanel = Child(d, "JoinPanel", typeof(RectTransform));
-		// The session and player name fields; an edit of a player's name is taken as the player's name.
+		// The session and player name fields, each holding the keyboard while typed in; an edit of a player's name is taken
+		// as the player's name.
 		foreach (var (pair, panel, changed) in new (string, GameObject, UnityAction<string>)[] { ("m_SessionNameText", free, null), ("m_PlayerNameText", free, menu.OnPlayerNameTextChanged),
 			("m_RaceSessionNameText", race, null), ("m_RacePlayerNameText", race, menu.OnRacePlayerNameTextChanged), ("m_JoinPlayerNameText", join, menu.OnJoinPlayerNameTextChanged) })
 		{
 			NameInputPair input = Child<NameInputPair>(panel, pair);
 			input.m_Label = Child<Text>(input.gameObject, "Label");
 			input.m_InputField = Child<InputField>(input.gameObject, "Input");
+			input.m_InputField.gameObject.AddComponent<UIKeyboardControl>();
 			if (changed != null)
 				UnityEventTools.AddPersistentListener(input.m_InputField.onEndEdit, changed);
 			Set(menu, pair, input);

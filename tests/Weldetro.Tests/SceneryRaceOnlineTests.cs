@@ -707,10 +707,14 @@ namespace Weldetro.Tests
 			Booted.Click(menu, "FreeFly");
 			Assert.Equal((true, false, false), (menu.m_CreateFreePanel.activeSelf, menu.m_CreateRacePanel.activeSelf, menu.m_JoinPanel.activeSelf));
 			Assert.Equal("My Session", menu.m_SessionNameText.valueText);
-			// A name typed in the player's field is the player's; Close hides the menu.
+			// A name typed in the player's field (its keys the field's, not the core's) is the player's; Close hides the menu.
 			string name = app.playerName;
 			InputField player = menu.m_PlayerNameText.m_InputField;
 			player.ActivateInputField();
+			FrameLoop.Step();
+			FrameLoop.PressKey(KeyCode.N);
+			FrameLoop.Step();
+			Assert.DoesNotContain((int)KeyCode.N, CoreWorld.keysDown);
 			player.text = "Evening pilot";
 			player.DeactivateInputField();
 			Assert.Equal("Evening pilot", app.playerName);
