@@ -263,7 +263,16 @@ public static class PhotonNetwork
 					LeaveRoom();
 			});
 		else if (s_Room.players.Remove(kickPlayer))
-			Post(delegate { SendMonoMessage("OnPhotonPlayerDisconnected", kickPlayer); });
+		{
+			Room room = s_Room;
+			Post(delegate
+			{
+				// As PUN's leave event, with the room's clean-up on: the left player's objects go.
+				if (room.autoCleanUp)
+					RemovePlayerObjects(room, kickPlayer);
+				SendMonoMessage("OnPhotonPlayerDisconnected", kickPlayer);
+			});
+		}
 		return true;
 	}
 
@@ -978,16 +987,22 @@ public static class PhotonNetwork
 				if (go)
 					Object.Destroy(go);
 			s_Instantiated.Clear();
-			foreach (NetworkObject obj in left.objects)
-				if (obj.owner == s_Player)
-					foreach (GameObject copy in obj.copies.Values)
-						if (copy)
-							Object.Destroy(copy);
-			left.objects.RemoveAll(obj => obj.owner == s_Player);
+			RemovePlayerObjects(left, s_Player);
 		}
 		foreach (NetworkObject obj in left.objects)
 			obj.copies.Remove(s_Player);
 		SendMonoMessage("OnLeftRoom");
+	}
+
+	// A player's objects in the room go from the server and from every client.
+	static void RemovePlayerObjects(Room r, PhotonPlayer owner)
+	{
+		foreach (NetworkObject obj in r.objects)
+			if (obj.owner == owner)
+				foreach (GameObject copy in obj.copies.Values)
+					if (copy)
+						Object.Destroy(copy);
+		r.objects.RemoveAll(obj => obj.owner == owner);
 	}
 
 	static int AllocateViewID(int ownerId)

@@ -695,7 +695,8 @@ namespace Weldetro.Tests
 
 		// Job 36: the online menu connects, shows its create panels, takes the player's name and closes; a hosted session
 		// opens its room once its scenery is loaded; the in-flight controls show the host's panel and count the players;
-		// another player joins and is kicked; spectate and fly again; leave; the region chosen is kept.
+		// another player joins with its pilot and is kicked, its pilot gone with it; spectate and fly again; leave; the
+		// region chosen is kept.
 		[Fact]
 		public void OnlineSessionIsHostedSpectatedAndLeft()
 		{
@@ -740,12 +741,16 @@ namespace Weldetro.Tests
 			Assert.InRange(players, 1, 10);
 			PhotonPlayer guest = PhotonNetwork.ConnectRemotePlayer("Guest", PhotonNetwork.room.Name, null);
 			Assert.Contains(guest, PhotonNetwork.playerList);
+			PhotonNetwork.InstantiateFrom(guest, "prefabs/ModelControllerPlayer", Vector3.zero, Quaternion.identity, 0, null);
+			ModelController guestsPilot = Assert.Single(UnityEngine.Object.FindObjectsOfType<ModelController>(), c => c.photonView && c.photonView.ownerId == guest.ID);
 			FrameLoop.Step();
 			Assert.Equal((true, false, (players + 1).ToString()), (control.m_HostSessionPanel.activeSelf, control.m_ClientSessionPanel.activeSelf, control.m_NumPlayersText.text));
+			// Kicked, the guest leaves, its pilot with it.
 			app.HandleEventCallback(Util.hashInt("kickPlayer"), new PluginEvent { arg1 = "{\"user_id\":\"" + guest.ID + "\"}" });
 			Assert.DoesNotContain(guest, PhotonNetwork.playerList);
 			FrameLoop.Step();
 			Assert.Equal(players.ToString(), control.m_NumPlayersText.text);
+			Assert.True(guestsPilot == null);
 
 			// The pilot has its model in the session (on a first run, the default one) when it spectates.
 			Assert.True(Booted.RunUntil(() => app.modelController && app.modelController.photonView && app.modelController.modelAvatar, 600));
