@@ -59,7 +59,7 @@ namespace weldetro
                     UIManager uiManager = UIManager.instance;
                     UIStateManager uiStateManager = UIStateManager.instance;
                     uiStateManager.ShowLoadingDialog();
-                    StartCoroutine(ClickStartMenuCurrentSceneCoroutine());
+                    uiStateManager.StartCoroutine(ClickStartMenuCurrentSceneCoroutine());
                 }
                 else
                 {

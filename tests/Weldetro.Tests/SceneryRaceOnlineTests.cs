@@ -322,20 +322,26 @@ namespace Weldetro.Tests
 			return menu;
 		}
 
-		// Job 33: nose-in hover training, chosen with the training menu's mode buttons and started in flight,
-		// completes after time over the spot; the HUD's pie shows it; the pause menu leaves it.
+		// Job 33: nose-in hover training, chosen with the training menu's mode buttons and started from the start menu
+		// of a new start, flies the current scenery and completes after time over the spot; the HUD's pie shows it; the
+		// pause menu leaves it.
 		[Fact]
 		public void HoverTrainingCompletesAfterTimeOverTheSpot()
 		{
+			FrameLoop.Reset();
 			ApplicationManager app = Booted.app;
 			TrainingManager training = TrainingManager.instance;
-			TrainingMenu menu = TrainingMenuInFlight(app);
+			Booted.StartMenu("Training");
+			TrainingMenu menu = UIManager.instance.trainingMenu;
+			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
+			FrameLoop.Step();
 			Booted.Click(menu, "Tabs/Hover");
 			FrameLoop.Step();
 			Booted.Click(menu, "Hover/Modes/NoseIn");
 			Assert.Equal(TrainingGame.ETrainingGame.HoverNoseIn, training.trainingGameType);
 			Booted.Click(menu, "Hover/Start");
 			Assert.True(training.isTrainingMode);
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && training.trainingGame, 1200));
 			HoverTrainingGame game = Assert.IsType<HoverNoseInGame>(training.trainingGame);
 			ModelController pilot = app.modelController;
 			// Over the spot, facing back to the start.
