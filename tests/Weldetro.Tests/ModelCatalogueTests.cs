@@ -52,8 +52,9 @@ namespace Weldetro.Tests
 			ModelHangerDialog hangar = Booted.Hangar(1);
 			MyModelsPanel myModels = Booted.Get<MyModelsPanel>(hangar, "m_MyModelsPanel");
 			Assert.True(myModels.gameObject.activeInHierarchy);
-			// The copy, beside the first run's model.
+			// The copy, beside the first run's model, each with its model's thumbnail.
 			Assert.Equal(2, Booted.Icons(myModels).Count);
+			Assert.All(Booted.Icons(myModels), i => Assert.Equal("Heli", i.thumb.sprite.name));
 			// The type filters list only that type's models; All lists them again.
 			Booted.Click(hangar, "Planes");
 			Assert.Empty(Booted.Icons(myModels));
