@@ -145,8 +145,10 @@ public static partial class Boot
 		Child<Button>(applyAndCancel, "Apply").onClick.AddListener(config.ClickApply);
 		Child<Button>(applyAndCancel, "Cancel").onClick.AddListener(config.ClickCancel);
 		Set(buttons, "m_ApplyAndCancelPanel", applyAndCancel);
+		// The close panel shows instead of apply and cancel for a panel that writes as it goes (the flybarless gyro's).
 		GameObject close = Child(buttons.gameObject, "Close", typeof(RectTransform));
 		Child<Button>(close, "Close").onClick.AddListener(config.ClickConfigClose);
+		close.SetActive(false);
 		Set(buttons, "m_ClosePanel", close);
 		config.componentConfigButtons = buttons;
 

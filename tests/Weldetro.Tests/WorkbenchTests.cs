@@ -150,13 +150,15 @@ namespace Weldetro.Tests
 		// slider's old maximum) and rpm switch speeds, Normal switch and mode, the gyro's decay time in dialog units,
 		// its sense switch and response mode, the battery's emulation, the motor mount's thrust, the servo horn's ball;
 		// the main blades' panel shows the pitch gauge; the canopy's panel opens, its Change opens the part change,
-		// Cancel closes it.
+		// Cancel closes it. A new start's first panel shows Apply and Cancel, not Close.
 		[Fact]
 		public void ComponentConfigPanelsLoadAndStoreTheSelectedPartsSettings()
 		{
+			FrameLoop.Reset();
 			Workbench();
 			ComponentConfig config = ui.componentConfig;
 			var servo = Select<ComponentConfigServo>("Servo");
+			Assert.Equal((true, false), (config.transform.Find("Buttons/ApplyAndCancel").gameObject.activeSelf, config.transform.Find("Buttons/Close").gameObject.activeSelf));
 			Dropdown voltage = Booted.Get<Dropdown>(servo, "m_VoltageDropdown");
 			Assert.Equal(new[] { "4.8V", "6V" }, voltage.options.Select(o => o.text));
 			voltage.value = 1;
