@@ -285,7 +285,7 @@ public static partial class Boot
 	}
 
 	// Quick tuning: the flybarless and tail dialogs with their sliders by the attribs they edit and the flybarless
-	// helper they read; the multirotor's PID and rate sliders under the model settings.
+	// helper they read, the plane's quick dialog; the multirotor's PID and rate sliders under the model settings.
 	static void QuickTuning()
 	{
 		GameObject quick = s_UI.quickSettings.gameObject;
@@ -309,6 +309,10 @@ public static partial class Boot
 		Set(tailSliders[0], "m_DecreamentValue", 0.1f);
 		Set(quickTail, "m_Sliders", tailSliders);
 		Child<Button>(tail, "Apply").onClick.AddListener(quickTail.ClickApply);
+
+		// A plane's quick dialog: its Apply resets the model.
+		QuickFixedwing fixedWing = s_UI.quickFixedWing.gameObject.AddComponent<QuickFixedwing>();
+		Child<Button>(fixedWing.gameObject, "Apply").onClick.AddListener(fixedWing.ClickApply);
 
 		GameObject multi = Child(s_UI.modelSettings.gameObject, "MultiRotorSettings", typeof(RectTransform));
 		MultiRotorSettings settings = multi.AddComponent<MultiRotorSettings>();

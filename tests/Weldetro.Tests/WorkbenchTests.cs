@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.UI;
 using weldetro;
+using NativeCore;
 using Selectable = weldetro.Selectable;
 using Xunit;
 
@@ -335,6 +336,18 @@ namespace Weldetro.Tests
 			// has no place for it yet).
 			Assert.Equal("100,45,30", Attrib(gyro, "VBarProMode", "false"));
 			Assert.Equal("100,45", Attrib(gyro, "VBarProMode"));
+		}
+
+		// Flying a plane, the quick menu's model settings button shows its quick dialog, whose Apply resets the model.
+		[Fact]
+		public void PlaneQuickDialogApplyResetsTheModel()
+		{
+			Booted.PickModel("Plane", null, false);
+			Booted.QuickMenu("ModelSettings");
+			Assert.True(Booted.RunUntil(() => ui.quickFixedWing.visible, 10));
+			CoreWorld.model.position = CoreWorld.ToCore(new Vector3(30, 20, 10));
+			Booted.Click(ui.quickFixedWing, "Apply");
+			Assert.Equal(CoreWorld.startPosition, CoreWorld.model.position);
 		}
 
 		// The shipped multirotor's PID sliders (under the model settings) show percent of the term's maximum (P: 0.075);
