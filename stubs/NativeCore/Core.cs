@@ -239,6 +239,10 @@ namespace NativeCore
 				// A part picked to preview (arg1, its reference part), or the pick undone (arg2 "true").
 				ChangeComponent(data.arg1, data.arg2 == "true");
 				break;
+			case "reloadComponent":
+				// A joint of the model (arg1, its object id or ident) read again with the limits the model editor wrote.
+				CoreWorld.ReloadJoint(data.arg1);
+				break;
 			case "showPitchGauge":
 				// The pitch gauges on the model shown ("true") or hidden, as the model reads them back.
 				CoreWorld.ShowPitchGauges(data.arg1 == "true");

@@ -48,6 +48,8 @@ namespace NativeCore
 		// Whether the game asked for the pitch gauges to be shown (showPitchGauge), and the model's gauges (by scene node).
 		static bool s_PitchGaugeShown;
 		static readonly List<int> s_PitchGauges = new List<int>();
+		// The reference model of the model flown, whose joints the model editor reloads.
+		static int s_ReferenceId;
 
 		internal static WeldetroVec ToCore(Vector3 v)
 		{
@@ -115,9 +117,42 @@ namespace NativeCore
 				s_PitchGauges.Add(data.hashName);
 			}
 			ShowPitchGauges(s_PitchGaugeShown);
+			s_ReferenceId = referenceId;
+			LoadJoints("o.model_id = $reference", parameters);
 			ResetModel();
 			model.isReady = 1;
 			model.modelState = Core.ModelStateReady;
+		}
+
+		/// <summary>
+		/// The model's joints (refdb.model_objects of class constraint, those the condition picks), each by its ident
+		/// with its angular limits (alimits: twist, swing y, swing z) as its values, which the model editor shows.
+		/// </summary>
+		internal static void LoadJoints(string condition, Dictionary<string, object> parameters)
+		{
+			var joints = CoreDatabase.Execute("SELECT o.ident, (SELECT value FROM refdb.object_attributes WHERE object_id = o.id AND name = 'alimits') AS alimits"
+				+ " FROM refdb.model_objects AS o WHERE o.class = 'constraint' AND " + condition, parameters);
+			foreach (var row in joints.rows)
+			{
+				var data = new WeldetroComponentData();
+				data.hashName = Util.hashInt(Util.GetFieldValue(row, "ident"));
+				float[] limits = Array.ConvertAll(Util.GetFieldValue(row, "alimits").Split(' '), v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture));
+				data.value1 = limits[0];
+				data.value2 = limits[1];
+				data.value3 = limits[2];
+				components[data.hashName] = data;
+			}
+		}
+
+		/// <summary>
+		/// A joint of the model, by its object id or ident, read again.
+		/// </summary>
+		internal static void ReloadJoint(string joint)
+		{
+			var parameters = new Dictionary<string, object>();
+			parameters["$joint"] = joint;
+			parameters["$reference"] = s_ReferenceId;
+			LoadJoints("(o.ident = $joint OR o.id = $joint) AND o.model_id = $reference", parameters);
 		}
 
 		/// <summary>

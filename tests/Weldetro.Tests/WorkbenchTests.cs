@@ -518,7 +518,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 28: model tools: Shift+M opens the model editor; new joint limits go to the reference part (a Heli's
-		// joint, by its object id; each joint has its limits) and the part is reloaded, only when they are three numbers.
+		// joint, by its object id; each joint has its limits) and the part is reloaded, only when they are three numbers;
+		// Update shows a joint's limits by its name.
 		[Fact]
 		public void ModelEditorWritesNumericJointLimitsOnly()
 		{
@@ -541,6 +542,10 @@ namespace Weldetro.Tests
 				Booted.Click(editor, "Reload");
 			}
 			Assert.Equal("10 20.5 30", Booted.Value("SELECT value FROM refdb.object_attributes WHERE object_id = $0 AND name = 'alimits'", joint));
+			// Update by the joint's name shows its limits as the core holds them, read again on Reload.
+			Booted.Get<InputField>(editor, "m_SelectedObjectText").text = Booted.Value("SELECT ident FROM refdb.model_objects WHERE id = $0", joint);
+			Booted.Click(editor, "Update");
+			Assert.Equal("Twist: 10\n SwingY: 20.5\n SwingZ: 30", Booted.Get<Text>(editor, "m_PropertiesText").text);
 			foreach (string other in Booted.Value("SELECT group_concat(id, ' ') FROM refdb.model_objects WHERE model_id = $0 AND class = 'constraint' AND id != $1",
 				app.modelReferenceId, joint).Split(' '))
 			{
