@@ -393,17 +393,21 @@ namespace Weldetro.Tests
 			FrameLoop.Run(2);
 			Assert.True(panel.dialog.visible);
 
+			// The folder offered ships the main foil; a file of the user's own opens the same way.
 			string folder = Path.Combine(Application.streamingAssetsPath, "data");
-			Directory.CreateDirectory(folder);
 			string file = Path.Combine(folder, "wing.dat");
 			float[] points = { 0f, 0.2f, 0.01f, -0.05f, 0.1f, 0.6f, 0.02f, -0.04f };
 			WriteFloats(file, points, 3);
-			Booted.Click(panel, "Open");
 			FileBrowserDialog files = ui.fileBrowser;
-			Assert.True(files.dialog.visible);
-			files.GetComponent<uFileBrowser.FileBrowser>().FileName = "wing.dat"; // the user's pick in the list
-			Booted.Click(files, "OpenButtons/Open");
 			AirFoilCurve curve = Booted.Get<AirFoilCurve>(panel, "m_Curve");
+			foreach (string name in new[] { "MainFoil.dat", "wing.dat" })
+			{
+				Booted.Click(panel, "Open");
+				Assert.True(files.dialog.visible);
+				files.GetComponent<uFileBrowser.FileBrowser>().FileName = name; // the user's pick in the list
+				Booted.Click(files, "OpenButtons/Open");
+				Assert.Equal(Floats(Path.Combine(folder, name)), curve.GetData().ToArray());
+			}
 			Assert.Equal(points, curve.GetData().ToArray());
 
 			// The Drag tab shows the drag chart alone, which alone takes clicks; the Lift tab brings the lift back.
