@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.UI;
 using weldetro;
+using NativeCore;
 using Selectable = weldetro.Selectable;
 using Xunit;
 
@@ -150,13 +151,15 @@ namespace Weldetro.Tests
 		// slider's old maximum) and rpm switch speeds, Normal switch and mode, the gyro's decay time in dialog units,
 		// its sense switch and response mode, the battery's emulation, the motor mount's thrust, the servo horn's ball;
 		// the main blades' panel shows the pitch gauge; the canopy's panel opens, its Change opens the part change,
-		// Cancel closes it.
+		// Cancel closes it. A new start's first panel shows Apply and Cancel, not Close.
 		[Fact]
 		public void ComponentConfigPanelsLoadAndStoreTheSelectedPartsSettings()
 		{
+			FrameLoop.Reset();
 			Workbench();
 			ComponentConfig config = ui.componentConfig;
 			var servo = Select<ComponentConfigServo>("Servo");
+			Assert.Equal((true, false), (config.transform.Find("Buttons/ApplyAndCancel").gameObject.activeSelf, config.transform.Find("Buttons/Close").gameObject.activeSelf));
 			Dropdown voltage = Booted.Get<Dropdown>(servo, "m_VoltageDropdown");
 			Assert.Equal(new[] { "4.8V", "6V" }, voltage.options.Select(o => o.text));
 			voltage.value = 1;
@@ -335,6 +338,18 @@ namespace Weldetro.Tests
 			Assert.Equal("100,45", Attrib(gyro, "VBarProMode"));
 		}
 
+		// Flying a plane, the quick menu's model settings button shows its quick dialog, whose Apply resets the model.
+		[Fact]
+		public void PlaneQuickDialogApplyResetsTheModel()
+		{
+			Booted.PickModel("Plane", null, false);
+			Booted.QuickMenu("ModelSettings");
+			Assert.True(Booted.RunUntil(() => ui.quickFixedWing.visible, 10));
+			CoreWorld.model.position = CoreWorld.ToCore(new Vector3(30, 20, 10));
+			Booted.Click(ui.quickFixedWing, "Apply");
+			Assert.Equal(CoreWorld.startPosition, CoreWorld.model.position);
+		}
+
 		// The shipped multirotor's PID sliders (under the model settings) show percent of the term's maximum (P: 0.075);
 		// each flight mode, picked with its button, keeps its own settings, and leaving the panel stores them all on
 		// the model.
@@ -378,17 +393,21 @@ namespace Weldetro.Tests
 			FrameLoop.Run(2);
 			Assert.True(panel.dialog.visible);
 
+			// The folder offered ships the main foil; a file of the user's own opens the same way.
 			string folder = Path.Combine(Application.streamingAssetsPath, "data");
-			Directory.CreateDirectory(folder);
 			string file = Path.Combine(folder, "wing.dat");
 			float[] points = { 0f, 0.2f, 0.01f, -0.05f, 0.1f, 0.6f, 0.02f, -0.04f };
 			WriteFloats(file, points, 3);
-			Booted.Click(panel, "Open");
 			FileBrowserDialog files = ui.fileBrowser;
-			Assert.True(files.dialog.visible);
-			files.GetComponent<uFileBrowser.FileBrowser>().FileName = "wing.dat"; // the user's pick in the list
-			Booted.Click(files, "OpenButtons/Open");
 			AirFoilCurve curve = Booted.Get<AirFoilCurve>(panel, "m_Curve");
+			foreach (string name in new[] { "MainFoil.dat", "wing.dat" })
+			{
+				Booted.Click(panel, "Open");
+				Assert.True(files.dialog.visible);
+				files.GetComponent<uFileBrowser.FileBrowser>().FileName = name; // the user's pick in the list
+				Booted.Click(files, "OpenButtons/Open");
+				Assert.Equal(Floats(Path.Combine(folder, name)), curve.GetData().ToArray());
+			}
 			Assert.Equal(points, curve.GetData().ToArray());
 
 			// The Drag tab shows the drag chart alone, which alone takes clicks; the Lift tab brings the lift back.
@@ -503,7 +522,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 28: model tools: Shift+M opens the model editor; new joint limits go to the reference part (a Heli's
-		// joint, by its object id; each joint has its limits) and the part is reloaded, only when they are three numbers.
+		// joint, by its object id; each joint has its limits) and the part is reloaded, only when they are three numbers;
+		// Update shows a joint's limits by its name.
 		[Fact]
 		public void ModelEditorWritesNumericJointLimitsOnly()
 		{
@@ -526,6 +546,10 @@ namespace Weldetro.Tests
 				Booted.Click(editor, "Reload");
 			}
 			Assert.Equal("10 20.5 30", Booted.Value("SELECT value FROM refdb.object_attributes WHERE object_id = $0 AND name = 'alimits'", joint));
+			// Update by the joint's name shows its limits as the core holds them, read again on Reload.
+			Booted.Get<InputField>(editor, "m_SelectedObjectText").text = Booted.Value("SELECT ident FROM refdb.model_objects WHERE id = $0", joint);
+			Booted.Click(editor, "Update");
+			Assert.Equal("Twist: 10\n SwingY: 20.5\n SwingZ: 30", Booted.Get<Text>(editor, "m_PropertiesText").text);
 			foreach (string other in Booted.Value("SELECT group_concat(id, ' ') FROM refdb.model_objects WHERE model_id = $0 AND class = 'constraint' AND id != $1",
 				app.modelReferenceId, joint).Split(' '))
 			{
