@@ -274,9 +274,9 @@ public static partial class Boot
 		}
 		picker.CurrentColour = Child<Image>(p, "CurrentColour").gameObject;
 		foreach (string input in new[] { "Red", "Green", "Blue", "Hue", "Saturation", "Value" })
-			Set(picker, "Input" + input, Child<InputField>(p, input).gameObject);
-		picker.InputAlpha = Child<InputField>(picker.InputAlphaContainer, "Alpha").gameObject;
-		picker.InputHex = Child<InputField>(picker.InputHexContainer, "Hex").gameObject;
+			Set(picker, "Input" + input, TextField(p, input).gameObject);
+		picker.InputAlpha = TextField(picker.InputAlphaContainer, "Alpha").gameObject;
+		picker.InputHex = TextField(picker.InputHexContainer, "Hex").gameObject;
 		Button mode = Child<Button>(p, "Mode");
 		UnityEventTools.AddPersistentListener(mode.onClick, picker.SwitchMode);
 		picker.ModeButton = mode.gameObject;
@@ -430,7 +430,7 @@ public static partial class Boot
 		settings.m_OpponentsText = Child<Text>(d, "Opponents");
 		settings.m_RaceTypeText = Child<Text>(d, "RaceType");
 		settings.m_AiDifficultyText = Child<Text>(d, "AiDifficulty");
-		settings.m_PlayerNameText = Child<InputField>(d, "PlayerName");
+		settings.m_PlayerNameText = TextField(d, "PlayerName");
 		settings.m_OfflineButtonPanel = Child(d, "Offline", typeof(RectTransform));
 		settings.m_OnlineButtonPanel = Child(d, "Online", typeof(RectTransform));
 		Child<Button>(d, "LessLaps").onClick.AddListener(() => settings.AddLaps(-1));

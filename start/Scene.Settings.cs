@@ -40,8 +40,7 @@ public static partial class Boot
 		{
 			NameInputPair input = Child<NameInputPair>(panel, pair);
 			input.m_Label = Child<Text>(input.gameObject, "Label");
-			input.m_InputField = Child<InputField>(input.gameObject, "Input");
-			input.m_InputField.gameObject.AddComponent<UIKeyboardControl>();
+			input.m_InputField = TextField(input.gameObject, "Input");
 			if (changed != null)
 				UnityEventTools.AddPersistentListener(input.m_InputField.onEndEdit, changed);
 			Set(menu, pair, input);

@@ -70,7 +70,7 @@ public static partial class Boot
 		GameObject list = Child(panel.gameObject, "List", typeof(RectTransform));
 		GameObject content = Child(Child(list, "Viewport", typeof(RectTransform)), "Content", typeof(RectTransform));
 		TxIcon icon = Child<TxIcon>(s_Prefabs, "TxIcon");
-		icon.inputField = Child<InputField>(icon.gameObject, "Name");
+		icon.inputField = TextField(icon.gameObject, "Name");
 		UnityEventTools.AddPersistentListener(icon.inputField.onEndEdit, icon.OnEndEdit);
 		icon.highlight = Child<Image>(icon.gameObject, "Highlight");
 		UnityEventTools.AddPersistentListener(icon.gameObject.AddComponent<Button>().onClick, icon.OnClick);

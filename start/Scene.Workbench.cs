@@ -37,7 +37,7 @@ public static partial class Boot
 	static void ModelHanger(ModelHangerDialog hangar)
 	{
 		GameObject d = hangar.gameObject;
-		InputField name = Child<InputField>(d, "ModelName");
+		InputField name = TextField(d, "ModelName");
 		GameObject icon = Child(s_Prefabs, "ModelIcon", typeof(RectTransform));
 		ModelIcon modelIcon = icon.AddComponent<ModelIcon>();
 		Set(modelIcon, "m_Thumb", Child<Image>(icon, "Thumb"));
@@ -385,7 +385,7 @@ public static partial class Boot
 	// limits and properties, Reload writes its limits and reloads it.
 	static void ModelEditor(ModelEditor editor)
 	{
-		Set(editor, "m_SelectedObjectText", Child<InputField>(editor.gameObject, "Object"));
+		Set(editor, "m_SelectedObjectText", TextField(editor.gameObject, "Object"));
 		Set(editor, "m_AngularLimitsText", Child<Text>(editor.gameObject, "AngularLimits"));
 		Set(editor, "m_PropertiesText", Child<Text>(editor.gameObject, "Properties"));
 		Child<Button>(editor.gameObject, "Update").onClick.AddListener(editor.OnClickUpdate);
