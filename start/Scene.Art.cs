@@ -97,6 +97,8 @@ public static partial class Boot
 				return made.gameObject;
 			GameObject prefab = Child(s_Prefabs, prefabName);
 			Model model = Serialized(prefab.AddComponent<Model>());
+			// Unity's serializer makes the canopy, a serializable class, an empty one; a canopy row replaces it.
+			model.canopy = new CanopyComponent();
 			prefab.AddComponent<Selectable>();
 			model.modelId = setup.referenceId;
 			model.referenceModelSetupData = setup;

@@ -256,8 +256,8 @@ public static partial class Boot
 		return drop;
 	}
 
-	// The component selector: the model's parts, its name, and the hue presets of a helicopter (original colours
-	// first) in a group of toggle buttons; its hide and show buttons and the virtual transmitter's toggle.
+	// The component selector: the model's parts, its name, its model panels with their hue presets; its hide and
+	// show buttons and the virtual transmitter's toggle.
 	static void ComponentSelector(ComponentSelector selector, GameObject item)
 	{
 		GameObject d = selector.gameObject;
@@ -278,10 +278,43 @@ public static partial class Boot
 		Toggle virtualTx = Child<Toggle>(main, "VirtualTx");
 		UnityEventTools.AddVoidPersistentListener(virtualTx.onValueChanged, selector.ToggleShowVirtualTx);
 		Set(selector, "m_VirtualTxToggles", new[] { virtualTx });
-		ToggleButtonGroup hues = Child<ToggleButtonGroup>(main, "HeliHues");
+		// One model panel per shipped model type, of which the selector shows the current model's; each holds its
+		// type's hue presets. The helicopter's also holds its canopy, pitch gauge and rotor switches and its weight.
+		ComponentSelectorModelPanel heli = ModelPanel(selector, main, "Heli", Model.ModelType.E_MODEL_TYPE_HELICOPTER, "m_HelicopterToggleGroup");
+		Set(heli, "m_CanopyToggleSwitch", Switch(heli.gameObject, "Canopy", heli.ToggleCanopy));
+		Set(heli, "m_PitchGaugeSwitch", Switch(heli.gameObject, "PitchGauge", heli.TogglePitchGauge));
+		ToggleButtonGroup rotor = Child<ToggleButtonGroup>(heli.gameObject, "Rotor");
+		rotor.toggleButtons = new[] { CameraButton(rotor, "Aft"), CameraButton(rotor, "Left"), CameraButton(rotor, "Fore"), CameraButton(rotor, "Right"), CameraButton(rotor, "Spinning") };
+		rotor.toggleMode = ToggleButtonGroup.ToggleMode.ToggleModeHighlight;
+		NameTextPair weight = Child<NameTextPair>(heli.gameObject, "ModelWeight");
+		Set(weight, "m_ValueText", Child<Text>(weight.gameObject, "Value"));
+		Set(heli, "m_RotorToggle", rotor);
+		Set(heli, "m_ModelWeightText", weight);
+		ModelPanel(selector, main, "Plane", Model.ModelType.E_MODEL_TYPE_PLANE, "m_PlaneToggleGroup");
+		ModelPanel(selector, main, "Car", Model.ModelType.E_MODEL_TYPE_CAR, "m_CarToggleGroup");
+		ModelPanel(selector, main, "MultiRotor", Model.ModelType.E_MODEL_TYPE_MULTI_ROTOR, "m_DroneToggleGroup");
+	}
+
+	// A model type's panel with the switches of every type (the transmitters, skeleton view, CG mode, night lights,
+	// dual rates), each joined to its handler, and the type's hue presets (original colours first), listed by the
+	// selector.
+	static ComponentSelectorModelPanel ModelPanel(ComponentSelector selector, GameObject main, string name, Model.ModelType type, string hueGroup)
+	{
+		ComponentSelectorModelPanel panel = Child<ComponentSelectorModelPanel>(main, name + "Panel");
+		GameObject p = panel.gameObject;
+		panel.modelType = type;
+		Set(panel, "m_ShowVtxSwitch", Switch(p, "VirtualTx", panel.ToggleShowVirtualTx));
+		Set(panel, "m_ShowVisualTxSwitch", Switch(p, "VisualTx", panel.ToggleShowVisualTx));
+		Set(panel, "m_SkeletonViewSwitch", Switch(p, "SkeletonView", panel.ToggleSkeletonView));
+		Set(panel, "m_CGModeSwitch", Switch(p, "CGMode", panel.ToggleCGMode));
+		Set(panel, "m_NightLightsSwitch", Switch(p, "NightLights", panel.ToggleNightLights));
+		Set(panel, "m_DualRatesSwitch", Switch(p, "DualRates", panel.ToggleDualRates));
+		ToggleButtonGroup hues = Child<ToggleButtonGroup>(p, name + "Hues");
 		hues.toggleButtons = new[] { CameraButton(hues, "Original"), CameraButton(hues, "Hue1"), CameraButton(hues, "Hue2") };
 		hues.toggleMode = ToggleButtonGroup.ToggleMode.ToggleModeHighlight;
-		Set(selector, "m_HelicopterToggleGroup", hues);
+		Set(selector, hueGroup, hues);
+		selector.modelPanels.Add(panel);
+		return panel;
 	}
 
 	// Quick tuning: the flybarless and tail dialogs with their sliders by the attribs they edit and the flybarless

@@ -441,19 +441,31 @@ namespace Weldetro.Tests
 			File.WriteAllBytes(path, MemoryMarshal.AsBytes(values.AsSpan()).ToArray().Concat(new byte[extraBytes]).ToArray());
 		}
 
-		// Job 26: a hue preset button of the component selector's heli group is stored on the model (the controller
-		// prefab holds the ModelHue), with the hue data of the parts it colours, the canopy and the boom; the first
-		// button is the original colours.
+		// Job 26: the component selector shows the model panel of the current model's type only (its CG mode switch
+		// sets the application's CG mode); a hue preset button of the heli panel's group is stored on the model (the
+		// controller prefab holds the ModelHue), with the hue data of the parts it colours, the canopy and the boom;
+		// the first button is the original colours. A plane shows the plane's panel, whose hue group stores its preset.
 		[Fact]
 		public void ComponentSelectorHueButtonStoresThePreset()
 		{
 			Model model = Workbench();
+			List<ComponentSelectorModelPanel> panels = ui.componentSelector.modelPanels;
+			Assert.Equal(new[] { "HeliPanel" }, panels.Where(p => p.gameObject.activeSelf).Select(p => p.name));
+			Booted.Click(panels[0], "CGMode/Button");
+			Assert.True(app.isCgMode);
 			ToggleButtonGroup hues = Booted.Get<ToggleButtonGroup>(ui.componentSelector, "m_HelicopterToggleGroup");
 			Booted.Click(hues.toggleButtons[2]);
 			Assert.Equal("2", Booted.Value("SELECT value FROM attribs WHERE title = 'hue_selected_preset' AND configured_model_id = $0", s_Model));
 			Assert.Equal(new[] { "Canopy", "BoomMesh" }, JsonUtility.FromJson<weldetro.json.hue_data>(model.GetAttribute("hue_data")).hueObjectData.Select(o => o.objectName));
 			Booted.Click(hues.toggleButtons[0]);
 			Assert.Equal("0", model.GetAttribute("hue_selected_preset"));
+			Workbench("My Plane", "Plane");
+			FrameLoop.Step();
+			Assert.Equal(new[] { "PlanePanel" }, panels.Where(p => p.gameObject.activeSelf).Select(p => p.name));
+			hues = Booted.Get<ToggleButtonGroup>(ui.componentSelector, "m_PlaneToggleGroup");
+			Assert.True(hues.gameObject.activeInHierarchy);
+			Booted.Click(hues.toggleButtons[1]);
+			Assert.Equal("1", Booted.Value("SELECT value FROM attribs WHERE title = 'hue_selected_preset' AND configured_model_id = $0", s_Model));
 		}
 
 		// The component selector lists the model's parts under its name, a pinion by its teeth and a servo by its
