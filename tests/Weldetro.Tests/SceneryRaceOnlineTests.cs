@@ -657,7 +657,7 @@ namespace Weldetro.Tests
 		}
 
 		// The boot's online menu, opened from the quick menu in flight (from the start menu where that is shown); shown, it
-		// connects to the lobby.
+		// connects to the lobby, where its create buttons show.
 		static OnlineMenu Online()
 		{
 			Assert.True(Booted.RunUntil(UISettled, 1200));
@@ -666,14 +666,15 @@ namespace Weldetro.Tests
 			else
 				Booted.StartMenu("Online");
 			OnlineMenu menu = UIManager.instance.onlineMenu;
-			Assert.True(Booted.RunUntil(() => menu.gameObject.activeSelf && MultiplayerConnector.isLobbyReady && MultiplayerConnector.insideLobby, 60));
+			Assert.True(Booted.RunUntil(() => menu.gameObject.activeSelf && MultiplayerConnector.isLobbyReady && MultiplayerConnector.insideLobby && menu.m_FreeFlyButton.gameObject.activeSelf, 60));
 			return menu;
 		}
 
-		// A session hosted from the online menu, once its room is open.
+		// A session hosted from the online menu's free flight panel, once its room is open.
 		static OnlineMenu Host()
 		{
 			OnlineMenu menu = Online();
+			Booted.Click(menu, "FreeFly");
 			Booted.Click(menu, "CreateSession");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			return menu;
@@ -698,19 +699,29 @@ namespace Weldetro.Tests
 			Destroy(made);
 		}
 
-		// Job 36: the online menu connects, takes the player's name and closes; a hosted session opens its room once its
-		// scenery is loaded; the in-flight controls show the host's panel and count the players; another player joins and
-		// is kicked; spectate and fly again; leave; the region chosen is kept.
+		// Job 36: the online menu connects, shows its create panels, takes the player's name and closes; a hosted session
+		// opens its room once its scenery is loaded; the in-flight controls show the host's panel and count the players;
+		// another player joins with its pilot and is kicked, its pilot gone with it; spectate and fly again; leave; the
+		// region chosen is kept.
 		[Fact]
 		public void OnlineSessionIsHostedSpectatedAndLeft()
 		{
 			ApplicationManager app = Booted.app;
 			OnlineMenu menu = Online();
+			// Race and FreeFly show the panel that creates a race or a free flight session in place of the session list.
+			Booted.Click(menu, "Race");
+			Assert.Equal((false, true, false), (menu.m_CreateFreePanel.activeSelf, menu.m_CreateRacePanel.activeSelf, menu.m_JoinPanel.activeSelf));
+			Booted.Click(menu, "FreeFly");
+			Assert.Equal((true, false, false), (menu.m_CreateFreePanel.activeSelf, menu.m_CreateRacePanel.activeSelf, menu.m_JoinPanel.activeSelf));
 			Assert.Equal("My Session", menu.m_SessionNameText.valueText);
-			// A name typed in the player's field is the player's; Close hides the menu.
+			// A name typed in the player's field (its keys the field's, not the core's) is the player's; Close hides the menu.
 			string name = app.playerName;
 			InputField player = menu.m_PlayerNameText.m_InputField;
 			player.ActivateInputField();
+			FrameLoop.Step();
+			FrameLoop.PressKey(KeyCode.N);
+			FrameLoop.Step();
+			Assert.DoesNotContain((int)KeyCode.N, CoreWorld.keysDown);
 			player.text = "Evening pilot";
 			player.DeactivateInputField();
 			Assert.Equal("Evening pilot", app.playerName);
@@ -736,18 +747,25 @@ namespace Weldetro.Tests
 			Assert.InRange(players, 1, 10);
 			PhotonPlayer guest = PhotonNetwork.ConnectRemotePlayer("Guest", PhotonNetwork.room.Name, null);
 			Assert.Contains(guest, PhotonNetwork.playerList);
+			PhotonNetwork.InstantiateFrom(guest, "prefabs/ModelControllerPlayer", Vector3.zero, Quaternion.identity, 0, null);
+			ModelController guestsPilot = Assert.Single(UnityEngine.Object.FindObjectsOfType<ModelController>(), c => c.photonView && c.photonView.ownerId == guest.ID);
 			FrameLoop.Step();
 			Assert.Equal((true, false, (players + 1).ToString()), (control.m_HostSessionPanel.activeSelf, control.m_ClientSessionPanel.activeSelf, control.m_NumPlayersText.text));
+			// Kicked, the guest leaves, its pilot with it.
 			app.HandleEventCallback(Util.hashInt("kickPlayer"), new PluginEvent { arg1 = "{\"user_id\":\"" + guest.ID + "\"}" });
 			Assert.DoesNotContain(guest, PhotonNetwork.playerList);
 			FrameLoop.Step();
 			Assert.Equal(players.ToString(), control.m_NumPlayersText.text);
+			Assert.True(guestsPilot == null);
 
 			// The pilot has its model in the session (on a first run, the default one) when it spectates.
 			Assert.True(Booted.RunUntil(() => app.modelController && app.modelController.photonView && app.modelController.modelAvatar, 600));
 			Booted.Click(Controls(), "Spectate");
 			Assert.True(app.enableSpectatorMode);
-			Booted.Click(control, "Fly");
+			// The spectator camera takes the view and shows the spectator's panel.
+			Assert.True(Booted.RunUntil(() => UIManager.instance.spectatorUI.activeSelf, 10));
+			Assert.IsType<SpectatorCamera>(CameraManager.instance.GetCameraController());
+			Booted.Click(Controls(), "Fly");
 			Assert.False(app.enableSpectatorMode);
 			Leave();
 			Assert.False(app.isOnline);
@@ -760,15 +778,16 @@ namespace Weldetro.Tests
 			region.value = 0;
 		}
 
-		// Job 36: a session another player opened is listed in the online menu and joined from it in flight over another
-		// scenery; in the room the scenery manager view loads the session's scenery; the in-flight controls show the
-		// client's panel; the guest can leave.
+		// Job 36: a session another player opened is listed in the online menu's join panel and joined from it in flight over another
+		// scenery; in the room the scenery manager view loads the session's scenery, and the one the host chooses next; the
+		// in-flight controls show the client's panel; the guest can leave.
 		[Fact]
 		public void AnotherPlayersSessionIsListedAndJoined()
 		{
 			ApplicationManager app = Booted.app;
 			Fly(app, "Circuit");
 			OnlineMenu menu = Online();
+			Booted.Click(menu, "Join");
 			var props = new ExitGames.Client.Photon.Hashtable { { "id", "host-room" }, { "type", "free" }, { "name", "Host's field" }, { "scenery", "Field" }, { "sceneryId", 17 }, { "canJoin", true } };
 			PhotonPlayer host = PhotonNetwork.ConnectRemotePlayer("Host", "host-room",
 				new RoomOptions { MaxPlayers = 4, CustomRoomProperties = props, CustomRoomPropertiesForLobby = new[] { "id", "type", "name", "scenery", "sceneryId", "canJoin" } });
@@ -787,6 +806,35 @@ namespace Weldetro.Tests
 			Assert.Equal(17, SceneryManager.instance.gameStateSceneId);
 			FrameLoop.Step();
 			Assert.Equal((false, true), (Controls().m_HostSessionPanel.activeSelf, Controls().m_ClientSessionPanel.activeSelf));
+			// The host chooses another scenery for the room: the guest follows.
+			PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "scenery", "Circuit" }, { "sceneryId", 18 } });
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "Circuit", 3000));
+			Leave();
+		}
+
+		// Job 36: the scenery the host chooses in a session (the selector from the quick menu) is the room's.
+		[Fact]
+		public void HostsSceneryChosenInASessionIsTheRooms()
+		{
+			ApplicationManager app = Booted.app;
+			Fly(app, "Field");
+			Host();
+			Booted.QuickMenu("Sceneries");
+			ChooseScenery(app, "Circuit");
+			Assert.Equal((18, "Circuit"), ((int)PhotonNetwork.room.CustomProperties["sceneryId"], (string)PhotonNetwork.room.CustomProperties["scenery"]));
+			Leave();
+		}
+
+		// Job 36 from the workbench: the online menu's Create goes to the current scenery, where the room opens.
+		[Fact]
+		public void SessionHostedFromTheWorkbenchOpensAtTheScenery()
+		{
+			ApplicationManager app = Booted.app;
+			Booted.StartMenu("Workshop");
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH), 3000));
+			Host();
+			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom && Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT), 3000));
+			Assert.True(MultiplayerConnector.isHost);
 			Leave();
 		}
 
@@ -822,6 +870,11 @@ namespace Weldetro.Tests
 
 			lines.text = "";
 			input.ActivateInputField();
+			// While the line is typed, its keys are the field's: none reaches the core or acts as a hotkey.
+			FrameLoop.Step();
+			FrameLoop.PressKey(KeyCode.H);
+			FrameLoop.Step();
+			Assert.DoesNotContain((int)KeyCode.H, CoreWorld.keysDown);
 			input.text = "Hello";
 			input.DeactivateInputField();
 			FrameLoop.Step();
@@ -848,7 +901,7 @@ namespace Weldetro.Tests
 		// Job 38: model set-up shared in a session, through the event handler. Asked for it (code 1), this player's own
 		// model posts its set-up (code 2) to the others, its parts stamped with its view; another player's copy here
 		// takes the parts that player posts, its whole set-up (code 2) or one part (code 4), those stamped with the
-		// copy's view only, and its rotor's speed (code 5).
+		// copy's view only (also while another player's copy has no model yet), and its rotor's speed (code 5).
 		[Fact]
 		public void ModelSetUpIsSharedWithTheOtherPlayers()
 		{
@@ -858,7 +911,8 @@ namespace Weldetro.Tests
 			Host();
 			Assert.True(Booted.RunUntil(() => app.modelController && app.modelController.photonView && app.modelController.modelAvatar, 600));
 			Model mine = app.modelController.modelAvatar;
-			// Another player flies the Heli; its copy here.
+			// A player whose model has not come yet, and another who flies the Heli; its copy here.
+			Booted.AnotherPilot();
 			ModelController copy = Booted.AnotherPilot("Heli").copy;
 			PhotonPlayer other = PhotonPlayer.Find(copy.photonView.ownerId);
 			Model model = copy.modelAvatar;
