@@ -86,7 +86,7 @@ public static partial class Boot
 		return coneGroup;
 	}
 
-	// The scenery selector: its icon prefab (label, thumbnail, its button joined to it), the built-in grid, the custom and online
+	// The scenery selector: its icon prefab (label, thumbnail, the highlight of the chosen scenery, its button joined to it), the built-in grid, the custom and online
 	// panels, the scenery and race panels, the scenery panel's filter buttons, the custom panel's new and edit buttons, the
 	// select and close buttons.
 	static void ScenerySelectorDialog(ScenerySelector selector)
@@ -96,6 +96,7 @@ public static partial class Boot
 		SceneIcon sceneIcon = icon.AddComponent<SceneIcon>();
 		sceneIcon.m_SceneNameText = Child<Text>(icon, "Label");
 		sceneIcon.m_Thumb = Child<Image>(icon, "Thumb");
+		Set(sceneIcon, "m_HighlightObject", Child(icon, "Highlight", typeof(RectTransform)));
 		UnityEventTools.AddPersistentListener(icon.AddComponent<Button>().onClick, sceneIcon.ClickScenery);
 		selector.m_ItemPrefab = icon;
 		// The filter buttons of the sceneries, or in race mode of the race tracks, over the lists.

@@ -69,7 +69,7 @@ namespace Weldetro.Tests
 			return selector;
 		}
 
-		// Job 29: the selector lists the shipped sceneries with their thumbnails, by its filters; the one chosen is stored
+		// Job 29: the selector lists the shipped sceneries with their thumbnails, by its filters; the one chosen is highlighted, stored
 		// and its scene loaded with its content; a scenery edited opens the scene editor on it.
 		[Fact]
 		public void ShippedSceneryChosenInTheSelectorIsStoredAndLoaded()
@@ -112,6 +112,8 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
 			FrameLoop.Step();
 			Booted.Click(selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>().First(i => i.sceneNameText.text == "Field"));
+			FrameLoop.Step(); // the chosen scenery's icon is highlighted
+			Assert.Equal(new[] { true, false }, selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>().Select(i => i.transform.Find("Highlight").gameObject.activeSelf));
 			Booted.Click(selector, "ScenerySelect/Custom");
 			Booted.Click(selector, "Custom/Edit");
 			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "SceneEditor", 1200));
