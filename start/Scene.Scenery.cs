@@ -170,7 +170,7 @@ public static partial class Boot
 	}
 
 	// The scene editor's prefabs (cursor, directional light, physics plane, terrain), its terrain
-	// manager and the objects it places; its window's top bar, play and edit buttons, object panel and selector (with its close).
+	// manager and the objects it places; its window's top bar (load, save, generate and destroy terrain), play and edit buttons, object panel and selector (with its close).
 	static void SceneEditor(SceneEditorManager editor)
 	{
 		Set(editor, "m_DefaultCursorPrefab", Child(s_Prefabs, "Cursor"));
@@ -202,6 +202,7 @@ public static partial class Boot
 		Child<Button>(d, "Load").onClick.AddListener(gui.LoadScene);
 		Child<Button>(d, "Save").onClick.AddListener(gui.SaveScene);
 		Child<Button>(d, "GenerateTerrain").onClick.AddListener(gui.GenerateTerrain);
+		Child<Button>(d, "DestroyTerrain").onClick.AddListener(gui.DestroyTerrain);
 
 		// The icon prefab (thumbnail, name, highlight, its button joined to it) of the editor buttons and the selector.
 		GameObject iconPrefab = Child(s_Prefabs, "SceneEditorIcon", typeof(RectTransform));

@@ -181,6 +181,11 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => gui.dialog.visible, 60));
 			Assert.True(editor.isEditor);
 
+			// A terrain generated and destroyed leaves none; the one generated next is the scene's.
+			Booted.Click(gui, "GenerateTerrain");
+			Booted.Click(gui, "DestroyTerrain");
+			FrameLoop.Step();
+			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Terrain>());
 			Booted.Click(gui, "GenerateTerrain");
 			Terrain terrain = SceneEditorTerrainManager.instance.terrain;
 			TerrainData data = terrain.terrainData;
