@@ -387,10 +387,16 @@ public static partial class Boot
 		for (int i = 0; i < replay.racers.Count; i++)
 			replay.racers[i] = new ReplayManager.Racers();
 
+		// The networked pilot (a room's racer) holds them too, its race view observed by its PhotonView.
 		GameObject controller = (GameObject)Field(s_App, "m_ModelControllerPrefab").GetValue(s_App);
-		controller.AddComponent<Statistics>();
-		controller.AddComponent<ProgressTracker>();
-		controller.AddComponent<RaceView>();
+		foreach (GameObject pilot in new[] { controller, PhotonNetwork.PrefabCache["prefabs/ModelControllerPlayer"] })
+		{
+			pilot.AddComponent<Statistics>();
+			pilot.AddComponent<ProgressTracker>();
+			RaceView view = pilot.AddComponent<RaceView>();
+			if (pilot.GetComponent<PhotonView>())
+				pilot.GetComponent<PhotonView>().ObservedComponents.Add(view);
+		}
 
 		GameObject canvas = Child(s_UI.gameObject, "RaceCanvas", typeof(RectTransform));
 		Set(s_UI, "m_RaceCanvas", canvas.AddComponent<Canvas>());

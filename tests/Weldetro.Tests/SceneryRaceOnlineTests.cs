@@ -647,6 +647,30 @@ namespace Weldetro.Tests
 			EndRace(app, player, rival);
 		}
 
+		// Job 34 online: a race created in the online menu opens its room on the race track chosen after the race settings;
+		// the pilots in the room (another player's among them) race, each ranked.
+		[Fact]
+		public void RaceInASessionRanksTheRoomsPilots()
+		{
+			ApplicationManager app = Booted.app;
+			Home(app);
+			OnlineMenu menu = Online();
+			Booted.Click(menu, "Race");
+			Booted.Click(menu, "CreateRace");
+			Assert.True(Booted.RunUntil(() => UIManager.instance.raceSettingsMenu.dialog.visible, 60));
+			Booted.Click(UIManager.instance.raceSettingsMenu, "Offline/Start");
+			ChooseScenery(app, "Circuit");
+			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
+			Assert.True(app.isRaceMode);
+			var (_, copy) = Booted.AnotherPilot("Heli");
+			Booted.Click(RaceUI.instance, "SessionStart/Start");
+			Assert.True(Booted.RunUntil(() => RaceManager.instance.raceStarted, 400));
+			Assert.Equal(2, RankManager.instance.currentRacers);
+			Assert.Contains(copy.GetComponent<ProgressTracker>(), RankManager.instance.racerStats);
+			app.isRaceMode = false;
+			Leave(copy);
+		}
+
 		// The UI state manager's state follows the program's (it does so a frame later).
 		static bool UISettled()
 		{
