@@ -384,6 +384,11 @@ public static partial class Boot
 		RaceManager race = Add<RaceManager>(s_Scene);
 		race.gameObject.AddComponent<RankManager>();
 		ReplayManager replay = race.gameObject.AddComponent<ReplayManager>();
+		// Its view in a room, a scene view (the master client's), which passes the host's race on to the others.
+		PhotonView view = race.gameObject.AddComponent<PhotonView>();
+		view.viewID = 1;
+		Set(race, "m_RaceManagerView", race.gameObject.AddComponent<RaceManagerViewPUN>());
+		view.ObservedComponents.Add(race.raceManagerView);
 		for (int i = 0; i < replay.racers.Count; i++)
 			replay.racers[i] = new ReplayManager.Racers();
 
@@ -393,9 +398,9 @@ public static partial class Boot
 		{
 			pilot.AddComponent<Statistics>();
 			pilot.AddComponent<ProgressTracker>();
-			RaceView view = pilot.AddComponent<RaceView>();
+			RaceView raceView = pilot.AddComponent<RaceView>();
 			if (pilot.GetComponent<PhotonView>())
-				pilot.GetComponent<PhotonView>().ObservedComponents.Add(view);
+				pilot.GetComponent<PhotonView>().ObservedComponents.Add(raceView);
 		}
 
 		GameObject canvas = Child(s_UI.gameObject, "RaceCanvas", typeof(RectTransform));

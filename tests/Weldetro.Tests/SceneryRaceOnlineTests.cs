@@ -648,7 +648,7 @@ namespace Weldetro.Tests
 		}
 
 		// Job 34 online: a race created in the online menu opens its room on the race track chosen after the race settings;
-		// the pilots in the room (another player's among them) race, each ranked.
+		// the pilots in the room (another player's among them) race, each ranked; the host's race manager view passes the race on.
 		[Fact]
 		public void RaceInASessionRanksTheRoomsPilots()
 		{
@@ -658,6 +658,7 @@ namespace Weldetro.Tests
 			Booted.Click(menu, "Race");
 			Booted.Click(menu, "CreateRace");
 			Assert.True(Booted.RunUntil(() => UIManager.instance.raceSettingsMenu.dialog.visible, 60));
+			FrameLoop.Step(); // shown, before the user's click
 			Booted.Click(UIManager.instance.raceSettingsMenu, "Offline/Start");
 			ChooseScenery(app, "Circuit");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
@@ -667,6 +668,8 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => RaceManager.instance.raceStarted, 400));
 			Assert.Equal(2, RankManager.instance.currentRacers);
 			Assert.Contains(copy.GetComponent<ProgressTracker>(), RankManager.instance.racerStats);
+			// The host's race manager view sends its race (laps, racers) to the others.
+			Assert.Contains(PhotonNetwork.rpcsToOthers, r => r.method == "SetViewDataRPC" && ((string)r.parameters[0]).Contains("\"totalRacers\":2"));
 			app.isRaceMode = false;
 			Leave(copy);
 		}
