@@ -425,6 +425,7 @@ public static partial class Boot
 		results.m_ClientButtons = Child(ui.race_completePanel, "Client", typeof(RectTransform));
 		Child<Button>(results.m_HostButtons, "Replay").onClick.AddListener(replay.ViewReplay);
 		Child<Button>(results.m_HostButtons, "ExitReplay").onClick.AddListener(replay.ExitReplay);
+		Child<Button>(results.m_HostButtons, "PauseReplay").onClick.AddListener(replay.PauseReplay);
 		Child<Button>(results.m_HostButtons, "Restart").onClick.AddListener(race.RestartRace);
 		RaceStandingsUI result = Child<RaceStandingsUI>(s_Prefabs, "Result");
 		foreach (string text in new[] { "m_Position", "m_RacerName", "m_VehicleName", "m_BestLapTime", "m_TotalTime" })

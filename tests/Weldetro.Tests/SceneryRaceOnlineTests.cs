@@ -633,6 +633,13 @@ namespace Weldetro.Tests
 			// The replay camera joined the flight camera, whose player camera it switched off, and looks at the player.
 			ReplayCamera replayCamera = CameraManager.instance.currentCamera.GetComponent<ReplayCamera>();
 			Assert.Equal((false, player.transform), (replayCamera.GetComponent<PlayerCamera>().enabled, replayCamera.target));
+			// Paused, the replay stays where it is until it is resumed.
+			Booted.Click(RaceUI.instance, "RaceCompleted/Host/PauseReplay");
+			int paused = replay.progress;
+			FrameLoop.Step();
+			Booted.Click(RaceUI.instance, "RaceCompleted/Host/PauseReplay");
+			Assert.Equal(paused, replay.progress);
+			Assert.True(Booted.RunUntil(() => replay.progress > paused, 10));
 			Booted.Click(RaceUI.instance, "RaceCompleted/Host/ExitReplay");
 			Assert.False(race.viewingReplay);
 
