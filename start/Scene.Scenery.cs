@@ -386,13 +386,24 @@ public static partial class Boot
 		RaceManager race = Add<RaceManager>(s_Scene);
 		race.gameObject.AddComponent<RankManager>();
 		ReplayManager replay = race.gameObject.AddComponent<ReplayManager>();
+		// Its view in a room, a scene view (the master client's), which passes the host's race on to the others.
+		PhotonView view = race.gameObject.AddComponent<PhotonView>();
+		view.viewID = 1;
+		Set(race, "m_RaceManagerView", race.gameObject.AddComponent<RaceManagerViewPUN>());
+		view.ObservedComponents.Add(race.raceManagerView);
 		for (int i = 0; i < replay.racers.Count; i++)
 			replay.racers[i] = new ReplayManager.Racers();
 
+		// The networked pilot (a room's racer) holds them too, its race view observed by its PhotonView.
 		GameObject controller = (GameObject)Field(s_App, "m_ModelControllerPrefab").GetValue(s_App);
-		controller.AddComponent<Statistics>();
-		controller.AddComponent<ProgressTracker>();
-		controller.AddComponent<RaceView>();
+		foreach (GameObject pilot in new[] { controller, PhotonNetwork.PrefabCache["prefabs/ModelControllerPlayer"] })
+		{
+			pilot.AddComponent<Statistics>();
+			pilot.AddComponent<ProgressTracker>();
+			RaceView raceView = pilot.AddComponent<RaceView>();
+			if (pilot.GetComponent<PhotonView>())
+				pilot.GetComponent<PhotonView>().ObservedComponents.Add(raceView);
+		}
 
 		GameObject canvas = Child(s_UI.gameObject, "RaceCanvas", typeof(RectTransform));
 		Set(s_UI, "m_RaceCanvas", canvas.AddComponent<Canvas>());
@@ -416,6 +427,7 @@ public static partial class Boot
 		results.m_ClientButtons = Child(ui.race_completePanel, "Client", typeof(RectTransform));
 		Child<Button>(results.m_HostButtons, "Replay").onClick.AddListener(replay.ViewReplay);
 		Child<Button>(results.m_HostButtons, "ExitReplay").onClick.AddListener(replay.ExitReplay);
+		Child<Button>(results.m_HostButtons, "PauseReplay").onClick.AddListener(replay.PauseReplay);
 		Child<Button>(results.m_HostButtons, "Restart").onClick.AddListener(race.RestartRace);
 		RaceStandingsUI result = Child<RaceStandingsUI>(s_Prefabs, "Result");
 		foreach (string text in new[] { "m_Position", "m_RacerName", "m_VehicleName", "m_BestLapTime", "m_TotalTime" })

@@ -640,6 +640,13 @@ namespace Weldetro.Tests
 			// The replay camera joined the flight camera, whose player camera it switched off, and looks at the player.
 			ReplayCamera replayCamera = CameraManager.instance.currentCamera.GetComponent<ReplayCamera>();
 			Assert.Equal((false, player.transform), (replayCamera.GetComponent<PlayerCamera>().enabled, replayCamera.target));
+			// Paused, the replay stays where it is until it is resumed.
+			Booted.Click(RaceUI.instance, "RaceCompleted/Host/PauseReplay");
+			int paused = replay.progress;
+			FrameLoop.Step();
+			Booted.Click(RaceUI.instance, "RaceCompleted/Host/PauseReplay");
+			Assert.Equal(paused, replay.progress);
+			Assert.True(Booted.RunUntil(() => replay.progress > paused, 10));
 			Booted.Click(RaceUI.instance, "RaceCompleted/Host/ExitReplay");
 			Assert.False(race.viewingReplay);
 
@@ -652,6 +659,33 @@ namespace Weldetro.Tests
 			Assert.True(Drive(() => race.raceCompleted, (player, 40)));
 			Assert.InRange(replay.racers.Single(r => r.racer == player.transform).racerPosition.Count, 50, recorded + 10);
 			EndRace(app, player, rival);
+		}
+
+		// Job 34 online: a race created in the online menu opens its room on the race track chosen after the race settings;
+		// the pilots in the room (another player's among them) race, each ranked; the host's race manager view passes the race on.
+		[Fact]
+		public void RaceInASessionRanksTheRoomsPilots()
+		{
+			ApplicationManager app = Booted.app;
+			Home(app);
+			OnlineMenu menu = Online();
+			Booted.Click(menu, "Race");
+			Booted.Click(menu, "CreateRace");
+			Assert.True(Booted.RunUntil(() => UIManager.instance.raceSettingsMenu.dialog.visible, 60));
+			FrameLoop.Step(); // shown, before the user's click
+			Booted.Click(UIManager.instance.raceSettingsMenu, "Offline/Start");
+			ChooseScenery(app, "Circuit");
+			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
+			Assert.True(app.isRaceMode);
+			var (_, copy) = Booted.AnotherPilot("Heli");
+			Booted.Click(RaceUI.instance, "SessionStart/Start");
+			Assert.True(Booted.RunUntil(() => RaceManager.instance.raceStarted, 400));
+			Assert.Equal(2, RankManager.instance.currentRacers);
+			Assert.Contains(copy.GetComponent<ProgressTracker>(), RankManager.instance.racerStats);
+			// The host's race manager view sends its race (laps, racers) to the others.
+			Assert.Contains(PhotonNetwork.rpcsToOthers, r => r.method == "SetViewDataRPC" && ((string)r.parameters[0]).Contains("\"totalRacers\":2"));
+			app.isRaceMode = false;
+			Leave(copy);
 		}
 
 		// The UI state manager's state follows the program's (it does so a frame later).
