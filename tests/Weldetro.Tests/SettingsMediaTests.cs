@@ -204,6 +204,12 @@ namespace Weldetro.Tests
 			Assert.Equal(new[] { false, false, false, false, true }, buttons.Select(b => b.isActivated));
 			FrameLoop.Step();
 			Assert.Equal(new[] { false, false, false, false, true, false, false }, controllers.Select(c => c.enabled));
+			// The FPV panel's field of view reaches the FPV camera, which keeps it.
+			Booted.Click(buttons[3].GetComponent<Button>());
+			Slider fov = dialog.m_ActivePanel.transform.Find("FieldOfView").GetComponent<SettingsSlider>().slider;
+			fov.value = 30;
+			Assert.Equal((30f, 30f), (((CameraControllerFPV)controllers[3]).fov, app.GetSettingAsFloat("cameracontrollerfpv_fov", 0)));
+			fov.value = 0;
 			dialog.dialog.Hide();
 
 			Booted.StartMenu("Workshop");
