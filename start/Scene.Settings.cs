@@ -278,6 +278,8 @@ public static partial class Boot
 		Child<Button>(list.gameObject, "Close").onClick.AddListener(dialog.ClickOptionsPanelClose);
 		// Its folder button opens the file dialog for a folder, whose choice the list adds.
 		Child<Button>(list.gameObject, "AddFolder").onClick.AddListener(BootManager<UIStateManager>().ShowFolderOpenDialog);
+		// Its remove button removes the folder row last clicked.
+		Child<Button>(list.gameObject, "RemoveFolder").onClick.AddListener(list.RemovePath);
 		Set(dialog, "m_PlayButton", play);
 		Set(dialog, "m_PauseButton", pause);
 	}

@@ -243,7 +243,7 @@ namespace Weldetro.Tests
 
 		// Job 44: the music player: its options list a folder added through the file dialog, one of its
 		// tracks is played, paused, sent back, stopped, played to its end, where the dialog shows it stopped; the
-		// options close.
+		// folder is removed; the options close.
 		[Fact]
 		public void MusicPlayerListsAFoldersTracksAndPlaysOne()
 		{
@@ -299,6 +299,11 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => play.gameObject.activeSelf, 200));
 			Assert.Equal((false, 0f), (pause.gameObject.activeSelf, timer.value));
 
+			// The folder's row clicked and removed takes its tracks out of the list.
+			Booted.Click(paths.GetComponentInChildren<Button>());
+			Booted.Click(list, "RemoveFolder");
+			Assert.True(Booted.RunUntil(() => !PlayerPrefs.GetString("mp3player_list_data").Contains("song.mp3"), 10));
+			Assert.Equal((0, 0), (content.transform.childCount, paths.transform.childCount));
 			Booted.Click(list, "Close");
 			Assert.False(list.gameObject.activeSelf);
 			Booted.QuickMenu("Mp3Player");
