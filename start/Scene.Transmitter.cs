@@ -377,7 +377,7 @@ public static partial class Boot
 	}
 
 	// The virtual transmitter: the tab groups per vehicle type and its panels, one tab each: reverse, dual rate and
-	// expo, sub-trims, end points, throttle and pitch curves (their graphs), mixes and retracts. The rows they read and
+	// expo, sub-trims, end points, throttle and pitch curves (their graphs), mixes, retracts and general (trims). The rows they read and
 	// write are the model's virtual_tx rows, by the controls' names.
 	static void VirtualTxPanels(VirtualTransmitter vtx)
 	{
@@ -430,7 +430,34 @@ public static partial class Boot
 		UnityEventTools.AddPersistentListener(gear.dropdown.onValueChanged, gear.OnDropdownChanged);
 		Set(retracts, "m_DropdownList", new List<SettingsDropDown> { gear });
 
-		GameObject[] panels = { reverse.gameObject, rates.gameObject, subtrims.gameObject, endPoints.gameObject, throttle, pitch, mixes.gameObject, retracts.gameObject };
+		// General: the sticks' live positions (the eight functions, -125 to 125), the transmitter mode (stored 1-based) and
+		// a trim per stick, stepped by its buttons (the panel then stores every trim).
+		VtxGeneralPanel general = Child<VtxGeneralPanel>(vtx.gameObject, "General");
+		List<SettingsSlider> inputs = new List<SettingsSlider>();
+		foreach (string function in new[] { "Throttle", "Rudder", "Elevator", "Aileron", "Gyro", "Collective", "Aux2", "Aux3" })
+			inputs.Add(Slider(general.gameObject, function, -125f, 125f, null));
+		Set(general, "m_InputSliders", inputs.ToArray());
+		Dropdown mode = TxDropDown(general.gameObject, "TxMode");
+		for (int i = 1; i <= 4; i++)
+			mode.options.Add(new Dropdown.OptionData("Mode " + i));
+		UnityEventTools.AddPersistentListener(mode.onValueChanged, general.OnTxModeValueChanged);
+		Set(general, "m_TxTypeDropdown", mode);
+		List<TrimButtons> trimButtons = new List<TrimButtons>();
+		foreach (string channel in new[] { "thr", "ail", "ele", "rud" })
+		{
+			TrimButtons trim = Child<TrimButtons>(general.gameObject, channel + "_trim");
+			trim.data = trim.name;
+			Set(trim, "m_ValueText", Child<Text>(trim.gameObject, "Value"));
+			Button up = TxButton(trim.gameObject, "Increment", trim.OnIncrementValue), down = TxButton(trim.gameObject, "Decrement", trim.OnDecrementValue);
+			UnityEventTools.AddPersistentListener(up.onClick, general.OnTrimClick);
+			UnityEventTools.AddPersistentListener(down.onClick, general.OnTrimClick);
+			Set(trim, "m_IncrementValue", up);
+			Set(trim, "m_DecrementValue", down);
+			trimButtons.Add(trim);
+		}
+		Set(general, "m_TrimButtons", trimButtons.ToArray());
+
+		GameObject[] panels = { reverse.gameObject, rates.gameObject, subtrims.gameObject, endPoints.gameObject, throttle, pitch, mixes.gameObject, retracts.gameObject, general.gameObject };
 		Set(vtx, "m_Panels", new List<GameObject>(panels));
 		TxTabs(vtx.gameObject, panels);
 	}

@@ -298,6 +298,9 @@ INSERT INTO virtual_tx (model_id, param, value) VALUES (3912, 'thr_subtrim', '0'
 	(3912, 'pitPointRpm23', '75'), (3912, 'pitPointRpm24', '100'), (3912, 'pitPointRpm30', '0'), (3912, 'pitPointRpm31', '25'),
 	(3912, 'pitPointRpm32', '50'), (3912, 'pitPointRpm33', '75'), (3912, 'pitPointRpm34', '100'), (3912, 'mix_ail_rud', '1'),
 	(3912, 'mix_ail_rud_rate', '0'), (3912, 'retracts', '1'), (3912, 'gearChannel', '5');
+-- Its general panel's trims (0) and transmitter mode (mode 2).
+INSERT INTO virtual_tx (model_id, param, value) VALUES (3912, 'thr_trim', '0'), (3912, 'ail_trim', '0'),
+	(3912, 'ele_trim', '0'), (3912, 'rud_trim', '0'), (3912, 'txMode', '2');
 -- The car's, the multirotor's and the plane's (references 60, 70 and 80), which the same panels edit: the Heli's.
 INSERT INTO virtual_tx (model_id, param, value) SELECT m.id, v.param, v.value FROM virtual_tx v, (SELECT 60 AS id UNION SELECT 70 UNION SELECT 80) m
 	WHERE v.model_id = 3912;

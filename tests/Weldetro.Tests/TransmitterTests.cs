@@ -489,9 +489,9 @@ namespace Weldetro.Tests
 		static string VtxRow(int model, string param) => Booted.Value("select value from virtual_tx where param = $0 and model_id = $1", param, model);
 
 		// Job 18: virtual transmitter programming: the picked model comes with its virtual transmitter rows; a reverse
-		// switch writes them and tells the core, which keeps the value. So do the sub-trim, end point, curve, mix and
-		// retract panels' controls, and a point of a curve's graph (the sliders and the graph a moment later). Leaves
-		// the program to be started afresh.
+		// switch writes them and tells the core, which keeps the value. So do the sub-trim, end point, curve, mix,
+		// retract and general (trim, mode) panels' controls, and a point of a curve's graph (the sliders and the graph a
+		// moment later). Leaves the program to be started afresh.
 		[Fact]
 		public void VirtualTransmitterReverseSwitchWritesModelRowsAndTellsTheCore()
 		{
@@ -535,6 +535,13 @@ namespace Weldetro.Tests
 				Tab("Retracts", vtx);
 				In<SettingsDropDown>(vtx, "gearChannel").dropdown.value = 2;
 				Assert.Equal("7", VtxRow(model, "gearChannel"));
+				// The general panel: a trim stepped by its button, the transmitter mode.
+				Tab("General", vtx);
+				Booted.Click(In<TrimButtons>(vtx, "ail_trim"), "Increment");
+				Assert.Equal("1", VtxRow(model, "ail_trim"));
+				Assert.Equal("1", CoreWorld.virtualTx["ail_trim"]);
+				In<Dropdown>(vtx, "TxMode").value = 0;
+				Assert.Equal("1", VtxRow(model, "txMode"));
 			}
 			finally
 			{
