@@ -344,7 +344,8 @@ public static partial class Boot
 	}
 
 	// The calibration wizard over the input configuration, shown by its button: the device's own calibration
-	// (Windows), the stick centres, the end points, done; its next and finish buttons, and close, which hides it.
+	// (Windows), the stick centres, the end points, done; its first, normal and last pages' button sets (next, previous,
+	// finish), and close, which hides it.
 	static InputCalibrationPanel CalibrationWizard(InputConfiguration config)
 	{
 		TxButton(config.gameObject, "Calibration", config.ClickShowCalibrationWizard);
@@ -357,9 +358,16 @@ public static partial class Boot
 			page.SetActive(false);
 		Set(wizard, "m_Pages", pages);
 		GameObject buttons = Child(go, "Buttons", typeof(RectTransform));
-		TxButton(buttons, "Next", wizard.ClickNextPage);
-		TxButton(buttons, "Finish", wizard.ClickFinish);
 		TxButton(buttons, "Close", config.ClickHideCalibrationWizard);
+		GameObject firstButtons = Child(buttons, "First", typeof(RectTransform)), normalButtons = Child(buttons, "Normal", typeof(RectTransform)), lastButtons = Child(buttons, "Last", typeof(RectTransform));
+		TxButton(firstButtons, "Next", wizard.ClickNextPage);
+		TxButton(normalButtons, "Previous", wizard.ClickPreviousPage);
+		TxButton(normalButtons, "Next", wizard.ClickNextPage);
+		TxButton(lastButtons, "Previous", wizard.ClickPreviousPage);
+		TxButton(lastButtons, "Finish", wizard.ClickFinish);
+		wizard.firstPageButtons = firstButtons;
+		wizard.normalPageButtons = normalButtons;
+		wizard.lastPageButtons = lastButtons;
 		return go.AddComponent<InputCalibrationPanel>();
 	}
 

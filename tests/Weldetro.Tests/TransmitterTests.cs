@@ -232,7 +232,8 @@ namespace Weldetro.Tests
 			Drop(tx.transmitterProfiles.SelectedProfile);
 		}
 
-		// Job 13: calibrate stick centres and end points with the input configuration's calibration wizard.
+		// Job 13: calibrate stick centres and end points with the input configuration's calibration wizard, stepped by its
+		// pages' button sets.
 		[Fact]
 		public void CalibrationWizardWritesOffsetsAndEndPointMultipliers()
 		{
@@ -247,14 +248,21 @@ namespace Weldetro.Tests
 			Assert.Equal(1, wizard.pageIdx);
 			Assert.Equal(0f, float.Parse(Booted.Value("select offset from rx_map where value='Throttle' and type='heli'")));
 			FrameLoop.Step();
-			Booted.Click(wizard, "Buttons/Next");
+			// Finish is offered on the last page only; Previous goes back a page.
+			Assert.False(wizard.lastPageButtons.activeSelf);
+			Booted.Click(wizard, "Buttons/Normal/Next");
+			Booted.Click(wizard, "Buttons/Normal/Previous");
+			Assert.Equal(1, wizard.pageIdx);
+			FrameLoop.Step();
+			Booted.Click(wizard, "Buttons/Normal/Next");
 			foreach (float position in new[] { 0.5f, -0.9f, 0.2f })
 			{
 				stick.SetAxisRaw(0, position);
 				FrameLoop.Step();
 			}
-			Booted.Click(wizard, "Buttons/Next");
-			Booted.Click(wizard, "Buttons/Finish");
+			Booted.Click(wizard, "Buttons/Normal/Next");
+			FrameLoop.Step();
+			Booted.Click(wizard, "Buttons/Last/Finish");
 			Booted.Click(wizard, "Buttons/Close");
 			// offset = -centre; end point multiplier = |0.8 / (extreme + offset)|
 			Assert.Equal(-0.1f, float.Parse(Booted.Value("select offset from rx_map where value='Throttle' and type='heli'")), 4);
