@@ -344,7 +344,8 @@ public static partial class Boot
 	}
 
 	// The calibration wizard over the input configuration, shown by its button: the device's own calibration
-	// (Windows), the stick centres, the end points, done; its next and finish buttons, and close, which hides it.
+	// (Windows), the stick centres, the end points, done; its first, normal and last pages' button sets (next, previous,
+	// finish), and close, which hides it.
 	static InputCalibrationPanel CalibrationWizard(InputConfiguration config)
 	{
 		TxButton(config.gameObject, "Calibration", config.ClickShowCalibrationWizard);
@@ -357,9 +358,16 @@ public static partial class Boot
 			page.SetActive(false);
 		Set(wizard, "m_Pages", pages);
 		GameObject buttons = Child(go, "Buttons", typeof(RectTransform));
-		TxButton(buttons, "Next", wizard.ClickNextPage);
-		TxButton(buttons, "Finish", wizard.ClickFinish);
 		TxButton(buttons, "Close", config.ClickHideCalibrationWizard);
+		GameObject firstButtons = Child(buttons, "First", typeof(RectTransform)), normalButtons = Child(buttons, "Normal", typeof(RectTransform)), lastButtons = Child(buttons, "Last", typeof(RectTransform));
+		TxButton(firstButtons, "Next", wizard.ClickNextPage);
+		TxButton(normalButtons, "Previous", wizard.ClickPreviousPage);
+		TxButton(normalButtons, "Next", wizard.ClickNextPage);
+		TxButton(lastButtons, "Previous", wizard.ClickPreviousPage);
+		TxButton(lastButtons, "Finish", wizard.ClickFinish);
+		wizard.firstPageButtons = firstButtons;
+		wizard.normalPageButtons = normalButtons;
+		wizard.lastPageButtons = lastButtons;
 		return go.AddComponent<InputCalibrationPanel>();
 	}
 
@@ -377,7 +385,7 @@ public static partial class Boot
 	}
 
 	// The virtual transmitter: the tab groups per vehicle type and its panels, one tab each: reverse, dual rate and
-	// expo, sub-trims, end points, throttle and pitch curves (their graphs), mixes and retracts. The rows they read and
+	// expo, sub-trims, end points, throttle and pitch curves (their graphs), mixes, retracts and general (trims). The rows they read and
 	// write are the model's virtual_tx rows, by the controls' names.
 	static void VirtualTxPanels(VirtualTransmitter vtx)
 	{
@@ -430,7 +438,34 @@ public static partial class Boot
 		UnityEventTools.AddPersistentListener(gear.dropdown.onValueChanged, gear.OnDropdownChanged);
 		Set(retracts, "m_DropdownList", new List<SettingsDropDown> { gear });
 
-		GameObject[] panels = { reverse.gameObject, rates.gameObject, subtrims.gameObject, endPoints.gameObject, throttle, pitch, mixes.gameObject, retracts.gameObject };
+		// General: the sticks' live positions (the eight functions, -125 to 125), the transmitter mode (stored 1-based) and
+		// a trim per stick, stepped by its buttons (the panel then stores every trim).
+		VtxGeneralPanel general = Child<VtxGeneralPanel>(vtx.gameObject, "General");
+		List<SettingsSlider> inputs = new List<SettingsSlider>();
+		foreach (string function in new[] { "Throttle", "Rudder", "Elevator", "Aileron", "Gyro", "Collective", "Aux2", "Aux3" })
+			inputs.Add(Slider(general.gameObject, function, -125f, 125f, null));
+		Set(general, "m_InputSliders", inputs.ToArray());
+		Dropdown mode = TxDropDown(general.gameObject, "TxMode");
+		for (int i = 1; i <= 4; i++)
+			mode.options.Add(new Dropdown.OptionData("Mode " + i));
+		UnityEventTools.AddPersistentListener(mode.onValueChanged, general.OnTxModeValueChanged);
+		Set(general, "m_TxTypeDropdown", mode);
+		List<TrimButtons> trimButtons = new List<TrimButtons>();
+		foreach (string channel in new[] { "thr", "ail", "ele", "rud" })
+		{
+			TrimButtons trim = Child<TrimButtons>(general.gameObject, channel + "_trim");
+			trim.data = trim.name;
+			Set(trim, "m_ValueText", Child<Text>(trim.gameObject, "Value"));
+			Button up = TxButton(trim.gameObject, "Increment", trim.OnIncrementValue), down = TxButton(trim.gameObject, "Decrement", trim.OnDecrementValue);
+			UnityEventTools.AddPersistentListener(up.onClick, general.OnTrimClick);
+			UnityEventTools.AddPersistentListener(down.onClick, general.OnTrimClick);
+			Set(trim, "m_IncrementValue", up);
+			Set(trim, "m_DecrementValue", down);
+			trimButtons.Add(trim);
+		}
+		Set(general, "m_TrimButtons", trimButtons.ToArray());
+
+		GameObject[] panels = { reverse.gameObject, rates.gameObject, subtrims.gameObject, endPoints.gameObject, throttle, pitch, mixes.gameObject, retracts.gameObject, general.gameObject };
 		Set(vtx, "m_Panels", new List<GameObject>(panels));
 		TxTabs(vtx.gameObject, panels);
 	}

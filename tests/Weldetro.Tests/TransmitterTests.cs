@@ -232,7 +232,8 @@ namespace Weldetro.Tests
 			Drop(tx.transmitterProfiles.SelectedProfile);
 		}
 
-		// Job 13: calibrate stick centres and end points with the input configuration's calibration wizard.
+		// Job 13: calibrate stick centres and end points with the input configuration's calibration wizard, stepped by its
+		// pages' button sets.
 		[Fact]
 		public void CalibrationWizardWritesOffsetsAndEndPointMultipliers()
 		{
@@ -247,14 +248,21 @@ namespace Weldetro.Tests
 			Assert.Equal(1, wizard.pageIdx);
 			Assert.Equal(0f, float.Parse(Booted.Value("select offset from rx_map where value='Throttle' and type='heli'")));
 			FrameLoop.Step();
-			Booted.Click(wizard, "Buttons/Next");
+			// Finish is offered on the last page only; Previous goes back a page.
+			Assert.False(wizard.lastPageButtons.activeSelf);
+			Booted.Click(wizard, "Buttons/Normal/Next");
+			Booted.Click(wizard, "Buttons/Normal/Previous");
+			Assert.Equal(1, wizard.pageIdx);
+			FrameLoop.Step();
+			Booted.Click(wizard, "Buttons/Normal/Next");
 			foreach (float position in new[] { 0.5f, -0.9f, 0.2f })
 			{
 				stick.SetAxisRaw(0, position);
 				FrameLoop.Step();
 			}
-			Booted.Click(wizard, "Buttons/Next");
-			Booted.Click(wizard, "Buttons/Finish");
+			Booted.Click(wizard, "Buttons/Normal/Next");
+			FrameLoop.Step();
+			Booted.Click(wizard, "Buttons/Last/Finish");
 			Booted.Click(wizard, "Buttons/Close");
 			// offset = -centre; end point multiplier = |0.8 / (extreme + offset)|
 			Assert.Equal(-0.1f, float.Parse(Booted.Value("select offset from rx_map where value='Throttle' and type='heli'")), 4);
@@ -489,9 +497,9 @@ namespace Weldetro.Tests
 		static string VtxRow(int model, string param) => Booted.Value("select value from virtual_tx where param = $0 and model_id = $1", param, model);
 
 		// Job 18: virtual transmitter programming: the picked model comes with its virtual transmitter rows; a reverse
-		// switch writes them and tells the core, which keeps the value. So do the sub-trim, end point, curve, mix and
-		// retract panels' controls, and a point of a curve's graph (the sliders and the graph a moment later). Leaves
-		// the program to be started afresh.
+		// switch writes them and tells the core, which keeps the value. So do the sub-trim, end point, curve, mix,
+		// retract and general (trim, mode) panels' controls, and a point of a curve's graph (the sliders and the graph a
+		// moment later). Leaves the program to be started afresh.
 		[Fact]
 		public void VirtualTransmitterReverseSwitchWritesModelRowsAndTellsTheCore()
 		{
@@ -535,6 +543,13 @@ namespace Weldetro.Tests
 				Tab("Retracts", vtx);
 				In<SettingsDropDown>(vtx, "gearChannel").dropdown.value = 2;
 				Assert.Equal("7", VtxRow(model, "gearChannel"));
+				// The general panel: a trim stepped by its button, the transmitter mode.
+				Tab("General", vtx);
+				Booted.Click(In<TrimButtons>(vtx, "ail_trim"), "Increment");
+				Assert.Equal("1", VtxRow(model, "ail_trim"));
+				Assert.Equal("1", CoreWorld.virtualTx["ail_trim"]);
+				In<Dropdown>(vtx, "TxMode").value = 0;
+				Assert.Equal("1", VtxRow(model, "txMode"));
 			}
 			finally
 			{
