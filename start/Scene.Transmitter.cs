@@ -109,16 +109,7 @@ public static partial class Boot
 		Set(wizard, "m_Pages", pages);
 		Set(wizard, "m_CurrentPages", steps);
 		GameObject buttons = Child(go, "Buttons", typeof(RectTransform));
-		GameObject firstButtons = Child(buttons, "First", typeof(RectTransform)), normalButtons = Child(buttons, "Normal", typeof(RectTransform)), lastButtons = Child(buttons, "Last", typeof(RectTransform));
-		TxButton(firstButtons, "Next", wizard.ClickNextPage);
-		TxButton(normalButtons, "Previous", wizard.ClickPreviousPage);
-		TxButton(normalButtons, "Skip", wizard.ClickSkipPage);
-		TxButton(normalButtons, "Next", wizard.ClickNextPage);
-		TxButton(lastButtons, "Previous", wizard.ClickPreviousPage);
-		TxButton(lastButtons, "Finish", wizard.ClickFinish);
-		wizard.firstPageButtons = firstButtons;
-		wizard.normalPageButtons = normalButtons;
-		wizard.lastPageButtons = lastButtons;
+		WizardButtons(wizard, buttons, true);
 		Transmitter2d transmitter = VisualTransmitter(go);
 		foreach (TransmitterStick stick in new[] { transmitter.leftStick, transmitter.rightStick })
 		{
@@ -156,15 +147,7 @@ public static partial class Boot
 		Set(wizard, "m_DevicesDropDown", devices);
 		GameObject buttons = Child(go, "Buttons", typeof(RectTransform));
 		TxButton(buttons, "Close", wizard.ClickClose);
-		GameObject firstButtons = Child(buttons, "First", typeof(RectTransform)), normalButtons = Child(buttons, "Normal", typeof(RectTransform)), lastButtons = Child(buttons, "Last", typeof(RectTransform));
-		TxButton(firstButtons, "Next", wizard.ClickNextPage);
-		TxButton(normalButtons, "Previous", wizard.ClickPreviousPage);
-		TxButton(normalButtons, "Next", wizard.ClickNextPage);
-		TxButton(lastButtons, "Previous", wizard.ClickPreviousPage);
-		TxButton(lastButtons, "Finish", wizard.ClickFinish);
-		wizard.firstPageButtons = firstButtons;
-		wizard.normalPageButtons = normalButtons;
-		wizard.lastPageButtons = lastButtons;
+		WizardButtons(wizard, buttons);
 		return wizard;
 	}
 
@@ -359,15 +342,7 @@ public static partial class Boot
 		Set(wizard, "m_Pages", pages);
 		GameObject buttons = Child(go, "Buttons", typeof(RectTransform));
 		TxButton(buttons, "Close", config.ClickHideCalibrationWizard);
-		GameObject firstButtons = Child(buttons, "First", typeof(RectTransform)), normalButtons = Child(buttons, "Normal", typeof(RectTransform)), lastButtons = Child(buttons, "Last", typeof(RectTransform));
-		TxButton(firstButtons, "Next", wizard.ClickNextPage);
-		TxButton(normalButtons, "Previous", wizard.ClickPreviousPage);
-		TxButton(normalButtons, "Next", wizard.ClickNextPage);
-		TxButton(lastButtons, "Previous", wizard.ClickPreviousPage);
-		TxButton(lastButtons, "Finish", wizard.ClickFinish);
-		wizard.firstPageButtons = firstButtons;
-		wizard.normalPageButtons = normalButtons;
-		wizard.lastPageButtons = lastButtons;
+		WizardButtons(wizard, buttons);
 		return go.AddComponent<InputCalibrationPanel>();
 	}
 
@@ -529,6 +504,23 @@ public static partial class Boot
 	}
 
 	// A button joined to its handler (on a prefab, its copies keep the call).
+	// A wizard's button sets, which it shows by its page (FBWizardBase): next on the first page; previous, skip (where the
+	// wizard skips pages) and next between; previous and finish on the last.
+	static void WizardButtons(PRIBETRO.FBWizardBase wizard, GameObject buttons, bool skip = false)
+	{
+		GameObject first = Child(buttons, "First", typeof(RectTransform)), normal = Child(buttons, "Normal", typeof(RectTransform)), last = Child(buttons, "Last", typeof(RectTransform));
+		TxButton(first, "Next", wizard.ClickNextPage);
+		TxButton(normal, "Previous", wizard.ClickPreviousPage);
+		if (skip)
+			TxButton(normal, "Skip", wizard.ClickSkipPage);
+		TxButton(normal, "Next", wizard.ClickNextPage);
+		TxButton(last, "Previous", wizard.ClickPreviousPage);
+		TxButton(last, "Finish", wizard.ClickFinish);
+		wizard.firstPageButtons = first;
+		wizard.normalPageButtons = normal;
+		wizard.lastPageButtons = last;
+	}
+
 	static Button TxButton(GameObject parent, string name, UnityEngine.Events.UnityAction handler)
 	{
 		Button button = Child<Button>(parent, name);
