@@ -92,29 +92,25 @@ namespace NativeCore
 				data.isVisible = 1;
 				components[data.hashName] = data;
 			}
+			// Its bodies, rotors and pitch gauges (refdb.model_objects, each by its scene node, else its ident); a gauge is
+			// shown as the game asked, reading no pitch at rest.
 			parameters["$reference"] = referenceId;
-			var bodies = CoreDatabase.Execute("SELECT ifnull((SELECT value FROM refdb.object_attributes WHERE object_id = o.id AND name = 'scenenode'), o.ident) AS node"
-				+ " FROM refdb.model_objects AS o WHERE o.model_id = $reference AND o.class IN ('rigidbody', 'rotor')", parameters);
-			foreach (var row in bodies.rows)
-			{
-				var data = new WeldetroComponentData();
-				data.hashName = Util.hashInt(Util.GetFieldValue(row, "node"));
-				data.isVisible = 1;
-				data.hasTransform = 1;
-				data.localTransform.orientation = data.worldTransform.orientation = new WeldetroVec(0f, 0f, 0f, 1f);
-				components[data.hashName] = data;
-			}
-			// Its pitch gauges (refdb.model_objects of class pitchgauge, by scene node): shown as the game asked, reading no
-			// pitch at rest.
+			var objects = CoreDatabase.Execute("SELECT o.class, ifnull((SELECT value FROM refdb.object_attributes WHERE object_id = o.id AND name = 'scenenode'), o.ident) AS node"
+				+ " FROM refdb.model_objects AS o WHERE o.model_id = $reference AND o.class IN ('rigidbody', 'rotor', 'pitchgauge')", parameters);
 			s_PitchGauges.Clear();
-			var gauges = CoreDatabase.Execute("SELECT ifnull((SELECT value FROM refdb.object_attributes WHERE object_id = o.id AND name = 'scenenode'), o.ident) AS node"
-				+ " FROM refdb.model_objects AS o WHERE o.model_id = $reference AND o.class = 'pitchgauge'", parameters);
-			foreach (var row in gauges.rows)
+			foreach (var row in objects.rows)
 			{
 				var data = new WeldetroComponentData();
 				data.hashName = Util.hashInt(Util.GetFieldValue(row, "node"));
+				if (Util.GetFieldValue(row, "class") == "pitchgauge")
+					s_PitchGauges.Add(data.hashName);
+				else
+				{
+					data.isVisible = 1;
+					data.hasTransform = 1;
+					data.localTransform.orientation = data.worldTransform.orientation = new WeldetroVec(0f, 0f, 0f, 1f);
+				}
 				components[data.hashName] = data;
-				s_PitchGauges.Add(data.hashName);
 			}
 			ShowPitchGauges(s_PitchGaugeShown);
 			s_ReferenceId = referenceId;
