@@ -391,8 +391,6 @@ public static partial class Boot
 		view.viewID = 1;
 		Set(race, "m_RaceManagerView", race.gameObject.AddComponent<RaceManagerViewPUN>());
 		view.ObservedComponents.Add(race.raceManagerView);
-		for (int i = 0; i < replay.racers.Count; i++)
-			replay.racers[i] = new ReplayManager.Racers();
 
 		// The networked pilot (a room's racer) holds them too, its race view observed by its PhotonView.
 		GameObject controller = (GameObject)Field(s_App, "m_ModelControllerPrefab").GetValue(s_App);

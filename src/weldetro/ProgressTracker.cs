@@ -309,8 +309,6 @@ namespace weldetro
         {
             try
             {
-                // A replay switched the tracker off; the new race is tracked again.
-                enabled = true;
                 m_ProgressDistance = 0;
                 raceCompletion = 0;
                 lastPosition = Vector3.zero;

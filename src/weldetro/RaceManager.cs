@@ -57,6 +57,8 @@ namespace weldetro
 		private List<RaceView> m_RaceViews = new List<RaceView>();
 		private List<RaceView> m_ActiveRaceViews = new List<RaceView>();
 		private List<GameObject> m_AiModelControllers = new List<GameObject>();
+		// What a replay switched off, on again for the next race.
+		private List<Behaviour> m_ReplayedParts = new List<Behaviour>();
 		private WaypointCircuit m_Circuit;
 
 		public static RaceManager instance
@@ -203,12 +205,31 @@ namespace weldetro
 			countDownStarted = false;
 			raceStartTime = 0;
 			raceEndTime = 0;
-			// A replay under way ends with the race, and the next one plays from its start.
+			// A replay under way ends with the race, and the next one plays from its start. The next race is a new
+			// recording, as on a race scene's own recorder (a place for each of up to 100 racers, which AddRacers
+			// cuts to the race's); what the replay switched off is on again, and the view leaves the replay camera.
 			ReplayManager replay = ReplayManager.instance;
 			if (replay)
 			{
 				replay.play = false;
+				replay.record = false;
 				replay.progress = 0;
+				replay.racers = new List<ReplayManager.Racers>();
+				for (int i = 0; i < 100; i++)
+					replay.racers.Add(new ReplayManager.Racers());
+			}
+			foreach (Behaviour part in m_ReplayedParts)
+			{
+				if (part)
+					part.enabled = true;
+			}
+			m_ReplayedParts.Clear();
+			ReplayCamera replayCamera = FindObjectOfType<ReplayCamera>();
+			if (replayCamera)
+			{
+				if (replayCamera.GetComponent<PlayerCamera>())
+					replayCamera.GetComponent<PlayerCamera>().enabled = true;
+				Destroy(replayCamera);
 			}
 
 			// Every racer's statistics and progress start over, so a new race does not begin where the last ended.
@@ -441,8 +462,11 @@ namespace weldetro
 			};
 			foreach (Behaviour part in parts)
 			{
-				if (part)
+				if (part && part.enabled)
+				{
 					part.enabled = false;
+					m_ReplayedParts.Add(part);
+				}
 			}
 		}
 	}

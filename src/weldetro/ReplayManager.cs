@@ -143,8 +143,6 @@ namespace weldetro
 
 			for (int i = 0; i < racers.Count; i++)
 			{
-				// Each race is recorded anew.
-				racers[i] = new Racers();
 				racers[i].racer = allRacers[i].transform;
 				Transform[] racerTransforms = racers[i].racer.GetComponentsInChildren<Transform>();
 				foreach (Transform racerTransform in racerTransforms)

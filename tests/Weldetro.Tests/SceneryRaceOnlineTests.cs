@@ -650,15 +650,19 @@ namespace Weldetro.Tests
 			Booted.Click(RaceUI.instance, "RaceCompleted/Host/ExitReplay");
 			Assert.False(race.viewingReplay);
 
-			// Restarted, a new race: the replay stops, the player's lap is tracked again and recorded anew.
+			// Restarted, a new race, seen through the player's camera: the replay stops, the player's lap is tracked again
+			// and recorded anew, with a racer more than the last race had.
 			Booted.Click(RaceUI.instance, "RaceCompleted/Host/Restart");
 			Assert.Equal((false, 0), (replay.play, replay.progress));
 			FrameLoop.Step(); // the start panel shows again
+			Assert.True(replayCamera == null && CameraManager.instance.currentCamera.GetComponent<PlayerCamera>().enabled);
+			Statistics third = Rival(race, new Vector3(2, 0, 0));
 			Booted.Click(RaceUI.instance, "SessionStart/Start");
 			Assert.True(Booted.RunUntil(() => race.raceStarted, 400));
+			Assert.Equal((true, "GO!", 3), (replay.record, RaceUI.instance.countdown.text, replay.racers.Count));
 			Assert.True(Drive(() => race.raceCompleted, (player, 40)));
 			Assert.InRange(replay.racers.Single(r => r.racer == player.transform).racerPosition.Count, 50, recorded + 10);
-			EndRace(app, player, rival);
+			EndRace(app, player, rival, third);
 		}
 
 		// Job 34 online: a race created in the online menu opens its room on the race track chosen after the race settings;
@@ -808,6 +812,8 @@ namespace Weldetro.Tests
 			Assert.IsType<SpectatorCamera>(CameraManager.instance.GetCameraController());
 			Booted.Click(Controls(), "Fly");
 			Assert.False(app.enableSpectatorMode);
+			// The application's interval update hides the spectator's panel.
+			Assert.True(Booted.RunUntil(() => !UIManager.instance.spectatorUI.activeSelf, 10));
 			Leave();
 			Assert.False(app.isOnline);
 			FrameLoop.Step();

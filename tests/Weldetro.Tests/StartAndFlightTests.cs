@@ -107,6 +107,7 @@ namespace Weldetro.Tests
 			Assert.Equal("Field", SceneManager.GetActiveScene().name);
 			Assert.Equal("Field", app.currentLevel);
 			Assert.Equal(Model.ModelStates.MODEL_STATE_FLIGHT, app.modelController.modelState);
+			Assert.Equal(CameraManager.instance.currentCamera, Camera.main);
 			// The scenery manager's scene-loaded handler, run after the application's, went through to the flight's scenery.
 			Assert.Equal(17, SceneryManager.instance.gameStateSceneId);
 
