@@ -419,7 +419,10 @@ public static partial class Boot
 	static void ModelEditor(ModelEditor editor)
 	{
 		Set(editor, "m_SelectedObjectText", TextField(editor.gameObject, "Object"));
-		Set(editor, "m_AngularLimitsText", Child<Text>(editor.gameObject, "AngularLimits"));
+		// The joint limits are typed: the editor reads the text of their input field.
+		InputField limits = TextField(editor.gameObject, "AngularLimits");
+		limits.textComponent = Child<Text>(limits.gameObject, "Text");
+		Set(editor, "m_AngularLimitsText", limits.textComponent);
 		Set(editor, "m_PropertiesText", Child<Text>(editor.gameObject, "Properties"));
 		Child<Button>(editor.gameObject, "Update").onClick.AddListener(editor.OnClickUpdate);
 		Child<Button>(editor.gameObject, "Reload").onClick.AddListener(editor.OnClickReload);

@@ -71,6 +71,28 @@ namespace CP.ProChart
 		public List<ActivePoint> points { get; } = new List<ActivePoint>();
 
 		private ChartData2D m_Values;
+		private ActivePoint m_Over;
+
+		// The point under the mouse: the pointer moving onto it raises over, a left click on it select.
+		private void Update()
+		{
+			Vector2 local;
+			Camera cam = canvas == null || canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
+			if (!Interactable || !RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, Input.mousePosition, cam, out local))
+			{
+				return;
+			}
+			ActivePoint over = points.Find(p => p.rect.Contains(local));
+			if (over != null && over != m_Over && onOverDelegate != null)
+			{
+				onOverDelegate(over.row, over.column);
+			}
+			m_Over = over;
+			if (over != null && Input.GetMouseButtonDown(0) && onSelectDelegate != null)
+			{
+				onSelectDelegate(over.row, over.column);
+			}
+		}
 
 		// The data set the chart draws.
 		public void SetValues(ref ChartData2D values)

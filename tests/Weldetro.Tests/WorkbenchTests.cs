@@ -382,7 +382,8 @@ namespace Weldetro.Tests
 
 		// Job 25: Shift+F3 opens the airfoil panel; a curve file chosen in the file dialog opens (bytes after its last
 		// whole float are no part of it), the tabs pick the chart, a click on a lift point and its value slider edit
-		// it, save writes it, and reset writes the main foil.
+		// it, a box drawn round the points with the right button selects them all for Translate, save writes it, and
+		// reset writes the main foil.
 		[Fact]
 		public void AirFoilCurveOpensEditsSavesAndResets()
 		{
@@ -396,7 +397,7 @@ namespace Weldetro.Tests
 			// The folder offered ships the main foil; a file of the user's own opens the same way.
 			string folder = Path.Combine(Application.streamingAssetsPath, "data");
 			string file = Path.Combine(folder, "wing.dat");
-			float[] points = { 0f, 0.2f, 0.01f, -0.05f, 0.1f, 0.6f, 0.02f, -0.04f };
+			float[] points = { 0f, 0.2f, 0.01f, -0.05f, 0.1f, 0.6f, 0.02f, -0.04f, 0.2f, 0.4f, 0.03f, -0.03f };
 			WriteFloats(file, points, 3);
 			FileBrowserDialog files = ui.fileBrowser;
 			AirFoilCurve curve = Booted.Get<AirFoilCurve>(panel, "m_Curve");
@@ -419,15 +420,34 @@ namespace Weldetro.Tests
 			Assert.False(charts[0].gameObject.activeSelf || charts[0].Interactable);
 			Booted.Click(tabs[0]);
 			FrameLoop.Step();
-			charts[0].onSelectDelegate(0, 1);
+			FrameLoop.MoveMouse(OnScreen(charts[0], charts[0].points[1].rect.center));
+			FrameLoop.PressKey(KeyCode.Mouse0);
+			FrameLoop.Run(2); // the button goes down and up
 			SettingsSlider value = Booted.Get<SettingsSlider>(curve, "m_ValueSlider");
 			Assert.Equal(30f, value.GetValueAsFloat(), 3);
 			value.slider.value = 40f;
+			Rect area = charts[0].rectTransform.rect;
+			FrameLoop.MoveMouse(OnScreen(charts[0], area.min - new Vector2(10, 10)));
+			FrameLoop.PressKey(KeyCode.Mouse1);
+			FrameLoop.Step();
+			FrameLoop.MoveMouse(OnScreen(charts[0], area.max + new Vector2(10, 10)));
+			FrameLoop.Step();
+			FrameLoop.PressKey(KeyCode.Mouse0); // the next click ends the box
+			FrameLoop.Step();
+			Booted.Get<SettingsSlider>(curve, "m_TranslateSlider").slider.value = 5f;
+			Booted.Click(curve, "Translate/Up");
 			Booted.Click(panel, "Save");
-			Assert.Equal(new[] { 0f, 0.2f, 0.01f, -0.05f, 0.1f, 0.8f, 0.02f, -0.04f }, Floats(file));
+			Assert.Equal(new[] { 0f, 0.3f, 0.01f, -0.05f, 0.1f, 0.9f, 0.02f, -0.04f, 0.2f, 0.5f, 0.03f, -0.03f }, Floats(file));
 
 			Booted.Click(panel, "Reset");
 			Assert.Equal(Floats(file), Floats(Path.Combine(Booted.folder, "Data", "MainFoil.dat")));
+		}
+
+		// Where a point of a chart shows: the overlay canvas covers the screen around its origin.
+		static Vector3 OnScreen(CP.ProChart.LineChart chart, Vector2 local)
+		{
+			Vector3 p = chart.canvas.transform.InverseTransformPoint(chart.transform.TransformPoint(local));
+			return new Vector2(p.x + Screen.width / 2f, p.y + Screen.height / 2f);
 		}
 
 		// A curve file: raw floats, four per point (angle, lift, drag, moment).
@@ -550,8 +570,8 @@ namespace Weldetro.Tests
 			Booted.Get<InputField>(editor, "m_SelectedObjectText").text = joint;
 			Booted.Click(editor, "Update");
 
-			// A doubled space, a decimal comma or two values leave the limits as they were.
-			Text limits = Booted.Get<Text>(editor, "m_AngularLimitsText");
+			// The limits are typed in their field. A doubled space, a decimal comma or two values leave them as they were.
+			InputField limits = Booted.Get<Text>(editor, "m_AngularLimitsText").GetComponentInParent<InputField>();
 			foreach (string text in new[] { "10 20.5 30", "10  20 30", "1,5 2 3", "10 20" })
 			{
 				limits.text = text;
@@ -606,7 +626,6 @@ namespace Weldetro.Tests
 		public void TruckRigIsWrittenFromItsFourWheels()
 		{
 			string models = Path.Combine(Application.streamingAssetsPath, "models");
-			Directory.CreateDirectory(models);
 			Model truck = RigModel("Truck", Model.ModelType.E_MODEL_TYPE_TRUCK, 79, "WheelFrontLeft", "WheelRearRight", "WheelSpare");
 			truck.transform.Find("Model/WheelRearRight").localPosition = new Vector3(0.3f, 0, -0.5f);
 
@@ -628,7 +647,6 @@ namespace Weldetro.Tests
 		{
 			Model heli = Workbench();
 			string dataFiles = Path.Combine(Application.dataPath, "..", "media", "datafiles", "models");
-			Directory.CreateDirectory(dataFiles);
 			heli.transform.Find("ServoHornAnchor").position = new Vector3(0.2f, 0, 0.5f);
 
 			heli.CreateModelRig();
@@ -647,7 +665,6 @@ namespace Weldetro.Tests
 		[Fact]
 		public void PlaneRigIsWrittenFromWingEngineAndWheelParts()
 		{
-			Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "models"));
 			Model plane = RigModel("Trainer", Model.ModelType.E_MODEL_TYPE_PLANE, 77, "SPINNER", "WHEEL_NOSE");
 			BoxCollider wing = Make<BoxCollider>("WING_L", plane.transform.Find("Model").gameObject);
 			wing.transform.localPosition = new Vector3(1, 0, 0);

@@ -149,14 +149,14 @@ namespace UnityEngine
 	public static class RectTransformUtility
 	{
 		// Casts the screen point into the plane of the rectangle and gives the hit in the rectangle's local
-		// space. Without a camera the ray goes straight along z; a Screen Space - Overlay root canvas covers
-		// the screen around its own origin, one unit per pixel.
+		// space. Without a camera the ray goes straight along z; a Screen Space - Overlay canvas (the one the
+		// rectangle is in) covers the screen around its own origin, one unit per pixel.
 		public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
 		{
 			localPoint = Vector2.zero;
 			Vector3 origin, direction;
-			Transform root = rect.root;
-			Canvas canvas = root.GetComponent<Canvas>();
+			Canvas canvas = rect.GetComponentInParent<Canvas>();
+			Transform root = canvas != null ? canvas.transform : rect.root;
 			if (cam != null)
 			{
 				Ray ray = cam.ScreenPointToRay(screenPoint);
