@@ -426,13 +426,15 @@ namespace NativeCore
 		}
 
 		/// <summary>
-		/// A user model goes with its parts (its nested-set range of configured_models) and its attribs.
+		/// A user model goes with its parts (its nested-set range of configured_models), its attribs and its
+		/// virtual transmitter settings.
 		/// </summary>
 		static void DeleteModel(int modelId)
 		{
 			var parameters = new Dictionary<string, object>();
 			parameters["$id"] = modelId;
 			CoreDatabase.Execute("DELETE FROM attribs WHERE model_id = $id", parameters);
+			CoreDatabase.Execute("DELETE FROM virtual_tx WHERE model_id = $id", parameters);
 			CoreDatabase.Execute("DELETE FROM configured_models WHERE " + PartsOf("configured_models"), parameters);
 		}
 
@@ -473,10 +475,11 @@ namespace NativeCore
 		}
 
 		// The export file: the core's own format is not known; this stand-in writes the model's rows
-		// (configured_models of its nested set, root first, and their attribs) as JSON, in the query
-		// form ({"rows":[{"fieldPairs":[...]}]}) under the table names, to Exports/<model name>.mxp in
-		// the user's documents folder (where My Models' import looks); an import reads such a file back
-		// as a new user model.
+		// (configured_models of its nested set, root first, their attribs and the model's virtual_tx) as
+		// JSON, in the query form ({"rows":[{"fieldPairs":[...]}]}) under the table names, to
+		// Exports/<model name>.mxp in the user's documents folder (where My Models' import looks); an
+		// import reads such a file back as a new user model. A file that is not such a model adds nothing
+		// (the game sends the import and lists the models again, whatever came of it).
 		static void ExportModel(int modelId)
 		{
 			var parts = ModelRows(string.Empty, modelId);
@@ -485,6 +488,9 @@ namespace NativeCore
 			var model = new Dictionary<string, weldetro.json.query>();
 			model["configured_models"] = parts;
 			model["attribs"] = ModelAttribs(string.Empty, modelId);
+			var parameters = new Dictionary<string, object>();
+			parameters["$id"] = modelId;
+			model["virtual_tx"] = CoreDatabase.Execute("SELECT * FROM virtual_tx WHERE model_id = $id", parameters);
 			string folder = System.IO.Path.Combine(weldetro.ApplicationManager.instance.pathData.mydocumentsPath, "Exports");
 			System.IO.Directory.CreateDirectory(folder);
 			string name = Util.GetFieldValue(parts.rows[0], "name");
@@ -493,8 +499,28 @@ namespace NativeCore
 
 		static void ImportModel(string file, string name)
 		{
-			var model = JsonConvert.DeserializeObject<Dictionary<string, weldetro.json.query>>(System.IO.File.ReadAllText(file));
-			CopyModel(model["configured_models"], model["attribs"], name);
+			Dictionary<string, weldetro.json.query> model = null;
+			try
+			{
+				model = JsonConvert.DeserializeObject<Dictionary<string, weldetro.json.query>>(System.IO.File.ReadAllText(file));
+			}
+			catch (JsonException)
+			{
+			}
+			weldetro.json.query parts, attribs, tx;
+			if (model == null || !model.TryGetValue("configured_models", out parts) || !model.TryGetValue("attribs", out attribs)
+				|| !model.TryGetValue("virtual_tx", out tx) || parts == null || attribs == null || tx == null || parts.rows.Count == 0)
+			{
+				UnityEngine.Debug.LogError("modelImport: not a model: " + file);
+				return;
+			}
+			string modelId = CopyModel(parts, attribs, name).ToString();
+			foreach (var row in tx.rows)
+			{
+				SetField(row, "id", string.Empty);
+				SetField(row, "model_id", modelId);
+				Insert("virtual_tx", row);
+			}
 		}
 
 		/// <summary>

@@ -39,7 +39,8 @@ namespace Weldetro.Tests
 
 		// Job 21: the hangar's Heli picked from the start menu is copied into the user's models and the workbench
 		// loads the copy; My Models exports the copy, and its import opens the folder of the exports, where the file
-		// is picked and imported as a second model with the same parts.
+		// is picked and imported as a second model with the same parts and virtual transmitter settings; a file that
+		// is not a model adds nothing.
 		[Fact]
 		public void HangarModelIsCopiedAndLoadedAndMyModelsExportImportCopiesItsParts()
 		{
@@ -76,6 +77,14 @@ namespace Weldetro.Tests
 			Assert.NotEqual(copy, imported);
 			Assert.Equal("My Heli", Booted.Value("SELECT name FROM configured_models WHERE id = $0", imported));
 			Assert.Equal(Parts(copy), Parts(imported));
+			string tx = "SELECT group_concat(param || '=' || value) FROM (SELECT * FROM virtual_tx WHERE model_id = $0 ORDER BY param)";
+			Assert.Equal(95, Booted.Value(tx, copy).Split(',').Length);
+			Assert.Equal(Booted.Value(tx, copy), Booted.Value(tx, imported));
+			File.WriteAllText(browser.AddressPath + "Not a model.mxp", "Not a model");
+			Booted.Click(myModels, "Import");
+			browser.FileName = "Not a model.mxp";
+			Booted.Click(files, "OpenButtons/Open");
+			Assert.Equal(3, Booted.Icons(myModels).Count);
 			Booted.Click(hangar, "Close");
 			Assert.True(Booted.RunUntil(() => !hangar.dialog.visible, 10));
 		}
@@ -101,6 +110,7 @@ namespace Weldetro.Tests
 			Assert.NotNull(Booted.Icons(myModels).Find(i => i.configModelId == added));
 			Assert.Equal("0", Booted.Value("SELECT count(*) FROM configured_models WHERE parent_id = $0", old));
 			Assert.Equal("0", Booted.Value("SELECT count(*) FROM attribs WHERE model_id = $0", old));
+			Assert.Equal("0", Booted.Value("SELECT count(*) FROM virtual_tx WHERE model_id = $0", old));
 			Assert.Equal(HeliParts, Parts(added));
 		}
 	}
