@@ -86,9 +86,9 @@ public static partial class Boot
 		return coneGroup;
 	}
 
-	// The scenery selector: its icon prefab (label, thumbnail, the highlight of the chosen scenery, its button joined to it), the built-in grid, the custom and online
-	// panels, the scenery and race panels, the scenery panel's filter buttons, the custom panel's new and edit buttons, the
-	// select and close buttons.
+	// The scenery selector: its icon prefab (label, thumbnail, the highlight of the chosen scenery, its button joined to
+	// it), the built-in grid, the custom and online panels, the scenery and race panels, the scenery panel's filter
+	// buttons, the custom panel's new and edit buttons, the select and close buttons.
 	static void ScenerySelectorDialog(ScenerySelector selector)
 	{
 		GameObject d = selector.gameObject;
@@ -169,8 +169,9 @@ public static partial class Boot
 		OpenButton(opener, "SceneryColour", colour);
 	}
 
-	// The scene editor's prefabs (cursor, directional light, physics plane, terrain), its terrain
-	// manager and the objects it places; its window's top bar (load, save, generate and destroy terrain), play and edit buttons, object panel and selector (with its close).
+	// The scene editor's prefabs (cursor, directional light, physics plane, terrain), its terrain manager and the objects
+	// it places; its window's top bar (load, save, generate and destroy terrain), play and edit buttons, object panel and
+	// selector (with its close).
 	static void SceneEditor(SceneEditorManager editor)
 	{
 		Set(editor, "m_DefaultCursorPrefab", Child(s_Prefabs, "Cursor"));

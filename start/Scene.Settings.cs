@@ -215,13 +215,14 @@ public static partial class Boot
 	}
 
 	// A camera view's settings panel (pilot eye, smart view, ground in view): its zoom and tracking sliders and its zoom
-	// switches, each control joined to its own handler, which tells the panel; the FPV panel: its vertical angle and field
-	// of view sliders, named by the settings the FPV camera handles and pushes back (fov -60..60); the free camera's none.
+	// switches, each control joined to its own handler, which tells the panel; the FPV panel: its vertical angle (the
+	// slider's own range) and field of view (-60..60) sliders, named by the settings the FPV camera handles and pushes
+	// back; the free camera's none.
 	static GameObject CameraViewPanel(GameObject panel, string view)
 	{
 		if (view == "fpv")
 		{
-			Slider(panel, "VerticalAngle", 0, 90, s => s.OnSliderChanged).settingName = "cameracontrollerfpv_verticalangle";
+			Slider(panel, "VerticalAngle", 0, 100, s => s.OnSliderChanged).settingName = "cameracontrollerfpv_verticalangle";
 			Slider(panel, "FieldOfView", -60, 60, s => s.OnSliderChanged).settingName = "cameracontrollerfpv_fov";
 		}
 		System.Type type = view == "piloteye" ? typeof(PilotEyePanel) : view == "smartview" ? typeof(SmartViewPanel) : view == "groundinview" ? typeof(GroundInViewPanel) : null;

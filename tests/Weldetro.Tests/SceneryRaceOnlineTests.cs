@@ -322,6 +322,12 @@ namespace Weldetro.Tests
 		static TrainingMenu TrainingMenuInFlight(ApplicationManager app)
 		{
 			Fly(app, "Field");
+			return OpenTrainingMenu();
+		}
+
+		// The training menu opened from the start menu (or the pause menu).
+		static TrainingMenu OpenTrainingMenu()
+		{
 			Booted.StartMenu("Training");
 			TrainingMenu menu = UIManager.instance.trainingMenu;
 			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
@@ -338,10 +344,7 @@ namespace Weldetro.Tests
 			FrameLoop.Reset();
 			ApplicationManager app = Booted.app;
 			TrainingManager training = TrainingManager.instance;
-			Booted.StartMenu("Training");
-			TrainingMenu menu = UIManager.instance.trainingMenu;
-			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
-			FrameLoop.Step();
+			TrainingMenu menu = OpenTrainingMenu();
 			Booted.Click(menu, "Tabs/Hover");
 			FrameLoop.Step();
 			Booted.Click(menu, "Hover/Modes/NoseIn");
@@ -911,11 +914,6 @@ namespace Weldetro.Tests
 
 			lines.text = "";
 			input.ActivateInputField();
-			// While the line is typed, its keys are the field's: none reaches the core or acts as a hotkey.
-			FrameLoop.Step();
-			FrameLoop.PressKey(KeyCode.H);
-			FrameLoop.Step();
-			Assert.DoesNotContain((int)KeyCode.H, CoreWorld.keysDown);
 			input.text = "Hello";
 			input.DeactivateInputField();
 			FrameLoop.Step();

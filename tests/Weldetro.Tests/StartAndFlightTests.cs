@@ -33,15 +33,6 @@ namespace Weldetro.Tests
 			CoreWorld.components[part.hashName] = part;
 		}
 
-		// A part that the core keeps for the loaded model, flown to a local position (in the core's axes) at a speed.
-		static void CoreFlies(string name, WeldetroVec localPosition, float rpm)
-		{
-			WeldetroComponentData part = CoreWorld.components[Util.hashInt(name)];
-			part.localTransform.position = localPosition;
-			part.rpm = rpm;
-			CoreWorld.components[part.hashName] = part;
-		}
-
 		// The shipped Heli's reference id, from its set-up asset.
 		static int Heli { get { return Resources.Load<ModelSetupData>("data/Model/Heli").referenceId; } }
 
@@ -235,9 +226,9 @@ namespace Weldetro.Tests
 				// moved (its axes: z mirrored).
 				CoreWorld.model.position = new WeldetroVec(1f, 2f, 3f);
 				CoreWorld.model.linearVelocity = new WeldetroVec(10f, 0f, 0f);
-				CoreFlies("MainRotor", WeldetroVec.zero, 1500f);
-				CoreFlies("RotatingGraphics", new WeldetroVec(0f, 0.2f, 0f), 0f);
-				CoreFlies("TailRotor", new WeldetroVec(0f, 0.1f, 0.9f), 0f);
+				CorePart("MainRotor", WeldetroVec.zero, 1500f);
+				CorePart("RotatingGraphics", new WeldetroVec(0f, 0.2f, 0f), 0f);
+				CorePart("TailRotor", new WeldetroVec(0f, 0.1f, 0.9f), 0f);
 				app.speedUnits = ApplicationManager.ESpeedUnits.Mph;
 				FrameLoop.PressKey(KeyCode.Q);
 				Assert.True(Booted.RunUntil(() => hud.m_VelocityText.text == "22 mph", 30));
