@@ -111,6 +111,9 @@ public static partial class Boot
 					Child(prefab, part.gameObjectName, typeof(Selectable));
 					part.Setup();
 				}
+			// The nodes that a hue preset colours (a heli's canopy and boom), each with a blank renderer and material.
+			foreach (GameObject node in model.GetHueObjects())
+				node.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = node.name };
 			if (model.modelType == Model.ModelType.E_MODEL_TYPE_CAR)
 				CarParts(model);
 			// A rotor's spinning disc: the node its rotor finds by name.

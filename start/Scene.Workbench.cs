@@ -157,7 +157,8 @@ public static partial class Boot
 
 		var fuel = ConfigPanel<ComponentConfigFuel>(d, "wbfuel");
 		Drop(fuel, "FuelNitro", fuel.OnFuelNitroDropdownChanged, "5%", "10%", "15%", "20%", "25%", "30%");
-		Drop(fuel, "SmokeColour", fuel.OnSmokeColourDropdownChanged, "None", "White", "Red", "Blue", "Pink");
+		// Its smoke colours, as the panel names them (in the order of the smoke templates it stores).
+		Drop(fuel, "SmokeColour", fuel.OnSmokeColourDropdownChanged, ((List<string>)Field(fuel, "m_FuelValues").GetValue(fuel)).ToArray());
 
 		var servo = ConfigPanel<ComponentConfigServo>(d, "wbservo");
 		Drop(servo, "Voltage", servo.OnClickServoVoltage);
@@ -193,15 +194,15 @@ public static partial class Boot
 			Set(flybarless, "m_Sliders" + group, new SettingsSlider[0]);
 		Set(flybarless, "m_SlidersM1", new[] { decay });
 		Set(flybarless, "m_ReverseGyroSenseSwitch", Switch(flybarless.gameObject, "GyroSense", null, "FlEqGyroReverse"));
-		// Its response mode (the panel lists the application's options) and its gyro mode (Normal or Active Stability, the panel's labels for off and on).
+		// Its response mode (the panel lists the application's options) and its gyro mode (the panel's labels for off and on).
 		Dropdown responseMode = Child<Dropdown>(flybarless.gameObject, "FlybarlessMode");
 		responseMode.captionText = Child<Text>(responseMode.gameObject, "Caption");
 		responseMode.onValueChanged.AddListener(flybarless.OnFlybarlessModeValueChanged);
 		Set(flybarless, "m_FlybarlessMode", responseMode);
 		Dropdown gyroMode = Child<Dropdown>(flybarless.gameObject, "GyroMode");
 		gyroMode.captionText = Child<Text>(gyroMode.gameObject, "Caption");
-		gyroMode.options.Add(new Dropdown.OptionData("Normal"));
-		gyroMode.options.Add(new Dropdown.OptionData("Active Stability"));
+		foreach (string label in (List<string>)Field(flybarless, "m_GyroModeLabels").GetValue(flybarless))
+			gyroMode.options.Add(new Dropdown.OptionData(label));
 		gyroMode.onValueChanged.AddListener(flybarless.OnGyroModeValueChanged);
 		Set(flybarless, "m_GyroMode", gyroMode);
 		foreach (string side in new[] { "Left", "Right", "Centre" })
@@ -227,6 +228,9 @@ public static partial class Boot
 		Set(blades, "m_EditPanel", Child(blades.gameObject, "Edit", typeof(RectTransform)));
 		UnityEventTools.AddPersistentListener(Child<Button>(blades.gameObject, "PitchGauge").onClick, blades.OnClickShowPitchGauge);
 		UnityEventTools.AddPersistentListener(Child<Button>(blades.gameObject, "TextPitchGauge").onClick, blades.OnClickShowTextPitchGauge);
+		// The pitch gauge's reading as text on the screen, which the component selector's pitch gauge switch shows.
+		s_App.m_PitchGaugeText = Child<Text>(s_Canvas, "PitchGaugeText");
+		s_App.m_PitchGaugeText.gameObject.SetActive(false);
 
 		var weight = ConfigPanel<WeightPanel>(d, "wbweight");
 		Set(weight, "m_WeightSlider", Slider(weight.gameObject, "Weight", 0, 200, s => s.OnSliderChanged, stepped: true));

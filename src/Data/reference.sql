@@ -112,17 +112,17 @@ INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Heli', 'Heli', 'mo
 -- 11.1 V pack, engine rpm, electric). A part's class makes it one of the model's components
 -- (Model.SetupComponentsFromDB, with the code's spelling 'govenor'); the gyro also holds the value
 -- 'flybarctrl' that the flybarless dialogs find its row by. The pinion can be swapped for the two spare
--- pinions: the three share a component group with the Heli (ComponentChange lists a group's parts by
+-- pinions: the three share a component group, held by the pinion's slot (below; ComponentChange lists a group's parts by
 -- their Image and Label); a swap gives the part its new pinion's reference attribs (ComponentChange), so each
 -- pinion's reference attribs hold its class and the sizes the pinion panel lists, and the prefab the part change puts on
 -- its node (Resource: a blank Resources prefab, as Model.DefaultComponentChange loads a part that has no bundle).
-UPDATE configured_models SET rght = 24 WHERE id = 3912;
+UPDATE configured_models SET rght = 44 WHERE id = 3912;
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode, channel) VALUES
-	(3913, 3912, 2, 3, 'Pinion 13T', 'WBpinion', '7001', 'Pinion', NULL),
-	(3914, 3912, 4, 7, 'Servo', 'WBservo', '7010', 'Servo', 2),
-	(3915, 3912, 8, 9, 'Governor', 'WBgovernor', '7020', 'Governor', NULL),
-	(3916, 3912, 10, 11, 'Gyro', 'WBflybarless', '7030', 'Gyro', NULL),
-	(3917, 3912, 12, 13, 'Weight', 'WBweight', '7040', 'Weight', NULL);
+	(3913, 3924, 3, 4, 'Pinion 13T', 'WBpinion', '7001', 'Pinion', NULL),
+	(3914, 3925, 7, 10, 'Servo', 'WBservo', '7010', 'Servo', 2),
+	(3915, 3926, 13, 14, 'Governor', 'WBgovernor', '7020', 'Governor', NULL),
+	(3916, 3927, 17, 18, 'Gyro', 'WBflybarless', '7030', 'Gyro', NULL),
+	(3917, 3928, 21, 22, 'Weight', 'WBweight', '7040', 'Weight', NULL);
 INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES
 	('FlEqMainGearTeeth', '130', '', 3912, 3912, 'true'), ('KV', '500', '', 3912, 3912, 'true'),
 	('FlightVoltage', '11.1', '', 3912, 3912, 'true'), ('EngineMaxRPM', '16000', '', 3912, 3912, 'true'),
@@ -156,24 +156,25 @@ INSERT INTO ref_attribs (title, value, ref_component_id) VALUES
 	('Resource', 'prefabs/Components/Pinion13', 7001), ('Resource', 'prefabs/Components/Pinion12', 7002), ('Resource', 'prefabs/Components/Pinion14', 7003);
 INSERT INTO component_groups (id, title, group_type) VALUES (1, 'Pinions', 'pinion');
 INSERT INTO component_groups_ref_components (ref_component_id, component_group_id) VALUES (7001, 1), (7002, 1), (7003, 1);
-INSERT INTO configured_models_component_groups (configured_model_id, component_group_id) VALUES (3912, 1);
+INSERT INTO configured_models_component_groups (configured_model_id, component_group_id) VALUES (3924, 1);
 -- The Heli's other parts, each with the attribs that its set-up panel reads and writes (the workbench shows a part's
 -- panel by its config type): a battery (emulated or not, 'yes' or 'no'), a motor mount (side and down thrust), a servo
 -- horn (its ball position; its row comes right after its servo's in the nested set, where the horn's panel finds the
 -- servo; the selector lists no horn, a click on it picks it), main blades (whose panel shows the pitch gauge), a
 -- canopy (not a custom one) and a boom (the node that the hue presets colour with the canopy is BoomMesh). The kinds of
 -- the blades, canopy and boom go to other players with the model's set-up. Also the rows that the panels only update:
--- the governor's ESC rpm switch speeds (escdata) and the gyro's sense switch (FlEqGyroReverse).
+-- the governor's ESC rpm switch speeds (escdata), the gyro's sense switch (FlEqGyroReverse) and its gyro mode (FlEqVBarStabilize,
+-- off: Normal).
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode) VALUES
-	(3918, 3914, 5, 6, 'Servo Horn', 'WBservohorn', '7052', 'ServoHorn'),
-	(3919, 3912, 14, 15, 'Battery', 'WBbattery', '7050', 'Battery'),
-	(3920, 3912, 16, 17, 'Motor Mount', 'WBMotorMount', '7051', 'MotorMount'),
-	(3921, 3912, 18, 19, 'Main Blades', 'WBmainblades', '7053', 'MainBlades'),
-	(3922, 3912, 20, 21, 'Canopy', 'WBcanopy', '7054', 'Canopy'),
-	(3923, 3912, 22, 23, 'Boom', 'WBboom', '7055', 'BoomMesh');
+	(3918, 3914, 8, 9, 'Servo Horn', 'WBservohorn', '7052', 'ServoHorn'),
+	(3919, 3929, 25, 26, 'Battery', 'WBbattery', '7050', 'Battery'),
+	(3920, 3930, 29, 30, 'Motor Mount', 'WBMotorMount', '7051', 'MotorMount'),
+	(3921, 3931, 33, 34, 'Main Blades', 'WBmainblades', '7053', 'MainBlades'),
+	(3922, 3932, 37, 38, 'Canopy', 'WBcanopy', '7054', 'Canopy'),
+	(3923, 3933, 41, 42, 'Boom', 'WBboom', '7055', 'BoomMesh');
 INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES
 	('escdata', '{"mode":0,"rpm1":1500,"rpm2":1500,"rpm3":1500}', '7020', 3912, 3915, 'true'),
-	('FlEqGyroReverse', 'false', '7030', 3912, 3916, 'true'),
+	('FlEqGyroReverse', 'false', '7030', 3912, 3916, 'true'), ('FlEqVBarStabilize', 'off', '7030', 3912, 3916, 'true'),
 	('class', 'servohorn', '7052', 3912, 3918, 'true'), ('Ball Position', 'Middle', '7052', 3912, 3918, 'true'),
 	('Label', 'Battery', '7050', 3912, 3919, 'true'), ('Image', 'battery.png', '7050', 3912, 3919, 'true'),
 	('class', 'default', '7050', 3912, 3919, 'true'), ('FlEqEmulateBattery', 'no', '7050', 3912, 3919, 'true'),
@@ -189,6 +190,26 @@ INSERT INTO ref_components (id, type, title, ref_component, enabled) VALUES
 	(7050, 'battery', 'Battery', 'battery', 'true'), (7051, 'motormount', 'Motor Mount', 'motormount', 'true'),
 	(7052, 'servohorn', 'Servo Horn', 'servohorn', 'true'), (7053, 'mainblades', 'Main Blades', 'mainblades', 'true'),
 	(7054, 'canopy', 'Canopy', 'canopy', 'true'), (7055, 'boom', 'Boom', 'boom', 'true');
+-- Each part of the Heli sits in a slot of its kind (a row of its nested set with no part of its own), and the slot holds
+-- the component group of that kind (the servo horn's is held by its servo): a part's Change lists the reference parts of
+-- its parent row's groups (ComponentChange), so each lists parts of its own kind. Each of those reference parts holds
+-- the attribs the Heli ships its part with (and a Label and Image, by which the Change lists it), which a swap gives
+-- the part, and as its Resource the blank Resources prefab that a part change (and its undo) puts on the part's node.
+INSERT INTO configured_models (id, parent_id, lft, rght, name) VALUES (3924, 3912, 2, 5, 'Pinions'), (3925, 3912, 6, 11, 'Servos'),
+	(3926, 3912, 12, 15, 'Governors'), (3927, 3912, 16, 19, 'Gyros'), (3928, 3912, 20, 23, 'Weights'), (3929, 3912, 24, 27, 'Batteries'),
+	(3930, 3912, 28, 31, 'Motor Mounts'), (3931, 3912, 32, 35, 'Main Blades'), (3932, 3912, 36, 39, 'Canopies'), (3933, 3912, 40, 43, 'Booms');
+INSERT INTO component_groups (id, title, group_type) VALUES (2, 'Servos', 'servo'), (3, 'Servo Horns', 'servohorn'), (4, 'Governors', 'governor'),
+	(5, 'Gyros', 'flybarless'), (6, 'Weights', 'weight'), (7, 'Batteries', 'battery'), (8, 'Motor Mounts', 'motormount'),
+	(9, 'Main Blades', 'mainblades'), (10, 'Canopies', 'canopy'), (11, 'Booms', 'boom');
+INSERT INTO component_groups_ref_components (ref_component_id, component_group_id) SELECT r.id, g.id FROM ref_components r, component_groups g
+	WHERE g.group_type = r.type AND g.id > 1;
+INSERT INTO configured_models_component_groups (configured_model_id, component_group_id) VALUES (3925, 2), (3914, 3), (3926, 4), (3927, 5),
+	(3928, 6), (3929, 7), (3930, 8), (3931, 9), (3932, 10), (3933, 11);
+INSERT INTO ref_attribs (title, value, ref_component_id) SELECT title, value, ref_component_id FROM attribs WHERE configured_model_id BETWEEN 3914 AND 3923;
+INSERT INTO ref_attribs (title, value, ref_component_id) VALUES ('Label', 'Weight', 7040), ('Image', 'weight.png', 7040),
+	('Label', 'Motor Mount', 7051), ('Image', 'motormount.png', 7051), ('Label', 'Servo Horn', 7052), ('Image', 'servohorn.png', 7052);
+INSERT INTO ref_attribs (title, value, ref_component_id) SELECT 'Resource', 'prefabs/Components/' || replace(title, ' ', ''), id FROM ref_components
+	WHERE id BETWEEN 7010 AND 7055;
 -- The Heli's objects (refdb.model_objects, each with its object_attributes): its main rotor (a rotor found by its
 -- ident, Model.SetupComponentsFromDB, with the node of its spinning disc; the core keeps its head speed, which the HUD shows
 -- and other players get in a session) and a joint with its angular
@@ -228,13 +249,13 @@ INSERT INTO object_attributes (object_id, name, value) SELECT id, 'scenenode', i
 -- FourWheeledVehicle finds it by (the core keeps their state under those names), its fuel (the nitro share and
 -- the smoke that its set-up panel edits) and the resource map row that names its prefab.
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, resource_name, scenenode, crud) VALUES
-	(60, 220, 25, 36, 'Car', NULL, 'Models/Car', NULL, 1),
-	(61, 60, 26, 27, 'Wheel Left Front', 'WBwheel', NULL, 'WheelLeftFront', 1),
-	(62, 60, 28, 29, 'Wheel Left Rear', 'WBwheel', NULL, 'WheelLeftRear', 1),
-	(63, 60, 30, 31, 'Wheel Right Front', 'WBwheel', NULL, 'WheelRightFront', 1),
-	(64, 60, 32, 33, 'Wheel Right Rear', 'WBwheel', NULL, 'WheelRightRear', 1);
+	(60, 220, 45, 56, 'Car', NULL, 'Models/Car', NULL, 1),
+	(61, 60, 46, 47, 'Wheel Left Front', 'WBwheel', NULL, 'WheelLeftFront', 1),
+	(62, 60, 48, 49, 'Wheel Left Rear', 'WBwheel', NULL, 'WheelLeftRear', 1),
+	(63, 60, 50, 51, 'Wheel Right Front', 'WBwheel', NULL, 'WheelRightFront', 1),
+	(64, 60, 52, 53, 'Wheel Right Rear', 'WBwheel', NULL, 'WheelRightRear', 1);
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode, crud) VALUES
-	(65, 60, 34, 35, 'Fuel', 'WBfuel', '7060', 'Fuel', 1);
+	(65, 60, 54, 55, 'Fuel', 'WBfuel', '7060', 'Fuel', 1);
 INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES
 	('Label', 'Fuel', '7060', 60, 65, 'true'), ('Image', 'fuel.png', '7060', 60, 65, 'true'), ('class', 'default', '7060', 60, 65, 'true'),
 	('FlEqNitroBoost', '15', '7060', 60, 65, 'true'), ('template', 'WhiteSmoke', '7060', 60, 65, 'true');
@@ -246,7 +267,7 @@ INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Car', 'Car', 'mode
 -- stabilisation settings (StabSettings, which the multirotor settings panel edits): one entry per flight mode
 -- (by currentOptionId: 0 flybar, 1 angle, 2 horizon, 3 acro, 4 rate), each with the values the panel's sliders
 -- edit (the roll P gain and roll rate); it flies in angle mode.
-INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (70, 2666, 37, 38, 'Drone', 'Models/Drone', 1);
+INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (70, 2666, 57, 58, 'Drone', 'Models/Drone', 1);
 INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Drone', 'Drone', 'model');
 INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES ('StabSettings', '{"currentOptionId":1,"settingsData":['
 	|| '{"settings":[{"name":"Pid/Roll/P","value":"0.015"},{"name":"Rates/Roll","value":"200"}]},'
@@ -259,9 +280,9 @@ INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_
 -- fixed-wing gyro (its set-up panel edits the prop stabilisation switch and the rudder rate gain): its
 -- configured_models row under a group that My Models lists (220), enabled, its gyro, and the resource map row that
 -- names its prefab.
-INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (80, 220, 39, 42, 'Plane', 'Models/Plane', 1);
+INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (80, 220, 59, 62, 'Plane', 'Models/Plane', 1);
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode, crud) VALUES
-	(81, 80, 40, 41, 'Gyro', 'WBplanegyro', '7070', 'Gyro', 1);
+	(81, 80, 60, 61, 'Gyro', 'WBplanegyro', '7070', 'Gyro', 1);
 INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES
 	('Label', 'Gyro', '7070', 80, 81, 'true'), ('Image', 'gyro.png', '7070', 80, 81, 'true'), ('class', 'default', '7070', 80, 81, 'true'),
 	('FlEqPlaneGyroPropStab', 'false', '7070', 80, 81, 'true'), ('FlEqPlaneGyroRudderRateGain', '0.5', '7070', 80, 81, 'true');

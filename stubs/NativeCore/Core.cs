@@ -16,7 +16,7 @@ namespace NativeCore
 	/// with the load-model event built from the model's rows in the database; addModel (and a first
 	/// run's setDefaultModel) copies a reference model into the user's models; a part change is answered
 	/// with the part's component data (componentSwap), an applied response mode is kept on the model, and the model's pitch
-	/// gauges are shown or hidden as asked.
+	/// gauges are shown or hidden and its canopy is toggled as asked.
 	/// </summary>
 	internal static class Core
 	{
@@ -249,8 +249,13 @@ namespace NativeCore
 				CoreWorld.ReloadJoint(data.arg1);
 				break;
 			case "showPitchGauge":
-				// The pitch gauges on the model shown ("true") or hidden, as the model reads them back.
+			case "showTextPitchGauge":
+				// The pitch gauges on the model (with their reading as text) shown ("true") or hidden, as the model reads them back.
 				CoreWorld.ShowPitchGauges(data.arg1 == "true");
+				break;
+			case "toggleCanopyVisibility":
+				// The model's canopy hidden or shown again, as the model reads it back.
+				CoreWorld.ToggleCanopies();
 				break;
 			case "updateResponseMode":
 				// The flybarless gyro's response mode applied (arg2, from 1; a pick alone sends only its name) is

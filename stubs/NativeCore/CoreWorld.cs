@@ -48,6 +48,8 @@ namespace NativeCore
 		// Whether the game asked for the pitch gauges to be shown (showPitchGauge), and the model's gauges (by scene node).
 		static bool s_PitchGaugeShown;
 		static readonly List<int> s_PitchGauges = new List<int>();
+		// The model's canopies (its parts of config type WBcanopy, by scene node), hidden or shown by toggleCanopyVisibility.
+		static readonly List<int> s_Canopies = new List<int>();
 		// The reference model of the model flown, whose joints the model editor reloads.
 		static int s_ReferenceId;
 
@@ -84,13 +86,16 @@ namespace NativeCore
 			components.Clear();
 			var parameters = new Dictionary<string, object>();
 			parameters["$id"] = id;
-			var parts = CoreDatabase.Execute("SELECT scenenode FROM " + table + " WHERE " + Core.PartsOf(table) + " AND scenenode IS NOT NULL AND scenenode != ''", parameters);
+			var parts = CoreDatabase.Execute("SELECT scenenode, config_type FROM " + table + " WHERE " + Core.PartsOf(table) + " AND scenenode IS NOT NULL AND scenenode != ''", parameters);
+			s_Canopies.Clear();
 			foreach (var row in parts.rows)
 			{
 				var data = new WeldetroComponentData();
 				data.hashName = Util.hashInt(Util.GetFieldValue(row, "scenenode"));
 				data.isVisible = 1;
 				components[data.hashName] = data;
+				if (Util.GetFieldValue(row, "config_type") == "WBcanopy")
+					s_Canopies.Add(data.hashName);
 			}
 			// Its bodies, rotors and pitch gauges (refdb.model_objects, each by its scene node, else its ident); a gauge is
 			// shown as the game asked, reading no pitch at rest.
@@ -166,6 +171,19 @@ namespace NativeCore
 		}
 
 		/// <summary>
+		/// The model's canopies hidden if shown, shown if hidden.
+		/// </summary>
+		internal static void ToggleCanopies()
+		{
+			foreach (int id in s_Canopies)
+			{
+				WeldetroComponentData data = components[id];
+				data.isVisible = 1 - data.isVisible;
+				components[id] = data;
+			}
+		}
+
+		/// <summary>
 		/// A new application manager starts from nothing.
 		/// </summary>
 		internal static void Reset()
@@ -195,6 +213,7 @@ namespace NativeCore
 			modelSetupData = string.Empty;
 			components.Clear();
 			s_PitchGauges.Clear();
+			s_Canopies.Clear();
 		}
 
 		// The switch indicators that show a transmitter function on, by the hash of the function's name (SetFMode).

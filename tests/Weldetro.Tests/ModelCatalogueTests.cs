@@ -21,20 +21,20 @@ namespace Weldetro.Tests
 
 		static ApplicationManager app { get { return Booted.app; } }
 
-		// A model's parts as the user's tables hold them: each part's reference row and type, and the count of its
-		// applied attribs.
+		// A model's parts as the user's tables hold them (not the slots they sit in): each part's reference row and type,
+		// and the count of its applied attribs.
 		static string Parts(int modelId)
 		{
 			string query = "SELECT cm.ref_model_row_id, cm.config_type, (SELECT count(*) FROM attribs a WHERE a.configured_model_id = cm.id AND a.model_id = $id"
 				+ " AND a.applied = 'true') FROM configured_models cm WHERE cm.lft BETWEEN (SELECT lft FROM configured_models WHERE id = $id) + 1"
-				+ " AND (SELECT rght FROM configured_models WHERE id = $id) ORDER BY cm.lft";
+				+ " AND (SELECT rght FROM configured_models WHERE id = $id) AND cm.config_type IS NOT NULL ORDER BY cm.lft";
 			weldetro.json.query parts = NativeCore.CoreDatabase.Execute(query, new Dictionary<string, object> { { "$id", modelId } });
 			return string.Join("; ", parts.rows.ConvertAll(r => string.Join(",", r.fieldPairs.ConvertAll(f => f.value))));
 		}
 
 		// The Heli's parts: its pinion, servo (with its horn), governor, gyro, weight, battery, motor mount, main blades,
 		// canopy and boom.
-		const string HeliParts = "3913,WBpinion,5; 3914,WBservo,7; 3918,WBservohorn,2; 3915,WBgovernor,6; 3916,WBflybarless,14; 3917,WBweight,3; "
+		const string HeliParts = "3913,WBpinion,5; 3914,WBservo,7; 3918,WBservohorn,2; 3915,WBgovernor,6; 3916,WBflybarless,15; 3917,WBweight,3; "
 			+ "3919,WBbattery,4; 3920,WBMotorMount,3; 3921,WBmainblades,3; 3922,WBcanopy,4; 3923,WBboom,3";
 
 		// Job 21: the hangar's Heli picked from the start menu is copied into the user's models and the workbench

@@ -991,7 +991,7 @@ namespace Weldetro.Tests
 		}
 
 		// Job 38 from the user's side: in a session, the part swapped at the workbench (the quick menu's; the canopy's Change
-		// lists the parts of the Heli's groups, its pinions) goes to the other players once back in flight, with its kind
+		// lists the canopies, and it is swapped for a canopy) goes to the other players once back in flight, with its kind
 		// (the owner shares its blades, canopy, boom...), stamped with this player's view.
 		[Fact]
 		public void APartSwappedInASessionGoesToTheOtherPlayersWithItsKind()
@@ -1007,7 +1007,7 @@ namespace Weldetro.Tests
 			Booted.Click(Items(ui.componentSelector).First(i => i.objectName == "Canopy"));
 			Booted.Click(ui.componentConfig, "Change");
 			Assert.True(Booted.RunUntil(() => Items(ui.componentChange).Count > 0));
-			Booted.Click(Items(ui.componentChange)[0]);
+			Booted.Click(Items(ui.componentChange).Single(i => i.text.text == "Canopy"));
 			Booted.Click(ui.componentChange, "Apply");
 			Booted.QuickMenu("WorkbenchOrScenery");
 			int view = app.modelController.photonView.viewID;

@@ -107,7 +107,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 22: the pinion's Change opens the part change with the pinions of its group; a pick previews the swap
-		// (the part's properties shown, the core's part put on its node), a cancel drops it, an apply keeps it.
+		// (the part's properties shown, the core's part put on its node), a cancel drops it, an apply keeps it. The
+		// battery's Change lists the batteries, and a cancel puts the battery's own part back.
 		[Fact]
 		public void ComponentChangePreviewsAppliesAndCancelsASwap()
 		{
@@ -144,6 +145,16 @@ namespace Weldetro.Tests
 			Assert.Equal(new[] { "12", "13", "14" }, teeth.options.Select(o => o.text));
 			Assert.Equal("Pinion 14T", Booted.Value("SELECT name FROM configured_models WHERE id = $0", pinion));
 			Assert.Equal("7003", Booted.Value("SELECT ref_component_id FROM configured_models WHERE id = $0", pinion));
+
+			int battery = model.transform.Find("Battery").GetComponent<Selectable>().componentConfigId;
+			Booted.Click(ui.componentConfig, "Buttons/ApplyAndCancel/Cancel");
+			Assert.True(Booted.RunUntil(() => ui.componentSelector.dialog.visible, 10));
+			Select<ComponentConfigBattery>("Battery");
+			Booted.Click(ui.componentConfig, "Change");
+			Assert.True(Booted.RunUntil(() => Items(change).Select(i => i.text.text).SequenceEqual(new[] { "Battery" })));
+			Booted.Click(Items(change)[0]);
+			Booted.Click(change, "Cancel");
+			Assert.Equal(("Battery(Clone)", battery), Shown(model, "Battery"));
 		}
 
 		// Job 23: a click on a part in the selector shows its set-up panel loaded from the part's attribs, and the
@@ -200,6 +211,9 @@ namespace Weldetro.Tests
 			Assert.Equal(1, mode.value);
 			mode.value = 2;
 			Assert.Equal("3", Attrib(Part("WBflybarless"), "ResponseMode"));
+			// Its gyro mode drop-down stores the mode picked (Active Stability: on).
+			Booted.Get<Dropdown>(gyro, "m_GyroMode").value = 1;
+			Assert.Equal("on", Attrib(Part("WBflybarless"), "FlEqVBarStabilize"));
 			Booted.Click(config, "Buttons/Close/Close");
 			Assert.True(ui.componentSelector.dialog.visible);
 
@@ -209,14 +223,28 @@ namespace Weldetro.Tests
 			Booted.Get<SettingsSlider>(Select<ComponentConfigMotorMount>("MotorMount"), "m_SideThrustSlider").slider.value = 5f;
 			Assert.Equal("5", Attrib(Part("WBMotorMount"), "FlEqPropSideThrust"));
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
-			// The main blades' pitch gauge button shows the gauge on the model, hidden until then.
+			// The main blades' pitch gauge button shows the gauge on the model, hidden until then; the component selector's
+			// pitch gauge switch shows its reading as text and hides both again; the text pitch gauge button shows it.
 			GameObject gauge = app.modelController.modelAvatar.transform.Find("PitchGauge").gameObject;
 			Assert.False(gauge.activeSelf);
 			Booted.Click(Select<ComponentConfigMainBlades>("MainBlades"), "PitchGauge");
 			Assert.True(Booted.RunUntil(() => gauge.activeSelf, 10));
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
+			Booted.Click(ui.componentSelector.modelPanels[0], "PitchGauge/Button");
+			Assert.True(Booted.RunUntil(() => app.pitchGaugeText.gameObject.activeSelf && app.pitchGaugeText.text == " +00.0", 10));
+			Booted.Click(ui.componentSelector.modelPanels[0], "PitchGauge/Button");
+			Assert.True(Booted.RunUntil(() => !gauge.activeSelf && !app.pitchGaugeText.gameObject.activeSelf, 10));
+			Booted.Click(Select<ComponentConfigMainBlades>("MainBlades"), "TextPitchGauge");
+			Assert.True(Booted.RunUntil(() => gauge.activeSelf, 10));
+			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 			var canopy = Select<ComponentConfigCanopy>("Canopy");
 			Assert.False(Booted.Get<GameObject>(canopy, "m_CustomPanel").activeSelf);
+			// Its Visibility button hides the canopy on the model and shows it again.
+			GameObject canopyNode = app.modelController.modelAvatar.transform.Find("Canopy").gameObject;
+			Booted.Click(canopy, "Visibility");
+			Assert.True(Booted.RunUntil(() => !canopyNode.activeSelf, 10));
+			Booted.Click(canopy, "Visibility");
+			Assert.True(Booted.RunUntil(() => canopyNode.activeSelf, 10));
 			Booted.Click(canopy, "Change");
 			Assert.True(Booted.RunUntil(() => ui.componentChange.dialog.visible && !config.dialog.visible, 10));
 			Booted.Click(ui.componentChange, "Cancel");
@@ -235,16 +263,20 @@ namespace Weldetro.Tests
 			Assert.Equal("Outer", Attrib(Part("WBservohorn"), "Ball Position"));
 		}
 
-		// The nitro car's fuel panel shows and stores its nitro share, the plane's fixed-wing gyro panel its rudder gain
-		// and prop stabilisation (on apply).
+		// The nitro car's fuel panel shows and stores its nitro share and smoke colour, the plane's fixed-wing gyro panel
+		// its rudder gain and prop stabilisation (on apply).
 		[Fact]
 		public void FuelAndFixedWingGyroPanelsLoadAndStoreTheirSettings()
 		{
 			Workbench("My Car", "Car");
-			Dropdown nitro = Booted.Get<Dropdown>(Select<ComponentConfigFuel>("Fuel"), "m_FuelNitroDropdown");
+			var fuel = Select<ComponentConfigFuel>("Fuel");
+			Dropdown nitro = Booted.Get<Dropdown>(fuel, "m_FuelNitroDropdown");
 			Assert.Equal("15%", nitro.options[nitro.value].text);
 			nitro.value = 3;
 			Assert.Equal("20", Attrib(Part("WBfuel"), "FlEqNitroBoost"));
+			// Its smoke colour drop-down offers each colour the panel stores, the last Grey.
+			Booted.Get<Dropdown>(fuel, "m_SmokeColourDropdown").value = 11;
+			Assert.Equal("GreySmoke", Attrib(Part("WBfuel"), "template"));
 			Booted.Click(ui.componentConfig, "Buttons/ApplyAndCancel/Apply");
 
 			Workbench("My Plane", "Plane");
@@ -443,8 +475,8 @@ namespace Weldetro.Tests
 
 		// Job 26: the component selector shows the model panel of the current model's type only (its CG mode switch
 		// sets the application's CG mode); a hue preset button of the heli panel's group is stored on the model (the
-		// controller prefab holds the ModelHue), with the hue data of the parts it colours, the canopy and the boom;
-		// the first button is the original colours. A plane shows the plane's panel, whose hue group stores its preset.
+		// controller prefab holds the ModelHue), with the hue data of the parts it colours, the canopy and the boom,
+		// whose colour it shifts; the first button is the original colours. A plane shows the plane's panel, whose hue group stores its preset.
 		[Fact]
 		public void ComponentSelectorHueButtonStoresThePreset()
 		{
@@ -457,6 +489,7 @@ namespace Weldetro.Tests
 			Booted.Click(hues.toggleButtons[2]);
 			Assert.Equal("2", Booted.Value("SELECT value FROM attribs WHERE title = 'hue_selected_preset' AND configured_model_id = $0", s_Model));
 			Assert.Equal(new[] { "Canopy", "BoomMesh" }, JsonUtility.FromJson<weldetro.json.hue_data>(model.GetAttribute("hue_data")).hueObjectData.Select(o => o.objectName));
+			Assert.All(new[] { "Canopy", "BoomMesh" }, n => Assert.Equal(-0.5555556f, model.transform.Find(n).GetComponent<Renderer>().sharedMaterial.GetFloat("_Shift")));
 			Booted.Click(hues.toggleButtons[0]);
 			Assert.Equal("0", model.GetAttribute("hue_selected_preset"));
 			Workbench("My Plane", "Plane");
