@@ -396,6 +396,9 @@ namespace weldetro
             if(isEditor)
             {
                 CreateSceneRoot();
+                // A visit begins a new scene, as LoadScene does: the manager outlives the last visit's objects and file.
+                m_SceneObjectData.objects.Clear();
+                m_SceneFilePath = string.Empty;
                 SetupCursor();
                 CreateDefaultLighting();
                 CreatePhysicsPlane();

@@ -168,7 +168,6 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			SceneEditorManager editor = SceneEditorManager.instance;
-			editor.sceneFilePath = string.Empty;
 			Home(app);
 			Booted.StartMenu("Sceneries");
 			ScenerySelector selector = UIManager.instance.scenerySelector;
@@ -266,7 +265,22 @@ namespace Weldetro.Tests
 			scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(file));
 			Assert.Single(scene.terrain);
 			Assert.Equal(new[] { new Vector3(3, 0, 4), new Vector3(5, 0, 6) }, scene.misc.Where(o => o.resourceName == "Gate").Select(o => o.worldTransform.position));
-			editor.sceneFilePath = string.Empty;
+
+			// Left, then a new custom scene: it holds only the editor's own objects, once each, and its Save asks for a file.
+			Home(app);
+			Booted.StartMenu("Sceneries");
+			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
+			FrameLoop.Step();
+			Booted.Click(selector, "ScenerySelect/Custom");
+			Booted.Click(selector, "Custom/New");
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "SceneEditor", 1200));
+			Booted.Click(gui, "Save");
+			Assert.Equal((true, FileBrowserDialog.Mode.Save), (browser.dialog.visible, browser.mode));
+			files.FileName = "new.scene";
+			Booted.Click(browser, "SaveButtons/Save");
+			scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(Path.Combine(Booted.folder, "Docs", "Exports", "new.scene")));
+			Assert.Empty(scene.terrain);
+			Assert.Equal(new[] { "", "", "", "" }, scene.misc.Select(o => o.resourceName)); // camera, cursor, physics plane, light
 		}
 
 		// A terrain layer's splat weight is a smoothed box: none outside its slope range, full inside it.
