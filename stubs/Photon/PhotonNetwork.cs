@@ -10,7 +10,7 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// The local client of PUN. The server it talks to lives in this process: it keeps the rooms created
-/// while connected (also when they are empty, so they can be listed and joined again) until Disconnect.
+/// (also when they are empty, so they can be listed and joined again); a player who disconnects leaves only its own place.
 /// Server answers and events go through one queue that is worked off at once while
 /// isMessageQueueRunning is true, and waits while it is false, as PUN's dispatch does.
 /// </summary>
@@ -230,7 +230,6 @@ public static class PhotonNetwork
 				s_Room.players.Remove(s_Player);
 			LeftRoomCleanup();
 			s_InsideLobby = false;
-			s_ServerRooms.Clear();
 			s_State = ConnectionState.Disconnected;
 			SendMonoMessage("OnDisconnectedFromPhoton");
 		});

@@ -847,8 +847,10 @@ namespace Weldetro.Tests
 			PhotonPlayer host = PhotonNetwork.ConnectRemotePlayer("Host", "host-room",
 				new RoomOptions { MaxPlayers = 4, CustomRoomProperties = props, CustomRoomPropertiesForLobby = new[] { "id", "type", "name", "scenery", "sceneryId", "canJoin" } });
 
-			Assert.True(Booted.RunUntil(() => menu.m_Content.GetComponentsInChildren<OnlineMenuSessionItem>().Length == 1, 400));
-			OnlineMenuSessionItem row = menu.m_Content.GetComponentInChildren<OnlineMenuSessionItem>();
+			// (Listed among the sessions that other tests' players still host.)
+			OnlineMenuSessionItem Row() => menu.m_Content.GetComponentsInChildren<OnlineMenuSessionItem>().FirstOrDefault(r => r.m_NameText.text == "Host's field");
+			Assert.True(Booted.RunUntil(() => Row(), 400));
+			OnlineMenuSessionItem row = Row();
 			Assert.Equal(("Host's field", "Field", "1"), (row.m_NameText.text, row.m_SceneryText.text, row.m_PlayersText.text));
 			Booted.Click(row);
 			Booted.Click(menu, "JoinSession");
@@ -865,6 +867,13 @@ namespace Weldetro.Tests
 			PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "scenery", "Circuit" }, { "sceneryId", 18 } });
 			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "Circuit", 3000));
 			Leave();
+			// The host's session outlives the guest's leaving: the list, built again, holds it (the lobby's connection ends with the test).
+			menu = Online();
+			Booted.Click(menu, "Join");
+			Assert.True(Booted.RunUntil(() => !row && Row(), 400));
+			Booted.Click(menu, "Close");
+			PhotonNetwork.Disconnect();
+			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.isConnected, 600));
 		}
 
 		// Job 36: the scenery the host chooses in a session (the selector from the quick menu) is the room's.
