@@ -27,9 +27,15 @@ namespace eageramoeba.DeviceRating
 		}
 	}
 
-	// Picks the quality level from the device's rating, a level for each point up to the highest, and sets it.
+	// Picks the quality level from the device's rating, a level for each point up to the highest, and sets it; while
+	// on (enabled), it keeps the level so in its update.
 	public class AutoQuality : MonoBehaviour
 	{
+		void Update()
+		{
+			runAll();
+		}
+
 		public void runAll()
 		{
 			int rating = FindObjectOfType<DeviceRating>().GetRating();

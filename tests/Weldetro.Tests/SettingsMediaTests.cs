@@ -43,7 +43,7 @@ namespace Weldetro.Tests
 			Assert.Equal(new[] { 100f, 100f, 3f }, new[] { simSpeed.GetValueAsFloat(), opacity.GetValueAsFloat(), crashReset.GetValueAsFloat() });
 			Assert.Equal("Sport", Booted.Get<Dropdown>(simulation, "m_DefaultFlybarlessDropdown").captionText.text);
 			int level = QualitySettings.GetQualityLevel();
-			string target = level == 4 ? "Low" : "Ultra High";
+			var (target, stored) = level == 4 ? ("Low", "low") : ("Ultra High", "ultrahigh");
 			quality.dropdown.value = Array.IndexOf(QualitySettings.names, target);
 			master.slider.value = 40;
 			motor.slider.value = 30;
@@ -52,7 +52,7 @@ namespace Weldetro.Tests
 			Booted.Click(ui.systemSettings, "Close");
 
 			Assert.False(ui.systemSettings.gameObject.activeSelf);
-			Assert.Equal(target.Replace(" ", "").ToLower(), Setting("renderquality"));
+			Assert.Equal(stored, Setting("renderquality"));
 			Assert.Equal(target, QualitySettings.names[QualitySettings.GetQualityLevel()]);
 			Assert.Equal((WeldetroTypes.ERenderQuality)QualitySettings.GetQualityLevel(), app.renderQuality);
 			float bus;
@@ -88,14 +88,15 @@ namespace Weldetro.Tests
 			PlayerPrefs.SetString("languageCode", "");
 		}
 
-		// Job 41: auto-configured quality: on by default, switched from the general settings, and
-		// set up for this PC on request (the quality level the device's rating gives).
+		// Job 41: auto-configured quality: on by default, it keeps the level it set at start; switched off from the general
+		// settings, a level chosen stays; set up for this PC on request (vsync and full control off, the level auto quality keeps).
 		[Fact]
 		public void AutoConfigurationFollowsItsSwitchAndSetsUpForThisPc()
 		{
 			Assert.NotNull(Booted.app);
 			AutoConfiguration auto = AutoConfiguration.instance;
 			Assert.Equal(("true", true), (Setting("enableAutoConfig"), auto.autoQuality.gameObject.activeSelf));
+			int vsync = QualitySettings.vSyncCount, rated = QualitySettings.GetQualityLevel(), other = rated == 0 ? 1 : 0;
 			SystemSettingsGeneral general = Panel<SystemSettingsGeneral>();
 			SettingsSwitch toggle = Booted.Get<SettingsSwitch>(general, "m_AutoConfigSwitch");
 			Booted.StartMenu("Settings");
@@ -103,20 +104,23 @@ namespace Weldetro.Tests
 
 			Assert.True(toggle.isOn);
 			Assert.StartsWith("Processors: ", Booted.Get<Text>(general, "m_Text").text);
+			QualitySettings.SetQualityLevel(other);
+			FrameLoop.Step();
+			Assert.Equal(rated, QualitySettings.GetQualityLevel());
 			Booted.Click(toggle.GetComponentInChildren<Button>());
 			Assert.Equal(("false", false), (Setting("enableAutoConfig"), auto.autoQuality.gameObject.activeSelf));
+			QualitySettings.SetQualityLevel(other);
+			FrameLoop.Step();
+			Assert.Equal(other, QualitySettings.GetQualityLevel());
 
-			int vsync = QualitySettings.vSyncCount, level = QualitySettings.GetQualityLevel();
-			int rated = Math.Min(auto.deviceRating.GetRating(), QualitySettings.names.Length - 1);
 			QualitySettings.vSyncCount = 1;
-			QualitySettings.SetQualityLevel(rated == 0 ? 1 : 0);
 			Booted.Click(general.GetComponentsInChildren<Button>().First(b => b.name == "SetupSettings"));
-			Assert.Equal(("false", 0, 0, rated), (Setting("vsync"), PlayerPrefs.GetInt("vsync", 1), QualitySettings.vSyncCount, QualitySettings.GetQualityLevel()));
+			Assert.Equal(("false", "false", 0, 0), (Setting("vsync"), Setting("fullcontrolsystem"), PlayerPrefs.GetInt("vsync", 1), PlayerPrefs.GetInt("fullcontrolsystem", 1)));
+			Assert.Equal((0, rated), (QualitySettings.vSyncCount, QualitySettings.GetQualityLevel()));
 			Booted.Click(toggle.GetComponentInChildren<Button>());
 			Assert.Equal(("true", true), (Setting("enableAutoConfig"), auto.autoQuality.gameObject.activeSelf));
 			Booted.Click(ui.systemSettings, "Close");
 			QualitySettings.vSyncCount = vsync;
-			QualitySettings.SetQualityLevel(level);
 		}
 
 		// Job 42: reset all user data after the confirm box (a cancel wipes nothing), and verify the
