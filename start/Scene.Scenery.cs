@@ -309,7 +309,7 @@ public static partial class Boot
 
 	// Training: the exercises (each with its hover and model spot prefabs) that the manager instantiates, the
 	// training menu's hover and follow panels (on tabs) with their mode buttons and start buttons, its close button, its
-	// settings, the cone layout dropdown and the HUD's progress pie chart.
+	// settings, the cone layout dialog (its dropdown and close button) and the HUD's progress pie chart.
 	static void Training(TrainingManager training)
 	{
 		HoverSpot hoverSpot = Child(s_Prefabs, "HoverSpot").AddComponent<HoverSpot>();
@@ -357,6 +357,7 @@ public static partial class Boot
 			dropdown.options.Add(new Dropdown.OptionData(option));
 		dropdown.onValueChanged.AddListener(cones.OnConeDropdownValueChanged);
 		Set(cones, "m_ConeDropdown", dropdown);
+		Child<Button>(cones.gameObject, "Close").onClick.AddListener(cones.ClickClose);
 
 		TrainingHud hud = s_UI.trainingHud;
 		ProgressPieChart pie = Child<ProgressPieChart>(hud.gameObject, "Progress");

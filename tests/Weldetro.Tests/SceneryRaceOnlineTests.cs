@@ -445,14 +445,16 @@ namespace Weldetro.Tests
 		}
 
 		// Job 33: a cone layout chosen in the training menu's dropdown is stored and, with the model's reset, placed
-		// 8 m in front of the model start; choosing off clears it; the menu closes to the pause menu.
+		// 8 m in front of the model start; choosing off clears it; the layout dialog closes; the menu closes to the pause menu.
 		[Fact]
 		public void ChosenConeLayoutIsPlacedInFrontOfTheStart()
 		{
 			ApplicationManager app = Booted.app;
 			TrainingMenu menu = TrainingMenuInFlight(app);
 			Booted.Click(menu, "ConeLayout");
-			Dropdown cones = menu.transform.root.GetComponentsInChildren<ConeModes>().Single().transform.Find("Cones").GetComponent<Dropdown>();
+			ConeModes layout = menu.transform.root.GetComponentsInChildren<ConeModes>().Single();
+			Assert.True(layout.dialog.visible);
+			Dropdown cones = layout.transform.Find("Cones").GetComponent<Dropdown>();
 			cones.value = 1;
 			FrameLoop.Step();
 			Assert.Equal("S", db.GetStateValue("cone_layout"));
@@ -462,6 +464,8 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			FrameLoop.Step();
 			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Cone>());
+			Booted.Click(layout, "Close");
+			Assert.True(Booted.RunUntil(() => !layout.dialog.visible, 60));
 			// The menu's Close goes back to the pause menu.
 			Booted.Click(menu, "Close");
 			Assert.True(Booted.RunUntil(() => !menu.dialog.visible && UIManager.instance.startMenu.dialog.visible, 60));
