@@ -168,7 +168,6 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			SceneEditorManager editor = SceneEditorManager.instance;
-			editor.sceneFilePath = string.Empty;
 			Home(app);
 			Booted.StartMenu("Sceneries");
 			ScenerySelector selector = UIManager.instance.scenerySelector;
@@ -266,7 +265,22 @@ namespace Weldetro.Tests
 			scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(file));
 			Assert.Single(scene.terrain);
 			Assert.Equal(new[] { new Vector3(3, 0, 4), new Vector3(5, 0, 6) }, scene.misc.Where(o => o.resourceName == "Gate").Select(o => o.worldTransform.position));
-			editor.sceneFilePath = string.Empty;
+
+			// Left, then a new custom scene: it holds only the editor's own objects, once each, and its Save asks for a file.
+			Home(app);
+			Booted.StartMenu("Sceneries");
+			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
+			FrameLoop.Step();
+			Booted.Click(selector, "ScenerySelect/Custom");
+			Booted.Click(selector, "Custom/New");
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "SceneEditor", 1200));
+			Booted.Click(gui, "Save");
+			Assert.Equal((true, FileBrowserDialog.Mode.Save), (browser.dialog.visible, browser.mode));
+			files.FileName = "new.scene";
+			Booted.Click(browser, "SaveButtons/Save");
+			scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(Path.Combine(Booted.folder, "Docs", "Exports", "new.scene")));
+			Assert.Empty(scene.terrain);
+			Assert.Equal(new[] { "", "", "", "" }, scene.misc.Select(o => o.resourceName)); // camera, cursor, physics plane, light
 		}
 
 		// A terrain layer's splat weight is a smoothed box: none outside its slope range, full inside it.
@@ -434,14 +448,16 @@ namespace Weldetro.Tests
 		}
 
 		// Job 33: a cone layout chosen in the training menu's dropdown is stored and, with the model's reset, placed
-		// 8 m in front of the model start; choosing off clears it; the menu closes to the pause menu.
+		// 8 m in front of the model start; choosing off clears it; the layout dialog closes; the menu closes to the pause menu.
 		[Fact]
 		public void ChosenConeLayoutIsPlacedInFrontOfTheStart()
 		{
 			ApplicationManager app = Booted.app;
 			TrainingMenu menu = TrainingMenuInFlight(app);
 			Booted.Click(menu, "ConeLayout");
-			Dropdown cones = menu.transform.root.GetComponentsInChildren<ConeModes>().Single().transform.Find("Cones").GetComponent<Dropdown>();
+			ConeModes layout = menu.transform.root.GetComponentsInChildren<ConeModes>().Single();
+			Assert.True(layout.dialog.visible);
+			Dropdown cones = layout.transform.Find("Cones").GetComponent<Dropdown>();
 			cones.value = 1;
 			FrameLoop.Step();
 			Assert.Equal("S", db.GetStateValue("cone_layout"));
@@ -451,6 +467,8 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			FrameLoop.Step();
 			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Cone>());
+			Booted.Click(layout, "Close");
+			Assert.True(Booted.RunUntil(() => !layout.dialog.visible, 60));
 			// The menu's Close goes back to the pause menu.
 			Booted.Click(menu, "Close");
 			Assert.True(Booted.RunUntil(() => !menu.dialog.visible && UIManager.instance.startMenu.dialog.visible, 60));
@@ -842,8 +860,10 @@ namespace Weldetro.Tests
 			PhotonPlayer host = PhotonNetwork.ConnectRemotePlayer("Host", "host-room",
 				new RoomOptions { MaxPlayers = 4, CustomRoomProperties = props, CustomRoomPropertiesForLobby = new[] { "id", "type", "name", "scenery", "sceneryId", "canJoin" } });
 
-			Assert.True(Booted.RunUntil(() => menu.m_Content.GetComponentsInChildren<OnlineMenuSessionItem>().Length == 1, 400));
-			OnlineMenuSessionItem row = menu.m_Content.GetComponentInChildren<OnlineMenuSessionItem>();
+			// (Listed among the sessions that other tests' players still host.)
+			OnlineMenuSessionItem Row() => menu.m_Content.GetComponentsInChildren<OnlineMenuSessionItem>().FirstOrDefault(r => r.m_NameText.text == "Host's field");
+			Assert.True(Booted.RunUntil(() => Row(), 400));
+			OnlineMenuSessionItem row = Row();
 			Assert.Equal(("Host's field", "Field", "1"), (row.m_NameText.text, row.m_SceneryText.text, row.m_PlayersText.text));
 			Booted.Click(row);
 			Booted.Click(menu, "JoinSession");
@@ -860,6 +880,13 @@ namespace Weldetro.Tests
 			PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "scenery", "Circuit" }, { "sceneryId", 18 } });
 			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "Circuit", 3000));
 			Leave();
+			// The host's session outlives the guest's leaving: the list, built again, holds it (the lobby's connection ends with the test).
+			menu = Online();
+			Booted.Click(menu, "Join");
+			Assert.True(Booted.RunUntil(() => !row && Row(), 400));
+			Booted.Click(menu, "Close");
+			PhotonNetwork.Disconnect();
+			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.isConnected, 600));
 		}
 
 		// Job 36: the scenery the host chooses in a session (the selector from the quick menu) is the room's.
