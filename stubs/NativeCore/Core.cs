@@ -255,7 +255,11 @@ namespace NativeCore
 				break;
 			case "toggleCanopyVisibility":
 				// The model's canopy hidden or shown again, as the model reads it back.
-				CoreWorld.ToggleCanopies();
+				CoreWorld.ShowCanopies(null);
+				break;
+			case "setCanopyVisibility":
+				// The component selector's canopy switch: the canopy shown ("true") or hidden.
+				CoreWorld.ShowCanopies(data.arg1 == "true");
 				break;
 			case "updateResponseMode":
 				// The flybarless gyro's response mode applied (arg2, from 1; a pick alone sends only its name) is

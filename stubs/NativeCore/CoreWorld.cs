@@ -48,7 +48,7 @@ namespace NativeCore
 		// Whether the game asked for the pitch gauges to be shown (showPitchGauge), and the model's gauges (by scene node).
 		static bool s_PitchGaugeShown;
 		static readonly List<int> s_PitchGauges = new List<int>();
-		// The model's canopies (its parts of config type WBcanopy, by scene node), hidden or shown by toggleCanopyVisibility.
+		// The model's canopies (its parts of config type WBcanopy, by scene node), hidden or shown by toggleCanopyVisibility and setCanopyVisibility.
 		static readonly List<int> s_Canopies = new List<int>();
 		// The reference model of the model flown, whose joints the model editor reloads.
 		static int s_ReferenceId;
@@ -171,14 +171,14 @@ namespace NativeCore
 		}
 
 		/// <summary>
-		/// The model's canopies hidden if shown, shown if hidden.
+		/// The model's canopies shown or hidden (as given, else hidden if shown and shown if hidden).
 		/// </summary>
-		internal static void ToggleCanopies()
+		internal static void ShowCanopies(bool? visible)
 		{
 			foreach (int id in s_Canopies)
 			{
 				WeldetroComponentData data = components[id];
-				data.isVisible = 1 - data.isVisible;
+				data.isVisible = visible.HasValue ? (visible.Value ? 1 : 0) : 1 - data.isVisible;
 				components[id] = data;
 			}
 		}

@@ -990,6 +990,9 @@ public static class PhotonNetwork
 		}
 		foreach (NetworkObject obj in left.objects)
 			obj.copies.Remove(s_Player);
+		// The server closes a room that its last player has left.
+		if (left.players.Count == 0)
+			s_ServerRooms.Remove(left.Name);
 		SendMonoMessage("OnLeftRoom");
 	}
 

@@ -844,6 +844,14 @@ namespace Weldetro.Tests
 			region.value = 1;
 			Assert.Equal((1, 1), (MultiplayerConnector.region, PlayerPrefs.GetInt("MultiplayerRegion")));
 			region.value = 0;
+			// The session its last player left is closed: the join panel's list no longer holds it.
+			menu = Online();
+			Booted.Click(menu, "Join");
+			Booted.RunUntil(() => false, 30);
+			Assert.DoesNotContain(menu.m_Content.GetComponentsInChildren<OnlineMenuSessionItem>(), r => r.m_NameText.text == "Evening hover");
+			Booted.Click(menu, "Close");
+			PhotonNetwork.Disconnect();
+			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.isConnected, 600));
 		}
 
 		// Job 36: a session another player opened is listed in the online menu's join panel and joined from it in flight over another

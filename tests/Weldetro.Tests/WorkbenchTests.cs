@@ -251,6 +251,13 @@ namespace Weldetro.Tests
 			Select<ComponentConfigCanopy>("Canopy");
 			Booted.Click(config, "Buttons/ApplyAndCancel/Cancel");
 			Assert.True(Booted.RunUntil(() => !config.dialog.visible && ui.componentSelector.dialog.visible, 10));
+			// The component selector's canopy switch shows or hides the canopy as it is set.
+			SettingsSwitch canopySwitch = Booted.Get<SettingsSwitch>(ui.componentSelector.modelPanels[0], "m_CanopyToggleSwitch");
+			for (int i = 0; i < 2; i++)
+			{
+				Booted.Click(ui.componentSelector.modelPanels[0], "Canopy/Button");
+				Assert.True(Booted.RunUntil(() => canopyNode.activeSelf == canopySwitch.isOn, 10));
+			}
 
 			// The selector lists no servo horn: a click on it picks it (the selection buffer's pick followed by hand).
 			GameObject horn = app.modelController.modelAvatar.transform.Find("ServoHorn").gameObject;
