@@ -31,6 +31,7 @@ public static partial class Boot
 		TxButton(config.gameObject, "Close", config.ClickClose);
 		Set(config, "m_InputWizard", InputWizard(config));
 		VirtualTxPanels(s_UI.virtualTransmitter);
+		VisualTxWindows(s_UI.visualTransmitterDialog);
 		IndicatorPanels(s_UI.switchIndicators);
 		// The start menu's buttons for the input configuration and the set-up wizard (the UI state manager's handlers).
 		UIStateManager states = BootManager<UIStateManager>();
@@ -125,7 +126,7 @@ public static partial class Boot
 
 	// A set-up wizard (UIManager's, shown on the first run and from the start menu; the transmitters tab's and the input
 	// wizard's own): language (which it shows the UI in at once) and flybarless response on its first page, transmitter
-	// make, adapter and device on its second; its close button, and the button sets that its pages show: next on the
+	// make, mode, adapter and device on its second; its close button, and the button sets that its pages show: next on the
 	// first, previous and next on one between, previous and finish on the last.
 	static SetupWizardDialog SetupWizard(GameObject parent)
 	{
@@ -141,6 +142,7 @@ public static partial class Boot
 		Set(wizard, "m_LanguageDropDown", language);
 		Set(wizard, "m_FlybarlessSettingDropDown", TxDropDown(first, "Flybarless"));
 		Set(wizard, "m_TxMakeDropDown", TxDropDown(second, "Make"));
+		Set(wizard, "m_TxModeDropDown", TxDropDown(second, "TxMode"));
 		Set(wizard, "m_AdapterDropDown", TxDropDown(second, "Adapter"));
 		Dropdown devices = TxDropDown(second, "Devices");
 		devices.onValueChanged.AddListener(wizard.OnDeviceDropDown);
@@ -261,7 +263,7 @@ public static partial class Boot
 	}
 
 	// A switch function row: its controls (the first one in place, more made from the control prefab), the add button
-	// and reverse switch joined to the row's handlers, its label and background.
+	// and reverse switch joined to the row's handlers, its label, position and background.
 	static GameObject FunctionRowPrefab()
 	{
 		ChannelAssignItem item = Child<ChannelAssignItem>(s_Prefabs, "ChannelAssignItem");
@@ -272,12 +274,14 @@ public static partial class Boot
 		TxButton(item.gameObject, "Add", item.OnClickAddChannelControl);
 		Set(item, "m_Reverse", Switch(item.gameObject, "Reverse", item.OnReverseClick));
 		item.functionText = Child<Text>(item.gameObject, "Label");
+		item.positionText = Child<Text>(item.gameObject, "Position");
 		item.bgImage = item.gameObject.AddComponent<Image>();
 		return item.gameObject;
 	}
 
-	// A switch function's control: its channel (drop-down, step, assign and unassign buttons), range (0 to 1, the two handles'
-	// sliders), reverse and toggle mode, delete button and the background that lights while it is on.
+	// A switch function's control: its channel (drop-down, step, assign and unassign buttons) and the text that shows it,
+	// range (0 to 1, the two handles' sliders), live position (-0.8 to 0.8, as the control clamps it), reverse and toggle
+	// mode, delete button and the background that lights while it is on.
 	static ChannelAssignControl ChannelControl(GameObject go)
 	{
 		ChannelAssignControl control = go.AddComponent<ChannelAssignControl>();
@@ -294,6 +298,11 @@ public static partial class Boot
 		}
 		Set(range, "m_FillArea", Child(range.gameObject, "Fill", typeof(RectTransform)).GetComponent<RectTransform>());
 		control.minMaxSlider = range;
+		Set(control, "m_InputText", Child<Text>(go, "InputText"));
+		Slider position = Child<Slider>(go, "Position");
+		position.minValue = -0.8f;
+		position.maxValue = 0.8f;
+		Set(control, "m_PositionSlider", position);
 		control.reverse = Switch(go, "Reverse", null);
 		Set(control, "m_ToggleMode", Switch(go, "ToggleMode", control.OnClickToggleMode));
 		Dropdown channel = TxDropDown(go, "Channel");
@@ -414,19 +423,17 @@ public static partial class Boot
 		Set(retracts, "m_DropdownList", new List<SettingsDropDown> { gear });
 
 		// General: the sticks' live positions (the eight functions, -125 to 125), the transmitter mode (stored 1-based) and
-		// a trim per stick, stepped by its buttons (the panel then stores every trim).
+		// a trim per stick (the sticks' channels, not pitch), stepped by its buttons (the panel then stores every trim).
 		VtxGeneralPanel general = Child<VtxGeneralPanel>(vtx.gameObject, "General");
 		List<SettingsSlider> inputs = new List<SettingsSlider>();
 		foreach (string function in new[] { "Throttle", "Rudder", "Elevator", "Aileron", "Gyro", "Collective", "Aux2", "Aux3" })
 			inputs.Add(Slider(general.gameObject, function, -125f, 125f, null));
 		Set(general, "m_InputSliders", inputs.ToArray());
-		Dropdown mode = TxDropDown(general.gameObject, "TxMode");
-		for (int i = 1; i <= 4; i++)
-			mode.options.Add(new Dropdown.OptionData("Mode " + i));
+		Dropdown mode = TxModes(general.gameObject);
 		UnityEventTools.AddPersistentListener(mode.onValueChanged, general.OnTxModeValueChanged);
 		Set(general, "m_TxTypeDropdown", mode);
 		List<TrimButtons> trimButtons = new List<TrimButtons>();
-		foreach (string channel in new[] { "thr", "ail", "ele", "rud" })
+		foreach (string channel in channels[..4])
 		{
 			TrimButtons trim = Child<TrimButtons>(general.gameObject, channel + "_trim");
 			trim.data = trim.name;
@@ -503,7 +510,47 @@ public static partial class Boot
 		indicators.m_CarPanel = Child<SwitchIndicatorsPanel>(indicators.gameObject, "Car");
 	}
 
-	// A button joined to its handler (on a prefab, its copies keep the call).
+	// The on-screen transmitter's four windows (the first always shown, with the dialog's transmitter), each with its close
+	// and settings buttons, and the settings that its settings button shows: a tab per window, with the switch that shows
+	// the window and its mode, stored by window.
+	static void VisualTxWindows(VisualTransmitterDialog dialog)
+	{
+		VisualTransmitterSettings settings = Child<VisualTransmitterSettings>(dialog.gameObject, "Settings");
+		settings.gameObject.SetActive(false);
+		TxButton(settings.gameObject, "Close", settings.CloseWindow);
+		List<VisualTransmitterWindow> windows = new List<VisualTransmitterWindow>();
+		List<GameObject> tabs = new List<GameObject>();
+		for (int i = 0; i < 4; i++)
+		{
+			VisualTransmitterWindow window = Child<VisualTransmitterWindow>(dialog.gameObject, "Window" + i);
+			window.visualTransmitterDialog = dialog;
+			window.transmitter = VisualTransmitter(window.gameObject);
+			TxButton(window.gameObject, "Close", window.CloseWindow);
+			TxButton(window.gameObject, "Settings", window.ShowSettings);
+			windows.Add(window);
+			VisualTransmitterSettingsTab tab = Child<VisualTransmitterSettingsTab>(settings.gameObject, "Window" + i);
+			tab.visualTxId = i;
+			tab.window = window;
+			tab.settingsSwitch = Switch(tab.gameObject, "Visible", tab.OnSettingsSwitch);
+			tab.dropDown = TxModes(tab.gameObject);
+			UnityEventTools.AddPersistentListener(tab.dropDown.onValueChanged, tab.OnDropdown);
+			tabs.Add(tab.gameObject);
+		}
+		TxTabs(settings.gameObject, tabs.ToArray());
+		Set(dialog, "m_Transmitter", windows[0].transmitter);
+		Set(dialog, "m_Windows", windows);
+		dialog.settings = settings;
+	}
+
+	// A transmitter mode drop-down, offering the application's modes.
+	static Dropdown TxModes(GameObject parent)
+	{
+		Dropdown mode = TxDropDown(parent, "TxMode");
+		foreach (weldetro.json.option option in s_App.txModeOptions)
+			mode.options.Add(new Dropdown.OptionData(option.text));
+		return mode;
+	}
+
 	// A wizard's button sets, which it shows by its page (FBWizardBase): next on the first page; previous, skip (where the
 	// wizard skips pages) and next between; previous and finish on the last.
 	static void WizardButtons(PRIBETRO.FBWizardBase wizard, GameObject buttons, bool skip = false)
@@ -521,6 +568,7 @@ public static partial class Boot
 		wizard.lastPageButtons = last;
 	}
 
+	// A button joined to its handler (on a prefab, its copies keep the call).
 	static Button TxButton(GameObject parent, string name, UnityEngine.Events.UnityAction handler)
 	{
 		Button button = Child<Button>(parent, name);

@@ -80,16 +80,12 @@ CREATE TABLE options (
 -- not reversed. Function names per type are the code's channel lists (Transmitter
 -- spektrumChannelNames, spektrumChannelPlaneNames); drones fly on the four sticks and cars on
 -- throttle and steering (ApplicationManager.UpdateRxmapData keeps only those two mapped).
--- The switch functions (type misc) are added by the code itself (WeldetroInputManager); a helicopter's rpm
--- switches, which the functions tab reads and writes by name, follow its eleven channels (12 to 14, as the
--- code numbers them among the switch functions).
+-- The switch functions (type misc) are added by the code itself (WeldetroInputManager).
 INSERT INTO rx_map (channel, value, type, cmap, reverse, emulation)
 SELECT f.column1, f.column2, f.column3, f.column1 - 1, 'false', m.column1
 FROM (VALUES
 	(1, 'Throttle', 'heli'), (2, 'Aileron', 'heli'), (3, 'Elevator', 'heli'), (4, 'Rudder', 'heli'),
 	(5, 'Gyro', 'heli'), (6, 'Collective Pitch', 'heli'), (7, 'Aux2', 'heli'), (8, 'Aux3', 'heli'),
-	(9, 'Normal', 'heli'), (10, 'IdleUp', 'heli'), (11, 'ThrottleHold', 'heli'),
-	(12, 'RPM1', 'heli'), (13, 'RPM2', 'heli'), (14, 'RPM3', 'heli'),
 	(1, 'Throttle', 'plane'), (2, 'Aileron', 'plane'), (3, 'Elevator', 'plane'), (4, 'Rudder', 'plane'),
 	(5, 'Gear', 'plane'), (6, 'Flaps', 'plane'), (7, 'Aux2', 'plane'), (8, 'Aux3', 'plane'),
 	(9, 'Normal', 'plane'), (10, 'IdleUp', 'plane'), (11, 'ThrottleHold', 'plane'),
@@ -97,6 +93,16 @@ FROM (VALUES
 	(1, 'Throttle', 'car'), (2, 'Aileron', 'car')) AS f,
 	(VALUES ('Airtronics'), ('Custom'), ('FrSky'), ('Futaba'), ('Game Controller'), ('Graupner'),
 	('Hitec'), ('JR'), ('Jeti'), ('Multiplex'), ('Spektrum')) AS m;
+-- A helicopter's switch functions, each make's: the rows that the functions tab reads and writes by name (heli rows,
+-- ChannelAssignItem), one per function it lists, unassigned, in the form it saves them (CMapData JSON,
+-- ChannelAssignItem.SaveCmap; a plain number would be read as an axis). Normal, IdleUp and ThrottleHold follow the sticks'
+-- eight channels, the others take the channels the code numbers them by among the switch functions
+-- (WeldetroInputManager.UpdateFunctions).
+INSERT INTO rx_map (channel, value, type, cmap, reverse, emulation)
+SELECT f.column1, f.column2, 'heli', '{"axis":-1,"button":-1,"minRange":0.0,"maxRange":1.0,"isReversed":false,"isToggleMode":false,"controlData":[]}', 'false', m.emulation
+FROM (VALUES (9, 'Normal'), (10, 'IdleUp'), (11, 'ThrottleHold'), (12, 'RPM1'), (13, 'RPM2'), (14, 'RPM3'),
+	(19, 'GroundLight'), (20, 'BailOut'), (23, 'DualRates'), (24, 'Weapons')) AS f,
+	(SELECT DISTINCT emulation FROM rx_map) AS m;
 
 -- The hangar's shipped model (Resources/data/Model/Heli.json, reference id 3912, the model a first run gives the
 -- pilot: DatabaseManager.UpdateDatabaseLevel, SetupWizardDialog): its configured_models row, under the

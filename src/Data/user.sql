@@ -62,15 +62,20 @@ INSERT INTO settings (param, value) VALUES ('firstrun', 'true');
 INSERT INTO settings (param, value) VALUES ('ui_visibility_state', '{"bHudVisible":false,"bVisualTxVisible":false}');
 
 -- The transmitter map of the default make (Spektrum, ApplicationManager.UpdateRxmapData) that a new install flies with:
--- its helicopter and plane rows as refdb.rx_map has them (reference.sql); the program adds the drone, car and switch
--- rows itself when they are missing (UpdateRxmapData), but not these.
+-- its helicopter (with its switch functions) and plane rows as refdb.rx_map has them (reference.sql); the program adds
+-- the drone, car and switch rows itself when they are missing (UpdateRxmapData), but not these.
 INSERT INTO rx_map (channel, value, type, cmap, reverse, emulation)
 SELECT column1, column2, column3, column1 - 1, 'false', 'Spektrum'
 FROM (VALUES
 	(1, 'Throttle', 'heli'), (2, 'Aileron', 'heli'), (3, 'Elevator', 'heli'), (4, 'Rudder', 'heli'),
 	(5, 'Gyro', 'heli'), (6, 'Collective Pitch', 'heli'), (7, 'Aux2', 'heli'), (8, 'Aux3', 'heli'),
-	(9, 'Normal', 'heli'), (10, 'IdleUp', 'heli'), (11, 'ThrottleHold', 'heli'),
-	(12, 'RPM1', 'heli'), (13, 'RPM2', 'heli'), (14, 'RPM3', 'heli'),
 	(1, 'Throttle', 'plane'), (2, 'Aileron', 'plane'), (3, 'Elevator', 'plane'), (4, 'Rudder', 'plane'),
 	(5, 'Gear', 'plane'), (6, 'Flaps', 'plane'), (7, 'Aux2', 'plane'), (8, 'Aux3', 'plane'),
 	(9, 'Normal', 'plane'), (10, 'IdleUp', 'plane'), (11, 'ThrottleHold', 'plane'));
+INSERT INTO rx_map (channel, value, type, cmap, reverse, emulation)
+SELECT column1, column2, 'heli', '{"axis":-1,"button":-1,"minRange":0.0,"maxRange":1.0,"isReversed":false,"isToggleMode":false,"controlData":[]}', 'false', 'Spektrum'
+FROM (VALUES (9, 'Normal'), (10, 'IdleUp'), (11, 'ThrottleHold'), (12, 'RPM1'), (13, 'RPM2'), (14, 'RPM3'),
+	(19, 'GroundLight'), (20, 'BailOut'), (23, 'DualRates'), (24, 'Weapons'));
+-- The input settings for that make, which the input code reads at start (WeldetroInputManager, Transmitter's default
+-- profile): the make, and the adapter the set-up wizard offers first (a game controller).
+INSERT INTO settings (param, value) VALUES ('txmake', 'Spektrum'), ('adapter_mode', 'gamepad');

@@ -286,8 +286,9 @@ namespace Weldetro.Tests
 			Tab("Settings");
 			var panel = config.GetComponentInChildren<TxDevicePanel>();
 			Dropdown make = In<Dropdown>(panel, "Make"), adapter = In<Dropdown>(panel, "Adapter"), devices = In<Dropdown>(panel, "Devices");
-			// The panel's default (the 11th make) is set, then the stored make shown.
+			// The panel's default (the 11th make) is set, then the stored make shown; every make is named.
 			Assert.Equal("Graupner", make.captionText.text);
+			Assert.DoesNotContain(make.options, o => o.text == "");
 			make.value = Booted.app.GetTxMakes().IndexOf("Multiplex");
 			adapter.value = 1;
 			Assert.Equal("vbar", tx.currentProfile.adapterMode);
@@ -422,9 +423,10 @@ namespace Weldetro.Tests
 			Drop(profile);
 		}
 
-		// Job 17: the functions tab (its rows labelled by the panel's set-up): a switch function with two controls, a range
-		// and toggle mode, kept as cmap JSON, flown by the core as saved, and read back; the row's reverse switch; an rpm
-		// switch assigned and unassigned, then assigned by pressing the device's button.
+		// Job 17: the functions tab (its rows labelled by the panel's set-up): a switch function, shipped unassigned, with two
+		// controls, a range and toggle mode, kept as cmap JSON, flown by the core as saved, and read back; its live position;
+		// the row's reverse switch; an rpm switch assigned and unassigned, then assigned by pressing the device's button; dual
+		// rates on a button, which the core's dual rate then follows.
 		[Fact]
 		public void SwitchFunctionControlsAreSavedAsCmapAndReadBack()
 		{
@@ -437,11 +439,17 @@ namespace Weldetro.Tests
 			var controls = Booted.Get<GameObject>(item, "m_ChannelAssignControls");
 			var first = controls.GetComponentInChildren<ChannelAssignControl>();
 			Assert.Equal(1f, first.minMaxSlider.maxValue);
-			Booted.Click(first, "Next");
+			FrameLoop.Step();
+			Assert.Equal("Not Assigned", In<Text>(first, "InputText").text);
+			In<Dropdown>(first, "Channel").value = 2 + 1;
 			Booted.Click(In<SettingsSwitch>(first, "ToggleMode"), "Button");
 			// In its range (the axes centred), the toggled control lights its background.
 			FrameLoop.Step();
 			Assert.Equal((Color)first.highlightColour, first.GetComponent<Image>().color);
+			// The row shows, while it has one control, its axis's position (clamped to 0.8, shown as 100).
+			stick.SetAxisRaw(1, 1f);
+			Assert.True(Booted.RunUntil(() => In<Slider>(first, "Position").value == 0.8f));
+			Assert.Equal("100", item.positionText.text);
 			Booted.Click(item, "Add");
 			var second = controls.GetComponentsInChildren<ChannelAssignControl>()[1];
 			In<Slider>(second, "Min").value = 0.4f;
@@ -450,7 +458,7 @@ namespace Weldetro.Tests
 			Booted.Click(second, "Next");
 			Assert.NotEqual(first.cmap, second.cmap);
 			var saved = JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value='ThrottleHold' and type='heli'"));
-			Assert.Equal(first.cmap, saved.axis);
+			Assert.Equal(1, saved.axis);
 			Assert.True(saved.isToggleMode);
 			Assert.Equal(0.4f, saved.controlData.Single().minRange);
 			// The core read the map after it was saved: channel 11 (ThrottleHold) on the first control's axis, not the second's.
@@ -467,8 +475,8 @@ namespace Weldetro.Tests
 			UnityEngine.Object.DestroyImmediate(reread[1].gameObject);
 			// The rpm switches (rpm mode, the ESC switch off) have their rows too.
 			var rpm = config.GetComponentsInChildren<ChannelAssignItem>().First(i => i.function == "RPM2").GetComponentInChildren<ChannelAssignControl>();
-			Booted.Click(rpm, "Next");
-			Assert.Equal(rpm.cmap, JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value='RPM2' and type='heli'")).axis);
+			In<Dropdown>(rpm, "Channel").value = 2 + 4;
+			Assert.Equal(4, JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value='RPM2' and type='heli'")).axis);
 			// Unassign leaves it on no channel.
 			Booted.Click(rpm, "Unassign");
 			Assert.Equal(-1, JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value='RPM2' and type='heli'")).axis);
@@ -478,7 +486,21 @@ namespace Weldetro.Tests
 			stick.SetButton(3, true);
 			Assert.True(Booted.RunUntil(() => !rpm.isAssigning));
 			Assert.Equal(3, JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value='RPM2' and type='heli'")).button);
+			Assert.Equal("Button 3", In<Text>(rpm, "InputText").text);
+			// Dual rates on the fifth button, on while it is pressed (the upper half of the range).
+			var dualRates = config.GetComponentsInChildren<ChannelAssignItem>().First(i => i.function == "DualRates").GetComponentInChildren<ChannelAssignControl>();
+			In<Slider>(dualRates, "Min").value = 0.5f;
+			Booted.Click(dualRates, "Assign");
+			FrameLoop.Step();
+			stick.SetButton(4, true);
+			Assert.True(Booted.RunUntil(() => !dualRates.isAssigning));
+			Assert.Equal(4, JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value='DualRates' and type='heli'")).button);
 			Close();
+			foreach (bool pressed in new[] { false, true, false })
+			{
+				stick.SetButton(4, pressed);
+				Assert.True(Booted.RunUntil(() => Booted.app.weldetroState.switchIndicatorsData.dualRate == (pressed ? 1 : 0)));
+			}
 			Unplug(stick);
 			Drop(profile);
 		}
@@ -585,9 +607,10 @@ namespace Weldetro.Tests
 			}
 		}
 
-		// Job 19: the first-run set-up wizard shows on the start menu of a new install; opened again from the start menu's
+		// Job 19: the first-run set-up wizard shows on the start menu of a new install, offering the shipped make; with it
+		// closed, the device chosen on the settings tab is read. Opened again from the start menu's
 		// button, a language picked translates the UI, its Next shows the transmitter page (Previous goes back), and finish
-		// stores the choices. The first run gave the one default model: the finish gives none, nor a profile (the
+		// stores the choices (the mode in its data). The first run gave the one default model: the finish gives none, nor a profile (the
 		// transmitters tab, shown before, has its own set-up wizard). Starts the program afresh and leaves it to be started
 		// afresh.
 		[Fact]
@@ -599,10 +622,21 @@ namespace Weldetro.Tests
 				var app = Booted.app;
 				var wizard = UIManager.instance.setupWizard;
 				Assert.True(wizard.gameObject.activeInHierarchy);
+				// It offers the shipped make and the second mode.
+				Assert.Equal("Spektrum", In<Dropdown>(wizard, "Make").captionText.text);
+				Assert.Equal("Mode 2", In<Dropdown>(wizard, "TxMode").captionText.text);
 				Booted.Click(wizard, "Buttons/Close");
 				Assert.False(wizard.gameObject.activeSelf);
-				Joystick stick = ReInput.controllers.AddJoystick("Wizard Radio", 8, 8);
-				TransmittersTab();
+				// With the wizard closed, a device chosen on the settings tab is read (the shipped adapter).
+				Joystick spare = ReInput.controllers.AddJoystick("Spare Radio", 8, 8), stick = ReInput.controllers.AddJoystick("Wizard Radio", 8, 8);
+				Open();
+				Tab("Settings");
+				Dropdown device = In<Dropdown>(config.GetComponentInChildren<TxDevicePanel>(), "Devices");
+				device.value = device.options.FindIndex(o => o.text == "Wizard Radio");
+				stick.SetAxisRaw(0, 0.5f);
+				Assert.True(Booted.RunUntil(() => Math.Abs(app.weldetroState.playerInputState.rawAxes[0] - 0.5f) < 1e-4f));
+				ReInput.controllers.RemoveJoystick(spare);
+				Tab("Transmitters");
 				Close();
 				int profiles = tx.transmitterProfiles.Profiles.Count;
 				Booted.StartMenu("SetupWizard");
@@ -617,6 +651,7 @@ namespace Weldetro.Tests
 				Assert.False(In<Dropdown>(wizard, "Make").gameObject.activeInHierarchy);
 				NextPage(wizard);
 				In<Dropdown>(wizard, "Make").value = app.GetTxMakes().IndexOf("Futaba");
+				In<Dropdown>(wizard, "TxMode").value = 0;
 				Dropdown devices = In<Dropdown>(wizard, "Devices");
 				devices.value = devices.options.FindIndex(o => o.text == "Wizard Radio");
 				Booted.Click(wizard, "Buttons/Last/Finish");
@@ -627,6 +662,7 @@ namespace Weldetro.Tests
 				Assert.Equal("Wizard Radio", db.GetSetting("selectedJoystick"));
 				Assert.Equal("gamepad", db.GetSetting("adapter_mode"));
 				Assert.Contains("Futaba", PlayerPrefs.GetString("setup_wizard_data"));
+				Assert.Equal("1", JsonUtility.FromJson<weldetro.json.setup_wizard_data>(PlayerPrefs.GetString("setup_wizard_data")).txMode);
 				Assert.Equal("1", Booted.Value("select count(*) from configured_models where ref_model_row_id = 3912"));
 				Assert.Equal(profiles, tx.transmitterProfiles.Profiles.Count);
 				// The input configuration's wizard button shows the input wizard: its own set-up wizard, whose finish saves
@@ -668,7 +704,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 20: the visual transmitter's sticks follow the joystick through the channel map (mode 2: throttle and rudder on
-		// the left stick, elevator and aileron on the right; the horizontal ones drawn negated).
+		// the left stick, elevator and aileron on the right; the horizontal ones drawn negated). Its settings, shown by its
+		// window's button, set its mode (mode 1: throttle and elevator swapped) and show a second window.
 		[Fact]
 		public void VisualTransmitterSticksFollowTheMappedAxes()
 		{
@@ -681,18 +718,37 @@ namespace Weldetro.Tests
 			var visualTx = Booted.Get<Transmitter2d>(UIManager.instance.visualTransmitterDialog, "m_Transmitter");
 			RectTransform left = visualTx.leftStick.GetComponent<RectTransform>(), right = visualTx.rightStick.GetComponent<RectTransform>();
 			Assert.True(Booted.RunUntil(() => left.anchoredPosition == new Vector2(-0.4f, 0.5f) && right.anchoredPosition == new Vector2(0.25f, 0.75f)));
+			var dialog = UIManager.instance.visualTransmitterDialog;
+			var windows = Booted.Get<System.Collections.Generic.List<VisualTransmitterWindow>>(dialog, "m_Windows");
+			Booted.Click(windows[0], "Settings");
+			Assert.True(dialog.settings.gameObject.activeSelf);
+			var tabs = dialog.settings.gameObject.GetComponentsInChildren<VisualTransmitterSettingsTab>(true);
+			In<Dropdown>(tabs[0], "TxMode").value = 0;
+			Assert.True(Booted.RunUntil(() => left.anchoredPosition == new Vector2(-0.4f, 0.75f) && right.anchoredPosition == new Vector2(0.25f, 0.5f)));
+			Assert.Equal(1, db.GetSettingAsInt("VisualTx_0_Mode"));
+			Tab("Window1", dialog.settings);
+			Booted.Click(In<SettingsSwitch>(tabs[1], "Visible"), "Button");
+			Assert.True(windows[1].gameObject.activeSelf);
+			Booted.Click(dialog.settings, "Close");
+			Assert.False(dialog.settings.gameObject.activeSelf);
 			UIManager.instance.HandleFlightPanelAction("visual_tx", false);
 			Unplug(stick);
 			Drop(profile);
 		}
 
-		// Job 20: at the workbench the switch lights show normal mode (norm/idle) or rpm mode as the ESC switch of the functions tab
-		// told the core. Leaves the program to be started afresh.
+		// Job 20: after a new install's first-run wizard, at the workbench the switch lights show normal mode (norm/idle) or rpm
+		// mode as the ESC switch of the functions tab told the core; the hold, shipped unassigned, stays so and its light off.
+		// Starts the program afresh and leaves it to be started afresh.
 		[Fact]
 		public void SwitchIndicatorsFollowTheEscModeOfTheFunctionsTab()
 		{
 			try
 			{
+				FrameLoop.Reset();
+				Assert.NotNull(Booted.app);
+				var wizard = UIManager.instance.setupWizard;
+				NextPage(wizard);
+				Booted.Click(wizard, "Buttons/Last/Finish");
 				Booted.PickModel("Heli", "Lights Heli");
 				var lights = UIManager.instance.switchIndicators.m_HeliPanel;
 				foreach (bool on in new[] { true, false })
@@ -706,6 +762,11 @@ namespace Weldetro.Tests
 					Close();
 					Assert.True(Booted.RunUntil(() => lights.isActiveAndEnabled && lights.normalMode == on));
 				}
+				var hold = JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value='ThrottleHold' and type='heli'"));
+				Assert.Equal((-1, -1), (hold.axis, hold.button));
+				float later = Time.time + 0.5f;
+				Booted.RunUntil(() => Time.time > later, 100000);
+				Assert.NotEqual(SwitchIndicators.IndicatorStates.IND_RED, Booted.Get<SwitchIndicator>(lights, "m_Hold").state);
 			}
 			finally
 			{
