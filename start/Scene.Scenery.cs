@@ -86,9 +86,9 @@ public static partial class Boot
 		return coneGroup;
 	}
 
-	// The scenery selector: its icon prefab (label, thumbnail, the highlight of the chosen scenery, its button joined to it), the built-in grid, the custom and online
-	// panels, the scenery and race panels, the scenery panel's filter buttons, the custom panel's new and edit buttons, the
-	// select and close buttons.
+	// The scenery selector: its icon prefab (label, thumbnail, the highlight of the chosen scenery, its button joined to
+	// it), the built-in grid, the custom and online panels, the scenery and race panels, the scenery panel's filter
+	// buttons, the custom panel's new and edit buttons, the select and close buttons.
 	static void ScenerySelectorDialog(ScenerySelector selector)
 	{
 		GameObject d = selector.gameObject;
@@ -169,8 +169,9 @@ public static partial class Boot
 		OpenButton(opener, "SceneryColour", colour);
 	}
 
-	// The scene editor's prefabs (cursor, directional light, physics plane, terrain), its terrain
-	// manager and the objects it places; its window's top bar (load, save, generate and destroy terrain), play and edit buttons, object panel and selector (with its close).
+	// The scene editor's prefabs (cursor, directional light, physics plane, terrain), its terrain manager and the objects
+	// it places; its window's top bar (load, save, generate and destroy terrain), play and edit buttons, object panel and
+	// selector (with its close).
 	static void SceneEditor(SceneEditorManager editor)
 	{
 		Set(editor, "m_DefaultCursorPrefab", Child(s_Prefabs, "Cursor"));
@@ -309,7 +310,7 @@ public static partial class Boot
 
 	// Training: the exercises (each with its hover and model spot prefabs) that the manager instantiates, the
 	// training menu's hover and follow panels (on tabs) with their mode buttons and start buttons, its close button, its
-	// settings, the cone layout dropdown and the HUD's progress pie chart.
+	// settings, the cone layout dialog (its dropdown and close button) and the HUD's progress pie chart.
 	static void Training(TrainingManager training)
 	{
 		HoverSpot hoverSpot = Child(s_Prefabs, "HoverSpot").AddComponent<HoverSpot>();
@@ -357,6 +358,7 @@ public static partial class Boot
 			dropdown.options.Add(new Dropdown.OptionData(option));
 		dropdown.onValueChanged.AddListener(cones.OnConeDropdownValueChanged);
 		Set(cones, "m_ConeDropdown", dropdown);
+		Child<Button>(cones.gameObject, "Close").onClick.AddListener(cones.ClickClose);
 
 		TrainingHud hud = s_UI.trainingHud;
 		ProgressPieChart pie = Child<ProgressPieChart>(hud.gameObject, "Progress");
@@ -391,8 +393,6 @@ public static partial class Boot
 		view.viewID = 1;
 		Set(race, "m_RaceManagerView", race.gameObject.AddComponent<RaceManagerViewPUN>());
 		view.ObservedComponents.Add(race.raceManagerView);
-		for (int i = 0; i < replay.racers.Count; i++)
-			replay.racers[i] = new ReplayManager.Racers();
 
 		// The networked pilot (a room's racer) holds them too, its race view observed by its PhotonView.
 		GameObject controller = (GameObject)Field(s_App, "m_ModelControllerPrefab").GetValue(s_App);

@@ -21,25 +21,26 @@ namespace Weldetro.Tests
 
 		static ApplicationManager app { get { return Booted.app; } }
 
-		// A model's parts as the user's tables hold them: each part's reference row and type, and the count of its
-		// applied attribs.
+		// A model's parts as the user's tables hold them (not the slots they sit in): each part's reference row and type,
+		// and the count of its applied attribs.
 		static string Parts(int modelId)
 		{
 			string query = "SELECT cm.ref_model_row_id, cm.config_type, (SELECT count(*) FROM attribs a WHERE a.configured_model_id = cm.id AND a.model_id = $id"
 				+ " AND a.applied = 'true') FROM configured_models cm WHERE cm.lft BETWEEN (SELECT lft FROM configured_models WHERE id = $id) + 1"
-				+ " AND (SELECT rght FROM configured_models WHERE id = $id) ORDER BY cm.lft";
+				+ " AND (SELECT rght FROM configured_models WHERE id = $id) AND cm.config_type IS NOT NULL ORDER BY cm.lft";
 			weldetro.json.query parts = NativeCore.CoreDatabase.Execute(query, new Dictionary<string, object> { { "$id", modelId } });
 			return string.Join("; ", parts.rows.ConvertAll(r => string.Join(",", r.fieldPairs.ConvertAll(f => f.value))));
 		}
 
 		// The Heli's parts: its pinion, servo (with its horn), governor, gyro, weight, battery, motor mount, main blades,
 		// canopy and boom.
-		const string HeliParts = "3913,WBpinion,5; 3914,WBservo,7; 3918,WBservohorn,2; 3915,WBgovernor,6; 3916,WBflybarless,14; 3917,WBweight,3; "
+		const string HeliParts = "3913,WBpinion,5; 3914,WBservo,7; 3918,WBservohorn,2; 3915,WBgovernor,6; 3916,WBflybarless,15; 3917,WBweight,3; "
 			+ "3919,WBbattery,4; 3920,WBMotorMount,3; 3921,WBmainblades,3; 3922,WBcanopy,4; 3923,WBboom,3";
 
 		// Job 21: the hangar's Heli picked from the start menu is copied into the user's models and the workbench
 		// loads the copy; My Models exports the copy, and its import opens the folder of the exports, where the file
-		// is picked and imported as a second model with the same parts.
+		// is picked and imported as a second model with the same parts and virtual transmitter settings; a file that
+		// is not a model adds nothing.
 		[Fact]
 		public void HangarModelIsCopiedAndLoadedAndMyModelsExportImportCopiesItsParts()
 		{
@@ -76,6 +77,14 @@ namespace Weldetro.Tests
 			Assert.NotEqual(copy, imported);
 			Assert.Equal("My Heli", Booted.Value("SELECT name FROM configured_models WHERE id = $0", imported));
 			Assert.Equal(Parts(copy), Parts(imported));
+			string tx = "SELECT group_concat(param || '=' || value) FROM (SELECT * FROM virtual_tx WHERE model_id = $0 ORDER BY param)";
+			Assert.Equal(95, Booted.Value(tx, copy).Split(',').Length);
+			Assert.Equal(Booted.Value(tx, copy), Booted.Value(tx, imported));
+			File.WriteAllText(browser.AddressPath + "Not a model.mxp", "Not a model");
+			Booted.Click(myModels, "Import");
+			browser.FileName = "Not a model.mxp";
+			Booted.Click(files, "OpenButtons/Open");
+			Assert.Equal(3, Booted.Icons(myModels).Count);
 			Booted.Click(hangar, "Close");
 			Assert.True(Booted.RunUntil(() => !hangar.dialog.visible, 10));
 		}
@@ -101,6 +110,7 @@ namespace Weldetro.Tests
 			Assert.NotNull(Booted.Icons(myModels).Find(i => i.configModelId == added));
 			Assert.Equal("0", Booted.Value("SELECT count(*) FROM configured_models WHERE parent_id = $0", old));
 			Assert.Equal("0", Booted.Value("SELECT count(*) FROM attribs WHERE model_id = $0", old));
+			Assert.Equal("0", Booted.Value("SELECT count(*) FROM virtual_tx WHERE model_id = $0", old));
 			Assert.Equal(HeliParts, Parts(added));
 		}
 	}

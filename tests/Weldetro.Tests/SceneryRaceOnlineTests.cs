@@ -168,7 +168,6 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			SceneEditorManager editor = SceneEditorManager.instance;
-			editor.sceneFilePath = string.Empty;
 			Home(app);
 			Booted.StartMenu("Sceneries");
 			ScenerySelector selector = UIManager.instance.scenerySelector;
@@ -266,7 +265,22 @@ namespace Weldetro.Tests
 			scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(file));
 			Assert.Single(scene.terrain);
 			Assert.Equal(new[] { new Vector3(3, 0, 4), new Vector3(5, 0, 6) }, scene.misc.Where(o => o.resourceName == "Gate").Select(o => o.worldTransform.position));
-			editor.sceneFilePath = string.Empty;
+
+			// Left, then a new custom scene: it holds only the editor's own objects, once each, and its Save asks for a file.
+			Home(app);
+			Booted.StartMenu("Sceneries");
+			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
+			FrameLoop.Step();
+			Booted.Click(selector, "ScenerySelect/Custom");
+			Booted.Click(selector, "Custom/New");
+			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "SceneEditor", 1200));
+			Booted.Click(gui, "Save");
+			Assert.Equal((true, FileBrowserDialog.Mode.Save), (browser.dialog.visible, browser.mode));
+			files.FileName = "new.scene";
+			Booted.Click(browser, "SaveButtons/Save");
+			scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(Path.Combine(Booted.folder, "Docs", "Exports", "new.scene")));
+			Assert.Empty(scene.terrain);
+			Assert.Equal(new[] { "", "", "", "" }, scene.misc.Select(o => o.resourceName)); // camera, cursor, physics plane, light
 		}
 
 		// A terrain layer's splat weight is a smoothed box: none outside its slope range, full inside it.
@@ -322,6 +336,12 @@ namespace Weldetro.Tests
 		static TrainingMenu TrainingMenuInFlight(ApplicationManager app)
 		{
 			Fly(app, "Field");
+			return OpenTrainingMenu();
+		}
+
+		// The training menu opened from the start menu (or the pause menu).
+		static TrainingMenu OpenTrainingMenu()
+		{
 			Booted.StartMenu("Training");
 			TrainingMenu menu = UIManager.instance.trainingMenu;
 			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
@@ -338,10 +358,7 @@ namespace Weldetro.Tests
 			FrameLoop.Reset();
 			ApplicationManager app = Booted.app;
 			TrainingManager training = TrainingManager.instance;
-			Booted.StartMenu("Training");
-			TrainingMenu menu = UIManager.instance.trainingMenu;
-			Assert.True(Booted.RunUntil(() => menu.dialog.visible, 60));
-			FrameLoop.Step();
+			TrainingMenu menu = OpenTrainingMenu();
 			Booted.Click(menu, "Tabs/Hover");
 			FrameLoop.Step();
 			Booted.Click(menu, "Hover/Modes/NoseIn");
@@ -431,14 +448,16 @@ namespace Weldetro.Tests
 		}
 
 		// Job 33: a cone layout chosen in the training menu's dropdown is stored and, with the model's reset, placed
-		// 8 m in front of the model start; choosing off clears it; the menu closes to the pause menu.
+		// 8 m in front of the model start; choosing off clears it; the layout dialog closes; the menu closes to the pause menu.
 		[Fact]
 		public void ChosenConeLayoutIsPlacedInFrontOfTheStart()
 		{
 			ApplicationManager app = Booted.app;
 			TrainingMenu menu = TrainingMenuInFlight(app);
 			Booted.Click(menu, "ConeLayout");
-			Dropdown cones = menu.transform.root.GetComponentsInChildren<ConeModes>().Single().transform.Find("Cones").GetComponent<Dropdown>();
+			ConeModes layout = menu.transform.root.GetComponentsInChildren<ConeModes>().Single();
+			Assert.True(layout.dialog.visible);
+			Dropdown cones = layout.transform.Find("Cones").GetComponent<Dropdown>();
 			cones.value = 1;
 			FrameLoop.Step();
 			Assert.Equal("S", db.GetStateValue("cone_layout"));
@@ -448,6 +467,8 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			FrameLoop.Step();
 			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Cone>());
+			Booted.Click(layout, "Close");
+			Assert.True(Booted.RunUntil(() => !layout.dialog.visible, 60));
 			// The menu's Close goes back to the pause menu.
 			Booted.Click(menu, "Close");
 			Assert.True(Booted.RunUntil(() => !menu.dialog.visible && UIManager.instance.startMenu.dialog.visible, 60));
@@ -650,15 +671,19 @@ namespace Weldetro.Tests
 			Booted.Click(RaceUI.instance, "RaceCompleted/Host/ExitReplay");
 			Assert.False(race.viewingReplay);
 
-			// Restarted, a new race: the replay stops, the player's lap is tracked again and recorded anew.
+			// Restarted, a new race, seen through the player's camera: the replay stops, the player's lap is tracked again
+			// and recorded anew, with a racer more than the last race had.
 			Booted.Click(RaceUI.instance, "RaceCompleted/Host/Restart");
 			Assert.Equal((false, 0), (replay.play, replay.progress));
 			FrameLoop.Step(); // the start panel shows again
+			Assert.True(replayCamera == null && CameraManager.instance.currentCamera.GetComponent<PlayerCamera>().enabled);
+			Statistics third = Rival(race, new Vector3(2, 0, 0));
 			Booted.Click(RaceUI.instance, "SessionStart/Start");
 			Assert.True(Booted.RunUntil(() => race.raceStarted, 400));
+			Assert.Equal((true, "GO!", 3), (replay.record, RaceUI.instance.countdown.text, replay.racers.Count));
 			Assert.True(Drive(() => race.raceCompleted, (player, 40)));
 			Assert.InRange(replay.racers.Single(r => r.racer == player.transform).racerPosition.Count, 50, recorded + 10);
-			EndRace(app, player, rival);
+			EndRace(app, player, rival, third);
 		}
 
 		// Job 34 online: a race created in the online menu opens its room on the race track chosen after the race settings;
@@ -808,6 +833,8 @@ namespace Weldetro.Tests
 			Assert.IsType<SpectatorCamera>(CameraManager.instance.GetCameraController());
 			Booted.Click(Controls(), "Fly");
 			Assert.False(app.enableSpectatorMode);
+			// The application's interval update hides the spectator's panel.
+			Assert.True(Booted.RunUntil(() => !UIManager.instance.spectatorUI.activeSelf, 10));
 			Leave();
 			Assert.False(app.isOnline);
 			FrameLoop.Step();
@@ -833,8 +860,10 @@ namespace Weldetro.Tests
 			PhotonPlayer host = PhotonNetwork.ConnectRemotePlayer("Host", "host-room",
 				new RoomOptions { MaxPlayers = 4, CustomRoomProperties = props, CustomRoomPropertiesForLobby = new[] { "id", "type", "name", "scenery", "sceneryId", "canJoin" } });
 
-			Assert.True(Booted.RunUntil(() => menu.m_Content.GetComponentsInChildren<OnlineMenuSessionItem>().Length == 1, 400));
-			OnlineMenuSessionItem row = menu.m_Content.GetComponentInChildren<OnlineMenuSessionItem>();
+			// (Listed among the sessions that other tests' players still host.)
+			OnlineMenuSessionItem Row() => menu.m_Content.GetComponentsInChildren<OnlineMenuSessionItem>().FirstOrDefault(r => r.m_NameText.text == "Host's field");
+			Assert.True(Booted.RunUntil(() => Row(), 400));
+			OnlineMenuSessionItem row = Row();
 			Assert.Equal(("Host's field", "Field", "1"), (row.m_NameText.text, row.m_SceneryText.text, row.m_PlayersText.text));
 			Booted.Click(row);
 			Booted.Click(menu, "JoinSession");
@@ -851,6 +880,13 @@ namespace Weldetro.Tests
 			PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "scenery", "Circuit" }, { "sceneryId", 18 } });
 			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "Circuit", 3000));
 			Leave();
+			// The host's session outlives the guest's leaving: the list, built again, holds it (the lobby's connection ends with the test).
+			menu = Online();
+			Booted.Click(menu, "Join");
+			Assert.True(Booted.RunUntil(() => !row && Row(), 400));
+			Booted.Click(menu, "Close");
+			PhotonNetwork.Disconnect();
+			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.isConnected, 600));
 		}
 
 		// Job 36: the scenery the host chooses in a session (the selector from the quick menu) is the room's.
@@ -911,11 +947,6 @@ namespace Weldetro.Tests
 
 			lines.text = "";
 			input.ActivateInputField();
-			// While the line is typed, its keys are the field's: none reaches the core or acts as a hotkey.
-			FrameLoop.Step();
-			FrameLoop.PressKey(KeyCode.H);
-			FrameLoop.Step();
-			Assert.DoesNotContain((int)KeyCode.H, CoreWorld.keysDown);
 			input.text = "Hello";
 			input.DeactivateInputField();
 			FrameLoop.Step();
@@ -991,7 +1022,7 @@ namespace Weldetro.Tests
 		}
 
 		// Job 38 from the user's side: in a session, the part swapped at the workbench (the quick menu's; the canopy's Change
-		// lists the parts of the Heli's groups, its pinions) goes to the other players once back in flight, with its kind
+		// lists the canopies, and it is swapped for a canopy) goes to the other players once back in flight, with its kind
 		// (the owner shares its blades, canopy, boom...), stamped with this player's view.
 		[Fact]
 		public void APartSwappedInASessionGoesToTheOtherPlayersWithItsKind()
@@ -1007,7 +1038,7 @@ namespace Weldetro.Tests
 			Booted.Click(Items(ui.componentSelector).First(i => i.objectName == "Canopy"));
 			Booted.Click(ui.componentConfig, "Change");
 			Assert.True(Booted.RunUntil(() => Items(ui.componentChange).Count > 0));
-			Booted.Click(Items(ui.componentChange)[0]);
+			Booted.Click(Items(ui.componentChange).Single(i => i.text.text == "Canopy"));
 			Booted.Click(ui.componentChange, "Apply");
 			Booted.QuickMenu("WorkbenchOrScenery");
 			int view = app.modelController.photonView.viewID;

@@ -107,7 +107,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 22: the pinion's Change opens the part change with the pinions of its group; a pick previews the swap
-		// (the part's properties shown, the core's part put on its node), a cancel drops it, an apply keeps it.
+		// (the part's properties shown, the core's part put on its node), a cancel drops it, an apply keeps it. The
+		// battery's Change lists the batteries, and a cancel puts the battery's own part back.
 		[Fact]
 		public void ComponentChangePreviewsAppliesAndCancelsASwap()
 		{
@@ -144,6 +145,16 @@ namespace Weldetro.Tests
 			Assert.Equal(new[] { "12", "13", "14" }, teeth.options.Select(o => o.text));
 			Assert.Equal("Pinion 14T", Booted.Value("SELECT name FROM configured_models WHERE id = $0", pinion));
 			Assert.Equal("7003", Booted.Value("SELECT ref_component_id FROM configured_models WHERE id = $0", pinion));
+
+			int battery = model.transform.Find("Battery").GetComponent<Selectable>().componentConfigId;
+			Booted.Click(ui.componentConfig, "Buttons/ApplyAndCancel/Cancel");
+			Assert.True(Booted.RunUntil(() => ui.componentSelector.dialog.visible, 10));
+			Select<ComponentConfigBattery>("Battery");
+			Booted.Click(ui.componentConfig, "Change");
+			Assert.True(Booted.RunUntil(() => Items(change).Select(i => i.text.text).SequenceEqual(new[] { "Battery" })));
+			Booted.Click(Items(change)[0]);
+			Booted.Click(change, "Cancel");
+			Assert.Equal(("Battery(Clone)", battery), Shown(model, "Battery"));
 		}
 
 		// Job 23: a click on a part in the selector shows its set-up panel loaded from the part's attribs, and the
@@ -200,6 +211,9 @@ namespace Weldetro.Tests
 			Assert.Equal(1, mode.value);
 			mode.value = 2;
 			Assert.Equal("3", Attrib(Part("WBflybarless"), "ResponseMode"));
+			// Its gyro mode drop-down stores the mode picked (Active Stability: on).
+			Booted.Get<Dropdown>(gyro, "m_GyroMode").value = 1;
+			Assert.Equal("on", Attrib(Part("WBflybarless"), "FlEqVBarStabilize"));
 			Booted.Click(config, "Buttons/Close/Close");
 			Assert.True(ui.componentSelector.dialog.visible);
 
@@ -209,14 +223,28 @@ namespace Weldetro.Tests
 			Booted.Get<SettingsSlider>(Select<ComponentConfigMotorMount>("MotorMount"), "m_SideThrustSlider").slider.value = 5f;
 			Assert.Equal("5", Attrib(Part("WBMotorMount"), "FlEqPropSideThrust"));
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
-			// The main blades' pitch gauge button shows the gauge on the model, hidden until then.
+			// The main blades' pitch gauge button shows the gauge on the model, hidden until then; the component selector's
+			// pitch gauge switch shows its reading as text and hides both again; the text pitch gauge button shows it.
 			GameObject gauge = app.modelController.modelAvatar.transform.Find("PitchGauge").gameObject;
 			Assert.False(gauge.activeSelf);
 			Booted.Click(Select<ComponentConfigMainBlades>("MainBlades"), "PitchGauge");
 			Assert.True(Booted.RunUntil(() => gauge.activeSelf, 10));
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
+			Booted.Click(ui.componentSelector.modelPanels[0], "PitchGauge/Button");
+			Assert.True(Booted.RunUntil(() => app.pitchGaugeText.gameObject.activeSelf && app.pitchGaugeText.text == " +00.0", 10));
+			Booted.Click(ui.componentSelector.modelPanels[0], "PitchGauge/Button");
+			Assert.True(Booted.RunUntil(() => !gauge.activeSelf && !app.pitchGaugeText.gameObject.activeSelf, 10));
+			Booted.Click(Select<ComponentConfigMainBlades>("MainBlades"), "TextPitchGauge");
+			Assert.True(Booted.RunUntil(() => gauge.activeSelf, 10));
+			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 			var canopy = Select<ComponentConfigCanopy>("Canopy");
 			Assert.False(Booted.Get<GameObject>(canopy, "m_CustomPanel").activeSelf);
+			// Its Visibility button hides the canopy on the model and shows it again.
+			GameObject canopyNode = app.modelController.modelAvatar.transform.Find("Canopy").gameObject;
+			Booted.Click(canopy, "Visibility");
+			Assert.True(Booted.RunUntil(() => !canopyNode.activeSelf, 10));
+			Booted.Click(canopy, "Visibility");
+			Assert.True(Booted.RunUntil(() => canopyNode.activeSelf, 10));
 			Booted.Click(canopy, "Change");
 			Assert.True(Booted.RunUntil(() => ui.componentChange.dialog.visible && !config.dialog.visible, 10));
 			Booted.Click(ui.componentChange, "Cancel");
@@ -235,16 +263,20 @@ namespace Weldetro.Tests
 			Assert.Equal("Outer", Attrib(Part("WBservohorn"), "Ball Position"));
 		}
 
-		// The nitro car's fuel panel shows and stores its nitro share, the plane's fixed-wing gyro panel its rudder gain
-		// and prop stabilisation (on apply).
+		// The nitro car's fuel panel shows and stores its nitro share and smoke colour, the plane's fixed-wing gyro panel
+		// its rudder gain and prop stabilisation (on apply).
 		[Fact]
 		public void FuelAndFixedWingGyroPanelsLoadAndStoreTheirSettings()
 		{
 			Workbench("My Car", "Car");
-			Dropdown nitro = Booted.Get<Dropdown>(Select<ComponentConfigFuel>("Fuel"), "m_FuelNitroDropdown");
+			var fuel = Select<ComponentConfigFuel>("Fuel");
+			Dropdown nitro = Booted.Get<Dropdown>(fuel, "m_FuelNitroDropdown");
 			Assert.Equal("15%", nitro.options[nitro.value].text);
 			nitro.value = 3;
 			Assert.Equal("20", Attrib(Part("WBfuel"), "FlEqNitroBoost"));
+			// Its smoke colour drop-down offers each colour the panel stores, the last Grey.
+			Booted.Get<Dropdown>(fuel, "m_SmokeColourDropdown").value = 11;
+			Assert.Equal("GreySmoke", Attrib(Part("WBfuel"), "template"));
 			Booted.Click(ui.componentConfig, "Buttons/ApplyAndCancel/Apply");
 
 			Workbench("My Plane", "Plane");
@@ -382,7 +414,8 @@ namespace Weldetro.Tests
 
 		// Job 25: Shift+F3 opens the airfoil panel; a curve file chosen in the file dialog opens (bytes after its last
 		// whole float are no part of it), the tabs pick the chart, a click on a lift point and its value slider edit
-		// it, save writes it, and reset writes the main foil.
+		// it, a box drawn round the points with the right button selects them all for Translate, save writes it, and
+		// reset writes the main foil.
 		[Fact]
 		public void AirFoilCurveOpensEditsSavesAndResets()
 		{
@@ -396,7 +429,7 @@ namespace Weldetro.Tests
 			// The folder offered ships the main foil; a file of the user's own opens the same way.
 			string folder = Path.Combine(Application.streamingAssetsPath, "data");
 			string file = Path.Combine(folder, "wing.dat");
-			float[] points = { 0f, 0.2f, 0.01f, -0.05f, 0.1f, 0.6f, 0.02f, -0.04f };
+			float[] points = { 0f, 0.2f, 0.01f, -0.05f, 0.1f, 0.6f, 0.02f, -0.04f, 0.2f, 0.4f, 0.03f, -0.03f };
 			WriteFloats(file, points, 3);
 			FileBrowserDialog files = ui.fileBrowser;
 			AirFoilCurve curve = Booted.Get<AirFoilCurve>(panel, "m_Curve");
@@ -419,15 +452,34 @@ namespace Weldetro.Tests
 			Assert.False(charts[0].gameObject.activeSelf || charts[0].Interactable);
 			Booted.Click(tabs[0]);
 			FrameLoop.Step();
-			charts[0].onSelectDelegate(0, 1);
+			FrameLoop.MoveMouse(OnScreen(charts[0], charts[0].points[1].rect.center));
+			FrameLoop.PressKey(KeyCode.Mouse0);
+			FrameLoop.Run(2); // the button goes down and up
 			SettingsSlider value = Booted.Get<SettingsSlider>(curve, "m_ValueSlider");
 			Assert.Equal(30f, value.GetValueAsFloat(), 3);
 			value.slider.value = 40f;
+			Rect area = charts[0].rectTransform.rect;
+			FrameLoop.MoveMouse(OnScreen(charts[0], area.min - new Vector2(10, 10)));
+			FrameLoop.PressKey(KeyCode.Mouse1);
+			FrameLoop.Step();
+			FrameLoop.MoveMouse(OnScreen(charts[0], area.max + new Vector2(10, 10)));
+			FrameLoop.Step();
+			FrameLoop.PressKey(KeyCode.Mouse0); // the next click ends the box
+			FrameLoop.Step();
+			Booted.Get<SettingsSlider>(curve, "m_TranslateSlider").slider.value = 5f;
+			Booted.Click(curve, "Translate/Up");
 			Booted.Click(panel, "Save");
-			Assert.Equal(new[] { 0f, 0.2f, 0.01f, -0.05f, 0.1f, 0.8f, 0.02f, -0.04f }, Floats(file));
+			Assert.Equal(new[] { 0f, 0.3f, 0.01f, -0.05f, 0.1f, 0.9f, 0.02f, -0.04f, 0.2f, 0.5f, 0.03f, -0.03f }, Floats(file));
 
 			Booted.Click(panel, "Reset");
 			Assert.Equal(Floats(file), Floats(Path.Combine(Booted.folder, "Data", "MainFoil.dat")));
+		}
+
+		// Where a point of a chart shows: the overlay canvas covers the screen around its origin.
+		static Vector3 OnScreen(CP.ProChart.LineChart chart, Vector2 local)
+		{
+			Vector3 p = chart.canvas.transform.InverseTransformPoint(chart.transform.TransformPoint(local));
+			return new Vector2(p.x + Screen.width / 2f, p.y + Screen.height / 2f);
 		}
 
 		// A curve file: raw floats, four per point (angle, lift, drag, moment).
@@ -443,8 +495,8 @@ namespace Weldetro.Tests
 
 		// Job 26: the component selector shows the model panel of the current model's type only (its CG mode switch
 		// sets the application's CG mode); a hue preset button of the heli panel's group is stored on the model (the
-		// controller prefab holds the ModelHue), with the hue data of the parts it colours, the canopy and the boom;
-		// the first button is the original colours. A plane shows the plane's panel, whose hue group stores its preset.
+		// controller prefab holds the ModelHue), with the hue data of the parts it colours, the canopy and the boom,
+		// whose colour it shifts; the first button is the original colours. A plane shows the plane's panel, whose hue group stores its preset.
 		[Fact]
 		public void ComponentSelectorHueButtonStoresThePreset()
 		{
@@ -457,6 +509,7 @@ namespace Weldetro.Tests
 			Booted.Click(hues.toggleButtons[2]);
 			Assert.Equal("2", Booted.Value("SELECT value FROM attribs WHERE title = 'hue_selected_preset' AND configured_model_id = $0", s_Model));
 			Assert.Equal(new[] { "Canopy", "BoomMesh" }, JsonUtility.FromJson<weldetro.json.hue_data>(model.GetAttribute("hue_data")).hueObjectData.Select(o => o.objectName));
+			Assert.All(new[] { "Canopy", "BoomMesh" }, n => Assert.Equal(-0.5555556f, model.transform.Find(n).GetComponent<Renderer>().sharedMaterial.GetFloat("_Shift")));
 			Booted.Click(hues.toggleButtons[0]);
 			Assert.Equal("0", model.GetAttribute("hue_selected_preset"));
 			Workbench("My Plane", "Plane");
@@ -550,8 +603,8 @@ namespace Weldetro.Tests
 			Booted.Get<InputField>(editor, "m_SelectedObjectText").text = joint;
 			Booted.Click(editor, "Update");
 
-			// A doubled space, a decimal comma or two values leave the limits as they were.
-			Text limits = Booted.Get<Text>(editor, "m_AngularLimitsText");
+			// The limits are typed in their field. A doubled space, a decimal comma or two values leave them as they were.
+			InputField limits = Booted.Get<Text>(editor, "m_AngularLimitsText").GetComponentInParent<InputField>();
 			foreach (string text in new[] { "10 20.5 30", "10  20 30", "1,5 2 3", "10 20" })
 			{
 				limits.text = text;
@@ -606,7 +659,6 @@ namespace Weldetro.Tests
 		public void TruckRigIsWrittenFromItsFourWheels()
 		{
 			string models = Path.Combine(Application.streamingAssetsPath, "models");
-			Directory.CreateDirectory(models);
 			Model truck = RigModel("Truck", Model.ModelType.E_MODEL_TYPE_TRUCK, 79, "WheelFrontLeft", "WheelRearRight", "WheelSpare");
 			truck.transform.Find("Model/WheelRearRight").localPosition = new Vector3(0.3f, 0, -0.5f);
 
@@ -628,7 +680,6 @@ namespace Weldetro.Tests
 		{
 			Model heli = Workbench();
 			string dataFiles = Path.Combine(Application.dataPath, "..", "media", "datafiles", "models");
-			Directory.CreateDirectory(dataFiles);
 			heli.transform.Find("ServoHornAnchor").position = new Vector3(0.2f, 0, 0.5f);
 
 			heli.CreateModelRig();
@@ -647,7 +698,6 @@ namespace Weldetro.Tests
 		[Fact]
 		public void PlaneRigIsWrittenFromWingEngineAndWheelParts()
 		{
-			Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "models"));
 			Model plane = RigModel("Trainer", Model.ModelType.E_MODEL_TYPE_PLANE, 77, "SPINNER", "WHEEL_NOSE");
 			BoxCollider wing = Make<BoxCollider>("WING_L", plane.transform.Find("Model").gameObject);
 			wing.transform.localPosition = new Vector3(1, 0, 0);
