@@ -227,7 +227,9 @@ public static partial class Boot
 		TxButton(item.gameObject, "Next", item.OnNextChannel);
 		Set(item, "m_InputText", Child<Text>(item.gameObject, "InputText"));
 		Set(item, "m_FunctionText", Child<Text>(item.gameObject, "Label"));
-		Set(item, "m_PositionSlider", Child<Slider>(item.gameObject, "Position"));
+		Slider position = Child<Slider>(item.gameObject, "Position");
+		position.minValue = -1f;
+		Set(item, "m_PositionSlider", position);
 		item.downImage = Child<Image>(item.gameObject, "Down");
 		item.upImage = Child<Image>(item.gameObject, "Up");
 		return item;
