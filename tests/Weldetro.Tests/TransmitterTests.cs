@@ -739,8 +739,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 20: after a new install's first-run wizard, at the workbench the switch lights show normal mode (norm/idle) or rpm
-		// mode as the ESC switch of the functions tab told the core; the hold, shipped unassigned, stays so and its light off.
-		// Starts the program afresh and leaves it to be started afresh.
+		// mode as the ESC switch of the functions tab told the core; the switch functions, shipped unassigned, stay so and off
+		// (the hold's light too). Starts the program afresh and leaves it to be started afresh.
 		[Fact]
 		public void SwitchIndicatorsFollowTheEscModeOfTheFunctionsTab()
 		{
@@ -764,11 +764,16 @@ namespace Weldetro.Tests
 					Close();
 					Assert.True(Booted.RunUntil(() => lights.isActiveAndEnabled && lights.normalMode == on));
 				}
-				var hold = JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value='ThrottleHold' and type='heli'"));
-				Assert.Equal((-1, -1), (hold.axis, hold.button));
+				foreach (string function in new[] { "Normal", "IdleUp", "ThrottleHold", "RPM1", "RPM2", "RPM3", "GroundLight", "BailOut", "DualRates", "Weapons" })
+				{
+					var cmap = JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value = $0 and type = 'heli'", function));
+					Assert.Equal((-1, -1), (cmap.axis, cmap.button));
+				}
 				float later = Time.time + 0.5f;
 				Booted.RunUntil(() => Time.time > later, 100000);
 				Assert.NotEqual(SwitchIndicators.IndicatorStates.IND_RED, Booted.Get<SwitchIndicator>(lights, "m_Hold").state);
+				var core = Booted.app.weldetroState.switchIndicatorsData;
+				Assert.Equal((0, 0, 0, 0, 0, 0, 0, 0), (core.norm, core.idle, core.rpm1, core.rpm2, core.rpm3, core.hold, core.bail, core.dualRate));
 			}
 			finally
 			{
