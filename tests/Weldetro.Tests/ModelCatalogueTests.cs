@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using weldetro;
@@ -83,8 +84,10 @@ namespace Weldetro.Tests
 			File.WriteAllText(browser.AddressPath + "Not a model.mxp", "Not a model");
 			Booted.Click(myModels, "Import");
 			browser.FileName = "Not a model.mxp";
+			ModelIcon[] listed = Booted.Icons(myModels).ToArray();
 			Booted.Click(files, "OpenButtons/Open");
-			Assert.Equal(3, Booted.Icons(myModels).Count);
+			// Refused without a throw: the caller lists the models again after it, none added.
+			Assert.Equal(3, Booted.Icons(myModels).Except(listed).Count());
 			Booted.Click(hangar, "Close");
 			Assert.True(Booted.RunUntil(() => !hangar.dialog.visible, 10));
 		}
