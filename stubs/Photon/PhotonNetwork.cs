@@ -9,8 +9,8 @@ using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// The local client of PUN. The server it talks to lives in this process: it keeps the rooms created
-/// (also when they are empty, so they can be listed and joined again); a player who disconnects leaves only its own place.
+/// The local client of PUN. The server it talks to lives in this process: it keeps the rooms created, listed
+/// and joined, until their last player has left; a player who disconnects leaves only its own place.
 /// Server answers and events go through one queue that is worked off at once while
 /// isMessageQueueRunning is true, and waits while it is false, as PUN's dispatch does.
 /// </summary>
