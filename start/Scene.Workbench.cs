@@ -156,7 +156,7 @@ public static partial class Boot
 		Set(battery, "m_EmulationEnabledSwitch", Switch(battery.gameObject, "Emulate", battery.OnEmulationEnabledValueChanged));
 
 		var fuel = ConfigPanel<ComponentConfigFuel>(d, "wbfuel");
-		Drop(fuel, "FuelNitro", fuel.OnFuelNitroDropdownChanged, "5%", "10%", "15%", "20%", "25%", "30%");
+		Drop(fuel, "FuelNitro", fuel.OnFuelNitroDropdownChanged, (string[])Field(fuel, "m_FuelNitroStringValues").GetValue(fuel));
 		// Its smoke colours, as the panel names them (in the order of the smoke templates it stores).
 		Drop(fuel, "SmokeColour", fuel.OnSmokeColourDropdownChanged, ((List<string>)Field(fuel, "m_FuelValues").GetValue(fuel)).ToArray());
 
