@@ -214,7 +214,7 @@ public static partial class Boot
 	}
 
 	// A stick row: its reverse switch, input drop-down, assign and channel step buttons joined to the row's handlers;
-	// its label, input text, position and arrows.
+	// its label, input text, position (also as text) and arrows.
 	static InputAssignItem StickRowPrefab()
 	{
 		InputAssignItem item = Child<InputAssignItem>(s_Prefabs, "InputAssignItem");
@@ -230,6 +230,7 @@ public static partial class Boot
 		Slider position = Child<Slider>(item.gameObject, "Position");
 		position.minValue = -1f;
 		Set(item, "m_PositionSlider", position);
+		Set(item, "m_PositionText", Child<Text>(item.gameObject, "PositionText"));
 		item.downImage = Child<Image>(item.gameObject, "Down");
 		item.upImage = Child<Image>(item.gameObject, "Up");
 		return item;

@@ -416,8 +416,9 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			Assert.Equal(6, Booted.app.weldetroState.playerInputState.map[2]);
 			Assert.Equal(1, Booted.app.weldetroState.playerInputState.reversed[2]);
-			// Its position shows the stick's way, reversed.
+			// Its position shows the stick's way, reversed, also as text (-125 to 125).
 			Assert.True(Booted.RunUntil(() => In<Slider>(item, "Position").value == -0.9f));
+			Assert.Equal("-112", In<Text>(item, "PositionText").text);
 			In<Dropdown>(item, "Input").value = 2 + 5;
 			Assert.Equal(5, CmapAxis("Elevator"));
 			Close();
