@@ -500,17 +500,25 @@ public static partial class Boot
 	}
 
 	// The switch lights in flight and at the workbench, one panel per vehicle type; the helicopter's has its
-	// lights (norm and idle up, or the three rpm switches, hold, dual rate, rescue and its mode, adapter, tx).
+	// lights (norm and idle up, or the three rpm switches, hold, dual rate, rescue and its mode, adapter, tx), each an
+	// image that its state colours.
 	static void IndicatorPanels(SwitchIndicators indicators)
 	{
 		SwitchIndicatorsPanel heli = Child<SwitchIndicatorsPanel>(indicators.gameObject, "Heli");
 		foreach (string light in new[] { "Norm", "Idle", "Hold", "DR", "Bail", "Mode", "Adapter", "Tx" })
-			Set(heli, "m_" + light, Child<SwitchIndicator>(heli.gameObject, light));
-		Set(heli, "m_RPM", new List<SwitchIndicator> { Child<SwitchIndicator>(heli.gameObject, "RPM1"), Child<SwitchIndicator>(heli.gameObject, "RPM2"), Child<SwitchIndicator>(heli.gameObject, "RPM3") });
+			Set(heli, "m_" + light, IndicatorLight(heli, light));
+		Set(heli, "m_RPM", new List<SwitchIndicator> { IndicatorLight(heli, "RPM1"), IndicatorLight(heli, "RPM2"), IndicatorLight(heli, "RPM3") });
 		indicators.m_HeliPanel = heli;
 		indicators.m_PlanePanel = Child<SwitchIndicatorsPanel>(indicators.gameObject, "Plane");
 		indicators.m_DronePanel = Child<SwitchIndicatorsPanel>(indicators.gameObject, "Drone");
 		indicators.m_CarPanel = Child<SwitchIndicatorsPanel>(indicators.gameObject, "Car");
+	}
+
+	static SwitchIndicator IndicatorLight(SwitchIndicatorsPanel panel, string name)
+	{
+		SwitchIndicator light = Child<SwitchIndicator>(panel.gameObject, name);
+		light.panel = light.gameObject.AddComponent<Image>();
+		return light;
 	}
 
 	// The on-screen transmitter's four windows (the first always shown, with the dialog's transmitter), each with its close

@@ -741,7 +741,7 @@ namespace Weldetro.Tests
 
 		// Job 20: after a new install's first-run wizard, at the workbench the switch lights show normal mode (norm/idle) or rpm
 		// mode as the ESC switch of the functions tab told the core; the switch functions, shipped unassigned, stay so and off
-		// (the hold's light too). Starts the program afresh and leaves it to be started afresh.
+		// (the hold's light too, shown grey). Starts the program afresh and leaves it to be started afresh.
 		[Fact]
 		public void SwitchIndicatorsFollowTheEscModeOfTheFunctionsTab()
 		{
@@ -772,7 +772,8 @@ namespace Weldetro.Tests
 				}
 				float later = Time.time + 0.5f;
 				Booted.RunUntil(() => Time.time > later, 100000);
-				Assert.NotEqual(SwitchIndicators.IndicatorStates.IND_RED, Booted.Get<SwitchIndicator>(lights, "m_Hold").state);
+				var hold = Booted.Get<SwitchIndicator>(lights, "m_Hold");
+				Assert.Equal((SwitchIndicators.IndicatorStates.IND_DISABLED, Color.gray), (hold.state, hold.panel.color));
 				var core = Booted.app.weldetroState.switchIndicatorsData;
 				Assert.Equal((0, 0, 0, 0, 0, 0, 0, 0), (core.norm, core.idle, core.rpm1, core.rpm2, core.rpm3, core.hold, core.bail, core.dualRate));
 			}
