@@ -115,7 +115,7 @@ INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Heli', 'Heli', 'mo
 -- The Heli's parts (the workbench's part list, part swap and part set-up read them): its pinion, a servo,
 -- a governor, a flybarless gyro and a weight (its grams as the 'default' the weight panel edits), each a row of the Heli's nested set with its reference part
 -- (ref_component_id) and its attribs, and the Heli's own drive attribs (main gear, motor KV on a
--- 11.1 V pack, engine rpm, electric). A part's class makes it one of the model's components
+-- 11.1 V pack, engine rpm, electric) and its mass in kg (FlEqModelMass, which the component selector shows). A part's class makes it one of the model's components
 -- (Model.SetupComponentsFromDB, with the code's spelling 'govenor'); the gyro also holds the value
 -- 'flybarctrl' that the flybarless dialogs find its row by. The pinion can be swapped for the two spare
 -- pinions: the three share a component group, held by the pinion's slot (below; ComponentChange lists a group's parts by
@@ -133,6 +133,7 @@ INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_
 	('FlEqMainGearTeeth', '130', '', 3912, 3912, 'true'), ('KV', '500', '', 3912, 3912, 'true'),
 	('FlightVoltage', '11.1', '', 3912, 3912, 'true'), ('EngineMaxRPM', '16000', '', 3912, 3912, 'true'),
 	('FlEqNitro', 'false', '', 3912, 3912, 'true'), ('FlEqGovMaxHeadRPM', '0', '', 3912, 3912, 'true'),
+	('FlEqModelMass', '1.5', '', 3912, 3912, 'true'),
 	('Label', '13T', '7001', 3912, 3913, 'true'), ('Image', 'pinion13.png', '7001', 3912, 3913, 'true'),
 	('class', 'default', '7001', 3912, 3913, 'true'), ('FlEqPinionGearTeeth', '13', '7001', 3912, 3913, 'true'), ('PinionSizes', '12,--,13,14', '7001', 3912, 3913, 'true'),
 	('Label', 'Servo', '7010', 3912, 3914, 'true'), ('class', 'servo', '7010', 3912, 3914, 'true'), ('Image', 'servo.png', '7010', 3912, 3914, 'true'),
