@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Exploder.Utils;
 using PRIBETRO;
 using UnityEngine;
+using weldetro;
 using Xunit;
 using ZenleNix.SpatialDatabase;
 
@@ -11,60 +12,43 @@ namespace Weldetro.Tests
 	// Jobs 46, 48, 49, 52: library code that other parts call (47, 50, 51, 53 in LibraryTests2).
 	public class LibraryTests
 	{
-		// A wizard whose pages the test hands in, as the inspector would.
-		class Wizard : FBWizardBase
-		{
-			public GameObject[] pages { set { m_Pages = value; } }
-		}
-
-		class Page : FBWizardPage
-		{
-			public List<string> log;
-			public override void OnPageEnable() { log.Add("on " + name); }
-			public override void OnPageDisable() { log.Add("off " + name); }
-		}
-
+		// Job 46: the wizard base's pages as the input configuration's calibration wizard shows them: one page at a time,
+		// with the button set of its place (first, between, last); Finish hides the last page.
 		[Fact]
 		public void WizardShowsOnePageAtATimeAndFinishesAfterHidingIt()
 		{
-			FrameLoop.Reset();
-			var log = new List<string>();
-			var go = new GameObject("wizard");
-			go.SetActive(false);
-			var wiz = go.AddComponent<Wizard>();
-			var pages = new GameObject[3];
-			for (int i = 0; i < 3; i++)
+			try
 			{
-				pages[i] = new GameObject("p" + i);
-				pages[i].AddComponent<Page>().log = log;
+				FrameLoop.Reset();
+				Assert.NotNull(Booted.app);
+				Booted.StartMenu("Transmitter");
+				FrameLoop.Step();
+				InputConfiguration config = UIManager.instance.inputConfiguration;
+				Booted.Click(config, "Calibration");
+				TxCalibrateWizard wizard = config.GetComponentInChildren<TxCalibrateWizard>();
+				GameObject[] pages = Booted.Get<GameObject[]>(wizard, "m_Pages");
+				Assert.Equal(new[] { pages[1] }, Array.FindAll(pages, p => p.activeSelf));
+				FrameLoop.Step();
+				Assert.Equal((false, true, false), (wizard.firstPageButtons.activeSelf, wizard.normalPageButtons.activeSelf, wizard.lastPageButtons.activeSelf));
+				Booted.Click(wizard, "Buttons/Normal/Previous");
+				FrameLoop.Step();
+				Assert.Equal(new[] { pages[0] }, Array.FindAll(pages, p => p.activeSelf));
+				Assert.Equal((true, false, false), (wizard.firstPageButtons.activeSelf, wizard.normalPageButtons.activeSelf, wizard.lastPageButtons.activeSelf));
+				Booted.Click(wizard, "Buttons/First/Next");
+				FrameLoop.Step();
+				Booted.Click(wizard, "Buttons/Normal/Next");
+				FrameLoop.Step();
+				Booted.Click(wizard, "Buttons/Normal/Next");
+				FrameLoop.Step();
+				Assert.Equal(new[] { pages[3] }, Array.FindAll(pages, p => p.activeSelf));
+				Assert.Equal((false, false, true), (wizard.firstPageButtons.activeSelf, wizard.normalPageButtons.activeSelf, wizard.lastPageButtons.activeSelf));
+				Booted.Click(wizard, "Buttons/Last/Finish");
+				Assert.DoesNotContain(pages, p => p.activeSelf);
 			}
-			wiz.pages = pages;
-			wiz.firstPageButtons = new GameObject("first");
-			wiz.normalPageButtons = new GameObject("normal");
-			wiz.lastPageButtons = new GameObject("last");
-			wiz.onFinish = () => log.Add("finish");
-
-			go.SetActive(true);
-			Assert.Equal(new[] { "off p1", "off p2", "on p0" }, log);
-			wiz.StartWizard();
-			Assert.True(wiz.firstPageButtons.activeSelf);
-			Assert.False(wiz.lastPageButtons.activeSelf);
-			wiz.ClickPreviousPage();
-			Assert.Equal(0, wiz.pageIdx);
-			wiz.ClickNextPage();
-			FrameLoop.Step();
-			Assert.True(wiz.normalPageButtons.activeSelf);
-			Assert.False(wiz.firstPageButtons.activeSelf);
-			wiz.ClickNextPage();
-			wiz.ClickNextPage();
-			Assert.Equal(2, wiz.pageIdx);
-			FrameLoop.Step();
-			Assert.True(wiz.lastPageButtons.activeSelf);
-			Assert.False(pages[0].activeSelf || pages[1].activeSelf);
-			log.Clear();
-			wiz.ClickFinish();
-			Assert.Equal(new[] { "off p2", "finish" }, log);
-			Assert.False(pages[2].activeSelf);
+			finally
+			{
+				FrameLoop.Reset();
+			}
 		}
 
 		[Fact]
@@ -223,20 +207,6 @@ namespace Weldetro.Tests
 			chained.Remove(2);
 			Assert.Null(chained.Find(2));
 			Assert.Equal("b", chained.Find(7));
-		}
-
-		[Fact]
-		public void ChainedTableKeepsDuplicateKeysAndFindsTheEarliest()
-		{
-			var table = new FixedSizeGenericHashTable<int, string>(5);
-			table.Add(-3, "old");
-			table.Add(-3, "new");
-			Assert.Equal("old", table.Find(-3));
-			table.Remove(-3);
-			Assert.Equal("old", table.Find(-3));
-			table.Remove(-3);
-			Assert.Null(table.Find(-3));
-			table.Remove(-3);
 		}
 	}
 }

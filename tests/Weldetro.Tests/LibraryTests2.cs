@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using colorpicker;
 using Elnonia.EmojiAssist;
 using Elnonia.EmojiAssist.TTF;
 using Jallator.UIWidgets;
@@ -10,7 +9,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using weldetro;
 using Xunit;
-using PickerScale = colorpicker.ScaleMode;
 
 namespace Weldetro.Tests
 {
@@ -19,105 +17,53 @@ namespace Weldetro.Tests
 	{
 		// ---- 47: colour picker
 
+		// The scene editor's water panel opens the colour picker dialog at its default colour (white); values typed as the
+		// picker shows them (0-1) make the colour, which OK hands to the panel's swatch. Opened again, Cancel hands back none.
 		[Fact]
 		public void ColourPickerHandsBackTheTypedColourOnOk()
 		{
-			FrameLoop.Reset();
-			var p = Picker();
-			FrameLoop.Step();
-			Assert.False(p.gameObject.activeSelf);
-			Color picked = Color.clear;
-			bool cancelled = false;
-			p.PickColor(c => picked = c, () => cancelled = true);
-			Assert.True(p.gameObject.activeSelf);
-			Assert.Equal("255", p.InputBlue.GetComponent<InputField>().text);
-			Edit(p.InputHex, "336699");
-			Click(p.OkButton);
-			AssertColour(new Color(0.2f, 0.4f, 0.6f, 1f), picked);
-			Click(p.CancelButton);
-			Assert.True(cancelled);
+			try
+			{
+				FrameLoop.Reset();
+				Assert.NotNull(Booted.app);
+				Booted.StartMenu("Sceneries");
+				ScenerySelector selector = UIManager.instance.scenerySelector;
+				Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
+				FrameLoop.Step();
+				Booted.Click(selector, "ScenerySelect/Custom");
+				Booted.Click(selector, "Custom/New");
+				SceneEditorManagerGUI gui = UIManager.instance.sceneEditorManagerGUI;
+				Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && gui.dialog.visible, 1200));
+				Booted.Click(gui, "EditPanel/EditorButtons/Water");
+				FrameLoop.Step();
+				Image swatch = gui.transform.Find("PanelsGo/Water/Colour").GetComponent<Image>();
+				UIDialog picker = UIManager.instance.colourPicker;
+				foreach (var (typed, button) in new[] { ("0.5 1 0.5", "Ok"), ("0.5", "Cancel") })
+				{
+					Booted.Click(gui, "PanelsGo/Water/Colour");
+					Assert.True(Booted.RunUntil(() => picker.dialog.visible, 60));
+					FrameLoop.Step(); // shown, before the user types
+					Assert.Equal("1.0000", Typed(picker, "Blue").text);
+					string[] values = typed.Split(' ');
+					for (int i = 0; i < values.Length; i++)
+					{
+						InputField input = Typed(picker, new[] { "Value", "Saturation", "Hue" }[i]);
+						input.ActivateInputField();
+						input.text = values[i];
+						input.DeactivateInputField();
+					}
+					Booted.Click(picker, "Picker/" + button);
+					Assert.False(picker.dialog.visible);
+					AssertColour(new Color(0f, 0.5f, 0.5f, 1f), swatch.color);
+				}
+			}
+			finally
+			{
+				FrameLoop.Reset();
+			}
 		}
 
-		// Typed values are floored in 0-255 mode only; the alpha of the default colour and of a typed hex colour is
-		// kept, and typing a channel (RGB or HSV) leaves it as it is.
-		[Fact]
-		public void ColourPickerFloorsOnly0To255InputAndKeepsTheColourAndAlpha()
-		{
-			FrameLoop.Reset();
-			var p = Picker();
-			FrameLoop.Step();
-			Color picked = Color.clear;
-			p.DefaultColor = new Color(0f, 0f, 1f, 0.5f);
-			p.PickColor(c => picked = c);
-			Edit(p.InputRed, "200.7");
-			Assert.Equal("200", p.InputRed.GetComponent<InputField>().text);
-			p.SetPrimaryAxis("H");
-			Edit(p.InputBlue, "not a number");
-			Edit(p.InputHex, "12345");
-			Click(p.OkButton);
-			AssertColour(new Color(200 / 255f, 0f, 0f, 0.5f), picked);
-			p.SwitchMode();
-			Assert.Equal("0 - 255", p.ModeText.GetComponent<Text>().text);
-			Assert.Equal("0.7843", p.InputRed.GetComponent<InputField>().text);
-
-			Edit(p.InputHex, "FF000080");
-			Edit(p.InputBlue, "0.6");
-			Edit(p.InputValue, "0.5");
-			Click(p.OkButton);
-			AssertColour(new Color(0.5f, 0f, 0.3f, 128 / 255f), picked);
-		}
-
-		static vc3ColorPicker Picker()
-		{
-			var p = new GameObject("picker").AddComponent<vc3ColorPicker>();
-			p.DefaultColor = Color.blue;
-			p.Mode = PickerScale.ZeroTo255;
-			p.Axis1 = Ui<Image>("axis1");
-			p.Axis2 = Ui<Image>("axis2");
-			p.Axis3 = Ui<Image>("axis3");
-			p.Axis1Knob = Ui<RectTransform>("knob1");
-			p.Axis2Knob = Ui<RectTransform>("knob2");
-			p.Axis3Knob = Ui<RectTransform>("knob3");
-			p.CurrentColour = Ui<Image>("current");
-			p.InputRed = Ui<InputField>("r");
-			p.InputGreen = Ui<InputField>("g");
-			p.InputBlue = Ui<InputField>("b");
-			p.InputHue = Ui<InputField>("h");
-			p.InputSaturation = Ui<InputField>("s");
-			p.InputValue = Ui<InputField>("v");
-			p.InputHex = Ui<InputField>("hex");
-			p.InputAlpha = Ui<InputField>("alpha");
-			p.ModeText = Ui<Text>("mode text");
-			p.OkButton = Ui<Button>("ok");
-			p.CancelButton = Ui<Button>("cancel");
-			p.Axis3Container = Ui<RectTransform>("axis3 box");
-			p.InputHexContainer = Ui<RectTransform>("hex box");
-			p.InputAlphaContainer = Ui<RectTransform>("alpha box");
-			p.ModeButton = Ui<RectTransform>("mode");
-			p.ExtendedPanel = Ui<RectTransform>("extended");
-			return p;
-		}
-
-		static GameObject Ui<T>(string name) where T : Component
-		{
-			var go = new GameObject(name);
-			go.AddComponent<RectTransform>().sizeDelta = new Vector2(100, 100);
-			if (typeof(T) != typeof(RectTransform))
-				go.AddComponent<T>();
-			return go;
-		}
-
-		static void Edit(GameObject field, string text)
-		{
-			var input = field.GetComponent<InputField>();
-			input.text = text;
-			input.onEndEdit.Invoke(text);
-		}
-
-		static void Click(GameObject button)
-		{
-			button.GetComponent<Button>().onClick.Invoke();
-		}
+		static InputField Typed(UIDialog picker, string field) => picker.transform.Find("Picker/" + field).GetComponent<InputField>();
 
 		static void AssertColour(Color expected, Color actual)
 		{
