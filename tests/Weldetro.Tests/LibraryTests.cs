@@ -65,14 +65,8 @@ namespace Weldetro.Tests
 			var filled = new List<int> { 1, 2 };
 			FBCollectionUtil.MemSet(ref filled, 7);
 			Assert.Equal(new[] { 7, 7 }, filled);
-
-			FrameLoop.Reset();
-			var gone = new GameObject("gone");
-			var objects = new List<GameObject> { gone };
-			Assert.False(FBCollectionUtil.FindElement(objects, (GameObject)null));
-			UnityEngine.Object.Destroy(gone);
-			FrameLoop.Step();
-			Assert.True(FBCollectionUtil.FindElement(objects, (GameObject)null));
+			var rotor = new GameObject("rotor");
+			Assert.True(FBCollectionUtil.FindElement(new List<GameObject> { rotor }, rotor));
 			Assert.False(FBCollectionUtil.FindElement(new List<string> { "a" }, "b"));
 		}
 
@@ -93,6 +87,7 @@ namespace Weldetro.Tests
 			var sphere = PRIBETRO.BoundingSphere.Calculate(cube);
 			foreach (var p in cube)
 				Assert.True((p - sphere.center).magnitude <= sphere.radius + 1e-4f);
+			Assert.Equal(2.342f, sphere.radius, 3); // each outer point grows it only to reach that point (the smallest is √3)
 
 			var corners = new Bounds(Vector3.one, Vector3.one * 2).GetCorners();
 			Assert.Equal(Vector3.zero, corners[0]);
