@@ -241,6 +241,9 @@ namespace Weldetro.Tests
 				Assert.Equal("1500", hud.m_RotorRPMText.text);
 				Transform heli = app.modelController.modelAvatar.transform;
 				Assert.Equal((new Vector3(0f, 0.2f, 0f), new Vector3(0f, 0.1f, -0.9f)), (heli.Find("RotatingGraphics").localPosition, heli.Find("TailRotor").localPosition));
+				// The core hears the model from the view: the listener (the camera rig's) faces the model that the pilot's eye follows.
+				Assert.True(Booted.RunUntil(() => Vector3.Dot(new Vector3(CoreWorld.inputState.audioListenerState.forward.x, CoreWorld.inputState.audioListenerState.forward.y,
+					CoreWorld.inputState.audioListenerState.forward.z), new Vector3(1f, 2f, -3f).normalized) > 0.999f, 300));
 
 				// A runaway pose from the core is not taken: the pilot stays where it was.
 				CoreWorld.model.position = new WeldetroVec(1f, 200000f, 3f);
