@@ -256,13 +256,13 @@ INSERT INTO object_attributes (object_id, name, value) SELECT id, 'scenenode', i
 -- FourWheeledVehicle finds it by (the core keeps their state under those names), its fuel (the nitro share and
 -- the smoke that its set-up panel edits) and the resource map row that names its prefab.
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, resource_name, scenenode, crud) VALUES
-	(60, 220, 45, 56, 'Car', NULL, 'Models/Car', NULL, 1),
+	(60, 220, 45, 58, 'Car', NULL, 'Models/Car', NULL, 1),
 	(61, 60, 46, 47, 'Wheel Left Front', 'WBwheel', NULL, 'WheelLeftFront', 1),
 	(62, 60, 48, 49, 'Wheel Left Rear', 'WBwheel', NULL, 'WheelLeftRear', 1),
 	(63, 60, 50, 51, 'Wheel Right Front', 'WBwheel', NULL, 'WheelRightFront', 1),
 	(64, 60, 52, 53, 'Wheel Right Rear', 'WBwheel', NULL, 'WheelRightRear', 1);
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode, crud) VALUES
-	(65, 60, 54, 55, 'Fuel', 'WBfuel', '7060', 'Fuel', 1);
+	(65, 66, 55, 56, 'Fuel', 'WBfuel', '7060', 'Fuel', 1);
 INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES
 	('Label', 'Fuel', '7060', 60, 65, 'true'), ('Image', 'fuel.png', '7060', 60, 65, 'true'), ('class', 'default', '7060', 60, 65, 'true'),
 	('FlEqNitroBoost', '15', '7060', 60, 65, 'true'), ('template', 'WhiteSmoke', '7060', 60, 65, 'true');
@@ -274,7 +274,7 @@ INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Car', 'Car', 'mode
 -- stabilisation settings (StabSettings, which the multirotor settings panel edits): one entry per flight mode
 -- (by currentOptionId: 0 flybar, 1 angle, 2 horizon, 3 acro, 4 rate), each with the values the panel's sliders
 -- edit (the roll P gain and roll rate); it flies in angle mode.
-INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (70, 2666, 57, 58, 'Drone', 'Models/Drone', 1);
+INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (70, 2666, 59, 60, 'Drone', 'Models/Drone', 1);
 INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Drone', 'Drone', 'model');
 INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES ('StabSettings', '{"currentOptionId":1,"settingsData":['
 	|| '{"settings":[{"name":"Pid/Roll/P","value":"0.015"},{"name":"Rates/Roll","value":"200"}]},'
@@ -287,14 +287,22 @@ INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_
 -- fixed-wing gyro (its set-up panel edits the prop stabilisation switch and the rudder rate gain): its
 -- configured_models row under a group that My Models lists (220), enabled, its gyro, and the resource map row that
 -- names its prefab.
-INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (80, 220, 59, 62, 'Plane', 'Models/Plane', 1);
+INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (80, 220, 61, 66, 'Plane', 'Models/Plane', 1);
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode, crud) VALUES
-	(81, 80, 60, 61, 'Gyro', 'WBplanegyro', '7070', 'Gyro', 1);
+	(81, 82, 63, 64, 'Gyro', 'WBplanegyro', '7070', 'Gyro', 1);
 INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES
 	('Label', 'Gyro', '7070', 80, 81, 'true'), ('Image', 'gyro.png', '7070', 80, 81, 'true'), ('class', 'default', '7070', 80, 81, 'true'),
 	('FlEqPlaneGyroPropStab', 'false', '7070', 80, 81, 'true'), ('FlEqPlaneGyroRudderRateGain', '0.5', '7070', 80, 81, 'true');
 INSERT INTO ref_components (id, type, title, ref_component, enabled) VALUES (7070, 'planegyro', 'Gyro', 'planegyro', 'true');
 INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Plane', 'Plane', 'model');
+-- The car's fuel and the plane's gyro each sit in a slot of their kind, as the Heli's parts do, whose group lists the
+-- reference part (with the attribs the model ships its part with, and its Resource) for the part's Change.
+INSERT INTO configured_models (id, parent_id, lft, rght, name) VALUES (66, 60, 54, 57, 'Fuels'), (82, 80, 62, 65, 'Gyros');
+INSERT INTO component_groups (id, title, group_type) VALUES (12, 'Fuels', 'fuel'), (13, 'Plane Gyros', 'planegyro');
+INSERT INTO component_groups_ref_components (ref_component_id, component_group_id) VALUES (7060, 12), (7070, 13);
+INSERT INTO configured_models_component_groups (configured_model_id, component_group_id) VALUES (66, 12), (82, 13);
+INSERT INTO ref_attribs (title, value, ref_component_id) SELECT title, value, ref_component_id FROM attribs WHERE configured_model_id IN (65, 81);
+INSERT INTO ref_attribs (title, value, ref_component_id) VALUES ('Resource', 'prefabs/Components/Fuel', 7060), ('Resource', 'prefabs/Components/Gyro', 7070);
 
 -- The virtual transmitter settings of the hangar's Heli (reference 3912), copied with the model when it is
 -- picked: the boot scene's reverse switches (on is "1") and its dual rate and expo switches (on is "0"),
