@@ -355,17 +355,22 @@ public static partial class Boot
 		MultiRotorSettings settings = multi.AddComponent<MultiRotorSettings>();
 		// Unity's serializer makes the settings an empty one; a multirotor's own replace them.
 		Set(settings, "m_Settings", new weldetro.json.drone_stab_settings());
-		// The flight mode buttons, each loading the mode that the settings highlight it for.
+		// The flight mode buttons, each loading the mode that the settings highlight it for (one at a time: a group).
 		var modes = new Dictionary<string, UnityAction> { { "Acro", settings.MultiRotorModeRateClick },
 			{ "Horizon", settings.MultiRotorModeRattitudeClick }, { "Angle", settings.MultiRotorModeAttitudeClick } };
+		ToggleButtonGroup group = multi.AddComponent<ToggleButtonGroup>();
+		group.toggleMode = ToggleButtonGroup.ToggleMode.ToggleModeHighlight;
+		var toggles = new List<ToggleButton>();
 		foreach (KeyValuePair<string, UnityAction> m in modes)
 		{
 			Button button = Child<Button>(multi, m.Key);
 			ToggleButton toggle = button.gameObject.AddComponent<ToggleButton>();
+			toggles.Add(toggle);
 			button.onClick.AddListener(toggle.OnClick);
 			button.onClick.AddListener(m.Value);
 			Set(settings, "m_" + m.Key + "Btn", toggle);
 		}
+		group.toggleButtons = toggles.ToArray();
 		Slider(multi, "RollP", 0, 100, s => s.OnSliderChanged, stepped: true).settingName = "Pid/Roll/P";
 		Slider(multi, "RollRate", 0, 1000, s => s.OnSliderChanged, stepped: true).settingName = "Rates/Roll";
 	}

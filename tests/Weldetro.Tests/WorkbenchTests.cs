@@ -400,8 +400,8 @@ namespace Weldetro.Tests
 		}
 
 		// The shipped multirotor's PID sliders (under the model settings) show percent of the term's maximum (P: 0.075);
-		// each flight mode, picked with its button, keeps its own settings, and leaving the panel stores them all on
-		// the model.
+		// each flight mode, picked with its button (highlighted alone), keeps its own settings, and leaving the panel
+		// stores them all on the model.
 		[Fact]
 		public void MultiRotorPidSlidersArePercentOfTheTermMaximumPerMode()
 		{
@@ -417,8 +417,13 @@ namespace Weldetro.Tests
 			Assert.Equal(50f, p.GetValueAsFloat(), 3); // angle mode's 0.0375
 			Assert.Equal(400f, rate.GetValueAsFloat());
 
+			// Only the mode picked shows highlighted.
+			Button angle = settings.transform.Find("Angle").GetComponent<Button>();
+			Color32 normal = angle.GetComponent<ToggleButton>().normalColour;
+			Assert.NotEqual(normal, (Color32)angle.colors.normalColor);
 			p.slider.value = 80f;
 			Booted.Click(settings, "Acro");
+			Assert.Equal(normal, (Color32)angle.colors.normalColor);
 			Assert.Equal(80f, p.GetValueAsFloat(), 3); // rate mode's 0.06
 			Assert.Equal(800f, rate.GetValueAsFloat());
 			ui.modelSettings.dialog.Hide();
