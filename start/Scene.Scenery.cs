@@ -449,7 +449,7 @@ public static partial class Boot
 		settings.m_OnlineButtonPanel = Child(d, "Online", typeof(RectTransform));
 		Child<Button>(d, "LessLaps").onClick.AddListener(() => settings.AddLaps(-1));
 		Child<Button>(d, "MoreLaps").onClick.AddListener(() => settings.AddLaps(1));
-		Child<Button>(d, "RaceType").onClick.AddListener(() => settings.AddRaceType(1));
+		Child<Button>(d, "NextRaceType").onClick.AddListener(() => settings.AddRaceType(1));
 		Child<Button>(d, "LessOpponents").onClick.AddListener(() => settings.AddOpponent(-1));
 		Child<Button>(d, "MoreOpponents").onClick.AddListener(() => settings.AddOpponent(1));
 		Child<Button>(d, "NextAiDifficulty").onClick.AddListener(() => settings.AddAiDifficulty(1));

@@ -504,8 +504,9 @@ namespace Weldetro.Tests
 		}
 
 		// Race settings from the start menu's race button (the opponents asked for are shown, though the code races
-		// none), then the race track chosen in the selector; in race mode, the player on the start and a rival beside it.
-		static (RaceManager race, Statistics player, Statistics rival) RaceOnTheCircuit(ApplicationManager app, int laps)
+		// none) and race type (the button steps Circuit, Knockout, Time Trial), then the race track chosen in the selector;
+		// in race mode, the player on the start and a rival beside it.
+		static (RaceManager race, Statistics player, Statistics rival) RaceOnTheCircuit(ApplicationManager app, int laps, string type = "Circuit")
 		{
 			Home(app);
 			Booted.StartMenu("Race");
@@ -518,6 +519,12 @@ namespace Weldetro.Tests
 			Booted.Click(settings, "LessOpponents");
 			Booted.Click(settings, "MoreOpponents");
 			FrameLoop.Step();
+			for (int i = 0; i < 3 && settings.m_RaceTypeText.text != type; i++)
+			{
+				Booted.Click(settings, "NextRaceType");
+				FrameLoop.Step();
+			}
+			Assert.Equal(type, settings.m_RaceTypeText.text);
 			Assert.Equal(laps, race.totalLaps);
 			Assert.Equal((laps.ToString(), "1"), (settings.m_LapsText.text, settings.m_OpponentsText.text));
 			Booted.Click(settings, "Offline/Start");
@@ -620,8 +627,9 @@ namespace Weldetro.Tests
 		public void KnockoutRemovesLastRacerAndFinishesTheWinner()
 		{
 			ApplicationManager app = Booted.app;
-			var (race, fast, slow) = RaceOnTheCircuit(app, 3);
-			race._raceType = UIManager.instance.raceSettingsMenu.m_RaceType = RaceManager.RaceType.LapKnockout;
+			var (race, fast, slow) = RaceOnTheCircuit(app, 3, "Knockout");
+			Assert.Equal(RaceManager.RaceType.LapKnockout, race._raceType);
+			// The code shows its start panel for a circuit race only (RaceUI.HandlePanelActivation), so the race starts here.
 			race.StartRace();
 			Assert.True(Drive(() => slow.knockedOut, (fast, 20), (slow, 10)));
 			Assert.True(Booted.RunUntil(() => fast.finishedRace, 10));
