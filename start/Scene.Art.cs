@@ -130,6 +130,8 @@ public static partial class Boot
 			if (prefabName == "Heli")
 				foreach (string node in s_HeliTailRig)
 					Child(prefab, node, typeof(Selectable));
+			// Its sound emitters (a car's engine, the crash sound), as the prefab's editor set-up makes them.
+			model.SetupSound();
 			// Each part's Selectable names the part and its row, as the prefab holds it (as a part put in is labelled).
 			foreach (ModelComponent part in model.GetComponents())
 			{

@@ -315,7 +315,7 @@ namespace Weldetro.Tests
 
 		// Job 8: drive a car: the shipped car, picked in the hangar, is loaded with its wheels, which the core poses; the
 		// core flies it with the car's map (its steering, channel 2, stored on axis 5), and its engine rpm drives its nitro
-		// muffler in flight.
+		// muffler and its engine sound plays in flight.
 		[Fact]
 		public void CarWheelsAndMufflerFollowTheCore()
 		{
@@ -331,6 +331,8 @@ namespace Weldetro.Tests
 			CorePart("FourWheeledVehicle", WeldetroVec.zero, 20000f);
 			CorePart("WheelLeftFront", new WeldetroVec(0.3f, 0f, 0.5f), 0f);
 			Assert.True(Booted.RunUntil(() => car.mufflers[0].throttlePos == 100000f, 10));
+			// Its engine sound (the car's emitter, which its prefab's sound set-up gives it) plays in flight.
+			Assert.True(car.fourWheeledVehicle.soundEvent.IsPlaying());
 			Assert.Equal(new Vector3(0.3f, 0f, -0.5f), car.wheels[0].wheelGameObject.transform.localPosition);
 		}
 
