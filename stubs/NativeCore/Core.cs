@@ -92,6 +92,8 @@ namespace NativeCore
 			systemSettingsJson = settingsJson ?? string.Empty;
 			isLoaded = true;
 			LoadTxData(s_TxDataType);
+			// The user's stored settings are applied at start: the game, told so, reads each back from the settings table.
+			Send("settingsApplied", new PluginEvent());
 			ChangeState(StateStartMenu);
 		}
 

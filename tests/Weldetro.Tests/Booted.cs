@@ -35,6 +35,20 @@ namespace Weldetro.Tests
 			}
 		}
 
+		/// <summary>
+		/// The program started again on the same install, as after a quit (which saves the preferences): a new boot scene in
+		/// the same folder, run until the start menu.
+		/// </summary>
+		public static ApplicationManager Restart()
+		{
+			PlayerPrefs.Save();
+			NativeCore.CoreDatabase.Close();
+			FrameLoop.Reset();
+			s_App = Boot.Create(folder);
+			FrameLoop.Run(10);
+			return app;
+		}
+
 		static Type s_Class;
 
 		/// <summary>

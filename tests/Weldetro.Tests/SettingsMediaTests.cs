@@ -22,7 +22,7 @@ namespace Weldetro.Tests
 		static T Panel<T>() where T : Component => ui.systemSettings.gameObject.GetComponentsInChildren<T>(true)[0];
 
 		// Job 39: graphics, audio, simulation and regional settings, chosen in the system settings
-		// dialog and applied when it closes.
+		// dialog and applied when it closes, and again when the program starts next.
 		[Fact]
 		public void SystemSettingsAreStoredAndApplied()
 		{
@@ -60,6 +60,10 @@ namespace Weldetro.Tests
 			Assert.Equal(new[] { 0.4f, 0.4f, 0.3f }, new[] { AudioListener.volume, bus, SettingsManager.instance.motorVolume });
 			Assert.Equal(new[] { "40", "80", "kmh" }, new[] { Setting("mastervolume"), Setting("bladeslapfrequency"), Setting("unitsspeed") });
 			Assert.Equal(ApplicationManager.ESpeedUnits.Kmh, app.speedUnits);
+			// Started again, the program applies the stored speed units and master volume.
+			app = Booted.Restart();
+			WeldetroRuntimeManager.GetBus("bus:/").getVolume(out bus);
+			Assert.Equal((ApplicationManager.ESpeedUnits.Kmh, 0.4f), (app.speedUnits, bus));
 			app.speedUnits = ApplicationManager.ESpeedUnits.Mph;
 			db.SetSetting("unitsspeed", "mph");
 			QualitySettings.SetQualityLevel(level);
