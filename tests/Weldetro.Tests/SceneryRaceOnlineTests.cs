@@ -82,7 +82,7 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			SceneIcon[] listed = selector.m_ScrollContent.GetComponentsInChildren<SceneIcon>();
 			Assert.Equal(new[] { "Field", "Circuit" }, listed.Select(i => i.sceneNameText.text));
-			Assert.All(listed, i => Assert.Equal(i.sceneNameText.text, i.thumb.sprite.name));
+			Assert.Equal(new[] { "Field", "Circuit" }, listed.Select(i => i.thumb.sprite.name));
 			// The filter buttons: photo sceneries, 3-D sceneries, race tracks, online scenes (their own panel), all again.
 			string[] Listed(string filter)
 			{
@@ -310,7 +310,7 @@ namespace Weldetro.Tests
 			SliderOf(colour, "Brightness").value = 80;
 			SliderOf(colour, "Contrast").value = 120;
 			ContrastSaturationBrightness effect = CameraManager.instance.currentCamera.GetComponent<ContrastSaturationBrightness>();
-			Assert.Equal(new[] { 1 + (1.5f + app.saturationBoost) * 0.6f, 0.8f, 1.2f }, new[] { effect.saturationAmount, effect.brightnessAmount, effect.contrastAmount });
+			Assert.Equal(new[] { 1 + 1.5f * 0.6f, 0.8f, 1.2f }, new[] { effect.saturationAmount, effect.brightnessAmount, effect.contrastAmount });
 			Assert.Equal(new[] { "150", "80" }, new[] { db.GetSetting("scenerysaturation"), db.GetSetting("sceneryGamma") });
 			Booted.Click(colour, "Close");
 		}

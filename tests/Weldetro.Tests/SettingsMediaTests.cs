@@ -37,7 +37,7 @@ namespace Weldetro.Tests
 			Booted.StartMenu("Settings");
 			FrameLoop.Step();
 			Assert.True(ui.systemSettings.gameObject.activeInHierarchy);
-			Assert.Equal(QualitySettings.names, quality.dropdown.options.Select(o => o.text));
+			Assert.Equal(new[] { "Ultra Low", "Low", "Medium", "High", "Ultra High" }, quality.dropdown.options.Select(o => o.text));
 			Assert.Equal(100f, bladeSlap.GetValueAsFloat());
 			// The simulation panel's first-run values.
 			Assert.Equal(new[] { 100f, 100f, 3f }, new[] { simSpeed.GetValueAsFloat(), opacity.GetValueAsFloat(), crashReset.GetValueAsFloat() });
@@ -298,7 +298,9 @@ namespace Weldetro.Tests
 			int at = player.getPlaybackTime();
 			FrameLoop.Run(10);
 			Assert.Equal(at, player.getPlaybackTime());
-			// Back goes 5 s back, here to the start; Stop shows Play again.
+			// Forward goes 5 s on, here to the end, not past it; Back 5 s back, here to the start; Stop shows Play again.
+			Booted.Click(dialog, "Forward");
+			Assert.Equal(2000, player.getPlaybackTime());
 			Booted.Click(dialog, "Backward");
 			Assert.Equal(0, player.getPlaybackTime());
 			Booted.Click(dialog, "Stop");
@@ -355,27 +357,10 @@ namespace Weldetro.Tests
 			StatsMenu stats = ui.statsMenu;
 			Booted.StartMenu("Stats");
 			Assert.True(stats.gameObject.activeSelf);
-			string model = Booted.Value("SELECT name FROM configured_models WHERE id = $0", db.GetCurrentModelId());
-			Assert.Equal(new[] { "Ann", (crashes + 1).ToString(), model }, new[] { "m_PlayerNameText", "m_NumCrashesText", "m_CurrentModelText" }.Select(t => Booted.Get<Text>(stats, t).text));
+			Assert.Equal(new[] { "Ann", (crashes + 1).ToString(), "Heli" }, new[] { "m_PlayerNameText", "m_NumCrashesText", "m_CurrentModelText" }.Select(t => Booted.Get<Text>(stats, t).text));
 			Booted.Click(stats, "Close");
 			Assert.False(stats.gameObject.activeSelf);
 			PlayerPrefs.SetString("playerName", pilot);
-		}
-
-		// Seeking moves 5 s within the track: not past its end, not back before its start.
-		[Fact]
-		public void SeekingStaysWithinTheTrack()
-		{
-			Assert.NotNull(Booted.app);
-			MP3Player player = MP3Player.instance;
-			player.Load(WriteTrack(Path.Combine(Booted.folder, "Seek"), "a.mp3"));
-			player.play();
-			player.setPlaybackTime(1500);
-			player.forward();
-			Assert.Equal(2000, player.getPlaybackTime());
-			player.rewind();
-			Assert.Equal(0, player.getPlaybackTime());
-			player.stop();
 		}
 	}
 }

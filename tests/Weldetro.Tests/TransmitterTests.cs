@@ -466,7 +466,7 @@ namespace Weldetro.Tests
 			Assert.Equal(0.4f, saved.controlData.Single().minRange);
 			// The core read the map after it was saved: channel 11 (ThrottleHold) on the first control's axis, not the second's.
 			FrameLoop.Step();
-			Assert.Equal(saved.axis, Booted.app.weldetroState.playerInputState.map[10]);
+			Assert.Equal(1, Booted.app.weldetroState.playerInputState.map[10]);
 			UnityEngine.Object.DestroyImmediate(second.gameObject);
 			item.Setup();
 			var reread = controls.GetComponentsInChildren<ChannelAssignControl>();
@@ -706,7 +706,7 @@ namespace Weldetro.Tests
 			Unplug(stick);
 		}
 
-		// Job 20: the visual transmitter's sticks follow the joystick through the channel map (mode 2: throttle and rudder on
+		// Job 20: the visual transmitter (F5 shows and hides it): its sticks follow the joystick through the channel map (mode 2: throttle and rudder on
 		// the left stick, elevator and aileron on the right; the horizontal ones drawn negated). Its settings, shown by its
 		// window's button, set its mode (mode 1: throttle and elevator swapped) and show a second window.
 		[Fact]
@@ -717,7 +717,7 @@ namespace Weldetro.Tests
 			float[] axes = { 0.5f, -0.25f, 0.75f, 0.4f };
 			for (int i = 0; i < axes.Length; i++)
 				stick.SetAxisRaw(i, axes[i]);
-			UIManager.instance.HandleFlightPanelAction("visual_tx", true);
+			FrameLoop.PressKey(KeyCode.F5);
 			var visualTx = Booted.Get<Transmitter2d>(UIManager.instance.visualTransmitterDialog, "m_Transmitter");
 			RectTransform left = visualTx.leftStick.GetComponent<RectTransform>(), right = visualTx.rightStick.GetComponent<RectTransform>();
 			Assert.True(Booted.RunUntil(() => left.anchoredPosition == new Vector2(-0.4f, 0.5f) && right.anchoredPosition == new Vector2(0.25f, 0.75f)));
@@ -734,7 +734,8 @@ namespace Weldetro.Tests
 			Assert.True(windows[1].gameObject.activeSelf);
 			Booted.Click(dialog.settings, "Close");
 			Assert.False(dialog.settings.gameObject.activeSelf);
-			UIManager.instance.HandleFlightPanelAction("visual_tx", false);
+			FrameLoop.PressKey(KeyCode.F5);
+			FrameLoop.Step();
 			Unplug(stick);
 			Drop(profile);
 		}
