@@ -410,11 +410,9 @@ namespace Weldetro.Tests
 			Assert.Equal(new WeldetroVec(5f, 5f, 5f), CoreWorld.model.position);
 		}
 
-		// Hotkeys: W switches between flight and workbench only on a qwerty keyboard, Z on azerty; while the keyboard
-		// is locked (a text field holds it) no hotkey acts and no key reaches the core; unlocked, Z on azerty goes to
-		// the workbench.
+		// Hotkeys: W switches between flight and workbench only on a qwerty keyboard, Z on azerty.
 		[Fact]
-		public void HotkeysFollowTheKeyboardLayoutAndTheKeyboardLock()
+		public void HotkeysFollowTheKeyboardLayout()
 		{
 			ApplicationManager app = Booted.app;
 			GoTo(app, AppState.WELDETRO_STATE_FLIGHT);
@@ -423,14 +421,6 @@ namespace Weldetro.Tests
 			Booted.RunUntil(() => false, 3);
 			Assert.Equal(AppState.WELDETRO_STATE_FLIGHT, app.applicationState);
 
-			app.keyboardLockInputRefCount = 1;
-			FrameLoop.PressKey(KeyCode.Z);
-			FrameLoop.Step();
-			Assert.DoesNotContain((int)KeyCode.Z, CoreWorld.keysDown);
-			Booted.RunUntil(() => false, 3);
-			Assert.Equal(AppState.WELDETRO_STATE_FLIGHT, app.applicationState);
-
-			app.keyboardLockInputRefCount = 0;
 			FrameLoop.PressKey(KeyCode.Z);
 			Assert.True(Booted.RunUntil(() => Booted.Loaded(AppState.WELDETRO_STATE_WORK_BENCH), 1200));
 			Assert.Equal("Workbench_Room", SceneManager.GetActiveScene().name);

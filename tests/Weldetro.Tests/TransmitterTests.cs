@@ -467,15 +467,14 @@ namespace Weldetro.Tests
 			// The core read the map after it was saved: channel 11 (ThrottleHold) on the first control's axis, not the second's.
 			FrameLoop.Step();
 			Assert.Equal(1, Booted.app.weldetroState.playerInputState.map[10]);
-			UnityEngine.Object.DestroyImmediate(second.gameObject);
-			item.Setup();
+			Tab("Sticks");
+			Tab("Functions");
 			var reread = controls.GetComponentsInChildren<ChannelAssignControl>();
 			Assert.Equal(2, reread.Length);
 			Assert.True(reread[0].isToggleMode);
 			Assert.Equal(0.6f, reread[1].minMaxSlider.maxValue);
 			Booted.Click(item, "Reverse/Button");
 			Assert.Equal("true", Booted.Value("select reverse from rx_map where value='ThrottleHold' and type='heli'"));
-			UnityEngine.Object.DestroyImmediate(reread[1].gameObject);
 			// The rpm switches (rpm mode, the ESC switch off) have their rows too.
 			var rpm = config.GetComponentsInChildren<ChannelAssignItem>().First(i => i.function == "RPM2").GetComponentInChildren<ChannelAssignControl>();
 			In<Dropdown>(rpm, "Channel").value = 2 + 4;
