@@ -421,7 +421,7 @@ namespace Weldetro.Tests
 			Button angle = settings.transform.Find("Angle").GetComponent<Button>();
 			Color32 normal = angle.GetComponent<ToggleButton>().normalColour;
 			Assert.NotEqual(normal, (Color32)angle.colors.normalColor);
-			p.slider.value = 80f;
+			p.slider.value = 60f;
 			Booted.Click(settings, "Acro");
 			Assert.Equal(normal, (Color32)angle.colors.normalColor);
 			Assert.Equal(80f, p.GetValueAsFloat(), 3); // rate mode's 0.06
@@ -430,7 +430,7 @@ namespace Weldetro.Tests
 			FrameLoop.Run(2);
 			var stored = JsonUtility.FromJson<weldetro.json.drone_stab_settings>(model.GetAttribute("StabSettings"));
 			Assert.Equal(4, stored.currentOptionId);
-			Assert.Equal(0.06f, float.Parse(stored.settingsData[1].GetValue("Pid/Roll/P")), 4);
+			Assert.Equal(0.045f, float.Parse(stored.settingsData[1].GetValue("Pid/Roll/P")), 4);
 			Assert.Equal("400", stored.settingsData[1].GetValue("Rates/Roll"));
 		}
 
