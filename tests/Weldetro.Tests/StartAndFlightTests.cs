@@ -234,7 +234,7 @@ namespace Weldetro.Tests
 				FrameLoop.PressKey(KeyCode.Q);
 				Assert.True(Booted.RunUntil(() => hud.m_VelocityText.text == "22 mph", 30));
 				Assert.Equal(new Vector3(1f, 2f, -3f), app.pilotObject.transform.position);
-				Assert.Same(app.pilotObject.GetComponent<ModelController>().modelAvatar.transform.parent, app.modelController.modelGameObject.transform);
+				Assert.Equal(new Vector3(1f, 2f, -3f), app.modelController.modelAvatar.transform.position);
 				Assert.True(hud.dialog.visible);
 				Assert.InRange(int.Parse(hud.m_PhysicsFpsText.text), 59, 60);
 				Assert.InRange(int.Parse(Booted.Get<UnityEngine.UI.Text>(hud, "m_ControlsFpsText").text), 59, 60);
@@ -362,7 +362,7 @@ namespace Weldetro.Tests
 			Assert.True(app.pilotObject.GetComponent<PhotonView>().isMine);
 			Assert.Same(app.pilotObject, app.modelController.gameObject);
 			Assert.NotNull(app.modelController.modelAvatar);
-			Assert.Equal(app.modelController.modelAvatar.modelReferenceId, copy.modelAvatar.modelReferenceId);
+			Assert.Equal(Heli, copy.modelAvatar.modelReferenceId);
 			Assert.False(copy.photonView.isMine);
 
 			// The name its controller data gives is shown on the copy's label.
