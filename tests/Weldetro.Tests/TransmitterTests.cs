@@ -459,7 +459,7 @@ namespace Weldetro.Tests
 			In<Slider>(second, "Max").value = 0.6f;
 			Booted.Click(second, "Next");
 			Booted.Click(second, "Next");
-			Assert.NotEqual(first.cmap, second.cmap);
+			Assert.Equal((1, 2), (first.cmap, second.cmap));
 			var saved = JsonUtility.FromJson<CMapData>(Booted.Value("select cmap from rx_map where value='ThrottleHold' and type='heli'"));
 			Assert.Equal(1, saved.axis);
 			Assert.True(saved.isToggleMode);
