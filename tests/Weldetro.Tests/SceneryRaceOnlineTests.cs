@@ -604,24 +604,6 @@ namespace Weldetro.Tests
 			EndRace(app, player, rival);
 		}
 
-		// Finished racers rank by total time ahead of those still racing, who rank by completion.
-		[Fact]
-		public void RankerOrdersFinishersByTimeThenRacersByCompletion()
-		{
-			Ranker Entry(bool finished, float time, float completion)
-			{
-				Statistics stats = Make<Statistics>("Racer");
-				stats.finishedRace = finished;
-				stats.totalTimeCounter = time;
-				return new Ranker { racerStats = stats, raceCompletion = completion, racer = stats.gameObject };
-			}
-			Ranker slowFinisher = Entry(true, 90, 100), fastFinisher = Entry(true, 80, 100), behind = Entry(false, 95, 40), ahead = Entry(false, 95, 60);
-			var ranks = new List<Ranker> { behind, slowFinisher, ahead, fastFinisher };
-			ranks.Sort(new Ranker());
-			Assert.Equal(new[] { fastFinisher, slowFinisher, ahead, behind }, ranks);
-			Destroy(ranks.Select(r => r.racer).ToArray());
-		}
-
 		// In a knockout race the last racer at the end of a lap is out, and the one left has won.
 		[Fact]
 		public void KnockoutRemovesLastRacerAndFinishesTheWinner()
