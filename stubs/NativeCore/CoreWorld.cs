@@ -39,7 +39,7 @@ namespace NativeCore
 		internal static float inputInterval;
 		internal static readonly Dictionary<string, string> folders = new Dictionary<string, string>();
 		internal static readonly HashSet<int> keysDown = new HashSet<int>();
-		// The virtual transmitter's values, by name, as the game sent them (vtxUpdate).
+		// The virtual transmitter's values, by name: the model's stored ones, then as the game sent them (vtxUpdate).
 		internal static readonly Dictionary<string, string> virtualTx = new Dictionary<string, string>();
 		internal static readonly Dictionary<int, CollisionMesh> collisionMeshes = new Dictionary<int, CollisionMesh>();
 		internal static int nextCollisionMeshId = 1;
@@ -120,6 +120,10 @@ namespace NativeCore
 			ShowPitchGauges(s_PitchGaugeShown);
 			s_ReferenceId = referenceId;
 			LoadJoints("o.model_id = $reference", parameters);
+			// Its virtual transmitter settings as the game's panels stored them (they send only what changes after).
+			virtualTx.Clear();
+			foreach (var row in CoreDatabase.Execute("SELECT param, value FROM virtual_tx WHERE model_id = $id", parameters).rows)
+				virtualTx[Util.GetFieldValue(row, "param")] = Util.GetFieldValue(row, "value");
 			ResetModel();
 			model.isReady = 1;
 			model.modelState = Core.ModelStateReady;

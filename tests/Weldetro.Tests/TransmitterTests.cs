@@ -531,6 +531,8 @@ namespace Weldetro.Tests
 			try
 			{
 				int model = Booted.PickModel("Heli", "Vtx Heli");
+				// The core flies the picked model with its stored settings (mode 2).
+				Assert.Equal("2", CoreWorld.virtualTx["txMode"]);
 				var vtx = ShowVirtualTransmitter();
 				var reverse = vtx.GetComponentInChildren<VtxReversePanel>();
 				SettingsSwitch aileron = In<SettingsSwitch>(reverse, "ail_reverse");
