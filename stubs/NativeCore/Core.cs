@@ -50,10 +50,12 @@ namespace NativeCore
 		internal static int applicationState = StateInitialising;
 		internal static string systemSettingsJson = string.Empty;
 
-		// The transmitter data the core flies with: each receiver channel's axis (cmap) and reverse,
-		// from the rx_map rows of one model type (the created model's), read again when the game says the map changed.
+		// The transmitter data the core flies with: each receiver channel's axis (cmap) and reverse, and its calibration
+		// (offset, multiplier, low and high multipliers), from the rx_map rows of one model type (the created model's), read
+		// again when the game says the map changed.
 		static string s_TxDataType = "heli";
 		static readonly Dictionary<int, KeyValuePair<int, bool>> s_TxChannels = new Dictionary<int, KeyValuePair<int, bool>>();
+		static readonly Dictionary<int, float[]> s_TxCalibration = new Dictionary<int, float[]>();
 
 		internal static void CreateApplicationManager()
 		{
@@ -639,13 +641,15 @@ namespace NativeCore
 			s_TxChannels.Clear();
 			var parameters = new Dictionary<string, object>();
 			parameters["$type"] = type;
-			foreach (var row in CoreDatabase.Execute("SELECT channel, cmap, reverse FROM rx_map WHERE type = $type", parameters).rows)
+			foreach (var row in CoreDatabase.Execute("SELECT channel, cmap, reverse, offset, multiplier, low_multiplier, high_multiplier FROM rx_map WHERE type = $type", parameters).rows)
 			{
 				string cmap = Util.GetFieldValue(row, "cmap");
 				int axis;
 				if (!int.TryParse(cmap, out axis))
 					axis = cmap.StartsWith("{") ? (int)(JObject.Parse(cmap)["axis"] ?? -1) : -1;
 				s_TxChannels[Util.GetFieldValueAsInt(row, "channel")] = new KeyValuePair<int, bool>(axis, Util.GetFieldValue(row, "reverse") == "true");
+				s_TxCalibration[Util.GetFieldValueAsInt(row, "channel")] = new[] { Util.GetFieldValueAsFloat(row, "offset"), Util.GetFieldValueAsFloat(row, "multiplier"),
+					Util.GetFieldValueAsFloat(row, "low_multiplier"), Util.GetFieldValueAsFloat(row, "high_multiplier") };
 			}
 		}
 
@@ -672,7 +676,8 @@ namespace NativeCore
 
 		/// <summary>
 		/// The state hands back each channel's (one-based) axis and reverse at its index, and the four stick
-		/// channels' functions read from their axes (the readers apply the reverse themselves).
+		/// channels' functions read from their axes as calibrated: the centre moved by the offset, each side scaled by its end
+		/// point's multiplier (the readers apply the reverse themselves).
 		/// </summary>
 		internal static void GetTxData(ref WeldetroPlayerInputState state)
 		{
@@ -685,7 +690,11 @@ namespace NativeCore
 					state.reversed[i] = channel.Value.Value ? 1 : 0;
 				}
 				if (i >= 0 && i < 4 && channel.Value.Key >= 0 && channel.Value.Key < state.axes.Length)
-					state.functions[i] = state.axes[channel.Value.Key];
+				{
+					float[] c = s_TxCalibration[channel.Key];
+					float value = state.axes[channel.Value.Key] + c[0];
+					state.functions[i] = value * (value < 0f ? c[2] : c[3]) * c[1];
+				}
 			}
 		}
 

@@ -268,6 +268,12 @@ namespace Weldetro.Tests
 			Assert.Equal(-0.1f, float.Parse(Booted.Value("select offset from rx_map where value='Throttle' and type='heli'")), 4);
 			Assert.Equal(2f, float.Parse(Booted.Value("select high_multiplier from rx_map where value='Throttle' and type='heli'")), 4);
 			Assert.Equal(0.8f, float.Parse(Booted.Value("select low_multiplier from rx_map where value='Throttle' and type='heli'")), 4);
+			// The core flies the stick as calibrated: its centre at 0, its low end at the full throw (-0.8).
+			foreach (var (raw, flown) in new[] { (0.1f, 0f), (-0.9f, -0.8f) })
+			{
+				stick.SetAxisRaw(0, raw);
+				Assert.True(Booted.RunUntil(() => Math.Abs(Booted.app.weldetroState.playerInputState.functions[0] - flown) < 1e-4f));
+			}
 			Close();
 			Unplug(stick);
 			Drop(profile);
