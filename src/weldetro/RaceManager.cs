@@ -238,6 +238,14 @@ namespace weldetro
 				if (view)
 					view.RestartRace();
 			}
+			// So do the other racers that RankManager ranks offline (aiModelControllers), which have no race view.
+			foreach (GameObject racer in m_AiModelControllers)
+			{
+				if (racer && racer.GetComponent<Statistics>())
+					racer.GetComponent<Statistics>().Setup();
+				if (racer && racer.GetComponent<ProgressTracker>())
+					racer.GetComponent<ProgressTracker>().RestartRace();
+			}
 		}
 
 		Statistics PlayerStatistics()

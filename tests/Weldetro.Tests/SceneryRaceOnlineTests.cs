@@ -680,7 +680,8 @@ namespace Weldetro.Tests
 			Assert.False(race.viewingReplay);
 
 			// Restarted, a new race, seen through the player's camera: the replay stops, the player's lap is tracked again
-			// and recorded anew, with a racer more than the last race had.
+			// and recorded anew, with a racer more than the last race had; the last race's rival starts over too, so the
+			// player, first over the line, finishes first.
 			Booted.Click(RaceUI.instance, "RaceCompleted/Host/Restart");
 			Assert.Equal((false, 0), (replay.play, replay.progress));
 			FrameLoop.Step(); // the start panel shows again
@@ -690,6 +691,7 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => race.raceStarted, 400));
 			Assert.Equal((true, "GO!", 3), (replay.record, RaceUI.instance.countdown.text, replay.racers.Count));
 			Assert.True(Drive(() => race.raceCompleted, (player, 40)));
+			Assert.Equal((1, false), (player.finishRank, rival.finishedRace));
 			Assert.InRange(replay.racers.Single(r => r.racer == player.transform).racerPosition.Count, 50, recorded + 10);
 			EndRace(app, player, rival, third);
 		}
