@@ -351,6 +351,7 @@ public static partial class Boot
 		QuickFixedwing fixedWing = s_UI.quickFixedWing.gameObject.AddComponent<QuickFixedwing>();
 		Child<Button>(fixedWing.gameObject, "Apply").onClick.AddListener(fixedWing.ClickApply);
 
+		Child<Button>(s_UI.modelSettings.gameObject, "Close").onClick.AddListener(s_UI.modelSettings.ClickClose);
 		GameObject multi = Child(s_UI.modelSettings.gameObject, "MultiRotorSettings", typeof(RectTransform));
 		MultiRotorSettings settings = multi.AddComponent<MultiRotorSettings>();
 		// Unity's serializer makes the settings an empty one; a multirotor's own replace them.

@@ -349,7 +349,7 @@ namespace Weldetro.Tests
 			ui.modelSettings.dialog.Show();
 			FrameLoop.Run(2);
 			Booted.Click(ui.modelSettings.gameObject.GetComponentInChildren<MultiRotorSettings>(), "Angle");
-			ui.modelSettings.dialog.Hide();
+			Booted.Click(ui.modelSettings, "Close");
 			FrameLoop.Run(2);
 			Assert.Equal("", app.modelController.modelAvatar.GetAttribute("StabSettings"));
 			// Flown, the quick menu's model settings button shows a heli's quick flybarless dialog.
@@ -426,7 +426,7 @@ namespace Weldetro.Tests
 			Assert.Equal(normal, (Color32)angle.colors.normalColor);
 			Assert.Equal(80f, p.GetValueAsFloat(), 3); // rate mode's 0.06
 			Assert.Equal(800f, rate.GetValueAsFloat());
-			ui.modelSettings.dialog.Hide();
+			Booted.Click(ui.modelSettings, "Close");
 			FrameLoop.Run(2);
 			var stored = JsonUtility.FromJson<weldetro.json.drone_stab_settings>(model.GetAttribute("StabSettings"));
 			Assert.Equal(4, stored.currentOptionId);
