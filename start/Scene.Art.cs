@@ -104,11 +104,13 @@ public static partial class Boot
 			model.referenceModelSetupData = setup;
 			model.modelType = setup.modelType;
 			model.SetupComponentsFromDB();
-			// A blank node for each part, where its mesh would be, which the part then finds.
+			// A blank node for each part, where its mesh would be, which the part then finds; a plane's stand under its
+			// Model node, where the model tools' plane rig reads them by name (ModelRig.CreateRig).
+			GameObject parts = model.modelType == Model.ModelType.E_MODEL_TYPE_PLANE ? Child(prefab, "Model", typeof(Selectable)) : prefab;
 			foreach (ModelComponent part in model.GetComponents())
-				if (part != null && !string.IsNullOrEmpty(part.gameObjectName) && !prefab.transform.Find(part.gameObjectName))
+				if (part != null && !string.IsNullOrEmpty(part.gameObjectName) && !parts.transform.Find(part.gameObjectName))
 				{
-					Child(prefab, part.gameObjectName, typeof(Selectable));
+					Child(parts, part.gameObjectName, typeof(Selectable));
 					part.Setup();
 				}
 			// The nodes that a hue preset colours (a heli's canopy and boom), each with a blank renderer and material.

@@ -283,17 +283,23 @@ INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_
 	|| '{"settings":[{"name":"Pid/Roll/P","value":"0.06"},{"name":"Rates/Roll","value":"600"}]},'
 	|| '{"settings":[{"name":"Pid/Roll/P","value":"0.06"},{"name":"Rates/Roll","value":"800"}]}]}', '', 70, 70, 'true');
 
--- The hangar's shipped plane (Resources/data/Model/Plane.json, reference id 80), the plainest model that holds a
--- fixed-wing gyro (its set-up panel edits the prop stabilisation switch and the rudder rate gain): its
--- configured_models row under a group that My Models lists (220), enabled, its gyro, and the resource map row that
--- names its prefab.
-INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (80, 220, 61, 66, 'Plane', 'Models/Plane', 1);
+-- The hangar's shipped plane (Resources/data/Model/Plane.json, reference id 80), the plainest plane that holds a
+-- fixed-wing gyro (its set-up panel edits the prop stabilisation switch and the rudder rate gain) and the parts that
+-- the model tools' plane rig reads by their nodes' names (ModelRig.CreateRig): a wing (WING), the engine's spinner
+-- (SPINNER) and a wheel (WHEEL). Its configured_models row under a group that My Models lists (220), enabled, its
+-- parts, and the resource map row that names its prefab.
+INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (80, 220, 61, 72, 'Plane', 'Models/Plane', 1);
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode, crud) VALUES
-	(81, 82, 63, 64, 'Gyro', 'WBplanegyro', '7070', 'Gyro', 1);
+	(81, 82, 63, 64, 'Gyro', 'WBplanegyro', '7070', 'Gyro', 1), (83, 80, 66, 67, 'Wing', 'WBwing', '7071', 'WING', 1),
+	(84, 80, 68, 69, 'Spinner', 'WBspinner', '7072', 'SPINNER', 1), (85, 80, 70, 71, 'Wheel', 'WBwheel', '7073', 'WHEEL', 1);
 INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES
 	('Label', 'Gyro', '7070', 80, 81, 'true'), ('Image', 'gyro.png', '7070', 80, 81, 'true'), ('class', 'default', '7070', 80, 81, 'true'),
-	('FlEqPlaneGyroPropStab', 'false', '7070', 80, 81, 'true'), ('FlEqPlaneGyroRudderRateGain', '0.5', '7070', 80, 81, 'true');
-INSERT INTO ref_components (id, type, title, ref_component, enabled) VALUES (7070, 'planegyro', 'Gyro', 'planegyro', 'true');
+	('FlEqPlaneGyroPropStab', 'false', '7070', 80, 81, 'true'), ('FlEqPlaneGyroRudderRateGain', '0.5', '7070', 80, 81, 'true'),
+	('Label', 'Wing', '7071', 80, 83, 'true'), ('Image', 'wing.png', '7071', 80, 83, 'true'), ('class', 'default', '7071', 80, 83, 'true'),
+	('Label', 'Spinner', '7072', 80, 84, 'true'), ('Image', 'spinner.png', '7072', 80, 84, 'true'), ('class', 'default', '7072', 80, 84, 'true'),
+	('Label', 'Wheel', '7073', 80, 85, 'true'), ('Image', 'wheel.png', '7073', 80, 85, 'true'), ('class', 'default', '7073', 80, 85, 'true');
+INSERT INTO ref_components (id, type, title, ref_component, enabled) VALUES (7070, 'planegyro', 'Gyro', 'planegyro', 'true'),
+	(7071, 'wing', 'Wing', 'wing', 'true'), (7072, 'spinner', 'Spinner', 'spinner', 'true'), (7073, 'wheel', 'Wheel', 'wheel', 'true');
 INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Plane', 'Plane', 'model');
 -- The car's fuel and the plane's gyro each sit in a slot of their kind, as the Heli's parts do, whose group lists the
 -- reference part (with the attribs the model ships its part with, and its Resource) for the part's Change.

@@ -717,25 +717,24 @@ namespace Weldetro.Tests
 			Assert.Contains("GripAnchor1", File.ReadAllText(Path.Combine(dataFiles, "Heli.json")));
 		}
 
-		// A plane's rig is written from its wing, engine (spinner) and wheel parts.
+		// A plane's rig is written from its wing, engine (spinner) and wheel parts (the Plane at the workbench); the wing
+		// is measured by its box (a unit box, the collider the rig gives it).
 		[Fact]
 		public void PlaneRigIsWrittenFromWingEngineAndWheelParts()
 		{
-			Model plane = RigModel("Trainer", Model.ModelType.E_MODEL_TYPE_PLANE, 77, "SPINNER", "WHEEL_NOSE");
-			BoxCollider wing = Make<BoxCollider>("WING_L", plane.transform.Find("Model").gameObject);
-			wing.transform.localPosition = new Vector3(1, 0, 0);
-			wing.size = new Vector3(2, 0.1f, 0.4f);
+			Model plane = Workbench("My Plane", "Plane");
+			string models = Path.Combine(Application.streamingAssetsPath, "models");
+			plane.transform.Find("Model/WING").localPosition = new Vector3(1, 0, 0);
 
 			plane.CreateModelRig();
-			var rig = JsonUtility.FromJson<weldetro.json.aircraft_data>(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "models", "Trainer.modelrig.json")));
-			Assert.Equal("WING_L", rig.wingData[0].name);
+			var rig = JsonUtility.FromJson<weldetro.json.aircraft_data>(File.ReadAllText(Path.Combine(models, "Plane.modelrig.json")));
+			Assert.Equal("WING", rig.wingData[0].name);
 			Assert.Equal("SPINNER", rig.engineData[0].name);
-			Assert.Equal("WHEEL_NOSE", rig.wheelData[0].name);
+			Assert.Equal("WHEEL", rig.wheelData[0].name);
 			weldetro.json.vec4 lead = rig.wingData[0].wingRootLeadingEdge, trail = rig.wingData[0].wingRootTrailingEdge;
-			Assert.Equal(new Vector3(0.5f, 0, 0.1f), new Vector3(lead.x, lead.y, lead.z));
-			Assert.Equal(new Vector3(0.5f, 0, -0.1f), new Vector3(trail.x, trail.y, trail.z));
-			Assert.Contains("VALUES(NULL, 77, 'engine_data', 'SPINNER'", File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "models", "Trainer.sql")));
-			UnityEngine.Object.Destroy(plane.gameObject);
+			Assert.Equal(new Vector3(0.75f, 0, 0.25f), new Vector3(lead.x, lead.y, lead.z));
+			Assert.Equal(new Vector3(0.75f, 0, -0.25f), new Vector3(trail.x, trail.y, trail.z));
+			Assert.Contains("VALUES(NULL, 80, 'engine_data', 'SPINNER'", File.ReadAllText(Path.Combine(models, "Plane.sql")));
 		}
 	}
 }
