@@ -681,8 +681,8 @@ namespace Weldetro.Tests
 		[Fact]
 		public void TruckRigIsWrittenFromItsFourWheels()
 		{
-			string models = Path.Combine(Application.streamingAssetsPath, "models");
 			Model truck = RigModel("Truck", Model.ModelType.E_MODEL_TYPE_TRUCK, 79, "WheelFrontLeft", "WheelRearRight", "WheelSpare");
+			string models = Path.Combine(Application.streamingAssetsPath, "models");
 			truck.transform.Find("Model/WheelRearRight").localPosition = new Vector3(0.3f, 0, -0.5f);
 
 			truck.CreateModelRig();
