@@ -199,13 +199,13 @@ public static partial class Boot
 		{
 			cameras.gameObject.AddComponent<PilotEye>(), cameras.gameObject.AddComponent<SmartViewCamera>(), cameras.gameObject.AddComponent<GroundInView>(),
 			cameras.gameObject.AddComponent<CameraControllerFPV>(), cameras.gameObject.AddComponent<CameraControllerFPS>(), cameras.gameObject.AddComponent<WorkbenchCameraController>(),
-			cameras.gameObject.AddComponent<SpectatorCamera>()
+			cameras.gameObject.AddComponent<SpectatorCamera>(), cameras.gameObject.AddComponent<SceneEditorCamera>()
 		};
 		WeldetroTypes.CameraControllerType[] types =
 		{
 			WeldetroTypes.CameraControllerType.CM_PILOT_EYE, WeldetroTypes.CameraControllerType.CM_SMART_VIEW, WeldetroTypes.CameraControllerType.CM_GROUND_IN_VIEW,
 			WeldetroTypes.CameraControllerType.CM_FPV, WeldetroTypes.CameraControllerType.CM_FPS, WeldetroTypes.CameraControllerType.CM_WORK_BENCH,
-			WeldetroTypes.CameraControllerType.CM_SPECTATOR
+			WeldetroTypes.CameraControllerType.CM_SPECTATOR, WeldetroTypes.CameraControllerType.CM_EDITOR
 		};
 		for (int i = 0; i < controllers.Length; i++)
 		{

@@ -214,13 +214,21 @@ namespace Weldetro.Tests
 			SceneEditorIcon gate = gui.transform.Find("SelectorPanel/Content").GetComponentInChildren<SceneEditorIcon>();
 			Assert.Equal("Gate", gate.sceneNameText.text);
 			Booted.Click(gate);
-			// The cursor is where the mouse points on the ground (the stand-in's physics world is empty).
+			// The cursor is where the mouse points on the ground (the stand-in's physics world is empty). The click,
+			// dragged to the right, also turns the editor's view about its target (which takes no input for a second after its reset).
 			GameObject.Find("Cursor(Clone)").transform.position = new Vector3(3, 0, 4);
+			Transform view = CameraManager.instance.transform;
+			float yaw = view.eulerAngles.y, now = Time.time;
+			Booted.RunUntil(() => Time.time > now + 1);
+			FrameLoop.MoveMouse(new Vector3(100, 100, 0));
+			FrameLoop.Step();
 			FrameLoop.PressKey(KeyCode.Mouse0);
+			FrameLoop.MoveMouse(new Vector3(400, 100, 0));
 			FrameLoop.Step();
 			FrameLoop.Step();
 			GameObject placed = Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Gate(Clone)")).gameObject;
 			Assert.Equal(new Vector3(3, 0, 4), placed.transform.position);
+			Assert.True(view.eulerAngles.y > yaw);
 			// Play leaves only the Edit button, which brings the editor's buttons back.
 			Booted.Click(gui, "Play");
 			Assert.False(gui.transform.Find("EditPanel").gameObject.activeSelf);

@@ -185,10 +185,10 @@ namespace Weldetro.Tests
 			ApplicationManager app = Booted.app;
 			CameraManager cameras = CameraManager.instance;
 			CameraController[] controllers = cameras.GetComponents<CameraController>();
-			Assert.Equal(new[] { typeof(PilotEye), typeof(SmartViewCamera), typeof(GroundInView), typeof(CameraControllerFPV), typeof(CameraControllerFPS), typeof(WorkbenchCameraController), typeof(SpectatorCamera) }, controllers.Select(c => c.GetType()));
+			Assert.Equal(new[] { typeof(PilotEye), typeof(SmartViewCamera), typeof(GroundInView), typeof(CameraControllerFPV), typeof(CameraControllerFPS), typeof(WorkbenchCameraController), typeof(SpectatorCamera), typeof(SceneEditorCamera) }, controllers.Select(c => c.GetType()));
 			StartAndFlightTests.GoTo(app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
 			FrameLoop.Step();
-			Assert.Equal(new[] { true, false, false, false, false, false, false }, controllers.Select(c => c.enabled));
+			Assert.Equal(new[] { true, false, false, false, false, false, false, false }, controllers.Select(c => c.enabled));
 			CameraSettingsDialog dialog = ui.cameraSettings;
 			ToggleButton[] buttons = dialog.m_CameraButtonsPhoto;
 			dialog.dialog.Show();
@@ -200,7 +200,7 @@ namespace Weldetro.Tests
 			Assert.Equal(new[] { false, true, false, false, false }, dialog.m_CameraPhotoPanels.Select(p => p.activeSelf));
 			FrameLoop.Step();
 			Assert.Equal((WeldetroTypes.CameraControllerType.CM_SMART_VIEW, controllers[1]), (cameras.cameraControllerType, cameras.GetCameraController()));
-			Assert.Equal(new[] { false, true, false, false, false, false, false }, controllers.Select(c => c.enabled));
+			Assert.Equal(new[] { false, true, false, false, false, false, false, false }, controllers.Select(c => c.enabled));
 			Assert.Same(cameras.currentCamera, controllers[1].targetCamera);
 			// Its panel's tracking speed, moved, is stored within a second and read by the smart view camera.
 			dialog.m_CameraPhotoPanels[1].transform.Find("TrackingSpeedSlider").GetComponent<SettingsSlider>().slider.value = 80;
@@ -211,7 +211,7 @@ namespace Weldetro.Tests
 			Assert.Same(dialog.m_CameraPhotoPanels[4], dialog.m_ActivePanel);
 			Assert.Equal(new[] { false, false, false, false, true }, buttons.Select(b => b.isActivated));
 			FrameLoop.Step();
-			Assert.Equal(new[] { false, false, false, false, true, false, false }, controllers.Select(c => c.enabled));
+			Assert.Equal(new[] { false, false, false, false, true, false, false, false }, controllers.Select(c => c.enabled));
 			// The FPV panel's field of view reaches the FPV camera, which keeps it.
 			Booted.Click(buttons[3].GetComponent<Button>());
 			Slider fov = dialog.m_ActivePanel.transform.Find("FieldOfView").GetComponent<SettingsSlider>().slider;
@@ -222,7 +222,7 @@ namespace Weldetro.Tests
 
 			Booted.StartMenu("Workshop");
 			Assert.True(Booted.RunUntil(() => app.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH && cameras.GetCameraController() == controllers[5], 1200));
-			Assert.Equal(new[] { false, false, false, false, false, true, false }, controllers.Select(c => c.enabled));
+			Assert.Equal(new[] { false, false, false, false, false, true, false, false }, controllers.Select(c => c.enabled));
 
 			// Flown from there over a 3-D scenery (the race track stored as the scenery), a button of its panel switches
 			// to its own view.
