@@ -273,6 +273,10 @@ namespace Weldetro.Tests
 			scene = JsonUtility.FromJson<weldetro.SceneEditorData.SceneEditorScene>(File.ReadAllText(file));
 			Assert.Single(scene.terrain);
 			Assert.Equal(new[] { new Vector3(3, 0, 4), new Vector3(5, 0, 6) }, scene.misc.Where(o => o.resourceName == "Gate").Select(o => o.worldTransform.position));
+			// The loaded terrain is the one that Destroy Terrain removes.
+			Booted.Click(gui, "DestroyTerrain");
+			FrameLoop.Step();
+			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Terrain>());
 
 			// Left, then a new custom scene: it holds only the editor's own objects, once each, and its Save asks for a file.
 			Home(app);
