@@ -28,6 +28,10 @@ INSERT INTO sim_states (param, value) VALUES ('selected_row', '0');
 -- (i18n's native language, the layout shown first).
 INSERT INTO settings (param) VALUES ('renderquality'), ('framerate'), ('fullscreen'), ('vsync');
 INSERT INTO settings (param, value) VALUES ('fsaa', '0'), ('language', 'en'), ('keyboard', 'qwerty');
+-- The audio panel's volumes (SystemSettingsAudio, percent) at the full volume a new install plays at (AudioListener,
+-- SettingsManager), which the panel shows and writes back together when one of them moves.
+INSERT INTO settings (param, value) VALUES ('mastervolume', '100'), ('ambientvolume', '100'), ('bladevolume', '100'),
+	('tailbladevolume', '100'), ('motorvolume', '100');
 
 -- The languages offered: the code's own (en) and the one whose .po file ships (StreamingAssets/languages).
 INSERT INTO languages (iso_code, english_name, display_name, enabled) VALUES ('en', 'English', 'English', 1), ('de', 'German', 'Deutsch', 1);

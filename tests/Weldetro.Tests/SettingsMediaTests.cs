@@ -57,7 +57,8 @@ namespace Weldetro.Tests
 			Assert.Equal((WeldetroTypes.ERenderQuality)QualitySettings.GetQualityLevel(), app.renderQuality);
 			float bus;
 			WeldetroRuntimeManager.GetBus("bus:/").getVolume(out bus);
-			Assert.Equal(new[] { 0.4f, 0.4f, 0.3f }, new[] { AudioListener.volume, bus, SettingsManager.instance.motorVolume });
+			// The volumes not moved stay at the full volume a new install plays at.
+			Assert.Equal(new[] { 0.4f, 0.4f, 0.3f, 1f }, new[] { AudioListener.volume, bus, SettingsManager.instance.motorVolume, SettingsManager.instance.ambientVolume });
 			Assert.Equal(new[] { "40", "80", "kmh" }, new[] { Setting("mastervolume"), Setting("bladeslapfrequency"), Setting("unitsspeed") });
 			Assert.Equal(ApplicationManager.ESpeedUnits.Kmh, app.speedUnits);
 			// Started again, the program applies the stored speed units and master volume.
@@ -157,7 +158,7 @@ namespace Weldetro.Tests
 			Assert.Equal((true, false), (box.gameObject.activeSelf, reset.interactable));
 			Booted.Click(confirm);
 			Assert.Equal((false, true, false), (box.gameObject.activeSelf, reset.interactable, PlayerPrefs.HasKey("playerName")));
-			Assert.Equal(new[] { "", "false" }, new[] { Setting("mastervolume"), Setting("firstrun") });
+			Assert.Equal(new[] { "100", "false" }, new[] { Setting("mastervolume"), Setting("firstrun") });
 			Assert.Equal("19", db.GetStateValue("dblevel"));
 			Assert.DoesNotContain("guid", File.ReadAllText(profiles));
 
