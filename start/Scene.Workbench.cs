@@ -194,7 +194,8 @@ public static partial class Boot
 			Set(flybarless, "m_Sliders" + group, new SettingsSlider[0]);
 		Set(flybarless, "m_SlidersM1", new[] { decay });
 		Set(flybarless, "m_ReverseGyroSenseSwitch", Switch(flybarless.gameObject, "GyroSense", null, "FlEqGyroReverse"));
-		// Its response mode (the panel lists the application's options) and its gyro mode (the panel's labels for off and on).
+		// Its response mode (the panel lists the application's options) and its gyro mode (the panel's labels for off
+		// and on).
 		Dropdown responseMode = Child<Dropdown>(flybarless.gameObject, "FlybarlessMode");
 		responseMode.captionText = Child<Text>(responseMode.gameObject, "Caption");
 		responseMode.onValueChanged.AddListener(flybarless.OnFlybarlessModeValueChanged);

@@ -112,16 +112,17 @@ FROM (VALUES (9, 'Normal'), (10, 'IdleUp'), (11, 'ThrottleHold'), (12, 'RPM1'), 
 INSERT INTO configured_models (id, parent_id, lft, rght, name, resource_name, crud) VALUES (3912, 217, 1, 2, 'Heli', 'Models/Heli', 1);
 INSERT INTO resourcemap (name, prefab, resourcetype) VALUES ('Heli', 'Heli', 'model');
 
--- The Heli's parts (the workbench's part list, part swap and part set-up read them): its pinion, a servo,
--- a governor, a flybarless gyro and a weight (its grams as the 'default' the weight panel edits), each a row of the Heli's nested set with its reference part
--- (ref_component_id) and its attribs, and the Heli's own drive attribs (main gear, motor KV on a
--- 11.1 V pack, engine rpm, electric) and its mass in kg (FlEqModelMass, which the component selector shows). A part's class makes it one of the model's components
--- (Model.SetupComponentsFromDB, with the code's spelling 'govenor'); the gyro also holds the value
--- 'flybarctrl' that the flybarless dialogs find its row by. The pinion can be swapped for the two spare
--- pinions: the three share a component group, held by the pinion's slot (below; ComponentChange lists a group's parts by
--- their Image and Label); a swap gives the part its new pinion's reference attribs (ComponentChange), so each
--- pinion's reference attribs hold its class and the sizes the pinion panel lists, and the prefab the part change puts on
--- its node (Resource: a blank Resources prefab, as Model.DefaultComponentChange loads a part that has no bundle).
+-- The Heli's parts (the workbench's part list, part swap and part set-up read them): its pinion, a servo, a governor, a
+-- flybarless gyro and a weight (its grams as the 'default' the weight panel edits), each a row of the Heli's nested set
+-- with its reference part (ref_component_id) and its attribs, and the Heli's own drive attribs (main gear, motor KV on
+-- a 11.1 V pack, engine rpm, electric) and its mass in kg (FlEqModelMass, which the component selector shows). A part's
+-- class makes it one of the model's components (Model.SetupComponentsFromDB, with the code's spelling 'govenor'); the
+-- gyro also holds the value 'flybarctrl' that the flybarless dialogs find its row by. The pinion can be swapped for the
+-- two spare pinions: the three share a component group, held by the pinion's slot (below; ComponentChange lists a
+-- group's parts by their Image and Label); a swap gives the part its new pinion's reference attribs (ComponentChange),
+-- so each pinion's reference attribs hold its class and the sizes the pinion panel lists, and the prefab the part
+-- change puts on its node (Resource: a blank Resources prefab, as Model.DefaultComponentChange loads a part that has no
+-- bundle).
 UPDATE configured_models SET rght = 44 WHERE id = 3912;
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode, channel) VALUES
 	(3913, 3924, 3, 4, 'Pinion 13T', 'WBpinion', '7001', 'Pinion', NULL),
@@ -167,11 +168,11 @@ INSERT INTO configured_models_component_groups (configured_model_id, component_g
 -- The Heli's other parts, each with the attribs that its set-up panel reads and writes (the workbench shows a part's
 -- panel by its config type): a battery (emulated or not, 'yes' or 'no'), a motor mount (side and down thrust), a servo
 -- horn (its ball position; its row comes right after its servo's in the nested set, where the horn's panel finds the
--- servo; the selector lists no horn, a click on it picks it), main blades (whose panel shows the pitch gauge), a
--- canopy (not a custom one) and a boom (the node that the hue presets colour with the canopy is BoomMesh). The kinds of
--- the blades, canopy and boom go to other players with the model's set-up. Also the rows that the panels only update:
--- the governor's ESC rpm switch speeds (escdata), the gyro's sense switch (FlEqGyroReverse) and its gyro mode (FlEqVBarStabilize,
--- off: Normal).
+-- servo; the selector lists no horn, a click on it picks it), main blades (whose panel shows the pitch gauge), a canopy
+-- (not a custom one) and a boom (the node that the hue presets colour with the canopy is BoomMesh). The kinds of the
+-- blades, canopy and boom go to other players with the model's set-up. Also the rows that the panels only update: the
+-- governor's ESC rpm switch speeds (escdata), the gyro's sense switch (FlEqGyroReverse) and its gyro mode
+-- (FlEqVBarStabilize, off: Normal).
 INSERT INTO configured_models (id, parent_id, lft, rght, name, config_type, ref_component_id, scenenode) VALUES
 	(3918, 3914, 8, 9, 'Servo Horn', 'WBservohorn', '7052', 'ServoHorn'),
 	(3919, 3929, 25, 26, 'Battery', 'WBbattery', '7050', 'Battery'),

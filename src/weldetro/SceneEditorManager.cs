@@ -268,7 +268,8 @@ namespace weldetro
                     GameObject obj = CreateObject(seos);
                     obj.transform.position = data.worldTransform.position;
                     obj.transform.rotation = data.worldTransform.rotation;
-                    // A loaded terrain is the terrain manager's, as a generated one is (GenerateTerrain), which DestroyTerrain removes.
+                    // A loaded terrain is the terrain manager's, as a generated one is (GenerateTerrain), which
+                    // DestroyTerrain removes.
                     if (seos.type == SceneEditorObject.SceneEditorObjectType.Terrain)
                     {
                         SceneEditorTerrainManager.instance.terrain = obj.GetComponent<Terrain>();

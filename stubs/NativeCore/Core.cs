@@ -254,7 +254,8 @@ namespace NativeCore
 				break;
 			case "showPitchGauge":
 			case "showTextPitchGauge":
-				// The pitch gauges on the model (with their reading as text) shown ("true") or hidden, as the model reads them back.
+				// The pitch gauges on the model (with their reading as text) shown ("true") or hidden, as the model
+				// reads them back.
 				CoreWorld.ShowPitchGauges(data.arg1 == "true");
 				break;
 			case "toggleCanopyVisibility":
@@ -675,8 +676,8 @@ namespace NativeCore
 		}
 
 		/// <summary>
-		/// The state hands back each channel's (one-based) axis and reverse at its index, and the four stick
-		/// channels' functions read from their axes as calibrated: the centre moved by the offset, each side scaled by its end
+		/// The state hands back each channel's (one-based) axis and reverse at its index, and the four stick channels'
+		/// functions read from their axes as calibrated: the centre moved by the offset, each side scaled by its end
 		/// point's multiplier (the readers apply the reverse themselves).
 		/// </summary>
 		internal static void GetTxData(ref WeldetroPlayerInputState state)

@@ -48,7 +48,8 @@ namespace NativeCore
 		// Whether the game asked for the pitch gauges to be shown (showPitchGauge), and the model's gauges (by scene node).
 		static bool s_PitchGaugeShown;
 		static readonly List<int> s_PitchGauges = new List<int>();
-		// The model's canopies (its parts of config type WBcanopy, by scene node), hidden or shown by toggleCanopyVisibility and setCanopyVisibility.
+		// The model's canopies (its parts of config type WBcanopy, by scene node), hidden or shown by
+		// toggleCanopyVisibility and setCanopyVisibility.
 		static readonly List<int> s_Canopies = new List<int>();
 		// The reference model of the model flown, whose joints the model editor reloads.
 		static int s_ReferenceId;

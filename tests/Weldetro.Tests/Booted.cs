@@ -178,6 +178,21 @@ namespace Weldetro.Tests
 		}
 
 		/// <summary>
+		/// The scene editor's scene opened as the user opens it: the scenery selector's custom filter, then its New.
+		/// </summary>
+		public static void NewCustomScene()
+		{
+			StartMenu("Sceneries");
+			ScenerySelector selector = UIManager.instance.scenerySelector;
+			Assert.True(RunUntil(() => selector.dialog.visible, 60));
+			FrameLoop.Step();
+			Click(selector, "ScenerySelect/Custom");
+			Click(selector, "Custom/New");
+			Assert.True(RunUntil(() => Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT)
+				&& UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "SceneEditor", 1200));
+		}
+
+		/// <summary>
 		/// A click on a button of the quick menu (the flight's, at the workbench the workbench's), shown as the mouse moves.
 		/// </summary>
 		public static void QuickMenu(string button)

@@ -17,8 +17,9 @@ namespace Weldetro.Tests
 	{
 		// ---- 47: colour picker
 
-		// The scene editor's water panel opens the colour picker dialog at its default colour (white); values typed as the
-		// picker shows them (0-1) make the colour, which OK hands to the panel's swatch. Opened again, Cancel hands back none.
+		// The scene editor's water panel opens the colour picker dialog at its default colour (white); values typed as
+		// the picker shows them (0-1) make the colour, which OK hands to the panel's swatch. Opened again, Cancel hands
+		// back none.
 		[Fact]
 		public void ColourPickerHandsBackTheTypedColourOnOk()
 		{
@@ -26,14 +27,9 @@ namespace Weldetro.Tests
 			{
 				FrameLoop.Reset();
 				Assert.NotNull(Booted.app);
-				Booted.StartMenu("Sceneries");
-				ScenerySelector selector = UIManager.instance.scenerySelector;
-				Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
-				FrameLoop.Step();
-				Booted.Click(selector, "ScenerySelect/Custom");
-				Booted.Click(selector, "Custom/New");
+				Booted.NewCustomScene();
 				SceneEditorManagerGUI gui = UIManager.instance.sceneEditorManagerGUI;
-				Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && gui.dialog.visible, 1200));
+				Assert.True(Booted.RunUntil(() => gui.dialog.visible, 60));
 				Booted.Click(gui, "EditPanel/EditorButtons/Water");
 				FrameLoop.Step();
 				Image swatch = gui.transform.Find("PanelsGo/Water/Colour").GetComponent<Image>();

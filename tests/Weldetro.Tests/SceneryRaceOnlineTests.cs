@@ -169,13 +169,7 @@ namespace Weldetro.Tests
 			ApplicationManager app = Booted.app;
 			SceneEditorManager editor = SceneEditorManager.instance;
 			Home(app);
-			Booted.StartMenu("Sceneries");
-			ScenerySelector selector = UIManager.instance.scenerySelector;
-			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
-			FrameLoop.Step();
-			Booted.Click(selector, "ScenerySelect/Custom");
-			Booted.Click(selector, "Custom/New");
-			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "SceneEditor", 1200));
+			Booted.NewCustomScene();
 			SceneEditorManagerGUI gui = UIManager.instance.sceneEditorManagerGUI;
 			Assert.True(Booted.RunUntil(() => gui.dialog.visible, 60));
 			Assert.True(editor.isEditor);
@@ -215,7 +209,8 @@ namespace Weldetro.Tests
 			Assert.Equal("Gate", gate.sceneNameText.text);
 			Booted.Click(gate);
 			// The cursor is where the mouse points on the ground (the stand-in's physics world is empty). The click,
-			// dragged to the right, also turns the editor's view about its target (which takes no input for a second after its reset).
+			// dragged to the right, also turns the editor's view about its target (which takes no input for a second
+			// after its reset).
 			GameObject.Find("Cursor(Clone)").transform.position = new Vector3(3, 0, 4);
 			Transform view = CameraManager.instance.transform;
 			float yaw = view.eulerAngles.y, now = Time.time;
@@ -278,14 +273,10 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Terrain>());
 
-			// Left, then a new custom scene: it holds only the editor's own objects, once each, and its Save asks for a file.
+			// Left, then a new custom scene: it holds only the editor's own objects, once each, and its Save asks for a
+			// file.
 			Home(app);
-			Booted.StartMenu("Sceneries");
-			Assert.True(Booted.RunUntil(() => selector.dialog.visible, 60));
-			FrameLoop.Step();
-			Booted.Click(selector, "ScenerySelect/Custom");
-			Booted.Click(selector, "Custom/New");
-			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "SceneEditor", 1200));
+			Booted.NewCustomScene();
 			Booted.Click(gui, "Save");
 			Assert.Equal((true, FileBrowserDialog.Mode.Save), (browser.dialog.visible, browser.mode));
 			files.FileName = "new.scene";
@@ -460,7 +451,8 @@ namespace Weldetro.Tests
 		}
 
 		// Job 33: a cone layout chosen in the training menu's dropdown is stored and, with the model's reset, placed
-		// 8 m in front of the model start; choosing off clears it; the layout dialog closes; the menu closes to the pause menu.
+		// 8 m in front of the model start; choosing off clears it; the layout dialog closes; the menu closes to the
+		// pause menu.
 		[Fact]
 		public void ChosenConeLayoutIsPlacedInFrontOfTheStart()
 		{
@@ -623,7 +615,8 @@ namespace Weldetro.Tests
 			ApplicationManager app = Booted.app;
 			var (race, fast, slow) = RaceOnTheCircuit(app, 3, "Knockout");
 			Assert.Equal(RaceManager.RaceType.LapKnockout, race._raceType);
-			// The code shows its start panel for a circuit race only (RaceUI.HandlePanelActivation), so the race starts here.
+			// The code shows its start panel for a circuit race only (RaceUI.HandlePanelActivation), so the race starts
+			// here.
 			race.StartRace();
 			Assert.True(Drive(() => slow.knockedOut, (fast, 20), (slow, 10)));
 			Assert.True(Booted.RunUntil(() => fast.finishedRace, 10));
@@ -892,7 +885,8 @@ namespace Weldetro.Tests
 			PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "scenery", "Circuit" }, { "sceneryId", 18 } });
 			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "Circuit", 3000));
 			Leave();
-			// The host's session outlives the guest's leaving: the list, built again, holds it (the lobby's connection ends with the test).
+			// The host's session outlives the guest's leaving: the list, built again, holds it (the lobby's connection
+			// ends with the test).
 			menu = Online();
 			Booted.Click(menu, "Join");
 			Assert.True(Booted.RunUntil(() => !row && Row(), 400));

@@ -93,8 +93,9 @@ namespace Weldetro.Tests
 			PlayerPrefs.SetString("languageCode", "");
 		}
 
-		// Job 41: auto-configured quality: on by default, it keeps the level it set at start; switched off from the general
-		// settings, a level chosen stays; set up for this PC on request (vsync and full control off, the level auto quality keeps).
+		// Job 41: auto-configured quality: on by default, it keeps the level it set at start; switched off from the
+		// general settings, a level chosen stays; set up for this PC on request (vsync and full control off, the level
+		// auto quality keeps).
 		[Fact]
 		public void AutoConfigurationFollowsItsSwitchAndSetsUpForThisPc()
 		{

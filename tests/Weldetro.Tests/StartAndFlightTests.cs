@@ -241,7 +241,8 @@ namespace Weldetro.Tests
 				Assert.Equal("1500", hud.m_RotorRPMText.text);
 				Transform heli = app.modelController.modelAvatar.transform;
 				Assert.Equal((new Vector3(0f, 0.2f, 0f), new Vector3(0f, 0.1f, -0.9f)), (heli.Find("RotatingGraphics").localPosition, heli.Find("TailRotor").localPosition));
-				// The core hears the model from the view: the listener (the camera rig's) faces the model that the pilot's eye follows.
+				// The core hears the model from the view: the listener (the camera rig's) faces the model that the
+				// pilot's eye follows.
 				Assert.True(Booted.RunUntil(() => Vector3.Dot(new Vector3(CoreWorld.inputState.audioListenerState.forward.x, CoreWorld.inputState.audioListenerState.forward.y,
 					CoreWorld.inputState.audioListenerState.forward.z), new Vector3(1f, 2f, -3f).normalized) > 0.999f, 300));
 

@@ -432,10 +432,10 @@ namespace Weldetro.Tests
 			Drop(profile);
 		}
 
-		// Job 17: the functions tab (its rows labelled by the panel's set-up): a switch function, shipped unassigned, with two
-		// controls, a range and toggle mode, kept as cmap JSON, flown by the core as saved, and read back; its live position;
-		// the row's reverse switch; an rpm switch assigned and unassigned, then assigned by pressing the device's button; dual
-		// rates on a button, which the core's dual rate then follows.
+		// Job 17: the functions tab (its rows labelled by the panel's set-up): a switch function, shipped unassigned,
+		// with two controls, a range and toggle mode, kept as cmap JSON, flown by the core as saved, and read back; its
+		// live position; the row's reverse switch; an rpm switch assigned and unassigned, then assigned by pressing the
+		// device's button; dual rates on a button, which the core's dual rate then follows.
 		[Fact]
 		public void SwitchFunctionControlsAreSavedAsCmapAndReadBack()
 		{
@@ -617,12 +617,12 @@ namespace Weldetro.Tests
 			}
 		}
 
-		// Job 19: the first-run set-up wizard shows on the start menu of a new install, offering the shipped make; with it
-		// closed, the device chosen on the settings tab is read. Opened again from the start menu's
-		// button, a language picked translates the UI, its Next shows the transmitter page (Previous goes back), and finish
-		// stores the choices (the mode in its data). The first run gave the one default model: the finish gives none, nor a profile (the
-		// transmitters tab, shown before, has its own set-up wizard). Starts the program afresh and leaves it to be started
-		// afresh.
+		// Job 19: the first-run set-up wizard shows on the start menu of a new install, offering the shipped make; with
+		// it closed, the device chosen on the settings tab is read. Opened again from the start menu's button, a
+		// language picked translates the UI, its Next shows the transmitter page (Previous goes back), and finish
+		// stores the choices (the mode in its data). The first run gave the one default model: the finish gives none,
+		// nor a profile (the transmitters tab, shown before, has its own set-up wizard). Starts the program afresh and
+		// leaves it to be started afresh.
 		[Fact]
 		public void SetupWizardShowsOnFirstRunAndStoresChoices()
 		{
@@ -713,9 +713,10 @@ namespace Weldetro.Tests
 			Unplug(stick);
 		}
 
-		// Job 20: the visual transmitter (F5 shows and hides it): its sticks follow the joystick through the channel map (mode 2: throttle and rudder on
-		// the left stick, elevator and aileron on the right; the horizontal ones drawn negated). Its settings, shown by its
-		// window's button, set its mode (mode 1: throttle and elevator swapped) and show a second window.
+		// Job 20: the visual transmitter (F5 shows and hides it): its sticks follow the joystick through the channel
+		// map (mode 2: throttle and rudder on the left stick, elevator and aileron on the right; the horizontal ones
+		// drawn negated). Its settings, shown by its window's button, set its mode (mode 1: throttle and elevator
+		// swapped) and show a second window.
 		[Fact]
 		public void VisualTransmitterSticksFollowTheMappedAxes()
 		{
@@ -747,9 +748,10 @@ namespace Weldetro.Tests
 			Drop(profile);
 		}
 
-		// Job 20: after a new install's first-run wizard, at the workbench the switch lights show normal mode (norm/idle) or rpm
-		// mode as the ESC switch of the functions tab told the core; the switch functions, shipped unassigned, stay so and off
-		// (the hold's light too, shown grey). Starts the program afresh and leaves it to be started afresh.
+		// Job 20: after a new install's first-run wizard, at the workbench the switch lights show normal mode
+		// (norm/idle) or rpm mode as the ESC switch of the functions tab told the core; the switch functions, shipped
+		// unassigned, stay so and off (the hold's light too, shown grey). Starts the program afresh and leaves it to be
+		// started afresh.
 		[Fact]
 		public void SwitchIndicatorsFollowTheEscModeOfTheFunctionsTab()
 		{

@@ -515,10 +515,11 @@ namespace Weldetro.Tests
 			File.WriteAllBytes(path, MemoryMarshal.AsBytes(values.AsSpan()).ToArray().Concat(new byte[extraBytes]).ToArray());
 		}
 
-		// Job 26: the component selector shows the model panel of the current model's type only (the heli's with the model's
-		// weight; its CG mode switch sets the application's CG mode); a hue preset button of the heli panel's group is stored on the model (the
-		// controller prefab holds the ModelHue), with the hue data of the parts it colours, the canopy and the boom,
-		// whose colour it shifts; the first button is the original colours. A plane shows the plane's panel, whose hue group stores its preset.
+		// Job 26: the component selector shows the model panel of the current model's type only (the heli's with the
+		// model's weight; its CG mode switch sets the application's CG mode); a hue preset button of the heli panel's
+		// group is stored on the model (the controller prefab holds the ModelHue), with the hue data of the parts it
+		// colours, the canopy and the boom, whose colour it shifts; the first button is the original colours. A plane
+		// shows the plane's panel, whose hue group stores its preset.
 		[Fact]
 		public void ComponentSelectorHueButtonStoresThePreset()
 		{
