@@ -305,7 +305,7 @@ public static partial class Boot
 		Slider position = Child<Slider>(go, "Position");
 		position.minValue = -0.8f;
 		position.maxValue = 0.8f;
-		Set(control, "m_PositionSlider", position);
+		control.positionSlider = position;
 		control.reverse = Switch(go, "Reverse", null);
 		Set(control, "m_ToggleMode", Switch(go, "ToggleMode", control.OnClickToggleMode));
 		Dropdown channel = TxDropDown(go, "Channel");

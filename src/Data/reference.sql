@@ -209,15 +209,18 @@ INSERT INTO configured_models (id, parent_id, lft, rght, name) VALUES (3924, 391
 INSERT INTO component_groups (id, title, group_type) VALUES (2, 'Servos', 'servo'), (3, 'Servo Horns', 'servohorn'), (4, 'Governors', 'governor'),
 	(5, 'Gyros', 'flybarless'), (6, 'Weights', 'weight'), (7, 'Batteries', 'battery'), (8, 'Motor Mounts', 'motormount'),
 	(9, 'Main Blades', 'mainblades'), (10, 'Canopies', 'canopy'), (11, 'Booms', 'boom');
-INSERT INTO component_groups_ref_components (ref_component_id, component_group_id) SELECT r.id, g.id FROM ref_components r, component_groups g
-	WHERE g.group_type = r.type AND g.id > 1;
+INSERT INTO component_groups_ref_components (ref_component_id, component_group_id) VALUES (7010, 2), (7052, 3), (7020, 4), (7030, 5),
+	(7040, 6), (7050, 7), (7051, 8), (7053, 9), (7054, 10), (7055, 11);
 INSERT INTO configured_models_component_groups (configured_model_id, component_group_id) VALUES (3925, 2), (3914, 3), (3926, 4), (3927, 5),
 	(3928, 6), (3929, 7), (3930, 8), (3931, 9), (3932, 10), (3933, 11);
 INSERT INTO ref_attribs (title, value, ref_component_id) SELECT title, value, ref_component_id FROM attribs WHERE configured_model_id BETWEEN 3914 AND 3923;
 INSERT INTO ref_attribs (title, value, ref_component_id) VALUES ('Label', 'Weight', 7040), ('Image', 'weight.png', 7040),
 	('Label', 'Motor Mount', 7051), ('Image', 'motormount.png', 7051), ('Label', 'Servo Horn', 7052), ('Image', 'servohorn.png', 7052);
-INSERT INTO ref_attribs (title, value, ref_component_id) SELECT 'Resource', 'prefabs/Components/' || replace(title, ' ', ''), id FROM ref_components
-	WHERE id BETWEEN 7010 AND 7055;
+INSERT INTO ref_attribs (title, value, ref_component_id) VALUES ('Resource', 'prefabs/Components/Servo', 7010),
+	('Resource', 'prefabs/Components/Governor', 7020), ('Resource', 'prefabs/Components/Gyro', 7030), ('Resource', 'prefabs/Components/Weight', 7040),
+	('Resource', 'prefabs/Components/Battery', 7050), ('Resource', 'prefabs/Components/MotorMount', 7051),
+	('Resource', 'prefabs/Components/ServoHorn', 7052), ('Resource', 'prefabs/Components/MainBlades', 7053),
+	('Resource', 'prefabs/Components/Canopy', 7054), ('Resource', 'prefabs/Components/Boom', 7055);
 -- The Heli's objects (refdb.model_objects, each with its object_attributes): its main rotor (a rotor found by its
 -- ident, Model.SetupComponentsFromDB, with the node of its spinning disc; the core keeps its head speed, which the HUD shows
 -- and other players get in a session) and a joint with its angular
