@@ -86,7 +86,7 @@ namespace Weldetro.Tests
 			browser.FileName = "Not a model.mxp";
 			ModelIcon[] listed = Booted.Icons(myModels).ToArray();
 			Booted.Click(files, "OpenButtons/Open");
-			// Refused without a throw: the caller lists the models again after it, none added.
+			// Refused without a throw: the caller lists the models again after it (three new icons), with no model added.
 			Assert.Equal(3, Booted.Icons(myModels).Except(listed).Count());
 			Booted.Click(hangar, "Close");
 			Assert.True(Booted.RunUntil(() => !hangar.dialog.visible, 10));
