@@ -141,8 +141,8 @@ public static partial class Boot
 				Selectable selectable = node ? node.GetComponent<Selectable>() : null;
 				if (selectable)
 				{
-					Set(selectable, "m_ObjectReference", node.name);
-					Set(selectable, "m_ComponentConfigId", part.configId);
+					selectable.objectReference = node.name;
+					selectable.componentConfigId = part.configId;
 				}
 			}
 			return prefab;

@@ -307,7 +307,7 @@ public static partial class Boot
 		position.maxValue = 0.8f;
 		control.positionSlider = position;
 		control.reverse = Switch(go, "Reverse", null);
-		Set(control, "m_ToggleMode", Switch(go, "ToggleMode", control.OnClickToggleMode));
+		control.toggleMode = Switch(go, "ToggleMode", control.OnClickToggleMode);
 		Dropdown channel = TxDropDown(go, "Channel");
 		UnityEventTools.AddPersistentListener(channel.onValueChanged, control.OnDropDown);
 		Set(control, "m_DropDown", channel);
