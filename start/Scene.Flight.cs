@@ -45,7 +45,7 @@ public static partial class Boot
 	static void TransmitterFunctions()
 	{
 		GameObject controlPrefab = Child(s_Prefabs, "TransmitterFunctionControl");
-		Set(controlPrefab.AddComponent<TransmitterFunctionControl>(), "m_MaxValue", 1f);
+		controlPrefab.AddComponent<TransmitterFunctionControl>().maxValue = 1f;
 		GameObject functionPrefab = Child(s_Prefabs, "TransmitterFunction");
 		TransmitterFunction function = functionPrefab.AddComponent<TransmitterFunction>();
 		Set(function, "m_ChannelAssignControls", Child(functionPrefab, "Controls"));

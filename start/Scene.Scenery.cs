@@ -298,10 +298,10 @@ public static partial class Boot
 		{
 			SceneEditorObjectData objectData = ScriptableObject.CreateInstance<SceneEditorObjectData>();
 			objectData.name = name;
-			Set(objectData, "m_Type", type);
-			Set(objectData, "m_Label", name);
-			Set(objectData, "m_ThumbnailName", name);
-			Set(objectData, "m_Resource", name);
+			objectData.type = type;
+			objectData.label = name;
+			objectData.thumbnailName = name;
+			objectData.resource = name;
 			s_BundleAssets["editor_data/" + name] = objectData;
 			s_BundleAssets[editor.GetBundleNameByType(type) + "/" + name] = prefabs[name];
 		}
@@ -321,11 +321,11 @@ public static partial class Boot
 		void Game<T>(TrainingGame.ETrainingGame type) where T : TrainingGame
 		{
 			T game = Child(s_Prefabs, type.ToString()).AddComponent<T>();
-			Set(game, "m_TrainingGame", type);
+			game.trainingGame = type;
 			// The ground plane that the follow spots are cast onto (TrainingGame.GetHitPosition), until the game finds the ground
 			// below the start (SetupCollisionPlane; the stand-in's physics world has none): a metre below the model start, which a
 			// scenery places above its ground (a cast down from a point on the plane finds nothing).
-			Set(game, "m_CollisionPlane", new Plane(Vector3.up, Vector3.down));
+			game.collisionPlane = new Plane(Vector3.up, Vector3.down);
 			game.hoverSpotPrefab = hoverSpot;
 			game.modelSpotPrefab = modelSpot;
 			games.Add(game);
@@ -406,7 +406,7 @@ public static partial class Boot
 		}
 
 		GameObject canvas = Child(s_UI.gameObject, "RaceCanvas", typeof(RectTransform));
-		Set(s_UI, "m_RaceCanvas", canvas.AddComponent<Canvas>());
+		s_UI.raceCanvas = canvas.AddComponent<Canvas>();
 		RaceUI ui = canvas.AddComponent<RaceUI>();
 		ui.racePanel = Child(canvas, "Race", typeof(RectTransform));
 		ui.pausePanel = Child(canvas, "Pause", typeof(RectTransform));

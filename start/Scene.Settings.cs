@@ -89,7 +89,7 @@ public static partial class Boot
 		// The spectator's panel, which spectating in a session shows.
 		GameObject spectator = Child(s_Canvas, "SpectatorUI", typeof(RectTransform));
 		spectator.SetActive(false);
-		Set(s_UI, "m_SpectatorUI", spectator);
+		s_UI.spectatorUI = spectator;
 		states.m_SpectatorUI = spectator;
 	}
 
@@ -187,7 +187,7 @@ public static partial class Boot
 		((Button)Field(box, "m_ConfirmButton").GetValue(box)).onClick.AddListener(box.OnComfirmButton);
 		((Button)Field(box, "m_CancelButton").GetValue(box)).onClick.AddListener(box.OnCancelButton);
 		box.gameObject.SetActive(false);
-		Set(s_UI, "m_MessageBoxConfirm", box);
+		s_UI.messageBoxConfirm = box;
 	}
 
 	// One camera controller per view the camera manager switches to, on the camera manager, which finds them there;

@@ -11,9 +11,9 @@ public static partial class Boot
 	static void TransmitterScene()
 	{
 		Transmitter transmitter = BootManager<Transmitter>();
-		Set(transmitter, "m_TransmitterCalibration", Child<TransmitterCalibration>(transmitter.gameObject, "Calibration"));
+		transmitter.transmitterCalibration = Child<TransmitterCalibration>(transmitter.gameObject, "Calibration");
 
-		Set(s_UI, "m_SetupWizard", SetupWizard(s_Canvas));
+		s_UI.setupWizard = SetupWizard(s_Canvas);
 		// The input configuration's tabs, in their order: profiles, device and deadband settings, stick channels,
 		// switch functions, live axes and buttons.
 		InputConfiguration config = s_UI.inputConfiguration;
@@ -84,7 +84,7 @@ public static partial class Boot
 		Set(panel, "m_TransmittersPanel", list);
 		Set(panel, "m_Wizard", TxWizard(panel.gameObject));
 		Set(panel, "m_SetupWizard", SetupWizard(panel.gameObject));
-		Set(s_UI, "m_TransmittersPanel", panel);
+		s_UI.transmittersPanel = panel;
 		return panel.gameObject;
 	}
 
@@ -289,7 +289,7 @@ public static partial class Boot
 	{
 		ChannelAssignControl control = go.AddComponent<ChannelAssignControl>();
 		Set(control, "m_BgPanel", go.AddComponent<Image>());
-		Set(control, "m_MaxValue", 1f);
+		control.maxValue = 1f;
 		RangeSlider range = Child<RangeSlider>(go, "Range");
 		foreach (string handle in new[] { "Min", "Max" })
 		{

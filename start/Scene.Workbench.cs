@@ -40,9 +40,9 @@ public static partial class Boot
 		InputField name = TextField(d, "ModelName");
 		GameObject icon = Child(s_Prefabs, "ModelIcon", typeof(RectTransform));
 		ModelIcon modelIcon = icon.AddComponent<ModelIcon>();
-		Set(modelIcon, "m_Thumb", Child<Image>(icon, "Thumb"));
+		modelIcon.thumb = Child<Image>(icon, "Thumb");
 		Set(modelIcon, "m_HighlightImage", icon.AddComponent<Image>());
-		Set(modelIcon, "m_SceneNameText", Child<Text>(icon, "Name"));
+		modelIcon.sceneNameText = Child<Text>(icon, "Name");
 		// The icon is a button: a click picks its model.
 		UnityEventTools.AddPersistentListener(icon.AddComponent<Button>().onClick, modelIcon.ClickIcon);
 		ModelHangerPanel models = HangerPanel<ModelSelectPanel>(hangar, "ModelSelectPanel", icon, name);
@@ -114,9 +114,9 @@ public static partial class Boot
 		ComponentInfo info = Child<ComponentInfo>(dialog, "ComponentInfo");
 		GameObject row = Child(s_Prefabs, "ComponentInfoItem", typeof(RectTransform));
 		ComponentInfoItem item = row.AddComponent<ComponentInfoItem>();
-		Set(item, "m_TitleText", Child<Text>(row, "Title"));
-		Set(item, "m_ValueText", Child<Text>(row, "Value"));
-		Set(item, "m_BgPanel", row.AddComponent<Image>());
+		item.titleText = Child<Text>(row, "Title");
+		item.valueText = Child<Text>(row, "Value");
+		item.bgPanel = row.AddComponent<Image>();
 		Set(info, "m_ComponentItemPrefab", row);
 		Set(info, "m_ScrollContent", Child(info.gameObject, "Content", typeof(RectTransform)));
 		Set(info, "m_Colors", new List<Color> { Color.white, Color.grey });
@@ -292,7 +292,7 @@ public static partial class Boot
 		rotor.toggleButtons = new[] { CameraButton(rotor, "Aft"), CameraButton(rotor, "Left"), CameraButton(rotor, "Fore"), CameraButton(rotor, "Right"), CameraButton(rotor, "Spinning") };
 		rotor.toggleMode = ToggleButtonGroup.ToggleMode.ToggleModeHighlight;
 		NameTextPair weight = Child<NameTextPair>(heli.gameObject, "ModelWeight");
-		Set(weight, "m_ValueText", Child<Text>(weight.gameObject, "Value"));
+		weight.valueText = Child<Text>(weight.gameObject, "Value");
 		Set(heli, "m_RotorToggle", rotor);
 		Set(heli, "m_ModelWeightText", weight);
 		ModelPanel(selector, main, "Plane", Model.ModelType.E_MODEL_TYPE_PLANE, "m_PlaneToggleGroup");
