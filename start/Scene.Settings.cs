@@ -65,7 +65,8 @@ public static partial class Boot
 		OnlineMenuSessionItem row = Child<OnlineMenuSessionItem>(s_Prefabs, "SessionItem");
 		foreach (string text in new[] { "m_NameText", "m_SceneryText", "m_PlayersText", "m_LatencyText" })
 			Set(row, text, Child<Text>(row.gameObject, text));
-		UnityEventTools.AddPersistentListener(row.gameObject.AddComponent<Button>().onClick, row.ClickSession);
+		row.m_Button = row.gameObject.AddComponent<Button>();
+		UnityEventTools.AddPersistentListener(row.m_Button.onClick, row.ClickSession);
 		menu.m_SessionPrefab = row.gameObject;
 	}
 

@@ -871,6 +871,8 @@ namespace Weldetro.Tests
 			OnlineMenuSessionItem row = Row();
 			Assert.Equal(("Host's field", "Field", "1"), (row.m_NameText.text, row.m_SceneryText.text, row.m_PlayersText.text));
 			Booted.Click(row);
+			FrameLoop.Step();
+			Assert.Equal(row.m_HighlightedColor, row.m_Button.colors.normalColor); // the session clicked is highlighted
 			Booted.Click(menu, "JoinSession");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			Assert.Equal("host-room", PhotonNetwork.room.Name);
