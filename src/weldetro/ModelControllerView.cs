@@ -857,6 +857,8 @@ namespace weldetro
                         var modelAvatar = modelController.modelAvatar;
                         if (modelAvatar && data != null)
                         {
+                            if (modelController.photonView)
+                                data.viewId = modelController.photonView.viewID;
                             var jsonStr = JsonUtility.ToJson(data);
                             if (!string.IsNullOrEmpty(jsonStr))
                             {

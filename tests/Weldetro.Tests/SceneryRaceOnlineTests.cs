@@ -1047,11 +1047,15 @@ namespace Weldetro.Tests
 			Booted.Click(ui.componentConfig, "Change");
 			Assert.True(Booted.RunUntil(() => Items(ui.componentChange).Count > 0));
 			Booted.Click(Items(ui.componentChange).Single(i => i.text.text == "Canopy"));
+			int sent = PhotonNetwork.rpcsToOthers.Count;
 			Booted.Click(ui.componentChange, "Apply");
 			Booted.QuickMenu("WorkbenchOrScenery");
 			int view = app.modelController.photonView.viewID;
-			Assert.True(Booted.RunUntil(() => PhotonNetwork.rpcsToOthers.Exists(r => r.receiver == other && r.method == "OnPostModelSetupRPC"
-				&& JsonUtility.FromJson<weldetro.json.component_data>((string)r.parameters[0]) is var part && (part.configType, part.viewId) == ("WBcanopy", view)), 3000));
+			// The first canopy the others get after the swap is the swapped one, stamped (their copies take only those).
+			weldetro.json.component_data Canopy() => PhotonNetwork.rpcsToOthers.Skip(sent).Where(r => r.receiver == other && r.method == "OnPostModelSetupRPC")
+				.Select(r => JsonUtility.FromJson<weldetro.json.component_data>((string)r.parameters[0])).FirstOrDefault(p => p.configType == "WBcanopy");
+			Assert.True(Booted.RunUntil(() => Canopy() != null, 3000));
+			Assert.Equal(view, Canopy().viewId);
 			Leave();
 		}
 	}
