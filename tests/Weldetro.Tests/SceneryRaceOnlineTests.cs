@@ -842,10 +842,27 @@ namespace Weldetro.Tests
 			Assert.Equal((1, 1), (MultiplayerConnector.region, PlayerPrefs.GetInt("MultiplayerRegion")));
 			region.value = 0;
 			// The session its last player left is closed: the join panel's list no longer holds it.
-			menu = Online();
-			Booted.Click(menu, "Join");
+			menu = JoinPanel();
 			Booted.RunUntil(() => false, 30);
-			Assert.DoesNotContain(menu.m_Content.GetComponentsInChildren<OnlineMenuSessionItem>(), r => r.m_NameText.text == "Evening hover");
+			Assert.Null(Session(menu, "Evening hover"));
+			CloseLobby(menu);
+		}
+
+		// The online menu's join panel, with the session list.
+		static OnlineMenu JoinPanel()
+		{
+			OnlineMenu menu = Online();
+			Booted.Click(menu, "Join");
+			return menu;
+		}
+
+		// The join panel's row of the session of that name, if listed.
+		static OnlineMenuSessionItem Session(OnlineMenu menu, string name) =>
+			menu.m_Content.GetComponentsInChildren<OnlineMenuSessionItem>().FirstOrDefault(r => r.m_NameText.text == name);
+
+		// The online menu closed and the lobby's connection ended (Close disconnects only at the start menu's scene).
+		static void CloseLobby(OnlineMenu menu)
+		{
 			Booted.Click(menu, "Close");
 			PhotonNetwork.Disconnect();
 			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.isConnected, 600));
@@ -859,14 +876,13 @@ namespace Weldetro.Tests
 		{
 			ApplicationManager app = Booted.app;
 			Fly(app, "Circuit");
-			OnlineMenu menu = Online();
-			Booted.Click(menu, "Join");
+			OnlineMenu menu = JoinPanel();
 			var props = new ExitGames.Client.Photon.Hashtable { { "id", "host-room" }, { "type", "free" }, { "name", "Host's field" }, { "scenery", "Field" }, { "sceneryId", 17 }, { "canJoin", true } };
 			PhotonPlayer host = PhotonNetwork.ConnectRemotePlayer("Host", "host-room",
 				new RoomOptions { MaxPlayers = 4, CustomRoomProperties = props, CustomRoomPropertiesForLobby = new[] { "id", "type", "name", "scenery", "sceneryId", "canJoin" } });
 
 			// (Listed among the sessions that other tests' players still host.)
-			OnlineMenuSessionItem Row() => menu.m_Content.GetComponentsInChildren<OnlineMenuSessionItem>().FirstOrDefault(r => r.m_NameText.text == "Host's field");
+			OnlineMenuSessionItem Row() => Session(menu, "Host's field");
 			Assert.True(Booted.RunUntil(() => Row(), 400));
 			OnlineMenuSessionItem row = Row();
 			Assert.Equal(("Host's field", "Field", "1"), (row.m_NameText.text, row.m_SceneryText.text, row.m_PlayersText.text));
@@ -889,12 +905,9 @@ namespace Weldetro.Tests
 			Leave();
 			// The host's session outlives the guest's leaving: the list, built again, holds it (the lobby's connection
 			// ends with the test).
-			menu = Online();
-			Booted.Click(menu, "Join");
+			menu = JoinPanel();
 			Assert.True(Booted.RunUntil(() => !row && Row(), 400));
-			Booted.Click(menu, "Close");
-			PhotonNetwork.Disconnect();
-			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.isConnected, 600));
+			CloseLobby(menu);
 		}
 
 		// Job 36: the scenery the host chooses in a session (the selector from the quick menu) is the room's.
