@@ -31,15 +31,28 @@ namespace eageramoeba.DeviceRating
 	// on (enabled), it keeps the level so in its update.
 	public class AutoQuality : MonoBehaviour
 	{
+		// The level the rating gives, found once: the device does not change while the program runs.
+		int m_Level = -1;
+
+		int level
+		{
+			get
+			{
+				if (m_Level < 0)
+					m_Level = Mathf.Min(FindObjectOfType<DeviceRating>().GetRating(), QualitySettings.names.Length - 1);
+				return m_Level;
+			}
+		}
+
 		void Update()
 		{
-			runAll();
+			if (QualitySettings.GetQualityLevel() != level)
+				runAll();
 		}
 
 		public void runAll()
 		{
-			int rating = FindObjectOfType<DeviceRating>().GetRating();
-			QualitySettings.SetQualityLevel(Mathf.Min(rating, QualitySettings.names.Length - 1), true);
+			QualitySettings.SetQualityLevel(level, true);
 		}
 	}
 }
