@@ -76,6 +76,8 @@ public static partial class Boot
 			return new Sprite { name = name };
 		if (type == typeof(Texture2D))
 			return new Texture2D(1, 1) { name = name };
+		if (type == typeof(Shader))
+			return new Shader { name = name };
 		if (type == typeof(GameObject))
 			return ModelPrefab(name);
 		return null;

@@ -518,8 +518,9 @@ namespace Weldetro.Tests
 		// Job 26: the component selector shows the model panel of the current model's type only (the heli's with the
 		// model's weight; its CG mode switch sets the application's CG mode); a hue preset button of the heli panel's
 		// group is stored on the model (the controller prefab holds the ModelHue), with the hue data of the parts it
-		// colours, the canopy and the boom, whose colour it shifts; the first button is the original colours. A plane
-		// shows the plane's panel, whose hue group stores its preset.
+		// colours, the canopy and the boom, whose colour it shifts on the hue shader that the canopy's material takes; the
+		// first button is the original colours, on the shader it had first. A plane shows the plane's panel, whose hue group
+		// stores its preset.
 		[Fact]
 		public void ComponentSelectorHueButtonStoresThePreset()
 		{
@@ -530,12 +531,16 @@ namespace Weldetro.Tests
 			Booted.Click(panels[0], "CGMode/Button");
 			Assert.True(app.isCgMode);
 			ToggleButtonGroup hues = Booted.Get<ToggleButtonGroup>(ui.componentSelector, "m_HelicopterToggleGroup");
+			Material canopy = model.transform.Find("Canopy").GetComponent<Renderer>().sharedMaterial;
+			string first = canopy.shader.name;
 			Booted.Click(hues.toggleButtons[2]);
 			Assert.Equal("2", Booted.Value("SELECT value FROM attribs WHERE title = 'hue_selected_preset' AND configured_model_id = $0", s_Model));
 			Assert.Equal(new[] { "Canopy", "BoomMesh" }, JsonUtility.FromJson<weldetro.json.hue_data>(model.GetAttribute("hue_data")).hueObjectData.Select(o => o.objectName));
 			Assert.All(new[] { "Canopy", "BoomMesh" }, n => Assert.Equal(-0.5555556f, model.transform.Find(n).GetComponent<Renderer>().sharedMaterial.GetFloat("_Shift")));
+			Assert.Equal("HueShiftMetallic.shader", canopy.shader.name);
 			Booted.Click(hues.toggleButtons[0]);
 			Assert.Equal("0", model.GetAttribute("hue_selected_preset"));
+			Assert.Equal(first, canopy.shader.name);
 			Workbench("My Plane", "Plane");
 			FrameLoop.Step();
 			Assert.Equal(new[] { "PlanePanel" }, panels.Where(p => p.gameObject.activeSelf).Select(p => p.name));
