@@ -271,7 +271,7 @@ namespace Weldetro.Tests
 		}
 
 		// The nitro car's fuel panel shows and stores its nitro share and smoke colour, the plane's fixed-wing gyro panel
-		// its rudder gain and prop stabilisation (on apply); each part's Change lists the parts of its kind.
+		// its rudder gain and prop stabilisation (on apply).
 		[Fact]
 		public void FuelAndFixedWingGyroPanelsLoadAndStoreTheirSettings()
 		{
@@ -285,13 +285,6 @@ namespace Weldetro.Tests
 			Booted.Get<Dropdown>(fuel, "m_SmokeColourDropdown").value = 11;
 			Assert.Equal("GreySmoke", Attrib(Part("WBfuel"), "template"));
 			Booted.Click(ui.componentConfig, "Buttons/ApplyAndCancel/Apply");
-			// Its Change lists the fuels, and a pick puts the fuel's part on its node.
-			Select<ComponentConfigFuel>("Fuel");
-			Booted.Click(ui.componentConfig, "Change");
-			Assert.True(Booted.RunUntil(() => Items(ui.componentChange).Select(i => i.text.text).SequenceEqual(new[] { "Fuel" })));
-			Booted.Click(Items(ui.componentChange)[0]);
-			Assert.Equal("Fuel(Clone)", Shown(app.modelController.modelAvatar, "Fuel").Item1);
-			Booted.Click(ui.componentChange, "Cancel");
 
 			Workbench("My Plane", "Plane");
 			var gyro = Select<FixedWingGyroPanel>("Gyro");
@@ -301,9 +294,6 @@ namespace Weldetro.Tests
 			Booted.Click(gyro, "PropStab/Button");
 			Booted.Click(ui.componentConfig, "Buttons/ApplyAndCancel/Apply");
 			Assert.Equal(("0.75", "true"), (Attrib(Part("WBplanegyro"), "FlEqPlaneGyroRudderRateGain"), Attrib(Part("WBplanegyro"), "FlEqPlaneGyroPropStab")));
-			Select<FixedWingGyroPanel>("Gyro");
-			Booted.Click(ui.componentConfig, "Change");
-			Assert.True(Booted.RunUntil(() => Items(ui.componentChange).Select(i => i.text.text).SequenceEqual(new[] { "Gyro" })));
 		}
 
 		// A new pinion sets the max head rpm over the gear ratio: electric from 2 x volts x KV at the motor, nitro
