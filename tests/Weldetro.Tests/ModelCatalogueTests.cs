@@ -84,10 +84,9 @@ namespace Weldetro.Tests
 			File.WriteAllText(browser.AddressPath + "Not a model.mxp", "Not a model");
 			Booted.Click(myModels, "Import");
 			browser.FileName = "Not a model.mxp";
-			ModelIcon[] listed = Booted.Icons(myModels).ToArray();
 			Booted.Click(files, "OpenButtons/Open");
-			// Refused without a throw: the caller lists the models again after it (three new icons), with no model added.
-			Assert.Equal(3, Booted.Icons(myModels).Except(listed).Count());
+			// Refused without a throw: no model is added.
+			Assert.Equal(imported.ToString(), Booted.Value("SELECT max(id) FROM configured_models WHERE parent_id = 217"));
 			Booted.Click(hangar, "Close");
 			Assert.True(Booted.RunUntil(() => !hangar.dialog.visible, 10));
 		}
