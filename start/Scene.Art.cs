@@ -104,6 +104,11 @@ public static partial class Boot
 			model.referenceModelSetupData = setup;
 			model.modelType = setup.modelType;
 			model.SetupComponentsFromDB();
+			// A helicopter's turning bodies, which its model finds by name and poses from the core (the main rotor's head, which
+			// carries its sound).
+			if (model.modelType == Model.ModelType.E_MODEL_TYPE_HELICOPTER)
+				foreach (string node in new[] { "RotatingGraphics", "TailRotor" })
+					Child(prefab, node, typeof(Selectable));
 			// A blank node for each part, where its mesh would be, which the part then finds; a plane's stand under its
 			// Model node, where the model tools' plane rig reads them by name (ModelRig.CreateRig).
 			GameObject parts = model.modelType == Model.ModelType.E_MODEL_TYPE_PLANE ? Child(prefab, "Model", typeof(Selectable)) : prefab;
@@ -125,10 +130,6 @@ public static partial class Boot
 					Child(prefab, node, typeof(Selectable));
 				rotor.Setup();
 			}
-			// A helicopter's turning bodies, which its model finds by name and poses from the core.
-			if (model.modelType == Model.ModelType.E_MODEL_TYPE_HELICOPTER)
-				foreach (string node in new[] { "RotatingGraphics", "TailRotor" })
-					Child(prefab, node, typeof(Selectable));
 			if (prefabName == "Heli")
 				foreach (string node in s_HeliTailRig)
 					Child(prefab, node, typeof(Selectable));

@@ -222,11 +222,12 @@ INSERT INTO ref_attribs (title, value, ref_component_id) VALUES ('Resource', 'pr
 	('Resource', 'prefabs/Components/ServoHorn', 7052), ('Resource', 'prefabs/Components/MainBlades', 7053),
 	('Resource', 'prefabs/Components/Canopy', 7054), ('Resource', 'prefabs/Components/Boom', 7055);
 -- The Heli's objects (refdb.model_objects, each with its object_attributes): its main rotor (a rotor found by its
--- ident, Model.SetupComponentsFromDB, with the node of its spinning disc; the core keeps its head speed, which the HUD shows
--- and other players get in a session) and a joint with its angular
+-- ident, Model.SetupComponentsFromDB, on its head's node, which carries its sound, with the node of its spinning disc; the
+-- core keeps its head speed, which the HUD shows and other players get in a session) and a joint with its angular
 -- limits (alimits, which the model editor edits under the object's id; its ident is the one the editor shows first).
 INSERT INTO model_objects (id, model_id, class, ident) VALUES (1, 3912, 'rotor', 'MainRotor'), (2, 3912, 'constraint', 'D6.028');
-INSERT INTO object_attributes (object_id, name, value) VALUES (1, 'dynamicnode', 'MainRotorDisc'), (2, 'alimits', '0 0 0');
+INSERT INTO object_attributes (object_id, name, value) VALUES (1, 'scenenode', 'RotatingGraphics'), (1, 'dynamicnode', 'MainRotorDisc'),
+	(2, 'alimits', '0 0 0');
 -- Its tail rig's joints, whose anchors the model tools' rig places (ModelRig): the tail servo's link (D6.059, its anchor
 -- on the servo horn), a tail grip's joint to the holder (one actor 'null'), the tail fork's joint to the slider (the rig
 -- makes it a locked joint) and the four tail links that the rig finds by their idents (D6.044 to D6.047), each with its

@@ -191,6 +191,10 @@ namespace NativeCore
 			case "createRigidBody":
 				CreateRigidBody(JsonConvert.DeserializeObject<weldetro.json.actor_event_data>(data.arg1));
 				break;
+			case "destroyComponent":
+				// A body gone from the scene (its component's id) leaves the core's world.
+				CoreWorld.rigidBodies.Remove(JsonConvert.DeserializeObject<weldetro.json.actor_event_data>(data.arg1).componentData.componentId);
+				break;
 			case "showModel":
 				CoreWorld.model.isVisible = 1;
 				break;
@@ -518,8 +522,9 @@ namespace NativeCore
 			{
 				model = JsonConvert.DeserializeObject<Dictionary<string, weldetro.json.query>>(System.IO.File.ReadAllText(file));
 			}
-			catch (JsonException)
+			catch (JsonException e)
 			{
+				UnityEngine.Debug.LogException(e);
 			}
 			weldetro.json.query parts, attribs, tx;
 			if (model == null || !model.TryGetValue("configured_models", out parts) || !model.TryGetValue("attribs", out attribs)

@@ -241,6 +241,9 @@ namespace Weldetro.Tests
 				Assert.Equal("1500", hud.m_RotorRPMText.text);
 				Transform heli = app.modelController.modelAvatar.transform;
 				Assert.Equal((new Vector3(0f, 0.2f, 0f), new Vector3(0f, 0.1f, -0.9f)), (heli.Find("RotatingGraphics").localPosition, heli.Find("TailRotor").localPosition));
+				// The main rotor's sound plays from its head.
+				WeldetroSoundEmitter rotorSound = Assert.Single(app.modelController.modelAvatar.rotors).soundEvent;
+				Assert.True(rotorSound.IsPlaying() && rotorSound.gameObject == heli.Find("RotatingGraphics").gameObject);
 				// The core hears the model from the view: the listener (the camera rig's) faces the model that the
 				// pilot's eye follows.
 				Assert.True(Booted.RunUntil(() => Vector3.Dot(new Vector3(CoreWorld.inputState.audioListenerState.forward.x, CoreWorld.inputState.audioListenerState.forward.y,
@@ -312,6 +315,12 @@ namespace Weldetro.Tests
 			Assert.Equal(new Vector3(4f, 5f, -6f), crate.transform.position);
 			WeldetroVec doorInCore = CoreWorld.GetRigidBody(kinematicBody.id).data.position;
 			Assert.Equal(new Vector3(7f, 8f, -9f), new Vector3(doorInCore.x, doorInCore.y, doorInCore.z));
+
+			// A destroyed body leaves the core's world.
+			Object.Destroy(crate);
+			FrameLoop.Step();
+			Assert.False(CoreWorld.rigidBodies.ContainsKey(dynamicBody.id));
+			Assert.True(CoreWorld.rigidBodies.ContainsKey(kinematicBody.id));
 		}
 
 		// Job 8: drive a car: the shipped car, picked in the hangar, is loaded with its wheels, which the core poses; the

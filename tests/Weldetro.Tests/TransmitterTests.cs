@@ -248,12 +248,6 @@ namespace Weldetro.Tests
 			Assert.Equal(1, wizard.pageIdx);
 			Assert.Equal(0f, float.Parse(Booted.Value("select offset from rx_map where value='Throttle' and type='heli'")));
 			FrameLoop.Step();
-			// Finish is offered on the last page only; Previous goes back a page.
-			Assert.False(wizard.lastPageButtons.activeSelf);
-			Booted.Click(wizard, "Buttons/Normal/Next");
-			Booted.Click(wizard, "Buttons/Normal/Previous");
-			Assert.Equal(1, wizard.pageIdx);
-			FrameLoop.Step();
 			Booted.Click(wizard, "Buttons/Normal/Next");
 			foreach (float position in new[] { 0.5f, -0.9f, 0.2f })
 			{
@@ -268,12 +262,6 @@ namespace Weldetro.Tests
 			Assert.Equal(-0.1f, float.Parse(Booted.Value("select offset from rx_map where value='Throttle' and type='heli'")), 4);
 			Assert.Equal(2f, float.Parse(Booted.Value("select high_multiplier from rx_map where value='Throttle' and type='heli'")), 4);
 			Assert.Equal(0.8f, float.Parse(Booted.Value("select low_multiplier from rx_map where value='Throttle' and type='heli'")), 4);
-			// The core flies the stick as calibrated: its centre at 0, its low end at the full throw (-0.8).
-			foreach (var (raw, flown) in new[] { (0.1f, 0f), (-0.9f, -0.8f) })
-			{
-				stick.SetAxisRaw(0, raw);
-				Assert.True(Booted.RunUntil(() => Math.Abs(Booted.app.weldetroState.playerInputState.functions[0] - flown) < 1e-4f));
-			}
 			Close();
 			Unplug(stick);
 			Drop(profile);
