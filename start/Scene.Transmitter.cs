@@ -27,6 +27,10 @@ public static partial class Boot
 		};
 		TabButtonsUI tabs = TxTabs(config.gameObject, panels);
 		Set(config, "m_TransmittersToggleButton", tabs.buttons[0]);
+		// The label over the tabs that names the current profile (the dialog's Update writes it every frame).
+		NameTextPair currentTx = Child<NameTextPair>(config.gameObject, "CurrentTx");
+		currentTx.valueText = Child<Text>(currentTx.gameObject, "Value");
+		Set(config, "m_CurrentTx", new List<NameTextPair> { currentTx });
 		Set(config, "m_CalibrationWizard", CalibrationWizard(config));
 		TxButton(config.gameObject, "Close", config.ClickClose);
 		Set(config, "m_InputWizard", InputWizard(config));

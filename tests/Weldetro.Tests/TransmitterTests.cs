@@ -127,7 +127,7 @@ namespace Weldetro.Tests
 		}
 
 		// Job 10: transmitter profiles: added through the set-up wizard (the profiles there are left as they were),
-		// renamed, selected and deleted on their icons.
+		// renamed, selected (the dialog names it) and deleted on their icons.
 		[Fact]
 		public void ProfilesAreAddedRenamedSelectedAndDeleted()
 		{
@@ -150,6 +150,9 @@ namespace Weldetro.Tests
 			Assert.Contains("Club radio", File.ReadAllText(profilesFile));
 			Booted.Click(panel.transmitterIcons[before]);
 			Assert.Equal(tx.transmitterProfiles.Profiles[before].guid, db.GetSetting("selectedTxProfile"));
+			// The dialog's label names the profile selected.
+			FrameLoop.Step();
+			Assert.Equal("Spektrum", In<NameTextPair>(config, "CurrentTx").valueText.text);
 			Assert.Equal("Spektrum", Booted.Value("select emulation from rx_map where value='Throttle'"));
 			Booted.Click(panel.transmitterIcons[before + 1], "Delete");
 			Booted.Click(panel.transmitterIcons[before], "Delete");
