@@ -238,14 +238,6 @@ namespace weldetro
 				if (view)
 					view.RestartRace();
 			}
-			// So do the other racers that RankManager ranks offline (aiModelControllers), which have no race view.
-			foreach (GameObject racer in m_AiModelControllers)
-			{
-				if (racer && racer.GetComponent<Statistics>())
-					racer.GetComponent<Statistics>().Setup();
-				if (racer && racer.GetComponent<ProgressTracker>())
-					racer.GetComponent<ProgressTracker>().RestartRace();
-			}
 		}
 
 		Statistics PlayerStatistics()
@@ -455,7 +447,8 @@ namespace weldetro
 		}
 
 		/// <summary>
-		/// A replayed racer is moved by the replay, not by its controllers or its progress tracker.
+		/// A replayed racer is moved by the replay, not by its controllers, its progress tracker or, another player's,
+		/// its interpolation of the network's places.
 		/// </summary>
 		public void DisableRacerComponents(GameObject racer)
 		{
@@ -466,7 +459,8 @@ namespace weldetro
 				racer.GetComponent<Car_Controller>(),
 				racer.GetComponent<Motorbike_Controller>(),
 				racer.GetComponent<Drone_Controller>(),
-				racer.GetComponent<ProgressTracker>()
+				racer.GetComponent<ProgressTracker>(),
+				racer.GetComponent<ModelInterpolation>()
 			};
 			foreach (Behaviour part in parts)
 			{

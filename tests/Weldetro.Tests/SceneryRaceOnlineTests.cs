@@ -478,28 +478,17 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => !menu.dialog.visible && UIManager.instance.startMenu.dialog.visible, 60));
 		}
 
-		// A racer the code has no AI for: its statistics and progress tracker, raced offline as the race's other racer.
-		static Statistics Rival(RaceManager race, Vector3 start)
-		{
-			GameObject go = new GameObject("Rival");
-			go.transform.position = start;
-			Statistics stats = go.AddComponent<Statistics>();
-			go.AddComponent<ProgressTracker>();
-			go.AddComponent<Rigidbody>();
-			race.aiModelControllers.Add(go);
-			return stats;
-		}
-
-		// Flies the racers towards the waypoints their trackers head for, at their speeds, until done.
-		static bool Drive(Func<bool> done, params (Statistics racer, float speed)[] racers)
+		// Flies the racers towards the waypoints their trackers head for, at their speeds, until done: each moves its
+		// body, the player's own (held there), another player's its own copy, which the racer follows through the room.
+		static bool Drive(Func<bool> done, params (Statistics racer, Transform body, float speed)[] racers)
 		{
 			WaypointCircuit circuit = UnityEngine.Object.FindObjectOfType<WaypointCircuit>();
 			return Booted.RunUntil(() =>
 			{
-				foreach (var (racer, speed) in racers)
+				foreach (var (racer, body, speed) in racers)
 				{
-					Vector3 way = circuit.GetRoutePointByIndex(racer.GetComponent<ProgressTracker>().currentIndex).position - racer.transform.position;
-					Vector3 p = racer.transform.position += way.magnitude <= speed * Time.deltaTime ? way : way.normalized * speed * Time.deltaTime;
+					Vector3 way = circuit.GetRoutePointByIndex(racer.GetComponent<ProgressTracker>().currentIndex).position - body.position;
+					Vector3 p = body.position += way.magnitude <= speed * Time.deltaTime ? way : way.normalized * speed * Time.deltaTime;
 					if (racer.gameObject == ApplicationManager.instance.modelController.gameObject)
 						Hold(ApplicationManager.instance.modelController, p, Quaternion.identity);
 				}
@@ -507,13 +496,20 @@ namespace Weldetro.Tests
 			}, 1000);
 		}
 
-		// Race settings from the start menu's race button (the opponents asked for are shown, though the code races
-		// none) and race type (the button steps Circuit, Knockout, Time Trial), then the race track chosen in the selector;
-		// in race mode, the player on the start and a rival beside it.
-		static (RaceManager race, Statistics player, Statistics rival) RaceOnTheCircuit(ApplicationManager app, int laps, string type = "Circuit")
+		// Race settings from the start menu's race button, or online from the online menu's create race (the opponents
+		// asked for are shown, though the code races none) and race type (the button steps Circuit, Knockout, Time
+		// Trial), then the race track chosen in the selector; in race mode (online in its room), the player on the start.
+		static (RaceManager race, Statistics player) RaceOnTheCircuit(ApplicationManager app, int laps, string type = "Circuit", bool online = false)
 		{
 			Home(app);
-			Booted.StartMenu("Race");
+			if (online)
+			{
+				OnlineMenu menu = Online();
+				Booted.Click(menu, "Race");
+				Booted.Click(menu, "CreateRace");
+			}
+			else
+				Booted.StartMenu("Race");
 			RaceSettings settings = UIManager.instance.raceSettingsMenu;
 			Assert.True(Booted.RunUntil(() => settings.dialog.visible, 60));
 			RaceManager race = RaceManager.instance;
@@ -533,16 +529,15 @@ namespace Weldetro.Tests
 			Assert.Equal((laps.ToString(), "1"), (settings.m_LapsText.text, settings.m_OpponentsText.text));
 			Booted.Click(settings, "Offline/Start");
 			ChooseScenery(app, "Circuit");
+			Assert.True(!online || Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			Assert.True(app.isRaceMode);
 			Statistics player = app.modelController.GetComponent<Statistics>();
 			Hold(app.modelController, Vector3.zero, Quaternion.identity);
-			return (race, player, Rival(race, new Vector3(-2, 0, 0)));
+			return (race, player);
 		}
 
-		static void EndRace(ApplicationManager app, params Statistics[] racers)
+		static void EndRace(ApplicationManager app)
 		{
-			RaceManager.instance.aiModelControllers.Clear();
-			Destroy(racers.Where(r => r.gameObject != app.modelController.gameObject).ToArray());
 			app.isRaceMode = false;
 			FrameLoop.Step();
 		}
@@ -552,38 +547,32 @@ namespace Weldetro.Tests
 		public void RaceRunsFromCountdownToRankedResults()
 		{
 			ApplicationManager app = Booted.app;
-			var (race, fast, slow) = RaceOnTheCircuit(app, 2);
+			var (race, player) = RaceOnTheCircuit(app, 2);
 			RaceUI ui = RaceUI.instance;
 			string[] Column(Func<RaceUI.RaceStandings, Text> text) => ui.raceStandings.Select(r => text(r).text).ToArray();
 
 			Booted.Click(ui, "SessionStart/Start");
 			Assert.True(race.raceStartTime > 0);
 			Assert.True(Booted.RunUntil(() => race.raceStarted, 400));
-			Assert.Equal(2, RankManager.instance.currentRacers);
-			Assert.True(Drive(() => fast.lap == 2, (fast, 40), (slow, 20)));
+			Assert.Equal(1, RankManager.instance.currentRacers);
+			Assert.True(Drive(() => player.lap == 2, (player, player.transform, 40)));
 			Booted.RunUntil(() => false, 10);
-			Assert.Equal(new[] { "1", "2", "" }, Column(r => r.pos));
-			Assert.Equal(new[] { app.playerName, "Rival", "" }, Column(r => r.name));
-			Assert.True(Drive(() => race.raceCompleted, (fast, 40), (slow, 20)));
+			Assert.Equal(new[] { "1", "", "" }, Column(r => r.pos));
+			Assert.Equal(new[] { app.playerName, "", "" }, Column(r => r.name));
+			Assert.True(Drive(() => race.raceCompleted, (player, player.transform, 40)));
 			FrameLoop.Step();
-			Assert.Equal((1, 2), (fast.finishRank, fast.lap));
-			Assert.NotEqual(string.Empty, fast.bestLapTime);
-			Assert.Equal(2, slow.rank);
-			Assert.False(slow.finishedRace);
-			Assert.Equal(100f, fast.GetComponent<ProgressTracker>().raceCompletion);
-			Assert.InRange(slow.GetComponent<ProgressTracker>().raceCompletion, 30f, 70f);
+			Assert.Equal((1, 2), (player.finishRank, player.lap));
+			Assert.NotEqual(string.Empty, player.bestLapTime);
+			Assert.Equal(100f, player.GetComponent<ProgressTracker>().raceCompletion);
 
 			RaceCompletedUI results = ui.race_completePanel.GetComponent<RaceCompletedUI>();
 			Assert.True(results.gameObject.activeInHierarchy);
 			RaceStandingsUI[] rows = results.m_Content.GetComponentsInChildren<RaceStandingsUI>();
-			Assert.Equal(new[] { app.playerName, "Rival" }, rows.Select(r => r.racerName.text));
-			Assert.Equal(fast.totalRaceTime, rows[0].totalTime.text);
-			Assert.Equal("--:--:--", rows[1].bestLapTime.text);
-			Assert.True(Drive(() => slow.finishedRace, (slow, 20)));
+			Assert.Equal(new[] { app.playerName }, rows.Select(r => r.racerName.text));
+			Assert.Equal(player.totalRaceTime, rows[0].totalTime.text);
 			Booted.RunUntil(() => false, 10);
-			Assert.Equal(new[] { "1", "2", "" }, Column(r => r.pos));
-			Assert.Equal(new[] { fast.totalRaceTime, slow.totalRaceTime, "" }, Column(r => r.time));
-			EndRace(app, fast, slow);
+			Assert.Equal(new[] { player.totalRaceTime, "", "" }, Column(r => r.time));
+			EndRace(app);
 		}
 
 		// Progress is whole laps, plus a node length per waypoint passed, less the way to the next one;
@@ -592,56 +581,62 @@ namespace Weldetro.Tests
 		public void ProgressCountsLapsNodesAndDistanceToNextWaypoint()
 		{
 			ApplicationManager app = Booted.app;
-			var (race, player, rival) = RaceOnTheCircuit(app, 2);
-			rival.transform.position = new Vector3(20, 0, 10);
+			var (race, player) = RaceOnTheCircuit(app, 2);
 			race.StartRace();
-			ProgressTracker tracker = rival.GetComponent<ProgressTracker>();
+			ProgressTracker tracker = player.GetComponent<ProgressTracker>();
 			tracker.currentIndex = 1;
+			Hold(app.modelController, new Vector3(20, 0, 10), Quaternion.identity);
 			FrameLoop.Step();
 			Assert.Equal(160f, race.raceDistance);
 			Assert.Equal(10f, tracker.progressDistance, 3);
 			Assert.Equal(6.25f, tracker.raceCompletion);
-			rival.lap = 2;
+			player.lap = 2;
 			FrameLoop.Step();
 			Assert.Equal(90f, tracker.progressDistance, 3);
 			Assert.Equal(56.25f, tracker.raceCompletion);
-			EndRace(app, player, rival);
+			EndRace(app);
 		}
 
-		// In a knockout race the last racer at the end of a lap is out, and the one left has won.
+		// In a knockout race the last racer at the end of a lap is out, and the one left has won: raced in a session
+		// against another player's pilot.
 		[Fact]
 		public void KnockoutRemovesLastRacerAndFinishesTheWinner()
 		{
 			ApplicationManager app = Booted.app;
-			var (race, fast, slow) = RaceOnTheCircuit(app, 3, "Knockout");
+			var (race, fast) = RaceOnTheCircuit(app, 3, "Knockout", true);
+			var (theirs, copy) = Booted.AnotherPilot();
+			Statistics slow = copy.GetComponent<Statistics>();
 			Assert.Equal(RaceManager.RaceType.LapKnockout, race._raceType);
 			// The code shows its start panel for a circuit race only (RaceUI.HandlePanelActivation), so the race starts
 			// here.
 			race.StartRace();
-			Assert.True(Drive(() => slow.knockedOut, (fast, 20), (slow, 10)));
+			Assert.True(Drive(() => slow.knockedOut, (fast, fast.transform, 20), (slow, theirs.transform, 10)));
 			Assert.True(Booted.RunUntil(() => fast.finishedRace, 10));
 			Assert.Equal(1, RankManager.instance.currentRacers);
 			Assert.Equal(1, fast.finishRank);
 			UIManager.instance.raceSettingsMenu.m_RaceType = RaceManager.RaceType.Circuit;
-			EndRace(app, fast, slow);
+			app.isRaceMode = false;
+			Leave(copy);
 		}
 
-		// Job 35: the race is recorded while it runs and played back from the results panel's replay button; a restart
-		// after it is a new race, recorded anew.
+		// Job 35: the race is recorded while it runs and played back from the results panel's replay button, another
+		// player's racer too, at its recorded places; a restart after it is a new race, recorded anew.
 		[Fact]
 		public void FinishedRaceIsRecordedAndReplayed()
 		{
 			ApplicationManager app = Booted.app;
-			var (race, player, rival) = RaceOnTheCircuit(app, 1);
+			var (race, player) = RaceOnTheCircuit(app, 1, online: true);
+			var (theirs, copy) = Booted.AnotherPilot();
+			Statistics other = copy.GetComponent<Statistics>();
 			ReplayManager replay = ReplayManager.instance;
 
 			Booted.Click(RaceUI.instance, "SessionStart/Start");
 			Assert.True(Booted.RunUntil(() => race.raceStarted, 400));
 			Assert.True(replay.record);
-			Assert.True(Drive(() => race.raceCompleted, (player, 40), (rival, 20)));
+			Assert.True(Drive(() => race.raceCompleted, (player, player.transform, 40), (other, theirs.transform, 20)));
 			FrameLoop.Step();
 			Assert.False(replay.record);
-			ReplayManager.Racers first = replay.racers.Single(r => r.racer == rival.transform);
+			ReplayManager.Racers first = replay.racers.Single(r => r.racer == copy.transform);
 			int recorded = first.racerPosition.Count;
 			Assert.True(recorded > 50);
 
@@ -652,7 +647,7 @@ namespace Weldetro.Tests
 			for (int i = 0; i < 30; i++)
 				FrameLoop.Step();
 			Assert.InRange(replay.progress, 1, recorded - 2);
-			Assert.Equal(first.racerPosition[replay.progress].pos, rival.transform.position);
+			Assert.Equal(first.racerPosition[replay.progress].pos, copy.transform.position);
 			// The replay camera joined the flight camera, whose player camera it switched off, and looks at the player.
 			ReplayCamera replayCamera = CameraManager.instance.currentCamera.GetComponent<ReplayCamera>();
 			Assert.Equal((false, player.transform), (replayCamera.GetComponent<PlayerCamera>().enabled, replayCamera.target));
@@ -667,20 +662,22 @@ namespace Weldetro.Tests
 			Assert.False(race.viewingReplay);
 
 			// Restarted, a new race, seen through the player's camera: the replay stops, the player's lap is tracked again
-			// and recorded anew, with a racer more than the last race had; the last race's rival starts over too, so the
-			// player, first over the line, finishes first.
+			// and recorded anew, with a racer more than the last race had, and the other racer is where the room puts it
+			// again; the player, first over the line, finishes first.
 			Booted.Click(RaceUI.instance, "RaceCompleted/Host/Restart");
 			Assert.Equal((false, 0), (replay.play, replay.progress));
 			FrameLoop.Step(); // the start panel shows again
 			Assert.True(replayCamera == null && CameraManager.instance.currentCamera.GetComponent<PlayerCamera>().enabled);
-			Statistics third = Rival(race, new Vector3(2, 0, 0));
+			var (_, third) = Booted.AnotherPilot();
 			Booted.Click(RaceUI.instance, "SessionStart/Start");
 			Assert.True(Booted.RunUntil(() => race.raceStarted, 400));
 			Assert.Equal((true, "GO!", 3), (replay.record, RaceUI.instance.countdown.text, replay.racers.Count));
-			Assert.True(Drive(() => race.raceCompleted, (player, 40)));
-			Assert.Equal((1, false), (player.finishRank, rival.finishedRace));
+			Assert.True(Drive(() => race.raceCompleted, (player, player.transform, 40)));
+			Assert.Equal(theirs.transform.position, copy.transform.position);
+			Assert.Equal(1, player.finishRank);
 			Assert.InRange(replay.racers.Single(r => r.racer == player.transform).racerPosition.Count, 50, recorded + 10);
-			EndRace(app, player, rival, third);
+			app.isRaceMode = false;
+			Leave(copy, third);
 		}
 
 		// Job 34 online: a race created in the online menu opens its room on the race track chosen after the race settings;
