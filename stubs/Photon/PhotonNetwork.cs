@@ -295,6 +295,14 @@ public static class PhotonNetwork
 		return remote;
 	}
 
+	/// <summary>For tests, a remote player leaves the rooms it is in but the local player's; the server closes one it was the last in.</summary>
+	public static void DisconnectRemotePlayer(PhotonPlayer remote)
+	{
+		foreach (Room r in new List<Room>(s_ServerRooms.Values))
+			if (r != s_Room && r.players.Remove(remote) && r.players.Count == 0)
+				s_ServerRooms.Remove(r.Name);
+	}
+
 	/// <summary>For tests, what a remote player in the local player's room sends: its event reaches the local event callback.</summary>
 	public static void RaiseEventFrom(PhotonPlayer remote, byte eventCode, object eventContent)
 	{

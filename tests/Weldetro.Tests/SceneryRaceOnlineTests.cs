@@ -829,6 +829,8 @@ namespace Weldetro.Tests
 			Assert.False(app.enableSpectatorMode);
 			// The application's interval update hides the spectator's panel.
 			Assert.True(Booted.RunUntil(() => !UIManager.instance.spectatorUI.activeSelf, 10));
+			// Left with another player still in it, the session stays open.
+			PhotonPlayer stays = PhotonNetwork.ConnectRemotePlayer("Stays", PhotonNetwork.room.Name, null);
 			Leave();
 			Assert.False(app.isOnline);
 			FrameLoop.Step();
@@ -838,10 +840,11 @@ namespace Weldetro.Tests
 			region.value = 1;
 			Assert.Equal((1, 1), (MultiplayerConnector.region, PlayerPrefs.GetInt("MultiplayerRegion")));
 			region.value = 0;
-			// The session its last player left is closed: the join panel's list no longer holds it.
+			// The join panel's list holds the session until its last player leaves and it is closed.
 			menu = JoinPanel();
-			Booted.RunUntil(() => false, 30);
-			Assert.Null(Session(menu, "Evening hover"));
+			Assert.True(Booted.RunUntil(() => Session(menu, "Evening hover"), 400));
+			PhotonNetwork.DisconnectRemotePlayer(stays);
+			Assert.True(Booted.RunUntil(() => !Session(menu, "Evening hover"), 400));
 			CloseLobby(menu);
 		}
 
