@@ -556,7 +556,10 @@ namespace Weldetro.Tests
 				// In rpm mode the rpm switches' graph shows, its first curve chosen: its third point is set to 60.
 				var graph = curve.GetComponentInChildren<VtxGraph>();
 				Assert.Equal("RpmGraph", graph.name);
-				graph.GetComponentInChildren<CP.ProChart.LineChart>().onSelectDelegate(0, 2);
+				var chart = graph.GetComponentInChildren<CP.ProChart.LineChart>();
+				FrameLoop.MoveMouse(WorkbenchTests.OnScreen(chart, chart.points[2].rect.center));
+				FrameLoop.PressKey(KeyCode.Mouse0);
+				FrameLoop.Run(2); // the button goes down and up
 				In<SettingsSlider>(graph, "Value").slider.value = 60;
 				Assert.True(Booted.RunUntil(() => VtxRow(model, "thrPointRpm12") == "60"));
 				Assert.Equal("60", CoreWorld.virtualTx["thrPointRpm12"]);

@@ -488,7 +488,7 @@ namespace Weldetro.Tests
 		}
 
 		// Where a point of a chart shows: the overlay canvas covers the screen around its origin.
-		static Vector3 OnScreen(CP.ProChart.LineChart chart, Vector2 local)
+		internal static Vector3 OnScreen(CP.ProChart.LineChart chart, Vector2 local)
 		{
 			Vector3 p = chart.canvas.transform.InverseTransformPoint(chart.transform.TransformPoint(local));
 			return new Vector2(p.x + Screen.width / 2f, p.y + Screen.height / 2f);
