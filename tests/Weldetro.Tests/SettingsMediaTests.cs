@@ -178,9 +178,9 @@ namespace Weldetro.Tests
 			Booted.Click(ui.systemSettings, "Close");
 		}
 
-		// Job 43: in flight, camera views chosen with the camera settings dialog's buttons (photo scenery) switch
-		// the camera manager's controller, one of those the boot holds on the camera manager; a view's setting
-		// changed on its panel reaches its controller.
+		// Job 43: in flight, the pilot's eye view zooms with the mouse wheel; camera views chosen with the camera settings
+		// dialog's buttons (photo scenery) switch the camera manager's controller, one of those the boot holds on the camera
+		// manager; a view's setting changed on its panel reaches its controller.
 		[Fact]
 		public void CameraButtonsSwitchTheInGameCameraView()
 		{
@@ -191,6 +191,12 @@ namespace Weldetro.Tests
 			StartAndFlightTests.GoTo(app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
 			FrameLoop.Step();
 			Assert.Equal(new[] { true, false, false, false, false, false, false, false }, controllers.Select(c => c.enabled));
+			// The mouse wheel, turned up a notch, zooms the pilot's eye view in from its stored half: by its zoom speed, 10 a
+			// second, over a frame (a 60th of a second while the scenery has just loaded).
+			PilotEye eye = (PilotEye)controllers[0];
+			FrameLoop.Scroll(1);
+			FrameLoop.Step();
+			Assert.Equal(0.5f + 10f / 60, eye.zoomCoeff, 4);
 			CameraSettingsDialog dialog = ui.cameraSettings;
 			ToggleButton[] buttons = dialog.m_CameraButtonsPhoto;
 			dialog.dialog.Show();

@@ -87,6 +87,12 @@ namespace UnityEngine
 			Input.s_Pending.Add(key);
 		}
 
+		// Turns the mouse wheel during the next frame (up, away from the user, is positive y).
+		public static void Scroll(float y)
+		{
+			Input.s_PendingScroll = new Vector2(0f, y);
+		}
+
 		// Moves the mouse to a screen position (pixels from the bottom left), where it stays.
 		public static void MoveMouse(Vector3 position)
 		{

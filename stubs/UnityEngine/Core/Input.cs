@@ -20,11 +20,13 @@ namespace UnityEngine
 	}
 
 	// Nothing is pressed unless FrameLoop.PressKey held a key for the frame; the mouse rests at the screen's corner
-	// until FrameLoop.MoveMouse moves it.
+	// until FrameLoop.MoveMouse moves it; its wheel turns only in a frame FrameLoop.Scroll turns it.
 	public static class Input
 	{
 		internal static HashSet<KeyCode> s_Pending = new HashSet<KeyCode>();
 		internal static Vector3 s_MousePosition;
+		internal static Vector2 s_PendingScroll;
+		static Vector2 s_Scroll;
 		static HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
 		static HashSet<KeyCode> s_Previous = new HashSet<KeyCode>();
 
@@ -36,6 +38,8 @@ namespace UnityEngine
 			s_Held.Clear();
 			s_Held.UnionWith(s_Pending);
 			s_Pending.Clear();
+			s_Scroll = s_PendingScroll;
+			s_PendingScroll = Vector2.zero;
 		}
 
 		internal static KeyCode[] PressedThisFrame()
@@ -62,6 +66,7 @@ namespace UnityEngine
 			s_Held.Clear();
 			s_Previous.Clear();
 			s_MousePosition = Vector3.zero;
+			s_PendingScroll = s_Scroll = Vector2.zero;
 		}
 
 		public static bool GetKey(KeyCode key)
@@ -102,7 +107,7 @@ namespace UnityEngine
 
 		public static Vector2 mouseScrollDelta
 		{
-			get { return Vector2.zero; }
+			get { return s_Scroll; }
 		}
 
 		public static Touch[] touches
