@@ -106,8 +106,8 @@ public static partial class Boot
 			model.referenceModelSetupData = setup;
 			model.modelType = setup.modelType;
 			model.SetupComponentsFromDB();
-			// A helicopter's turning bodies, which its model finds by name and poses from the core (the main rotor's head, which
-			// carries its sound).
+			// A helicopter's turning bodies, which its model finds by name and poses from the core (the main rotor's
+			// head, which carries its sound).
 			if (model.modelType == Model.ModelType.E_MODEL_TYPE_HELICOPTER)
 				foreach (string node in new[] { "RotatingGraphics", "TailRotor" })
 					Child(prefab, node, typeof(Selectable));

@@ -191,8 +191,8 @@ namespace Weldetro.Tests
 			StartAndFlightTests.GoTo(app, WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT);
 			FrameLoop.Step();
 			Assert.Equal(new[] { true, false, false, false, false, false, false, false }, controllers.Select(c => c.enabled));
-			// The mouse wheel, turned up a notch, zooms the pilot's eye view in from its stored half: by its zoom speed, 10 a
-			// second, over a frame (a 60th of a second while the scenery has just loaded).
+			// The mouse wheel, turned up a notch, zooms the pilot's eye view in from its stored half: by its zoom speed,
+			// 10 a second, over a frame (a 60th of a second while the scenery has just loaded).
 			PilotEye eye = (PilotEye)controllers[0];
 			FrameLoop.Scroll(1);
 			FrameLoop.Step();
