@@ -479,7 +479,7 @@ namespace Weldetro.Tests
 		}
 
 		// Flies the racers towards the waypoints their trackers head for, at their speeds, until done: each moves its
-		// body, the player's own (held there), another player's its own copy, which the racer follows through the room.
+		// body: the player's own (held there), or another player's own model, which the racer follows through the room.
 		static bool Drive(Func<bool> done, params (Statistics racer, Transform body, float speed)[] racers)
 		{
 			WaypointCircuit circuit = UnityEngine.Object.FindObjectOfType<WaypointCircuit>();
