@@ -456,5 +456,10 @@ public static partial class Boot
 		// Opened from the online menu, its back button returns there.
 		Child<Button>(settings.m_OnlineButtonPanel, "Back").onClick.AddListener(settings.ClickBack);
 		Child<Button>(settings.m_OfflineButtonPanel, "Start").onClick.AddListener(s_App.ClickRaceSettingsStart);
+		// Its close button hides it and returns to the menu (the start or pause menu's Race opens it; the online menu's
+		// create race shows it in place of that menu).
+		Button close = Child<Button>(d, "Close");
+		close.onClick.AddListener(settings.ClickClose);
+		close.onClick.AddListener(BootManager<UIStateManager>().HideRaceSettings);
 	}
 }

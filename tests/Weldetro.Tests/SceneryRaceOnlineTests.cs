@@ -542,11 +542,18 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 		}
 
-		// Job 34: race settings, the start after the countdown, progress and ranks, the results panel.
+		// Job 34: race settings (their Close goes back to the menu that opened them), the start after the countdown,
+		// progress and ranks, the results panel.
 		[Fact]
 		public void RaceRunsFromCountdownToRankedResults()
 		{
 			ApplicationManager app = Booted.app;
+			Home(app);
+			Booted.StartMenu("Race");
+			RaceSettings settings = UIManager.instance.raceSettingsMenu;
+			Assert.True(Booted.RunUntil(() => settings.dialog.visible, 60));
+			Booted.Click(settings, "Close");
+			Assert.True(Booted.RunUntil(() => !settings.dialog.visible && UIManager.instance.startMenu.dialog.visible, 60));
 			var (race, player) = RaceOnTheCircuit(app, 2);
 			RaceUI ui = RaceUI.instance;
 			string[] Column(Func<RaceUI.RaceStandings, Text> text) => ui.raceStandings.Select(r => text(r).text).ToArray();
@@ -680,19 +687,30 @@ namespace Weldetro.Tests
 			Leave(copy, third);
 		}
 
-		// Job 34 online: a race created in the online menu opens its room on the race track chosen after the race settings;
-		// the pilots in the room (another player's among them) race, each ranked; the host's race manager view passes the race on.
+		// Job 34 online: a race created in the online menu of a new start (its race settings closed once) opens its room on
+		// the race track chosen after the race settings; the pilots in the room (another player's among them) race, each
+		// ranked; the host's race manager view passes the race on.
 		[Fact]
 		public void RaceInASessionRanksTheRoomsPilots()
 		{
+			FrameLoop.Reset();
 			ApplicationManager app = Booted.app;
 			Home(app);
-			OnlineMenu menu = Online();
-			Booted.Click(menu, "Race");
-			Booted.Click(menu, "CreateRace");
-			Assert.True(Booted.RunUntil(() => UIManager.instance.raceSettingsMenu.dialog.visible, 60));
-			FrameLoop.Step(); // shown, before the user's click
-			Booted.Click(UIManager.instance.raceSettingsMenu, "Offline/Start");
+			RaceSettings settings = UIManager.instance.raceSettingsMenu;
+			void CreateRace()
+			{
+				OnlineMenu menu = Online();
+				Booted.Click(menu, "Race");
+				Booted.Click(menu, "CreateRace");
+				Assert.True(Booted.RunUntil(() => settings.dialog.visible, 60));
+				FrameLoop.Step(); // shown, before the user's click
+			}
+			CreateRace();
+			// Closed, the settings go and the start menu shows.
+			Booted.Click(settings, "Close");
+			Assert.True(Booted.RunUntil(() => !settings.dialog.visible && UIManager.instance.startMenu.dialog.visible, 60));
+			CreateRace();
+			Booted.Click(settings, "Offline/Start");
 			ChooseScenery(app, "Circuit");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			Assert.True(app.isRaceMode);
