@@ -125,6 +125,13 @@ public static partial class Boot
 				node.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = node.name };
 			if (model.modelType == Model.ModelType.E_MODEL_TYPE_CAR)
 				CarParts(model);
+			// A multirotor's controller, which the editor's set-up of its prefab adds (it plays the drone's sound in flight).
+			if (model.modelType == Model.ModelType.E_MODEL_TYPE_MULTI_ROTOR)
+			{
+				model.multiRotorCtrl = new MultiRotorCtrl();
+				model.multiRotorCtrl.owner = model;
+				model.multiRotorCtrl.Setup();
+			}
 			// A rotor's spinning disc: the node its rotor finds by name.
 			foreach (RotorComponent rotor in model.rotors)
 			{

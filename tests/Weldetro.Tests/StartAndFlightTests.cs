@@ -199,7 +199,7 @@ namespace Weldetro.Tests
 
 		// Job 5: fly a model, every frame: on a new install's first run, the set-up wizard finished with the transmitter plugged
 		// in, the stick goes to the core; the core's state poses the loaded model and its turning parts, and the HUD (shown
-		// with Q) shows the core's speed, step and input rates and head speed.
+		// with Q) shows the core's speed, step and input rates and head speed; a drone flown plays its sound.
 		[Fact]
 		public void StickReachesTheCoreAndTheCoreStatePosesTheModelAndFillsTheHud()
 		{
@@ -253,6 +253,10 @@ namespace Weldetro.Tests
 				CoreWorld.model.position = new WeldetroVec(1f, 200000f, 3f);
 				FrameLoop.Step();
 				Assert.Equal(new Vector3(1f, 2f, -3f), app.pilotObject.transform.position);
+
+				// The shipped drone, flown from the hangar: its multirotor controller plays its sound.
+				Booted.PickModel("Drone", null, false);
+				Assert.True(Booted.RunUntil(() => app.modelController.modelAvatar.modelSoundEvent.IsPlaying(), 10));
 			}
 			finally
 			{
