@@ -94,6 +94,8 @@ namespace NativeCore
 			systemSettingsJson = settingsJson ?? string.Empty;
 			isLoaded = true;
 			LoadTxData(s_TxDataType);
+			// The ESC mode the game last chose (setEscMode), which it stores as normalMode and doesn't send again at start.
+			CoreWorld.switchIndicators.mode = CoreDatabase.Execute("SELECT value FROM settings WHERE param = 'normalMode' AND value = 'true' LIMIT 1").rows.Count;
 			// The user's stored settings are applied at start: the game, told so, reads each back from the settings table.
 			Send("settingsApplied", new PluginEvent());
 			ChangeState(StateStartMenu);
