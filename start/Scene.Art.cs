@@ -125,7 +125,7 @@ public static partial class Boot
 				node.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = node.name };
 			if (model.modelType == Model.ModelType.E_MODEL_TYPE_CAR)
 				CarParts(model);
-			// A multirotor's controller, which the editor's set-up of its prefab adds (it plays the drone's sound in flight).
+			// A multirotor's controller, which the editor's set-up of its prefab adds (it plays the drone's sound).
 			if (model.modelType == Model.ModelType.E_MODEL_TYPE_MULTI_ROTOR)
 			{
 				model.multiRotorCtrl = new MultiRotorCtrl();
