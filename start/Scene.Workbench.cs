@@ -211,7 +211,8 @@ public static partial class Boot
 
 		var planeGyro = ConfigPanel<FixedWingGyroPanel>(d, "wbplanegyro");
 		Set(planeGyro, "m_PropStabSwitch", Switch(planeGyro.gameObject, "PropStab", null, "FlEqPlaneGyroPropStab"));
-		SettingsSlider rudder = Slider(planeGyro.gameObject, "Rudder", 0, 1, s => s.OnSliderChanged, stepped: true);
+		// Its rudder rate gain, as stored, 0 to 1 in steps of a tenth.
+		SettingsSlider rudder = Tenths(Slider(planeGyro.gameObject, "Rudder", 0, 1, s => s.OnSliderChanged, stepped: true));
 		rudder.data = "FlEqPlaneGyroRudderRateGain";
 		Set(planeGyro, "m_Sliders", new List<SettingsSlider> { rudder });
 
@@ -343,8 +344,7 @@ public static partial class Boot
 		// The heading lock gain is shown as stored (FlEqHelperService leaves it unconverted): its slider runs over the gain, 0 to 1,
 		// in steps of a tenth.
 		tailSliders[0].maxValue = tailSliders[0].slider.maxValue = 1;
-		Set(tailSliders[0], "m_IncreamentValue", 0.1f);
-		Set(tailSliders[0], "m_DecreamentValue", 0.1f);
+		Tenths(tailSliders[0]);
 		Set(quickTail, "m_Sliders", tailSliders);
 		Child<Button>(tail, "Apply").onClick.AddListener(quickTail.ClickApply);
 
@@ -377,6 +377,14 @@ public static partial class Boot
 		Slider(multi, "RollRate", 0, 1000, s => s.OnSliderChanged, stepped: true).settingName = "Rates/Roll";
 	}
 
+	// A 0-1 slider whose arrow buttons step by a tenth (a whole step would go from end to end).
+	static SettingsSlider Tenths(SettingsSlider slider)
+	{
+		Set(slider, "m_IncreamentValue", 0.1f);
+		Set(slider, "m_DecreamentValue", 0.1f);
+		return slider;
+	}
+
 	static SettingsSlider[] TuningSliders(GameObject dialog, UnityAction changed, params string[] data)
 	{
 		SettingsSlider[] sliders = new SettingsSlider[data.Length];
@@ -407,7 +415,8 @@ public static partial class Boot
 		value.slider.onValueChanged.AddListener(v => curve.OnValueSliderChanged(0));
 		Set(curve, "m_ValueSlider", value);
 		Set(curve, "m_TranslateSlider", Slider(curve.gameObject, "TranslateBy", 0, 10, s => s.OnSliderChanged, stepped: true));
-		Set(curve, "m_ScaleSlider", Slider(curve.gameObject, "ScaleBy", 0, 1, s => s.OnSliderChanged, stepped: true));
+		// The scale step is a share of the points' values (0.1 scales by 1.1 or 0.9), stepped by tenths.
+		Set(curve, "m_ScaleSlider", Tenths(Slider(curve.gameObject, "ScaleBy", 0, 1, s => s.OnSliderChanged, stepped: true)));
 		Set(panel, "m_Curve", curve);
 		Child<Button>(panel.gameObject, "Open").onClick.AddListener(panel.ClickOpen);
 		Child<Button>(panel.gameObject, "Save").onClick.AddListener(panel.ClickSave);

@@ -271,7 +271,7 @@ namespace Weldetro.Tests
 		}
 
 		// The nitro car's fuel panel shows and stores its nitro share and smoke colour, the plane's fixed-wing gyro panel
-		// its rudder gain and prop stabilisation (on apply).
+		// its rudder gain (its arrow steps a tenth) and prop stabilisation (on apply).
 		[Fact]
 		public void FuelAndFixedWingGyroPanelsLoadAndStoreTheirSettings()
 		{
@@ -290,10 +290,10 @@ namespace Weldetro.Tests
 			var gyro = Select<FixedWingGyroPanel>("Gyro");
 			SettingsSlider rudder = Booted.Get<List<SettingsSlider>>(gyro, "m_Sliders")[0];
 			Assert.Equal(0.5f, rudder.GetValueAsFloat());
-			rudder.slider.value = 0.75f;
+			Booted.Click(rudder, "SliderButtonRight");
 			Booted.Click(gyro, "PropStab/Button");
 			Booted.Click(ui.componentConfig, "Buttons/ApplyAndCancel/Apply");
-			Assert.Equal(("0.75", "true"), (Attrib(Part("WBplanegyro"), "FlEqPlaneGyroRudderRateGain"), Attrib(Part("WBplanegyro"), "FlEqPlaneGyroPropStab")));
+			Assert.Equal(("0.6", "true"), (Attrib(Part("WBplanegyro"), "FlEqPlaneGyroRudderRateGain"), Attrib(Part("WBplanegyro"), "FlEqPlaneGyroPropStab")));
 		}
 
 		// A new pinion sets the max head rpm over the gear ratio: electric from 2 x volts x KV at the motor, nitro
@@ -426,8 +426,8 @@ namespace Weldetro.Tests
 
 		// Job 25: Shift+F3 opens the airfoil panel; a curve file chosen in the file dialog opens (bytes after its last
 		// whole float are no part of it), the tabs pick the chart, a click on a lift point and its value slider edit
-		// it, a box drawn round the points with the right button selects them all for Translate, save writes it, and
-		// reset writes the main foil.
+		// it, a box drawn round the points with the right button selects them all for Translate and Scale, save writes
+		// it, and reset writes the main foil.
 		[Fact]
 		public void AirFoilCurveOpensEditsSavesAndResets()
 		{
@@ -480,8 +480,11 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			Booted.Get<SettingsSlider>(curve, "m_TranslateSlider").slider.value = 5f;
 			Booted.Click(curve, "Translate/Up");
+			// The scale's arrow steps a tenth: Up then scales them by 1.1.
+			Booted.Click(curve, "ScaleBy/SliderButtonRight");
+			Booted.Click(curve, "Scale/Up");
 			Booted.Click(panel, "Save");
-			Assert.Equal(new[] { 0f, 0.3f, 0.01f, -0.05f, 0.1f, 0.9f, 0.02f, -0.04f, 0.2f, 0.5f, 0.03f, -0.03f }, Floats(file));
+			Assert.Equal(new[] { 0f, 0.33f, 0.01f, -0.05f, 0.1f, 0.99f, 0.02f, -0.04f, 0.2f, 0.55f, 0.03f, -0.03f }, Floats(file));
 
 			Booted.Click(panel, "Reset");
 			Assert.Equal(Floats(file), Floats(Path.Combine(Booted.folder, "Data", "MainFoil.dat")));
