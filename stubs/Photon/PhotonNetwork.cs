@@ -295,11 +295,23 @@ public static class PhotonNetwork
 		return remote;
 	}
 
-	/// <summary>For tests, a remote player leaves the rooms it is in but the local player's; the server closes one it was the last in.</summary>
+	/// <summary>
+	/// For tests, a remote player leaves the rooms it is in; the server closes one it was the last in. In the local
+	/// player's room its objects go and the leave is sent, as for a kicked player.
+	/// </summary>
 	public static void DisconnectRemotePlayer(PhotonPlayer remote)
 	{
 		foreach (Room r in new List<Room>(s_ServerRooms.Values))
-			if (r != s_Room && r.players.Remove(remote) && r.players.Count == 0)
+			if (r == s_Room && r.players.Remove(remote))
+			{
+				Post(delegate
+				{
+					if (r.autoCleanUp)
+						RemovePlayerObjects(r, remote);
+					SendMonoMessage("OnPhotonPlayerDisconnected", remote);
+				});
+			}
+			else if (r != s_Room && r.players.Remove(remote) && r.players.Count == 0)
 				s_ServerRooms.Remove(r.Name);
 	}
 

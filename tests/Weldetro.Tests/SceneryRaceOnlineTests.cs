@@ -779,8 +779,8 @@ namespace Weldetro.Tests
 
 		// Job 36: the online menu connects, shows its create panels, takes the player's name and closes; a hosted session
 		// opens its room once its scenery is loaded; the in-flight controls show the host's panel and count the players;
-		// another player joins with its pilot and is kicked, its pilot gone with it; spectate and fly again; leave; the
-		// region chosen is kept.
+		// another player joins with its pilot and is kicked, its pilot gone with it; spectate (a pilot joins and leaves) and
+		// fly again; leave; the region chosen is kept.
 		[Fact]
 		public void OnlineSessionIsHostedSpectatedAndLeft()
 		{
@@ -842,7 +842,12 @@ namespace Weldetro.Tests
 			Assert.True(app.enableSpectatorMode);
 			// The spectator camera takes the view and shows the spectator's panel.
 			Assert.True(Booted.RunUntil(() => UIManager.instance.spectatorUI.activeSelf, 10));
-			Assert.IsType<SpectatorCamera>(CameraManager.instance.GetCameraController());
+			SpectatorCamera spectator = Assert.IsType<SpectatorCamera>(CameraManager.instance.GetCameraController());
+			// A pilot who joins mid-session is the one watched; when its player leaves, its pilot goes and the view with it.
+			ModelController joined = Booted.AnotherPilot("Heli").copy;
+			Assert.True(Booted.RunUntil(() => spectator.targetModel == joined, 10));
+			PhotonNetwork.DisconnectRemotePlayer(PhotonPlayer.Find(joined.photonView.ownerId));
+			Assert.True(Booted.RunUntil(() => !joined && !spectator.targetModel, 10));
 			Booted.Click(Controls(), "Fly");
 			Assert.False(app.enableSpectatorMode);
 			// The application's interval update hides the spectator's panel.
