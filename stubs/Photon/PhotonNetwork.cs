@@ -297,13 +297,16 @@ public static class PhotonNetwork
 
 	/// <summary>
 	/// For tests, a remote player leaves the rooms it is in; the server closes one it was the last in. In the local
-	/// player's room its objects go and the leave is sent, as for a kicked player.
+	/// player's room its objects go and the leave is sent, as for a kicked player; a master leaving hands the room on.
 	/// </summary>
 	public static void DisconnectRemotePlayer(PhotonPlayer remote)
 	{
 		foreach (Room r in new List<Room>(s_ServerRooms.Values))
 			if (r == s_Room && r.players.Remove(remote))
 			{
+				// The master's leaving hands the room on to the player who joined first of those left.
+				if (r.masterClientId == remote.ID)
+					r.masterClientId = r.players[0].ID;
 				Post(delegate
 				{
 					if (r.autoCleanUp)

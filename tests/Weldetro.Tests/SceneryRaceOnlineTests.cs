@@ -893,7 +893,7 @@ namespace Weldetro.Tests
 
 		// Job 36: a session another player opened is listed in the online menu's join panel and joined from it in flight over another
 		// scenery; in the room the scenery manager view loads the session's scenery, and the one the host chooses next; the
-		// in-flight controls show the client's panel; the guest can leave.
+		// in-flight controls show the client's panel; the host's leaving hands the session on; the guest can leave.
 		[Fact]
 		public void AnotherPlayersSessionIsListedAndJoined()
 		{
@@ -925,11 +925,17 @@ namespace Weldetro.Tests
 			// The host chooses another scenery for the room: the guest follows.
 			PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "scenery", "Circuit" }, { "sceneryId", 18 } });
 			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "Circuit", 3000));
+			// The host leaves mid-session, another player joined after this one stays: this player hosts the session now.
+			PhotonPlayer stays = PhotonNetwork.ConnectRemotePlayer("Stays", "host-room", null);
+			PhotonNetwork.DisconnectRemotePlayer(host);
+			FrameLoop.Step();
+			Assert.Equal((true, false), (Controls().m_HostSessionPanel.activeSelf, Controls().m_ClientSessionPanel.activeSelf));
 			Leave();
-			// The host's session outlives the guest's leaving: the list, built again, holds it (the lobby's connection
-			// ends with the test).
+			// The session outlives this player's leaving: the list, built again, holds it until its last player leaves.
 			menu = JoinPanel();
 			Assert.True(Booted.RunUntil(() => !row && Row(), 400));
+			PhotonNetwork.DisconnectRemotePlayer(stays);
+			Assert.True(Booted.RunUntil(() => !Row(), 400));
 			CloseLobby(menu);
 		}
 
