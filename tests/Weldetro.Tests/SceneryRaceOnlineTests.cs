@@ -779,8 +779,8 @@ namespace Weldetro.Tests
 
 		// Job 36: the online menu connects, shows its create panels, takes the player's name and closes; a hosted session
 		// opens its room once its scenery is loaded; the in-flight controls show the host's panel and count the players;
-		// another player joins with its pilot and is kicked, its pilot gone with it; spectate and fly again; leave; the
-		// region chosen is kept.
+		// another player joins with its pilot and is kicked, its pilot gone with it; spectate (a pilot joins and leaves) and
+		// fly again; leave; the region chosen is kept.
 		[Fact]
 		public void OnlineSessionIsHostedSpectatedAndLeft()
 		{
@@ -842,7 +842,12 @@ namespace Weldetro.Tests
 			Assert.True(app.enableSpectatorMode);
 			// The spectator camera takes the view and shows the spectator's panel.
 			Assert.True(Booted.RunUntil(() => UIManager.instance.spectatorUI.activeSelf, 10));
-			Assert.IsType<SpectatorCamera>(CameraManager.instance.GetCameraController());
+			SpectatorCamera spectator = Assert.IsType<SpectatorCamera>(CameraManager.instance.GetCameraController());
+			// A pilot who joins mid-session is the one watched; when its player leaves, its pilot goes and the view with it.
+			ModelController joined = Booted.AnotherPilot("Heli").copy;
+			Assert.True(Booted.RunUntil(() => spectator.targetModel == joined, 10));
+			PhotonNetwork.DisconnectRemotePlayer(PhotonPlayer.Find(joined.photonView.ownerId));
+			Assert.True(Booted.RunUntil(() => !joined && !spectator.targetModel, 10));
 			Booted.Click(Controls(), "Fly");
 			Assert.False(app.enableSpectatorMode);
 			// The application's interval update hides the spectator's panel.
@@ -888,7 +893,7 @@ namespace Weldetro.Tests
 
 		// Job 36: a session another player opened is listed in the online menu's join panel and joined from it in flight over another
 		// scenery; in the room the scenery manager view loads the session's scenery, and the one the host chooses next; the
-		// in-flight controls show the client's panel; the guest can leave.
+		// in-flight controls show the client's panel; the host's leaving hands the session on; the guest can leave.
 		[Fact]
 		public void AnotherPlayersSessionIsListedAndJoined()
 		{
@@ -920,11 +925,17 @@ namespace Weldetro.Tests
 			// The host chooses another scenery for the room: the guest follows.
 			PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "scenery", "Circuit" }, { "sceneryId", 18 } });
 			Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT) && SceneManager.GetActiveScene().name == "Circuit", 3000));
+			// The host leaves mid-session, another player joined after this one stays: this player hosts the session now.
+			PhotonPlayer stays = PhotonNetwork.ConnectRemotePlayer("Stays", "host-room", null);
+			PhotonNetwork.DisconnectRemotePlayer(host);
+			FrameLoop.Step();
+			Assert.Equal((true, false), (Controls().m_HostSessionPanel.activeSelf, Controls().m_ClientSessionPanel.activeSelf));
 			Leave();
-			// The host's session outlives the guest's leaving: the list, built again, holds it (the lobby's connection
-			// ends with the test).
+			// The session outlives this player's leaving: the list, built again, holds it until its last player leaves.
 			menu = JoinPanel();
 			Assert.True(Booted.RunUntil(() => !row && Row(), 400));
+			PhotonNetwork.DisconnectRemotePlayer(stays);
+			Assert.True(Booted.RunUntil(() => !Row(), 400));
 			CloseLobby(menu);
 		}
 
