@@ -336,6 +336,7 @@ public static partial class Boot
 		mode.onValueChanged.AddListener(flybarless.OnFlybarlessModeValueChanged);
 		Set(flybarless, "m_FlybarlessMode", mode);
 		Child<Button>(quick, "Apply").onClick.AddListener(flybarless.ClickApply);
+		Child<Button>(quick, "Close").onClick.AddListener(flybarless.ClickClose);
 
 		GameObject tail = s_UI.quickTail.gameObject;
 		QuickTail quickTail = tail.AddComponent<QuickTail>();
@@ -348,9 +349,11 @@ public static partial class Boot
 		Set(quickTail, "m_Sliders", tailSliders);
 		Child<Button>(tail, "Apply").onClick.AddListener(quickTail.ClickApply);
 
-		// A plane's quick dialog: its Apply resets the model.
+		// A plane's quick dialog: its Apply resets the model, its Close (as the flybarless dialog's and the model settings')
+		// hides it.
 		QuickFixedwing fixedWing = s_UI.quickFixedWing.gameObject.AddComponent<QuickFixedwing>();
 		Child<Button>(fixedWing.gameObject, "Apply").onClick.AddListener(fixedWing.ClickApply);
+		Child<Button>(fixedWing.gameObject, "Close").onClick.AddListener(fixedWing.ClickClose);
 
 		Child<Button>(s_UI.modelSettings.gameObject, "Close").onClick.AddListener(s_UI.modelSettings.ClickClose);
 		GameObject multi = Child(s_UI.modelSettings.gameObject, "MultiRotorSettings", typeof(RectTransform));

@@ -358,6 +358,9 @@ namespace Weldetro.Tests
 			Booted.QuickMenu("ModelSettings");
 			Assert.True(Booted.RunUntil(() => !quick.isInitialising && fbl[1].GetValueAsFloat() == 71f));
 			Assert.Equal(2, mode.value);
+			// Its Close hides it.
+			Booted.Click(quick, "Close");
+			Assert.False(ui.quickSettings.visible);
 
 			QuickTail quickTail = ui.quickTail.GetComponent<QuickTail>();
 			SettingsSlider[] tail = Booted.Get<SettingsSlider[]>(quickTail, "m_Sliders");
@@ -377,7 +380,8 @@ namespace Weldetro.Tests
 			Assert.Equal("100,45", Attrib(gyro, "VBarProMode"));
 		}
 
-		// Flying a plane, the quick menu's model settings button shows its quick dialog, whose Apply resets the model.
+		// Flying a plane, the quick menu's model settings button shows its quick dialog, whose Apply resets the model and
+		// whose Close hides it.
 		[Fact]
 		public void PlaneQuickDialogApplyResetsTheModel()
 		{
@@ -387,6 +391,11 @@ namespace Weldetro.Tests
 			CoreWorld.model.position = CoreWorld.ToCore(new Vector3(30, 20, 10));
 			Booted.Click(ui.quickFixedWing, "Apply");
 			Assert.Equal(CoreWorld.startPosition, CoreWorld.model.position);
+			// Its Close hides it, and the quick menu (kept hidden while it shows) comes back as the mouse moves.
+			Booted.Click(ui.quickFixedWing, "Close");
+			Assert.False(ui.quickFixedWing.visible);
+			FrameLoop.MoveMouse(Input.mousePosition + Vector3.right);
+			Assert.True(Booted.RunUntil(() => UIStateManager.instance.m_QuickMenu.activeSelf, 10));
 		}
 
 		// The shipped multirotor's PID sliders (under the model settings) show percent of the term's maximum (P: 0.075);
