@@ -385,8 +385,9 @@ public static partial class Boot
 		string[] channels = { "thr", "ail", "ele", "rud", "pitch" };
 		VtxReversePanel reverse = Child<VtxReversePanel>(vtx.gameObject, "Reverse");
 		List<SettingsSwitch> switches = new List<SettingsSwitch>();
-		foreach (string channel in channels)
-			switches.Add(Switch(reverse.gameObject, channel + "_reverse", null, channel + "_reverse"));
+		// The sticks' switches are named as the general tab reads a channel's reversal (VtxGeneralPanel.m_FunctionRevNames).
+		foreach (string name in new[] { "throttleRev", "aileronRev", "elevatorRev", "rudderRev", "pitch_reverse" })
+			switches.Add(Switch(reverse.gameObject, name, null, name));
 		Set(reverse, "m_SettingsSwitches", switches.ToArray());
 		VtxDRandEXPPanel rates = Child<VtxDRandEXPPanel>(vtx.gameObject, "DualRates");
 		Set(rates, "m_DualRatesSwitch", Switch(rates.gameObject, "dr", null, "dr"));

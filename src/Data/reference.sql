@@ -318,8 +318,8 @@ INSERT INTO ref_attribs (title, value, ref_component_id) VALUES ('Resource', 'pr
 -- The virtual transmitter settings of the hangar's Heli (reference 3912), copied with the model when it is
 -- picked: the boot scene's reverse switches (on is "1") and its dual rate and expo switches (on is "0"),
 -- all off.
-INSERT INTO virtual_tx (model_id, param, value) VALUES (3912, 'thr_reverse', '0'), (3912, 'ail_reverse', '0'),
-	(3912, 'ele_reverse', '0'), (3912, 'rud_reverse', '0'), (3912, 'pitch_reverse', '0'), (3912, 'dr', '1'), (3912, 'expo', '1');
+INSERT INTO virtual_tx (model_id, param, value) VALUES (3912, 'throttleRev', '0'), (3912, 'aileronRev', '0'),
+	(3912, 'elevatorRev', '0'), (3912, 'rudderRev', '0'), (3912, 'pitch_reverse', '0'), (3912, 'dr', '1'), (3912, 'expo', '1');
 -- Its sub-trims (0) and end points (100), its throttle and pitch curves (off; the points of the normal mode's
 -- curves and of the three rpm switches' curves, as the database's own update lays the rpm curves out), its aileron
 -- to rudder mix (off, rate 0) and its retracts (off, gear on channel 5).

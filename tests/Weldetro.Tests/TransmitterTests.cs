@@ -520,7 +520,7 @@ namespace Weldetro.Tests
 		// Job 18: virtual transmitter programming: the picked model comes with its virtual transmitter rows; a reverse
 		// switch writes them and tells the core, which keeps the value. So do the sub-trim, end point, curve, mix,
 		// retract and general (trim, mode) panels' controls, and a point of a curve's graph (the sliders and the graph a
-		// moment later). Leaves the program to be started afresh.
+		// moment later); the general panel's live sticks show the reversal. Leaves the program to be started afresh.
 		[Fact]
 		public void VirtualTransmitterReverseSwitchWritesModelRowsAndTellsTheCore()
 		{
@@ -531,13 +531,13 @@ namespace Weldetro.Tests
 				Assert.Equal("2", CoreWorld.virtualTx["txMode"]);
 				var vtx = ShowVirtualTransmitter();
 				var reverse = vtx.GetComponentInChildren<VtxReversePanel>();
-				SettingsSwitch aileron = In<SettingsSwitch>(reverse, "ail_reverse");
+				SettingsSwitch aileron = In<SettingsSwitch>(reverse, "aileronRev");
 				Assert.False(aileron.isOn);
 				Booted.Click(aileron, "Button");
-				Assert.Equal("1", VtxRow(model, "ail_reverse"));
-				Assert.Equal("0", VtxRow(model, "ele_reverse"));
-				Assert.Equal("1", CoreWorld.virtualTx["ail_reverse"]);
-				Assert.Equal("0", CoreWorld.virtualTx["ele_reverse"]);
+				Assert.Equal("1", VtxRow(model, "aileronRev"));
+				Assert.Equal("0", VtxRow(model, "elevatorRev"));
+				Assert.Equal("1", CoreWorld.virtualTx["aileronRev"]);
+				Assert.Equal("0", CoreWorld.virtualTx["elevatorRev"]);
 				Tab("SubTrims", vtx);
 				In<SettingsSlider>(vtx, "ail_subtrim").slider.value = -20;
 				Assert.True(Booted.RunUntil(() => VtxRow(model, "ail_subtrim") == "-20"));
@@ -576,6 +576,12 @@ namespace Weldetro.Tests
 				Assert.Equal("1", CoreWorld.virtualTx["ail_trim"]);
 				In<Dropdown>(vtx, "TxMode").value = 0;
 				Assert.Equal("1", VtxRow(model, "txMode"));
+				// Its live sliders show the aileron stick (channel 2, the second slider) reversed, as switched above.
+				Joystick stick = Plug("Vtx Radio");
+				stick.SetAxisRaw(1, 0.4f);
+				SettingsSlider channel2 = Booted.Get<SettingsSlider[]>(vtx.GetComponentInChildren<VtxGeneralPanel>(), "m_InputSliders")[1];
+				Assert.True(Booted.RunUntil(() => Math.Abs(channel2.GetValueAsFloat() + 50f) < 0.01f));
+				Unplug(stick);
 			}
 			finally
 			{
