@@ -349,8 +349,8 @@ public static partial class Boot
 		Set(quickTail, "m_Sliders", tailSliders);
 		Child<Button>(tail, "Apply").onClick.AddListener(quickTail.ClickApply);
 
-		// A plane's quick dialog: its Apply resets the model, its Close (as the flybarless dialog's and the model settings')
-		// hides it.
+		// A plane's quick dialog: its Apply resets the model, its Close (as the flybarless dialog's and the model
+		// settings') hides it.
 		QuickFixedwing fixedWing = s_UI.quickFixedWing.gameObject.AddComponent<QuickFixedwing>();
 		Child<Button>(fixedWing.gameObject, "Apply").onClick.AddListener(fixedWing.ClickApply);
 		Child<Button>(fixedWing.gameObject, "Close").onClick.AddListener(fixedWing.ClickClose);
