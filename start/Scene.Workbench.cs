@@ -380,7 +380,7 @@ public static partial class Boot
 		Slider(multi, "RollRate", 0, 1000, s => s.OnSliderChanged, stepped: true).settingName = "Rates/Roll";
 	}
 
-	// A 0-1 slider whose arrow buttons step by a tenth (a whole step would go from end to end).
+	// A 0-1 slider whose arrow buttons step by a tenth.
 	static SettingsSlider Tenths(SettingsSlider slider)
 	{
 		Set(slider, "m_IncreamentValue", 0.1f);

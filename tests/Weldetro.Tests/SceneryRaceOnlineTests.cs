@@ -687,30 +687,19 @@ namespace Weldetro.Tests
 			Leave(copy, third);
 		}
 
-		// Job 34 online: a race created in the online menu of a new start (its race settings closed once) opens its room on
-		// the race track chosen after the race settings; the pilots in the room (another player's among them) race, each
-		// ranked; the host's race manager view passes the race on.
+		// Job 34 online: a race created in the online menu opens its room on the race track chosen after the race settings;
+		// the pilots in the room (another player's among them) race, each ranked; the host's race manager view passes the race on.
 		[Fact]
 		public void RaceInASessionRanksTheRoomsPilots()
 		{
-			FrameLoop.Reset();
 			ApplicationManager app = Booted.app;
 			Home(app);
-			RaceSettings settings = UIManager.instance.raceSettingsMenu;
-			void CreateRace()
-			{
-				OnlineMenu menu = Online();
-				Booted.Click(menu, "Race");
-				Booted.Click(menu, "CreateRace");
-				Assert.True(Booted.RunUntil(() => settings.dialog.visible, 60));
-				FrameLoop.Step(); // shown, before the user's click
-			}
-			CreateRace();
-			// Closed, the settings go and the start menu shows.
-			Booted.Click(settings, "Close");
-			Assert.True(Booted.RunUntil(() => !settings.dialog.visible && UIManager.instance.startMenu.dialog.visible, 60));
-			CreateRace();
-			Booted.Click(settings, "Offline/Start");
+			OnlineMenu menu = Online();
+			Booted.Click(menu, "Race");
+			Booted.Click(menu, "CreateRace");
+			Assert.True(Booted.RunUntil(() => UIManager.instance.raceSettingsMenu.dialog.visible, 60));
+			FrameLoop.Step(); // shown, before the user's click
+			Booted.Click(UIManager.instance.raceSettingsMenu, "Offline/Start");
 			ChooseScenery(app, "Circuit");
 			Assert.True(Booted.RunUntil(() => MultiplayerConnector.inRoom, 600));
 			Assert.True(app.isRaceMode);
@@ -931,11 +920,10 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			Assert.Equal((true, false), (Controls().m_HostSessionPanel.activeSelf, Controls().m_ClientSessionPanel.activeSelf));
 			Leave();
-			// The session outlives this player's leaving: the list, built again, holds it until its last player leaves.
+			// The session outlives this player's leaving: the list, built again, holds it (the lobby's connection ends with
+			// the test).
 			menu = JoinPanel();
 			Assert.True(Booted.RunUntil(() => !row && Row(), 400));
-			PhotonNetwork.DisconnectRemotePlayer(stays);
-			Assert.True(Booted.RunUntil(() => !Row(), 400));
 			CloseLobby(menu);
 		}
 

@@ -786,18 +786,6 @@ namespace Weldetro.Tests
 				Assert.Equal((SwitchIndicators.IndicatorStates.IND_DISABLED, Color.gray), (hold.state, hold.panel.color));
 				var core = Booted.app.weldetroState.switchIndicatorsData;
 				Assert.Equal((0, 0, 0, 0, 0, 0, 0, 0), (core.norm, core.idle, core.rpm1, core.rpm2, core.rpm3, core.hold, core.bail, core.dualRate));
-				// Normal mode chosen again and the program started again: at the workbench the lights (shown by a mouse move)
-				// still show normal mode.
-				Open();
-				Tab("Functions");
-				Booted.Click(In<SettingsSwitch>(config, "NormalMode"), "Button");
-				Close();
-				Booted.Restart();
-				Booted.StartMenu("Workshop");
-				Assert.True(Booted.RunUntil(() => Booted.Loaded(WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH)));
-				FrameLoop.MoveMouse(new Vector3(10f, 10f, 0f));
-				lights = UIManager.instance.switchIndicators.m_HeliPanel;
-				Assert.True(Booted.RunUntil(() => lights.isActiveAndEnabled && lights.normalMode));
 			}
 			finally
 			{

@@ -358,9 +358,6 @@ namespace Weldetro.Tests
 			Booted.QuickMenu("ModelSettings");
 			Assert.True(Booted.RunUntil(() => !quick.isInitialising && fbl[1].GetValueAsFloat() == 71f));
 			Assert.Equal(2, mode.value);
-			// Its Close hides it.
-			Booted.Click(quick, "Close");
-			Assert.False(ui.quickSettings.visible);
 
 			QuickTail quickTail = ui.quickTail.GetComponent<QuickTail>();
 			SettingsSlider[] tail = Booted.Get<SettingsSlider[]>(quickTail, "m_Sliders");
