@@ -524,8 +524,9 @@ namespace NativeCore
 			{
 				model = JsonConvert.DeserializeObject<Dictionary<string, weldetro.json.query>>(System.IO.File.ReadAllText(file));
 			}
-			catch (JsonException e)
+			catch (Exception e) when (e is JsonException || e is System.IO.IOException)
 			{
+				// A file that can't be read, or isn't JSON, is refused below.
 				UnityEngine.Debug.LogException(e);
 			}
 			weldetro.json.query parts, attribs, tx;
