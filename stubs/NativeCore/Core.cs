@@ -54,8 +54,8 @@ namespace NativeCore
 		// (offset, multiplier, low and high multipliers), from the rx_map rows of one model type (the created model's), read
 		// again when the game says the map changed.
 		static string s_TxDataType = "heli";
-		static readonly Dictionary<int, KeyValuePair<int, bool>> s_TxChannels = new Dictionary<int, KeyValuePair<int, bool>>();
-		static readonly Dictionary<int, float[]> s_TxCalibration = new Dictionary<int, float[]>();
+		static readonly Dictionary<int, (int axis, bool reverse, float offset, float multiplier, float low, float high)> s_TxChannels =
+			new Dictionary<int, (int, bool, float, float, float, float)>();
 
 		internal static void CreateApplicationManager()
 		{
@@ -656,9 +656,8 @@ namespace NativeCore
 				int axis;
 				if (!int.TryParse(cmap, out axis))
 					axis = cmap.StartsWith("{") ? (int)(JObject.Parse(cmap)["axis"] ?? -1) : -1;
-				s_TxChannels[Util.GetFieldValueAsInt(row, "channel")] = new KeyValuePair<int, bool>(axis, Util.GetFieldValue(row, "reverse") == "true");
-				s_TxCalibration[Util.GetFieldValueAsInt(row, "channel")] = new[] { Util.GetFieldValueAsFloat(row, "offset"), Util.GetFieldValueAsFloat(row, "multiplier"),
-					Util.GetFieldValueAsFloat(row, "low_multiplier"), Util.GetFieldValueAsFloat(row, "high_multiplier") };
+				s_TxChannels[Util.GetFieldValueAsInt(row, "channel")] = (axis, Util.GetFieldValue(row, "reverse") == "true", Util.GetFieldValueAsFloat(row, "offset"),
+					Util.GetFieldValueAsFloat(row, "multiplier"), Util.GetFieldValueAsFloat(row, "low_multiplier"), Util.GetFieldValueAsFloat(row, "high_multiplier"));
 			}
 		}
 
@@ -693,16 +692,16 @@ namespace NativeCore
 			foreach (var channel in s_TxChannels)
 			{
 				int i = channel.Key - 1;
+				var c = channel.Value;
 				if (i >= 0 && i < state.map.Length)
 				{
-					state.map[i] = channel.Value.Key;
-					state.reversed[i] = channel.Value.Value ? 1 : 0;
+					state.map[i] = c.axis;
+					state.reversed[i] = c.reverse ? 1 : 0;
 				}
-				if (i >= 0 && i < 4 && channel.Value.Key >= 0 && channel.Value.Key < state.axes.Length)
+				if (i >= 0 && i < 4 && c.axis >= 0 && c.axis < state.axes.Length)
 				{
-					float[] c = s_TxCalibration[channel.Key];
-					float value = state.axes[channel.Value.Key] + c[0];
-					state.functions[i] = value * (value < 0f ? c[2] : c[3]) * c[1];
+					float value = state.axes[c.axis] + c.offset;
+					state.functions[i] = value * (value < 0f ? c.low : c.high) * c.multiplier;
 				}
 			}
 		}
