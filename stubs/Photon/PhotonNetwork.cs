@@ -302,7 +302,10 @@ public static class PhotonNetwork
 	public static void DisconnectRemotePlayer(PhotonPlayer remote)
 	{
 		foreach (Room r in new List<Room>(s_ServerRooms.Values))
-			if (r == s_Room && r.players.Remove(remote))
+		{
+			if (!r.players.Remove(remote))
+				continue;
+			if (r == s_Room)
 			{
 				// The master's leaving hands the room on to the player who joined first of those left.
 				if (r.masterClientId == remote.ID)
@@ -314,8 +317,9 @@ public static class PhotonNetwork
 					SendMonoMessage("OnPhotonPlayerDisconnected", remote);
 				});
 			}
-			else if (r != s_Room && r.players.Remove(remote) && r.players.Count == 0)
+			else if (r.players.Count == 0)
 				s_ServerRooms.Remove(r.Name);
+		}
 	}
 
 	/// <summary>For tests, what a remote player in the local player's room sends: its event reaches the local event callback.</summary>
