@@ -31,7 +31,7 @@ public class ContrastSaturationBrightness : MonoBehaviour
 			return;
 		}
 
-		if(!curMaterial)
+		if(!curMaterial && curShader != null && curShader.isSupported)
 		{
 			// HideAndDontSave keeps the material out of the hierarchy and scene saves, so it must
 			// be destroyed explicitly, as OnDisable and OnDestroy do.
@@ -71,6 +71,11 @@ public class ContrastSaturationBrightness : MonoBehaviour
 		}
 	}
 	
+	void OnEnable ()
+	{
+		Start();
+	}
+
 	void OnDisable ()
 	{
 		if(curMaterial)
