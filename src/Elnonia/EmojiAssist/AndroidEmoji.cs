@@ -147,6 +147,12 @@ namespace Elnonia.EmojiAssist
                     return blank;
                 }
 
+                if (font.sbix == null)
+                {
+                    Debug.LogError("Emoji font has no sbix table");
+                    return null;
+                }
+
 
 
                     int index = font.charMap.Lookup(new CodePoint(codepoint));
@@ -255,6 +261,12 @@ namespace Elnonia.EmojiAssist
 
                             // This path handles only format 1 index subtables.
                             var elem = (i.indexSubElem as EBLC_IndexSubElem_Format1);
+
+                            if (elem == null)
+                            {
+                                Debug.LogError("unsupported index subtable format");
+                                break;
+                            }
 
                             var cbdt_offset = elem.offsetArray[glyphCodeIdx];
 
