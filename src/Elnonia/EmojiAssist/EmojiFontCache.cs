@@ -71,7 +71,8 @@ namespace Elnonia.EmojiAssist
                         }
 
                         _instance = go.AddComponent<EmojiFontCache>();
-                        DontDestroyOnLoad(_instance);
+                        if (Application.isPlaying)
+                            DontDestroyOnLoad(_instance);
                     }
                 }
                 return _instance;
@@ -124,6 +125,7 @@ namespace Elnonia.EmojiAssist
                 // same.
                 var i = textureKeys.IndexOf(codePoint);
                 textureImages[i] = texture;
+                dirty = true;
                 UpdateUVs();
             }
         }
@@ -150,6 +152,7 @@ namespace Elnonia.EmojiAssist
                 var i = textureKeys.IndexOf(codePoint);
                 if (textureImages[i] != emoji_tex)
                 {
+                    dirty = true;
                     textureImages[i] = emoji_tex;
                     // The UVs are recomputed by UpdateUVs right after this reset, and are only
                     // recomputed when the texture actually changed.
