@@ -47,14 +47,15 @@ public static class FBBoundsUtil {
     } // end func
 
     public static Bounds GetWorldBoundsFromActiveChildren(this GameObject go) {
-        // Same starting box as the local version. Here, only enabled renderers count.
-        Bounds bounds = new Bounds(go.transform.localPosition, Vector3.one * 0.001f);
+        // Starts as a 0.001 cube at the world position. Here, only enabled renderers count.
+        Bounds bounds = new Bounds(go.transform.position, Vector3.one * 0.001f);
         if (go.activeInHierarchy == true) {
             Renderer renderer = go.GetComponent<Renderer>();
             if (renderer) {
                 if (renderer.enabled) {
                     Bounds boundsLocal = renderer.bounds;
                     TransformBounds(go.transform, boundsLocal);
+                    bounds.Encapsulate(boundsLocal);
                 }
             } // end if renderer
         }

@@ -381,9 +381,9 @@ namespace weldetro
         public Bounds GetWorldBoundsFromActiveChildren()
         {
             var gameObject				= base.gameObject;
-            // Starts as a 1 mm box at the local position, so the result is never empty even with
+            // Starts as a 1 mm box at the world position, so the result is never empty even with
             // no renderers, and always includes that point.
-            var bounds			        = new Bounds(gameObject.transform.localPosition, Vector3.one * 0.001f);
+            var bounds			        = new Bounds(gameObject.transform.position, Vector3.one * 0.001f);
         	var renderer		        = gameObject.GetComponent<Renderer>();
             
             /* Also, grab bounds from containing gameobject incase we have missed any colliders */
