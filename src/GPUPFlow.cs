@@ -128,7 +128,7 @@ public class GPUPFlow : MonoBehaviour
             {
                 // The arrays, buffer and textures are created on every update and released before
                 // returning.
-                Vector3[] pos = parts.Select(p => p.position).ToArray();
+                Vector3[] pos = parts.Take(num).Select(p => p.position).ToArray();
                 ComputeBuffer cbuffer;
                 int kernelHandle = this.particleShader.FindKernel("Particulate");
                 SetCShaderVars();
@@ -139,8 +139,8 @@ public class GPUPFlow : MonoBehaviour
                 // 8, an 8x8 grid of 64 cells.
                 int sqrNum = Mathf.CeilToInt(Mathf.Sqrt(num));
                 particleShader.SetInt("texWidth", sqrNum);
-                // Integer division sets the group count, e.g. sqrNum 8 gives 1 group per axis.
-                particleShader.Dispatch(kernelHandle, sqrNum / 7, sqrNum / 7, 1);
+                // Rounded-up division sets the group count, e.g. sqrNum 8 gives 2 groups per axis.
+                particleShader.Dispatch(kernelHandle, (sqrNum + 6) / 7, (sqrNum + 6) / 7, 1);
                 cbuffer.GetData(pos);
                 cbuffer.Release();
 
@@ -151,15 +151,17 @@ public class GPUPFlow : MonoBehaviour
             }
             else
             {
-                Color[] pos = parts.Select(p => (Color)(Vector4)p.position).ToArray();
+                Color[] pos = parts.Take(num).Select(p => (Color)(Vector4)p.position).ToArray();
                 SetFShaderVars();
                 
                 // write to texture instead of buffer
                 int sqrNum = Mathf.CeilToInt(Mathf.Sqrt(num));
+                System.Array.Resize(ref pos, sqrNum * sqrNum);
                 // Half-float channels keep signed, fractional values that an 8-bit format would
                 // clamp to 0..1.
                 Texture2D tex2d = new Texture2D(sqrNum, sqrNum, TextureFormat.ARGBHalf, false);
                 tex2d.SetPixels(pos); //dunno if this needs to be here but seemed like a good idea
+                tex2d.Apply();
                 RenderTexture renderTex = new RenderTexture(sqrNum, sqrNum , 0, RenderTextureFormat.ARGBHalf);
                 Graphics.Blit(tex2d, renderTex, particleFragMat);
                 // ReadPixels reads from the active RenderTexture, which Blit leaves set to
@@ -167,6 +169,7 @@ public class GPUPFlow : MonoBehaviour
                 tex2d.ReadPixels(new Rect(0, 0, sqrNum, sqrNum), 0, 0);
                 RenderTexture.active = null;
                 renderTex.Release();
+                DestroyImmediate(renderTex);
                 Color[] tex = tex2d.GetPixels();
                 // DestroyImmediate also works in edit mode, where this component runs too.
                 DestroyImmediate(tex2d);
