@@ -62,6 +62,10 @@ public class Houdini_ProTrackFlyCam : MonoBehaviour
 		// wantedPos is a smoothed per-step offset, not a target position.
 		transform.position += wantedPos;
 		
+	}
+	
+	void Update ()
+	{
 		if (Input.GetKeyDown(KeyCode.Escape))
 		{
 			Screen.lockCursor = !Screen.lockCursor;
