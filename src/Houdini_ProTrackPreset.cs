@@ -72,6 +72,7 @@ public class Houdini_ProTrackPreset : ScriptableObject
 		}
 	}
 
+	[System.Serializable]
 	public class PathProp
 	{
 		public List<Vector3> pathPoints;
