@@ -53,7 +53,7 @@ public class MouseOverScaler : MonoBehaviour
         {
             if (mouseOver)
             {
-                displayImage.transform.localScale = Vector3.SmoothDamp(initialScale, maxScale, ref velocity, scaleSpeed, Mathf.Infinity, Time.smoothDeltaTime);
+                displayImage.transform.localScale = Vector3.SmoothDamp(displayImage.transform.localScale, maxScale, ref velocity, scaleSpeed, Mathf.Infinity, Time.smoothDeltaTime);
                 // Saved so un-hover shrinks from the last hovered scale.
                 referenceScale = displayImage.transform.localScale;
                 outline.effectColor = outlineColorChange;
