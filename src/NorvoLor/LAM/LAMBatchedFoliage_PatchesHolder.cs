@@ -156,7 +156,7 @@ namespace NorvoLor.LAM
         public void UpdateCullDistances(float halfDistance, float maxDistance)
         {
             // Before initialization, this call does nothing.
-            if (m_Initialized)
+            if (m_Initialized && m_Culling != null)
             {
                 m_Culling.SetBoundingDistances(new float[] { halfDistance, maxDistance });
             }
