@@ -38,7 +38,7 @@ public class ObjectExtrapolation : Photon.MonoBehaviour
 		this.lastTime = Time.time;
 		this.latestCorrectPos = vector;
 		this.latestCorrectRot = quaternion;
-		base.transform.position = this.latestCorrectPos;
+		base.transform.localPosition = this.latestCorrectPos;
 	}
 
 	// Token: 0x060007A8 RID: 1960 RVA: 0x00041C84 File Offset: 0x0003FE84
