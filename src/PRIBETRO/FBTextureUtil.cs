@@ -95,6 +95,7 @@ namespace PRIBETRO
 			dupeTexture.SetPixels(0, 0, savedTexture.width, savedTexture.height, savedTexture.GetPixels());
 			dupeTexture.Apply();
 			byte[] bytes = dupeTexture.EncodeToPNG();
+			UnityEngine.Object.DestroyImmediate(dupeTexture);
 			File.WriteAllBytes(path, bytes);
 		}
 
@@ -120,6 +121,7 @@ namespace PRIBETRO
 			RenderTexture.ReleaseTemporary(renderTex);
 
 			byte[] bytes = readableText.EncodeToPNG();
+			UnityEngine.Object.DestroyImmediate(readableText);
 			File.WriteAllBytes(path, bytes);
 		}
 	}
