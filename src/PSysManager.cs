@@ -49,7 +49,7 @@ public class PSysManager : MonoBehaviour
                 // A hit counts as a selection only if the collider's grandparent is this object.
                 // Selection switches only on the press frame; holding the button afterwards
                 // steers.
-                if (hit.collider.transform.parent.parent == transform && Input.GetMouseButtonDown(0))
+                if (hit.collider.transform.parent != null && hit.collider.transform.parent.parent == transform && Input.GetMouseButtonDown(0))
                 {
                     // Blocks steering for the rest of a drag that selected an emitter, until the
                     // button is released.
