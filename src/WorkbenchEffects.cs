@@ -21,6 +21,10 @@ public class WorkbenchEffects : PostEffectsBase
     {
         if (m_RenderTexture == null || Screen.width != m_RenderTexture.width || Screen.height != m_RenderTexture.height)
         {
+            if (m_RenderTexture != null)
+            {
+                m_RenderTexture.Release();
+            }
             m_RenderTexture = new RenderTexture(Screen.width, Screen.height, 24);
         }   
     }
