@@ -222,7 +222,7 @@ public class i18n : MonoBehaviour {
                             string x = translate.getTranslation();
                             if (!String.IsNullOrEmpty(x))
                             {
-                                translate.setTranslation(x.Remove(x.Length - 2));
+                                translate.setTranslation(x.Remove(x.Length - 1));
                             }
                             translations.Add(translate);
                             naitveCapture = false;
