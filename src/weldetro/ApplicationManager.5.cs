@@ -204,6 +204,11 @@ namespace weldetro
             catch (Exception e)
             {
                 Debug.LogException(e);
+                if (bQuit)
+                {
+                    allowQuitting = true;
+                    Application.Quit();
+                }
             }
 
             yield return new WaitForSeconds(0);
