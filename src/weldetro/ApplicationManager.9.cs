@@ -401,6 +401,8 @@ namespace weldetro
             string levelName = Application.loadedLevelName;
             Application.LoadLevel("Empty");
             Application.LoadLevel(levelName);
+            yield return null;
+
             isResizingByLoadingDummy = false;
         }
 
