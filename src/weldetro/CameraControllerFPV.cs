@@ -203,8 +203,8 @@ namespace weldetro
                     // above the plane.
                     if (rayDistance - m_RayOffset <= m_Radius)
                     {
-                        var hitPt = lockedTransform.position + Vector3.down * rayDistance;
-                        float penetration = m_Radius - rayDistance;
+                        var hitPt = ray.GetPoint(rayDistance);
+                        float penetration = m_Radius - (rayDistance - m_RayOffset);
                         m_CorrectionForce = Vector3.up * penetration;
                         // Lifts the camera to m_Radius above the hit point so it stays above the
                         // ground.
