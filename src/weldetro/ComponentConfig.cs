@@ -77,10 +77,12 @@ namespace weldetro
           {
              app.GetComponentConfigType();
           }
-         // Marks the info panel as showing the configured row rather than a reference part. The
-         // null check above does not guard app here.
+         // Marks the info panel as showing the configured row rather than a reference part.
          m_ComponentInfo.isReferenceComponent = false;
-         m_ComponentInfo.selectedComponentId = app.selectedComponentRowId;
+         if (app)
+         {
+            m_ComponentInfo.selectedComponentId = app.selectedComponentRowId;
+         }
       }
       private void HideUI(GameObject ui)
       {
