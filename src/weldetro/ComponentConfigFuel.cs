@@ -81,8 +81,8 @@ namespace weldetro
 				{
 					string val = r.GetFieldValue("FlEqNitroBoost");
 
-					// int.Parse throws if no FlEqNitroBoost row exists, and isInitialising is then
-					// left true. A value not in the list gives index -1.
+					// int.Parse throws if no FlEqNitroBoost row exists; the finally block then
+					// clears isInitialising. A value not in the list gives index -1.
 					int _intVal = m_FuelNitroValues.IndexOf(int.Parse(val));
 
 					m_FuelNitroDropdown.value = _intVal;
@@ -93,12 +93,16 @@ namespace weldetro
 					m_SmokeColourDropdown.value = _valIndex;
 				}
 
-				// Only reached on success. After an exception, the change handlers stay disabled.
+				// Only reached on success. After an exception, the finally block clears it.
 				isInitialising = false;
 			}
 			catch (Exception exc)
 			{
 				Debug.LogException(exc);
+			}
+			finally
+			{
+				isInitialising = false;
 			}
 		}
 
