@@ -182,10 +182,12 @@ namespace weldetro
 
 
 
-                    // A new ESCData is built here, so only rpm1..rpm3 are taken from the sliders
-                    // and other fields keep their defaults. This row replaces the escdata written
+                    // A new ESCData is built here, so only the mode and rpm1..rpm3 are set, and
+                    // other fields keep their defaults. This row replaces the escdata written
                     // by the block above.
                     ESCData escData = new ESCData();
+
+                    escData.mode = m_NormalSwitch.isOn ? 1 : 0;
 
                     escData.rpm1 = m_GovernorRpmSlider0.GetValueAsFloat();
 
@@ -264,12 +266,12 @@ namespace weldetro
                     esc.FlEqMainGearTeeth = Util.GetFieldValueAsInt(r, "FlEqMainGearTeeth");
                     esc.FlEqPinionGearTeeth = Util.GetFieldValueAsInt(r, "FlEqPinionGearTeeth");
                     esc.EngineMaxRPM = Util.GetFieldValueAsInt(r, "EngineMaxRPM");
-                    // A pinion count of 0 gives an infinite or NaN gearing, and the clamp below
-                    // then does not work as expected. Example: 150 main teeth and 15 pinion teeth
-                    // give gearing 10, and EngineMaxRPM 30000 gives 3000, doubled to a slider
-                    // maximum of 6000.
-                    esc.gearing = esc.FlEqMainGearTeeth / esc.FlEqPinionGearTeeth;
-                    esc.maxRPMSlider = esc.EngineMaxRPM / esc.gearing;
+                    // A pinion count of 0 leaves the gearing and slider maximum at 0, and the
+                    // clamp below then raises the maximum to the stored head RPM. Example: 150
+                    // main teeth and 15 pinion teeth give gearing 10, and EngineMaxRPM 30000
+                    // gives 3000, doubled to a slider maximum of 6000.
+                    esc.gearing = esc.FlEqPinionGearTeeth != 0 ? esc.FlEqMainGearTeeth / esc.FlEqPinionGearTeeth : 0;
+                    esc.maxRPMSlider = esc.gearing != 0 ? esc.EngineMaxRPM / esc.gearing : 0;
                     esc.maxRPMSlider *= 2.0f;
                 }
             }
@@ -408,7 +410,19 @@ namespace weldetro
             }
 
             // Reloads the panel, so the slider range and values reflect what was just written.
+            // Unsaved ESC RPM slider edits are put back afterwards.
+            float rpm0 = m_GovernorRpmSlider0.GetValueAsFloat();
+            float rpm1 = m_GovernorRpmSlider1.GetValueAsFloat();
+            float rpm2 = m_GovernorRpmSlider2.GetValueAsFloat();
+
             Setup();
+
+            if (m_IsDirty)
+            {
+                m_GovernorRpmSlider0.SetValue(rpm0);
+                m_GovernorRpmSlider1.SetValue(rpm1);
+                m_GovernorRpmSlider2.SetValue(rpm2);
+            }
         }
 
         public void OnEscStartMode(int val)
