@@ -220,9 +220,16 @@ namespace weldetro
 
                 updateAttribs("FlEqPinionGearTeeth", r, applied);
 
-                // Reads back the new pinion count before the calculation. updateAttribs queues its
-                // write async, so the value read may still be the old one.
+                // Reads the model values before the calculation. updateAttribs queues its write
+                // async, so the selected pinion count is applied directly.
                 readInfo();
+
+                float pinionTeeth;
+
+                if (float.TryParse(r, out pinionTeeth))
+                {
+                    rpms.FlEqPinionGearTeeth        = pinionTeeth;
+                }
 
                 if (rpms.FlEqNitro)
                 {
