@@ -384,7 +384,7 @@ namespace weldetro
             try
             {
                 // Handlers ignore the programmatic dropdown, slider and switch changes below while
-                // this is set. If an exception skips the reset at the end, it stays set.
+                // this is set. If an exception skips the reset at the end, the catch clears it.
                 isInitialising = true;
 
                 ApplicationManager ap = ApplicationManager.instance;
@@ -524,6 +524,7 @@ namespace weldetro
             catch (System.Exception e)
             {
                 Debug.LogException(e);
+                isInitialising = false;
             }
         }
         /// <summary>
