@@ -419,7 +419,7 @@ public class DatabaseManager : MonoBehaviour
             else
             {
                 int value = rpmOffsets[pointIdx];
-                var vtxIns = "UPDATE `virtual_tx` SET `value`= '" + value + "' WHERE `param`= '" + paramName + "'";
+                var vtxIns = "UPDATE `virtual_tx` SET `value`= '" + value + "' WHERE `model_id`= '" + modelId + "' AND `param`= '" + paramName + "'";
                 app.ExecuteQuery(vtxIns);
             }
         }
@@ -594,7 +594,9 @@ public class DatabaseManager : MonoBehaviour
                     // The level is raised only after every step above has run; an exception
                     // anywhere lands in the catch below, so the stored level stays low and the
                     // whole upgrade runs again next time.
-                    var query2 = "update `sim_states` set `value` = '" + expectedLevel + "' where `param` = 'dblevel'";
+                    var query2 = result.rows.Count > 0
+                        ? "update `sim_states` set `value` = '" + expectedLevel + "' where `param` = 'dblevel'"
+                        : "INSERT INTO sim_states(param, value) VALUES('dblevel', '" + expectedLevel + "');";
                     app.ExecuteQuery(query2);
                 }
             }
@@ -706,7 +708,9 @@ public class DatabaseManager : MonoBehaviour
         public static void SetModelAttribute(string name, string value)
         {
             var app = weldetro.ApplicationManager.instance;
-            if (HasModelAttribute(name))
+            var existsQuery = "SELECT * FROM attribs WHERE configured_model_id = '" + app.modelConfigId +
+                              "' AND title = '" + EscapeSql(name) + "'";
+            if (app.ExecuteQuery(existsQuery).rows.Count > 0)
             {
                 var update = "UPDATE attribs SET value = '" + EscapeSql(value) + "' WHERE configured_model_id = '" +
                              app.modelConfigId + "' and title = '" + EscapeSql(name) + "'";
@@ -728,7 +732,9 @@ public class DatabaseManager : MonoBehaviour
         public static void SetModelAttributeRefDB(int modelId, string name, string value)
         {
             var app = weldetro.ApplicationManager.instance;
-            if (HasModelAttribute(modelId, name))
+            var existsQuery = "SELECT * FROM attribs WHERE configured_model_id = '" + modelId +
+                              "' AND title = '" + EscapeSql(name) + "'";
+            if (weldetro.PluginManager.ExecuteQueryEditorRefDB(existsQuery).rows.Count > 0)
             {
                 var update = "UPDATE attribs SET value = '" + EscapeSql(value) + "' WHERE configured_model_id = '" +
                              modelId + "' and title = '" + EscapeSql(name) + "'";
@@ -750,7 +756,9 @@ public class DatabaseManager : MonoBehaviour
         public static void SetModelAttributeRefDB(int modelId, int configId, string name, string value)
         {
             var app = weldetro.ApplicationManager.instance;
-            if (HasModelAttribute(modelId, name))
+            var existsQuery = "SELECT * FROM attribs WHERE model_id = '" + modelId +
+                              "' AND title = '" + EscapeSql(name) + "'";
+            if (weldetro.PluginManager.ExecuteQueryEditorRefDB(existsQuery).rows.Count > 0)
             {
                 var update = "UPDATE attribs SET value = '" + EscapeSql(value) + "' WHERE model_id = '" +
                              modelId + "' and title = '" + EscapeSql(name) + "'";
