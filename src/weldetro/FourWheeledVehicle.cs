@@ -284,7 +284,11 @@ namespace weldetro
             }
 
             ModelController modelController = owner.modelController;
+            Vector3 savedPosition = Vector3.zero;
+            Quaternion savedRotation = Quaternion.identity;
             if(modelController) {
+                savedPosition = modelController.transform.position;
+                savedRotation = modelController.transform.rotation;
                 modelController.transform.position = Vector3.zero;
                 modelController.transform.rotation = Quaternion.identity;
             }
@@ -310,6 +314,10 @@ namespace weldetro
                     }
                 }
 
+                if(modelController) {
+                    modelController.transform.position = savedPosition;
+                    modelController.transform.rotation = savedRotation;
+                }
                 return componentData;
             }
 
@@ -329,6 +337,10 @@ namespace weldetro
                 jsonData.fourWheeledVehicleData.wheels.Add(dataWheel);
             }
 
+            if(modelController) {
+                modelController.transform.position = savedPosition;
+                modelController.transform.rotation = savedRotation;
+            }
             return jsonData;
         }
         /// <summary>
