@@ -160,8 +160,8 @@ namespace weldetro
                         vec2 = modelController.transform.position;
 
                         // An exponential follow: with speed 10 and a step of 0.02 the target
-                        // closes 20% of the gap each frame; speed × step above 1 would overshoot.
-                        m_TargetPosition += (vec2 - m_TargetPosition) * m_FollowSpeed * smoothDeltaTime;
+                        // closes 20% of the gap each frame; speed × step is capped at 1 so it cannot overshoot.
+                        m_TargetPosition += (vec2 - m_TargetPosition) * Mathf.Clamp(m_FollowSpeed * smoothDeltaTime, 0.0f, 1.0f);
                     }
 
                     if (modelController.IsResetting())
@@ -215,7 +215,7 @@ namespace weldetro
                 // Horizontal distance sets the level: 0 at the origin, 0.5 at 20 m, and 1 from 40
                 // m outward.
                 float targetLevel = 1.0f - ((modelDistance >= 40.0f) ? 0.0f : ((40.0f - modelDistance) * 0.025f));
-                m_Level -= (m_Level - targetLevel) * smoothDeltaTime * m_FollowSpeed;
+                m_Level -= (m_Level - targetLevel) * Mathf.Clamp(smoothDeltaTime * m_FollowSpeed, 0.0f, 1.0f);
                 Vector3 currentLookAt = gameObject.transform.position;
                 Vector3 targetLookAt = m_TargetPosition;
                 // At level 0 the camera looks straight at the target's height; at level 1 it looks
