@@ -44,6 +44,7 @@ namespace weldetro
 		protected bool m_UseRelativePosition = true;
 
 		private int data;
+		private Coroutine m_FadeCoroutine;
 		
 		public bool isLoaded = false;
 		public bool bStandalone = false;
@@ -202,7 +203,7 @@ namespace weldetro
 				// When fading, the plugin is told the dialog is visible only after the fade
 				// finishes; without a fade it is told at once.
 				if (fadeOnShow) {
-					StartCoroutine (ScreenFadeIn (0.5f));
+					m_FadeCoroutine = StartCoroutine (ScreenFadeIn (0.5f));
 				} else {
 					json.dialog_data dialogData2 = new json.dialog_data();
 					dialogData2.name = m_DialogName;
@@ -265,6 +266,10 @@ namespace weldetro
 			try
 			{
 				// Hide always sends visible=0, even when the dialog was already hidden.
+				if (m_FadeCoroutine != null) {
+					StopCoroutine (m_FadeCoroutine);
+					m_FadeCoroutine = null;
+				}
 				base.Hide();
 				m_IsVisible = false;
 
