@@ -536,9 +536,18 @@ namespace weldetro
 
             query = "UPDATE rx_map SET value = '" + EscapeSql(function) + "' WHERE channel = '" + spektrumChannel + "' AND type = '" + EscapeSql(modelTypeAsString) + "';";
             app.ExecuteQuery(query);
-            // control_map - 1 is just this.cmap. It is stored as a plain integer, so Setup reads
-            // it back as an axis.
-            query = "UPDATE rx_map SET cmap = '" + (control_map - 1) + "' WHERE channel = '" + spektrumChannel + "' AND type = '" + EscapeSql(modelTypeAsString) + "'";
+            // control_map - 1 is just this.cmap. It is stored as CMapData JSON, as UpdateSimChannel
+            // stores it, so Setup reads a button back as a button.
+            CMapData cMapData = new CMapData();
+            if (isButton)
+            {
+                cMapData.button = control_map - 1;
+            }
+            else
+            {
+                cMapData.axis = control_map - 1;
+            }
+            query = "UPDATE rx_map SET cmap = '" + EscapeSql(JsonUtility.ToJson(cMapData)) + "' WHERE channel = '" + spektrumChannel + "' AND type = '" + EscapeSql(modelTypeAsString) + "'";
             app.ExecuteQuery(query);
             string reverse = m_Reverse.isOn ? "true" : "false";
             query = "UPDATE rx_map SET reverse='" + reverse + "' WHERE channel='" + spektrumChannel + "' AND type = '" + EscapeSql(modelTypeAsString) + "'";
@@ -1086,9 +1095,13 @@ namespace weldetro
         {
             try
             {
+                if (isInitialising)
+                {
+                    return;
+                }
                 int option = m_InputDropDown.value;
-                // This branch has no isInitialising guard, so the value set in Setup writes the
-                // same binding back through UpdateSimChannel.
+                // Values set by Setup are ignored above, so loading does not write the binding
+                // back through UpdateSimChannel.
                 if (option >= 2)
                 {
                     cmap = option - 2;
