@@ -701,7 +701,8 @@ namespace weldetro
             {
                 if (modelAssetBundleCreateRequest != null)
                 {
-                    while (!modelAssetBundleCreateRequest.isDone);
+                    // Reading assetBundle completes a pending request synchronously.
+                    var pendingBundle = modelAssetBundleCreateRequest.assetBundle;
                 }
 
                 // Loaded bundles are reused by file name before the file is read.
