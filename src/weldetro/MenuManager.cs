@@ -126,6 +126,8 @@ namespace weldetro
 		/// </summary>
 		void Update ()
 		{
+            UpdateUIElements();
+
             switch (m_AiDifficulty)
             {
                 case Ai.AiDifficulty.EASY:
@@ -408,8 +410,8 @@ namespace weldetro
         }
 
         /// <summary>
-        /// The index is only stepped here, with no wrap or clamp. It is used directly to index
-        /// menuVehicles or raceTracks in UpdateUIElements.
+        /// The index is stepped here and wraps at either end of the list. It is used directly to
+        /// index menuVehicles or raceTracks in UpdateUIElements.
         /// </summary>
         public void Next ()
         {
@@ -418,10 +420,16 @@ namespace weldetro
             switch (menuState)
             {
                 case MenuState.Garage:
+                    menuVehicles[playerVehicleIndex].vehicle.SetActive(false);
                     playerVehicleIndex++;
+                    if (playerVehicleIndex >= menuVehicles.Count)
+                        playerVehicleIndex = 0;
+                    menuVehicles[playerVehicleIndex].vehicle.SetActive(true);
                     break;
                 case MenuState.TrackSelection:
                     trackIndex++;
+                    if (trackIndex >= raceTracks.Count)
+                        trackIndex = 0;
                     break;
                 default:
                     break;
@@ -435,10 +443,16 @@ namespace weldetro
             switch (menuState)
             {
                 case MenuState.Garage:
+                    menuVehicles[playerVehicleIndex].vehicle.SetActive(false);
                     playerVehicleIndex--;
+                    if (playerVehicleIndex < 0)
+                        playerVehicleIndex = menuVehicles.Count - 1;
+                    menuVehicles[playerVehicleIndex].vehicle.SetActive(true);
                     break;
                 case MenuState.TrackSelection:
                     trackIndex--;
+                    if (trackIndex < 0)
+                        trackIndex = raceTracks.Count - 1;
                     break;
                 default:
                     break;
@@ -459,15 +473,15 @@ namespace weldetro
         public void AddLaps (int index)
         {
             PlayButtonSFX();
-            // Laps and opponents change the track entry itself with no limits applied here.
-            // LoadTrack later saves whatever value they hold.
-            raceTracks[trackIndex].laps += index;
+            // Laps and opponents change the track entry itself. Laps stay at least 1 and
+            // opponents stay between 0 and maxOpponents. LoadTrack later saves the value they hold.
+            raceTracks[trackIndex].laps = Mathf.Max(1, raceTracks[trackIndex].laps + index);
         }
 
         public void AddOpponent (int index)
         {
             PlayButtonSFX();
-            raceTracks[trackIndex].opponents += index;
+            raceTracks[trackIndex].opponents = Mathf.Clamp(raceTracks[trackIndex].opponents + index, 0, maxOpponents);
         }
 
         public void AddRaceType (int index)
