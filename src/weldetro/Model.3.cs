@@ -1098,6 +1098,11 @@ namespace weldetro
                                     if (materialRenderer.sharedMaterials.Length > 1)
                                     {
                                         Material[] newMaterials = new Material[materialRenderer.sharedMaterials.Length];
+                                        for (int mati = 0; mati < materialRenderer.sharedMaterials.Length; mati++)
+                                        {
+                                            newMaterials[mati] = materialResourceFile;
+                                        }
+                                        materialRenderer.sharedMaterials = newMaterials;
                                     }
                                     else
                                     {
@@ -1134,7 +1139,7 @@ namespace weldetro
             {
                 bundleName = "batteries";
             }
-            if (configType.Contains("blades") || configType.Contains("mainblades") || configType.Contains("mainrotor"))
+            if ((configType.Contains("blades") && !configType.Contains("tailblades")) || configType.Contains("mainblades") || configType.Contains("mainrotor"))
             {
                 bundleName = "blades";
             }
