@@ -392,6 +392,7 @@ namespace weldetro
                 Bounds tmpBounds		= renderer.bounds;
                 
                 FBBoundsUtil.TransformBounds(gameObject.transform, tmpBounds);
+                bounds.Encapsulate(tmpBounds);
             }
 
             var childrenList = Util.GetAllChildren(gameObject);
