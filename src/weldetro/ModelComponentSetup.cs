@@ -289,13 +289,20 @@ namespace weldetro
             UpdateComponentAttributes();
 
 
-            // Both branches discard the current m_Properties, so any values loaded by ReadDatabase
-            // but not held in fields are lost here.
+            // When attributes are already present, values not held in fields are carried over
+            // onto the rebuilt set so that loaded values are kept.
             if (m_Properties.count == 0)
                 m_Properties = GetDefaultAttributes();
             else
             {
-                m_Properties = RefreshDefaultAttributes();
+                var refreshed = RefreshDefaultAttributes();
+                var fieldKeys = new[] { "Make", "Type", "Image", "Resource", "class", "Label", "parent" };
+                foreach (var p in m_Properties.GetPropertiesAsList())
+                {
+                    if (Array.IndexOf(fieldKeys, p.name) < 0)
+                        refreshed.SetPropertyValue(p.name, p.value);
+                }
+                m_Properties = refreshed;
             }
         }
 
