@@ -1,6 +1,7 @@
 using System.Collections;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace weldetro
@@ -110,13 +111,13 @@ namespace weldetro
                 // malformed text throws, the exception is logged, and Setup() is then skipped.
                 string values = properties.GetPropertyValue("localPosition");
                 string[] data = values.Split(',');
-                // float.Parse uses the current culture, so a locale with a decimal comma reads
-                // these values differently.
-                localPosition = new Vector3(float.Parse(data[0]), float.Parse(data[1]), float.Parse(data[2]));
+                // float.Parse uses the invariant culture, so these values read the same in every
+                // locale.
+                localPosition = new Vector3(float.Parse(data[0], CultureInfo.InvariantCulture), float.Parse(data[1], CultureInfo.InvariantCulture), float.Parse(data[2], CultureInfo.InvariantCulture));
 
                 values = properties.GetPropertyValue("localRotation");
                 data = values.Split(',');
-                localRotation = new Vector3(float.Parse(data[0]), float.Parse(data[1]), float.Parse(data[2]));
+                localRotation = new Vector3(float.Parse(data[0], CultureInfo.InvariantCulture), float.Parse(data[1], CultureInfo.InvariantCulture), float.Parse(data[2], CultureInfo.InvariantCulture));
 
                 Setup();
             }
