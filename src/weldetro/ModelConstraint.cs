@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
@@ -217,16 +218,16 @@ namespace weldetro
                 // Fewer parts or a non-number throws, and the catch below then skips every later
                 // field, including ctype and the actor lookups.
                 string[] values = alimitsValue.Split( ' ' );
-                m_Alimits.x = float.Parse( values[ 0 ] );
-                m_Alimits.y = float.Parse( values[ 1 ] );
-                m_Alimits.z = float.Parse( values[ 2 ] );
+                m_Alimits.x = float.Parse( values[ 0 ], CultureInfo.InvariantCulture );
+                m_Alimits.y = float.Parse( values[ 1 ], CultureInfo.InvariantCulture );
+                m_Alimits.z = float.Parse( values[ 2 ], CultureInfo.InvariantCulture );
 
                 // Translational limits.
                 string tlimitsValue = properties.GetPropertyValue( "tlimits" );
                 values = tlimitsValue.Split( ' ' );
-                m_Tlimits.x = float.Parse( values[ 0 ] );
-                m_Tlimits.y = float.Parse( values[ 1 ] );
-                m_Tlimits.z = float.Parse( values[ 2 ] );
+                m_Tlimits.x = float.Parse( values[ 0 ], CultureInfo.InvariantCulture );
+                m_Tlimits.y = float.Parse( values[ 1 ], CultureInfo.InvariantCulture );
+                m_Tlimits.z = float.Parse( values[ 2 ], CultureInfo.InvariantCulture );
 
                 // Each character sets the motion at the same index: 'L' locked, 'F' free, 'R'
                 // limited. Other characters leave that axis unchanged, e.g. "LLLFRF" locks
@@ -312,16 +313,16 @@ namespace weldetro
             updateAttrib( "anchor1", anchor1 );
 
             // Written in the same "x y z" form that Setup splits on spaces, using the current
-            // culture's number format.
+            // culture-independent number format.
             updateAttrib( "tlimits", 
-                tlimits.x.ToString() + " " + 
-                tlimits.y.ToString() + " " + 
-                tlimits.z.ToString() );
+                tlimits.x.ToString( CultureInfo.InvariantCulture ) + " " + 
+                tlimits.y.ToString( CultureInfo.InvariantCulture ) + " " + 
+                tlimits.z.ToString( CultureInfo.InvariantCulture ) );
 
             updateAttrib( "alimits",
-                alimits.x.ToString() + " " +
-                alimits.y.ToString() + " " +
-                alimits.z.ToString() );
+                alimits.x.ToString( CultureInfo.InvariantCulture ) + " " +
+                alimits.y.ToString( CultureInfo.InvariantCulture ) + " " +
+                alimits.z.ToString( CultureInfo.InvariantCulture ) );
 
             updateAttrib( "scenenode", sceneNode );
 
