@@ -254,7 +254,7 @@ namespace weldetro
 
                         // create new json loading data
                         var jsonData = new json.model_load_data();
-                        jsonData.modelReferenceId = modelController.modelReferenceId;
+                        jsonData.modelReferenceId = modelReferenceId;
                         var loadJsonData = JsonUtility.ToJson(jsonData);
 
                         // load from plugin
