@@ -23,8 +23,8 @@ namespace weldetro
                 if (!a) { return; }
                 ApplicationManager.sceneLoaded += SceneWasLoaded;
                 ApplicationManager.sceneUnloaded += SceneUnloaded;
-                UIManager.enterFullscreenMenu += OnEnterFullscreenMenu;
-                UIManager.leaveFullscreenMenu += OnLeaveFullscreenMenu;
+                UIManager.enterFullscreenMenu -= OnEnterFullscreenMenu;
+                UIManager.leaveFullscreenMenu -= OnLeaveFullscreenMenu;
                 if (m_Rotors != null)
                 {
                     foreach (RotorComponent rot in m_Rotors)
@@ -867,10 +867,8 @@ namespace weldetro
 						}
 					}
 				}
-				// The recursion looks the child up again by name across the whole scene. If
-				// another object has the same name, that object is searched instead; if none is
-				// found, the call returns false at the null check.
-				hideMeshByType(GameObject.Find(t.name), meshType);
+				// The recursion continues directly into this child's own subtree.
+				hideMeshByType(t.gameObject, meshType);
 			}
 			return true;
 		}
