@@ -396,8 +396,8 @@ namespace weldetro
                         List<GameObject> goChildren = Util.GetChildren(obj);
                         foreach(GameObject childGO in goChildren)
                         {
-                            // Child records are built but not kept; only the top-level object's
-                            // own renderer appears in the result.
+                            // Child records are built but not kept here; RebuildHueData adds the
+                            // descendants' records through AddHueDataFromChildren.
                             weldetro.json.hue_object hueObjChild = BuildHueDataFromObject(childGO);
                         }
                     }
@@ -414,6 +414,14 @@ namespace weldetro
             }
 
             return null;
+        }
+
+        void AddHueDataFromChildren(weldetro.json.hue_data data, GameObject obj)
+        {
+            foreach (GameObject childGO in Util.GetAllChildren(obj))
+            {
+                data.hueObjectData.Add(BuildHueDataFromObject(childGO));
+            }
         }
 
         void SetHueData(weldetro.json.hue_data hueData)
@@ -452,6 +460,7 @@ namespace weldetro
                     {
                         weldetro.json.hue_object hueObj = BuildHueDataFromObject(go);
                         retVal.hueObjectData.Add(hueObj);
+                        AddHueDataFromChildren(retVal, go);
                     }
                 }
                 {
@@ -464,6 +473,7 @@ namespace weldetro
                         {
                             weldetro.json.hue_object hueObj = BuildHueDataFromObject(go);
                             retVal.hueObjectData.Add(hueObj);
+                            AddHueDataFromChildren(retVal, go);
                         }
                     }
                 }
@@ -482,6 +492,7 @@ namespace weldetro
                             {
                                 weldetro.json.hue_object hueObj = BuildHueDataFromObject(cGO);
                                 retVal.hueObjectData.Add(hueObj);
+                                AddHueDataFromChildren(retVal, cGO);
                             }
                         }
                     }
