@@ -37,7 +37,7 @@ namespace weldetro
         /// <summary>
         /// Raised with configModelId after the application and UI managers have been updated.
         /// </summary>
-        [SerializeField]
+        [field: SerializeField]
         public event UnityAction<int> selected;
 
         public int sceneId
