@@ -398,7 +398,7 @@ namespace weldetro
                         // Max clamp makes p0 and p1 both read slot 0.
                         State p1 = m_BufferedState[Mathf.Max(i - 1, 0)];
                         State p2 = m_BufferedState[i];
-                        State p3 = m_BufferedState[i+1];
+                        State p3 = m_BufferedState[Mathf.Min(i + 1, m_TimestampCount - 1)];
 
                         // Use the time between the two slots to determine if interpolation is necessary
                         double length = p1.timestamp - p2.timestamp;
@@ -463,7 +463,7 @@ namespace weldetro
                         State p0 = m_BufferedState[Mathf.Max(i - 2, 0)];
                         State p1 = m_BufferedState[Mathf.Max(i - 1, 0)];
                         State p2 = m_BufferedState[i];
-                        State p3 = m_BufferedState[i + 1];
+                        State p3 = m_BufferedState[Mathf.Min(i + 1, m_TimestampCount - 1)];
 
                         // Use the time between the two slots to determine if interpolation is necessary
                         double length = p1.timestamp - p2.timestamp;
@@ -1091,7 +1091,7 @@ namespace weldetro
         {
             int number = 4;
 
-            string sql = "select * from model_object where model = 4479 and class = 'truckwheel'";
+            string sql = "select * from model_objects where model_id = 4479 and class = 'truckwheel'";
             weldetro.json.query result = DatabaseManager.ExecuteQueryEditorRefDB(sql);
             int wheelTrucks = result.rows.Count;
             // Inserts only enough rows to bring the count to 4. When 4 or more already exist, rem
