@@ -254,10 +254,10 @@ namespace weldetro
             if (go)
             {
                 go.transform.localPosition = new Vector3(node.localTransform.position.x, node.localTransform.position.y, node.localTransform.position.z);
-                go.transform.localRotation = new Quaternion(node.localTransform.rotation.w, node.localTransform.rotation.x, node.localTransform.rotation.y, node.localTransform.rotation.z);
+                go.transform.localRotation = Quaternion.Euler(node.localTransform.rotation.x, node.localTransform.rotation.y, node.localTransform.rotation.z);
 
                 go.transform.position = new Vector3(node.worldTransform.position.x, node.worldTransform.position.y, node.worldTransform.position.z);
-                go.transform.rotation = new Quaternion(node.worldTransform.rotation.w, node.worldTransform.rotation.x, node.worldTransform.rotation.y, node.worldTransform.rotation.z);
+                go.transform.rotation = Quaternion.Euler(node.worldTransform.rotation.x, node.worldTransform.rotation.y, node.worldTransform.rotation.z);
             }
             var children = node.children;
             foreach (var child in children)
@@ -394,7 +394,7 @@ namespace weldetro
             var ag0 = Util.FindChildByName(gameObject, anchor0);
             var ag1 = Util.FindChildByName(gameObject, anchor1);
 
-            var val0 = GetPoint(pointName);
+            var val0 = gameObject.transform.rotation * GetPoint(pointName) + gameObject.transform.position;
 
             // Both anchors of the joint are set to the same position. GetPoint returns zero for an
             // unknown point name.
@@ -671,6 +671,7 @@ namespace weldetro
             foreach (var wing_data in m_AircraftData.wingData)
             {
                 var w = Util.FindChildByName(gameObject, wing_data.name);
+                if (w == null) continue;
                 UpdateWingGeometry(wing_data, w);
             }
         }
@@ -759,9 +760,9 @@ namespace weldetro
                                 if (name == "affected_sections")
                                 {
                                     var tmp0 = value.Split(',');
-                                    // Each entry must be "true" or "false", and is stored as 1 or
+                                    // Each entry is "true"/"false" or 1/0, and is stored as 1 or
                                     // 0.
-                                    var tmp1 = System.Array.ConvertAll(tmp0, bool.Parse);
+                                    var tmp1 = System.Array.ConvertAll(tmp0, s => { int n; return int.TryParse(s, out n) ? n != 0 : bool.Parse(s); });
                                     var tmp2 = new List<bool>(tmp1);
                                     var tmp3 = new List<int>(new int[tmp2.Count]);
                                     for (var i = 0; i < tmp2.Count; i++)
@@ -1103,6 +1104,7 @@ namespace weldetro
                             dynamics.transform.SetParent(gameObject.transform);
                         }
                         Util.DestroyAllChildren(dynamics);
+                        m_TruckData = new json.truck_data();
 
                         // Truck wheels read only position, rotation and scale from the database.
                         string sqlWheel = "select * from model_objects where model_id = " + id + "  and class = 'wheel_data'";
