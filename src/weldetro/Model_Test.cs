@@ -115,9 +115,11 @@ namespace weldetro
             int i = 0;
             foreach (var d in data) {
 
-                // Each slot is written through m_Engines[i] directly, so the array element must
-                // already hold an object unless EngineComponent is a value type; a freshly
-                // allocated array of a reference type holds nulls here.
+                // Each slot is written through m_Engines[i] directly; an empty slot in a freshly
+                // allocated array is filled with a new component first.
+                if (m_Engines[i] == null) {
+                    m_Engines[i] = new EngineComponent();
+                }
                 m_Engines[i].owner = this;
                 m_Engines[i].name = d.name;
                 m_Engines[i].reference = d.reference;
@@ -204,6 +206,9 @@ namespace weldetro
 
             int i = 0;
             foreach (var d in data) {
+                if (m_Batteries[i] == null) {
+                    m_Batteries[i] = new DefaultModelComponent();
+                }
                 m_Batteries[i].owner = this;
                 m_Batteries[i].name = d.name;
                 m_Batteries[i].reference = d.reference;
@@ -287,6 +292,9 @@ namespace weldetro
 
             int i = 0;
             foreach (var d in data) {
+                if (m_Servos[i] == null) {
+                    m_Servos[i] = new DefaultModelComponent();
+                }
                 m_Servos[i].owner = this;
                 m_Servos[i].name = d.name;
                 m_Servos[i].reference = d.reference;
@@ -368,6 +376,9 @@ namespace weldetro
 
             int i = 0;
             foreach (var d in data) {
+                if (m_ServoHorns[i] == null) {
+                    m_ServoHorns[i] = new DefaultModelComponent();
+                }
                 m_ServoHorns[i].owner = this;
                 m_ServoHorns[i].name = d.name;
                 m_ServoHorns[i].reference = d.reference;
