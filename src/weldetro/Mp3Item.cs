@@ -86,10 +86,10 @@ namespace weldetro
             try
             {
                 UIManager uiManager = UIManager.instance;
-                if (uiManager)
+                if (uiManager && !isPath)
                 {
-                    // A folder row passes its folder path here too, and the dialog tries to load
-                    // it like a track.
+                    // Only a track row is loaded into the dialog; a folder row just records
+                    // its selection below.
                     uiManager.mp3PlayerDialog.info = m_Info;
 
                     uiManager.mp3PlayerDialog.LoadMp3();
