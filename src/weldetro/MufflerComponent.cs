@@ -243,7 +243,7 @@ namespace weldetro
 				var pv = owner.modelController.photonView;
 				// Incoming state is applied only to models owned by another client, so local
 				// simulation values are never overwritten.
-				if (!pv.isMine)
+				if (!pv.isMine && networkData.hashName == this.hashName)
 				{
 					this.throttlePos = networkData.throttlePos;
 					this.inFlow = networkData.inFlow;
