@@ -18,6 +18,7 @@ namespace weldetro
         private int   particleIdx;
         [SerializeField]
         private int m_NumParticlesToEmit;
+        private float m_EmitAccumulator;
 
         public float  m_ThrottlePos;
 
@@ -93,9 +94,11 @@ namespace weldetro
                 Quaternion invOrientation = Quaternion.Inverse(chaseOrientation);
 
                 ParticleSystem.EmitParams emitParams = new ParticleSystem.EmitParams();
-                // Truncating cast: at rate 5 and a 0.02 s step, 5 * 3 * 0.02 = 0.3 gives 0
-                // particles, so low rates or short steps emit nothing.
-                m_NumParticlesToEmit = (int)(m_EmisionRate * 3f * Time.fixedDeltaTime);
+                // Fractional counts carry over between steps: at rate 5 and a 0.02 s step,
+                // 5 * 3 * 0.02 = 0.3 per step, so one particle is emitted about every fourth step.
+                m_EmitAccumulator += m_EmisionRate * 3f * Time.fixedDeltaTime;
+                m_NumParticlesToEmit = (int)m_EmitAccumulator;
+                m_EmitAccumulator -= m_NumParticlesToEmit;
                 m_NumParticlesToEmit = Mathf.Clamp(m_NumParticlesToEmit, 0, m_MaxParticlesToEmit);
                 for (int i = 0; i < m_NumParticlesToEmit; i++)
                 {
