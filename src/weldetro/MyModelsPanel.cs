@@ -212,6 +212,7 @@ namespace weldetro
 		public void SetQueryResult(json.query query)
 		{
 			m_ModelIcons.Clear();
+			ClearSelection();
 
 			ApplicationManager appManager = ApplicationManager.instance;
 			if (!m_ItemPrefab)
