@@ -56,8 +56,8 @@ namespace weldetro
         /// </summary>
         public string 	m_SelectedSessionId = string.Empty;
         /// <summary>
-        /// Set only by a single click on a row, not by a double-tap, and parsed with int.Parse when
-        /// joining from the workbench, so it must hold a number by then.
+        /// Set only by a single click on a row, not by a double-tap; joining reads the scene id
+        /// from the selected session instead.
         /// </summary>
         public string 	m_SelectedSceneId = string.Empty;
         [SerializeField]
@@ -813,9 +813,8 @@ namespace weldetro
             		dbManager.SetCurrentSceneId(sceneId);
 					PluginEvent ev = new PluginEvent();
 					weldetro.json.scenery_data loadSceneData = new weldetro.json.scenery_data();
-					// Uses selectedSceneId, which only a single click sets; after a double-tap it
-					// can still be empty or hold an earlier session's scene.
-					loadSceneData.id = int.Parse(selectedSceneId);
+					// Uses the selected session's own scene id, which a double-tap also sets.
+					loadSceneData.id = sceneId;
 					loadSceneData.isNight = selectedSession.isNight;
 					ev.arg1 = JsonUtility.ToJson(loadSceneData);
 					
