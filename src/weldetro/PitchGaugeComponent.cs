@@ -260,7 +260,7 @@ namespace weldetro
                     foreach (var child in children2)
                     {
                         var text = child.GetComponent(typeof(TextMesh)) as TextMesh;
-                        if (text)
+                        if (text && text.gameObject != m_PitchGaugeTextObject)
                         {
                             Object.Destroy(text.gameObject);
                         }
