@@ -168,11 +168,16 @@ namespace weldetro
                 {
                     using (XmlReader reader = XmlReader.Create(new StringReader(xmlString)))
                     {
-                        while (reader.MoveToElement())
+                        string name = null;
+                        while (reader.Read())
                         {
-                            string name = reader.Name;
-                            string value = reader.Value;
-                            m_Properties.Add(name, value);
+                            if (reader.NodeType == XmlNodeType.Element)
+                                name = reader.Name;
+                            else if (reader.NodeType == XmlNodeType.Text && name != null)
+                            {
+                                string value = reader.Value;
+                                m_Properties.Add(name, value);
+                            }
                         }
                     }
                 }
