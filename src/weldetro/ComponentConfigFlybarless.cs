@@ -258,7 +258,10 @@ namespace weldetro
 							case "ResponseMode":
 								// int.Parse throws on a non-numeric value. The exception
 								// propagates to Setup's catch, and the remaining setup is skipped.
-								responseMode = int.Parse(val_);
+								if (!string.IsNullOrEmpty(val_))
+								{
+									responseMode = int.Parse(val_);
+								}
 								break;
 
 							case "VBarSportMode":

@@ -310,7 +310,10 @@ namespace weldetro
                     switch (title)
                     {
                         case "ResponseMode":
-                            tempResponseMode = int.Parse(value);
+                            if (!string.IsNullOrEmpty(value))
+                            {
+                                tempResponseMode = int.Parse(value);
+                            }
                             break;
                         case "VBarSportMode":
                             helperService.SetVBarModeValues(value, "1");
