@@ -109,10 +109,9 @@ namespace weldetro
                                         Model _model = _racer.GetComponentInChildren<Model>();
                                         
                                         string playerName = ApplicationManager.instance.playerName;
-                                        // Read before the null check on _modelController below, so
-                                        // a racer without a ModelController throws here and the
-                                        // catch skips that row.
-                                        if (MultiplayerConnector.inRoom && !string.IsNullOrEmpty(_modelController.playerName))
+                                        // Only a racer with a ModelController can supply the room
+                                        // player name.
+                                        if (MultiplayerConnector.inRoom && _modelController && !string.IsNullOrEmpty(_modelController.playerName))
                                             playerName = _modelController.playerName;
 
                                         // Racer Name
