@@ -549,6 +549,12 @@ namespace weldetro
 					race_ko_Panel.SetActive(false);
 			}
 			
+			if(race.racePaused && !ui.isFullscreenDialogDisplayed)
+			{
+				if(pausePanel)
+					pausePanel.SetActive(true);
+			}
+
 			if(race.raceCompleted)
 			{
                 if (pausePanel)
