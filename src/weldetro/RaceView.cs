@@ -801,6 +801,7 @@ namespace weldetro
                     if ((startPos - playerPos).magnitude < m_StartPositionTollerance)
                         return true;
                 }
+                return false;
             }
 
             return true;
@@ -835,7 +836,7 @@ namespace weldetro
             ApplicationManager application = ApplicationManager.instance;
             if (application)
             {
-                if (application.modelController && application.modelController.tag == "Player")
+                if (application.modelController && application.modelController.gameObject == gameObject && application.modelController.tag == "Player")
                 {
                     PhotonView view = PhotonView.Get(application.modelController);
                     if (view && view.isMine)
