@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using static UnityEngine.Object;
 using PRIBETRO;
@@ -821,7 +822,10 @@ namespace weldetro
                         if (staticObject)
                         {
                             Renderer staticRenderer = staticObject.GetComponent<Renderer>();
-                            m_HalfExtents = staticRenderer.bounds.extents;
+                            if (staticRenderer)
+                            {
+                                m_HalfExtents = staticRenderer.bounds.extents;
+                            }
                             Renderer[] staticRenderers = staticObject.GetComponentsInChildren<Renderer>();
                             foreach (Renderer r in staticRenderers)
                             {
@@ -1533,7 +1537,7 @@ namespace weldetro
                                 childS.ownerId = hashName;
                                 // -1 means no config id is set. The first static sibling that has
                                 // an id passes it on.
-                                int configId = s.componentConfigId;
+                                int configId = s ? s.componentConfigId : -1;
                                 if(configId == -1)
                                 {
                                     foreach (GameObject staticObject_ in m_StaticObjects)
@@ -1745,11 +1749,11 @@ namespace weldetro
                                                         // at 1.0.
                                                         if (properties.HasPropertyValue("FlEqTailBladeLength"))
                                                         {
-                                                            length = float.Parse(properties.GetPropertyValue("FlEqTailBladeLength"));
+                                                            length = float.Parse(properties.GetPropertyValue("FlEqTailBladeLength"), CultureInfo.InvariantCulture);
                                                         }
                                                         if (properties.HasPropertyValue("FlEqTailHubBoltRadius"))
                                                         {
-                                                            bolt = float.Parse(properties.GetPropertyValue("FlEqTailHubBoltRadius"));
+                                                            bolt = float.Parse(properties.GetPropertyValue("FlEqTailHubBoltRadius"), CultureInfo.InvariantCulture);
                                                         }
                                                     }
                                                     else
@@ -1757,11 +1761,11 @@ namespace weldetro
                                                         loadAssetName = "prefabs/MainRotorAtSpeed";
                                                         if (properties.HasPropertyValue("FlEqMainBladeLength"))
                                                         {
-                                                            length = float.Parse(properties.GetPropertyValue("FlEqMainBladeLength"));
+                                                            length = float.Parse(properties.GetPropertyValue("FlEqMainBladeLength"), CultureInfo.InvariantCulture);
                                                         }
                                                         if (properties.HasPropertyValue("FlEqRotorHeadBoltRadius"))
                                                         {
-                                                            bolt = float.Parse(properties.GetPropertyValue("FlEqRotorHeadBoltRadius"));
+                                                            bolt = float.Parse(properties.GetPropertyValue("FlEqRotorHeadBoltRadius"), CultureInfo.InvariantCulture);
                                                         }
                                                     }
                                                 }
@@ -1855,7 +1859,7 @@ namespace weldetro
                                             // gives 5, then 0.127.
                                             if (properties.HasPropertyValue("FlEqPropDiameter"))
                                             {
-                                                length2 = float.Parse(properties.GetPropertyValue("FlEqPropDiameter"));
+                                                length2 = float.Parse(properties.GetPropertyValue("FlEqPropDiameter"), CultureInfo.InvariantCulture);
                                                 length2 /= 2.0f;
                                                 length2 *= 0.0254f;
                                             }
