@@ -148,7 +148,7 @@ namespace weldetro
                 float d = 1e10f;
                 // RaycastAll returns hits in no fixed order, so the loop keeps the nearest one.
                 // With no hits the stored plane stays as it was.
-                RaycastHit[] hitInfos = Physics.RaycastAll(collisionRay, 1000);
+                RaycastHit[] hitInfos = Physics.RaycastAll(collisionRay, 1000, layerMask);
                 foreach (RaycastHit hitInfo in hitInfos)
                 {
                     if(hitInfo.distance < d)
