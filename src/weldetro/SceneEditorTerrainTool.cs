@@ -31,12 +31,11 @@ namespace weldetro
 
 
         /// <summary>
-        /// The material always uses this built-in shader. The Shader field and MetaData names
-        /// change only the layer limits and the heightmask value.
+        /// The material uses the shader named in MetaData for the selected Shader type.
         /// </summary>
         private string CurrentShader
         {
-            get { return "Nature/Terrain/Standard"; }
+            get { return MetaData[(int)Shader].ShaderName; }
         }
         private void Start()
         {
@@ -107,13 +106,14 @@ namespace weldetro
                 arraySize = Math.Max(newLayerCount, m_Terrain.terrainData.splatPrototypes.Length);
             }
             var splatPrototypes = new SplatPrototype[arraySize];
+            var existingPrototypes = m_Terrain.terrainData.splatPrototypes;
 
             for (int i = 0; i < arraySize; i++)
             {
-                // Indices up to Layers.Length read Layers[i]; slots past that copy the terrain's
-                // existing prototype. A layer without a colour texture falls back to the shared
-                // 1x1 gray texture.
-                splatPrototypes[i] = i <= Layers.Length ? new SplatPrototype { texture = Layers[i].ColorTexture ? Layers[i].ColorTexture : GetGrayTexture(), normalMap = Layers[i].NormalsTexture} : m_Terrain.terrainData.splatPrototypes[i];
+                // Indices below Layers.Length read Layers[i]; slots past that copy the terrain's
+                // existing prototype, or use a gray one if there is none. A layer without a colour
+                // texture falls back to the shared 1x1 gray texture.
+                splatPrototypes[i] = i < Layers.Length ? new SplatPrototype { texture = Layers[i].ColorTexture ? Layers[i].ColorTexture : GetGrayTexture(), normalMap = Layers[i].NormalsTexture} : (i < existingPrototypes.Length ? existingPrototypes[i] : new SplatPrototype { texture = GetGrayTexture() });
             }
 
             m_Terrain.terrainData.splatPrototypes = splatPrototypes;
