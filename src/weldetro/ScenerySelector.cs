@@ -761,7 +761,7 @@ namespace weldetro
                                     string nightModeQuery = "update settings set value = " + (selectedScenery.isNight == false ? "false" : "true") + " where param = 'night_fly'";
                                     appMgr.ExecuteQuery(nightModeQuery);
                                 }
-                                appMgr.ClickStartMenuCurrentScene();
+                                appMgr.ClickRaceSceneryStart();
                             }
                         }
                         else if (selectedScenery)
