@@ -35,14 +35,14 @@ namespace weldetro
 		}
 
 		/// <summary>
-		/// Raises valueChanged only when a listener is attached. The argument passed is always 0,
-		/// not val.
+		/// Raises valueChanged only when a listener is attached. The argument passed is
+		/// eventData, as the switch and slider pass theirs.
 		/// </summary>
 		public void OnDropdownChanged(int val)
 		{
             if (valueChanged != null)
             {
-                valueChanged(0);
+                valueChanged(eventData);
             }
 		}
 	}
