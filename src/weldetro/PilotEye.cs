@@ -164,7 +164,7 @@ namespace weldetro
                         targetPosition = modelController.transform.position;
 
                         // Exponential follow; a speed × step above 1 would overshoot the model.
-                        m_TargetPosition += (targetPosition - m_TargetPosition) * m_FollowSpeed * smoothDeltaTime;
+                        m_TargetPosition += (targetPosition - m_TargetPosition) * Mathf.Clamp01(m_FollowSpeed * smoothDeltaTime);
 
                         if (FBMath.IsFinite(m_TargetPosition))
                         {

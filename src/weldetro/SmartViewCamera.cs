@@ -225,7 +225,7 @@ namespace weldetro
 							Vector3 p = modelController.transform.position;
 							// An exponential follow: with m_FollowSpeed 30 and a step of 1/60, the
 							// target closes half the gap to the model each frame.
-							m_TargetPosition += ( p - m_TargetPosition ) * (m_FollowSpeed * deltaTime);
+							m_TargetPosition += ( p - m_TargetPosition ) * Mathf.Clamp01(m_FollowSpeed * deltaTime);
 						}
 						
 						if ( modelController.IsResetting() ) {
