@@ -28,6 +28,11 @@ namespace weldetro
 			
 			// Hides the shared confirmation box so it is not left open after the panel closes.
 			UIMgr.messageBoxConfirm.gameObject.SetActive(false);
+			
+			MessageBoxConfirm.ConfirmEvent -= new UnityAction(OnConfirmEvent);
+			MessageBoxConfirm.CancelEvent -= new UnityAction(OnCancelEvent);
+			
+			m_ResetUserData.interactable = true;
 		}
 
 		public void DeleteAllModels()
