@@ -305,9 +305,12 @@ namespace weldetro
 						// replaced with the current antiAliasing sample count.
 						if (int.TryParse (fsaa, out v)) {
 						} else { 
-								using (XmlReader reader = XmlReader.Create (new StringReader (fsaa))) {
-										reader.ReadToFollowing ("fsaa");
-										string val = reader.GetAttribute ("aa");
+								try {
+									using (XmlReader reader = XmlReader.Create (new StringReader (fsaa))) {
+											reader.ReadToFollowing ("fsaa");
+											string val = reader.GetAttribute ("aa");
+									}
+								} catch (XmlException) {
 								}
 								query_str = "update settings set value='" + QualitySettings.antiAliasing + "' where param = 'fsaa'";
 								appManager.ExecuteQuery (query_str);
