@@ -364,6 +364,7 @@ namespace weldetro
                         // binding.
                         if (!int.TryParse(s, out result))
                         {
+                            result = -1;
                             try
                             {
                                 CMapData cMapData = JsonUtility.FromJson<CMapData>(s);
@@ -383,8 +384,8 @@ namespace weldetro
                             }
                             catch (System.Exception e)
                             {
-                                // A parse failure leaves result at 0 from the failed TryParse, so
-                                // the row ends up bound to input 0.
+                                // A parse failure leaves result at -1, so the row shows as
+                                // unbound.
                                 Debug.LogException(e);
                             }
                             

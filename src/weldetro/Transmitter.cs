@@ -969,6 +969,7 @@ namespace weldetro
                         // axis of -1 means the button field is used instead.
                         if (!int.TryParse(channelData, out lowerButton))
                         {
+                            lowerButton = -1;
                             try
                             {
                                 var info = JsonUtility.FromJson<CMapData>(channelData);
