@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
+using System.Globalization;
 using Sirenix.OdinInspector;
 using Rewired;
 
@@ -811,13 +812,11 @@ namespace weldetro
                         }
 
                         valueStr = Util.GetFieldValue(row, "offset");
-                        // float.Parse uses the current culture, so a value written with a
-                        // different decimal separator throws. That throw aborts the rest of Setup,
-                        // which only logs it.
-                        offset = float.Parse(valueStr);
+                        // The values are stored with the invariant culture, so they are read with it.
+                        offset = float.Parse(valueStr, CultureInfo.InvariantCulture);
 
                         valueStr = Util.GetFieldValue(row, "multiplier");
-                        multiplier = float.Parse(valueStr);
+                        multiplier = float.Parse(valueStr, CultureInfo.InvariantCulture);
 
 
                       

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using weldetro.json;
 using Sirenix.OdinInspector;
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace weldetro
@@ -398,10 +399,10 @@ namespace weldetro
                         cmap = result;
 
                         s = Util.GetFieldValue(row, "offset");
-                        offset = float.Parse(s);
+                        offset = float.Parse(s, CultureInfo.InvariantCulture);
 
                         s = Util.GetFieldValue(row, "multiplier");
-                        multiplier = float.Parse(s);
+                        multiplier = float.Parse(s, CultureInfo.InvariantCulture);
                     }
                     else
                     {

@@ -4,6 +4,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Events;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Sirenix.OdinInspector;
 using weldetro.json;
@@ -781,7 +782,7 @@ namespace weldetro
                     string bReverse = channel.reverse == false ? "false" : "true";
                     // Every value is written as a quoted literal, with embedded quotes doubled.
                     // reverse is stored as the text "true" or "false".
-                    var sql1 = "INSERT INTO `rx_map`(`id`,`channel`,`value`,`type`,`cmap`,`reverse`,`emulation`,`offset`,`multiplier`,`low_multiplier`,`high_multiplier` ) VALUES('" + channel.id + "', '" + channel.channel + "', '" + EscapeSqlString(channel.value) + "', '" + EscapeSqlString(channel.type) + "', '" + EscapeSqlString(channel.Map) + "', '" + bReverse + "', '" + EscapeSqlString(channel.Emulation) + "' , '" + channel.offset + "' , '" + channel.multiplier + "' , '" + channel.low_multiplier + "' , '" + channel.high_multiplier + "');";
+                    var sql1 = "INSERT INTO `rx_map`(`id`,`channel`,`value`,`type`,`cmap`,`reverse`,`emulation`,`offset`,`multiplier`,`low_multiplier`,`high_multiplier` ) VALUES('" + channel.id + "', '" + channel.channel + "', '" + EscapeSqlString(channel.value) + "', '" + EscapeSqlString(channel.type) + "', '" + EscapeSqlString(channel.Map) + "', '" + bReverse + "', '" + EscapeSqlString(channel.Emulation) + "' , '" + channel.offset.ToString(CultureInfo.InvariantCulture) + "' , '" + channel.multiplier.ToString(CultureInfo.InvariantCulture) + "' , '" + channel.low_multiplier.ToString(CultureInfo.InvariantCulture) + "' , '" + channel.high_multiplier.ToString(CultureInfo.InvariantCulture) + "');";
                     sqlBatch += sql1;
                 }
 

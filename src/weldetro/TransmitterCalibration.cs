@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -256,12 +257,12 @@ namespace weldetro
 
                         String safeRowId = EscapeSqlLiteral(rowId);
 
-                        // Numbers are written with the default ToString(), so their format follows
-                        // the current culture.
-                        String multiplierStr = "UPDATE rx_map SET multiplier = '" + simple_multiplier + "', low_multiplier = '" + low_multiplier + "', high_multiplier = '" + high_multiplier + "'" + " WHERE id = '" + safeRowId + "';";
+                        // Numbers are written with the invariant culture, so their format does not
+                        // depend on the device locale.
+                        String multiplierStr = "UPDATE rx_map SET multiplier = '" + simple_multiplier.ToString(CultureInfo.InvariantCulture) + "', low_multiplier = '" + low_multiplier.ToString(CultureInfo.InvariantCulture) + "', high_multiplier = '" + high_multiplier.ToString(CultureInfo.InvariantCulture) + "'" + " WHERE id = '" + safeRowId + "';";
                         dbMgr.ExecuteQuery(multiplierStr);
 
-                        String offsetStr = offset.ToString();
+                        String offsetStr = offset.ToString(CultureInfo.InvariantCulture);
                         String queryUpdateOffset = "UPDATE rx_map SET offset = '" + offsetStr + "'" + " WHERE id = '" + safeRowId + "';";
                         dbMgr.ExecuteQuery(queryUpdateOffset);
                     }

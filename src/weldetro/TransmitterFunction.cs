@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using Sirenix.OdinInspector;
@@ -552,10 +553,10 @@ namespace weldetro {
 						}
 						
 						value = Util.GetFieldValue(row, "offset");
-						offset = float.Parse(value);
+						offset = float.Parse(value, CultureInfo.InvariantCulture);
 
 						value = Util.GetFieldValue(row, "multiplier");
-						multiplier = float.Parse(value);
+						multiplier = float.Parse(value, CultureInfo.InvariantCulture);
 
 					} else {
 						firstControl.channel = -1;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using Rewired;
@@ -1175,7 +1176,7 @@ public class TxWizardDialog : PRIBETRO.FBWizardBase
 		var cmapStatement = "UPDATE rx_map SET cmap = '" + EscapeSql(json) + "' WHERE value = '" + EscapeSql(currentFunctionName) + "';";
 		application.ExecuteQuery(cmapStatement);
 
-		var offsetStr = simChannelValue.newOffset.ToString();
+		var offsetStr = simChannelValue.newOffset.ToString(CultureInfo.InvariantCulture);
 		var offsetStatement = "UPDATE rx_map SET offset = '" + EscapeSql(offsetStr) + "' WHERE value = '" + EscapeSql(currentFunctionName) + "';";
 		application.ExecuteQuery(offsetStatement);
 
@@ -1192,8 +1193,8 @@ public class TxWizardDialog : PRIBETRO.FBWizardBase
 			minMultiplier = 1.0f;
 		}
 
-		var statement3 = "UPDATE rx_map SET multiplier = '1', low_multiplier = '" + minMultiplier + 
-		                 "', high_multiplier = '" + maxMultiplier + "' WHERE value = '" + EscapeSql(currentFunctionName) + "';";
+		var statement3 = "UPDATE rx_map SET multiplier = '1', low_multiplier = '" + minMultiplier.ToString(CultureInfo.InvariantCulture) + 
+		                 "', high_multiplier = '" + maxMultiplier.ToString(CultureInfo.InvariantCulture) + "' WHERE value = '" + EscapeSql(currentFunctionName) + "';";
 
 		application.ExecuteQuery(statement3);
 
@@ -1226,7 +1227,7 @@ public class TxWizardDialog : PRIBETRO.FBWizardBase
 		var cmapStatement = "UPDATE rx_map SET cmap = '" + EscapeSql(json) + "' WHERE value = '" + EscapeSql(currentFunctionName) + "';";
 		application.ExecuteQuery(cmapStatement);
 
-		var offsetStr = simChannelValue.newOffset.ToString();
+		var offsetStr = simChannelValue.newOffset.ToString(CultureInfo.InvariantCulture);
 		var offsetStatement = "UPDATE rx_map SET offset = '" + EscapeSql(offsetStr) + "' WHERE value = '" + EscapeSql(currentFunctionName) + "';";
 		application.ExecuteQuery(offsetStatement);
 
@@ -1243,8 +1244,8 @@ public class TxWizardDialog : PRIBETRO.FBWizardBase
 			minMultiplier = 1.0f;
 		}
 
-		var statement3 = "UPDATE rx_map SET multiplier = '1', low_multiplier = '" + minMultiplier + 
-		                 "', high_multiplier = '" + maxMultiplier + "' WHERE value = '" + EscapeSql(currentFunctionName) + "';";
+		var statement3 = "UPDATE rx_map SET multiplier = '1', low_multiplier = '" + minMultiplier.ToString(CultureInfo.InvariantCulture) + 
+		                 "', high_multiplier = '" + maxMultiplier.ToString(CultureInfo.InvariantCulture) + "' WHERE value = '" + EscapeSql(currentFunctionName) + "';";
 
 		application.ExecuteQuery(statement3);
 
