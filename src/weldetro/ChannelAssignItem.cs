@@ -1545,12 +1545,15 @@ namespace weldetro
             try
             {
                 // The primary control at index 0 can be removed when it is not the last one. The
-                // ids of later controls are not renumbered, so they no longer match their list
-                // positions.
+                // ids of later controls are renumbered, so they keep matching their list positions.
                 if (id < m_ChannelControls.Count && m_ChannelControls.Count > 1)
                 {
                     ChannelAssignControl channelControl = m_ChannelControls[id];
                     m_ChannelControls.Remove(channelControl);
+                    for (int i = 0; i < m_ChannelControls.Count; i++)
+                    {
+                        m_ChannelControls[i].id = i;
+                    }
                     channelControl.transform.SetParent(null);
                     // Only the component is destroyed, and the removal is not written to rx_map
                     // here.

@@ -527,7 +527,7 @@ namespace weldetro {
 												controlCpyFunc.isButton = false;
 												controlCpyFunc.isAxis = true;
 											} else {
-												controlCpyFunc.cmap = axisData.button;
+												controlCpyFunc.cmap = data.button;
 												controlCpyFunc.isButton = true;
 												controlCpyFunc.isAxis = false;
 											}
@@ -998,6 +998,9 @@ namespace weldetro {
 					TransmitterFunctionControl control = m_ChannelControls[id];
 
 					m_ChannelControls.Remove(control);
+					for (int i = 0; i < m_ChannelControls.Count; i++) {
+						m_ChannelControls[i].id = i;
+					}
 					control.transform.SetParent(null);
 					UnityEngine.Object.Destroy(control);
 				}
