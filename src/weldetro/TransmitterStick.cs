@@ -147,9 +147,9 @@ namespace weldetro
             float newPos = originalPosition.x + (m_StickTravel.x * pos);
             if (m_ReverseAxisX)
             {
-                // The reversal negates the whole position, origin included, not just the offset.
-                // So 70 becomes -70, mirroring about 0 rather than about the original position.
-                newPos = -newPos;
+                // The reversal negates only the offset, not the origin.
+                // So 70 becomes 30, mirroring about the original position.
+                newPos = originalPosition.x - (m_StickTravel.x * pos);
             }
 
             Vector3 calcTargetPos = m_TargetPosition;
@@ -166,11 +166,11 @@ namespace weldetro
         {
             // Clamp the range from -1.0 to 1.0.
             pos = Mathf.Clamp(pos, -1.0f, 1.0f);
-            // This follows the same rule as X: the Y origin is included before any reversal.
+            // This follows the same rule as X: reversal mirrors the offset about the Y origin.
             float newPos = originalPosition.y + (m_StickTravel.y * pos);
             if (m_ReverseAxisY)
             {
-                newPos = -newPos;
+                newPos = originalPosition.y - (m_StickTravel.y * pos);
             }
 
             Vector3 calcTargetPos = m_TargetPosition;
