@@ -250,7 +250,7 @@ public class TxWizardDialog : PRIBETRO.FBWizardBase
 			    var obj = m_ButtonObjects[i];
 			    obj.isButton = true;
 			    obj.cmap = i;
-			    var curState = playerInput.buttonValues >> i;
+			    var curState = (playerInput.buttonValues >> i) & 1;
 			    obj.prevButtonValues = obj.buttonValues;
 			    obj.buttonValues = playerInput.buttonValues;
 			    obj.changedButtons = obj.prevButtonValues ^ obj.buttonValues;
