@@ -24,9 +24,11 @@ namespace weldetro {
 
         public virtual void Start() {
             try {
-                // Start and OnScriptsReloaded overwrite any serialized Dialog with the one on this
-                // GameObject, which becomes null if there is none.
-                m_Dialog = GetComponent<Dialog>();
+                // Start keeps a serialized Dialog and only falls back to the one on this GameObject;
+                // OnScriptsReloaded overwrites it with that one, which becomes null if there is none.
+                if (m_Dialog == null) {
+                    m_Dialog = GetComponent<Dialog>();
+                }
             }
 
             catch (Exception e) {
