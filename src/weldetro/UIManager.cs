@@ -2045,8 +2045,8 @@ namespace weldetro
         }
 
         /// <summary>
-        /// Raises alpha to opaque, shows the loading screen, waits 0.2 s so that it is drawn, and
-        /// then loads the scenery synchronously.
+        /// Raises alpha to opaque. When loadScene is set, shows the loading screen, waits 0.2 s so
+        /// that it is drawn, and then loads the scenery synchronously.
         /// </summary>
         public IEnumerator ScreenFadeIn(float speed, bool loadScene, string scene) {
             screenFade.gameObject.SetActive(true);
@@ -2064,7 +2064,7 @@ namespace weldetro
                 yield return null;
             }
 
-            if (color.a >= 1.0f) {
+            if (loadScene && color.a >= 1.0f) {
                 loadingScreen.Show();
                 yield return new WaitForSeconds(0.2f);
 
