@@ -1490,6 +1490,7 @@ namespace weldetro
 		[ButtonAttribute()]
 		public void ShowLoadingDialog()
 		{
+			flightState = UIStateManager.FlightState.None;
 			HideAllDialogs();
 			UIManager uiManager = UIManager.instance;
 			if (uiManager && uiManager.loadingScreen)
@@ -1531,6 +1532,7 @@ namespace weldetro
 		[ButtonAttribute()]
 		public void ShowWorkbenchDialogs()
 		{
+			flightState = UIStateManager.FlightState.None;
 			HideAllDialogs();
 			state = UIStateManager.State.Workbench;
 			homeState = UIStateManager.HomeState.None;
