@@ -119,6 +119,7 @@ namespace weldetro
                     for (int i = 0; i < m_EndPointSettings.Length; ++i)
                     {
                         EndPointSetting eps = m_EndPointSettings[i];
+                        eps.eventValue = i;
                         eps.valueChanged += OnSliderChanged;
                     }
                 }
