@@ -136,6 +136,21 @@ namespace weldetro
         }
 
         /// <summary>
+        /// Writes the queued edits when the graph is hidden, while the model they were made for is
+        /// still the current one.
+        /// </summary>
+        void OnDisable()
+        {
+            foreach (KeyValuePair<string, int> prop in m_ValueList)
+            {
+                SetProperty(prop.Key, prop.Value);
+            }
+
+            m_ValueList.Clear();
+            m_IsDirty = false;
+        }
+
+        /// <summary>
         /// Loads all virtual_tx rows for the current model_id and fills the datasets for
         /// m_GraphType. Any point with no row stays 0. isInitialising stays set throughout, so
         /// slider events during loading are ignored.
