@@ -26,6 +26,11 @@ namespace weldetro
         private void Start()
         {
             m_Switch.valueChanged += OnSwitchChanged;
+
+            foreach (var x in m_Dropdowns)
+            {
+                x.dropdown.onValueChanged.AddListener(OnDropdownChanged);
+            }
             
             foreach (var x in m_Sliders)
             {
