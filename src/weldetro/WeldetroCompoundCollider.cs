@@ -484,7 +484,10 @@ public class WeldetroCompoundCollider : WeldetroCollider
 				
 				if(collider)
 				{
-					Object.Destroy(collider);
+					if(Application.isPlaying)
+						Object.Destroy(collider);
+					else
+						Object.DestroyImmediate(collider);
 				}
 			}
 		}
