@@ -69,10 +69,6 @@ namespace weldetro
         {
             try
             {
-                // This name is regenerated on every call, even when the player name is used to
-                // connect. Random.value is in 0..1, so it gives names such as User_42137.53.
-                currentUserName = "User_" + (Random.value * 100000);
-
                 ApplicationManager appManager = ApplicationManager.instance;
 
                 if (appManager)
@@ -91,6 +87,7 @@ namespace weldetro
                                 PhotonChatUI.ChatUI chatUI = chat.gameObject.GetComponent<PhotonChatUI.ChatUI>();
                                 if (chatUI)
                                 {
+                                    currentUserName = appManager.playerName;
                                     chatUI.Connect(appManager.playerName);
                                 }
                             }
@@ -99,6 +96,9 @@ namespace weldetro
                                 PhotonChatUI.ChatUI chatUI = chat.gameObject.GetComponent<PhotonChatUI.ChatUI>();
                                 if (chatUI)
                                 {
+                                    // The name is set only when a connection is made. Random.value
+                                    // is in 0..1, so it gives names such as User_42137.53.
+                                    currentUserName = "User_" + (Random.value * 100000);
                                     chatUI.Connect(currentUserName);
                                 }
                             }
@@ -140,7 +140,7 @@ namespace weldetro
         {
             try
             {
-				// Messages under the name this manager last generated are not forwarded to the
+				// Messages under the name this manager last set are not forwarded to the
 				// plugin.
 				if (currentUserName != userName)
 				{
