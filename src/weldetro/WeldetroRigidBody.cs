@@ -681,10 +681,10 @@ namespace weldetro
 				if ( mesh )
 				{
 					string levelPath = Application.dataPath;
-					string levelName = "";
+					string levelName = Application.loadedLevelName + ".unity";
 					string extension = ".unity";
-					// levelName is empty, so Substring gets a negative length (0 - 6) and throws
-					// ArgumentOutOfRangeException.
+					// levelName carries the ".unity" extension, which Substring strips to leave
+					// the scene name.
 					string sceneName = levelName.Substring(0, levelName.Length - extension.Length);
 					string filename = go.name + ".collisionmesh";
 
@@ -722,7 +722,7 @@ namespace weldetro
 				}
 
 				string levelPath = Application.dataPath;
-				string levelName = "";
+				string levelName = Application.loadedLevelName + ".unity";
 				string extension = ".unity";
 				string sceneName = levelName.Substring(0, levelName.Length - extension.Length);
 				string filename = go.name + ".collisionterrain";
