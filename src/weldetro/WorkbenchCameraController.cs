@@ -270,12 +270,13 @@ namespace weldetro
 
 				Vector3 idealPosition = targetPosition + pos;
 
-				// Moves m_Speed * deltaTime of the remaining gap each frame: 30 * 0.0167 ≈ 0.5 at
-				// 60 fps.
-				this.gameObject.transform.position = this.gameObject.transform.position + (idealPosition - this.gameObject.transform.position) * m_Speed * deltaTime;
+				// Moves m_Speed * deltaTime of the remaining gap each frame, at most all of it:
+				// 30 * 0.0167 ≈ 0.5 at 60 fps.
+				float blend = Mathf.Clamp01(m_Speed * deltaTime);
+				this.gameObject.transform.position = this.gameObject.transform.position + (idealPosition - this.gameObject.transform.position) * blend;
 				cameraManager.SetPosition(this.gameObject.transform.position);
-				m_Up = m_Up + (up - m_Up) * m_Speed * deltaTime;
-				m_CurrentTargetPosition = m_CurrentTargetPosition + (targetPosition - m_CurrentTargetPosition) * m_Speed * deltaTime;
+				m_Up = m_Up + (up - m_Up) * blend;
+				m_CurrentTargetPosition = m_CurrentTargetPosition + (targetPosition - m_CurrentTargetPosition) * blend;
 				gameObject.transform.LookAt (m_CurrentTargetPosition, m_Up);
 			}
 			catch (Exception e)
