@@ -24,6 +24,8 @@ namespace weldetro
 		// -------------------------------------------------------------------------
 		void Awake ()
 		{		
+			_instance = this;
+			
 			// Make this persistent
 			DontDestroyOnLoad(this);
 		}
