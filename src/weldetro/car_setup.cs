@@ -12,8 +12,13 @@ namespace weldetro
         [System.Serializable]
         public class car_differential
         {
+            [SerializeField]
             private float frontLock = 0.2f;
+            [SerializeField]
             private float rearLock = 0.2f;
+
+            public float FrontLock { get { return frontLock; } }
+            public float RearLock { get { return rearLock; } }
         }
 
         [System.Serializable]
