@@ -213,6 +213,16 @@ namespace UnityEngine
 				}
 		}
 
+		internal static void Stop(Coroutine handle)
+		{
+			foreach (CoroutineState s in s_Running.ToArray())
+				if (s.handle == handle)
+				{
+					s.handle.m_Done = true;
+					s_Running.Remove(s);
+				}
+		}
+
 		internal static void StopAll(MonoBehaviour owner)
 		{
 			foreach (CoroutineState s in s_Running.ToArray())

@@ -36,6 +36,12 @@ namespace UnityEngine
 			return StartCoroutine((IEnumerator)r);
 		}
 
+		public void StopCoroutine(Coroutine routine)
+		{
+			if (routine != null)
+				Coroutines.Stop(routine);
+		}
+
 		public void Invoke(string methodName, float time)
 		{
 			Coroutines.AddInvoke(this, methodName, time);

@@ -13,6 +13,8 @@ namespace UnityEngine
 		internal static readonly Dictionary<string, Texture> s_GlobalTextures = new Dictionary<string, Texture>();
 
 		public int maximumLOD { get; set; } = -1;
+		// Any shader found by name runs here.
+		public bool isSupported { get { return true; } }
 		public static int globalMaximumLOD { get; set; } = int.MaxValue;
 
 		// The shader of that name (one object per name).

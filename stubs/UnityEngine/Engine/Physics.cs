@@ -40,6 +40,11 @@ namespace UnityEngine
 			return new RaycastHit[0];
 		}
 
+		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
+		{
+			return new RaycastHit[0];
+		}
+
 		public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation)
 		{
 			return false;
