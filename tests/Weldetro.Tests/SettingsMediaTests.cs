@@ -316,6 +316,12 @@ namespace Weldetro.Tests
 			Booted.Click(play);
 			Assert.True(Booted.RunUntil(() => play.gameObject.activeSelf, 200));
 			Assert.Equal((false, 0f), (pause.gameObject.activeSelf, timer.value));
+			// A click on the folder's row selects the folder only: the track stays loaded, and Play plays it.
+			Booted.Click(paths.GetComponentInChildren<Button>());
+			Booted.Click(play);
+			FrameLoop.Run(10);
+			Assert.True(player.getPlaybackTime() > 0);
+			Booted.Click(dialog, "Stop");
 
 			// The folder's row clicked and removed takes its tracks out of the list.
 			Booted.Click(paths.GetComponentInChildren<Button>());
