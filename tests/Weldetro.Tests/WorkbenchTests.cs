@@ -192,10 +192,14 @@ namespace Weldetro.Tests
 			Booted.Click(governor, "Normal/Button");
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
 			Assert.Equal("true", DatabaseManager.instance.GetSetting("normalMode"));
+			Assert.Equal(1, JsonUtility.FromJson<ESCData>(Attrib(row, "escdata")).mode);
+			// An ESC rpm edited before the governor mode changes is kept.
 			Select<ComponentConfigGovernor>("Governor");
+			Booted.Get<SettingsSlider>(governor, "m_GovernorRpmSlider1").slider.value = 1600f;
 			Booted.Get<Dropdown>(governor, "m_GovernorModeDropdown").value = 0;
 			Assert.True(Booted.RunUntil(() => Attrib(row, "FlEqGovReqHeadRPM") == "0" && Attrib(row, "FlEqGovMode") == "0"));
 			Booted.Click(config, "Buttons/ApplyAndCancel/Apply");
+			Assert.Equal(1600f, JsonUtility.FromJson<ESCData>(Attrib(row, "escdata")).rpm2);
 
 			// The gyro's sliders show dialog units: a decay time of 3 s is 71; 81 is stored as 2 s (the panel writes its
 			// edits every 3 s and shows Close alone).
