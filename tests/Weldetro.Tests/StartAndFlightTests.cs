@@ -469,6 +469,8 @@ namespace Weldetro.Tests
 				+ "(920, 217, 200, 203, 'Test Heli', 'WBmodel', NULL), (921, 920, 201, 202, 'ESC', 'WBesc', '44')");
 			db.ExecuteQuery("INSERT INTO attribs (title, value, ref_component_id, model_id, configured_model_id, applied) VALUES "
 				+ "('class', 'esc', '44', 920, 921, 'true'), ('FlEqGovReqHeadRPM', 'fast', '44', 920, 921, 'true')");
+			// Another model's curve point, which no upgrade step is for.
+			db.ExecuteQuery("INSERT INTO virtual_tx (model_id, param, value) VALUES (930, 'thrPointRpm12', '55')");
 			db.SetStateValue("dblevel", "16");
 			db.UpdateDatabaseLevel();
 			Assert.Equal("16", db.GetStateValue("dblevel"));
@@ -485,6 +487,12 @@ namespace Weldetro.Tests
 			Assert.Equal(new[] { 1300f, 1950f, 2600f }, new[] { banks.rpm1, banks.rpm2, banks.rpm3 });
 			Assert.Equal(30, db.ExecuteQuery("SELECT * FROM virtual_tx WHERE model_id = 920").rows.Count);
 			Assert.Equal("73", db.ExecuteQuery("SELECT value FROM virtual_tx WHERE model_id = 920 AND param = 'thrPointRpm12'").rows[0].GetFieldValue("value"));
+			Assert.Equal("55", db.ExecuteQuery("SELECT value FROM virtual_tx WHERE model_id = 930 AND param = 'thrPointRpm12'").rows[0].GetFieldValue("value"));
+
+			// A database without a level row gets one with the last level.
+			db.ExecuteQuery("DELETE FROM sim_states WHERE param = 'dblevel'");
+			db.UpdateDatabaseLevel();
+			Assert.Equal("19", db.GetStateValue("dblevel"));
 		}
 	}
 }
