@@ -391,6 +391,23 @@ namespace Weldetro.Tests
 			}
 		}
 
+		// A stick function on a button (cmap JSON) stays on that button when the controller map is saved.
+		[Fact]
+		public void ButtonStickBindingStaysAButtonWhenTheMapIsSaved()
+		{
+			var profile = UseProfile("Airtronics");
+			db.ExecuteQuery("UPDATE rx_map SET cmap = '{\"axis\":-1,\"button\":3}' WHERE value = 'Aileron' AND type = 'heli'");
+			Open();
+			Tab("Sticks");
+			Tab("Settings");
+			Booted.Click(config.GetComponentInChildren<InputSettingsPanel>(), "Save");
+			Submit(docs, "buttons");
+			string cmap = Booted.Value("select cmap from rx_map where value = 'Aileron' and type = 'heli'");
+			Assert.Contains("\"axis\":-1,\"button\":3", cmap);
+			Close();
+			Drop(profile);
+		}
+
 		// Job 16: the sticks tab: assign a stick channel by moving the stick, reverse it, and choose one in the drop-down.
 		[Fact]
 		public void StickChannelIsAssignedByMovingItAndReversed()
