@@ -151,6 +151,12 @@ namespace Weldetro.Tests
 			Assert.StartsWith("Are you sure", Booted.Get<Text>(box, "m_MessageText").text);
 			Booted.Click(cancel);
 			Assert.Equal((false, true, "40"), (box.gameObject.activeSelf, reset.interactable, Setting("mastervolume")));
+			// Settings closed with the confirm box unanswered: reopened, the box is gone and the reset button works again.
+			Booted.Click(reset);
+			Booted.Click(ui.systemSettings, "Close");
+			Booted.StartMenu("Settings");
+			FrameLoop.Step();
+			Assert.Equal((false, true), (box.gameObject.activeSelf, reset.interactable));
 
 			string user = Path.Combine(Booted.folder, "User", "user.db");
 			NativeCore.CoreDatabase.Close();
