@@ -599,6 +599,17 @@ namespace Weldetro.Tests
 				SettingsSlider channel2 = Booted.Get<SettingsSlider[]>(vtx.GetComponentInChildren<VtxGeneralPanel>(), "m_InputSliders")[1];
 				Assert.True(Booted.RunUntil(() => Math.Abs(channel2.GetValueAsFloat() + 50f) < 0.01f));
 				Unplug(stick);
+				// A graph point set just before another model is picked is stored for its own model, not the next one.
+				Tab("ThrottleCurve", vtx);
+				FrameLoop.MoveMouse(WorkbenchTests.OnScreen(chart, chart.points[2].rect.center));
+				FrameLoop.PressKey(KeyCode.Mouse0);
+				FrameLoop.Run(2);
+				In<SettingsSlider>(graph, "Value").slider.value = 70;
+				int other = Booted.PickModel("Heli", "Vtx Heli 2");
+				ShowVirtualTransmitter();
+				Tab("ThrottleCurve", vtx);
+				Assert.True(Booted.RunUntil(() => VtxRow(model, "thrPointRpm12") == "70"));
+				Assert.NotEqual("70", VtxRow(other, "thrPointRpm12"));
 			}
 			finally
 			{
