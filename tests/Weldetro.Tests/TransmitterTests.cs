@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -257,9 +258,13 @@ namespace Weldetro.Tests
 				stick.SetAxisRaw(0, position);
 				FrameLoop.Step();
 			}
+			// Ended on a device whose locale writes decimals with a comma, the numbers are stored as the readers read them.
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 			Booted.Click(wizard, "Buttons/Normal/Next");
 			FrameLoop.Step();
 			Booted.Click(wizard, "Buttons/Last/Finish");
+			CultureInfo.CurrentCulture = culture;
 			Booted.Click(wizard, "Buttons/Close");
 			// offset = -centre; end point multiplier = |0.8 / (extreme + offset)|
 			Assert.Equal(-0.1f, float.Parse(Booted.Value("select offset from rx_map where value='Throttle' and type='heli'")), 4);
