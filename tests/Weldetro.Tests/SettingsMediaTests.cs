@@ -34,10 +34,13 @@ namespace Weldetro.Tests
 			SettingsSlider simSpeed = Booted.Get<SettingsSlider>(simulation, "m_SimulationSpeedSlider"), opacity = Booted.Get<SettingsSlider>(simulation, "m_BladeOpacitySlider");
 			SettingsSlider crashReset = Booted.Get<SettingsSlider>(simulation, "m_CrashResetTimeSlider");
 
+			// An empty stored anti-aliasing value is replaced by the current sample count as the panel fills its controls.
+			db.SetSetting("fsaa", "");
 			Booted.StartMenu("Settings");
 			FrameLoop.Step();
 			Assert.True(ui.systemSettings.gameObject.activeInHierarchy);
 			Assert.Equal(new[] { "Ultra Low", "Low", "Medium", "High", "Ultra High" }, quality.dropdown.options.Select(o => o.text));
+			Assert.Equal(QualitySettings.antiAliasing.ToString(), Setting("fsaa"));
 			Assert.Equal(100f, bladeSlap.GetValueAsFloat());
 			// The simulation panel's first-run values.
 			Assert.Equal(new[] { 100f, 100f, 3f }, new[] { simSpeed.GetValueAsFloat(), opacity.GetValueAsFloat(), crashReset.GetValueAsFloat() });
