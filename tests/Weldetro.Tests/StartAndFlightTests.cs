@@ -149,9 +149,13 @@ namespace Weldetro.Tests
 			Assert.Equal((0, 0), (CoreWorld.switchIndicators.rpm1, CoreWorld.switchIndicators.rpm3));
 
 			DatabaseManager.instance.SetSetting("keyboard", "qwerty");
+			// The HUD, shown (Q) when the flight is left, is stored as shown for the next flight.
+			FrameLoop.PressKey(KeyCode.Q);
+			Assert.True(Booted.RunUntil(() => UIManager.instance.hud.dialog.visible, 30));
 			FrameLoop.PressKey(KeyCode.W);
 			Assert.True(Booted.RunUntil(() => Booted.Loaded(AppState.WELDETRO_STATE_WORK_BENCH), 1200));
 			Assert.Equal("Workbench_Room", SceneManager.GetActiveScene().name);
+			Assert.Contains("\"bHudVisible\":true", DatabaseManager.instance.GetSetting("ui_visibility_state", ""));
 		}
 
 		// Ctrl+Shift+D switches the debug lines and shows the debug menu.
