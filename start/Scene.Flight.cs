@@ -1,4 +1,4 @@
-// The boot scene's part for flight: functions, debug view, a car model's parts, the networked player, the quick menus (jobs 1-9).
+// The boot scene's part for flight: functions, debug view, a car model's parts, the networked player, the quick menus.
 using UnityEngine;
 using UnityEngine.UI;
 using weldetro;

@@ -1,4 +1,4 @@
-// The boot scene's part for scenery, weather, scene editor, training, race, replay (jobs 29-35).
+// The boot scene's part for scenery, weather, scene editor, training, race, replay.
 using System.Collections.Generic;
 using UnityEditor.Events;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// The boot scene's part for online, settings, language, quality, cameras, music, stats (jobs 36-45).
+// The boot scene's part for online, settings, language, quality, cameras, music, stats.
 using System.Reflection;
 using UnityEditor.Events;
 using UnityEngine;

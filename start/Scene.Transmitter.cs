@@ -1,4 +1,4 @@
-// The boot scene's part for the transmitter's panels and wizards (jobs 10-20).
+// The boot scene's part for the transmitter's panels and wizards.
 using System;
 using System.Collections.Generic;
 using UnityEditor.Events;

@@ -1,4 +1,4 @@
-// The boot scene's part for the workbench's dialogs (jobs 21-28).
+// The boot scene's part for the workbench's dialogs.
 using System.Collections.Generic;
 using CP.ProChart;
 using LapinerTools.Steam.Data;

@@ -9,10 +9,10 @@ using ZenleNix.SpatialDatabase;
 
 namespace Weldetro.Tests
 {
-	// Jobs 46, 48, 49, 52: library code that other parts call (47, 50, 51, 53 in LibraryTests2).
+	// Library code that other parts call (more in LibraryTests2).
 	public class LibraryTests
 	{
-		// Job 46: the wizard base's pages as the input configuration's calibration wizard shows them: one page at a time,
+		// The wizard base's pages as the input configuration's calibration wizard shows them: one page at a time,
 		// with the button set of its place (first, between, last); Finish hides the last page.
 		[Fact]
 		public void WizardShowsOnePageAtATimeAndFinishesAfterHidingIt()

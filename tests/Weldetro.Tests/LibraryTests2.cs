@@ -12,10 +12,10 @@ using Xunit;
 
 namespace Weldetro.Tests
 {
-	// Jobs 47, 50, 51, 53: colour picker, emoji font tables, lattice noise and terrain tools, tooltips.
+	// Colour picker, emoji font tables, lattice noise and terrain tools, tooltips.
 	public class LibraryTests2
 	{
-		// ---- 47: colour picker
+		// ---- colour picker
 
 		// The scene editor's water panel opens the colour picker dialog at its default colour (white); values typed as
 		// the picker shows them (0-1) make the colour, which OK hands to the panel's swatch. Opened again, Cancel hands
@@ -69,7 +69,7 @@ namespace Weldetro.Tests
 			Assert.Equal(expected.a, actual.a, 3);
 		}
 
-		// ---- 50: emoji font tables
+		// ---- emoji font tables
 
 		[Fact]
 		public void EmojiGlyphComesFromTheLargestSbixStrike()
@@ -177,7 +177,7 @@ namespace Weldetro.Tests
 			}
 		}
 
-		// ---- 51: lattice noise and terrain tools
+		// ---- lattice noise and terrain tools
 
 		[Fact]
 		public void TerrainToolSetsLayersAndMaterialFromItsDefinitions()
@@ -254,7 +254,7 @@ namespace Weldetro.Tests
 			Assert.True(seedsDiffer);
 		}
 
-		// ---- 53: tooltips
+		// ---- tooltips
 
 		[Fact]
 		public void TooltipShowsAfterThreeSecondsAtRestAndIsReleasedOnDisable()

@@ -9,7 +9,7 @@ using AppState = WeldetroTypes.ApplicationState;
 
 namespace Weldetro.Tests
 {
-	// Job 21: pick a model from the hangar or My Models, delete it, export and import it. Each test starts the
+	// Pick a model from the hangar or My Models, delete it, export and import it. Each test starts the
 	// program afresh (new databases).
 	public class ModelCatalogueTests : System.IDisposable
 	{
@@ -38,7 +38,7 @@ namespace Weldetro.Tests
 		const string HeliParts = "3913,WBpinion,5; 3914,WBservo,7; 3918,WBservohorn,2; 3915,WBgovernor,6; 3916,WBflybarless,15; 3917,WBweight,3; "
 			+ "3919,WBbattery,4; 3920,WBMotorMount,3; 3921,WBmainblades,3; 3922,WBcanopy,4; 3923,WBboom,3";
 
-		// Job 21: the hangar's Heli picked from the start menu is copied into the user's models and the workbench
+		// The hangar's Heli picked from the start menu is copied into the user's models and the workbench
 		// loads the copy; My Models exports the copy, and its import opens the folder of the exports, where the file
 		// is picked and imported as a second model with the same parts and virtual transmitter settings; a file that
 		// is not a model adds nothing.

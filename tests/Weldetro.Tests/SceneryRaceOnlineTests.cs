@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Weldetro.Tests
 {
-	// Jobs 29-37: scenery, weather, scene editor, training, race, replay, online, chat.
+	// Scenery, weather, scene editor, training, race, replay, online, chat.
 	public class SceneryRaceOnlineTests
 	{
 		public SceneryRaceOnlineTests() { Booted.For(GetType()); }
@@ -69,7 +69,7 @@ namespace Weldetro.Tests
 			return selector;
 		}
 
-		// Job 29: the selector lists the shipped sceneries with their thumbnails, by its filters; the one chosen is highlighted, stored
+		// The selector lists the shipped sceneries with their thumbnails, by its filters; the one chosen is highlighted, stored
 		// and its scene loaded with its content; a scenery edited opens the scene editor on it.
 		[Fact]
 		public void ShippedSceneryChosenInTheSelectorIsStoredAndLoaded()
@@ -130,7 +130,7 @@ namespace Weldetro.Tests
 			return quickSettings;
 		}
 
-		// Job 30: the weather dialog, opened from the quick settings in flight, stores wind, temperature and pressure
+		// The weather dialog, opened from the quick settings in flight, stores wind, temperature and pressure
 		// and shows them when opened again.
 		[Fact]
 		public void WeatherApplyWritesSimStates()
@@ -159,7 +159,7 @@ namespace Weldetro.Tests
 			Booted.Click(weather, "Close");
 		}
 
-		// Job 31: the selector's custom filter shows its new custom scene button, which opens the editor's scene and window; the terrain is generated;
+		// The selector's custom filter shows its new custom scene button, which opens the editor's scene and window; the terrain is generated;
 		// the lighting panel's colour button opens the colour picker, and the colour picked is the editor light's; a track object chosen in the
 		// selector is placed with the mouse; Play hides the editor's buttons and Edit shows them; the Save button asks for a file in the
 		// exports folder it offers and writes both; the Load button's file rebuilds them at their places.
@@ -298,7 +298,7 @@ namespace Weldetro.Tests
 			Assert.Equal(0.5f, terrain.Weight(30, 60, 5, 32.5f), 3);
 		}
 
-		// Job 32: scenery colour, opened from the quick settings in flight, is stored and applied to the flight camera's
+		// Scenery colour, opened from the quick settings in flight, is stored and applied to the flight camera's
 		// colour effect as its sliders move.
 		[Fact]
 		public void SceneryColourStoresAndAppliesValues()
@@ -352,7 +352,7 @@ namespace Weldetro.Tests
 			return menu;
 		}
 
-		// Job 33: nose-in hover training, chosen with the training menu's mode buttons and started from the start menu
+		// Nose-in hover training, chosen with the training menu's mode buttons and started from the start menu
 		// of a new start, flies the current scenery and completes after time over the spot; the HUD's pie shows it; the
 		// pause menu leaves it.
 		[Fact]
@@ -450,7 +450,7 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 		}
 
-		// Job 33: a cone layout chosen in the training menu's dropdown is stored and, with the model's reset, placed
+		// A cone layout chosen in the training menu's dropdown is stored and, with the model's reset, placed
 		// 8 m in front of the model start; choosing off clears it; the layout dialog closes; the menu closes to the
 		// pause menu.
 		[Fact]
@@ -542,7 +542,7 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 		}
 
-		// Job 34: race settings (their Close goes back to the menu that opened them), the start after the countdown,
+		// Race settings (their Close goes back to the menu that opened them), the start after the countdown,
 		// progress and ranks, the results panel.
 		[Fact]
 		public void RaceRunsFromCountdownToRankedResults()
@@ -626,7 +626,7 @@ namespace Weldetro.Tests
 			Leave(copy);
 		}
 
-		// Job 35: the race is recorded while it runs and played back from the results panel's replay button, another
+		// The race is recorded while it runs and played back from the results panel's replay button, another
 		// player's racer too, at its recorded places; a restart after it is a new race, recorded anew.
 		[Fact]
 		public void FinishedRaceIsRecordedAndReplayed()
@@ -687,7 +687,7 @@ namespace Weldetro.Tests
 			Leave(copy, third);
 		}
 
-		// Job 34 online: a race created in the online menu opens its room on the race track chosen after the race settings;
+		// A race created in the online menu opens its room on the race track chosen after the race settings;
 		// the pilots in the room (another player's among them) race, each ranked; the host's race manager view passes the race on.
 		[Fact]
 		public void RaceInASessionRanksTheRoomsPilots()
@@ -766,7 +766,7 @@ namespace Weldetro.Tests
 			Destroy(made);
 		}
 
-		// Job 36: the online menu connects, shows its create panels, takes the player's name and closes; a hosted session
+		// The online menu connects, shows its create panels, takes the player's name and closes; a hosted session
 		// opens its room once its scenery is loaded; the in-flight controls show the host's panel and count the players;
 		// another player joins with its pilot and is kicked, its pilot gone with it; spectate (a pilot joins and leaves) and
 		// fly again; leave; the region chosen is kept.
@@ -880,7 +880,7 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => !MultiplayerConnector.isConnected, 600));
 		}
 
-		// Job 36: a session another player opened is listed in the online menu's join panel and joined from it in flight over another
+		// A session another player opened is listed in the online menu's join panel and joined from it in flight over another
 		// scenery; in the room the scenery manager view loads the session's scenery, and the one the host chooses next; the
 		// in-flight controls show the client's panel; the host's leaving hands the session on; the guest can leave.
 		[Fact]
@@ -927,7 +927,7 @@ namespace Weldetro.Tests
 			CloseLobby(menu);
 		}
 
-		// Job 36: the scenery the host chooses in a session (the selector from the quick menu) is the room's.
+		// The scenery the host chooses in a session (the selector from the quick menu) is the room's.
 		[Fact]
 		public void HostsSceneryChosenInASessionIsTheRooms()
 		{
@@ -940,7 +940,7 @@ namespace Weldetro.Tests
 			Leave();
 		}
 
-		// Job 36 from the workbench: the online menu's Create goes to the current scenery, where the room opens.
+		// From the workbench, the online menu's Create goes to the current scenery, where the room opens.
 		[Fact]
 		public void SessionHostedFromTheWorkbenchOpensAtTheScenery()
 		{
@@ -953,7 +953,7 @@ namespace Weldetro.Tests
 			Leave();
 		}
 
-		// Job 37: in a hosted session the boot's chat dialog opens and connects under the player's name; a line typed in
+		// In a hosted session the boot's chat dialog opens and connects under the player's name; a line typed in
 		// it reaches another player's chat window through the chat server; the core's chat data and chat message
 		// (sendChatData, sendChatMessage) go out through the network manager in the room's channel; the chat handler,
 		// started when the room was joined, gets the other player's line there.
@@ -1008,7 +1008,7 @@ namespace Weldetro.Tests
 			app.playerName = name;
 		}
 
-		// Job 38: model set-up shared in a session, through the event handler. Asked for it (code 1), this player's own
+		// Model set-up shared in a session, through the event handler. Asked for it (code 1), this player's own
 		// model posts its set-up (code 2) to the others, its parts stamped with its view; another player's copy here
 		// takes the parts that player posts, its whole set-up (code 2) or one part (code 4), those stamped with the
 		// copy's view only (also while another player's copy has no model yet), and its rotor's speed (code 5).
@@ -1059,7 +1059,7 @@ namespace Weldetro.Tests
 			Leave();
 		}
 
-		// Job 38 from the user's side: in a session, the part swapped at the workbench (the quick menu's; the canopy's Change
+		// Model set-up shared, from the user's side: in a session, the part swapped at the workbench (the quick menu's; the canopy's Change
 		// lists the canopies, and it is swapped for a canopy) goes to the other players once back in flight, with its kind
 		// (the owner shares its blades, canopy, boom...), stamped with this player's view.
 		[Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Weldetro.Tests
 {
-	// Jobs 39-45: settings, language, auto quality, reset, camera views, music player, stats and HUD.
+	// Settings, language, auto quality, reset, camera views, music player, stats and HUD.
 	public class SettingsMediaTests
 	{
 		public SettingsMediaTests() { Booted.For(GetType()); }
@@ -21,7 +21,7 @@ namespace Weldetro.Tests
 		// A panel of the boot's system settings dialog.
 		static T Panel<T>() where T : Component => ui.systemSettings.gameObject.GetComponentsInChildren<T>(true)[0];
 
-		// Job 39: graphics, audio, simulation and regional settings, chosen in the system settings
+		// Graphics, audio, simulation and regional settings, chosen in the system settings
 		// dialog and applied when it closes, and again when the program starts next.
 		[Fact]
 		public void SystemSettingsAreStoredAndApplied()
@@ -75,7 +75,7 @@ namespace Weldetro.Tests
 			app.SetVolume(100);
 		}
 
-		// Job 40: a language chosen in the regional settings translates the UI's tagged texts (the settings'
+		// A language chosen in the regional settings translates the UI's tagged texts (the settings'
 		// labels) from its .po file, and back.
 		[Fact]
 		public void ChosenLanguageTranslatesTaggedTextsFromItsPoFile()
@@ -96,7 +96,7 @@ namespace Weldetro.Tests
 			PlayerPrefs.SetString("languageCode", "");
 		}
 
-		// Job 41: auto-configured quality: on by default, it keeps the level it set at start; switched off from the
+		// Auto-configured quality: on by default, it keeps the level it set at start; switched off from the
 		// general settings, a level chosen stays; set up for this PC on request (vsync and full control off, the level
 		// auto quality keeps).
 		[Fact]
@@ -132,7 +132,7 @@ namespace Weldetro.Tests
 			QualitySettings.vSyncCount = vsync;
 		}
 
-		// Job 42: reset all user data after the confirm box (a cancel wipes nothing), and verify the
+		// Reset all user data after the confirm box (a cancel wipes nothing), and verify the
 		// installed files (they fail while a folder is missing).
 		[Fact]
 		public void ResetAllUserDataWipesPrefsProfilesAndSettingsAfterConfirm()
@@ -187,7 +187,7 @@ namespace Weldetro.Tests
 			Booted.Click(ui.systemSettings, "Close");
 		}
 
-		// Job 43: in flight, the pilot's eye view zooms with the mouse wheel; camera views chosen with the camera settings
+		// In flight, the pilot's eye view zooms with the mouse wheel; camera views chosen with the camera settings
 		// dialog's buttons (photo scenery) switch the camera manager's controller, one of those the boot holds on the camera
 		// manager; a view's setting changed on its panel reaches its controller.
 		[Fact]
@@ -266,7 +266,7 @@ namespace Weldetro.Tests
 			return Path.Combine(folder, name);
 		}
 
-		// Job 44: the music player: its options list a folder added through the file dialog, one of its
+		// The music player: its options list a folder added through the file dialog, one of its
 		// tracks is played, paused, sent back, stopped, played to its end, where the dialog shows it stopped; the
 		// folder is removed; the options close.
 		[Fact]
@@ -344,7 +344,7 @@ namespace Weldetro.Tests
 			PlayerPrefs.SetString("mp3player_list_data", "{\"data\":[],\"paths\":[]}");
 		}
 
-		// Job 45: the pilot's stats from the start menu (a crash counted in flight among them), and the flight
+		// The pilot's stats from the start menu (a crash counted in flight among them), and the flight
 		// HUD's speed and battery.
 		[Fact]
 		public void StatsMenuAndHudShowThePilotsFigures()

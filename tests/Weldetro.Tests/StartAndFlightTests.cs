@@ -9,7 +9,7 @@ using AppState = WeldetroTypes.ApplicationState;
 
 namespace Weldetro.Tests
 {
-	// Jobs 1-9: start-up, navigation, flight. Each test leaves the program to be started afresh for the next.
+	// Start-up, navigation, flight. Each test leaves the program to be started afresh for the next.
 	public class StartAndFlightTests : System.IDisposable
 	{
 		public StartAndFlightTests() { Booted.For(GetType()); }
@@ -49,7 +49,7 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => Booted.Loaded(state), 1200));
 		}
 
-		// Job 1: start the simulator.
+		// Start the simulator.
 		[Fact]
 		public void StartReachesStartMenuWithDatabaseAtLastLevelAndTransmitterLoaded()
 		{
@@ -71,7 +71,7 @@ namespace Weldetro.Tests
 			Assert.Equal(Heli, int.Parse(Booted.Value("SELECT ref_model_row_id FROM configured_models WHERE id = $0", current)));
 		}
 
-		// Job 2: go to the workbench, fly the current scenery, back to the main menu; on a first run, fly.
+		// Go to the workbench, fly the current scenery, back to the main menu; on a first run, fly.
 		[Fact]
 		public void WorkbenchThenCurrentSceneryThenMainMenu()
 		{
@@ -116,7 +116,7 @@ namespace Weldetro.Tests
 			Assert.Equal((int)Model.ModelType.E_MODEL_TYPE_HELICOPTER, JsonUtility.FromJson<weldetro.json.model_physics_setup_data>(CoreWorld.modelSetupData).flightData.modelType);
 		}
 
-		// Job 3: reset the model (Space) and keyboard hotkeys.
+		// Reset the model (Space) and keyboard hotkeys.
 		[Fact]
 		public void SpaceResetsTheModelAndWSwitchesFlightToWorkbench()
 		{
@@ -184,7 +184,7 @@ namespace Weldetro.Tests
 			Assert.Equal(96f / Screen.width, app.mouseDelta.x);
 		}
 
-		// Job 4: quit: the core and the managers are torn down and the quit is let through (ApplicationManager's
+		// Quit: the core and the managers are torn down and the quit is let through (ApplicationManager's
 		// OnApplicationQuit no longer cancels it). The frame loop is not run into the quit itself: the program's own
 		// MultiplayerConnector.OnApplicationQuit kills the process, which would end the test host.
 		[Fact]
@@ -201,7 +201,7 @@ namespace Weldetro.Tests
 			Assert.True(Booted.Get<bool>(app, "allowQuitting"));
 		}
 
-		// Job 5: fly a model, every frame: on a new install's first run, the set-up wizard finished with the transmitter plugged
+		// Fly a model, every frame: on a new install's first run, the set-up wizard finished with the transmitter plugged
 		// in, the stick goes to the core; the core's state poses the loaded model and its turning parts, and the HUD (shown
 		// with Q) shows the core's speed, step and input rates and head speed; a drone flown plays its sound.
 		[Fact]
@@ -268,7 +268,7 @@ namespace Weldetro.Tests
 			}
 		}
 
-		// Job 6: build a model from its configuration: the shipped Heli's configured parts, by class, become the
+		// Build a model from its configuration: the shipped Heli's configured parts, by class, become the
 		// components of the model the workbench loads.
 		[Fact]
 		public void ConfiguredPartsBecomeTheModelsComponents()
@@ -284,7 +284,7 @@ namespace Weldetro.Tests
 			Assert.Equal(RotorComponent.ERotorType.EROTOR_TYPE_MAIN, Assert.Single(model.rotors).rotorType);
 		}
 
-		// Job 7: scene objects as core physics bodies: the scenery's mesh colliders go to the core as its baked collision
+		// Scene objects as core physics bodies: the scenery's mesh colliders go to the core as its baked collision
 		// files when the scenery loads; a dynamic body follows the core, a kinematic one leads it.
 		[Fact]
 		public void SceneryCollisionLoadsAndBodiesFollowOrLeadTheCore()
@@ -331,7 +331,7 @@ namespace Weldetro.Tests
 			Assert.True(CoreWorld.rigidBodies.ContainsKey(kinematicBody.id));
 		}
 
-		// Job 8: drive a car: the shipped car, picked in the hangar, is loaded with its wheels, which the core poses; the
+		// Drive a car: the shipped car, picked in the hangar, is loaded with its wheels, which the core poses; the
 		// core flies it with the car's map (its steering, channel 2, stored on axis 5), and its engine rpm drives its nitro
 		// muffler and its engine sound plays in flight.
 		[Fact]
@@ -368,7 +368,7 @@ namespace Weldetro.Tests
 			return Booted.AnotherPilot(model);
 		}
 
-		// Job 9: remote players' models: joining the session makes the local networked pilot, which takes the model;
+		// Remote players' models: joining the session makes the local networked pilot, which takes the model;
 		// another player's pilot appears here, the model its controller data names is loaded onto it, with the name it
 		// gives on the copy's label, and what that player's side writes (its controller's state and pose) reaches this
 		// copy through the views' serialization and is played back.

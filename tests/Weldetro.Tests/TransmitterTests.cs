@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Weldetro.Tests
 {
-	// Jobs 10-20: transmitter and input. Input comes from a Rewired joystick that the test plugs in.
+	// Transmitter and input. Input comes from a Rewired joystick that the test plugs in.
 	public class TransmitterTests
 	{
 		public TransmitterTests() { Booted.For(GetType()); }
@@ -127,7 +127,7 @@ namespace Weldetro.Tests
 			Booted.Click(browser, browser.transform.Find("OpenButtons").gameObject.activeSelf ? "OpenButtons/Open" : "SaveButtons/Save");
 		}
 
-		// Job 10: transmitter profiles: added through the set-up wizard (the profiles there are left as they were),
+		// Transmitter profiles: added through the set-up wizard (the profiles there are left as they were),
 		// renamed, selected (the dialog names it) and deleted on their icons.
 		[Fact]
 		public void ProfilesAreAddedRenamedSelectedAndDeleted()
@@ -163,7 +163,7 @@ namespace Weldetro.Tests
 			Close();
 		}
 
-		// Job 11: export the current profile to a file and import it as a new profile. The other tabs' panels hear the
+		// Export the current profile to a file and import it as a new profile. The other tabs' panels hear the
 		// same file dialog (their tabs were shown before): none of them writes or reads a controller map, not even the
 		// device panel whose own export was cancelled.
 		[Fact]
@@ -194,7 +194,7 @@ namespace Weldetro.Tests
 			Close();
 		}
 
-		// Job 12: the custom transmitter wizard (the set-up wizard's Custom make), stepped by its page's button set, finds the
+		// The custom transmitter wizard (the set-up wizard's Custom make), stepped by its page's button set, finds the
 		// throttle axis by its movement and maps it.
 		[Fact]
 		public void CustomWizardDetectsMovedAxisAndMapsIt()
@@ -236,7 +236,7 @@ namespace Weldetro.Tests
 			Drop(tx.transmitterProfiles.SelectedProfile);
 		}
 
-		// Job 13: calibrate stick centres and end points with the input configuration's calibration wizard, stepped by its
+		// Calibrate stick centres and end points with the input configuration's calibration wizard, stepped by its
 		// pages' button sets.
 		[Fact]
 		public void CalibrationWizardWritesOffsetsAndEndPointMultipliers()
@@ -275,7 +275,7 @@ namespace Weldetro.Tests
 			Drop(profile);
 		}
 
-		// Job 14: the settings tab's device panel: transmitter make, adapter and device, reset to the make's preset, raw
+		// The settings tab's device panel: transmitter make, adapter and device, reset to the make's preset, raw
 		// input; its deadband panel: deadband, direct input, device, and bind offered for a DSMX adapter.
 		[Fact]
 		public void DevicePanelStoresMakeAdapterDeviceAndResetsToPreset()
@@ -349,7 +349,7 @@ namespace Weldetro.Tests
 			return saved;
 		}
 
-		// Job 15: export the controller map from the device panel after a first run, and from the deadband panel (and the
+		// Export the controller map from the device panel after a first run, and from the deadband panel (and the
 		// functions tab) after a reset to the make's preset: the file holds the live map; import it over a changed mapping. The transmitters panel,
 		// which hears the same dialog, adds no profile. Starts the program afresh and leaves it to be started afresh.
 		[Fact]
@@ -413,7 +413,7 @@ namespace Weldetro.Tests
 			Drop(profile);
 		}
 
-		// Job 16: the sticks tab: assign a stick channel by moving the stick, reverse it, and choose one in the drop-down.
+		// The sticks tab: assign a stick channel by moving the stick, reverse it, and choose one in the drop-down.
 		[Fact]
 		public void StickChannelIsAssignedByMovingItAndReversed()
 		{
@@ -445,7 +445,7 @@ namespace Weldetro.Tests
 			Drop(profile);
 		}
 
-		// Job 17: the functions tab (its rows labelled by the panel's set-up): a switch function, shipped unassigned,
+		// The functions tab (its rows labelled by the panel's set-up): a switch function, shipped unassigned,
 		// with two controls, a range and toggle mode, kept as cmap JSON, flown by the core as saved, and read back; its
 		// live position; the row's reverse switch; an rpm switch assigned and unassigned, then assigned by pressing the
 		// device's button; dual rates on a button, which the core's dual rate then follows.
@@ -539,7 +539,7 @@ namespace Weldetro.Tests
 
 		static string VtxRow(int model, string param) => Booted.Value("select value from virtual_tx where param = $0 and model_id = $1", param, model);
 
-		// Job 18: virtual transmitter programming: the picked model comes with its virtual transmitter rows; a reverse
+		// Virtual transmitter programming: the picked model comes with its virtual transmitter rows; a reverse
 		// switch writes them and tells the core, which keeps the value. So do the sub-trim, end point, curve, mix,
 		// retract and general (trim, mode) panels' controls, and a point of a curve's graph (the sliders and the graph a
 		// moment later); the general panel's live sticks show the reversal. Leaves the program to be started afresh.
@@ -650,7 +650,7 @@ namespace Weldetro.Tests
 			}
 		}
 
-		// Job 19: the first-run set-up wizard shows on the start menu of a new install, offering the shipped make; with
+		// The first-run set-up wizard shows on the start menu of a new install, offering the shipped make; with
 		// it closed, the device chosen on the settings tab is read. Opened again from the start menu's button, a
 		// language picked translates the UI, its Next shows the transmitter page (Previous goes back), and finish
 		// stores the choices (the mode in its data). The first run gave the one default model: the finish gives none,
@@ -729,7 +729,7 @@ namespace Weldetro.Tests
 			}
 		}
 
-		// Job 20: the axes tab's live axis and button rows follow the joystick.
+		// The axes tab's live axis and button rows follow the joystick.
 		[Fact]
 		public void AxisDisplayShowsLiveAxesAndButtons()
 		{
@@ -746,7 +746,7 @@ namespace Weldetro.Tests
 			Unplug(stick);
 		}
 
-		// Job 20: the visual transmitter (F5 shows and hides it): its sticks follow the joystick through the channel
+		// The visual transmitter (F5 shows and hides it): its sticks follow the joystick through the channel
 		// map (mode 2: throttle and rudder on the left stick, elevator and aileron on the right; the horizontal ones
 		// drawn negated). Its settings, shown by its window's button, set its mode (mode 1: throttle and elevator
 		// swapped) and show a second window.
@@ -781,7 +781,7 @@ namespace Weldetro.Tests
 			Drop(profile);
 		}
 
-		// Job 20: after a new install's first-run wizard, at the workbench the switch lights show normal mode
+		// After a new install's first-run wizard, at the workbench the switch lights show normal mode
 		// (norm/idle) or rpm mode as the ESC switch of the functions tab told the core; the switch functions, shipped
 		// unassigned, stay so and off (the hold's light too, shown grey). Starts the program afresh and leaves it to be
 		// started afresh.

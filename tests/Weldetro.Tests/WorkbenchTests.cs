@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Weldetro.Tests
 {
-	// Jobs 21-28: the workbench and its models, through the boot's dialogs and the shipped Heli.
+	// The workbench and its models, through the boot's dialogs and the shipped Heli.
 	public class WorkbenchTests
 	{
 		public WorkbenchTests() { Booted.For(GetType()); }
@@ -76,7 +76,7 @@ namespace Weldetro.Tests
 			return panel;
 		}
 
-		// Job 21 (the hangar's copy, export, import and delete: ModelCatalogueTests): at the workbench, the hangar's
+		// At the workbench (the hangar's copy, export, import and delete are in ModelCatalogueTests), the hangar's
 		// My Models tab opens another of the user's models, and the core loads it.
 		[Fact]
 		public void MyModelsOpensAnotherModelAtTheWorkbench()
@@ -106,7 +106,7 @@ namespace Weldetro.Tests
 			return (part.name, part.GetComponent<Selectable>().componentConfigId);
 		}
 
-		// Job 22: the pinion's Change opens the part change with the pinions of its group; a pick previews the swap
+		// The pinion's Change opens the part change with the pinions of its group; a pick previews the swap
 		// (the part's properties shown, the core's part put on its node), a cancel drops it, an apply keeps it. The
 		// battery's Change lists the batteries, and a cancel puts the battery's own part back.
 		[Fact]
@@ -157,7 +157,7 @@ namespace Weldetro.Tests
 			Assert.Equal(("Battery(Clone)", battery), Shown(model, "Battery"));
 		}
 
-		// Job 23: a click on a part in the selector shows its set-up panel loaded from the part's attribs, and the
+		// A click on a part in the selector shows its set-up panel loaded from the part's attribs, and the
 		// user's change is stored on the part: the servo's voltage, the governor's rpm (the stored one shown above the
 		// slider's old maximum) and rpm switch speeds, Normal switch and mode, the gyro's decay time in dialog units,
 		// its sense switch and response mode, the battery's emulation, the motor mount's thrust, the servo horn's ball;
@@ -325,7 +325,7 @@ namespace Weldetro.Tests
 			Assert.Equal("1477", Attrib(s_Model, "FlEqGovMaxHeadRPM")); // 16000 over 130/12
 		}
 
-		// Job 24: quick tuning: the flybarless and tail dialogs load the gyro's settings in dialog units and store
+		// Quick tuning: the flybarless and tail dialogs load the gyro's settings in dialog units and store
 		// them on apply (a response mode loads its preset and stays chosen; a tail value that is a VBar mode value also
 		// goes into the mode's draft row).
 		[Fact]
@@ -434,7 +434,7 @@ namespace Weldetro.Tests
 			Assert.Equal("400", stored.settingsData[1].GetValue("Rates/Roll"));
 		}
 
-		// Job 25: Shift+F3 opens the airfoil panel; a curve file chosen in the file dialog opens (bytes after its last
+		// Shift+F3 opens the airfoil panel; a curve file chosen in the file dialog opens (bytes after its last
 		// whole float are no part of it), the tabs pick the chart, a click on a lift point and its value slider edit
 		// it, a box drawn round the points with the right button selects them all for Translate and Scale, save writes
 		// it, and reset writes the main foil.
@@ -518,7 +518,7 @@ namespace Weldetro.Tests
 			File.WriteAllBytes(path, MemoryMarshal.AsBytes(values.AsSpan()).ToArray().Concat(new byte[extraBytes]).ToArray());
 		}
 
-		// Job 26: the component selector shows the model panel of the current model's type only (the heli's with the
+		// The component selector shows the model panel of the current model's type only (the heli's with the
 		// model's weight; its CG mode switch sets the application's CG mode); a hue preset button of the heli panel's
 		// group is stored on the model (the controller prefab holds the ModelHue), with the hue data of the parts it
 		// colours, the canopy and the boom, whose colour it shifts on the hue shader that the canopy's material takes; the
@@ -571,10 +571,10 @@ namespace Weldetro.Tests
 			Assert.True(Booted.RunUntil(() => ui.virtualTransmitter.dialog.visible, 10));
 		}
 
-		// Job 27: a click on the workbench renders the parts (the prefab's part nodes) into the camera's selection
+		// A click on the workbench renders the parts (the prefab's part nodes) into the camera's selection
 		// buffer, each in a colour of its own, and picks the part under the mouse (the plain renderer draws nothing, so
 		// the pick of the weight's colour is followed by hand): the weight, which the component selector does not list,
-		// is selected and its panel shows and stores its grams (job 24's weight panel); a click on nothing deselects it.
+		// is selected and its panel shows and stores its grams (the quick tuning's weight panel); a click on nothing deselects it.
 		[Fact]
 		public void SelectionBufferPicksAPartAndAClickOnNothingDeselects()
 		{
@@ -618,7 +618,7 @@ namespace Weldetro.Tests
 			buffer.m_GameObjects.Clear();
 		}
 
-		// Job 28: model tools: Shift+M opens the model editor; new joint limits go to the reference part (a Heli's
+		// Model tools: Shift+M opens the model editor; new joint limits go to the reference part (a Heli's
 		// joint, by its object id; each joint has its limits) and the part is reloaded, only when they are three numbers;
 		// Update shows a joint's limits by its name.
 		[Fact]
