@@ -9,7 +9,7 @@ using ZenleNix.SpatialDatabase;
 
 namespace Weldetro.Tests
 {
-	// Library code that other parts call (more in LibraryTests2).
+	// Library code that other parts call (more in LibraryUiFontAndTerrainTests).
 	public class LibraryTests
 	{
 		// The wizard base's pages as the input configuration's calibration wizard shows them: one page at a time,

@@ -13,7 +13,7 @@ using Xunit;
 namespace Weldetro.Tests
 {
 	// Colour picker, emoji font tables, lattice noise and terrain tools, tooltips.
-	public class LibraryTests2
+	public class LibraryUiFontAndTerrainTests
 	{
 		// ---- colour picker
 
