@@ -37,20 +37,20 @@ namespace weldetro
       try
       {
         ModelController modelController = this.modelController;
-        if ((bool) (UnityEngine.Object) modelController)
+        if (modelController)
         {
           Model modelAvatar = modelController.modelAvatar;
-          if ((bool) (UnityEngine.Object) modelAvatar)
+          if (modelAvatar)
           {
             // The C# plane model is driven by a Unity Rigidbody, so it is reset here. Every other
             // physics type is reset inside the native plugin, and only once it is enabled and
             // initialised.
             if (modelAvatar.referenceModelSetupData.physicsType == Model.ModelPhysicsType.E_MODEL_PHYSICS_TYPE_PLANE_CSHARP)
             {
-              ((Component) modelController).transform.position = this.modelStartPosition + Vector3.up * 5f;
-              ((Component) modelController).transform.rotation = Quaternion.identity;
-              Rigidbody component = ((Component) modelController).GetComponent<Rigidbody>();
-              if ((bool) (UnityEngine.Object) component)
+              modelController.transform.position = this.modelStartPosition + Vector3.up * 5f;
+              modelController.transform.rotation = Quaternion.identity;
+              Rigidbody component = modelController.GetComponent<Rigidbody>();
+              if (component)
               {
                 // Velocities are zeroed as well so the model does not carry its old momentum after
                 // being placed 5 units above the start point.
@@ -63,7 +63,7 @@ namespace weldetro
           }
         }
         CameraManager instance = CameraManager.instance;
-        if ((bool) (UnityEngine.Object) instance)
+        if (instance)
           instance.OnModelReset(false);
         // Listeners are notified after the camera, whichever physics path ran; a null delegate
         // means no listener is registered.
@@ -127,8 +127,8 @@ namespace weldetro
           collision.separation = 0.0f;
           // m_ModelController is used without a check; if it is missing, the loop throws and the
           // remaining contacts are skipped.
-          Vector3 position1 = ((Component) this.m_ModelController).transform.position;
-          Vector3 position2 = ((Component) contact.otherCollider).transform.position;
+          Vector3 position1 = this.m_ModelController.transform.position;
+          Vector3 position2 = contact.otherCollider.transform.position;
           Vector3 normal = contact.normal;
           Vector3 impulse = col.impulse;
           collision.positionA.x = position1.x;
@@ -148,7 +148,7 @@ namespace weldetro
           collision.impulse.z = impulse.z;
           // The id comes from a hash of the other object's name, so objects with the same name
           // share an id. Add and Remove must build it the same way so the plugin can pair them up.
-          collision.id = Util.hashInt(((UnityEngine.Object) col.gameObject).name);
+          collision.id = Util.hashInt(col.gameObject.name);
           this.pluginManager.AddWeldetroCollision(collision);
         }
       }
@@ -172,8 +172,8 @@ namespace weldetro
           collision.normal = WeldetroVec.zero;
           collision.impulse = WeldetroVec.zero;
           collision.separation = 0.0f;
-          Vector3 position1 = ((Component) this.m_ModelController).transform.position;
-          Vector3 position2 = ((Component) contact.otherCollider).transform.position;
+          Vector3 position1 = this.m_ModelController.transform.position;
+          Vector3 position2 = contact.otherCollider.transform.position;
           Vector3 normal = contact.normal;
           Vector3 impulse = col.impulse;
           collision.positionA.x = position1.x;
@@ -191,7 +191,7 @@ namespace weldetro
           collision.impulse.x = impulse.x;
           collision.impulse.y = impulse.y;
           collision.impulse.z = impulse.z;
-          collision.id = Util.hashInt(((UnityEngine.Object) col.gameObject).name);
+          collision.id = Util.hashInt(col.gameObject.name);
           this.pluginManager.RemoveWeldetroCollision(collision);
         }
       }
@@ -231,7 +231,7 @@ namespace weldetro
         foreach (RealtimeReflection realtimeReflection in UnityEngine.Object.FindObjectsOfType<RealtimeReflection>())
           realtimeReflection.isResetNeeded = true;
         CameraManager instance = CameraManager.instance;
-        if ((bool) (UnityEngine.Object) instance)
+        if (instance)
         {
           // Two dirty requests at 0.5 and 1 so the view gets redrawn again once the resize has
           // settled.
@@ -241,7 +241,7 @@ namespace weldetro
         foreach (HtmlDialog htmlDialog in UnityEngine.Object.FindObjectsOfType<HtmlDialog>())
           htmlDialog.Reset();
         UIStateManager objectOfType = UnityEngine.Object.FindObjectOfType<UIStateManager>();
-        if ((bool) (UnityEngine.Object) objectOfType)
+        if (objectOfType)
           objectOfType.UpdateScreenSize();
         PluginEvent pluginEvent = new PluginEvent();
         PluginEvent pluginEvent1 = pluginEvent;
@@ -258,7 +258,7 @@ namespace weldetro
       }
       catch (System.Exception ex)
       {
-        UnityEngine.Debug.Log((object) (ex.Message + " trace: " + ex.StackTrace));
+        UnityEngine.Debug.Log(ex.Message + " trace: " + ex.StackTrace);
       }
     }
 
@@ -291,7 +291,7 @@ namespace weldetro
       try
       {
         CameraManager instance = CameraManager.instance;
-        if ((bool) (UnityEngine.Object) instance)
+        if (instance)
           instance.HandleSetting(name, value);
         // Every setting goes to the camera first; only multirotor_airmode is also forwarded to the
         // plugin.
@@ -332,7 +332,7 @@ namespace weldetro
       try
       {
         UIManager instance = UIManager.instance;
-        if (!(bool) (UnityEngine.Object) instance || !(bool) (UnityEngine.Object) instance.spectatorUI || !instance.spectatorUI.activeInHierarchy)
+        if (!instance || !instance.spectatorUI || !instance.spectatorUI.activeInHierarchy)
           return;
         instance.spectatorUI.SetActive(false);
       }
@@ -346,7 +346,7 @@ namespace weldetro
     {
       UIManager instance = UIManager.instance;
       // The UIManager instance is not null-checked here, unlike in HideSpectatorUI.
-      if (!(bool) (UnityEngine.Object) instance.spectatorUI || instance.spectatorUI.activeInHierarchy)
+      if (!instance.spectatorUI || instance.spectatorUI.activeInHierarchy)
         return;
       instance.spectatorUI.SetActive(true);
     }
@@ -376,7 +376,7 @@ namespace weldetro
           PluginEvent pluginEvent = new PluginEvent();
           // The goToWorkbench event is skipped when the manager is missing, but the pause menu is
           // already hidden and the loading dialog already shown by then.
-          if (!((UnityEngine.Object) instance1 != (UnityEngine.Object) null))
+          if (!(instance1 != null))
             return;
           instance1.SendPluginEvent("goToWorkbench", pluginEvent);
         }
@@ -411,7 +411,7 @@ namespace weldetro
     public void ClickFullscreenMenuExit()
     {
       UIManager instance = UIManager.instance;
-      if ((bool) (UnityEngine.Object) instance && (bool) (UnityEngine.Object) instance.startMenu)
+      if (instance && instance.startMenu)
         instance.startMenu.dialog.Hide();
       this.StartCoroutine(this.DestroyApplicationCoroutine(true));
     }
@@ -422,7 +422,7 @@ namespace weldetro
       {
         this.isRaceMode = false;
         UIStateManager instance = UIStateManager.instance;
-        if (!(bool) (UnityEngine.Object) instance)
+        if (!instance)
           return;
         instance.ShowStartMenu();
       }
@@ -435,7 +435,7 @@ namespace weldetro
     public void ClickStartMenuRace()
     {
       UIStateManager instance = UIStateManager.instance;
-      if (!((UnityEngine.Object) instance != (UnityEngine.Object) null))
+      if (!(instance != null))
         return;
       instance.ShowRaceSettings();
     }
@@ -443,7 +443,7 @@ namespace weldetro
     public void ClickStartMenuOnline()
     {
       UIStateManager instance = UIStateManager.instance;
-      if (!((UnityEngine.Object) instance != (UnityEngine.Object) null))
+      if (!(instance != null))
         return;
       instance.ShowOnlineMenu();
     }
@@ -451,7 +451,7 @@ namespace weldetro
     public void ClickSettings()
     {
       UIStateManager instance = UIStateManager.instance;
-      if (!((UnityEngine.Object) instance != (UnityEngine.Object) null))
+      if (!(instance != null))
         return;
       instance.ShowSystemSettings();
     }
@@ -459,14 +459,14 @@ namespace weldetro
     public void ClickRaceSettingsStart()
     {
       UIManager instance = UIManager.instance;
-      if ((bool) (UnityEngine.Object) instance)
+      if (instance)
       {
-        if ((bool) (UnityEngine.Object) instance.startMenu)
+        if (instance.startMenu)
           instance.startMenu.dialog.Hide();
-        if ((bool) (UnityEngine.Object) instance.raceSettingsMenu)
+        if (instance.raceSettingsMenu)
           instance.raceSettingsMenu.dialog.Hide();
         // Shown through the UI state, which hides the selector again when the race track loads.
-        if ((bool) (UnityEngine.Object) instance.scenerySelector)
+        if (instance.scenerySelector)
           UIStateManager.instance.ShowScenerySelector();
       }
       // The flag is set even without a UIManager, so the next level load still enters race mode.
@@ -476,20 +476,20 @@ namespace weldetro
     public void ClickRaceSceneryStart()
     {
       // Only a selected scenery that is a race track can start a race.
-      if (!((UnityEngine.Object) this.selectedScenery != (UnityEngine.Object) null) || !this.selectedScenery.isRaceTrack)
+      if (!(this.selectedScenery != null) || !this.selectedScenery.isRaceTrack)
         return;
       UIManager instance = UIManager.instance;
-      if ((bool) (UnityEngine.Object) instance)
+      if (instance)
       {
         instance.ShowLoadingScreen();
         // The StartMenu scene is loaded first when starting from elsewhere, before plugin setup
         // begins for the chosen scenery.
         if (!instance.isStartMenu)
           UnityEngine.SceneManagement.SceneManager.LoadScene("StartMenu");
-        if ((bool) (UnityEngine.Object) instance.scenerySelector)
+        if (instance.scenerySelector)
         {
-          UnityDialog component = ((Component) instance.scenerySelector).GetComponent<UnityDialog>();
-          if ((bool) (UnityEngine.Object) component)
+          UnityDialog component = instance.scenerySelector.GetComponent<UnityDialog>();
+          if (component)
             component.Hide();
         }
       }
@@ -502,20 +502,20 @@ namespace weldetro
       try
       {
         UIManager instance1 = UIManager.instance;
-        if ((bool) (UnityEngine.Object) instance1)
+        if (instance1)
         {
           Dialog dialog = instance1.GetDialog("race_session_start");
-          if ((bool) (UnityEngine.Object) dialog)
+          if (dialog)
             dialog.Hide();
         }
         RaceManager instance2 = RaceManager.instance;
-        if (!(bool) (UnityEngine.Object) instance2)
+        if (!instance2)
           return;
         instance2.SetupRaceStart();
       }
       catch (System.Exception ex)
       {
-        UnityEngine.Debug.LogError((object) ex.StackTrace);
+        UnityEngine.Debug.LogError(ex.StackTrace);
       }
     }
 
@@ -533,21 +533,21 @@ namespace weldetro
       try
       {
         UIManager instance = UIManager.instance;
-        if ((bool) (UnityEngine.Object) instance)
+        if (instance)
           instance.OnModelLoaded();
         foreach (CameraController cameraController in UnityEngine.Object.FindObjectsOfType<CameraController>())
           cameraController.Reset();
       }
       catch (System.Exception ex)
       {
-        UnityEngine.Debug.Log((object) (ex.Message + " trace: " + ex.StackTrace));
+        UnityEngine.Debug.Log(ex.Message + " trace: " + ex.StackTrace);
       }
     }
 
     public void OnModelComponentChanged()
     {
       UIManager instance = UIManager.instance;
-      if (!((UnityEngine.Object) instance != (UnityEngine.Object) null))
+      if (!(instance != null))
         return;
       instance.OnModelComponentChanged();
     }
@@ -558,14 +558,14 @@ namespace weldetro
       {
         ApplicationManager instance1 = ApplicationManager.instance;
         UIManager instance2 = UIManager.instance;
-        ModelComponent modelComponent = (ModelComponent) null;
-        if ((UnityEngine.Object) instance1 != (UnityEngine.Object) null)
+        ModelComponent modelComponent = null;
+        if (instance1 != null)
         {
           ModelController modelController = instance1.modelController;
-          if ((UnityEngine.Object) modelController != (UnityEngine.Object) null)
+          if (modelController != null)
           {
             Model modelAvatar = modelController.modelAvatar;
-            if ((UnityEngine.Object) modelAvatar != (UnityEngine.Object) null)
+            if (modelAvatar != null)
             {
               try
               {
@@ -614,12 +614,12 @@ namespace weldetro
                 else
                 {
                   selectable.isSelected = true;
-                  this.m_SelectedGameObjects.Add(((Component) selectable).gameObject);
+                  this.m_SelectedGameObjects.Add(selectable.gameObject);
                 }
                 CameraManager.instance.viewIsDirty = true;
-                if ((bool) (UnityEngine.Object) instance2)
+                if (instance2)
                 {
-                  if ((bool) (UnityEngine.Object) instance2.componentConfig)
+                  if (instance2.componentConfig)
                   {
                     ModelComponentConfig configById = modelAvatar.GetConfigById(selectable.componentConfigId);
                     if (configById != null)
@@ -632,26 +632,26 @@ namespace weldetro
                     }
                     instance2.componentConfig.dialog.Show();
                   }
-                  if ((bool) (UnityEngine.Object) instance2.componentChange)
+                  if (instance2.componentChange)
                     instance2.componentChange.dialog.Hide();
-                  if ((bool) (UnityEngine.Object) instance2.componentSelector)
+                  if (instance2.componentSelector)
                     instance2.componentSelector.dialog.Hide();
                 }
               }
               catch (System.Exception ex)
               {
-                UnityEngine.Debug.Log((object) ex.ToString());
+                UnityEngine.Debug.Log(ex.ToString());
               }
               // This runs even when the try block above failed, so the plugin is always told about
               // the click once an avatar exists.
               component_data data = new component_data();
               data.rowId = this.selectedComponentRowId;
               data.ident = selectable.objectReference;
-              Transform parent = ((Component) selectable).gameObject.transform.parent;
-              if ((bool) (UnityEngine.Object) parent)
-                data.parentName = ((UnityEngine.Object) ((Component) parent).gameObject).name;
+              Transform parent = selectable.gameObject.transform.parent;
+              if (parent)
+                data.parentName = parent.gameObject.name;
               data.objectReference = selectable.objectReference;
-              string json = JsonUtility.ToJson((object) data);
+              string json = JsonUtility.ToJson(data);
               PluginEvent pluginEvent = new PluginEvent();
               pluginEvent.arg1 = json;
               // A componentConfigId of -1 marks a selectable without a config row, and it is
@@ -666,12 +666,12 @@ namespace weldetro
         // Runs even when no model or avatar is loaded; instance2 is dereferenced here without a
         // null check, so a missing UIManager is only caught by the outer handler.
         this.GetComponentConfigType();
-        if ((bool) (UnityEngine.Object) instance2.componentConfig)
+        if (instance2.componentConfig)
           instance2.componentConfig.UpdateActivePanel();
       }
       catch (System.Exception ex)
       {
-        UnityEngine.Debug.Log((object) ex.ToString());
+        UnityEngine.Debug.Log(ex.ToString());
       }
     }
 
@@ -679,21 +679,21 @@ namespace weldetro
     {
       try
       {
-        UnityEngine.Debug.Log((object) "ApplicationManager.SelectComponent start.");
+        UnityEngine.Debug.Log("ApplicationManager.SelectComponent start.");
         ApplicationManager instance1 = ApplicationManager.instance;
         UIManager instance2 = UIManager.instance;
         // modelComponent is dereferenced before any null check, so a null argument ends in the
         // outer catch; the later null check covers nothing.
         Selectable selectable = modelComponent.GetSelectable();
-        if (!(bool) (UnityEngine.Object) selectable)
-          UnityEngine.Debug.LogError((object) "Selectable null");
-        if ((UnityEngine.Object) instance1 != (UnityEngine.Object) null)
+        if (!selectable)
+          UnityEngine.Debug.LogError("Selectable null");
+        if (instance1 != null)
         {
           ModelController modelController = instance1.modelController;
-          if ((UnityEngine.Object) modelController != (UnityEngine.Object) null)
+          if (modelController != null)
           {
             Model modelAvatar = modelController.modelAvatar;
-            if ((UnityEngine.Object) modelAvatar != (UnityEngine.Object) null)
+            if (modelAvatar != null)
             {
               try
               {
@@ -712,7 +712,7 @@ namespace weldetro
                 foreach (rows row in query2.rows)
                 {
                   int fieldValueAsInt = Util.GetFieldValueAsInt(row, "ref_model_row_id");
-                  if ((bool) (UnityEngine.Object) selectable && fieldValueAsInt == selectable.componentConfigId)
+                  if (selectable && fieldValueAsInt == selectable.componentConfigId)
                     num2 = Util.GetFieldValueAsInt(row, "id");
                 }
                 // When nothing matches, the previously selected ref id is written back, so
@@ -737,12 +737,12 @@ namespace weldetro
                   instance1.modelComponentConfigType = fieldValue;
                 }
                 CameraManager.instance.viewIsDirty = true;
-                if ((bool) (UnityEngine.Object) instance2)
+                if (instance2)
                 {
-                  UnityEngine.Debug.Log((object) "ApplicationManager.SelectComponent setup ui.");
-                  if ((bool) (UnityEngine.Object) instance2.componentConfig)
+                  UnityEngine.Debug.Log("ApplicationManager.SelectComponent setup ui.");
+                  if (instance2.componentConfig)
                   {
-                    if ((bool) (UnityEngine.Object) selectable)
+                    if (selectable)
                     {
                       ModelComponentConfig configById = modelAvatar.GetConfigById(selectable.componentConfigId);
                       if (configById != null)
@@ -756,36 +756,36 @@ namespace weldetro
                     }
                     instance2.componentConfig.dialog.Show();
                   }
-                  if ((bool) (UnityEngine.Object) instance2.componentChange)
+                  if (instance2.componentChange)
                   {
-                    UnityDialog component = ((Component) instance2.componentChange).GetComponent<UnityDialog>();
-                    if ((bool) (UnityEngine.Object) component)
+                    UnityDialog component = instance2.componentChange.GetComponent<UnityDialog>();
+                    if (component)
                       component.Hide();
                   }
-                  if ((bool) (UnityEngine.Object) instance2.componentSelector)
+                  if (instance2.componentSelector)
                   {
-                    UnityDialog component = ((Component) instance2.componentSelector).GetComponent<UnityDialog>();
-                    if ((bool) (UnityEngine.Object) component)
+                    UnityDialog component = instance2.componentSelector.GetComponent<UnityDialog>();
+                    if (component)
                       component.Hide();
                   }
                 }
               }
               catch (System.Exception ex)
               {
-                UnityEngine.Debug.Log((object) ex.ToString());
+                UnityEngine.Debug.Log(ex.ToString());
               }
               // The plugin event needs the selectable's object reference and parent name, so
               // without a selectable nothing is sent.
-              if ((bool) (UnityEngine.Object) selectable)
+              if (selectable)
               {
                 component_data data = new component_data();
                 data.rowId = this.selectedComponentRowId;
                 data.ident = selectable.objectReference;
-                Transform parent = ((Component) selectable).gameObject.transform.parent;
-                if ((bool) (UnityEngine.Object) parent)
-                  data.parentName = ((UnityEngine.Object) ((Component) parent).gameObject).name;
+                Transform parent = selectable.gameObject.transform.parent;
+                if (parent)
+                  data.parentName = parent.gameObject.name;
                 data.objectReference = selectable.objectReference;
-                string json = JsonUtility.ToJson((object) data);
+                string json = JsonUtility.ToJson(data);
                 PluginEvent pluginEvent = new PluginEvent();
                 pluginEvent.arg1 = json;
                 instance1.SendPluginEvent("componentSelectedById", pluginEvent);
@@ -794,13 +794,13 @@ namespace weldetro
           }
         }
         this.GetComponentConfigType();
-        if ((bool) (UnityEngine.Object) instance2.componentConfig)
+        if (instance2.componentConfig)
           instance2.componentConfig.UpdateActivePanel();
-        UnityEngine.Debug.Log((object) "ApplicationManager.SelectComponent end.");
+        UnityEngine.Debug.Log("ApplicationManager.SelectComponent end.");
       }
       catch (System.Exception ex)
       {
-        UnityEngine.Debug.Log((object) ex.ToString());
+        UnityEngine.Debug.Log(ex.ToString());
       }
     }
 
@@ -809,11 +809,11 @@ namespace weldetro
       try
       {
         ModelController modelController = this.modelController;
-        if ((bool) (UnityEngine.Object) modelController)
+        if (modelController)
         {
           // Iterates over a copy because the loop removes entries from selectedComponents, which
           // would break enumeration of the live list.
-          foreach (ModelComponent modelComponent in new List<ModelComponent>((IEnumerable<ModelComponent>) this.selectedComponents))
+          foreach (ModelComponent modelComponent in new List<ModelComponent>(this.selectedComponents))
           {
             this.selectedComponents.Remove(modelComponent);
             modelComponent.DeselectComponent();
@@ -822,46 +822,46 @@ namespace weldetro
           // possible and are skipped by the Unity null check.
           foreach (UnityEngine.GameObject selectedGameObject in this.m_SelectedGameObjects)
           {
-            if ((bool) (UnityEngine.Object) selectedGameObject)
+            if (selectedGameObject)
             {
               Selectable component = selectedGameObject.GetComponent<Selectable>();
-              if ((bool) (UnityEngine.Object) component)
+              if (component)
                 component.isSelected = false;
             }
           }
           // Sweeps every child of the model as well, so any selectable marked outside both tracked
           // lists is cleared too.
-          foreach (UnityEngine.GameObject allChild in Util.GetAllChildren(((Component) modelController).gameObject))
+          foreach (UnityEngine.GameObject allChild in Util.GetAllChildren(modelController.gameObject))
           {
-            if ((bool) (UnityEngine.Object) allChild)
+            if (allChild)
             {
               Selectable component = allChild.GetComponent<Selectable>();
-              if ((bool) (UnityEngine.Object) component)
+              if (component)
                 component.isSelected = false;
             }
           }
         }
         UIManager instance = UIManager.instance;
-        if (!(bool) (UnityEngine.Object) instance)
+        if (!instance)
           return;
-        if ((bool) (UnityEngine.Object) instance.componentConfig)
+        if (instance.componentConfig)
         {
-          UnityDialog component = ((Component) instance.componentConfig).GetComponent<UnityDialog>();
-          if ((bool) (UnityEngine.Object) component)
+          UnityDialog component = instance.componentConfig.GetComponent<UnityDialog>();
+          if (component)
             component.Hide();
         }
-        if ((bool) (UnityEngine.Object) instance.componentChange)
+        if (instance.componentChange)
         {
-          UnityDialog component = ((Component) instance.componentChange).GetComponent<UnityDialog>();
-          if ((bool) (UnityEngine.Object) component)
+          UnityDialog component = instance.componentChange.GetComponent<UnityDialog>();
+          if (component)
             component.Hide();
         }
         // The selector dialog is shown again after config and change are hidden, so clearing a
         // selection goes back to picking a part.
-        if (!(bool) (UnityEngine.Object) instance.componentSelector)
+        if (!instance.componentSelector)
           return;
-        UnityDialog component1 = ((Component) instance.componentSelector).GetComponent<UnityDialog>();
-        if (!(bool) (UnityEngine.Object) component1)
+        UnityDialog component1 = instance.componentSelector.GetComponent<UnityDialog>();
+        if (!component1)
           return;
         component1.Show();
       }
@@ -880,12 +880,12 @@ namespace weldetro
     {
       // True only when a model controller exists and go is its own GameObject; child objects of
       // the model do not count.
-      return (bool) (UnityEngine.Object) this.modelController && (UnityEngine.Object) ((Component) this.modelController).gameObject == (UnityEngine.Object) go;
+      return this.modelController && this.modelController.gameObject == go;
     }
 
     public void UpdateSettings(string param, string value)
     {
-      if (!(bool) (UnityEngine.Object) this.m_PluginManager)
+      if (!this.m_PluginManager)
         return;
       // Single quotes are doubled so the value and param stay inside their SQL string literals; a
       // null input becomes an empty string rather than throwing.
@@ -899,7 +899,7 @@ namespace weldetro
     {
       try
       {
-        if (!((UnityEngine.Object) this.m_PluginManager != (UnityEngine.Object) null))
+        if (!(this.m_PluginManager != null))
           return;
         // Results are filed under the "NoResult" tag; use the tagged overload to pick them out.
         this.m_PluginManager.ExecuteQueryAsync("NoResult", query);
@@ -914,7 +914,7 @@ namespace weldetro
     {
       try
       {
-        if (!((UnityEngine.Object) this.m_PluginManager != (UnityEngine.Object) null))
+        if (!(this.m_PluginManager != null))
           return;
         this.m_PluginManager.ExecuteQueryAsync(tag, query);
       }
@@ -928,7 +928,7 @@ namespace weldetro
     {
       try
       {
-        if ((UnityEngine.Object) this.m_PluginManager != (UnityEngine.Object) null)
+        if (this.m_PluginManager != null)
         {
           PluginEvent pluginEvent = this.m_PluginManager.ExecuteQuery("NoResult", query);
           // An empty arg2 means no result rows, and an empty query object is returned. Failures
