@@ -376,7 +376,7 @@ namespace weldetro
           PluginEvent pluginEvent = new PluginEvent();
           // The goToWorkbench event is skipped when the manager is missing, but the pause menu is
           // already hidden and the loading dialog already shown by then.
-          if (!(instance1 != null))
+          if (instance1 == null)
             return;
           instance1.SendPluginEvent("goToWorkbench", pluginEvent);
         }
@@ -435,7 +435,7 @@ namespace weldetro
     public void ClickStartMenuRace()
     {
       UIStateManager instance = UIStateManager.instance;
-      if (!(instance != null))
+      if (instance == null)
         return;
       instance.ShowRaceSettings();
     }
@@ -443,7 +443,7 @@ namespace weldetro
     public void ClickStartMenuOnline()
     {
       UIStateManager instance = UIStateManager.instance;
-      if (!(instance != null))
+      if (instance == null)
         return;
       instance.ShowOnlineMenu();
     }
@@ -451,7 +451,7 @@ namespace weldetro
     public void ClickSettings()
     {
       UIStateManager instance = UIStateManager.instance;
-      if (!(instance != null))
+      if (instance == null)
         return;
       instance.ShowSystemSettings();
     }
@@ -476,7 +476,7 @@ namespace weldetro
     public void ClickRaceSceneryStart()
     {
       // Only a selected scenery that is a race track can start a race.
-      if (!(this.selectedScenery != null) || !this.selectedScenery.isRaceTrack)
+      if (this.selectedScenery == null || !this.selectedScenery.isRaceTrack)
         return;
       UIManager instance = UIManager.instance;
       if (instance)
@@ -547,7 +547,7 @@ namespace weldetro
     public void OnModelComponentChanged()
     {
       UIManager instance = UIManager.instance;
-      if (!(instance != null))
+      if (instance == null)
         return;
       instance.OnModelComponentChanged();
     }
@@ -899,7 +899,7 @@ namespace weldetro
     {
       try
       {
-        if (!(this.m_PluginManager != null))
+        if (this.m_PluginManager == null)
           return;
         // Results are filed under the "NoResult" tag; use the tagged overload to pick them out.
         this.m_PluginManager.ExecuteQueryAsync("NoResult", query);
@@ -914,7 +914,7 @@ namespace weldetro
     {
       try
       {
-        if (!(this.m_PluginManager != null))
+        if (this.m_PluginManager == null)
           return;
         this.m_PluginManager.ExecuteQueryAsync(tag, query);
       }
