@@ -367,24 +367,24 @@ namespace weldetro
       }
       else
       {
-        ApplicationManager instance1 = ApplicationManager.instance;
-        UIStateManager instance2 = UIStateManager.instance;
-        if (instance1.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT)
+        ApplicationManager applicationManager = ApplicationManager.instance;
+        UIStateManager uiStateManager = UIStateManager.instance;
+        if (applicationManager.applicationState == WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT)
         {
-          instance2.HidePauseMenu();
-          instance2.ShowLoadingDialog();
+          uiStateManager.HidePauseMenu();
+          uiStateManager.ShowLoadingDialog();
           PluginEvent pluginEvent = new PluginEvent();
           // The goToWorkbench event is skipped when the manager is missing, but the pause menu is
           // already hidden and the loading dialog already shown by then.
-          if (instance1 == null)
+          if (applicationManager == null)
             return;
-          instance1.SendPluginEvent("goToWorkbench", pluginEvent);
+          applicationManager.SendPluginEvent("goToWorkbench", pluginEvent);
         }
         else
         {
-          if (instance1.applicationState != WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH)
+          if (applicationManager.applicationState != WeldetroTypes.ApplicationState.WELDETRO_STATE_WORK_BENCH)
             return;
-          instance2.HidePauseMenu();
+          uiStateManager.HidePauseMenu();
         }
       }
     }
@@ -501,17 +501,17 @@ namespace weldetro
     {
       try
       {
-        UIManager instance1 = UIManager.instance;
-        if (instance1)
+        UIManager uiManager = UIManager.instance;
+        if (uiManager)
         {
-          Dialog dialog = instance1.GetDialog("race_session_start");
+          Dialog dialog = uiManager.GetDialog("race_session_start");
           if (dialog)
             dialog.Hide();
         }
-        RaceManager instance2 = RaceManager.instance;
-        if (!instance2)
+        RaceManager raceManager = RaceManager.instance;
+        if (!raceManager)
           return;
-        instance2.SetupRaceStart();
+        raceManager.SetupRaceStart();
       }
       catch (System.Exception ex)
       {
@@ -556,12 +556,12 @@ namespace weldetro
     {
       try
       {
-        ApplicationManager instance1 = ApplicationManager.instance;
-        UIManager instance2 = UIManager.instance;
+        ApplicationManager applicationManager = ApplicationManager.instance;
+        UIManager uiManager = UIManager.instance;
         ModelComponent modelComponent = null;
-        if (instance1 != null)
+        if (applicationManager != null)
         {
-          ModelController modelController = instance1.modelController;
+          ModelController modelController = applicationManager.modelController;
           if (modelController != null)
           {
             Model modelAvatar = modelController.modelAvatar;
@@ -572,7 +572,7 @@ namespace weldetro
                 // Clearing the earlier selection comes first; otherwise highlighted parts and the
                 // selectedComponents list would pile up across clicks.
                 this.DeselectComponent();
-                instance1.selectedComponents.Clear();
+                applicationManager.selectedComponents.Clear();
                 // Falls back from owner id to name to reference; when none resolves, the
                 // Selectable itself is marked and tracked in m_SelectedGameObjects so
                 // DeselectComponent can clear it later.
@@ -586,30 +586,30 @@ namespace weldetro
                 // FlEqPinionGearTeeth attribute. Rows are ordered by id, so when several rows
                 // share the same ref_model_row_id the loop below keeps the last one.
                 string query1 = "SELECT cm.id, cm.config_type, cm.ref_model_row_id, cm.scenenode, cm.ref_component_id, a.title, a.value, cm.channel, a.model_id,            (SELECT model_image FROM configured_models WHERE id = (select value from sim_states where param = 'model_id')) as main_image,  (SELECT name FROM configured_models WHERE id =                    (SELECT parent_id FROM configured_models WHERE id =                            (SELECT parent_id FROM configured_models WHERE id =                                (select value from sim_states where param = 'model_id')))) as model_type FROM configured_models cm JOIN attribs a ON a.configured_model_id = cm.id WHERE (cm.lft BETWEEN (select lft from configured_models where id =                    (select value from sim_states where param = 'model_id')) AND (select rght from configured_models where id = (select value from sim_states where param = 'model_id')) ) AND cm.ref_component_id NOT null AND cm.ref_component_id != '' AND a.title IN ('Image','Label','class','FlEqPinionGearTeeth') AND a.model_id = (select value from sim_states where param = 'model_id') AND a.applied = 'true' ORDER BY cm.id ASC";
-                weldetro.json.query query2 = instance1.ExecuteQuery(query1);
+                weldetro.json.query query2 = applicationManager.ExecuteQuery(query1);
                 // Stays -1 when no row matches the selectable's componentConfigId, and -1 is then
                 // written to selected_row and used in the follow-up lookup.
-                int num1 = -1;
+                int componentRefId = -1;
                 foreach (rows row in query2.rows)
                 {
                   int fieldValueAsInt = Util.GetFieldValueAsInt(row, "ref_model_row_id");
                   if (fieldValueAsInt == selectable.componentConfigId)
-                    num1 = Util.GetFieldValueAsInt(row, "id");
+                    componentRefId = Util.GetFieldValueAsInt(row, "id");
                 }
-                this.selectedComponentRefId = num1;
-                string query3 = "UPDATE sim_states SET value='" + num1.ToString() + "' where param='selected_row'";
-                instance1.ExecuteQuery(query3);
-                string query4 = "SELECT id, name, config_type FROM configured_models WHERE id = " + num1.ToString();
-                weldetro.json.query query5 = instance1.ExecuteQuery(query4);
+                this.selectedComponentRefId = componentRefId;
+                string query3 = "UPDATE sim_states SET value='" + componentRefId.ToString() + "' where param='selected_row'";
+                applicationManager.ExecuteQuery(query3);
+                string query4 = "SELECT id, name, config_type FROM configured_models WHERE id = " + componentRefId.ToString();
+                weldetro.json.query query5 = applicationManager.ExecuteQuery(query4);
                 foreach (rows row in query5.rows)
                 {
                   string fieldValue = Util.GetFieldValue(row, "config_type");
-                  instance1.modelComponentConfigType = fieldValue;
+                  applicationManager.modelComponentConfigType = fieldValue;
                 }
                 if (modelComponent != null)
                 {
                   modelComponent.SelectComponent();
-                  instance1.selectedComponents.Add(modelComponent);
+                  applicationManager.selectedComponents.Add(modelComponent);
                 }
                 else
                 {
@@ -617,25 +617,25 @@ namespace weldetro
                   this.m_SelectedGameObjects.Add(selectable.gameObject);
                 }
                 CameraManager.instance.viewIsDirty = true;
-                if (instance2)
+                if (uiManager)
                 {
-                  if (instance2.componentConfig)
+                  if (uiManager.componentConfig)
                   {
                     ModelComponentConfig configById = modelAvatar.GetConfigById(selectable.componentConfigId);
                     if (configById != null)
                     {
-                      instance2.selectedComponentConfig = selectable.componentConfigId;
-                      ComponentChange componentChange = instance2.componentChange;
+                      uiManager.selectedComponentConfig = selectable.componentConfigId;
+                      ComponentChange componentChange = uiManager.componentChange;
                       ModelComponent.EModelComponentType componentType = configById.componentType;
-                      instance2.selectedComponentType = componentType;
+                      uiManager.selectedComponentType = componentType;
                       componentChange.componentType = componentType;
                     }
-                    instance2.componentConfig.dialog.Show();
+                    uiManager.componentConfig.dialog.Show();
                   }
-                  if (instance2.componentChange)
-                    instance2.componentChange.dialog.Hide();
-                  if (instance2.componentSelector)
-                    instance2.componentSelector.dialog.Hide();
+                  if (uiManager.componentChange)
+                    uiManager.componentChange.dialog.Hide();
+                  if (uiManager.componentSelector)
+                    uiManager.componentSelector.dialog.Hide();
                 }
               }
               catch (System.Exception ex)
@@ -657,17 +657,17 @@ namespace weldetro
               // A componentConfigId of -1 marks a selectable without a config row, and it is
               // reported through the by-name event instead.
               if (selectable.componentConfigId != -1)
-                instance1.SendPluginEvent("componentSelectedById", pluginEvent);
+                applicationManager.SendPluginEvent("componentSelectedById", pluginEvent);
               else
-                instance1.SendPluginEvent("componentSelected", pluginEvent);
+                applicationManager.SendPluginEvent("componentSelected", pluginEvent);
             }
           }
         }
-        // Runs even when no model or avatar is loaded; instance2 is dereferenced here without a
+        // Runs even when no model or avatar is loaded; uiManager is dereferenced here without a
         // null check, so a missing UIManager is only caught by the outer handler.
         this.GetComponentConfigType();
-        if (instance2.componentConfig)
-          instance2.componentConfig.UpdateActivePanel();
+        if (uiManager.componentConfig)
+          uiManager.componentConfig.UpdateActivePanel();
       }
       catch (System.Exception ex)
       {
@@ -680,16 +680,16 @@ namespace weldetro
       try
       {
         UnityEngine.Debug.Log("ApplicationManager.SelectComponent start.");
-        ApplicationManager instance1 = ApplicationManager.instance;
-        UIManager instance2 = UIManager.instance;
+        ApplicationManager applicationManager = ApplicationManager.instance;
+        UIManager uiManager = UIManager.instance;
         // modelComponent is dereferenced before any null check, so a null argument ends in the
         // outer catch; the later null check covers nothing.
         Selectable selectable = modelComponent.GetSelectable();
         if (!selectable)
           UnityEngine.Debug.LogError("Selectable null");
-        if (instance1 != null)
+        if (applicationManager != null)
         {
-          ModelController modelController = instance1.modelController;
+          ModelController modelController = applicationManager.modelController;
           if (modelController != null)
           {
             Model modelAvatar = modelController.modelAvatar;
@@ -698,73 +698,73 @@ namespace weldetro
               try
               {
                 this.DeselectComponent();
-                instance1.selectedComponents.Clear();
+                applicationManager.selectedComponents.Clear();
                 if (modelComponent != null)
                 {
                   modelComponent.SelectComponent();
-                  instance1.selectedComponents.Add(modelComponent);
+                  applicationManager.selectedComponents.Add(modelComponent);
                 }
                 // Same subtree query as the Selectable overload; the match below also requires a
                 // live selectable, because a missing one is only logged, not treated as a failure.
                 string query1 = "SELECT cm.id, cm.config_type, cm.ref_model_row_id, cm.scenenode, cm.ref_component_id, a.title, a.value, cm.channel, a.model_id,            (SELECT model_image FROM configured_models WHERE id = (select value from sim_states where param = 'model_id')) as main_image,  (SELECT name FROM configured_models WHERE id =                    (SELECT parent_id FROM configured_models WHERE id =                            (SELECT parent_id FROM configured_models WHERE id =                                (select value from sim_states where param = 'model_id')))) as model_type FROM configured_models cm JOIN attribs a ON a.configured_model_id = cm.id WHERE (cm.lft BETWEEN (select lft from configured_models where id =                    (select value from sim_states where param = 'model_id')) AND (select rght from configured_models where id = (select value from sim_states where param = 'model_id')) ) AND cm.ref_component_id NOT null AND cm.ref_component_id != '' AND a.title IN ('Image','Label','class','FlEqPinionGearTeeth') AND a.model_id = (select value from sim_states where param = 'model_id') AND a.applied = 'true' ORDER BY cm.id ASC";
-                weldetro.json.query query2 = instance1.ExecuteQuery(query1);
-                int num2 = -1;
+                weldetro.json.query query2 = applicationManager.ExecuteQuery(query1);
+                int componentRefId = -1;
                 foreach (rows row in query2.rows)
                 {
                   int fieldValueAsInt = Util.GetFieldValueAsInt(row, "ref_model_row_id");
                   if (selectable && fieldValueAsInt == selectable.componentConfigId)
-                    num2 = Util.GetFieldValueAsInt(row, "id");
+                    componentRefId = Util.GetFieldValueAsInt(row, "id");
                 }
                 // When nothing matches, the previously selected ref id is written back, so
                 // selected_row keeps its last value instead of becoming -1.
-                if (num2 != -1)
+                if (componentRefId != -1)
                 {
-                  this.selectedComponentRefId = num2;
-                  string query3 = "UPDATE sim_states SET value='" + num2.ToString() + "' where param='selected_row'";
-                  instance1.ExecuteQuery(query3);
+                  this.selectedComponentRefId = componentRefId;
+                  string query3 = "UPDATE sim_states SET value='" + componentRefId.ToString() + "' where param='selected_row'";
+                  applicationManager.ExecuteQuery(query3);
                 }
                 else
                 {
                   string query4 = "UPDATE sim_states SET value='" + this.selectedComponentRefId.ToString() + "' where param='selected_row'";
-                  instance1.ExecuteQuery(query4);
-                  num2 = this.selectedComponentRefId;
+                  applicationManager.ExecuteQuery(query4);
+                  componentRefId = this.selectedComponentRefId;
                 }
-                string query5 = "SELECT id, name, config_type FROM configured_models WHERE id = " + num2.ToString();
-                weldetro.json.query query6 = instance1.ExecuteQuery(query5);
+                string query5 = "SELECT id, name, config_type FROM configured_models WHERE id = " + componentRefId.ToString();
+                weldetro.json.query query6 = applicationManager.ExecuteQuery(query5);
                 foreach (rows row in query6.rows)
                 {
                   string fieldValue = Util.GetFieldValue(row, "config_type");
-                  instance1.modelComponentConfigType = fieldValue;
+                  applicationManager.modelComponentConfigType = fieldValue;
                 }
                 CameraManager.instance.viewIsDirty = true;
-                if (instance2)
+                if (uiManager)
                 {
                   UnityEngine.Debug.Log("ApplicationManager.SelectComponent setup ui.");
-                  if (instance2.componentConfig)
+                  if (uiManager.componentConfig)
                   {
                     if (selectable)
                     {
                       ModelComponentConfig configById = modelAvatar.GetConfigById(selectable.componentConfigId);
                       if (configById != null)
                       {
-                        instance2.selectedComponentConfig = selectable.componentConfigId;
-                        ComponentChange componentChange = instance2.componentChange;
+                        uiManager.selectedComponentConfig = selectable.componentConfigId;
+                        ComponentChange componentChange = uiManager.componentChange;
                         ModelComponent.EModelComponentType componentType = configById.componentType;
-                        instance2.selectedComponentType = componentType;
+                        uiManager.selectedComponentType = componentType;
                         componentChange.componentType = componentType;
                       }
                     }
-                    instance2.componentConfig.dialog.Show();
+                    uiManager.componentConfig.dialog.Show();
                   }
-                  if (instance2.componentChange)
+                  if (uiManager.componentChange)
                   {
-                    UnityDialog component = instance2.componentChange.GetComponent<UnityDialog>();
+                    UnityDialog component = uiManager.componentChange.GetComponent<UnityDialog>();
                     if (component)
                       component.Hide();
                   }
-                  if (instance2.componentSelector)
+                  if (uiManager.componentSelector)
                   {
-                    UnityDialog component = instance2.componentSelector.GetComponent<UnityDialog>();
+                    UnityDialog component = uiManager.componentSelector.GetComponent<UnityDialog>();
                     if (component)
                       component.Hide();
                   }
@@ -788,14 +788,14 @@ namespace weldetro
                 string json = JsonUtility.ToJson(data);
                 PluginEvent pluginEvent = new PluginEvent();
                 pluginEvent.arg1 = json;
-                instance1.SendPluginEvent("componentSelectedById", pluginEvent);
+                applicationManager.SendPluginEvent("componentSelectedById", pluginEvent);
               }
             }
           }
         }
         this.GetComponentConfigType();
-        if (instance2.componentConfig)
-          instance2.componentConfig.UpdateActivePanel();
+        if (uiManager.componentConfig)
+          uiManager.componentConfig.UpdateActivePanel();
         UnityEngine.Debug.Log("ApplicationManager.SelectComponent end.");
       }
       catch (System.Exception ex)
@@ -860,10 +860,10 @@ namespace weldetro
         // selection goes back to picking a part.
         if (!instance.componentSelector)
           return;
-        UnityDialog component1 = instance.componentSelector.GetComponent<UnityDialog>();
-        if (!component1)
+        UnityDialog selectorDialog = instance.componentSelector.GetComponent<UnityDialog>();
+        if (!selectorDialog)
           return;
-        component1.Show();
+        selectorDialog.Show();
       }
       catch (System.Exception ex)
       {
