@@ -63,8 +63,8 @@ namespace weldetro
             {
                 vector = component.sizeDelta;
             }
-            SceneryManager instance2 = SceneryManager.instance;
-            if (!instance2)
+            SceneryManager sceneryManager = SceneryManager.instance;
+            if (!sceneryManager)
             {
                 return;
             }
@@ -123,33 +123,33 @@ namespace weldetro
                     // The item is parented with worldPositionStays false so that it keeps its
                     // prefab layout inside the scroll content.
                     gameObject.transform.SetParent(m_ScrollContent.transform, false);
-                    ModelIcon component2 = gameObject.GetComponent<ModelIcon>();
-                    if (component2)
+                    ModelIcon modelIcon = gameObject.GetComponent<ModelIcon>();
+                    if (modelIcon)
                     {
-                        component2.isModelHanger = false;
-                        component2.SetModelSetup(modelSetup);
-                        component2.SetModelName(empty);
-                        component2.configModelId = modelId;
+                        modelIcon.isModelHanger = false;
+                        modelIcon.SetModelSetup(modelSetup);
+                        modelIcon.SetModelName(empty);
+                        modelIcon.configModelId = modelId;
                     }
-                    RectTransform component3 = gameObject.GetComponent<RectTransform>();
-                    if (component3)
+                    RectTransform itemRect = gameObject.GetComponent<RectTransform>();
+                    if (itemRect)
                     {
-                        component3.transform.SetParent(m_ScrollContent.transform, false);
+                        itemRect.transform.SetParent(m_ScrollContent.transform, false);
                     }
                 }
                 num++;
             }
             if (m_ScrollContent)
             {
-                RectTransform component4 = m_ScrollContent.GetComponent<RectTransform>();
-                if (component4)
+                RectTransform contentRect = m_ScrollContent.GetComponent<RectTransform>();
+                if (contentRect)
                 {
-                    Vector2 sizeDelta = component4.sizeDelta;
+                    Vector2 sizeDelta = contentRect.sizeDelta;
                     // The content height is rows times (item height + 40), with one extra row. The
                     // division is in float, so with 5 per row, 7 items give (1.4 + 1) * (h + 40)
                     // rather than a whole number of rows.
                     sizeDelta.y = (float)((float)num / (float)m_numItemsWidth + 1f) * (vector.y + 40f);
-                    component4.sizeDelta = sizeDelta;
+                    contentRect.sizeDelta = sizeDelta;
                 }
             }
         }
@@ -334,10 +334,10 @@ namespace weldetro
             {
                 ApplicationManager instance = ApplicationManager.instance;
                 string startDirectory = instance.pathData.mydocumentsPath + "/Exports/";
-                UIStateManager instance2 = UIStateManager.instance;
-                if (instance2)
+                UIStateManager uiStateManager = UIStateManager.instance;
+                if (uiStateManager)
                 {
-                    instance2.ShowFileOpenDialog(startDirectory, "*.mxp");
+                    uiStateManager.ShowFileOpenDialog(startDirectory, "*.mxp");
                 }
             }
             catch (Exception ex)
@@ -384,15 +384,15 @@ namespace weldetro
                 // no event is sent.
                 this.dialog.Hide();
                 instance.ShowLoadingScreen();
-                ApplicationManager instance2 = ApplicationManager.instance;
-                if (instance2)
+                ApplicationManager applicationManager = ApplicationManager.instance;
+                if (applicationManager)
                 {
-                    ModelSetupData selectedModelData = instance2.selectedModelData;
+                    ModelSetupData selectedModelData = applicationManager.selectedModelData;
                     if (selectedModelData)
                     {
                         PluginEvent pluginEvent = new PluginEvent();
-                        pluginEvent.arg1 = instance2.selectedModelId.ToString();
-                        instance2.SendPluginEvent("selectModel", pluginEvent);
+                        pluginEvent.arg1 = applicationManager.selectedModelId.ToString();
+                        applicationManager.SendPluginEvent("selectModel", pluginEvent);
                     }
                 }
             }
