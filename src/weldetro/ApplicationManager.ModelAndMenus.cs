@@ -209,17 +209,11 @@ namespace weldetro
     {
       try
       {
-        Vector2I screenSize = this.screenSize;
-        int x1 = screenSize.x;
-        int width = Screen.width;
         // Returns early only when both width and height are unchanged; a change in either one
         // rebuilds everything below.
-        if (x1 == width)
+        if (this.screenSize.x == Screen.width)
         {
-          screenSize = this.screenSize;
-          int y1 = screenSize.y;
-          int height = Screen.height;
-          if (y1 == height)
+          if (this.screenSize.y == Screen.height)
             return;
         }
         this.screenSize = new Vector2I(Screen.width, Screen.height);
@@ -244,14 +238,8 @@ namespace weldetro
         if (objectOfType)
           objectOfType.UpdateScreenSize();
         PluginEvent pluginEvent = new PluginEvent();
-        PluginEvent pluginEvent1 = pluginEvent;
-        screenSize = this.screenSize;
-        string str1 = screenSize.x.ToString();
-        pluginEvent1.arg1 = str1;
-        PluginEvent pluginEvent2 = pluginEvent;
-        screenSize = this.screenSize;
-        string str2 = screenSize.y.ToString();
-        pluginEvent2.arg2 = str2;
+        pluginEvent.arg1 = this.screenSize.x.ToString();
+        pluginEvent.arg2 = this.screenSize.y.ToString();
         // The plugin gets width in arg1 and height in arg2 as decimal strings, for example "1920"
         // and "1080".
         this.SendPluginEvent("setResolution", pluginEvent);
