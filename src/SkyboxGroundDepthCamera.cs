@@ -17,7 +17,7 @@ public class SkyboxGroundDepthCamera : MonoBehaviour
     {
 		Camera component = base.gameObject.GetComponent<Camera>();
 		// Does nothing when no Camera sits on the same object.
-		if ((bool)component)
+		if (component)
 		{
 			component.SetReplacementShader(EffectShader, "RenderType");
 		}

@@ -19,7 +19,7 @@ namespace weldetro {
         {
             SettingsManager instance = SettingsManager.instance;
             WeldetroSoundEmitter weldetroSoundEmitter = this.GetComponent<WeldetroSoundEmitter>();
-            if ((bool)weldetroSoundEmitter)
+            if (weldetroSoundEmitter)
             {
                 weldetroSoundEmitter.volume = instance.ambientVolume;
             }

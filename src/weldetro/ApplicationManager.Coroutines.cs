@@ -22,7 +22,7 @@ namespace weldetro
             yield return null;
 
             ModelController controller = modelController;
-            if ((bool)controller)
+            if (controller)
             {
                 // Deactivating the model before the network and chat go down stops it from
                 // updating against services that are about to disappear.
@@ -32,7 +32,7 @@ namespace weldetro
             yield return null;
 
             PhotonChatUI.Chat chat = PhotonChatUI.Chat.Instance;
-            if ((bool)chat)
+            if (chat)
             {
                 chat.Disconnect();
             }
@@ -42,7 +42,7 @@ namespace weldetro
             yield return new WaitForSeconds(3f);
 
             MultiplayerConnector connector = MultiplayerConnector.instance;
-            if ((bool)connector && connector.IsConnected())
+            if (connector && connector.IsConnected())
             {
                 connector.Disconnect();
                 // The wait is capped at 30 seconds, so shutdown goes on even if the disconnect is
@@ -62,7 +62,7 @@ namespace weldetro
             GC.Collect();
             isQuit = true;
             Debug.Log("Destroying pluginManager");
-            if (m_EnableDLL && (bool)pluginManager)
+            if (m_EnableDLL && pluginManager)
             {
                 pluginManager.Destroy();
             }
@@ -71,7 +71,7 @@ namespace weldetro
 
             GC.Collect();
             Debug.Log("Destroying model controller");
-            if ((bool)modelController)
+            if (modelController)
             {
                 // The field is cleared after destroying, so later steps and the truthiness check
                 // at the end of the scene sweep do not touch the destroyed object.
@@ -98,7 +98,7 @@ namespace weldetro
 
             Debug.Log("Destroying tx");
             Transmitter transmitter = Transmitter.instance;
-            if ((bool)transmitter)
+            if (transmitter)
             {
                 Util.Destroy(transmitter.gameObject);
             }
@@ -108,7 +108,7 @@ namespace weldetro
             GC.Collect();
             Debug.Log("Destroying training manager");
             TrainingManager trainingManager = TrainingManager.instance;
-            if ((bool)trainingManager)
+            if (trainingManager)
             {
                 Util.Destroy(trainingManager.gameObject);
             }
@@ -118,7 +118,7 @@ namespace weldetro
             GC.Collect();
             Debug.Log("Destroying input manager");
             WeldetroInputManager inputManager = WeldetroInputManager.instance;
-            if ((bool)inputManager)
+            if (inputManager)
             {
                 Util.Destroy(inputManager.gameObject);
             }
@@ -128,7 +128,7 @@ namespace weldetro
             GC.Collect();
             Debug.Log("Destroying ui state manager");
             UIStateManager uiStateManager = UIStateManager.instance;
-            if ((bool)uiStateManager)
+            if (uiStateManager)
             {
                 Util.Destroy(uiStateManager.gameObject);
             }
@@ -138,7 +138,7 @@ namespace weldetro
             GC.Collect();
             Debug.Log("Destroying ui manager");
             UIManager uiManager = UIManager.instance;
-            if ((bool)uiManager)
+            if (uiManager)
             {
                 // Dialogs are closed before the UI hierarchy is torn down, with a frame between
                 // each stage.
@@ -176,7 +176,7 @@ namespace weldetro
             WeldetroSoundManager soundManager = WeldetroSoundManager.instance;
             // The mp3 player and bank loader are destroyed and their fields cleared before the
             // sound manager itself, which is destroyed only after the runtime manager.
-            if ((bool)soundManager && (bool)soundManager.mp3Player)
+            if (soundManager && soundManager.mp3Player)
             {
                 Util.Destroy(soundManager.mp3Player.gameObject);
                 soundManager.mp3Player = null;
@@ -184,7 +184,7 @@ namespace weldetro
 
             yield return null;
 
-            if ((bool)soundManager && (bool)soundManager.bankLoader)
+            if (soundManager && soundManager.bankLoader)
             {
                 Util.Destroy(soundManager.bankLoader.gameObject);
                 soundManager.bankLoader = null;
@@ -193,14 +193,14 @@ namespace weldetro
             yield return null;
 
             WeldetroRuntimeManager runtimeManager = WeldetroRuntimeManager.Instance;
-            if ((bool)runtimeManager)
+            if (runtimeManager)
             {
                 Util.Destroy(runtimeManager.gameObject);
             }
 
             yield return null;
 
-            if ((bool)soundManager)
+            if (soundManager)
             {
                 Util.Destroy(soundManager.gameObject);
                 soundManager = null;
@@ -211,7 +211,7 @@ namespace weldetro
             GC.Collect();
             Debug.Log("Destroying camera manager");
             CameraManager cameraManager = CameraManager.instance;
-            if ((bool)cameraManager)
+            if (cameraManager)
             {
                 Util.Destroy(cameraManager.gameObject);
             }
@@ -304,7 +304,7 @@ namespace weldetro
             if (isRaceMode)
             {
                 RaceManager raceManager = RaceManager.instance;
-                if ((bool)raceManager)
+                if (raceManager)
                 {
                     // Race mode waits until the race manager is ready or 30 seconds of level time
                     // have passed, polling once a second.
@@ -417,7 +417,7 @@ namespace weldetro
             SetupPlugin(false, -1);
             ApplicationManager manager = instance;
             PluginEvent pluginEvent = new PluginEvent();
-            if ((bool)manager)
+            if (manager)
             {
                 manager.SendPluginEvent("goToWorkbench", pluginEvent);
             }
@@ -470,7 +470,7 @@ namespace weldetro
                 uiStateManager.ShowLoadingDialog();
                 yield return new WaitForSeconds(1f);
 
-                if ((bool)manager)
+                if (manager)
                 {
                     PluginEvent value = new PluginEvent();
                     manager.SendPluginEvent("goToScene", value);

@@ -94,12 +94,12 @@ namespace weldetro {
 				FileBrowserDialog.submitClicked += ClickFileDialogSubmit;
 				FileBrowserDialog.cancelClicked += ClickFileDialogCancel;
 
-				if ((bool)m_Tab) {
+				if (m_Tab) {
 					m_Tab.panelActivated += OnPanelActivated;
 				}
 				
 				RectTransform rt = m_Content.GetComponent<RectTransform> ();
-				if ((bool)rt) {
+				if (rt) {
 					rt.anchoredPosition = Vector2.zero;
 				}
 			}
@@ -154,7 +154,7 @@ namespace weldetro {
 					// Only children carrying an InputAssignItem become entries; any other child
 					// under the input configuration is skipped.
 					InputAssignItem cai = child.GetComponent<InputAssignItem>();
-					if ((bool)cai) {
+					if (cai) {
 						// Settings are applied and the item set up again before its fields are
 						// read, so the saved entry matches what the item shows.
 						cai.ApplySettings();
@@ -207,7 +207,7 @@ namespace weldetro {
 			List<GameObject> gos = Util.GetAllChildren(go);
 			foreach (GameObject child in gos) {
 				InputAssignItem cai = child.GetComponent<InputAssignItem>();
-				if ((bool)cai) {
+				if (cai) {
 					// Setup runs before the model type is read, so the lookup uses the item's
 					// current type.
 					cai.Setup();
@@ -232,7 +232,7 @@ namespace weldetro {
 			// none is left showing state from before the import.
 			foreach (GameObject child in gos) {
 				InputAssignItem cai = child.GetComponent<InputAssignItem>();
-				if ((bool)cai) {
+				if (cai) {
 					cai.Setup();
 				}
 			}
@@ -266,7 +266,7 @@ namespace weldetro {
 			}
 			
 			FileBrowserDialog dialog = uiMan.fileBrowser;
-			if ((bool)dialog) {
+			if (dialog) {
 				if (dialog.mode == FileBrowserDialog.Mode.Open) {
 					string json = System.IO.File.ReadAllText(filePath);
 					// Replaces the whole map with the file contents; Setup then reads its lookups
@@ -303,7 +303,7 @@ namespace weldetro {
 
 				// save dialog
 				UIStateManager uiStateManager = UIStateManager.instance;
-				if ((bool)uiStateManager) {
+				if (uiStateManager) {
 					m_AskedForFile = true;
 					uiStateManager.ShowFileSaveDialog(mydocumentsPath, "*.accurcmap");
 				}
@@ -320,7 +320,7 @@ namespace weldetro {
 
 				// load dialog
 				UIStateManager uiStateManager = UIStateManager.instance;
-				if ((bool)uiStateManager) {
+				if (uiStateManager) {
 					m_AskedForFile = true;
 					uiStateManager.ShowFileOpenDialog(mydocumentsPath, "*.accurcmap");
 				}
@@ -339,7 +339,7 @@ namespace weldetro {
 			
 			try {
 				ApplicationManager appMan = ApplicationManager.instance;
-				if ((bool)appMan) {
+				if (appMan) {
 				}
 				
 				string empty = "";
@@ -579,7 +579,7 @@ namespace weldetro {
 				GameObject go = (GameObject)Instantiate (m_FunctionPrefab);
 				// TransmitterFunction
 				TransmitterFunction cai = go.GetComponent<TransmitterFunction>();
-				if ((bool)cai) {
+				if (cai) {
 					cai.function = functions[idx];
 					cai.reference = functions[idx];
 				}
@@ -619,7 +619,7 @@ namespace weldetro {
 			}
 			
 			RectTransform rt = m_Content.GetComponent<RectTransform>();
-			if ((bool)rt) {
+			if (rt) {
 				// Height is 250 per row, so five heli rows give a content height of 1250.
 				rt.sizeDelta = new Vector2(0, 250 * idx);
 			}

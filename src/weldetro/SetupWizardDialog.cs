@@ -59,9 +59,9 @@ namespace weldetro
             {
                 ApplicationManager appManager = ApplicationManager.instance;
                 DatabaseManager databaseManager = DatabaseManager.instance;
-                if ((bool)appManager)
+                if (appManager)
                 {
-                    if ((bool)m_LanguageDropDown)
+                    if (m_LanguageDropDown)
                     {
                         string query = "select * from languages";
                         weldetro.json.query result = appManager.ExecuteQuery(query);
@@ -107,7 +107,7 @@ namespace weldetro
                         }
                     }
 
-                    if ((bool)m_FlybarlessSettingDropDown)
+                    if (m_FlybarlessSettingDropDown)
                     {
                         {
                             m_FlybarlessSettingDropDown.options.Clear();
@@ -123,7 +123,7 @@ namespace weldetro
                             m_FlybarlessSettingDropDown.value = index;
                         }
                     }
-                    if ((bool)m_TxMakeDropDown)
+                    if (m_TxMakeDropDown)
                     {
                         {
                             m_TxMakeDropDown.options.Clear();
@@ -140,7 +140,7 @@ namespace weldetro
                             m_TxMakeDropDown.value = index;
                         }
                     }
-                    if ((bool)m_TxModeDropDown)
+                    if (m_TxModeDropDown)
                     {
                         {
                             m_TxModeDropDown.options.Clear();
@@ -155,7 +155,7 @@ namespace weldetro
                             m_TxModeDropDown.value = index;
                         }
                     }
-                    if ((bool)m_AdapterDropDown)
+                    if (m_AdapterDropDown)
                     {
                         {
                             m_AdapterDropDown.options.Clear();
@@ -186,7 +186,7 @@ namespace weldetro
                             // how ClickFinish writes them.
                             setup_wizard_data data = JsonUtility.FromJson<setup_wizard_data>(json);
 
-                            if ((bool)m_FlybarlessSettingDropDown)
+                            if (m_FlybarlessSettingDropDown)
                             {
                                 // appManager is used here without the null check above, so a
                                 // missing ApplicationManager throws and drops to the catch.
@@ -202,7 +202,7 @@ namespace weldetro
                                 }
                             }
 
-                            if ((bool)m_TxMakeDropDown)
+                            if (m_TxMakeDropDown)
                             {
                                 {
                                     List<string> opts = appManager.GetTxMakes();
@@ -219,7 +219,7 @@ namespace weldetro
                                 }
                             }
 
-                            if ((bool)m_TxModeDropDown)
+                            if (m_TxModeDropDown)
                             {
                                 for (int i = 0; i < appManager.txModeOptions.Length; ++i)
                                 {
@@ -233,7 +233,7 @@ namespace weldetro
                                 }
                             }
 
-                            if ((bool)m_AdapterDropDown)
+                            if (m_AdapterDropDown)
                             {
                                 for (int i = 0; i < appManager.adapterModeOptions.Length; ++i)
                                 {
@@ -251,7 +251,7 @@ namespace weldetro
                         // This runs after the PlayerPrefs restore and whether or not saved data
                         // exists, so a txmake row in the database settings wins over the wizard's
                         // saved choice.
-                        if ((bool)m_TxMakeDropDown)
+                        if (m_TxMakeDropDown)
                         {
                             List<string> opts = appManager.GetTxMakes();
 
@@ -277,7 +277,7 @@ namespace weldetro
 
                         // As with txmake, the database adapter_mode setting overrides the restored
                         // adapter choice.
-                        if ((bool)m_AdapterDropDown)
+                        if (m_AdapterDropDown)
                         {
                             string amQuery = "SELECT value FROM settings WHERE param = 'adapter_mode'";
                             weldetro.json.query adapterQuery = appManager.ExecuteQuery(amQuery);
@@ -318,7 +318,7 @@ namespace weldetro
         {
             ApplicationManager appManager = ApplicationManager.instance;
             DatabaseManager databaseManager = DatabaseManager.instance;
-            if ((bool)m_DevicesDropDown)
+            if (m_DevicesDropDown)
             {
                 try
                 {
@@ -421,7 +421,7 @@ namespace weldetro
                 // m_LanguageOptions having the same order and count as the options.
                 LanguageOption lo = m_LanguageOptions[m_LanguageDropDown.value];
                 UIManager uIManager = UIManager.instance;
-                if ((bool)uIManager)
+                if (uIManager)
                 {
                     if (lo != null)
                     {
@@ -498,7 +498,7 @@ namespace weldetro
                 if (!string.IsNullOrEmpty(languageCode))
                 {
                     UIManager uIManager = UIManager.instance;
-                    if ((bool)uIManager)
+                    if (uIManager)
                     {
                         uIManager.languageTextSetter.setLanguage(languageCode);
                     }
@@ -527,7 +527,7 @@ namespace weldetro
 
                 string mode = string.Empty;
                 string idx = string.Empty;
-                if ((bool)m_FlybarlessSettingDropDown)
+                if (m_FlybarlessSettingDropDown)
                 {
                     // The stored mode is 1-based: dropdown index 0 becomes "1", which selects the
                     // VBarSportMode preset below.
@@ -634,7 +634,7 @@ namespace weldetro
 
                 try
                 {
-                    if ((bool)m_LanguageDropDown)
+                    if (m_LanguageDropDown)
                     {
                         LanguageOption lo = m_LanguageOptions[m_LanguageDropDown.value];
 
@@ -644,7 +644,7 @@ namespace weldetro
                         databaseManager.SetSetting("language", eventData.languageCode);
                     }
 
-                    if ((bool)m_FlybarlessSettingDropDown)
+                    if (m_FlybarlessSettingDropDown)
                     {
                         eventData.flybarlessSetting = appManager.flybarlessOptions[m_FlybarlessSettingDropDown.value];
                         // The default response mode is stored 1-based, the same as in
@@ -652,7 +652,7 @@ namespace weldetro
                         databaseManager.SetSettingAsInt("defaultresponsemode", m_FlybarlessSettingDropDown.value + 1);
                     }
 
-                    if ((bool)m_TxMakeDropDown)
+                    if (m_TxMakeDropDown)
                     {
                         List<string> opts = appManager.GetTxMakes();
                         string txMake = opts[m_TxMakeDropDown.value];
@@ -660,19 +660,19 @@ namespace weldetro
                         databaseManager.SetSetting("txmake", txMake);
                     }
 
-                    if ((bool)m_TxModeDropDown)
+                    if (m_TxModeDropDown)
                     {
                         eventData.txMode = appManager.txModeOptions[m_TxModeDropDown.value].value;
                     }
 
-                    if ((bool)m_AdapterDropDown)
+                    if (m_AdapterDropDown)
                     {
                         eventData.adapter = appManager.adapterModeOptions[m_AdapterDropDown.value].value;
                         appManager.inputMode = eventData.adapter;
                         databaseManager.SetSetting("adapter_mode", eventData.adapter);
                     }
 
-                    if ((bool)m_DevicesDropDown)
+                    if (m_DevicesDropDown)
                     {
                         string selectedDevice = m_DevicesDropDown.options[m_DevicesDropDown.value].text;
                         databaseManager.SetSetting("selectedJoystick", selectedDevice);
@@ -738,34 +738,34 @@ namespace weldetro
             {
                 base.MakePageActive();
                 ApplicationManager appManager = ApplicationManager.instance;
-                if ((bool)m_LanguageDropDown)
+                if (m_LanguageDropDown)
                 {
                     m_LanguageDropDown.RefreshShownValue();
                 }
-                if ((bool)m_FlybarlessSettingDropDown)
+                if (m_FlybarlessSettingDropDown)
                 {
                     m_FlybarlessSettingDropDown.RefreshShownValue();
                 }
-                if ((bool)m_TxMakeDropDown)
+                if (m_TxMakeDropDown)
                 {
                     m_TxMakeDropDown.RefreshShownValue();
                 }
-                if ((bool)m_TxModeDropDown)
+                if (m_TxModeDropDown)
                 {
                     m_TxModeDropDown.RefreshShownValue();
                 }
-                if ((bool)m_AdapterDropDown)
+                if (m_AdapterDropDown)
                 {
                     m_AdapterDropDown.RefreshShownValue();
                 }
-                if ((bool)m_DevicesDropDown)
+                if (m_DevicesDropDown)
                 {
                     m_DevicesDropDown.RefreshShownValue();
                 }
 
                 // when the page is made active we want to setup the tx/adapter drop downs based upon the detected controller
 
-                if ((bool)m_TxMakeDropDown)
+                if (m_TxMakeDropDown)
                 {
                     List<string> opts = appManager.GetTxMakes();
                     // The make is read from the stored option list by index, so this relies on the

@@ -59,7 +59,7 @@ namespace weldetro
         {
             base.Update();
             ApplicationManager appManager = ApplicationManager.instance;
-            if((bool)appManager)
+            if(appManager)
             {
                 WeldetroTypes.ApplicationState appState = appManager.applicationState;
                 if (appState == WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT ||
@@ -69,7 +69,7 @@ namespace weldetro
                     // TrainingManager.instance is used without a null check, unlike appManager.
                     if(tm.isTrainingMode)
                     {
-                        if((bool)m_LeaveTrainingButton)
+                        if(m_LeaveTrainingButton)
                         {
                             // SetActive is only called on a change, which avoids toggling the
                             // object every frame.
@@ -81,7 +81,7 @@ namespace weldetro
                     }
                     else
                     {
-                        if ((bool)m_LeaveTrainingButton)
+                        if (m_LeaveTrainingButton)
                         {
                             if (m_LeaveTrainingButton.activeInHierarchy)
                             {
@@ -89,18 +89,18 @@ namespace weldetro
                             }
                         }
                     }
-                    if ((bool)m_ResumeButton)
+                    if (m_ResumeButton)
                     {
                         m_ResumeButton.SetActive(true);
                     }
                 }
                 else
                 {
-                    if ((bool)m_ResumeButton)
+                    if (m_ResumeButton)
                     {
                         m_ResumeButton.SetActive(false);
                     }
-                    if ((bool)m_LeaveTrainingButton)
+                    if (m_LeaveTrainingButton)
                     {
                         m_LeaveTrainingButton.SetActive(false);
                     }

@@ -134,7 +134,7 @@ namespace weldetro
 					if (m_IsLoading)
 					{
 						UIManager uIManager = UIManager.instance;
-						if ((bool)uIManager)
+						if (uIManager)
 						{
 							uIManager.loadingScreen.Show();
 						}
