@@ -34,7 +34,7 @@ public class ContrastSaturationBrightness : MonoBehaviour
 		if(!curMaterial && curShader != null && curShader.isSupported)
 		{
 			// HideAndDontSave keeps the material out of the hierarchy and scene saves, so it must
-			// be destroyed explicitly, as OnDisable and OnDestroy do.
+			// be destroyed explicitly, as OnDisable and OnDestroy do. OnEnable builds it again.
 			curMaterial = new Material(curShader);
 			curMaterial.hideFlags = HideFlags.HideAndDontSave;
 		}
