@@ -163,7 +163,8 @@ namespace weldetro
                     {
                         targetPosition = modelController.transform.position;
 
-                        // Exponential follow; a speed × step above 1 would overshoot the model.
+                        // Exponential follow; speed × step is capped at 1 so it cannot overshoot
+                        // the model.
                         m_TargetPosition += (targetPosition - m_TargetPosition) * Mathf.Clamp01(m_FollowSpeed * smoothDeltaTime);
 
                         if (FBMath.IsFinite(m_TargetPosition))
