@@ -160,7 +160,8 @@ namespace weldetro
                         vec2 = modelController.transform.position;
 
                         // An exponential follow: with speed 10 and a step of 0.02 the target
-                        // closes 20% of the gap each frame; speed × step is capped at 1 so it cannot overshoot.
+                        // closes 20% of the gap each frame; speed × step is capped at 1 so it
+                        // cannot overshoot.
                         m_TargetPosition += (vec2 - m_TargetPosition) * Mathf.Clamp(m_FollowSpeed * smoothDeltaTime, 0.0f, 1.0f);
                     }
 
