@@ -78,8 +78,8 @@ namespace weldetro
         }
 
         /// <summary>
-        /// Loads the row's file into the player dialog, then records the selection in the player's
-        /// folder or track index.
+        /// Loads a track row's file into the player dialog, then records the selection in the
+        /// player's folder or track index.
         /// </summary>
         public void OnClick()
         {
