@@ -121,8 +121,8 @@ namespace weldetro
 
        
 		/// <summary>
-		/// The label is rewritten every frame from m_AiDifficulty. Changes made anywhere therefore
-		/// show without an explicit refresh.
+		/// UpdateUIElements runs and the label is rewritten from m_AiDifficulty every frame. Changes
+		/// made anywhere therefore show without an explicit refresh.
 		/// </summary>
 		void Update ()
 		{
