@@ -254,9 +254,9 @@ namespace weldetro
                 if (m_PitchGaugeScreenObject != null)
                 {
                     var children2 = Util.GetChildren(m_PitchGaugeScreenObject);
-                    // TextMesh children already under the screen are destroyed before the text
-                    // object is made or reused. Destroy is deferred to the end of the frame, so
-                    // these objects still exist during the rest of this method.
+                    // TextMesh children already under the screen, other than the text object, are
+                    // destroyed before it is made or reused. Destroy is deferred to the end of the
+                    // frame, so these objects still exist during the rest of this method.
                     foreach (var child in children2)
                     {
                         var text = child.GetComponent(typeof(TextMesh)) as TextMesh;
