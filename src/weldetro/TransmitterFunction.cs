@@ -509,8 +509,8 @@ namespace weldetro {
 								firstControl.maxValue = axisData.maxRange;
 
 								// Each extra entry in controlData becomes another child control.
-								// Its id is its index in m_ChannelControls at the time it is
-								// added.
+								// Its id is its index in m_ChannelControls; OnDeleteChannelControl
+								// renumbers the rest.
 								foreach (ChannelAssignControlData data in axisData.controlData) {
 									// Add set of controls.
 									GameObject controlCpy = (GameObject)GameObject.Instantiate(m_ChannelAssignControlPrefab);
