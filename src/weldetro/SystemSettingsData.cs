@@ -48,7 +48,7 @@ namespace weldetro
 			
 			UIMgr.messageBoxConfirm.SetMessageText("Are you sure you want to reset all user data? This will delete all customized models, transmitter profiles and settings. The simulator will be reset to factory defaults. This action can't be undone.");
 			
-			// Static events; both handlers remove themselves on confirm or cancel. The reset
+			// Static events; both handlers remove themselves on confirm, cancel or close. The reset
 			// button is disabled in the meantime so a second click cannot add a duplicate
 			// subscription.
 			MessageBoxConfirm.ConfirmEvent += new UnityAction(OnConfirmEvent);
