@@ -25,22 +25,22 @@ namespace weldetro
         private ModelSetupData GetModelSetup(rows row, out int modelId, out string modelName)
         {
             ApplicationManager instance = ApplicationManager.instance;
-            string fieldValue = Util.GetFieldValue(row, "ref_model_row_id");
+            string refModelRowIdText = Util.GetFieldValue(row, "ref_model_row_id");
             modelName = Util.GetFieldValue(row, "name");
-            string fieldValue2 = Util.GetFieldValue(row, "id");
-            modelId = int.Parse(fieldValue2);
-            int num = 0;
-            if (int.TryParse(fieldValue, out num))
+            string idText = Util.GetFieldValue(row, "id");
+            modelId = int.Parse(idText);
+            int refModelRowId = 0;
+            if (int.TryParse(refModelRowIdText, out refModelRowId))
             {
                 string[] modelsSetupData = instance.modelsSetupData;
-                foreach (string text in modelsSetupData)
+                foreach (string setupName in modelsSetupData)
                 {
                     // Setup assets are loaded one by one until a match is found, so each row can
                     // load several resources.
-                    ModelSetupData modelSetupData = Resources.Load<ModelSetupData>("data/Model/" + text);
+                    ModelSetupData modelSetupData = Resources.Load<ModelSetupData>("data/Model/" + setupName);
                     if (modelSetupData)
                     {
-                        if (num == modelSetupData.referenceId)
+                        if (refModelRowId == modelSetupData.referenceId)
                         {
                             return modelSetupData;
                         }
@@ -57,11 +57,11 @@ namespace weldetro
             {
                 return;
             }
-            Vector2 vector = Vector2.zero;
-            RectTransform component = m_ItemPrefab.GetComponent<RectTransform>();
-            if (component)
+            Vector2 itemSize = Vector2.zero;
+            RectTransform itemPrefabRect = m_ItemPrefab.GetComponent<RectTransform>();
+            if (itemPrefabRect)
             {
-                vector = component.sizeDelta;
+                itemSize = itemPrefabRect.sizeDelta;
             }
             SceneryManager sceneryManager = SceneryManager.instance;
             if (!sceneryManager)
@@ -73,11 +73,11 @@ namespace weldetro
             Util.DestroyAllChildren(m_ScrollContent);
             string[] modelsSetupData = instance.modelsSetupData;
             int modelId = 0;
-            string empty = string.Empty;
-            int num = 0;
+            string modelName = string.Empty;
+            int itemCount = 0;
             foreach (rows row in query.rows)
             {
-                ModelSetupData modelSetup = GetModelSetup(row, out modelId, out empty);
+                ModelSetupData modelSetup = GetModelSetup(row, out modelId, out modelName);
                 if (!modelSetup)
                 {
                     continue;
@@ -117,27 +117,27 @@ namespace weldetro
                         continue;
                     }
                 }
-                GameObject gameObject = Instantiate(m_ItemPrefab);
-                if (gameObject)
+                GameObject item = Instantiate(m_ItemPrefab);
+                if (item)
                 {
                     // The item is parented with worldPositionStays false so that it keeps its
                     // prefab layout inside the scroll content.
-                    gameObject.transform.SetParent(m_ScrollContent.transform, false);
-                    ModelIcon modelIcon = gameObject.GetComponent<ModelIcon>();
+                    item.transform.SetParent(m_ScrollContent.transform, false);
+                    ModelIcon modelIcon = item.GetComponent<ModelIcon>();
                     if (modelIcon)
                     {
                         modelIcon.isModelHanger = false;
                         modelIcon.SetModelSetup(modelSetup);
-                        modelIcon.SetModelName(empty);
+                        modelIcon.SetModelName(modelName);
                         modelIcon.configModelId = modelId;
                     }
-                    RectTransform itemRect = gameObject.GetComponent<RectTransform>();
+                    RectTransform itemRect = item.GetComponent<RectTransform>();
                     if (itemRect)
                     {
                         itemRect.transform.SetParent(m_ScrollContent.transform, false);
                     }
                 }
-                num++;
+                itemCount++;
             }
             if (m_ScrollContent)
             {
@@ -148,7 +148,7 @@ namespace weldetro
                     // The content height is rows times (item height + 40), with one extra row. The
                     // division is in float, so with 5 per row, 7 items give (1.4 + 1) * (h + 40)
                     // rather than a whole number of rows.
-                    sizeDelta.y = (float)((float)num / (float)m_numItemsWidth + 1f) * (vector.y + 40f);
+                    sizeDelta.y = (float)((float)itemCount / (float)m_numItemsWidth + 1f) * (itemSize.y + 40f);
                     contentRect.sizeDelta = sizeDelta;
                 }
             }
