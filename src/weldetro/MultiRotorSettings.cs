@@ -23,12 +23,12 @@ namespace weldetro
 		    // adds them again and subscribes the handler twice.
 		    SettingsSlider[] componentsInChildren = base.gameObject.GetComponentsInChildren<SettingsSlider>();
 		    this.m_Sliders.AddRange(new List<SettingsSlider>(componentsInChildren));
-		    int num = 0;
+		    int sliderIndex = 0;
 		    foreach (SettingsSlider settingsSlider in this.m_Sliders)
 		    {
-		        settingsSlider.eventData = num;
+		        settingsSlider.eventData = sliderIndex;
 		        settingsSlider.valueChanged += new UnityAction<int>(this.OnSliderChanged);
-		        num++;
+		        sliderIndex++;
 		    }
 		}
 
@@ -37,26 +37,26 @@ namespace weldetro
 			this.m_Dirty = true;
 		}
 
-		private void OnSliderChanged(int val)
+		private void OnSliderChanged(int sliderIndex)
 		{
 			try
 			{
 				// Edits always go to the settings entry of the currently selected mode. An
 				// out-of-range currentOptionId throws here and is only logged.
-				stab_settings_data stab_settings_data = this.m_Settings.settingsData[this.m_Settings.currentOptionId];
-				SettingsSlider settingsSlider = this.m_Sliders[val];
-				string text = settingsSlider.settingName;
-				if (text.Contains("Pid/"))
+				stab_settings_data modeSettings = this.m_Settings.settingsData[this.m_Settings.currentOptionId];
+				SettingsSlider settingsSlider = this.m_Sliders[sliderIndex];
+				string settingName = settingsSlider.settingName;
+				if (settingName.Contains("Pid/"))
 				{
 					// The PID slider works in percent of a per-term maximum. For example, 50 on a
 					// P slider stores 50 / 100 * 0.075 = 0.0375.
-					float maxPidValue = this.GetMaxPidValue(ref text);
-					float num = settingsSlider.GetValueAsFloat() / 100f * maxPidValue;
-					stab_settings_data.SetValue(text, num.ToString());
+					float maxPidValue = this.GetMaxPidValue(ref settingName);
+					float pidValue = settingsSlider.GetValueAsFloat() / 100f * maxPidValue;
+					modeSettings.SetValue(settingName, pidValue.ToString());
 				}
 				else
 				{
-					stab_settings_data.SetValue(text, settingsSlider.GetValueAsFloat().ToString());
+					modeSettings.SetValue(settingName, settingsSlider.GetValueAsFloat().ToString());
 				}
 			}
 			catch (Exception ex)
@@ -200,11 +200,11 @@ namespace weldetro
 		            // The isInitialising flag is set while the stored value is pushed into the
 		            // slider. It is meant to mark these loads apart from user edits.
 		            settingsSlider.isInitialising = true;
-		            string text = settingsSlider.settingName;
-		            if (text.Contains("Pid/"))
+		            string settingName = settingsSlider.settingName;
+		            if (settingName.Contains("Pid/"))
 		            {
-		                string value = json_data.GetValue(text);
-		                float maxPidValue = this.GetMaxPidValue(ref text);
+		                string value = json_data.GetValue(settingName);
+		                float maxPidValue = this.GetMaxPidValue(ref settingName);
 		                // This is the inverse of OnSliderChanged. For example, 0.0375 / 0.075 *
 		                // 100 = 50 on a P slider. A maximum of zero would make this divide by
 		                // zero.
@@ -213,7 +213,7 @@ namespace weldetro
 		            }
 		            else
 		            {
-		                settingsSlider.SetValue(json_data.GetValue(text));
+		                settingsSlider.SetValue(json_data.GetValue(settingName));
 		            }
 		            settingsSlider.isInitialising = false;
 		        }
