@@ -9,7 +9,7 @@ public class PlayUIVideo : MonoBehaviour
     void Start()
     {
         // Needs a RawImage on this GameObject.
-        GetComponent<RawImage>().texture = movie as MovieTexture;
+        GetComponent<RawImage>().texture = movie;
         movie.loop = Looped;
         movie.Play();
     }

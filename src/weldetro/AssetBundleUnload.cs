@@ -21,7 +21,7 @@ namespace weldetro
                 // destroyed.
                 if (_instance == null)
                 {
-                    _instance = FindObjectOfType<AssetBundleUnload>() as AssetBundleUnload;
+                    _instance = FindObjectOfType<AssetBundleUnload>();
                 }
 
                 return _instance;

@@ -26,7 +26,7 @@ namespace weldetro {
             {
                 if (_instance == null)
                 {
-                    _instance = FindObjectOfType<AutoConfiguration>() as AutoConfiguration;
+                    _instance = FindObjectOfType<AutoConfiguration>();
                 }
 
                 return _instance;

@@ -34,7 +34,7 @@ namespace weldetro
             // writing the loaded value back and sending a plugin event.
             isInitialising = true;
 
-            ApplicationManager appMgr = ApplicationManager.instance as ApplicationManager;
+            ApplicationManager appMgr = ApplicationManager.instance;
 
             int selectedComponentId = appMgr.selectedComponentRowId;
 
@@ -73,7 +73,7 @@ namespace weldetro
             if(isInitialising)
                 return;
 
-            ApplicationManager appMgr = ApplicationManager.instance as ApplicationManager;
+            ApplicationManager appMgr = ApplicationManager.instance;
             int modelId = appMgr.selectedComponentRowId;
 
             // This reads the dropdown's current value rather than the handler's argument; both

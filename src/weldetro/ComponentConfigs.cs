@@ -132,7 +132,7 @@ namespace weldetro
         /// </summary>
         public void SetFileInfo(string strData)
         {
-            data = (s_action)JsonUtility.FromJson<s_action>(strData);
+            data = JsonUtility.FromJson<s_action>(strData);
             this.Populate();
         }
     }

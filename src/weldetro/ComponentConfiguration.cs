@@ -21,8 +21,8 @@ namespace weldetro
 		/// </summary>
 		public override void Update()
 		{
-			ApplicationManager appMgr = ApplicationManager.instance as ApplicationManager;
-			UIManager uiMgr = UIManager.instance as UIManager;
+			ApplicationManager appMgr = ApplicationManager.instance;
+			UIManager uiMgr = UIManager.instance;
 
 			// hide if fullscreen dialog displayed
 			if(uiMgr.isFullscreenDialogDisplayed)

@@ -193,7 +193,7 @@ namespace weldetro
         /// </summary>
         public void SetupFromProperties(Properties properties)
         {
-            ApplicationManager appMgr = ApplicationManager.instance as ApplicationManager;
+            ApplicationManager appMgr = ApplicationManager.instance;
 
             if(!m_ComponentItemPrefab)
             {

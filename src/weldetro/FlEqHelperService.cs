@@ -496,7 +496,7 @@ public class FlEqHelperService : MonoBehaviour
 
             for (var i = 0; i < modeNames.Count && i < values.Length && i < valuesMultipliers.Count; i++)
             {
-                var modeName = modeNames[i] as string;
+                var modeName = modeNames[i];
                 // float.Parse uses the current culture, so a comma decimal separator would clash
                 // with the comma split.
                 var value = (float.Parse(values[i]) * valuesMultipliers[i]);
@@ -558,7 +558,7 @@ public class FlEqHelperService : MonoBehaviour
 
             for (var i = 0; i < modeNames.Count && i < fValues.Count && i < valuesMultipliers.Count; i++)
             {
-                var modeName = modeNames[i] as string;
+                var modeName = modeNames[i];
                 var value = (fValues[i] * valuesMultipliers[i]);
 
                 var query = "UPDATE attribs SET value='" + value + "' where title='" + modeName + "' and model_id = '" + modelId + "'";
@@ -611,7 +611,7 @@ public class FlEqHelperService : MonoBehaviour
             _VBarModes[mode] = new Dictionary<string, float>();
             for (var i = 0; i < modeNames.Count && i < values.Length; i++)
             {
-                var property = modeNames[i] as string;
+                var property = modeNames[i];
                 var value = float.Parse(values[i]);
                 _VBarModes[mode].Add(property, value);
             }

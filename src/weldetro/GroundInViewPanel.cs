@@ -88,7 +88,7 @@ namespace weldetro {
                 if( cameraManager ) {
 
                     // Check if it is of the type that we are interested in.
-                    GroundInView componentToAttachTo = (GroundInView)cameraManager.GetComponent<GroundInView>();
+                    GroundInView componentToAttachTo = cameraManager.GetComponent<GroundInView>();
                     if( componentToAttachTo ) {
 
                         // Set the scroll bar accordingly.

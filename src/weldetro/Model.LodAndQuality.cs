@@ -953,10 +953,10 @@ namespace weldetro
 
                     if (!localAsset && componentBundle)
                     {
-                        localAsset = (GameObject)componentBundle.LoadAsset<GameObject>(prefabPath);
+                        localAsset = componentBundle.LoadAsset<GameObject>(prefabPath);
                         if (localAsset == null)
                         {
-                            localAsset = (GameObject)componentBundle.LoadAsset<GameObject>(prefabPath.ToLower());
+                            localAsset = componentBundle.LoadAsset<GameObject>(prefabPath.ToLower());
                         }
                     }
 
@@ -1047,10 +1047,10 @@ namespace weldetro
 
                         if (componentBundle)
                         {
-                            localMaterial = (Material)componentBundle.LoadAsset<Material>(materialPath);
+                            localMaterial = componentBundle.LoadAsset<Material>(materialPath);
                             if (localMaterial == null)
                             {
-                                localMaterial = (Material)componentBundle.LoadAsset<Material>(materialPath.ToLower());
+                                localMaterial = componentBundle.LoadAsset<Material>(materialPath.ToLower());
                             }
                         }
 
@@ -1085,10 +1085,10 @@ namespace weldetro
 
                                 if (componentBundle)
                                 {
-                                    materialResourceFile = (Material)componentBundle.LoadAsset<Material>(materialPath);
+                                    materialResourceFile = componentBundle.LoadAsset<Material>(materialPath);
                                     if (materialResourceFile == null)
                                     {
-                                        materialResourceFile = (Material)componentBundle.LoadAsset<Material>(materialPath.ToLower());
+                                        materialResourceFile = componentBundle.LoadAsset<Material>(materialPath.ToLower());
                                     }
                                 }
 

@@ -273,7 +273,7 @@ namespace weldetro
                 {
                     case WeldetroTypes.ApplicationState.WELDETRO_STATE_FLIGHT:
                         {
-                            ModelController mc = owner.modelController as ModelController;
+                            ModelController mc = owner.modelController;
                             Model.ModelFlightStates appFlightState = mc.modelFlightState;
                             switch (appFlightState)
                             {
@@ -459,7 +459,7 @@ namespace weldetro
                 {
                     return;
                 }
-                ModelController mc = owner.modelController as ModelController;
+                ModelController mc = owner.modelController;
                 Model.ModelFlightStates appFlightState = mc.modelFlightState;
 
                 switch (appFlightState)

@@ -95,7 +95,7 @@ namespace weldetro {
                 if( cameraManager ) {
 
                     // Check if it is of the type that we are interested in.
-                    PilotEye componentToAttachTo = (PilotEye)cameraManager.GetComponent<PilotEye>();
+                    PilotEye componentToAttachTo = cameraManager.GetComponent<PilotEye>();
                     if( componentToAttachTo ) {
 
                         // Set the scroll bar accordingly.

@@ -98,7 +98,7 @@ namespace weldetro {
                 if( cameraManager ) {
 
                     // Check if it is of the type that we are interested in.
-                    SmartViewCamera componentToAttachTo = (SmartViewCamera)cameraManager.GetComponent<SmartViewCamera>();
+                    SmartViewCamera componentToAttachTo = cameraManager.GetComponent<SmartViewCamera>();
                     if( componentToAttachTo ) {
 
                         // Set the scroll bar accordingly.

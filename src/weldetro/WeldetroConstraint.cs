@@ -70,7 +70,7 @@ public class WeldetroConstraint : MonoBehaviour
 	{
 		// The event is built even without an ApplicationManager, but it is only sent when one
 		// exists.
-		ApplicationManager _ApplicationManager = (ApplicationManager)ApplicationManager.instance;
+		ApplicationManager _ApplicationManager = ApplicationManager.instance;
 
 		weldetro.json.actor_event_data constraint = new weldetro.json.actor_event_data();
 

@@ -118,7 +118,7 @@ public class WeldetroMeshCollider : WeldetroCollider
 	/////////////////////////////////////////////////
 	public string GetMeshCollisionName()
 	{
-		ApplicationManager _ApplicationManager = (ApplicationManager)ApplicationManager.instance;
+		ApplicationManager _ApplicationManager = ApplicationManager.instance;
 		
 		bool isCustomerRelease = false;
 
