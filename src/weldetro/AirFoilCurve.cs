@@ -235,13 +235,13 @@ public class AirFoilCurve:MonoBehaviour
 		switch( m_TabIndex )
 		{
 			case 0:
-				m_clDataSet[row, column] = (int)value;
+				m_clDataSet[row, column] = value;
 			break;
 			case 1:
-				m_cdDataSet[row, column] = (int)value;
+				m_cdDataSet[row, column] = value;
 			break;
 			case 2:
-				m_cmDataSet[row, column] = (int)value;
+				m_cmDataSet[row, column] = value;
 			break;
 		}
 	}

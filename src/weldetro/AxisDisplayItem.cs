@@ -40,7 +40,7 @@ public class AxisDisplayItem:MonoBehaviour
 			if(buttonIndex>=0)
 			{				
 				bool value = im.GetButtonValue(buttonIndex);
-				sliderText.text = ((int)(value==false?-100:100)).ToString();
+				sliderText.text = (value==false?-100:100).ToString();
 				// The button shows as -100 or 100, so the slider range needs to cover plus or
 				// minus 100 for it to be visible.
 				slider.value = value==false?-100:100;

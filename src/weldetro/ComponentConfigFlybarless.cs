@@ -323,7 +323,7 @@ namespace weldetro
 					// ResponseMode is 1-based while dropdown indices are 0-based, hence the minus
 					// one. The clamp maps a missing mode (0) to the first option. For example,
 					// ResponseMode 3 selects index 2.
-					int optIndex = Mathf.Clamp((int)responseMode - 1, 0, _appMan.flybarlessOptions.Length - 1);
+					int optIndex = Mathf.Clamp(responseMode - 1, 0, _appMan.flybarlessOptions.Length - 1);
 
 					m_FlybarlessMode.captionText.text = _appMan.flybarlessOptions[optIndex];
 					m_FlybarlessMode.value = optIndex;
@@ -630,7 +630,7 @@ namespace weldetro
 					PluginEvent evt = new PluginEvent();
 
 					evt.arg1 = optionText;
-					evt.arg2 = ((int)m_FlybarlessMode.value + 1).ToString();	// ResponseModes denote response mode starting from ResponseModes.Sport = 1
+					evt.arg2 = (m_FlybarlessMode.value + 1).ToString();	// ResponseModes denote response mode starting from ResponseModes.Sport = 1
 					_appMan.SendPluginEvent("updateResponseMode", evt);
 				}
 			}

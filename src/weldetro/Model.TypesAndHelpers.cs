@@ -765,7 +765,7 @@ namespace weldetro
                                     continue;
 
                                 if (mat.shader.name.Contains("Standard"))
-                                    mat.renderQueue             = (int)(2000) + renderQueueManager.modelsRenderQueue;
+                                    mat.renderQueue             = 2000 + renderQueueManager.modelsRenderQueue;
                             }
                         }
                     }

@@ -148,7 +148,7 @@ namespace weldetro
                     // The content height is rows times (item height + 40), with one extra row. The
                     // division is in float, so with 5 per row, 7 items give (1.4 + 1) * (h + 40)
                     // rather than a whole number of rows.
-                    sizeDelta.y = (float)((float)itemCount / (float)m_numItemsWidth + 1f) * (itemSize.y + 40f);
+                    sizeDelta.y = ((float)itemCount / (float)m_numItemsWidth + 1f) * (itemSize.y + 40f);
                     contentRect.sizeDelta = sizeDelta;
                 }
             }

@@ -45,15 +45,15 @@ namespace weldetro
 
             if (col.r < 255)
             {
-                col.r += (byte)1;
+                col.r += 1;
             }
             else if (col.g < 255)
             {
-                col.g += (byte)1;
+                col.g += 1;
             }
             else
             {
-                col.b += (byte)1;
+                col.b += 1;
             }
 
             m_CurrentColor = col;

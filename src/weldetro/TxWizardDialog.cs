@@ -553,7 +553,7 @@ public class TxWizardDialog : PRIBETRO.FBWizardBase
             var curPosition = playerInput.rawAxes[channelIndex];
             if (detectedChannel.isButton)
             {
-	            curPosition = ((int) playerInput.buttons[channelIndex] == 1) ? 1.0f : -1.0f;
+	            curPosition = (playerInput.buttons[channelIndex] == 1) ? 1.0f : -1.0f;
             }
 
             simChannelValue.channel_value = curPosition;

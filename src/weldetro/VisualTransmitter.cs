@@ -79,7 +79,7 @@ namespace weldetro
         {
             get
             {
-                return (EPosition)m_Position;
+                return m_Position;
             }
             set
             {

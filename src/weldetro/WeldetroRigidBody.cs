@@ -642,7 +642,7 @@ namespace weldetro
 				// simulated pose back.
 				if ( isKinematic == true )
 				{
-					appManager.SetKinematicTransform( (int)this.m_Id, transform.position, transform.rotation );
+					appManager.SetKinematicTransform( this.m_Id, transform.position, transform.rotation );
 				}
 				else if ( Application.isEditor == true )
 				{
