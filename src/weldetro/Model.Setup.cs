@@ -1063,9 +1063,7 @@ namespace weldetro
 
 		public Vector3 GetVelocity()
 		{
-			Vector3 Vctr = Vector3.zero;
-
-			return Vctr;
+			return Vector3.zero;
 		}
 		
 		/// <summary>

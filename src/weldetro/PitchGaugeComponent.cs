@@ -286,13 +286,12 @@ namespace weldetro
                         }
                     }
                     
-                    var text2 = m_PitchGaugeTextObject.GetComponent(typeof(TextMesh)) as TextMesh;
-                    if (!text2)
+                    textMesh = m_PitchGaugeTextObject.GetComponent(typeof(TextMesh)) as TextMesh;
+                    if (!textMesh)
                     {
-                        text2 = m_PitchGaugeTextObject.AddComponent(typeof(TextMesh)) as TextMesh;
+                        textMesh = m_PitchGaugeTextObject.AddComponent(typeof(TextMesh)) as TextMesh;
                     }
 
-                    textMesh = text2;
                     if (textMesh)
                     {
                         // Fixed local offset, rotation and 0.01 scale that place the text on the
