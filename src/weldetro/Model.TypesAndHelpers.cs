@@ -563,7 +563,7 @@ namespace weldetro
         private static bool SaveMeshAssetsRecursive(GameObject root, GameObject gameObject, string strFile, bool bRecurseIntoChildren, 
             bool bAssetAlreadyCreated, ref int nProgressElementsCounter)
         {
-            return default(bool);
+            return false;
         }
 
         [Button]
