@@ -27,17 +27,17 @@ public class ObjectExtrapolation : Photon.MonoBehaviour
 			stream.Serialize(ref localRotation);
 			return;
 		}
-		Vector3 vector = Vector3.zero;
-		Quaternion quaternion = Quaternion.identity;
-		stream.Serialize(ref vector);
-		stream.Serialize(ref quaternion);
+		Vector3 receivedPosition = Vector3.zero;
+		Quaternion receivedRotation = Quaternion.identity;
+		stream.Serialize(ref receivedPosition);
+		stream.Serialize(ref receivedRotation);
 		// Speed is the change since the last update divided by the time elapsed. For example, 2
 		// units over 0.1 s gives 20 units/s.
-		this.lastMovement = (vector - this.latestCorrectPos) / (Time.time - this.lastTime);
+		this.lastMovement = (receivedPosition - this.latestCorrectPos) / (Time.time - this.lastTime);
 		this.lastMovementRot = this.latestCorrectRot;
 		this.lastTime = Time.time;
-		this.latestCorrectPos = vector;
-		this.latestCorrectRot = quaternion;
+		this.latestCorrectPos = receivedPosition;
+		this.latestCorrectRot = receivedRotation;
 		base.transform.localPosition = this.latestCorrectPos;
 	}
 
