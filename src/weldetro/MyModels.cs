@@ -439,8 +439,8 @@ namespace weldetro
                     filePath = filePath.Replace("\\", "/");
                     pluginEvent.arg1 = filePath;
                     string fileName = Path.GetFileName(filePath);
-                    string text = fileName.Replace(".mxp", string.Empty);
-                    pluginEvent.arg2 = text;
+                    string modelName = fileName.Replace(".mxp", string.Empty);
+                    pluginEvent.arg2 = modelName;
                     instance.SendPluginEvent("modelImport", pluginEvent);
                     PopulateModels();
                 }
