@@ -1,10 +1,8 @@
 using UnityEngine;
 
-// Token: 0x02000156 RID: 342
 [RequireComponent(typeof(PhotonView))]
 public class ObjectExtrapolation : Photon.MonoBehaviour
 {
-	// Token: 0x060007A6 RID: 1958 RVA: 0x00002EAD File Offset: 0x000010AD
 	public void Awake()
 	{
 		// The owner's own object is not moved by this component.
@@ -16,7 +14,6 @@ public class ObjectExtrapolation : Photon.MonoBehaviour
 		this.latestCorrectRot = base.transform.rotation;
 	}
 
-	// Token: 0x060007A7 RID: 1959 RVA: 0x00041BAC File Offset: 0x0003FDAC
 	public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
 	{
 		if (stream.isWriting)
@@ -41,7 +38,6 @@ public class ObjectExtrapolation : Photon.MonoBehaviour
 		base.transform.localPosition = this.latestCorrectPos;
 	}
 
-	// Token: 0x060007A8 RID: 1960 RVA: 0x00041C84 File Offset: 0x0003FE84
 	public void Update()
 	{
 		// The squared speed must stay under 1000, about 31.6 units/s. Faster jumps are not
@@ -55,18 +51,13 @@ public class ObjectExtrapolation : Photon.MonoBehaviour
 		base.transform.localRotation = Util.extrapolate(0.0, this.lastMovementRot, 1.0, this.latestCorrectRot, Time.time - this.lastTime);
 	}
 
-	// Token: 0x04000AAD RID: 2733
 	private float lastTime;
 
-	// Token: 0x04000AAE RID: 2734
 	private Vector3 latestCorrectPos = Vector3.zero;
 
-	// Token: 0x04000AAF RID: 2735
 	private Vector3 lastMovement = Vector3.zero;
 
-	// Token: 0x04000AB0 RID: 2736
 	private Quaternion latestCorrectRot = Quaternion.identity;
 
-	// Token: 0x04000AB1 RID: 2737
 	private Quaternion lastMovementRot = Quaternion.identity;
 }

@@ -10,25 +10,18 @@ using Debug = UnityEngine.Debug;
 
 namespace weldetro
 {
-    // Token: 0x02000085 RID: 133
     public class MultiplayerConnector : MonoBehaviour
     {
-        // Token: 0x04000661 RID: 1633
         public static bool QuitOnLogout = false;
 
-        // Token: 0x04000662 RID: 1634
         private static bool m_IsReady = false;
 
-        // Token: 0x04000663 RID: 1635
         private static bool m_IsLobbyReady;
 
-        // Token: 0x04000664 RID: 1636
         private static bool m_IsJoiningRoom;
 
-        // Token: 0x04000665 RID: 1637
         public static bool IsReconnecting = false;
 
-        // Token: 0x04000666 RID: 1638
         public static int region;
 
         /// <summary>
@@ -36,20 +29,14 @@ namespace weldetro
         /// </summary>
         public bool isMultiplayer;
 
-        // Token: 0x04000667 RID: 1639
         public static MultiplayerConnector instance;
 
-        // Token: 0x04000668 RID: 1640
         private static TypedLobby m_Lobby;
 
-        // Token: 0x04000669 RID: 1641
         public string defaultLevelName = "Workbench_Release";
 
-        // Token: 0x0400066A RID: 1642
         public string networkLevelName = string.Empty;
 
-        // Token: 0x17000016 RID: 22
-        // (get) Token: 0x0600032A RID: 810 RVA: 0x00015D70 File Offset: 0x00013F70
         public static bool isHost
         {
             get
@@ -58,9 +45,6 @@ namespace weldetro
             }
         }
 
-        // Token: 0x17000017 RID: 23
-        // (get) Token: 0x0600032B RID: 811 RVA: 0x00015D77 File Offset: 0x00013F77
-        // (set) Token: 0x0600032C RID: 812 RVA: 0x00015D7E File Offset: 0x00013F7E
         public static bool isJoiningRoom
         {
             get
@@ -73,8 +57,6 @@ namespace weldetro
             }
         }
 
-        // Token: 0x17000018 RID: 24
-        // (get) Token: 0x0600032D RID: 813 RVA: 0x00015D86 File Offset: 0x00013F86
         public static bool insideLobby
         {
             get
@@ -83,8 +65,6 @@ namespace weldetro
             }
         }
 
-        // Token: 0x17000019 RID: 25
-        // (get) Token: 0x0600032E RID: 814 RVA: 0x00015D92 File Offset: 0x00013F92
         public static bool isConnected
         {
             get
@@ -98,8 +78,6 @@ namespace weldetro
             }
         }
 
-        // Token: 0x1700001A RID: 26
-        // (get) Token: 0x0600032F RID: 815 RVA: 0x00015DAC File Offset: 0x00013FAC
         public static bool isDisconnecting
         {
             get
@@ -108,8 +86,6 @@ namespace weldetro
             }
         }
 
-        // Token: 0x1700001B RID: 27
-        // (get) Token: 0x06000330 RID: 816 RVA: 0x00015DB6 File Offset: 0x00013FB6
         public static bool isDisconnected
         {
             get
@@ -118,8 +94,6 @@ namespace weldetro
             }
         }
 
-        // Token: 0x1700001C RID: 28
-        // (get) Token: 0x06000331 RID: 817 RVA: 0x00015DC0 File Offset: 0x00013FC0
         public static bool inRoom
         {
             get
@@ -128,9 +102,6 @@ namespace weldetro
             }
         }
 
-        // Token: 0x1700001D RID: 29
-        // (get) Token: 0x06000332 RID: 818 RVA: 0x00015DCC File Offset: 0x00013FCC
-        // (set) Token: 0x06000333 RID: 819 RVA: 0x00015DDA File Offset: 0x00013FDA
         public static bool isLobbyReady
         {
             get
@@ -143,8 +114,6 @@ namespace weldetro
             }
         }
 
-        // Token: 0x1700001E RID: 30
-        // (get) Token: 0x06000334 RID: 820 RVA: 0x00015D5E File Offset: 0x00013F5E
         public static MultiplayerConnector Instance
         {
             get
@@ -153,8 +122,6 @@ namespace weldetro
             }
         }
 
-        // Token: 0x1700001F RID: 31
-        // (get) Token: 0x06000335 RID: 821 RVA: 0x00015DE3 File Offset: 0x00013FE3
         public static TypedLobby Lobby
         {
             get
@@ -168,7 +135,6 @@ namespace weldetro
                 return MultiplayerConnector.m_Lobby;
             }
         }
-        // Token: 0x06000336 RID: 822 RVA: 0x00015E0D File Offset: 0x0001400D
         public static void LevelLoading()
         {
             // Pausing the queue and setting the peer's loading flag always happen together. The
@@ -177,7 +143,6 @@ namespace weldetro
             PhotonNetwork.networkingPeer.loadingLevelAndPausedNetwork = true;
         }
 
-        // Token: 0x06000337 RID: 823 RVA: 0x00015E24 File Offset: 0x00014024
         public static void LoadLevel(string levelName)
         {
             // The level is recorded before pausing. While paused, messages stay queued instead of
@@ -188,7 +153,6 @@ namespace weldetro
             SceneManager.LoadScene(levelName);
         }
 
-        // Token: 0x06000338 RID: 824 RVA: 0x00015E4D File Offset: 0x0001404D
         public static void LoadLevelAsync(string levelName)
         {
             PhotonNetwork.networkingPeer.SetLevelInPropsIfSynced(levelName, true, false);
@@ -199,7 +163,6 @@ namespace weldetro
             SceneManager.LoadSceneAsync(levelName);
         }
 
-        // Token: 0x06000339 RID: 825 RVA: 0x00015E76 File Offset: 0x00014076
         private void ModelLoading()
         {
             // Queue state is only changed while in a room. If the room is left between a start
@@ -212,7 +175,6 @@ namespace weldetro
             PhotonNetwork.networkingPeer.loadingLevelAndPausedNetwork = true;
         }
 
-        // Token: 0x0600033A RID: 826 RVA: 0x00015E94 File Offset: 0x00014094
         private void ModelLoaded()
         {
             if (MultiplayerConnector.inRoom == false)
@@ -223,7 +185,6 @@ namespace weldetro
             PhotonNetwork.networkingPeer.loadingLevelAndPausedNetwork = false;
         }
 
-        // Token: 0x0600033B RID: 827 RVA: 0x00015EA8 File Offset: 0x000140A8
         private void SceneLoading()
         {
             if (MultiplayerConnector.inRoom == false)
@@ -234,7 +195,6 @@ namespace weldetro
             PhotonNetwork.networkingPeer.loadingLevelAndPausedNetwork = true;
         }
 
-        // Token: 0x0600033C RID: 828 RVA: 0x00015EC6 File Offset: 0x000140C6
         private void SceneLoaded()
         {
             if (MultiplayerConnector.inRoom == false)
@@ -245,7 +205,6 @@ namespace weldetro
             PhotonNetwork.networkingPeer.loadingLevelAndPausedNetwork = false;
         }
 
-        // Token: 0x0600033D RID: 829 RVA: 0x00015EDA File Offset: 0x000140DA
         private void Loading()
         {
             if (MultiplayerConnector.inRoom == false)
@@ -256,7 +215,6 @@ namespace weldetro
             PhotonNetwork.networkingPeer.loadingLevelAndPausedNetwork = true;
         }
 
-        // Token: 0x0600033E RID: 830 RVA: 0x00015EF8 File Offset: 0x000140F8
         private void Loaded()
         {
             if (MultiplayerConnector.inRoom == false)
@@ -267,7 +225,6 @@ namespace weldetro
             PhotonNetwork.networkingPeer.loadingLevelAndPausedNetwork = false;
         }
 
-        // Token: 0x0600033F RID: 831 RVA: 0x00015F0C File Offset: 0x0001410C
         private void Start()
         {
             UnityEngine.Object.DontDestroyOnLoad(base.gameObject);
@@ -286,7 +243,6 @@ namespace weldetro
             MultiplayerConnector.region = PlayerPrefs.GetInt("MultiplayerRegion", 0);
         }
 
-        // Token: 0x06000340 RID: 832 RVA: 0x00015FC0 File Offset: 0x000141C0
         private void OnDestroy()
         {
             LoadingManager.loadStarted -= this.Loading;
@@ -298,7 +254,6 @@ namespace weldetro
             ApplicationManager.sceneReady -= OnSceneReady;
         }
 
-        // Token: 0x06000341 RID: 833 RVA: 0x000136F3 File Offset: 0x000118F3
         public void Reconnect()
         {
             // Disconnect returns early when not connected, so the flag is set in either case.
@@ -306,7 +261,6 @@ namespace weldetro
             MultiplayerConnector.IsReconnecting = true;
         }
 
-        // Token: 0x06000342 RID: 834 RVA: 0x00003638 File Offset: 0x00001838
         public void Connect()
         {
             try
@@ -349,13 +303,11 @@ namespace weldetro
             }
         }
 
-        // Token: 0x06000343 RID: 835 RVA: 0x00015F08 File Offset: 0x00014108
         public bool IsConnected()
         {
             return PhotonNetwork.connected;
         }
 
-        // Token: 0x06000344 RID: 836 RVA: 0x000036DC File Offset: 0x000018DC
         public void Disconnect()
         {
             try
@@ -372,7 +324,6 @@ namespace weldetro
             }
         }
 
-        // Token: 0x06000345 RID: 837 RVA: 0x00003758 File Offset: 0x00001958
         private void OnConnectedToPhoton()
         {
             Debug.Log("AccuRC-Mod: Verbunden mit Photon!");
@@ -386,7 +337,6 @@ namespace weldetro
             MultiplayerConnector.m_IsReady = true;
         }
 
-        // Token: 0x06000346 RID: 838 RVA: 0x000037B0 File Offset: 0x000019B0
         private void OnConnectedToMaster()
         {
             if (PlayerPrefs.GetInt("IsQuitting", 0) == 1)
@@ -397,7 +347,6 @@ namespace weldetro
             PhotonNetwork.JoinLobby(new TypedLobby("AccuRC_Lobby", LobbyType.Default));
         }
 
-        // Token: 0x06000347 RID: 839 RVA: 0x000037E4 File Offset: 0x000019E4
         private void OnJoinedLobby()
         {
             try
@@ -417,7 +366,6 @@ namespace weldetro
             }
         }
 
-        // Token: 0x06000348 RID: 840 RVA: 0x0000385C File Offset: 0x00001A5C
         private void OnPhotonCreateRoomFailed()
         {
             // The master client gets no message for a failed create.
@@ -432,7 +380,6 @@ namespace weldetro
             }
         }
 
-        // Token: 0x06000349 RID: 841 RVA: 0x00003894 File Offset: 0x00001A94
         private void OnPhotonJoinRoomFailed()
         {
             if (MultiplayerConnector.isHost)
@@ -448,13 +395,11 @@ namespace weldetro
             ApplicationManager.instance.ClickGotoMainMenu();
         }
 
-        // Token: 0x0600034A RID: 842 RVA: 0x000038CB File Offset: 0x00001ACB
         private void OnCreatedRoom()
         {
             Debug.Log("OnCreatedRoom - starte Chat...");
         }
 
-        // Token: 0x0600034B RID: 843 RVA: 0x000038E4 File Offset: 0x00001AE4
         private void OnJoinedRoom()
         {
             try
@@ -476,30 +421,25 @@ namespace weldetro
             }
         }
 
-        // Token: 0x0600034C RID: 844 RVA: 0x0000395C File Offset: 0x00001B5C
         private void OnLevelWasLoaded(int level)
         {
         }
 
-        // Token: 0x0600034D RID: 845 RVA: 0x0000395E File Offset: 0x00001B5E
         private void OnDisconnectedFromPhoton()
         {
             Debug.Log("AccuRC-Mod: Disconnect-Aufruf blockiert.");
         }
 
-        // Token: 0x0600034E RID: 846 RVA: 0x0000398E File Offset: 0x00001B8E
         private void OnFailedToConnectToPhoton(DisconnectCause cause)
         {
             Debug.Log("AccuRC-Mod: Blockiere Connect-Fehler.");
         }
 
-        // Token: 0x0600034F RID: 847 RVA: 0x000039A2 File Offset: 0x00001BA2
         private void OnConnectionFail(DisconnectCause cause)
         {
             Debug.Log("AccuRC-Mod: Ignoriere Fehler: " + cause.ToString());
         }
 
-        // Token: 0x06000350 RID: 848 RVA: 0x000039D0 File Offset: 0x00001BD0
         private void OnLeftRoom()
         {
             try
@@ -533,7 +473,6 @@ namespace weldetro
             }
         }
 
-        // Token: 0x06000351 RID: 849 RVA: 0x00003A48 File Offset: 0x00001C48
         private void OnLeftLobby()
         {
             // Cleared so that a later scene load waits again until the lobby is rejoined.
@@ -542,12 +481,10 @@ namespace weldetro
 
 
 
-        // Token: 0x06000353 RID: 851 RVA: 0x00002EAD File Offset: 0x000010AD
         public static void CreateInstance()
         {
         }
 
-        // Token: 0x06000354 RID: 852 RVA: 0x00003A54 File Offset: 0x00001C54
         private void Awake()
         {
             // The first instance becomes the singleton and survives scene loads. Any later copy
@@ -564,7 +501,6 @@ namespace weldetro
             }
         }
 
-        // Token: 0x06000355 RID: 853 RVA: 0x00003A80 File Offset: 0x00001C80
         public static weldetro.json.session getSessionInfo(Room roomInfo)
         {
             // Any failed cast of a custom property is logged, and null is returned instead of a
@@ -597,7 +533,6 @@ namespace weldetro
             }
             return null;
         }
-        // Token: 0x06000356 RID: 854 RVA: 0x00003BE4 File Offset: 0x00001DE4
         public static weldetro.json.session getSessionInfo(RoomInfo roomInfo)
         {
             // Unlike the Room overload, a bad or missing custom property throws to the caller
@@ -621,26 +556,22 @@ namespace weldetro
             return session;
         }
 
-        // Token: 0x06000357 RID: 855 RVA: 0x00003D88 File Offset: 0x00001F88
         private void OnPhotonPlayerConnected(PhotonPlayer player)
         {
             UIManager.instance.ShowInformation(player.NickName + " joined.", 3f);
         }
 
-        // Token: 0x06000358 RID: 856 RVA: 0x00003DB2 File Offset: 0x00001FB2
         private void OnPhotonPlayerDisconnected(PhotonPlayer player)
         {
             UIManager.instance.ShowInformation(player.NickName + " left.", 3f);
         }
 
-        // Token: 0x06000359 RID: 857 RVA: 0x00003DDC File Offset: 0x00001FDC
         public void StartLoading()
         {
             PhotonNetwork.isMessageQueueRunning = false;
             PhotonNetwork.networkingPeer.loadingLevelAndPausedNetwork = true;
         }
 
-        // Token: 0x0600035A RID: 858 RVA: 0x00003DED File Offset: 0x00001FED
         public IEnumerator OnSceneLoadedCoroutine()
         {
             // Polls every 0.5 s for at most 30 s (60 checks) until the lobby is joined. After the
@@ -670,7 +601,6 @@ namespace weldetro
             yield break;
         }
 
-        // Token: 0x0600035B RID: 859 RVA: 0x00003DfC File Offset: 0x00001FFC
         private void OnSceneReady(Scene s, LoadSceneMode l)
         {
             // Every sceneReady starts its own coroutine, so loads that overlap can have several
@@ -678,7 +608,6 @@ namespace weldetro
             base.StartCoroutine(OnSceneLoadedCoroutine());
         }
 
-        // Token: 0x06000360 RID: 864 RVA: 0x00003E4F File Offset: 0x0000204F
         private void OnApplicationQuit()
         {
             try
