@@ -42,7 +42,7 @@ public class ObjectExtrapolation : Photon.MonoBehaviour
 	{
 		// The squared speed must stay under 1000, about 31.6 units/s. Faster jumps are not
 		// extrapolated.
-		if ((double)this.lastMovement.sqrMagnitude < 1000.0)
+		if (this.lastMovement.sqrMagnitude < 1000.0)
 		{
 			base.transform.localPosition += this.lastMovement * Time.smoothDeltaTime;
 		}
