@@ -151,12 +151,11 @@ namespace PRIBETRO
 		/// </summary>
 		public static bool SetupShaderFeaturesDiffuse(Material mat) {
 			if (mat) {
-				bool b = true;
 				mat.DisableKeyword("_NORMALMAP");
 				mat.DisableKeyword("_METALLICGLOSSMAP");
 				mat.DisableKeyword("_EMISSION");
 				mat.DisableKeyword("_PARALLAXMAP");
-				return b;
+				return true;
 			}
 			return false;
 		}
@@ -190,8 +189,7 @@ namespace PRIBETRO
 		}
 
 		public static List<Texture> GetAllTextures(Material mat) {
-			List<Texture> textureNames = new List<Texture>();
-			return textureNames;
+			return new List<Texture>();
 		}
 
 		public static void GenerateDummyMaterials() {
