@@ -170,22 +170,22 @@ namespace PRIBETRO
 				return false;
 			}
 
-			bool b = false;
+			bool keywordEnabled = false;
 			if (mat.HasProperty("_BumpMap")) {
 				Texture texture = mat.GetTexture("_BumpMap");
 				if (texture && !mat.IsKeywordEnabled("_NORMALMAP")) {
 					mat.EnableKeyword("_NORMALMAP");
-					b = true;
+					keywordEnabled = true;
 				}
 			}
 			if (mat.HasProperty("_MetallicGlossMap")) {
 				Texture texture = mat.GetTexture("_MetallicGlossMap");
 				if (texture && !mat.IsKeywordEnabled("_METALLICGLOSSMAP")) {
 					mat.EnableKeyword("_METALLICGLOSSMAP");
-					b = true;
+					keywordEnabled = true;
 				}
 			}
-			return b;
+			return keywordEnabled;
 		}
 
 		public static List<Texture> GetAllTextures(Material mat) {
