@@ -269,9 +269,9 @@ namespace weldetro
             {
                 ApplicationManager.uiReady?.Invoke(0);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                Debug.LogException(exception2);
+                Debug.LogException(exception);
             }
         }
 
@@ -294,9 +294,9 @@ namespace weldetro
                     sceneReady(scene, loadSceneMode);
                 }
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                Debug.LogException(exception3);
+                Debug.LogException(exception);
             }
 
             yield return new WaitForSeconds(delay);
@@ -341,9 +341,9 @@ namespace weldetro
                     Debug.LogException(exception);
                 }
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                Debug.LogException(exception2);
+                Debug.LogException(exception);
             }
         }
 
