@@ -240,7 +240,7 @@ namespace weldetro
             }
         }
 
-        private IEnumerator IdeViewerProcess(float delay)
+        private IEnumerator ModelReadyProcess(float delay)
         {
             // In workbench or flight the model must be ready first; this waits with no timeout,
             // polling every 0.2 seconds.
@@ -378,7 +378,7 @@ namespace weldetro
             MultiplayerConnector.Instance.Disconnect();
         }
 
-        private IEnumerator NetworkInfoProcess()
+        private IEnumerator PluginRenderProcess()
         {
             while (true)
             {
