@@ -100,7 +100,7 @@ namespace weldetro
                     continue;
                 }
 
-                GameObject newObj = Object.Instantiate(m_CanopyItemPrefab) as GameObject;
+                GameObject newObj = Object.Instantiate(m_CanopyItemPrefab);
                 if (newObj)
                 {
                     newObj.transform.SetParent(m_ScrollContent.transform, false);

@@ -234,7 +234,7 @@ namespace weldetro
             List<Property> properyList = properties.GetPropertiesAsList();
             foreach(Property prop in properyList)
             {                
-                GameObject item = (GameObject)Instantiate(m_ComponentItemPrefab);
+                GameObject item = Instantiate(m_ComponentItemPrefab);
                 if(item)
                 {
                     RectTransform itemRect = item.GetComponent<RectTransform>();

@@ -576,7 +576,7 @@ namespace weldetro {
 			Util.DestroyAllChildren(m_Content);
 			
 			for (int i = 0; i < functions.Count; i++) {
-				GameObject go = (GameObject)Instantiate (m_FunctionPrefab);
+				GameObject go = Instantiate (m_FunctionPrefab);
 				// TransmitterFunction
 				TransmitterFunction cai = go.GetComponent<TransmitterFunction>();
 				if (cai) {

@@ -408,7 +408,7 @@ namespace weldetro
 							Util.Destroy(child.gameObject);
 						}
 
-						GameObject newGameObject = (GameObject)UnityEngine.Object.Instantiate(prefabGameObject);
+						GameObject newGameObject = UnityEngine.Object.Instantiate(prefabGameObject);
 
 						// The prefab is parented with its local values kept, then its world
 						// position and rotation are snapped to the anchor's. Its own local scale
@@ -724,7 +724,7 @@ namespace weldetro
                             Util.Destroy(child.gameObject);
                         }
 
-                        GameObject newGameObject = (GameObject)UnityEngine.Object.Instantiate(prefabGameObject);
+                        GameObject newGameObject = UnityEngine.Object.Instantiate(prefabGameObject);
 
                         newGameObject.transform.SetParent(gameObject.transform, false);
                         newGameObject.transform.position = gameObject.transform.position;

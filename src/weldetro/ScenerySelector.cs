@@ -228,7 +228,7 @@ namespace weldetro
                         continue;
                     }
 
-                    GameObject item = Instantiate(m_ItemPrefab) as GameObject;
+                    GameObject item = Instantiate(m_ItemPrefab);
                     if (item)
                     {
                         item.transform.SetParent(m_ScrollContent.transform, false);

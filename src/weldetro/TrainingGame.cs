@@ -301,7 +301,7 @@ namespace weldetro
 
 		protected void CreateHoverSpot()
 		{
-			GameObject go = Instantiate(hoverSpotPrefab.gameObject) as GameObject;
+			GameObject go = Instantiate(hoverSpotPrefab.gameObject);
 
 			if (go)
 			{
@@ -312,7 +312,7 @@ namespace weldetro
 
 		protected void CreateModelSpot()
 		{
-			GameObject go = Instantiate(modelSpotPrefab.gameObject) as GameObject;
+			GameObject go = Instantiate(modelSpotPrefab.gameObject);
 
 			if (go)
 			{

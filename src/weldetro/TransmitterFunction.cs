@@ -444,7 +444,7 @@ namespace weldetro {
 
 				// Add set of controls.
 				GameObject controlObj = null;
-				controlObj = (GameObject)GameObject.Instantiate(m_ChannelAssignControlPrefab);
+				controlObj = GameObject.Instantiate(m_ChannelAssignControlPrefab);
 				if (controlObj) {
 					TransmitterFunctionControl control = controlObj.GetComponent<TransmitterFunctionControl>();
 					if (control) {
@@ -513,7 +513,7 @@ namespace weldetro {
 								// renumbers the rest.
 								foreach (ChannelAssignControlData data in axisData.controlData) {
 									// Add set of controls.
-									GameObject controlCpy = (GameObject)GameObject.Instantiate(m_ChannelAssignControlPrefab);
+									GameObject controlCpy = GameObject.Instantiate(m_ChannelAssignControlPrefab);
 									if (controlCpy) {
 										TransmitterFunctionControl controlCpyFunc = controlCpy.GetComponent<TransmitterFunctionControl>();
 										if (controlCpyFunc) {
@@ -974,7 +974,7 @@ namespace weldetro {
 		public void OnClickAddChannelControl() {
 			if (m_ChannelAssignControls) {
 				GameObject controlObj = null;
-				controlObj = (GameObject)GameObject.Instantiate(m_ChannelAssignControlPrefab);
+				controlObj = GameObject.Instantiate(m_ChannelAssignControlPrefab);
 				if (controlObj) {
 					TransmitterFunctionControl control = controlObj.GetComponent<TransmitterFunctionControl>();
 					if (control) {
