@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using weldetro.json;
@@ -111,7 +112,7 @@ namespace weldetro
                     {
                         string value = Util.GetFieldValue (r, "value");
                         // Direction is stored and shown in the same units.
-                        m_WindDirectionSlider.SetValue(float.Parse(value));
+                        m_WindDirectionSlider.SetValue(float.Parse(value, CultureInfo.InvariantCulture));
                     }
                 }
                 else if (tag == "wind_strength")
@@ -122,7 +123,7 @@ namespace weldetro
                         string value = Util.GetFieldValue (r, "value");
                         // 0.44704 is metres per second per mile per hour. The value is stored in
                         // m/s and shown in mph, so a stored 4.4704 shows as 10.
-                        m_WindStrengthSlider.SetValue(float.Parse(value)/0.44704f);
+                        m_WindStrengthSlider.SetValue(float.Parse(value, CultureInfo.InvariantCulture)/0.44704f);
                     }
                 }
                 else if (tag == "wind_turbulence")
@@ -133,7 +134,7 @@ namespace weldetro
                         string value = Util.GetFieldValue (r, "value");
                         // The slider shows ten times the stored turbulence, so a stored 0.35 shows
                         // as 3.5.
-                        m_WindTurbulenceSlider.SetValue(float.Parse(value)*10.0f);
+                        m_WindTurbulenceSlider.SetValue(float.Parse(value, CultureInfo.InvariantCulture)*10.0f);
                     }
                 }
                 else if (tag == "temperature")
@@ -142,7 +143,7 @@ namespace weldetro
                     foreach(var r in q.rows)
                     {
                         string value = Util.GetFieldValue (r, "value");
-                        m_TemperatureSlider.SetValue(float.Parse(value));
+                        m_TemperatureSlider.SetValue(float.Parse(value, CultureInfo.InvariantCulture));
                     }
                 }
                 else if (tag == "pressure")
@@ -151,7 +152,7 @@ namespace weldetro
                     foreach(var r in q.rows)
                     {
                         string value = Util.GetFieldValue (r, "value");
-                        m_AtmosphericPressureSlider.SetValue(float.Parse(value));
+                        m_AtmosphericPressureSlider.SetValue(float.Parse(value, CultureInfo.InvariantCulture));
                     }
                 }                
             }
@@ -194,7 +195,7 @@ namespace weldetro
                 if (m_WindStrengthSlider)
                 {
                     // Converts mph back to m/s, so 10 on the slider stores 4.4704.
-                    string value = (m_WindStrengthSlider.GetValueAsFloat()*0.44704f).ToString();
+                    string value = (m_WindStrengthSlider.GetValueAsFloat()*0.44704f).ToString(CultureInfo.InvariantCulture);
                     {
                         string query_str = "UPDATE sim_states SET value = '" + value + "' WHERE param = 'wind_strength'";
                         am.ExecuteQuery("set_wind_strength", query_str, OnQueryResult);
@@ -203,7 +204,7 @@ namespace weldetro
                 if (m_WindTurbulenceSlider)
                 {
                     // A slider value of 3.5 stores 0.35.
-                    string value = (m_WindTurbulenceSlider.GetValueAsFloat()/10.0f).ToString();
+                    string value = (m_WindTurbulenceSlider.GetValueAsFloat()/10.0f).ToString(CultureInfo.InvariantCulture);
                     {
                         string query_str = "UPDATE sim_states SET value = '" + value + "' WHERE param = 'wind_turbulence'";
                         am.ExecuteQuery("set_wind_turbulence", query_str, OnQueryResult);
@@ -211,9 +212,8 @@ namespace weldetro
                 }
                 if (m_TemperatureSlider)
                 {
-                    // float.Parse and ToString both use the current culture, so stored text must
-                    // use its decimal separator.
-                    string value = m_TemperatureSlider.GetValueAsFloat().ToString();
+                    // The values are stored with the invariant culture, as they are read back.
+                    string value = m_TemperatureSlider.GetValueAsFloat().ToString(CultureInfo.InvariantCulture);
                     {
                         string query_str = "UPDATE sim_states SET value = '" + value + "' WHERE param = 'temperature'";
                         am.ExecuteQuery("set_temperature", query_str, OnQueryResult);
@@ -221,7 +221,7 @@ namespace weldetro
                 }
                 if (m_AtmosphericPressureSlider)
                 {
-                    string value = m_AtmosphericPressureSlider.GetValueAsFloat().ToString();
+                    string value = m_AtmosphericPressureSlider.GetValueAsFloat().ToString(CultureInfo.InvariantCulture);
                     {
                         string query_str = "UPDATE sim_states SET value = '" + value + "' WHERE param = 'pressure'";
                         am.ExecuteQuery("set_pressure", query_str, OnQueryResult);
