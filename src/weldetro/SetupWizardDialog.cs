@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine.EventSystems;
 using PRIBETRO;
 using Rewired;
@@ -569,43 +570,43 @@ namespace weldetro
                 {
                     string source = "VBAR Control";
 
-                    float ailIn = float.Parse(values[1]) / 100.0f;
-                    float eleIn = float.Parse(values[2]) / 100.0f;
-                    float decay = float.Parse(values[3]) / 10.0f;
-                    float collectiveLow = float.Parse(values[4]) / 100.0f;
-                    float collectiveHigh = float.Parse(values[5]) / 100.0f;
-                    float expo = float.Parse(values[6]) / 100.0f;
-                    float jiro = float.Parse(values[7]) / 100.0f;
-                    float direct = float.Parse(values[8]) / 100.0f;
-                    float ailLpf = float.Parse(values[9]) / 100.0f;
-                    float eleLpf = float.Parse(values[10]) / 100.0f;
-                    float deadband = float.Parse(values[11]) / 100.0f;
-                    float offset = float.Parse(values[12]) / 50.0f;
+                    float ailIn = float.Parse(values[1], CultureInfo.InvariantCulture) / 100.0f;
+                    float eleIn = float.Parse(values[2], CultureInfo.InvariantCulture) / 100.0f;
+                    float decay = float.Parse(values[3], CultureInfo.InvariantCulture) / 10.0f;
+                    float collectiveLow = float.Parse(values[4], CultureInfo.InvariantCulture) / 100.0f;
+                    float collectiveHigh = float.Parse(values[5], CultureInfo.InvariantCulture) / 100.0f;
+                    float expo = float.Parse(values[6], CultureInfo.InvariantCulture) / 100.0f;
+                    float jiro = float.Parse(values[7], CultureInfo.InvariantCulture) / 100.0f;
+                    float direct = float.Parse(values[8], CultureInfo.InvariantCulture) / 100.0f;
+                    float ailLpf = float.Parse(values[9], CultureInfo.InvariantCulture) / 100.0f;
+                    float eleLpf = float.Parse(values[10], CultureInfo.InvariantCulture) / 100.0f;
+                    float deadband = float.Parse(values[11], CultureInfo.InvariantCulture) / 100.0f;
+                    float offset = float.Parse(values[12], CultureInfo.InvariantCulture) / 50.0f;
 
                     float copyGain = 0.8f;
                     // A 14th field sets the main gain; without it the gain defaults to 0.8.
                     if(values.Count > 13)
                     {
-                        copyGain = float.Parse(values[13]) / 100.0f;
+                        copyGain = float.Parse(values[13], CultureInfo.InvariantCulture) / 100.0f;
                     }
 
-                    // The floats are turned into text using the current culture, so the stored
-                    // values follow the decimal separator of the system locale.
+                    // The floats are turned into text using the invariant culture, so the stored
+                    // values keep a dot decimal separator whatever the system locale.
                     query = "UPDATE attribs SET value = CASE title"
                         + " WHEN 'FlEqVBarStickSensitivity' THEN '" + source + "'"
-                        + " WHEN 'FlEqVBarDecayTime' THEN '" + decay + "'"
-                        + " WHEN 'FlEqVBarAilGain' THEN '" + ailIn + "'"
-                        + " WHEN 'FlEqVBarEleGain' THEN '" + eleIn + "'"
-                        + " WHEN 'FlEqVBarStickExponential' THEN '" + expo + "'"
-                        + " WHEN 'FlEqVBarStabGain' THEN '" + jiro + "'"
-                        + " WHEN 'FlybarCtrlCollectiveLow' THEN '" + collectiveLow + "'"
-                        + " WHEN 'FlybarCtrlCollectiveHigh' THEN '" + collectiveHigh + "'"
-                        + " WHEN 'FlEqVBarDirectMix' THEN '" + direct + "'"
-                        + " WHEN 'FlEqVBarAilStickFilter' THEN '" + ailLpf + "'"
-                        + " WHEN 'FlEqVBarEleStickFilter' THEN '" + eleLpf + "'"
-                        + " WHEN 'FlEqVBarStickDeadband' THEN '" + deadband + "'"
-                        + " WHEN 'FlEqGyroServoOffset' THEN '" + offset + "'"
-                        + " WHEN 'FlEqRL40MainGain' THEN '" + copyGain + "'"
+                        + " WHEN 'FlEqVBarDecayTime' THEN '" + decay.ToString(CultureInfo.InvariantCulture) + "'"
+                        + " WHEN 'FlEqVBarAilGain' THEN '" + ailIn.ToString(CultureInfo.InvariantCulture) + "'"
+                        + " WHEN 'FlEqVBarEleGain' THEN '" + eleIn.ToString(CultureInfo.InvariantCulture) + "'"
+                        + " WHEN 'FlEqVBarStickExponential' THEN '" + expo.ToString(CultureInfo.InvariantCulture) + "'"
+                        + " WHEN 'FlEqVBarStabGain' THEN '" + jiro.ToString(CultureInfo.InvariantCulture) + "'"
+                        + " WHEN 'FlybarCtrlCollectiveLow' THEN '" + collectiveLow.ToString(CultureInfo.InvariantCulture) + "'"
+                        + " WHEN 'FlybarCtrlCollectiveHigh' THEN '" + collectiveHigh.ToString(CultureInfo.InvariantCulture) + "'"
+                        + " WHEN 'FlEqVBarDirectMix' THEN '" + direct.ToString(CultureInfo.InvariantCulture) + "'"
+                        + " WHEN 'FlEqVBarAilStickFilter' THEN '" + ailLpf.ToString(CultureInfo.InvariantCulture) + "'"
+                        + " WHEN 'FlEqVBarEleStickFilter' THEN '" + eleLpf.ToString(CultureInfo.InvariantCulture) + "'"
+                        + " WHEN 'FlEqVBarStickDeadband' THEN '" + deadband.ToString(CultureInfo.InvariantCulture) + "'"
+                        + " WHEN 'FlEqGyroServoOffset' THEN '" + offset.ToString(CultureInfo.InvariantCulture) + "'"
+                        + " WHEN 'FlEqRL40MainGain' THEN '" + copyGain.ToString(CultureInfo.InvariantCulture) + "'"
                         + " Else value END where applied = 'true' AND model_id = 1 + " + modelId;
 
                     result = db.ExecuteQuery(query);
