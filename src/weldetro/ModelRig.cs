@@ -1,6 +1,7 @@
 using weldetro.json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using PRIBETRO;
 using UnityEngine;
@@ -755,7 +756,7 @@ namespace weldetro
                                 }
                                 if (name == "strength")
                                 {
-                                    propWashProp.strength = float.Parse(value);
+                                    propWashProp.strength = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "affected_sections")
                                 {
@@ -774,7 +775,7 @@ namespace weldetro
                                 if (name == "section_multipliers")
                                 {
                                     var tmp0 = value.Split(',');
-                                    propWashProp.sectionMultipliers = new List<float>(Array.ConvertAll(tmp0, float.Parse));
+                                    propWashProp.sectionMultipliers = new List<float>(Array.ConvertAll(tmp0, x => float.Parse(x, CultureInfo.InvariantCulture)));
                                 }
                             }
 
@@ -819,19 +820,19 @@ namespace weldetro
                                 }
                                 if (name == "aoaMultiplier")
                                 {
-                                    wingProp.aoaMultiplier = float.Parse(value);
+                                    wingProp.aoaMultiplier = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "cdMultiplier")
                                 {
-                                    wingProp.cdMultiplier = float.Parse(value);
+                                    wingProp.cdMultiplier = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "clMultiplier")
                                 {
-                                    wingProp.clMultiplier = float.Parse(value);
+                                    wingProp.clMultiplier = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "cmMultiplier")
                                 {
-                                    wingProp.cmMultiplier = float.Parse(value);
+                                    wingProp.cmMultiplier = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "aerofoilName")
                                 {
@@ -885,11 +886,11 @@ namespace weldetro
                                 }
                                 if (name == "rootHingeDistanceFromTrailingEdge")
                                 {
-                                    aeroProp.rootHingeDistanceFromTrailingEdge = float.Parse(value);
+                                    aeroProp.rootHingeDistanceFromTrailingEdge = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "tipHingeDistanceFromTrailingEdge")
                                 {
-                                    aeroProp.tipHingeDistanceFromTrailingEdge = float.Parse(value);
+                                    aeroProp.tipHingeDistanceFromTrailingEdge = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "modelRotationAxis")
                                 {
@@ -902,7 +903,7 @@ namespace weldetro
                                 }
                                 if (name == "aoaMultiplier")
                                 {
-                                    aeroProp.aoaMultiplier = float.Parse(value);
+                                    aeroProp.aoaMultiplier = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "reverse")
                                 {
@@ -991,63 +992,63 @@ namespace weldetro
 
                                 if (name == "radius")
                                 {
-                                    wheelProp.radius = float.Parse(value);
+                                    wheelProp.radius = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "wheelDamping")
                                 {
-                                    wheelProp.wheelDamping = float.Parse(value);
+                                    wheelProp.wheelDamping = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "mass")
                                 {
-                                    wheelProp.mass = float.Parse(value);
+                                    wheelProp.mass = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "suspensionDistance")
                                 {
-                                    wheelProp.suspensionDistance = float.Parse(value);
+                                    wheelProp.suspensionDistance = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "springRate")
                                 {
-                                    wheelProp.springRate = float.Parse(value);
+                                    wheelProp.springRate = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "suspensionDamper")
                                 {
-                                    wheelProp.suspensionDamper = float.Parse(value);
+                                    wheelProp.suspensionDamper = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "forwardExtremumSlip")
                                 {
-                                    wheelProp.forwardExtremumSlip = float.Parse(value);
+                                    wheelProp.forwardExtremumSlip = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "forwardExtrememValue")
                                 {
-                                    wheelProp.forwardExtrememValue = float.Parse(value);
+                                    wheelProp.forwardExtrememValue = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "forwardAsymptoteSlip")
                                 {
-                                    wheelProp.forwardAsymptoteSlip = float.Parse(value);
+                                    wheelProp.forwardAsymptoteSlip = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "forwardAsymptoteValue")
                                 {
-                                    wheelProp.forwardAsymptoteValue = float.Parse(value);
+                                    wheelProp.forwardAsymptoteValue = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "forwardStiffness")
                                 {
-                                    wheelProp.forwardStiffness = float.Parse(value);
+                                    wheelProp.forwardStiffness = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "sidewaysExtremumSlip")
                                 {
-                                    wheelProp.sidewaysExtremumSlip = float.Parse(value);
+                                    wheelProp.sidewaysExtremumSlip = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "sidewaysAsymptoteSlip")
                                 {
-                                    wheelProp.sidewaysAsymptoteSlip = float.Parse(value);
+                                    wheelProp.sidewaysAsymptoteSlip = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "sidewaysAsymptoteValue")
                                 {
-                                    wheelProp.sidewaysAsymptoteValue = float.Parse(value);
+                                    wheelProp.sidewaysAsymptoteValue = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                                 if (name == "sidewaysStiffness")
                                 {
-                                    wheelProp.sidewaysStiffness = float.Parse(value);
+                                    wheelProp.sidewaysStiffness = float.Parse(value, CultureInfo.InvariantCulture);
                                 }
                             }
 
@@ -1330,9 +1331,9 @@ namespace weldetro
                         // its own model_objects insert.
                         sql += "INSERT INTO `model_objects` VALUES(NULL, " + model_id + ", 'wing_data', '" + EscapeSql(wing.name) + "', 'Control', NULL);\n";
 
-                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'position', '" + p.x + ", " + p.y + ", " + p.z + "');\n";
-                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'rotation', '" + e.x + ", " + e.y + ", " + e.z + "');\n";
-                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'scale', '" + wingScale.x + ", " + wingScale.y + ", " + wingScale.z + "');\n";
+                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'position', '" + p.x.ToString(CultureInfo.InvariantCulture) + ", " + p.y.ToString(CultureInfo.InvariantCulture) + ", " + p.z.ToString(CultureInfo.InvariantCulture) + "');\n";
+                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'rotation', '" + e.x.ToString(CultureInfo.InvariantCulture) + ", " + e.y.ToString(CultureInfo.InvariantCulture) + ", " + e.z.ToString(CultureInfo.InvariantCulture) + "');\n";
+                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'scale', '" + wingScale.x.ToString(CultureInfo.InvariantCulture) + ", " + wingScale.y.ToString(CultureInfo.InvariantCulture) + ", " + wingScale.z.ToString(CultureInfo.InvariantCulture) + "');\n";
 
                         sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'sections', '10');\n";
                         if (wing.name.ToLower().Contains("rudder"))
@@ -1377,7 +1378,7 @@ namespace weldetro
                         sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'propwashSource', '');\n";
                         sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'strength', '0.01');\n";
                         sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'affected_sections', '" + string.Join(",", Array.ConvertAll(pp.affectedSections.ToArray(), x => x.ToString())) + "');\n";
-                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'section_multipliers', '" + string.Join(",", Array.ConvertAll(pp.sectionMultipliers.ToArray(), x => x.ToString())) + "');\n";
+                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'section_multipliers', '" + string.Join(",", Array.ConvertAll(pp.sectionMultipliers.ToArray(), x => x.ToString(CultureInfo.InvariantCulture))) + "');\n";
                         sql += "\n";
                     }
 
@@ -1410,9 +1411,9 @@ namespace weldetro
                         var e = q.eulerAngles;
                         sql += "INSERT INTO `model_objects` VALUES(NULL, " + model_id + ", 'wheel_data', '" + EscapeSql(wheel.name) + "', 'Control', NULL);\n";
 
-                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'position', '" + p.x + ", " + p.y + ", " + p.z + "');\n";
-                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'rotation', '" + e.x + ", " + e.y + ", " + e.z + "');\n";
-                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'scale', '" + scale.x + ", " + scale.y + ", " + scale.z + "');\n";
+                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'position', '" + p.x.ToString(CultureInfo.InvariantCulture) + ", " + p.y.ToString(CultureInfo.InvariantCulture) + ", " + p.z.ToString(CultureInfo.InvariantCulture) + "');\n";
+                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'rotation', '" + e.x.ToString(CultureInfo.InvariantCulture) + ", " + e.y.ToString(CultureInfo.InvariantCulture) + ", " + e.z.ToString(CultureInfo.InvariantCulture) + "');\n";
+                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'scale', '" + scale.x.ToString(CultureInfo.InvariantCulture) + ", " + scale.y.ToString(CultureInfo.InvariantCulture) + ", " + scale.z.ToString(CultureInfo.InvariantCulture) + "');\n";
 
                         sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'mass', '0.1');\n";
                         sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'radius', '0.02');\n";
@@ -1443,9 +1444,9 @@ namespace weldetro
 
                         sql += "INSERT INTO `model_objects` VALUES(NULL, " + model_id + ", 'engine_data', '" + EscapeSql(eng.name) + "', 'Control', NULL);\n";
 
-                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'position', '" + p.x + ", " + p.y + ", " + p.z + "');\n";
-                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'rotation', '" + e.x + ", " + e.y + ", " + e.z + "');\n";
-                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'scale', '" + scale.x + ", " + scale.y + ", " + scale.z + "');\n";
+                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'position', '" + p.x.ToString(CultureInfo.InvariantCulture) + ", " + p.y.ToString(CultureInfo.InvariantCulture) + ", " + p.z.ToString(CultureInfo.InvariantCulture) + "');\n";
+                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'rotation', '" + e.x.ToString(CultureInfo.InvariantCulture) + ", " + e.y.ToString(CultureInfo.InvariantCulture) + ", " + e.z.ToString(CultureInfo.InvariantCulture) + "');\n";
+                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'scale', '" + scale.x.ToString(CultureInfo.InvariantCulture) + ", " + scale.y.ToString(CultureInfo.InvariantCulture) + ", " + scale.z.ToString(CultureInfo.InvariantCulture) + "');\n";
 
                         sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'forceAtMaxRPM', '4000');\n";
                         sql += "\n";
@@ -1458,7 +1459,7 @@ namespace weldetro
                         var drag = new Vector3(0.1f, 0.1f, 0.01f);
                         {
                             sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'cg_position', '" + cgPosition.x + ", " + cgPosition.y + ", " + cgPosition.z + "');\n";
-                            sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'drag', '" + drag.x + ", " + drag.y + ", " + drag.z + "');\n";
+                            sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'drag', '" + drag.x.ToString(CultureInfo.InvariantCulture) + ", " + drag.y.ToString(CultureInfo.InvariantCulture) + ", " + drag.z.ToString(CultureInfo.InvariantCulture) + "');\n";
 
                             var sqlPath = Application.streamingAssetsPath + "/models/" + fileName + ".sql";
                             System.IO.File.WriteAllText(sqlPath, sql + sqlFile);
@@ -1503,9 +1504,9 @@ namespace weldetro
                         var e = q.eulerAngles;
                         sql += "INSERT INTO `model_objects` VALUES(NULL, " + model_id + ", 'wheel_data', '" + wheel.name + "', 'Control', NULL);\n";
 
-                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'position', '" + p.x + ", " + p.y + ", " + p.z + "');\n";
-                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'rotation', '" + e.x + ", " + e.y + ", " + e.z + "');\n";
-                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'scale', '" + scale.x + ", " + scale.y + ", " + scale.z + "');\n";
+                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'position', '" + p.x.ToString(CultureInfo.InvariantCulture) + ", " + p.y.ToString(CultureInfo.InvariantCulture) + ", " + p.z.ToString(CultureInfo.InvariantCulture) + "');\n";
+                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'rotation', '" + e.x.ToString(CultureInfo.InvariantCulture) + ", " + e.y.ToString(CultureInfo.InvariantCulture) + ", " + e.z.ToString(CultureInfo.InvariantCulture) + "');\n";
+                        sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'scale', '" + scale.x.ToString(CultureInfo.InvariantCulture) + ", " + scale.y.ToString(CultureInfo.InvariantCulture) + ", " + scale.z.ToString(CultureInfo.InvariantCulture) + "');\n";
 
                         sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'mass', '0.1');\n";
                         sql += "INSERT INTO `object_attributes` VALUES(NULL, (select max(id) from model_objects), 'radius', '0.02');\n";
