@@ -4,6 +4,7 @@ namespace weldetro
     using System.Collections.Generic;
     using System;
     using System.Data;
+    using System.Globalization;
     using UnityEngine;
     using UnityEngine.UI;
     using weldetro.json;
@@ -536,7 +537,7 @@ namespace weldetro
                                     string value = Util.GetFieldValue(rows, "value");
                                     if (!string.IsNullOrEmpty(value))
                                     {
-                                        convertedValue = float.Parse(value);
+                                        convertedValue = float.Parse(value, CultureInfo.InvariantCulture);
                                         convertedValue = helperService.convertFlEqToDialog(attribName, convertedValue);
 
                                     }
@@ -602,7 +603,7 @@ namespace weldetro
                                     {
                                         // The parsed values are not kept; the lists in these
                                         // branches are built and then discarded.
-                                        float value = float.Parse(item);
+                                        float value = float.Parse(item, CultureInfo.InvariantCulture);
                                     }
                                 }
                                 else if (fieldName == "VBarExpertMode")
@@ -611,7 +612,7 @@ namespace weldetro
                                     List<float> fl = new List<float>();
                                     foreach (string item in expertMode)
                                     {
-                                        float value = float.Parse(item);
+                                        float value = float.Parse(item, CultureInfo.InvariantCulture);
                                         fl.Add(value);
                                     }
                                 }
@@ -621,7 +622,7 @@ namespace weldetro
                                     List<float> fl = new List<float>();
                                     foreach (string item in proMode)
                                     {
-                                        float value = float.Parse(item);
+                                        float value = float.Parse(item, CultureInfo.InvariantCulture);
                                         fl.Add(value);
                                     }
                                 }
@@ -631,7 +632,7 @@ namespace weldetro
                                     List<float> fl = new List<float>();
                                     foreach (string item in customMode)
                                     {
-                                        float value = float.Parse(item);
+                                        float value = float.Parse(item, CultureInfo.InvariantCulture);
                                         fl.Add(value);
                                     }
                                 }
@@ -705,7 +706,7 @@ namespace weldetro
                             helperService.SetDialogFlEqValue(fieldName, targetValue, true);
                             Debug.Log("setCurrentResponseMode: " + fieldName + " = " + targetValue);
                             float convertedValue = helperService.convertDialogToFlEq(fieldName, targetValue);
-                            string data = convertedValue.ToString();
+                            string data = convertedValue.ToString(CultureInfo.InvariantCulture);
 
                             //Update the database for the target attribs(respctive to this VBar mode)
                             updateAttribs(fieldName, data, "true", "update" + fieldName);
@@ -775,9 +776,7 @@ namespace weldetro
             {
                 float val = slider.GetValueAsFloat();
                 float convertedVal = helperService.convertDialogToFlEq(slider.data, val);
-                // float.ToString uses the current culture, so in some cultures a comma decimal
-                // separator is written.
-                string data = convertedVal.ToString();
+                string data = convertedVal.ToString(CultureInfo.InvariantCulture);
 
                 string update = "update attribs set value = '" + EscapeSql(data) + "' where applied = 'true' AND title = '" + EscapeSql(slider.data) + "' AND configured_model_id = (select configured_model_id from attribs where value = 'flybarctrl' and model_id = " + configuredModelId + ");";
                 // All updates are joined into one batch and sent with a single ExecuteQueryDML
@@ -822,7 +821,7 @@ namespace weldetro
             {
                 float val = slider.GetValueAsFloat();
                 float convertedVal = helperService.convertDialogToFlEq(slider.data, val);
-                string data = convertedVal.ToString();
+                string data = convertedVal.ToString(CultureInfo.InvariantCulture);
 
                 string update = "update attribs set value = '" + EscapeSql(data) + "' where applied = 'true' AND title = '" + EscapeSql(slider.data) + "' AND configured_model_id = (select configured_model_id from attribs where value = 'flybarctrl' and model_id = " + configuredModelId + ");";
                 updateAttribs += update + "\n";
