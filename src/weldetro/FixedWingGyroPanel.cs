@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using System;
+using System.Globalization;
 
 namespace weldetro
 {
@@ -29,7 +30,7 @@ namespace weldetro
 
                 foreach (var slider in m_Sliders)
                 {
-                    var value = slider.GetValueAsFloat().ToString();
+                    var value = slider.GetValueAsFloat().ToString(CultureInfo.InvariantCulture);
 
                     updateAttribs(slider.data, value, "true");
                 }
@@ -100,7 +101,7 @@ namespace weldetro
 
                             float outVal = 0.0f;
                             // Values that do not parse as a float leave the slider as it was.
-                            if(float.TryParse(val, out outVal))
+                            if(float.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out outVal))
                             {
                                 slider.SetValue(outVal);
                             }
