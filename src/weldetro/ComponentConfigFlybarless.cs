@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
@@ -169,7 +170,7 @@ namespace weldetro
 						// Slider positions are dialog units; the database stores FlEq units, so
 						// they are converted before writing.
 						value = helper.convertDialogToFlEq(slider.data, value);
-						var valueStr = value.ToString();
+						var valueStr = value.ToString(CultureInfo.InvariantCulture);
 
 						updateAttribs(slider.data, valueStr, "true", "update" + slider.data);
 
@@ -427,9 +428,8 @@ namespace weldetro
 				foreach (var r in q.rows)
 				{
 					var val = r.GetFieldValue("value");
-					// float.Parse uses the current culture, matching the culture used by
-					// value.ToString() when writing.
-					entryVal_ = float.Parse(val);
+					// Values are stored with the invariant culture, so they are read with it.
+					entryVal_ = float.Parse(val, CultureInfo.InvariantCulture);
 					entryVal_ = helper.convertFlEqToDialog(tag, entryVal_);
 				}
 				slider.SetValue(entryVal_);
@@ -573,7 +573,7 @@ namespace weldetro
 						List<float> vals = new List<float>();
 						foreach (var str in svals)
 						{
-							var v = float.Parse(str);
+							var v = float.Parse(str, CultureInfo.InvariantCulture);
 							vals.Add(v);
 						}
 					}
@@ -583,7 +583,7 @@ namespace weldetro
 						List<float> vals = new List<float>();
 						foreach (var str in svals)
 						{
-							var v = float.Parse(str);
+							var v = float.Parse(str, CultureInfo.InvariantCulture);
 							vals.Add(v);
 						}
 					}
@@ -593,7 +593,7 @@ namespace weldetro
 						List<float> vals = new List<float>();
 						foreach (var str in svals)
 						{
-							var v = float.Parse(str);
+							var v = float.Parse(str, CultureInfo.InvariantCulture);
 							vals.Add(v);
 						}
 					}
@@ -603,7 +603,7 @@ namespace weldetro
 						List<float> vals = new List<float>();
 						foreach (var str in svals)
 						{
-							var v = float.Parse(str);
+							var v = float.Parse(str, CultureInfo.InvariantCulture);
 							vals.Add(v);
 						}
 					}
@@ -763,7 +763,7 @@ namespace weldetro
 	
 					value = helper.convertDialogToFlEq(slider.data, value);
 	
-					string valueStr = value.ToString();
+					string valueStr = value.ToString(CultureInfo.InvariantCulture);
 					updateAttribs(slider.data, valueStr, "true", "update" + slider.data);
 				}
 
