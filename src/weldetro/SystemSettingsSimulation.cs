@@ -1,6 +1,7 @@
 using UnityEngine;
 using weldetro.json;
 using System;
+using System.Globalization;
 
 namespace weldetro {
 /// <summary>
@@ -133,7 +134,7 @@ public class SystemSettingsSimulation : MonoBehaviour
 			ApplicationManager applicationManager = ApplicationManager.instance;
 			
 			if (applicationManager) {
-				string dbValue = m_SimulationSpeedSlider.GetValueAsFloat().ToString();
+				string dbValue = m_SimulationSpeedSlider.GetValueAsFloat().ToString(CultureInfo.InvariantCulture);
 				string queryStr = "update settings set value='" + dbValue + "'" + " where param = 'simspeed'";
 				// Simulation speed is the only setting written through the async query. The others
 				// block until the write finishes.
@@ -161,7 +162,7 @@ public class SystemSettingsSimulation : MonoBehaviour
 				// slider is stored as 0.5. OnQueryResult multiplies by 100 to undo this.
 				float fValue = m_BladeOpacitySlider.GetValueAsFloat () / 100.0f;
 				
-				string dbValue = fValue.ToString();
+				string dbValue = fValue.ToString(CultureInfo.InvariantCulture);
 				string queryStr = "update settings set value='" + dbValue + "'" + " where param = 'bladediskopacity'";
 				applicationManager.ExecuteQuery(queryStr);
 			}
@@ -184,7 +185,7 @@ public class SystemSettingsSimulation : MonoBehaviour
 			ApplicationManager applicationManager = ApplicationManager.instance;
 			
 			if (applicationManager) {
-				string dbValue = m_BladeSlapSlider.GetValueAsFloat().ToString();
+				string dbValue = m_BladeSlapSlider.GetValueAsFloat().ToString(CultureInfo.InvariantCulture);
 				string queryStr = "update settings set value='" + dbValue + "'" + " where param = 'bladeslapfrequency'";
 				applicationManager.ExecuteQuery(queryStr);
 			}
@@ -206,7 +207,7 @@ public class SystemSettingsSimulation : MonoBehaviour
 			ApplicationManager applicationManager = ApplicationManager.instance;
 			
 			if (applicationManager) {
-				string dbValue = m_CrashResetTimeSlider.GetValueAsFloat().ToString();
+				string dbValue = m_CrashResetTimeSlider.GetValueAsFloat().ToString(CultureInfo.InvariantCulture);
 				string queryStr = "update settings set value='" + dbValue + "'" + " where param = 'crashresettime'";
 				applicationManager.ExecuteQuery(queryStr);
 			}
@@ -323,9 +324,9 @@ public class SystemSettingsSimulation : MonoBehaviour
 					string val = Util.GetFieldValue(queryResultRow, "value");
 
 					if(m_SimulationSpeedSlider) {
-						// float.Parse follows the current culture, and a value that will not parse
-						// is caught and logged below. Every row is applied, so the last row wins.
-						m_SimulationSpeedSlider.SetValue(float.Parse(val));
+						// A value that will not parse is caught and logged below. Every row is
+						// applied, so the last row wins.
+						m_SimulationSpeedSlider.SetValue(float.Parse(val, CultureInfo.InvariantCulture));
 					}
 				}
 			}
@@ -336,7 +337,7 @@ public class SystemSettingsSimulation : MonoBehaviour
 					string val = Util.GetFieldValue(queryResultRow, "value");
 					
 					if(m_BladeOpacitySlider) {
-						m_BladeOpacitySlider.SetValue(float.Parse(val) * 100.0f);
+						m_BladeOpacitySlider.SetValue(float.Parse(val, CultureInfo.InvariantCulture) * 100.0f);
 					}
 				}
 			}
@@ -347,7 +348,7 @@ public class SystemSettingsSimulation : MonoBehaviour
 					string val = Util.GetFieldValue(queryResultRow, "value");
 					
 					if(m_BladeSlapSlider) {
-						m_BladeSlapSlider.SetValue(float.Parse(val));
+						m_BladeSlapSlider.SetValue(float.Parse(val, CultureInfo.InvariantCulture));
 					}
 				}
 			}
@@ -358,7 +359,7 @@ public class SystemSettingsSimulation : MonoBehaviour
 					string val = Util.GetFieldValue(queryResultRow, "value");
 					
 					if(m_CrashResetTimeSlider) {
-						m_CrashResetTimeSlider.SetValue(float.Parse(val));
+						m_CrashResetTimeSlider.SetValue(float.Parse(val, CultureInfo.InvariantCulture));
 					}
 				}
 			}
