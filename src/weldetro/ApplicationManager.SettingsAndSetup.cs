@@ -5,6 +5,7 @@ using weldetro.json;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime;
 using System.Runtime.InteropServices;
@@ -54,7 +55,7 @@ public partial class ApplicationManager : FBBehaviour
             }
             else if (name == "mastervolume")
             {
-                float newVolume = float.Parse(value);
+                float newVolume = float.Parse(value, CultureInfo.InvariantCulture);
                 SetVolume(newVolume);
             }
             else if (name == "visualtxposition")
@@ -92,7 +93,7 @@ public partial class ApplicationManager : FBBehaviour
                 {
                     // This path is used only when PlayerPrefs has no "framerate" key. A
                     // non-numeric value throws and is logged by the outer catch.
-                    double fFrameRate = double.Parse(value);
+                    double fFrameRate = double.Parse(value, CultureInfo.InvariantCulture);
                     if(fFrameRate < 30.0)
                         fFrameRate = 30.0;
                     if(fFrameRate > 2000.0)
