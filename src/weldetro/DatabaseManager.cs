@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using PRIBETRO;
 using UnityEngine;
 using weldetro.json;
@@ -526,7 +527,7 @@ public class DatabaseManager : MonoBehaviour
                                 // float.Parse throws on a non-numeric value. The exception is not
                                 // caught here, so it reaches UpdateDatabaseLevel and the level is
                                 // not raised.
-                                head_rpm = float.Parse(val);
+                                head_rpm = float.Parse(val, CultureInfo.InvariantCulture);
                             }
                         }
                         // An existing 'escdata' row is never overwritten, so running the upgrade
@@ -678,7 +679,7 @@ public class DatabaseManager : MonoBehaviour
                 // As above, a missing or non-numeric value logs an exception and returns
                 // defaultValue.
                 string value = GetModelSetting(modelId, name);
-                return float.Parse(value);
+                return float.Parse(value, CultureInfo.InvariantCulture);
             }
             catch (Exception e)
             {
@@ -1200,9 +1201,9 @@ public class DatabaseManager : MonoBehaviour
                 if (!string.IsNullOrEmpty(value))
                 {
                     float result = 0.0f;
-                    // Parsing uses the current culture, the same one ToString uses in
+                    // Parsing uses the invariant culture, the same one ToString uses in
                     // SetSettingAsFloat.
-                    if (float.TryParse(value, out result) == true)
+                    if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result) == true)
                     {
                         return result;
                     }
@@ -1257,7 +1258,7 @@ public class DatabaseManager : MonoBehaviour
 
         public void SetSettingAsFloat(string name, float fValue)
         {
-            string value = fValue.ToString();
+            string value = fValue.ToString(CultureInfo.InvariantCulture);
             SetSetting(name, value);
         }
 
