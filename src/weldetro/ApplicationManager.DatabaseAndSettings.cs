@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using Sirenix.OdinInspector;
 
@@ -249,9 +250,7 @@ namespace weldetro
                 string val = GetSetting(name);
                 if (!string.IsNullOrEmpty(val))
                 {
-                    // Parsing uses the current culture, so a value written as "0.5" can fail to
-                    // parse or be misread under a comma-decimal locale.
-                    return float.Parse(val);
+                    return float.Parse(val, CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception e)
@@ -312,7 +311,7 @@ namespace weldetro
         [Obsolete("SetSettingAsFloat is deprecated, please use DatabaseManager.SetSettingAsFloat instead.")]
         public void SetSettingAsFloat(string name, float fValue)
         {
-            string val = fValue.ToString();
+            string val = fValue.ToString(CultureInfo.InvariantCulture);
             this.SetSetting(name, val);
         }
         /// <summary>
@@ -387,7 +386,7 @@ namespace weldetro
                                     {
                                         // The first non-empty FlEqModelMass row decides; a bad
                                         // number throws and 0 is returned.
-                                        float weight = float.Parse(val);
+                                        float weight = float.Parse(val, CultureInfo.InvariantCulture);
                                         return weight;
                                     }
                                 }
