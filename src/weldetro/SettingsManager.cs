@@ -1,5 +1,6 @@
 using UnityEngine;
 using weldetro.json;
+using System.Globalization;
 
 namespace weldetro
 {
@@ -120,24 +121,24 @@ namespace weldetro
                 if (param == "motorvolume")
                 {
                     // Stored values are percentages, so for example a stored 75 becomes 0.75.
-                    // float.Parse uses the current culture and throws on a value it cannot parse,
-                    // which stops the remaining rows from being read.
-                    float tmp = float.Parse(value);
+                    // float.Parse throws on a value it cannot parse, which stops the remaining
+                    // rows from being read.
+                    float tmp = float.Parse(value, CultureInfo.InvariantCulture);
                     motorVolume = tmp/100.0f;
                 }
                 else if (param == "bladevolume")
                 {
-                    float tmp = float.Parse(value);
+                    float tmp = float.Parse(value, CultureInfo.InvariantCulture);
                     mainRotorVolume = tmp/100.0f;
                 }
                 else if (param == "tailbladevolume")
                 {
-                    float tmp = float.Parse(value);
+                    float tmp = float.Parse(value, CultureInfo.InvariantCulture);
                     tailRotorVolume = tmp/100.0f;
                 }
                 else if (param == "ambientvolume")
                 {
-                    float tmp = float.Parse(value);
+                    float tmp = float.Parse(value, CultureInfo.InvariantCulture);
                     ambientVolume = tmp/100.0f;
                 }
             }
