@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
@@ -311,9 +312,7 @@ namespace weldetro
             {
                 if (am)
                 {
-                    // float.ToString uses the current culture, so the decimal separator in the
-                    // stored text depends on the machine's locale.
-                    am.SetSystemSetting(m_SettingName, slider.value.ToString());
+                    am.SetSystemSetting(m_SettingName, slider.value.ToString(CultureInfo.InvariantCulture));
                 }
                 if (am)
                 {
@@ -341,14 +340,14 @@ namespace weldetro
 
         /// <summary>
         /// Parse failures are logged, not thrown. The slider then keeps its previous value.
-        /// float.Parse also uses the current culture.
+        /// The text is read with the invariant culture.
         /// </summary>
         public void SetValue(string val)
         {
             try
             {
                 SetupMinMax();
-                float fval = float.Parse(val);
+                float fval = float.Parse(val, CultureInfo.InvariantCulture);
                 // This assignment can raise onValueChanged, so setting the value from code also
                 // reports it unless isInitialising is set.
                 slider.value = fval;
