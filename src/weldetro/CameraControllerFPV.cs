@@ -1,5 +1,6 @@
 using static WeldetroTypes;
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.XR;
 
@@ -100,8 +101,8 @@ namespace weldetro
                             {
                                 // Pushes the loaded values into the settings dialog so its
                                 // controls match the camera.
-                                unityDialog.HandleSettingsChanged("cameracontrollerfpv_verticalangle", verticalAngle.ToString());
-                                unityDialog.HandleSettingsChanged("cameracontrollerfpv_fov", fov.ToString());
+                                unityDialog.HandleSettingsChanged("cameracontrollerfpv_verticalangle", verticalAngle.ToString(CultureInfo.InvariantCulture));
+                                unityDialog.HandleSettingsChanged("cameracontrollerfpv_fov", fov.ToString(CultureInfo.InvariantCulture));
 
                             }
                         }
