@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
@@ -52,11 +53,11 @@ namespace weldetro
 					// P slider stores 50 / 100 * 0.075 = 0.0375.
 					float maxPidValue = this.GetMaxPidValue(ref settingName);
 					float pidValue = settingsSlider.GetValueAsFloat() / 100f * maxPidValue;
-					modeSettings.SetValue(settingName, pidValue.ToString());
+					modeSettings.SetValue(settingName, pidValue.ToString(CultureInfo.InvariantCulture));
 				}
 				else
 				{
-					modeSettings.SetValue(settingName, settingsSlider.GetValueAsFloat().ToString());
+					modeSettings.SetValue(settingName, settingsSlider.GetValueAsFloat().ToString(CultureInfo.InvariantCulture));
 				}
 			}
 			catch (Exception ex)
@@ -208,7 +209,7 @@ namespace weldetro
 		                // This is the inverse of OnSliderChanged. For example, 0.0375 / 0.075 *
 		                // 100 = 50 on a P slider. A maximum of zero would make this divide by
 		                // zero.
-		                float value2 = float.Parse(value) / maxPidValue * 100f;
+		                float value2 = float.Parse(value, CultureInfo.InvariantCulture) / maxPidValue * 100f;
 		                settingsSlider.SetValue(value2);
 		            }
 		            else
