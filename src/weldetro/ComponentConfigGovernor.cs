@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -172,7 +173,7 @@ namespace weldetro
 
                     float val = m_GovernorRpmSlider.GetValueAsFloat();
 
-                    string r = val.ToString();
+                    string r = val.ToString(CultureInfo.InvariantCulture);
 
                     string applied = "true";
 
@@ -307,7 +308,7 @@ namespace weldetro
 
                     if (!String.IsNullOrEmpty(value))
                     {
-                        float governorVal = float.Parse(value);
+                        float governorVal = float.Parse(value, CultureInfo.InvariantCulture);
 
                         m_GovernorRpmSlider.SetValue(governorVal);
                     }
@@ -395,7 +396,7 @@ namespace weldetro
 
                         float rpm = m_GovernorRpmSlider.GetValueAsFloat();
 
-                        string s = rpm.ToString();
+                        string s = rpm.ToString(CultureInfo.InvariantCulture);
 
                         updateAttribs("FlEqGovReqHeadRPM", s, "true");
                     }
