@@ -2,6 +2,8 @@ using UnityEngine;
 using System;
 using weldetro;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 
 namespace weldetro
 {
@@ -302,7 +304,7 @@ public class FlEqHelperService : MonoBehaviour
 		// mode 0 (unused) has none, as SetVBarModeValues stores nothing for it.
 		if (currentResponseMode == ResponseModes.Unused)
 			return string.Empty;
-		return string.Join(",", _VBarModes[((int)currentResponseMode).ToString()].Values);
+		return string.Join(",", _VBarModes[((int)currentResponseMode).ToString()].Values.Select(v => v.ToString(CultureInfo.InvariantCulture)));
 	}
 
 	public string getCurrentVBarModeValue(string name, string mode)
@@ -561,7 +563,7 @@ public class FlEqHelperService : MonoBehaviour
                 var modeName = modeNames[i];
                 var value = (fValues[i] * valuesMultipliers[i]);
 
-                var query = "UPDATE attribs SET value='" + value + "' where title='" + modeName + "' and model_id = '" + modelId + "'";
+                var query = "UPDATE attribs SET value='" + value.ToString(CultureInfo.InvariantCulture) + "' where title='" + modeName + "' and model_id = '" + modelId + "'";
 
                 databaseManager.ExecuteQuery(query);
             }
@@ -612,7 +614,7 @@ public class FlEqHelperService : MonoBehaviour
             for (var i = 0; i < modeNames.Count && i < values.Length; i++)
             {
                 var property = modeNames[i];
-                var value = float.Parse(values[i]);
+                var value = float.Parse(values[i], CultureInfo.InvariantCulture);
                 _VBarModes[mode].Add(property, value);
             }
         }
