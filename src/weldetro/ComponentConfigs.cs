@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using weldetro.json;
+using System.Globalization;
 
 namespace weldetro
 {
@@ -305,7 +306,7 @@ namespace weldetro
                 {
                     ApplicationManager ap = ApplicationManager.instance;
                     float headSpeed = m_GovernorRpmSlider.GetValueAsFloat();
-                    string val = headSpeed.ToString();
+                    string val = headSpeed.ToString(CultureInfo.InvariantCulture);
                     string sync = "true";
                     string attr = "FlEqGovReqHeadRPM";
                     updateAttribs(attr, val, sync);
@@ -423,7 +424,7 @@ namespace weldetro
                         strVal = Util.GetFieldValue(row, "FlEqGovReqHeadRPM");
                         if (!string.IsNullOrEmpty(strVal))
                         {
-                            float headSpeed = float.Parse(strVal);
+                            float headSpeed = float.Parse(strVal, CultureInfo.InvariantCulture);
                             m_GovernorRpmSlider.SetValue(headSpeed);
                             // Kept in esc as well, so the slider limit below can be raised to at
                             // least the stored head speed.
