@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -358,9 +359,15 @@ namespace Weldetro.Tests
 			Booted.Click(quick, "Apply");
 			Assert.True(Booted.RunUntil(() => !ui.quickSettings.visible));
 			Assert.Equal("0.5", Attrib(gyro, "FlEqVBarAilGain"));
-			// Shown again, it shows the mode applied (Pro), which the core keeps on the model.
+			// Shown again, it shows the mode applied (Pro), which the core keeps on the model, and the gain stored, also on
+			// a device whose locale writes decimals with a comma.
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 			Booted.QuickMenu("ModelSettings");
-			Assert.True(Booted.RunUntil(() => !quick.isInitialising && fbl[1].GetValueAsFloat() == 71f));
+			bool shown = Booted.RunUntil(() => !quick.isInitialising && fbl[1].GetValueAsFloat() == 71f);
+			CultureInfo.CurrentCulture = culture;
+			Assert.True(shown);
+			Assert.Equal(50f, fbl[0].GetValueAsFloat());
 			Assert.Equal(2, mode.value);
 
 			QuickTail quickTail = ui.quickTail.GetComponent<QuickTail>();
