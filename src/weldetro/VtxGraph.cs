@@ -108,16 +108,7 @@ namespace weldetro
             {
                 if(m_IsDirty)
                 {
-	                // Queued entries are applied in order, and a repeated name is written once per
-	                // entry, so the last value queued wins.
-	                foreach( KeyValuePair<string, int> prop in m_ValueList )
-	                {
-	                    SetProperty(prop.Key, prop.Value);
-	                }
-
-                    m_ValueList.Clear();
-
-	                m_IsDirty = false;
+                    WriteQueuedEdits();
                 }
 
                 // The next write is scheduled whether or not anything was dirty. A first edit can
@@ -141,13 +132,21 @@ namespace weldetro
         /// </summary>
         void OnDisable()
         {
-            foreach (KeyValuePair<string, int> prop in m_ValueList)
-            {
-                SetProperty(prop.Key, prop.Value);
-            }
+            WriteQueuedEdits();
+        }
+
+        void WriteQueuedEdits()
+        {
+	        // Queued entries are applied in order, and a repeated name is written once per
+	        // entry, so the last value queued wins.
+	        foreach( KeyValuePair<string, int> prop in m_ValueList )
+	        {
+	            SetProperty(prop.Key, prop.Value);
+	        }
 
             m_ValueList.Clear();
-            m_IsDirty = false;
+
+	        m_IsDirty = false;
         }
 
         /// <summary>
