@@ -215,18 +215,18 @@ namespace UnityEngine
 
 		internal static void Stop(Coroutine handle)
 		{
-			foreach (CoroutineState s in s_Running.ToArray())
-				if (s.handle == handle)
-				{
-					s.handle.m_Done = true;
-					s_Running.Remove(s);
-				}
+			StopWhere(s => s.handle == handle);
 		}
 
 		internal static void StopAll(MonoBehaviour owner)
 		{
+			StopWhere(s => s.owner == (object)owner);
+		}
+
+		static void StopWhere(Predicate<CoroutineState> match)
+		{
 			foreach (CoroutineState s in s_Running.ToArray())
-				if (s.owner == (object)owner)
+				if (match(s))
 				{
 					s.handle.m_Done = true;
 					s_Running.Remove(s);
