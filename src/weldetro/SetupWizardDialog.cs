@@ -607,7 +607,7 @@ namespace weldetro
                         + " WHEN 'FlEqVBarStickDeadband' THEN '" + deadband.ToString(CultureInfo.InvariantCulture) + "'"
                         + " WHEN 'FlEqGyroServoOffset' THEN '" + offset.ToString(CultureInfo.InvariantCulture) + "'"
                         + " WHEN 'FlEqRL40MainGain' THEN '" + copyGain.ToString(CultureInfo.InvariantCulture) + "'"
-                        + " Else value END where applied = 'true' AND model_id = 1 + " + modelId;
+                        + " Else value END where applied = 'true' AND model_id = " + modelId;
 
                     result = db.ExecuteQuery(query);
                 }

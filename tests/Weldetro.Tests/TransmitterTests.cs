@@ -653,7 +653,7 @@ namespace Weldetro.Tests
 		// The first-run set-up wizard shows on the start menu of a new install, offering the shipped make; with
 		// it closed, the device chosen on the settings tab is read. Opened again from the start menu's button, a
 		// language picked translates the UI, its Next shows the transmitter page (Previous goes back), and finish
-		// stores the choices (the mode in its data). The first run gave the one default model: the finish gives none,
+		// stores the choices (the mode in its data; the chosen response mode's preset in the current model). The first run gave the one default model: the finish gives none,
 		// nor a profile (the transmitters tab, shown before, has its own set-up wizard). Starts the program afresh and
 		// leaves it to be started afresh.
 		[Fact]
@@ -687,6 +687,8 @@ namespace Weldetro.Tests
 				In<Dropdown>(wizard, "Language").value = 1;
 				Assert.Contains(UIManager.instance.gameObject.GetComponentsInChildren<Text>(true), t => t.text == "Sprache");
 				In<Dropdown>(wizard, "Flybarless").value = 2;
+				const string current = "model_id = (select value from sim_states where param = 'model_id')";
+				db.ExecuteQuery("UPDATE attribs SET value = '100,50,40,30,20,80,60,10,20,20,5,50,25' WHERE title = 'VBarProMode' AND " + current);
 				NextPage(wizard);
 				Booted.Click(wizard, "Buttons/Last/Previous");
 				FrameLoop.Step();
@@ -702,6 +704,7 @@ namespace Weldetro.Tests
 				Assert.Equal("de", db.GetSetting("language"));
 				Assert.Equal("Futaba", db.GetSetting("txmake"));
 				Assert.Equal("3", db.GetSetting("defaultresponsemode"));
+				Assert.Equal("0.5", Booted.Value("select value from attribs where title = 'FlEqVBarAilGain' and applied = 'true' and " + current));
 				Assert.Equal("Wizard Radio", db.GetSetting("selectedJoystick"));
 				Assert.Equal("gamepad", db.GetSetting("adapter_mode"));
 				Assert.Contains("Futaba", PlayerPrefs.GetString("setup_wizard_data"));
