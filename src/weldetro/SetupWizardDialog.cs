@@ -76,9 +76,8 @@ namespace weldetro
                                 databaseManager.SetSetting("language", selectedLanguageCode);
                             }
                             int index = 0;
-                            // The index counts every row, including disabled ones, while options
-                            // are only added for enabled rows. Once a language is skipped, the
-                            // index and m_LanguageOptions no longer line up.
+                            // The index counts only enabled rows, the ones that get an option, so
+                            // it stays the dropdown position of the row's option.
                             foreach (weldetro.json.rows row in result.rows)
                             {
                                 string isoCode = Util.GetFieldValue(row, "iso_code");
@@ -102,8 +101,8 @@ namespace weldetro
                                         dropDown.captionText.text = m_LanguageOptions[index].displayName;
                                         dropDown.value = index;
                                     }
+                                    ++index;
                                 }
-                                ++index;
                             }
                         }
                     }

@@ -725,6 +725,16 @@ namespace Weldetro.Tests
 				Assert.Equal("Hitec", tx.currentProfile.preset);
 				Assert.Equal(profiles, tx.transmitterProfiles.Profiles.Count);
 				Close();
+				// Started again with a disabled language listed before the saved one, the input wizard shown shows the saved
+				// language and the stored make.
+				db.ExecuteQuery("UPDATE languages SET iso_code = 'fr', english_name = 'French', display_name = 'Français', enabled = 0 WHERE iso_code = 'de'");
+				db.ExecuteQuery("INSERT INTO languages (iso_code, english_name, display_name, enabled) VALUES ('de', 'German', 'Deutsch', 1)");
+				Booted.Restart();
+				Open();
+				Booted.Click(config, "SetupWizard");
+				inputSetup = config.GetComponentInChildren<InputSetupWizard>().GetComponentInChildren<SetupWizardDialog>();
+				Assert.Equal("German", In<Dropdown>(inputSetup, "Language").captionText.text);
+				Assert.Equal("Hitec", In<Dropdown>(inputSetup, "Make").captionText.text);
 			}
 			finally
 			{
