@@ -4,7 +4,7 @@ using UnityEngine.UI;
 namespace weldetro
 {
     /// <summary>
-    /// Sends a clone request for the source model to the plugin.
+    /// Sends a clone request for the source model, under the target name, to the plugin.
     /// </summary>
     public class ModelManagerDialog : MonoBehaviour
     {
@@ -33,8 +33,9 @@ namespace weldetro
             ApplicationManager applicationManager = ApplicationManager.instance;
 
             PluginEvent pluginEvent = new PluginEvent();
-            // Only the source name goes into the event; the target field is not read.
+            // The source name goes into the first argument, the target name into the second.
             pluginEvent.arg1 = m_SourceModelText.text;
+            pluginEvent.arg2 = m_TargetModelText.text;
             if(applicationManager)
             {
                 applicationManager.SendPluginEvent("cloneModel", pluginEvent);
