@@ -199,9 +199,8 @@ namespace weldetro {
                             Selectable childComponent = child.GetComponent<Selectable>();
                             if(childComponent) {
                                 childComponent.objectReference = gameObjectName;
-                                // If the root object has no Selectable, component is null here and
-                                // the access throws; the exception is logged by the catch below.
-                                childComponent.componentConfigId = component.componentConfigId;
+                                // Without a Selectable on the root, the component's own config id is given.
+                                childComponent.componentConfigId = component ? component.componentConfigId : configId;
                             }
                         }
                     }
@@ -377,7 +376,7 @@ namespace weldetro {
                         Selectable childComponent = child.GetComponent<Selectable>();
                         if(childComponent) {
                             childComponent.objectReference = gameObjectName;
-                            childComponent.componentConfigId = component.componentConfigId;
+                            childComponent.componentConfigId = component ? component.componentConfigId : configId;
                         }
                     }
                 }
