@@ -1100,15 +1100,15 @@ namespace weldetro
 
             for (int i = 0; i < rem; ++i)
             {
-                string modelId = string.Empty;
-                string modelClass = string.Empty;
+                string modelId = "4479";
+                string modelClass = "truckwheel";
                 string ident = string.Empty;
                 string type = string.Empty;
-                string orig = string.Empty;
+                string orig = "NULL";
 
                 string sq2 =
                  "INSERT INTO `model_objects`(`id`,`model_id`,`class`,`ident`,`group_type`,`original_id`)" +
-                 " VALUES(NULL, " + modelId + ", " + modelClass + ", " + ident + ", " + type + ", " + orig + ");";
+                 " VALUES(NULL, " + modelId + ", '" + modelClass + "', '" + ident + "', '" + type + "', " + orig + ");";
                 weldetro.json.query res = DatabaseManager.ExecuteQueryEditorRefDB(sq2);
             }
         }
