@@ -2,6 +2,7 @@ namespace weldetro
 {
     using UnityEngine;                          // MonoBehaviour
     using System;                               // Serializable
+    using System.Globalization;                 // CultureInfo
     using System.Collections.Generic;           // List<>
     using json;                                 // component_data
     using Sirenix.OdinInspector;
@@ -354,10 +355,10 @@ namespace weldetro
                     foreach (var rowRefAttribs in queryResultRefAttribs.rows)
                     {
                         string lengthString= Util.GetFieldValue(rowRefAttribs, "value");
-                        // A value such as "690mm" becomes 690; int.Parse throws on anything still
-                        // not an integer, such as "690 mm" or "690.5".
+                        // A value such as "690mm" or "690 mm" becomes 690, and "690.6" the nearest
+                        // millimetre, 691.
                         lengthString = lengthString.Replace("mm", string.Empty);
-                        mainBladeLength = int.Parse(lengthString);
+                        mainBladeLength = Mathf.RoundToInt(float.Parse(lengthString, CultureInfo.InvariantCulture));
                         // The first Length row of the first mainblades part wins.
                         return mainBladeLength;
                     }
