@@ -523,11 +523,11 @@ namespace weldetro
 				numParticlesToEmit = Mathf.Clamp(numParticlesToEmit, 1, m_MaxParticlesToEmit);
 
 				// Fast movement adds one extra particle per 0.1 units travelled, so the trail
-				// stays unbroken. For example, 0.25 units adds 2, and this extra count is not
-				// limited by m_MaxParticlesToEmit.
+				// stays unbroken. For example, 0.25 units adds 2; the extra count is limited to
+				// m_MaxParticlesToEmit, so a jump from a stale position adds no burst.
 				if (distance > 0.01f)
 				{
-					numParticlesToEmit += ((int)(distance * 10.0f));
+					numParticlesToEmit += Mathf.Min((int)(distance * 10.0f), m_MaxParticlesToEmit);
 				}
 
 				for (int i = 0; i < numParticlesToEmit; i++)
