@@ -248,13 +248,14 @@ namespace weldetro
                     {
                         splatWeights[3] = 0.0f;
                     }
-                    // Normalizing makes the layers at each texel sum to 1. When every weight is 0,
-                    // the sum is 0 and each division yields NaN.
+                    // Normalizing makes the layers at each texel sum to 1. When every weight is 0
+                    // (each layer disabled or out of range), the sum is 0 and the weights stay 0.
                     float z2 = splatWeights.Sum();
 
                     for (int i = 0; i < terrainData.alphamapLayers; i++)
                     {
-                        splatWeights[i] /= z2; //normalize
+                        if (z2 > 0)
+                            splatWeights[i] /= z2; //normalize
                         result[x, z, i] = splatWeights[i];
                     }
                 }

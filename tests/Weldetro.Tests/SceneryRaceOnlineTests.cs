@@ -286,7 +286,8 @@ namespace Weldetro.Tests
 			Assert.Equal(new[] { "", "", "", "" }, scene.misc.Select(o => o.resourceName)); // camera, cursor, physics plane, light
 		}
 
-		// A terrain layer's splat weight is a smoothed box: none outside its slope range, full inside it.
+		// A terrain layer's splat weight is a smoothed box: none outside its slope range, full inside it; a texel that no layer
+		// weighs is left without weight.
 		[Fact]
 		public void TerrainLayerWeightIsZeroOutsideItsRange()
 		{
@@ -296,6 +297,15 @@ namespace Weldetro.Tests
 			Assert.Equal(0f, terrain.Weight(30, 60, 5, 70));
 			Assert.Equal(1f, terrain.Weight(30, 60, 5, 45));
 			Assert.Equal(0.5f, terrain.Weight(30, 60, 5, 32.5f), 3);
+
+			Terrain splat = Make<Terrain>("splat");
+			splat.terrainData = new TerrainData { splatPrototypes = new SplatPrototype[4] };
+			terrain.terrain = splat;
+			terrain.terrainData = ScriptableObject.CreateInstance<SceneEditorTerrainMaterial>();
+			terrain.terrainData.layers = Enumerable.Range(0, 4).Select(_ => new SceneEditorTerrainMaterial.Layer { isEnabled = false }).ToList();
+			terrain.CreateSplatmap();
+			Assert.All(splat.terrainData.GetAlphamaps(0, 0, 16, 16).Cast<float>(), w => Assert.Equal(0f, w));
+			Destroy(splat);
 		}
 
 		// Scenery colour, opened from the quick settings in flight, is stored and applied to the flight camera's
