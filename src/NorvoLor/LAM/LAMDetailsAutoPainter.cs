@@ -396,10 +396,11 @@ namespace NorvoLor.LAM
                 for (int i = 0; i < m_TerrainTool.Layers.Length; ++i)
                 {
                     LAMTerrainTool.LayerDefinition layer = m_TerrainTool.GetLayer(i);
-                    if (layer.TextureBleed > 0f)
+                    if (layer.TextureBleed > 0f && minSoilOpacity > 0f)
                     {
                         // With bleed, weights within TextureBleed below the top weight fade
-                        // linearly to zero instead of being cut off.
+                        // linearly to zero instead of being cut off. Where no layer has weight
+                        // (top weight 0) they stay 0.
                         float f = Mathf.Clamp01(minSoilOpacity - layer.TextureBleed);
                         result.LayerWeights[i] = Mathf.Clamp01((result.LayerWeights[i] - f) / (minSoilOpacity - f));
                     }
