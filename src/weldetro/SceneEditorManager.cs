@@ -604,6 +604,8 @@ namespace weldetro
         {
             try
             {
+                foreach (SceneEditorObject old in m_SceneObjectData.GetObjectsByType(SceneEditorObject.SceneEditorObjectType.DirectionalLight))
+                    Destroy(old.sceneObject);
                 m_SceneObjectData.DestroyObjectByType(SceneEditorObject.SceneEditorObjectType.DirectionalLight);
 
                 GameObject go = Instantiate(m_DirectionalLightPrefab);
@@ -1052,6 +1054,8 @@ namespace weldetro
         {
             try
             {
+                foreach (SceneEditorObject old in m_SceneObjectData.GetObjectsByType(SceneEditorObject.SceneEditorObjectType.Cursor))
+                    Destroy(old.sceneObject);
                 m_SceneObjectData.DestroyObjectByType(SceneEditorObject.SceneEditorObjectType.Cursor);
 
                 GameObject go = Instantiate(m_DefaultCursorPrefab);

@@ -256,8 +256,11 @@ namespace Weldetro.Tests
 			Assert.Equal(new Vector3(3, 0, 4), Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Gate(Clone)")).position);
 			Assert.Equal(new Vector3(-50, 0, -50), Assert.Single(UnityEngine.Object.FindObjectsOfType<Terrain>()).transform.position);
 
-			// The editor has its own objects again: a click places a gate at the new cursor, and the next Save
-			// writes the loaded scene's objects with it, no others.
+			// The editor has its own objects again (a cursor and light set up anew replace the last): a click places a
+			// gate at the new cursor, and the next Save writes the loaded scene's objects with it, no others.
+			editor.SetupCursor();
+			editor.CreateDefaultLighting();
+			FrameLoop.Step();
 			foreach (string own in new[] { "Cursor(Clone)", "DirectionalLight(Clone)", "PhysicsPlane(Clone)" })
 				Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == own);
 			GameObject.Find("Cursor(Clone)").transform.position = new Vector3(5, 0, 6);
