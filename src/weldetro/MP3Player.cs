@@ -558,7 +558,8 @@ namespace weldetro {
             FMOD.TAG tag = new FMOD.TAG();
             if (m_sound.handle != IntPtr.Zero)
             {
-                m_sound.getTag(tagName, 0, out tag);
+                // The first tag's type tells ID3v2 files apart, as in getIdTag.
+                m_sound.getTag(string.Empty, 0, out tag);
                 if (tag.type == FMOD.TAGTYPE.ID3V2)
                 {
                     // The caller's "TITLE" is mapped to the ID3v2 frame name.

@@ -256,12 +256,16 @@ namespace Weldetro.Tests
 			Booted.QuickMenu("Home");
 		}
 
-		// A short MPEG-1 layer III file at 128 kbit/s: 32000 bytes play for 2 s.
-		static string WriteTrack(string folder, string name)
+		// A short MPEG-1 layer III file at 128 kbit/s: 32000 bytes play for 2 s; with a title, an ID3v2.3 tag holding
+		// only its title frame (TIT2) comes first.
+		static string WriteTrack(string folder, string name, string title = null)
 		{
 			Directory.CreateDirectory(folder);
 			byte[] bytes = new byte[32000];
 			bytes[0] = 0xFF; bytes[1] = 0xFB; bytes[2] = 0x90;
+			if (title != null)
+				bytes = new byte[] { (byte)'I', (byte)'D', (byte)'3', 3, 0, 0, 0, 0, 0, (byte)(11 + title.Length), (byte)'T', (byte)'I', (byte)'T', (byte)'2', 0, 0, 0, (byte)(1 + title.Length), 0, 0, 0 }
+					.Concat(System.Text.Encoding.ASCII.GetBytes(title)).Concat(bytes).ToArray();
 			File.WriteAllBytes(Path.Combine(folder, name), bytes);
 			return Path.Combine(folder, name);
 		}
@@ -274,7 +278,7 @@ namespace Weldetro.Tests
 		{
 			Assert.NotNull(Booted.app);
 			string folder = Path.Combine(Booted.folder, "Music");
-			WriteTrack(folder, "song.mp3");
+			WriteTrack(folder, "song.mp3", "Intro");
 			File.WriteAllText(Path.Combine(folder, "cover.txt"), "not music");
 			MP3Player player = MP3Player.instance;
 			Mp3PlayerDialog dialog = ui.mp3PlayerDialog;
@@ -300,7 +304,8 @@ namespace Weldetro.Tests
 			FrameLoop.Step();
 			Assert.Equal((1, false), (paths.transform.childCount, files.gameObject.activeSelf));
 			Mp3Item item = content.GetComponentInChildren<Mp3Item>();
-			Assert.Equal("song.mp3", item.GetComponentInChildren<Text>().text);
+			// Its row shows the track's title tag.
+			Assert.Equal("Intro", item.GetComponentInChildren<Text>().text);
 			Assert.Contains("song.mp3", PlayerPrefs.GetString("mp3player_list_data"));
 
 			Booted.Click(item.GetComponent<Button>());
