@@ -57,6 +57,10 @@ namespace colorpicker {
         private float axis1val1;
         private float axis2val1;
         private float axis2val2;
+        /// <summary>
+        /// Set by PickColor, so a picker opened before its first frame stays open through Start.
+        /// </summary>
+        private bool picked;
 
         public delegate void OnPickedColourDelegate(Color color);
         public OnPickedColourDelegate OnPickedColour;
@@ -65,10 +69,10 @@ namespace colorpicker {
 
         /// <summary>
         /// Visibility is applied here, so a panel left active in the scene still hides itself on
-        /// its first frame when StartVisible is false.
+        /// its first frame when StartVisible is false, unless PickColor has opened it already.
         /// </summary>
         void Start() {
-            if (StartVisible) {
+            if (StartVisible || picked) {
                 gameObject.SetActive(true);
             } else {
                 gameObject.SetActive(false);
@@ -556,6 +560,7 @@ namespace colorpicker {
         /// set earlier stay in place.
         /// </summary>
         public void PickColor() {
+            picked = true;
             gameObject.SetActive(true);
             SetAxisFromColour(DefaultColor);
         }
@@ -564,12 +569,14 @@ namespace colorpicker {
         /// Replaces only the pick handler. A cancel handler from an earlier call stays attached.
         /// </summary>
         public void PickColor(OnPickedColourDelegate onPick) {
+            picked = true;
             gameObject.SetActive(true);
             OnPickedColour = onPick;
             SetAxisFromColour(DefaultColor);
         }
 
         public void PickColor(OnPickedColourDelegate onPick, OnCancelPickerDelegate onCancel) {
+            picked = true;
             gameObject.SetActive(true);
             OnPickedColour = onPick;
             OnCancelPicker = onCancel;
