@@ -116,9 +116,9 @@ namespace weldetro
 				// check mouse over 
 				RectTransform transform = gameObject.GetComponent<RectTransform>();
 				
-				// Y is flipped to measure from the top edge, but the hit test below uses the raw
-				// mouse position.
-				position = new Vector3(Input.mousePosition.x, Screen.height - Input.mousePosition.y, 0.0f);
+				// The view is placed at the mouse in screen pixels from the bottom edge, as an
+				// overlay canvas places its rects and as the hit test below reads the mouse.
+				position = new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0.0f);
 				
 				// Passing a null camera fits a Screen Space Overlay canvas.
 				if(RectTransformUtility.RectangleContainsScreenPoint(transform, Input.mousePosition, null))
