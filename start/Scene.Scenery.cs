@@ -256,14 +256,13 @@ public static partial class Boot
 		return button;
 	}
 
-	// The colour picker dialog's picker, shown with it: its slider, field and alpha slider with their knobs (the alpha slider and
+	// The colour picker dialog's picker, hidden until a pick shows it: its slider, field and alpha slider with their knobs (the alpha slider and
 	// the alpha and hex values in their boxes, hidden as the picker shows no alpha, hex or range), the colour shown, the typed
 	// values, the scale mode button and its text, OK and Cancel. A colour is picked by its typed values.
 	static GameObject ColourPicker(GameObject dialog)
 	{
 		vc3ColorPicker picker = Child<vc3ColorPicker>(dialog, "Picker");
 		GameObject p = picker.gameObject;
-		picker.StartVisible = true;
 		picker.DefaultColor = Color.white;
 		picker.ExtendedPanel = Child(p, "Extended", typeof(RectTransform));
 		picker.Axis3Container = Child(p, "Axis3Box", typeof(RectTransform));

@@ -34,8 +34,6 @@ namespace Weldetro.Tests
 				FrameLoop.Step();
 				Image swatch = gui.transform.Find("PanelsGo/Water/Colour").GetComponent<Image>();
 				UIDialog picker = UIManager.instance.colourPicker;
-				// Hidden at start, as a scene leaves it (StartVisible's default): opening it shows it all the same.
-				picker.transform.Find("Picker").GetComponent<colorpicker.vc3ColorPicker>().StartVisible = false;
 				foreach (var (typed, button) in new[] { ("0.5 1 0.5", "Ok"), ("0.5", "Cancel") })
 				{
 					Booted.Click(gui, "PanelsGo/Water/Colour");
