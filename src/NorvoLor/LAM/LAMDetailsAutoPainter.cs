@@ -478,9 +478,7 @@ namespace NorvoLor.LAM
                     break;
                 case LAMMultiPaintLayer.LayerType.BatchedFoliage:
                     this.m_Batched.SetTypeDataRect(0, 0, layer.PaintLayer.DetailIndex, new int[this.m_Terrain.terrainData.detailHeight, this.m_Terrain.terrainData.detailWidth]);
-                    // The mask bit uses the definition index, while ApplyLayers builds its mask
-                    // from DetailIndex.
-                    this.m_Batched.UpdateTypesSync(1 << index, new Rect(0, 0, 1, 1));
+                    this.m_Batched.UpdateTypesSync(1L << layer.PaintLayer.DetailIndex, new Rect(0, 0, 1, 1));
                     break;
             }
         }
