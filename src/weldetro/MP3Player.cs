@@ -492,8 +492,8 @@ namespace weldetro {
                             {
                                 IntPtr myPtr = tag.data;
                                 string trackStr = Marshal.PtrToStringAnsi(myPtr);
-                                // int.Parse throws if a string track value is not a plain number.
-                                track = int.Parse(trackStr);
+                                // A track tag may hold the total after a slash ("3/12"); the number is before it.
+                                track = int.Parse(trackStr.Split('/')[0]);
                             }
                             break;
                     }
@@ -525,7 +525,7 @@ namespace weldetro {
                             {
                                 IntPtr myPtr = tag.data;
                                 string trackStr = Marshal.PtrToStringAnsi(myPtr);
-                                track = int.Parse(trackStr);
+                                track = int.Parse(trackStr.Split('/')[0]);
                             }
                             break;
                     }
