@@ -728,6 +728,8 @@ namespace weldetro
                         }
                         else
                         {
+                            // The failed parse set cmap to 0; a JSON map is held by the controls, so the item stays unassigned.
+                            cmap = -1;
                             try
                             {
                                 weldetro.json.CMapData cmapData

@@ -491,6 +491,8 @@ namespace Weldetro.Tests
 			var reread = controls.GetComponentsInChildren<ChannelAssignControl>();
 			Assert.Equal(2, reread.Length);
 			Assert.True(reread[0].isToggleMode);
+			// The row itself is on no input: its controls hold the map.
+			Assert.Equal(-1, item.cmap);
 			Assert.Equal(0.6f, reread[1].minMaxSlider.maxValue);
 			Booted.Click(item, "Reverse/Button");
 			Assert.Equal("true", Booted.Value("select reverse from rx_map where value='ThrottleHold' and type='heli'"));
