@@ -164,8 +164,9 @@ namespace weldetro
                     float ny = (float)x / terrainData.alphamapWidth;
                     float height = terrainData.GetHeight(Mathf.RoundToInt(nx * terrainData.heightmapHeight), Mathf.RoundToInt(ny * terrainData.heightmapWidth));
                     Vector3 worldPosition = Vector3.zero;
-                    worldPosition.x = x * terrainData.heightmapScale.x;
-                    worldPosition.z = z * terrainData.heightmapScale.z;
+                    // The texel written at [x, z] lies at column z and row x, where the steepness is sampled.
+                    worldPosition.x = nx * terrainData.size.x;
+                    worldPosition.z = ny * terrainData.size.z;
                     worldPosition.y = height;
                     worldPosition = go.transform.TransformPoint(worldPosition);
                     worldPosition.y = height;
