@@ -136,8 +136,7 @@ namespace weldetro
 
         /// <summary>
         /// Rebuilds the whole alphamap from m_TerrainData. It returns early when there is no
-        /// material asset or no Terrain. The terrain needs at least four alphamap layers, because
-        /// weights 0 to 3 are always written. Material layers past the fourth are not weighted.
+        /// material asset or no Terrain. Material layers past the fourth are not weighted.
         /// </summary>
         [Button]
         public void CreateSplatmap()
@@ -180,7 +179,8 @@ namespace weldetro
                     // GetSteepness gives degrees, 0 for flat to 90 for vertical, and the layer
                     // Angle range is compared against this.
                     float steepness = terrainData.GetSteepness(nx, ny);
-                    float[] splatWeights = new float[terrainData.alphamapLayers];
+                    // Weights 0 to 3 are always computed; a terrain with fewer layers is given and normalized over its own.
+                    float[] splatWeights = new float[Mathf.Max(4, terrainData.alphamapLayers)];
 
                     if (layers.Length >= 1)
                     {
@@ -251,7 +251,7 @@ namespace weldetro
                     }
                     // Normalizing makes the layers at each texel sum to 1. When every weight is 0
                     // (each layer disabled or out of range), the sum is 0 and the weights stay 0.
-                    float z2 = splatWeights.Sum();
+                    float z2 = splatWeights.Take(terrainData.alphamapLayers).Sum();
 
                     for (int i = 0; i < terrainData.alphamapLayers; i++)
                     {

@@ -309,6 +309,21 @@ namespace Weldetro.Tests
 			terrain.CreateSplatmap();
 			Assert.All(splat.terrainData.GetAlphamaps(0, 0, 16, 16).Cast<float>(), w => Assert.Equal(0f, w));
 			Destroy(splat);
+
+			// A terrain of three layers, rising along x to 10 m: the low band weighs its low columns, the high band
+			// its high ones, whatever the row.
+			Terrain slope = Make<Terrain>("slope");
+			slope.terrainData = new TerrainData { size = new Vector3(32, 10, 32), splatPrototypes = new SplatPrototype[3] };
+			float[,] heights = new float[33, 33];
+			for (int i = 0; i < 33 * 33; i++)
+				heights[i / 33, i % 33] = i % 33 / 32f;
+			slope.terrainData.SetHeights(0, 0, heights);
+			terrain.terrain = slope;
+			terrain.terrainData.layers = new[] { (-1f, 5f), (5f, 11f) }.Select(h => new SceneEditorTerrainMaterial.Layer { Height = { From = h.Item1, To = h.Item2 } }).ToList();
+			terrain.CreateSplatmap();
+			float[,,] weights = slope.terrainData.GetAlphamaps(0, 0, 16, 16);
+			Assert.Equal(new[] { 1f, 0f, 0f, 0f, 1f, 0f }, new[] { weights[15, 1, 0], weights[15, 1, 1], weights[15, 1, 2], weights[0, 14, 0], weights[0, 14, 1], weights[0, 14, 2] });
+			Destroy(slope);
 		}
 
 		// Scenery colour, opened from the quick settings in flight, is stored and applied to the flight camera's
