@@ -401,8 +401,8 @@ namespace weldetro
         }
 
         /// <summary>
-        /// Fixed procedural weighting that ignores the material asset. It also needs at least four
-        /// alphamap layers.
+        /// Fixed procedural weighting that ignores the material asset: four weights, of which a
+        /// terrain with fewer layers is given and normalized over its own.
         /// </summary>
         [Button]
         public void AssignSplatMap()
@@ -421,7 +421,7 @@ namespace weldetro
                     float height = terrainData.GetHeight(Mathf.RoundToInt(nx * terrainData.heightmapHeight), Mathf.RoundToInt(ny * terrainData.heightmapWidth));
                     Vector3 normal = terrainData.GetInterpolatedNormal(nx, ny);
                     float steepness = terrainData.GetSteepness(nx, ny);
-                    float[] splatWeights = new float[terrainData.alphamapLayers];
+                    float[] splatWeights = new float[Mathf.Max(4, terrainData.alphamapLayers)];
 
                     // The constant 0.5, with the other weights non-negative for non-negative
                     // heights, keeps the sum above zero for the division below.
@@ -433,7 +433,7 @@ namespace weldetro
 
                     splatWeights[3] = height * Mathf.Clamp01(normal.z);
 
-                    float z = splatWeights.Sum();
+                    float z = splatWeights.Take(terrainData.alphamapLayers).Sum();
 
                     for (int i = 0; i < terrainData.alphamapLayers; i++)
                     {

@@ -323,6 +323,10 @@ namespace Weldetro.Tests
 			terrain.CreateSplatmap();
 			float[,,] weights = slope.terrainData.GetAlphamaps(0, 0, 16, 16);
 			Assert.Equal(new[] { 1f, 0f, 0f, 0f, 1f, 0f }, new[] { weights[15, 1, 0], weights[15, 1, 1], weights[15, 1, 2], weights[0, 14, 0], weights[0, 14, 1], weights[0, 14, 2] });
+			// The fixed weighting, of four weights, gives such a terrain its three, summing to 1.
+			terrain.AssignSplatMap();
+			weights = slope.terrainData.GetAlphamaps(0, 0, 16, 16);
+			Assert.Equal(1f, weights[15, 1, 0] + weights[15, 1, 1] + weights[15, 1, 2], 4);
 			Destroy(slope);
 		}
 
